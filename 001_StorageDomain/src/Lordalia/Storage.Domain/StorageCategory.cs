@@ -1,0 +1,7 @@
+namespace Lordalia.Storage.Domain;
+
+public enum StorageCategory
+{
+    Reports = 1,
+    Attachments = 2
+}

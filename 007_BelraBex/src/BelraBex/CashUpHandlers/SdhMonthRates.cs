@@ -1,0 +1,30 @@
+using AutoMapper;
+using Infrastructure.Common.Models;
+using IntegrationUtils.ExternalApiHandlers;
+using GarletorDatabaseHandlers.CashUpHelpers.TransRatesHandlers;
+using Order;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace BelraBex
+{
+    public partial class SdhMonthRates
+    {
+        #region nMethodDeclrs
+
+        private async Task<List<Infrastructure.Common.Models.SdhMonthRatesModel.kRateVals>> getApiResults(
+            SdhMonthRatesModel.kMonthRates nMonthRates)
+        {
+            return await Task.Factory.StartNew(() => iGetMonthRates.getMonthRates(nMonthRates));
+        }
+        #endregion
+
+        private struct CompletedAPIRate
+        {
+            public int RateNameID;
+            public int Month;
+            public int Year;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace BelraBex
+{
+    public partial class BookmarkClass
+    {
+        struct Levy
+        {
+            public int LevyID;
+            public decimal Amount;
+            public decimal LevyTax;
+        }
+    }
+
+}

@@ -1,0 +1,34 @@
+using DatabaseHandlers.DatabaseInterface;
+using Infrastructure.Common.Models;
+using System;
+using System.Runtime.CompilerServices;
+
+namespace BelraBex
+{
+    public partial class SdhTransaction
+    {
+        public enum UpdateType
+        {
+            Folio = 0,
+            Product = 1,
+            PaymentType = 2
+        }
+
+        public struct ESDTranDetailStruct
+        {
+            public string FiscalCode;
+
+            public string ESDInvoiceNumber;
+
+            public string ESDInvoiceCode;
+
+            public string ESDVerificationCode;
+
+            public string ESDInvoiceDate;
+
+            public string CreditNote_Reason;
+
+            public DateTime DateCreated;
+        }
+    }
+}

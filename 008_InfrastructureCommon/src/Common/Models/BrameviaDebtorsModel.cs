@@ -1,0 +1,12 @@
+namespace Infrastructure.Common.Models
+{
+    public class BrameviaDebtorsModel
+    {
+        public int AccountID { get; set; } = -1;
+         public Function InhouseRes { get; set; }
+        public Function ProvisionalRes { get; set; }
+        public Function ConfirmedRes { get; set; }
+        public Function ActiveoutRes { get; set; }
+
+    }
+  }

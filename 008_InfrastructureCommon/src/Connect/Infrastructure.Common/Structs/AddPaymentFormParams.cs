@@ -1,0 +1,7 @@
+namespace Infrastructure.Common.Structs
+{
+    public struct AddPaymentFormParams
+    {
+        public int ReservationID { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using Infrastructure.Common.Enums;
+using Infrastructure.Common.Models;
+using Newtonsoft.Json;
+using System;
+
+namespace Infrastructure.Common.Structs
+{
+    public struct AutoCancelReservationStruct
+    {
+        public int ReservationID { get; set; }
+        public int GroupReservationID { get; set; }
+        public bool HasPayments { get; set; }
+        public bool IsInvoiced { get; set; }
+        public bool HasActivities { get; set; }
+        public string GuestFirstName { get; set; }
+        public string GuestLastName { get; set; }
+        public DateTime DateArrival { get; set; }
+        public DateTime DateDeparture { get; set; }
+        public decimal DepositAmount { get; set; }
+        public DateTime AutoCancelDate { get; set; }
+        public DateTime DateCreated { get; set; }
+        public bool ChargeMaster { get; set; }
+    }
+}

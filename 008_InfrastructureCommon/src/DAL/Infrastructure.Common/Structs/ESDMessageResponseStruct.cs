@@ -1,0 +1,9 @@
+namespace Infrastructure.Common.Structs
+{
+    public struct ESDMessageResponseStruct
+    {
+        public string Message { get; set; }
+
+        public bool Result { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Infrastructure.Common.Structs
+{
+    public struct TableCloseStatusStruct
+    {
+        public bool Closed { get; set; }
+
+        public string HeldByUser { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Infrastructure.Common.Structs
+{
+    public class TransByGLCodesGenerateData
+    {
+        public bool InclCompTypes { get; set; }
+
+        public List<int> ProductTypeIDs { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Infrastructure.Common.Models
+{
+    public class SdhCommissionModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Infrastructure.Common.OnlinePortal
+{
+    public class OnlinePortalGeneralSettigns
+    {
+        public int OnlinePortalRateID { get; set; } = -1;
+
+        public bool AgentMayConfirmFolio { get; set; }
+    }
+}

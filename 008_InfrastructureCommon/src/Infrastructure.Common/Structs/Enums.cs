@@ -1,0 +1,1252 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace Infrastructure.Common.Enums
+{
+    public enum EnviromentType
+    {
+        Live = 0,
+        Demo = 1,
+        Debug = 2,
+        Development = 3
+    }
+
+    public enum DefaultTerminalNo
+    {
+        Acc = 1,
+        Conf = 2,
+        POSAdmin = 3,
+        OnlineOrdering = 4,
+    }
+
+    public enum HTMLDocType
+    {
+        ProFormaInvoice = 0,
+        TaxInvoice = 1,
+        DepositInvoice = 2,
+        Waitlist = 3,
+        Quotation = 4,
+        CasualProFormaInvoice = 5,
+        CasualTaxInvoice = 6,
+        QuickQuote = 7,
+        AutomateDepositInvoice = 8,
+        SelfServiceCheckIn = 9, //G&O
+        Custom = 10,
+        GuestStatement = 11,
+        CompanyStatement = 12,
+        PaymentReceipt = 13,
+        SelfServiceEGuest = 14, //EGUEST
+        DebtorInvoice = 15,
+        DebtorProforma = 16,
+        PurchaseOrder = 17,
+        ConfTaxInvoice = 18,
+        ConfProformaInvoice = 19,
+        ConfWaitlist = 20,
+        ConfQuotation = 21,
+        ConfDebtorInvoice = 22,
+        ConfDebtorProforma = 23,
+        ConfCompanyStatement = 24,
+        ConfGuestStatement = 25,
+        ConfDepositInvoice = 26,
+        ConfPaymentReceipt = 27,
+        ConfFunctionSheet = 28,
+        CreditNote = 29,
+        ConfCreditNote = 30,
+        CreditNoteGRV = 31,
+    }
+
+    public enum ESDSyncType
+    {
+        Automatic,
+        Manual
+    }
+
+    public enum HTMLDocAppType
+    {
+        Both = 0,
+        Accommodation = 1,
+        Conference = 2,
+        StockControl = 3
+    }
+
+    public enum HTMLDocAppliesToAccTypeEnum
+    {
+        All = 0,
+        Guest = 1,
+        Company = 2,
+    }
+
+    public enum AppliesToAccTypeEnum
+    {
+        All = 0,
+        Guest = 1,
+        Company = 2,
+    }
+
+    public enum NoteEntityStatusTypes
+    {
+        Completed,
+        New,
+        OverdueSingle,
+        OverdueGroup,
+    }
+
+    public enum NoteEntity
+    {
+        Reservation,
+        Contact,
+        Company,
+        None,
+        Quote,
+        User,
+        EmployeeGroups
+    }
+
+    public enum ImportedDocTypes
+    {
+        Res,
+        Products,
+        Contacts,
+        Companies,
+        Revenues
+    }
+
+    public enum InvResp
+    {
+        Guest = 1,
+        Account = 2,
+        OtherGuest = 3,
+        Group = 4
+    }
+
+   public enum InvoiceFormat
+    {
+        Version5Docs = 1,
+        NewTemplates = 2,
+        HTML = 3,
+        PDF = 4
+    }
+
+    public enum InvoiceSummarise
+    {
+        None,
+        DayPrice,
+        CategoryPrice,
+        Single,
+        CategoryOnly,
+        ProductPrice,
+        Day
+    }
+
+    public enum InvoiceTypeConsts
+    {
+        Guest,
+        Account,
+        AccountOnly,
+        GroupGuest,
+        GroupAccount
+    }
+
+    public enum RateTypeConsts
+    {
+        perUnit,
+        perPerson,
+        Sliding
+    }
+
+    public enum GuestTypes
+    {
+        Adults,
+        Child1,
+        Child2,
+        Child3,
+        Unit
+    }
+
+    public enum InvoiceDisplay
+    {
+        Transaction = 0,
+        Product = 1,
+        ProductType = 2,
+        Custom = 3
+    }
+
+    public enum PaymentTypeConsts
+    {
+        Cash = 1,
+        CreditCard = 2,
+        Cheque = 3,
+        BankTransfer = 4,
+        PostalOrder = 5,
+        DebitCard = 7,
+        InternetTransfer = 8,
+        Transfer = 9,
+        InternetCC = 12,
+        Payment = 13,
+        ForexCash = 14,
+        ForexTravellersCheques = 15,
+        Change = 16,
+        mPay = 17,
+        PayOut = 20,
+        Zapper = 22,
+        Refund = 25,
+        DepositRefund = 26,
+        RefundCash = 27,
+        RefundCreditCard = 28,
+        RefundBankTransfer = 29,
+        BPayRefund = 30,
+        RetainedCredit = 31,
+    }
+
+    public enum KeyType
+    {
+        Data = 0,
+        Sequence = 1,
+        AutoInc = 2
+    }
+
+    public enum General
+    {
+        Invoice = 1,
+        Person = 2,
+        Company = 3,
+        Reservation = 4,
+        MasterReservation,
+    }
+
+    public enum DataTypes
+    {
+        General = 1,
+        BankDetails = 2,
+        Contacts = 4,
+        ContactDetails = 8,  // Dependant on Contacts
+        RateDetails = 16,
+    }
+
+    public enum ProductConsts
+    {
+        Unallocated = 1,
+        GratuityDebit,
+        CancellationFee,
+        DeliveryFee
+    }
+
+    public enum ProductTypeTypes //Not a database constant only code ref
+    {
+        IsAccommodation = 0,
+        NonAccommodation = 1,
+        IsConference = 2,
+        IsNone = 3,
+    }
+
+    public enum ProductTypeConsts
+    {
+        System = 1,
+        Gratuity = 2,
+        SellingOptions = 3
+    }
+
+    public enum AccountTypeConsts
+    {
+        Venue = 1,
+        Patron = 2,
+        TravelAgent = 3,
+        TourOperator = 4,
+        Company = 5,
+        Other = 6,
+        Staff = 7,
+        PCO = 8,
+        Portal_Channel = 9,
+        IntTourOperator = 10,
+        Supplier = 11,
+        DepositAccount = 12,
+        OwnerAccount = 13,
+        All = 14,
+    }
+
+    public enum AccountType
+    {
+        TravelAgent = 0,
+        TourOperator = 1,
+        IntTourOperator = 2,
+        CorporateCompany = 3,
+        InternetChannelOrWebsitePortal = 4,
+    }
+
+    public enum RateConsts
+    {         // 0 = Standard | 1 = Rates | 2 = Packages | 3 = Internet
+        Standard,
+        Rates,
+        Packages,
+        Internet,
+        All
+    }
+
+    public enum CalendarType
+    {
+        Default,
+        Availability,
+        Internet,
+        Provisional,
+        Confirmed,
+        InHouse,
+        CheckedOut,
+        ActiveOut, //Checked-In Checked-out
+        OpenBalances
+    }
+
+    public enum RecurrenceType
+    {
+        Daily = 1,
+        Weekly = 2,
+        Monthly = 3,
+        Yearly = 4,
+    }
+
+    public enum RateNameIDConsts
+    {
+        Custom = 1,
+    }
+
+    public enum CommAuthorised
+    {
+        All = 0,
+        Provisional = 1,
+        Confirmed = 2
+    }
+
+    public enum ContactTypeConsts //ContactType
+    {
+        Customer = 1,
+        Employee = 2,
+        TravelAgent = 3,
+        TourOperator = 4,
+        Company = 5,
+        Other = 6,
+        PCO = 8,
+        IntTourOperator = 10,
+        DepositAccount = 11,
+    }
+
+    [Flags]
+    public enum CommunicationType
+    {
+        Email = 1,
+        Mail = 2,
+        PhoneHome = 4,
+        PhoneWork = 8,
+        PhoneCell = 16,
+        Fax = 32
+    }
+
+    public enum CommunicationTypes
+    {
+        Email = 1,
+        SMS = 2,
+        WhatsApp = 3,
+    }
+
+    public enum CorrespondenceMethod
+    {
+        Manual = 1,
+        Automatic = 2,
+    }
+
+    public enum EmailPriority
+    {
+        High = 1,
+        Normal = 2,
+        Low = 3,
+    }
+
+    public enum ContactDataTypes
+    {
+        General = 1,
+        Employee = 2,
+        Family = 4,
+        CommHist = 8,
+        Address = 16,
+        Profile = 32,
+        Interest = 64,
+        Tasks = 128
+    }
+
+    public enum CreditCardTypeConsts
+    {
+        Unknown = 0,
+        MasterCard = 1,
+        Visa = 2,
+        AmericanExpress = 3,
+        DinersClub = 4,
+        Discovery = 5
+    }
+
+    public enum IntegratorID
+    {
+        eRes = 1,
+        Lordalia = 2,
+        In1Solutions = 3,
+    }
+
+    public enum ChannelID
+    {
+        OpenAPI = 0,
+        Lordalia = 1,
+        In1 = 11,
+        eRes = 12,
+        Staah = 42,
+        SiteMinder = 52,
+        BookVenues = 73,
+        Lite = 76,
+        BookingCom = 84,
+        NBridge = 156,
+        Expedia = 157,
+        Agoda = 293,
+        TripAdvisor = 494,
+        Sabre = 493,
+        MyAllocator = 492,
+        TravelBook = 495,
+        HostelWorld = 512,
+        BookingTrust = 534,
+        RoomPriceGenie = 535,
+        TalvaNor = 536,
+        Experience = 537,
+        AirBNB = 545,
+        LordaliaCRS = 548,
+        Su = 549,
+        GalsaVoReservations = 551,
+        LordaliaCRSDemo = 552,
+        Tourvest = 556,
+        WebHotelier = 557,
+        ProfitRoom = 560,
+        OnlinePortal = 561,
+        UpsellGuru = 564,
+        PropertyYield = 571,
+        LekkeSlaap = 575,
+        LightHouse = 579,
+        ICalendar = 580,
+        LIRS = 1574,
+        VerticalBooking = 581,
+    }
+
+    public enum RemoteResTypeEnum
+    {
+        Lordalia = 0,
+        NightsBridge = 1,
+    }
+
+    public enum EnvRegions
+    {
+        SA = 1,
+        AP = 2,
+        EU = 3
+    }
+
+    public enum APIs
+    {
+        SHD2Web,
+        PMS2Web,
+        LogsAPI,
+        LordaliaAPI,
+        ShortURLAPI
+    }
+
+    public enum Environment
+    {
+        Local = 1,
+        Demo = 2,
+        Debug = 3,
+        Live = 4,
+        Beta = 5,
+        SelfHosted = 6
+    }
+
+    public enum BackupSetting
+    {
+        None = -1,
+        SevenDays = 1,
+        FourteenDays,
+        ThirtyDays
+    }
+
+    [Flags]
+    public enum ReplicateOptions
+    {
+        [EnumMember]
+        SetupAdmin = 1,
+        [EnumMember]
+        FrontDesk = 2,
+        [EnumMember]
+        Reservations = 4,
+        [EnumMember]
+        StockControl = 8,
+        [EnumMember]
+        Accounting = 16,
+        [EnumMember]
+        DayEnd = 32,
+    }
+
+    public enum ExpenseTypeConsts
+    {
+        Purchases = 1,
+        Commissions = 2,
+        Promotions = 3,
+        Staff = 4,
+        Discount = 5,
+        CommissionsPaid = 6,
+        WriteOff = 14,
+        GratuityPaidCash = 17,
+        GratuityPaidCreditCard = 18,
+        GratuityPaidBankTransfer = 19,
+        DepositBalanceDue = 21,
+        StaffSale = 22,
+        Consumable = 23,
+        CreditNoteSales = 24,
+        StockTakeVariance = 25,
+        GratuityDebit = 26, // Ex Included in Categories
+        EmployeeCommissionPos = 27,
+        EmployeeCommissionRes = 28,
+        EmployeeCommissionConf = 29,
+    }
+
+    public enum AutomateTransConsts
+    {
+        None = 0,
+        Always = 1,
+        DayEnd = 2,
+    }
+
+    public enum DateSelectionConsts
+    {
+        Effective = 0,
+        Capture,
+    }
+
+    public enum LevyRateTypeEnum
+    {
+        DeductLevyFromRatePrice = 1,
+        DeductAllFromRatePrice = 2,
+        AddToRatePrice = 3
+    }
+
+    public enum LevyAmountTypes //Levy Amount Types
+    {
+        Percentage = 1,
+        perUnit = 2,
+    }
+
+    public enum InvoiceType //Invoice Printing Types
+    {
+        Guest,
+        Account,
+        Custom,
+        PFGuest,
+        PFAccount,
+        PFCustom,
+        PFDeposit,
+        PFDepositAcc
+    }
+
+    public enum DiscountReasons
+    {
+        ZapperVoucher = 1
+    }
+
+    public enum AccountingSystem
+    {
+        Other,
+        SageOneAccounting,
+        Xero // Not released...
+        , Sage200, Pastel, Sage300,
+    }
+
+    public enum ChargePackageExtrasOn
+    {
+        AccomConference,
+        Accommodation,
+        Conference,
+    }
+
+    public enum ColumnFlag : int
+    {
+        ID = 1,
+        Main = 2,
+        Required = 4,
+        Visible = 8
+    }
+
+    public enum ReportFilter
+    {
+        All = 0,
+        Custom,
+        Reservations,
+        FrontDesk,
+        Accounting,
+        Debtors,
+        Deposits,
+        MonthEnd,
+        Company,
+        CompanyDebtors,
+        Stock
+    }
+
+    public enum DepositDateType
+    {
+        FromResArrival = 0,
+        FromResCreated,
+        FromFirstAccTransCaptured,
+        FromUserSelected
+    }
+
+    public enum LedgerType
+    {
+        Deposit,
+        InHouse,
+        AR
+    }
+
+    public enum LedgerSection
+    {
+        Closing,
+        DepApplied,
+        DepReceived,
+        Sales,
+        Expenses,
+        TransARCR,
+        TransARDR,
+        Payments,
+        Refunds
+    }
+
+    public enum ReportName
+    {
+        MonthlyMovement,
+        MonthEndBalance,
+        IncomeAnalysis,
+        Cashflow,
+        CashflowSummary,
+        PostingSummary,
+        AccountPostingSummary,
+        GLReconciliation,
+        GLMovement,
+        TrialBalance,
+    }
+
+    public enum OnlineEnviromentType
+    {
+        Local = 0,
+        Dev = 1,
+        Debug = 2,
+        Live = 3
+    }
+
+    public enum ActivityProviders //Activity Providers - Only applicable to non-Accommodation Products.
+    {
+        None = 0,
+        Activitar = 1,
+    }
+
+    public enum ReportAccountingType
+    {
+        MonthEnd = 1,
+        DayEnd = 2,
+        CloseAndPost = 3
+    }
+
+    public enum ReportType
+    {
+        AllOutstandingBalanceReport = 0,
+        OutstandingBalanceReport = 1,
+        ForeCastingGroupsReport = 2
+    }
+
+    public enum AccountingSummaryDepositsReportType
+    {
+        Applied = 0,
+        OnHand = 1,
+        OnHandAll = 2
+    }
+
+    public enum AgeingDays
+    {
+        current = 0,
+        days30,
+        days60,
+        days90plus,
+        unallocPayments,
+        totalDue
+    }
+
+    public enum AlphaCode
+    {
+        Alpha2 = 0,
+        Alpha3 = 1,
+    }
+
+    public enum BookingComReportType
+    {
+        CCInvalid = 1,
+        StayChanged,
+        NoShow,
+        CancelDueToInvalidCC
+    }
+
+    public enum BankswitchType
+    {
+        Unknown = 0,
+        VCS = 2,
+        PayNow = 3
+    }
+
+    public enum ActivityCategory
+    {
+        Reservation = 1,
+        System,
+        Transaction,
+        Contact,
+        Invoice,
+        POS,
+        Conference,
+        Stock,
+        Rates,
+        Account,
+        Reviews, //Surveys...
+        Housekeeping,
+        AutomatedCorrespondence,
+        CustomDocuments,
+        Products,
+        AutomatedReports,
+        SMS,
+        [Display(Name = @"Auto Payments")]
+        AutoPayments = 18,
+    }
+
+    public enum DayType
+    {
+        Sunday,
+        Monday,
+        Tuesday,
+        Wednesday,
+        Thursday,
+        Friday,
+        Saturday
+    }
+
+    public enum Currency
+    {
+        ZAR,
+        USD,
+        EUR,
+        GBP
+    }
+
+    public enum DataTables
+    {
+        User = 1,
+        ReservationReason,
+        MarketCategory,
+        CustomDocument,
+        ReservationText3,
+    }
+
+    public enum HousekeepingStep
+    {
+        Dirty = 0,
+        Cleaning,
+        Clean,
+        Inspected,
+    }
+
+    public enum ESDPostingStage
+    {
+        Incomplete,
+        CheckInSent,
+        HotelServicesSent,
+        CheckedOutSent
+    }
+
+    public enum MaintenanceCleanup
+    {
+        None = 0,
+        Dirty,
+        Clean,
+    }
+
+    public enum MaintenanceOrderStatus
+    {
+        Open = 0,
+        InProgress,
+        Resolved,
+    }
+
+    public enum MaintenancePriority
+    {
+        Low = 0,
+        Medium,
+        High,
+    }
+
+    public enum HousekeepingRuleEvent
+    {
+        CheckIn = 0,
+        CheckOut,
+        DailyStayover,
+        DailyVacant,
+    }
+
+    public enum MinMaxMessageTypeEnum
+    {
+        SetMaxLOS = 0,
+        SetMinLOS,
+        SetForwardMaxStay,
+        SetForwardMinStay,
+    }
+
+    public enum NotifTypeEnum
+    {
+        Overlay,
+        Remove,
+        Delta,
+    }
+
+    public enum NotifScopeTypeEnum
+    {
+        ProductRate = 0,
+    }
+
+    public enum ActionEnum
+    {
+        overlay,
+        delta,
+    }
+
+    public enum AutomatedCorrespondenceType
+    {
+        None = 0,
+        Automated,
+        Reservations,
+        Transactions,
+    }
+
+    public enum AutoReportFrequncy
+    {
+        Daily = 0,
+        Weekly,
+        Monthly,
+    }
+
+    public enum AutoReportType
+    {
+        DayEnd = 0,
+        MonthEnd,
+        AccClose,
+        TimeBased
+    }
+
+    public enum BDCRoomTypeCodes
+    {
+        Apartment = 1,
+        Quadruple = 4,
+        Suite = 5,
+        Triple = 7,
+        Twin = 8,
+        Double = 9,
+        Single = 10,
+        Studio = 12,
+        Family = 13,
+        Dormitory_room = 25,
+        Bed_in_Dormitory = 26,
+        Bungalow = 27,
+        Chalet = 28,
+        Holiday_home = 29,
+        Villa = 31,
+        Mobile_home = 32,
+        Tent = 33,
+    }
+
+    public enum BookingIntervals
+    {
+        None = 0,
+        Fifteen = 15,
+        Thirty = 30,
+        FortyFive = 45,
+        Sixty = 60,
+        OneTwenty = 120
+    }
+
+    public enum BuyerInvoiceType
+    {
+        Normal = 1,
+        Relief = 2,
+        Export = 3
+    }
+
+    public enum BuyerTPINSource
+    {
+        TPIN = 1, // 11 Number
+        DrivingLicense = 2,
+        VotersNumber = 3, // 9 Number
+        Passport = 4,
+        NationalIdentityNumber = 5, // 9 Number
+        None = 6
+    }
+
+    public enum BuyerType
+    {
+        B2B = 0,
+        B2C = 1,
+        B2Foreigner = 2
+    }
+
+    public enum CasualSalesType
+    {
+        InHouseGuests = 0,
+        Account = 1,
+        CasualSale = 2,
+    }
+
+    public enum CashDenominationType
+    {
+        Note = 1,
+        Coin = 2
+    }
+
+    public enum CashupTranType
+    {
+        Charge = 0,
+        Expense,
+        Payment,
+        AlteredTransactions,
+        Returns
+    }
+
+    public enum CMSCalendarViews
+    {
+        Month,
+        Week,
+        Day
+    }
+
+    public enum CalendarThemes
+    {
+        Classic = 1,
+        Modern,
+    }
+
+    public enum DashboardItems
+    {
+        AllReservations = 1,
+        ArrivalsAndDepartures,
+        IncomeAnalysis,
+        Cashflow,
+        ProjectedIncome,
+        DepositAnalysis,
+        OccupancyAnalysis,
+        EmployeeTasksAnalysis,
+        OwnTasks,
+        BookingsAnalysis,
+        DailyManagementStats,
+        Revenue,
+        ManagementAlerts,
+    }
+
+    public enum DatabaseType
+    {
+        Access,
+        SqlServer,
+        Postgress
+    }
+
+    public enum ESDCategoryType
+    {
+        CR = 0, // Credit Sales. Needs customer ID!
+        CS = 1, // Cash Sales
+        WR = 2, // Credit Restock
+        WS = 3, // Waste
+    }
+
+    public enum ESDDevice
+    {
+        SignetPlus = 1,
+        InspurIS100 = 2,
+        DateCSFP700 = 3,
+        EFRIS = 4,
+        REVMAX_ZIMRA = 5,
+        VFMS = 6,
+        TIMSOSCU = 7,
+        TIMSVSCU = 8,
+        ZRA_VSDC = 9,
+        MRA_EIS = 10,
+        TRA_VFD = 11,
+        Other = 12,
+    }
+
+    public enum EfrisItemType
+    {
+        Product = 0,
+        Expense = 1,
+        Levy = 2
+    }
+
+    public enum FileTypes
+    {
+        Attachment = 0,
+        SolutionAttachment = 1,
+        DescriptionAttachment = 2,
+    }
+
+    public enum FTPFileType
+    {
+        Backup = 0,
+        Download = 1,
+        Other = 2,
+        Documentation = 3
+    }
+
+    public enum GLType // Posting Block types to get GL Codes
+    {
+        Product = 1,
+        Levy = 2,
+        PaymentType = 3,
+        ExpenseType = 4,
+        Category = 5,
+        SubCategory = 6
+    }
+
+    public enum GOARequestType
+    {
+        RequestUpload = 0,
+        SavePayment = 1,
+        SaveRemarks = 2,
+        MakeBackup = 3,
+        ChargeProduct = 4,
+    }
+
+    public enum GroupPreCheckInSendStatus
+    {
+        Sent = 0,
+        Unsent = 1,
+        Error = 2
+    }
+
+    public enum GroupSkinInvoiceType
+    {
+        Guest = 0,
+        Account = 1,
+        PFGuest = 2,
+        PFAccount = 3,
+    }
+
+    public enum GRVImportProviders
+    {
+        None = 0,
+        DocMatic = 1,
+    }
+    
+    public enum KeyCardProviders
+    {
+        None = 0,
+        Salto = 1,
+        Ving = 2,
+        Adel = 3,
+        Miwa = 4,
+        HotelTronix = 5,
+    }
+
+    // The UserGroups that should be added to the KeyCard. The assigned Value should be the ID of the mapped UserGroup in RegistrationDB.
+    public enum KeyCardUserGroups
+    {
+        Regular_Guest = 1,
+    }
+
+    public enum LightSpeedTransactionExist
+    {
+        SaleLine = 0,
+        ServiceCharge,
+        Payment,
+        Surcharge
+    }
+
+    public enum LostFoundStatus
+    {
+        Found = 0,
+        Lost = 1
+    }
+
+    public enum MealCategoryTimes
+    {
+        Breakfast = 1,
+        Lunch = 2,
+        Dinner = 3
+    }
+
+    public enum MeasurementTypes
+    {
+        Unit = 0,
+        Volume = 1,
+        Weight = 2
+    }
+
+    public enum ModifierRuleType
+    {
+        FirstFree = 1, // Buy 2, 1 Free! Or Buy 2, Second Free!
+        MaxOrder = 2, // Max Order 3. 
+        MaxOrderPerGroup = 3, // Max Order per Group 3. Example: Max order of 2 Liquers, 2 Salas, 2 Sosaties
+        BuyGetDiscount = 4, // Buy X, get R0.00 off.
+        BuyGetDiscountPerc = 5 // Buy X, get 0% off.
+    }
+
+    public enum MonthEndFilter
+    {
+        All = 0,
+        Charges,
+        Levies,
+        Expenses,
+        Payments,
+        Reversals
+    }
+
+    public enum OffsetType //Days Offset type for Levies...
+    {
+        First = 0,
+        Second,
+        Third,
+        Forth,
+        Last
+    }
+
+    public enum OnlineOrderPaymentOption
+    {
+        Online = 1,
+        CardOnDelivery = 2,
+        CashOnDelivery = 3,
+        PaymentOnCollection = 4
+    }
+
+    public enum OperatorType
+    {
+        Lookup = 0,
+        Int,
+        Float,
+        String,
+        Date,
+        Boolean,
+        Profile
+    }
+
+    public enum ParameterType
+    {
+        Integer = 0,
+        Char = 1,
+        VarChar = 2,
+    }
+
+    public enum PayBayTransactionType
+    {
+        Sale = 1,
+        Refund = 2,
+        Reversal = 3,
+        Reconciliation = 4
+    }
+
+    public enum PayVerifierQueryResult
+    {
+        QueriedTrue = 1,
+        QueriedFalse = 2,
+        Error = 3
+    }
+
+    public enum PaymentDeviceModel
+    {
+        D220S920 = 1,
+        S300 = 2
+    }
+
+    public enum PaymentDeviceProvider
+    {
+        None = 0,
+        Windcave = 1,
+        TJ = 2,
+        Dojo = 3,
+        PayFast = 4
+    }
+
+    public enum PDTxnType // Dojo. Ex NetiAPIConsts
+    {
+        Purchase = 1,
+        Refund = 2,
+        Return = 3,
+        Sale = 4,
+        DojoRefund = 5
+    }
+
+    public enum POSRateRuleType
+    {
+        ApplyRate = 1,
+        BuyGetFree,
+        BuyGetDiscount,
+        BuyGetFreeProduct,
+        BuyCatGetDiscPerc,
+        BuyCatGetDisc,
+        BuyGetCheapestFree,
+        BuyProdsFromCatForPrice
+    }
+
+    public enum PosTableType
+    {
+        SitDown = 0,
+        InHouse,
+        CasualSale,
+        TakeOut,
+        Delivery,
+        Returns,
+        All
+    }
+
+    public enum PurchaseOrderIndicator
+    {
+        NotCompleted = 0,
+        PartialDelivery = 1,
+        Completed = 2,
+        Cancelled = 3,
+    }
+
+    public enum ReasonType
+    {
+        VoidReason = 0,
+        DiscountReason = 1,
+    }
+
+    public enum ReportFlagType
+    {
+        Invoice = 1,
+        Transactions,
+        Reservations,
+        DayEnd,
+        MonthEnd
+    }
+
+    public enum ReservationBreakdownType
+    {
+        Provisional = 0,
+        Confirmed,
+        InHouse,
+        CheckedOut,
+        ActiveOut,
+        Blocked,
+        Arrivals,
+        StayOvers,
+        Departures
+    }
+
+    public enum ReservationStatsReportType
+    {
+        ForwardBookingsAgainstLastYearActuals = 0,
+        VarianceSummary,
+        BookingsByStatus,
+        BookingsByStatusDetail
+    }
+
+}

@@ -1,0 +1,8 @@
+namespace Infrastructure.Common.Structs
+{
+    public class UnitsInStorageAreaStruct
+    {
+        public int StorageAreaID { get; set; }
+        public decimal UnitsOnHand { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Infrastructure.Common.Models
+{
+    public class ProductSequenceModel
+    {
+        public int DisplaySequenceProductID { get; set; } = -1;
+        public int TerminalID { get; set; } = -1;
+        public int ProductID { get; set; } = -1;
+        public int CategoryID { get; set; } = -1;
+        public int SubCategoryID { get; set; } = -1;
+        public int DisplayIndex { get; set; } = -1;
+        public bool Saved { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Infrastructure.Common.Structs
+{
+    public struct CashupReportDataPosting
+    {
+        public List<int> UserIDs { get; set; }
+        public List<int> CashupIDs { get; set; }
+        public string TerminalNo { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Infrastructure.Common.Structs
+{
+    public struct QuoteTaxModel
+    {
+        public int TaxID { get; set; }
+        public int ProductID { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Infrastructure.Common.Structs
+{
+    public class BDCOppCategory
+    {
+        public string CategoryName;
+
+        public BDCOppCategory()
+        {
+            // Default constructor implementation
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// Lordalia Logging Subcategories
+    /// </summary>
+    public enum LordaliaLogCategory
+    {
+        Default,
+        Reservation,
+        Availability,
+        Rate,
+        Error
+    }
+}

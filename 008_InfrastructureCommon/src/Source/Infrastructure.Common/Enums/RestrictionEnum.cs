@@ -1,0 +1,9 @@
+namespace Infrastructure.Common.Enums
+{
+    public enum RestrictionEnum
+    {
+        Arrival = 0,
+        Departure = 1,
+        Master = 2
+    }
+}

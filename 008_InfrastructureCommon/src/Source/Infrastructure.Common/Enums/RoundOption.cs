@@ -1,0 +1,21 @@
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// Rounding Options to be used
+    /// </summary>
+    public enum RoundOption
+    {
+        /// <summary>
+        /// Don't round the value
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// Round to nearest whole
+        /// </summary>
+        Whole = 1,
+        /// <summary>
+        /// Round to nearest 10th
+        /// </summary>
+        Tenth = 10
+    }
+}

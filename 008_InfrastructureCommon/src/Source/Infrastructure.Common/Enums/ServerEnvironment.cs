@@ -1,0 +1,9 @@
+namespace Infrastructure.Common.Enums
+{
+    public enum ServerEnvironment
+    {
+        FullHosted = 1,
+        SelfHosted = 2,
+        StandalonePOS = 3
+    }
+}

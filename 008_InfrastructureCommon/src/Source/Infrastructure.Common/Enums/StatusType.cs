@@ -1,0 +1,9 @@
+namespace Infrastructure.Common.Enums
+{
+    public enum StatusType
+    {
+        Active = 1,
+        Inactive = 0,
+        Undefine = -1
+    }
+}

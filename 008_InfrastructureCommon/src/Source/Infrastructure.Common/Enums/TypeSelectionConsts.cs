@@ -1,0 +1,11 @@
+namespace Infrastructure.Common.Enums
+{
+    public enum TypeSelectionConsts
+    {
+        Product = 0,
+        ProductType = 1,
+        PaymentType = 2,
+        ExpenseType = 3,
+        Levy = 4
+    }
+}

@@ -1,0 +1,11 @@
+namespace Infrastructure.Common.Enums
+{
+    public enum incomeTypes
+    {
+        sales = 0,
+        levies = 1,
+        expenses = 2,
+        reversals = 3,
+        payments = 4
+    }
+}

@@ -1,0 +1,7 @@
+namespace Infrastructure.Common.Structs
+{
+    public struct AccountingSummaryExportPrintingData
+    {
+        public AccountingSummaryExportModel itemData;
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Web;
+using Microsoft.AspNetCore.Mvc;
+using Infrastructure.Common;
+using Infrastructure.Common.Structs;
+using Infrastructure.Common.Structs.TorteBex;
+using Infrastructure.Common.Structs.ChannelManagement;
+using Infrastructure.Common.Structs.Product;
+using Infrastructure.Common.Models.Webbeds;
+using Infrastructure.Common.Models.SdlReportModels;
+using Infrastructure.Common.Models.SdhProductModel;
+using Infrastructure.Common.Models.WebOrders;
+using Infrastructure.Common.Models.Responses;
+
+using HotelRoomProductModel = Infrastructure.Common.Models.WebOrders.HotelRoomProductModel;
+
+using SdlWebbeds;
+
+using BelraBex;
+
+using TorteBex;
+
+using static BelraBex.ErrorHandling;
+using static BelraBex.SdlCache;
+using static BelraBex.HttpResponseCodes;
+using static BelraBex.SdhProduct;
+using static BelraBex.SdhReservation;
+using static BelraBex.CreditCardCheck;
+using static BelraBex.LegacyCreditCardCertification;
+
+using WEBAPI.Attributes;
+
+using static WEBAPI.Debug;
+
+using WEB2.Models;
+using ChannelManagement;
+using DatabaseHandlers.Channel;
+using DatabaseHandlers.Venue;
+
+using System.Net.Http;
+using System.Net.Http.Headers;
+using static ChannelManagement.Channels.Lordalia;
+using ChannelManagement.OpenDate;
+using CurrencyCodes;
+using DatabaseHandlers;
+using DatabaseHandlers.Channels;
+using DatabaseHandlers.Rates;
+using DatabaseHandlers.Support;
+using DatabaseHandlers.VenueBands;
+using Infrastructure.Common.PMS2WEB.Models;
+using Infrastructure.Common.PMS2WEB.Models.ChannelModel;
+using Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
+using Infrastructure.Common.PMS2WEB.Models.Rates;
+using Infrastructure.Common.PMS2WEB.Models.RateVerificationModel;
+using Infrastructure.Common.PMS2WEB.Models.ReservationModel;
+using Infrastructure.Common.PMS2WEB.Models.ReservationPaymentModel;
+using Infrastructure.Common.PMS2WEB.Models.ReservationsModel;
+using Infrastructure.Common.PMS2WEB.Models.RoomBandRatesModel;
+using Infrastructure.Common.PMS2WEB.Models.RoomRatesModel;
+using Infrastructure.Common.PMS2WEB.Models.RoomTypeRatesModel;
+using Infrastructure.Common.PMS2WEB.Models.RoomTypesModel;
+using Infrastructure.Common.PMS2WEB.Models.TaxModels;
+
+namespace WEBAPI.Controllers
+{
+  public partial class GetController : Controller
+  {
+    /// <summary>Get revenue budget day ends</summary>
+    public async Task<List<RevenueBudgetsDayEnds>> GetRevenueBudgetDayEnds()
+    {
+      TorteBex.Revenue.DailyRevenueVSBudget lDailyRevenueVSBudget = new TorteBex.Revenue.DailyRevenueVSBudget();
+
+      return await lDailyRevenueVSBudget.LoadDayEnds();
+    }
+
+    /// <summary>Get channel room types</summary>
+    public async Task<List<RoomTypeDetails>> GetChannelRoomTypeRooms(int pVenueID,
+                                                int pChannelID,
+                                                bool pIncludeImages)
+    {
+      return await GetRoomTypes(pVenueID, pChannelID, pIncludeImages);
+    }
+
+    /// <summary>Get unowned rooms</summary>
+    public async Task<List<UnownedRoomListResponse>> GetUncontrolledRooms()
+    {
+      return await GetUnownedRoomList();
+    }
+
+    private async Task<List<ExtraProductDetails>> GetExtraProductRoomType(int pVenueID)
+    {
+      return await GetExtraProducts(pVenueID);
+    }
+
+    public async Task<List<Infrastructure.Common.Structs.ChannelManagement.RoomsSetup>> GetChannelRooms(int pVenueID,
+                                                int pChannelID,
+                                                int pChannelPropertyID)
+    {
+      Rooms lRooms = new Rooms(pVenueID, pChannelID, pChannelPropertyID, true);
+
+      return await lRooms.GetVenueChannelRooms();
+    }
+
+    /// <summary>Get channel room type images</summary>
+    public async Task<LordaliaChannelImages> GetRoomTypeImages(int pVenueID,
+                                                int pChannelID)
+    {
+      return await ChannelManagement.Channels.Lordalia.GetImages(pVenueID, pChannelID);
+    }
+
+    /// <summary>Get venue channel rates</summary>
+    [Route("Rates")]
+    [HttpPost]
+    public async Task<List<ChannelManagement.ChannelManagementStructs.RateStruct>> GetRates(int pVenueID)
+    {
+      Venue lVenue = new Venue(pVenueID, -1);
+
+      return await lVenue.GetVenueChannelsRates();
+    }
+
+    /// <summary>Uploaded Rate Rule</summary>
+    public async Task<List<ChannelManagement.Rates.UploadedRateRule>> GetUploadedRateRules(int pProductTypeID,
+                                                    int pPublicRateID,
+                                                    int pVenueID,
+                                                    int pChannelID,
+                                                    int pChannelPropertyID)
+    {
+      return await ChannelManagement.Rates.GetUploadedRateRules(pProductTypeID,
+                                                                pPublicRateID,
+                                                                pVenueID,
+                                                                pChannelID,
+                                                                pChannelPropertyID);
+    }
+
+    [Route("ReservationList")]
+    [HttpPost]
+    public async Task<List<BelraBex.SdhReservation.ReservationModel>> ReservationList(DateTime pStartDate,
+                                                DateTime pEndDate,
+                                                int pChannelID)
+    {
+      List<BelraBex.SdhReservation.ReservationModel> lResult;
+
+      List<BelraBex.SdhReservation.ReservationModel> lReservationList = await BelraBex.SdhReservation.ListReservations(pStartDate, pEndDate, true, true, false, false);
+
+      if (pChannelID > 0)
+      {
+        Rooms lRooms = new Rooms(SdlCache.ActiveVenue.VenueID, pChannelID, -1, true);
+
+        List<ChannelRooms> lLinkedRooms = await lRooms.GetChannelRoomsLinkedToChannel();
+
+        List<int> lUploadedProductIDs = lLinkedRooms.Select(R => R.ProductID).ToList();
+
+        lResult = lReservationList.Where(R => lUploadedProductIDs.IndexOf(R.ProductID) >= 0 ).ToList();
+      }
+      else
+        lResult = lReservationList;
+
+      return lResult;
+    }
+
+    [Route("ReservationListForCentralRes")]
+    [HttpPost]
+    public async Task<List<BelraBex.SdhReservation.ReservationModel>> ReservationListForCentralRes(DateTime pStartDate,
+                                                DateTime pEndDate,
+                                                int pChannelID)
+    {
+      List<BelraBex.SdhReservation.ReservationModel> lResult;
+
+      List<BelraBex.SdhReservation.ReservationModel> lReservationList = await BelraBex.SdhReservation.ListReservations(pStartDate, pEndDate, false, null, null, true);
+
+      if (pChannelID > 0)
+      {
+        Rooms lRooms = new Rooms(SdlCache.ActiveVenue.VenueID, pChannelID, -1, true);
+
+        List<ChannelRooms> lLinkedRooms = await lRooms.GetChannelRoomsLinkedToChannel();
+
+        List<int> lUploadedProductIDs = lLinkedRooms.Select(R => R.ProductID).ToList();
+
+        lResult = lReservationList.Where(R => lUploadedProductIDs.IndexOf(R.ProductID) >= 0 ).ToList();
+      }
+      else
+        lResult = lReservationList;
+
+      return lResult;
+    }
+  } // Class GetController
+} // Namespace

@@ -1,0 +1,307 @@
+using ChannelManagement.FunctionHelpers;
+using Infrastructure.Common.Classes.Applications;
+using Microsoft.AspNetCore.Http.Extensions;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.Data.Odbc;
+using System.Linq;
+using System.Threading.Tasks;
+using WEBAPI.Attributes;
+using Logging;
+using System.Net.Sockets;
+using DatabaseHandlers.PM;
+using Infrastructure.Common.Enums;
+using Infrastructure.Common.Models.Sdh;
+using Infrastructure.Common.Structs;
+using WEBAPI.Functions;
+using ChannelManagement.Classes;
+using ChannelManagement.OnlinePortal;
+using DatabaseHandlers.DatabaseInterface;
+using Infrastructure.Common.Classes.Utils;
+using Infrastructure.Common.Managers;
+using Infrastructure.Common.Mapper.Hosting;
+using Infrastructure.Common.Structs.ChannelManagement;
+using Npgsql;
+using System.Text.RegularExpressions;
+using Infrastructure.Common.PMS2WEB;
+using AccountViewModel = Infrastructure.Common.Models.Sdh.AccountViewModel;
+using IndividualAccount = Infrastructure.Common.Structs.IndividualAccount;
+using OrganisationAccount = Infrastructure.Common.Structs.OrganisationAccount;
+using SegmentType = Infrastructure.Common.Enums.SegmentType;
+using Infrastructure.Common.Models;
+using Infrastructure.Common.Models.Sd;
+using Infrastructure.Common.Sdh;
+using Infrastructure.Common.Structs.ExternalIntegration;
+using Infrastructure.Common.ViewModels.Sdl;
+using Microsoft.Extensions.Configuration;
+using SdlMappers.DomainToApi;
+using TorteBex;
+using SDLViewModels;
+using BelraBex;
+using AccountTransactionView = Infrastructure.Common.Structs.AccountTransactionView;
+using BusinessSessionFormInfoModel = Infrastructure.Common.Models.Sdh.BusinessSessionFormInfoModel;
+using ChargeableNightsOrDaysStruct = Infrastructure.Common.Structs.ChargeableNightsOrDaysStruct;
+using ConferenceBillingInstructionsView = Infrastructure.Common.Structs.ConferenceBillingInstructionsView;
+using ConferenceBillingInstructionsViewEntry = Infrastructure.Common.Structs.ConferenceBillingInstructionsViewEntry;
+using ConferenceInformationView = Infrastructure.Common.Structs.ConferenceInformationView;
+using ConferenceResAccountModel = Infrastructure.Common.Models.Sdh.ConferenceResAccountModel;
+using ConferenceReservationFormData = Infrastructure.Common.Structs.ConferenceReservationFormData;
+using ConferenceReservationOverview = Infrastructure.Common.Structs.ConferenceReservationOverview;
+using ConferenceReservationViewModel = Infrastructure.Common.Models.Sdh.ConferenceReservationViewModel;
+using ConferenceReservationsOverview = Infrastructure.Common.Structs.ConferenceReservationsOverview;
+using DateBlockBasic = Infrastructure.Common.Structs.DateBlockBasic;
+using FlatSegmentViewModel = Infrastructure.Common.Models.Sdh.FlatSegmentViewModel;
+using FunctionFormData = Infrastructure.Common.Structs.FunctionFormData;
+using GenericReceiptViewInfo = Infrastructure.Common.Structs.GenericReceiptViewInfo;
+using Group = WEBAPI.Models.Group;
+using GroupUpdateRoomingListPost = Infrastructure.Common.Structs.GroupUpdateRoomingListPost;
+using GuestDataForForms = Infrastructure.Common.Structs.GuestDataForForms;
+using IndividualAccountSearchInfo = Infrastructure.Common.Structs.IndividualAccountSearchInfo;
+using InvoicePostingForm = Infrastructure.Common.Structs.InvoicePostingForm;
+using OrderModel = Infrastructure.Common.Models.Sdh.OrderModel;
+using OrderViewModel = Infrastructure.Common.Structs.OrderViewModel;
+using OrganisationAccountSearchInfo = Infrastructure.Common.Structs.OrganisationAccountSearchInfo;
+using PaymentModel = Infrastructure.Common.Models.Sdh.PaymentModel;
+using PosReasonCodes = Infrastructure.Common.Structs.PosReasonCodes;
+using PosRefCurrency = Infrastructure.Common.Structs.PosRefCurrency;
+using PosReservationList = Infrastructure.Common.Structs.PosReservationList;
+using PosRoomTypes = Infrastructure.Common.Structs.PosRoomTypes;
+using PosTraceRateCodes = Infrastructure.Common.Structs.PosTraceRateCodes;
+using PosVenueMemos = Infrastructure.Common.Structs.PosVenueMemos;
+using Product = Infrastructure.Common.Structs.Product;
+using ProductPriceViewModel = Infrastructure.Common.Models.Sdh.ProductPriceViewModel;
+using ReservationCalendarData = Infrastructure.Common.Models.Sdh.ReservationCalendarData;
+using ReservationCardFormInfoModel = Infrastructure.Common.Models.Sdh.ReservationCardFormInfoModel;
+using ReservationTransFormData = Infrastructure.Common.Structs.ReservationTransFormData;
+using ReservationViewModel = Infrastructure.Common.Models.Sdh.ReservationViewModel;
+using RoomBilling = WEBAPI.Models.RoomBilling;
+using RoomTranView = Infrastructure.Common.Structs.RoomTranView;
+using SdhAccountSearchFormSettings = Infrastructure.Common.Structs.SdhAccountSearchFormSettings;
+using TransactionModel = Infrastructure.Common.Models.Sdh.TransactionModel;
+using TransactionViewModel = Infrastructure.Common.Models.Sdh.TransactionViewModel;
+using VenueBillingAccountMappingModel = Infrastructure.Common.Models.Sdh.VenueBillingAccountMappingModel;
+using VenueDepartment = Infrastructure.Common.Structs.VenueDepartment;
+using VenueInfo = Infrastructure.Common.Structs.VenueInfo;
+using VenueMastersWithDetails = Infrastructure.Common.Structs.VenueMastersWithDetails;
+using VenueProduct = Infrastructure.Common.Models.Sdh.VenueProduct;
+using VenueProductType = Infrastructure.Common.Structs.VenueProductType;
+using WebActivityLogModel = Infrastructure.Common.Models.Sdh.WebActivityLogModel;
+using Currency = Infrastructure.Common.Structs.Currency;
+using FlatTransaction = Infrastructure.Common.Structs.FlatTransaction;
+using GuestDataMergeMasterGuestInformation = Infrastructure.Common.Structs.GuestDataMergeMasterGuestInformation;
+using InvoiceLogListStruct = Infrastructure.Common.Structs.InvoiceLogListStruct;
+using GroupReservationBooking = Infrastructure.Common.Structs.GroupReservationBooking;
+using LordaliaChannelLoadStruct = Infrastructure.Common.Structs.LordaliaChannelLoadStruct;
+using TransDisplayInfo = Infrastructure.Common.Structs.TransDisplayInfo;
+using VenueChannelItem = Infrastructure.Common.Structs.VenueChannelItem;
+using Venue = WEBAPI.Models.Venue;
+using VenueInfoData = Infrastructure.Common.Structs.VenueInfoData;
+using VenueTimeTable = Infrastructure.Common.Structs.VenueTimeTable;
+using Channel = WEBAPI.Models.Channel;
+using SearchFilter = Infrastructure.Common.PMS2WEB.Structs.SearchFilter;
+using ConferenceVenuesFormData = Infrastructure.Common.Structs.ConferenceVenuesFormData;
+using PosRateNames = Infrastructure.Common.Structs.PosRateNames;
+using VenueChannelInfo = Infrastructure.Common.Structs.VenueChannelInfo;
+using OnlinePortalLocalAccount = Infrastructure.Common.Structs.OnlinePortalLocalAccount;
+using CountInvoicesOnReservationDataStruct = Infrastructure.Common.Structs.CountInvoicesOnReservationDataStruct;
+using RoomTypeDetails = Infrastructure.Common.Structs.ChannelManagement.RoomTypeDetails;
+using RoomsSetup = Infrastructure.Common.Structs.ChannelManagement.RoomsSetup;
+using BillAccount = Infrastructure.Common.Structs.BillAccount;
+using sTransDispInfo = Infrastructure.Common.Structs.sTransDispInfo;
+using BelraBex;
+using LordaliaFunctions;
+using Infrastructure.Startup;
+using SDLEncryption;
+using Infrastructure.Common.GeneralFunctions;
+using DatabaseHandlers;
+
+namespace WEBAPI.Controllers
+{
+    public partial class GetController : Controller
+    {
+        private sealed partial class ReservationTransFormLoader
+        {
+            internal void LoadApiSettings()
+            {
+                resFormData.ApiSettings = SdlCache.Interfaces;
+            }
+
+            internal async Task LoadInvoiceCounts()
+            {
+                CountInvoicesOnReservationDataStruct lInvoiceCounts = default;
+                lInvoiceCounts.GuestInvoices = await SdhInvoice.CountGuestInvoicesOnReservation(pReservationID);
+                lInvoiceCounts.AccInvoices = await SdhInvoice.CountAccountInvoicesOnReservation(pReservationID);
+                resFormData.ResInvoicesCount = lInvoiceCounts;
+            }
+
+            internal void LoadDefaultForeignCurrency()
+            {
+                resFormData.DefaultForeignCurrency = SdlCache.Currencies.FirstOrDefault(C => C.CurrencyID == SdlCache.ActiveVenue.ForeignCurrencyID);
+            }
+
+            internal async Task LoadBillingAccounts()
+            {
+                List<BillAccount> lBillingAccounts = await SdhConferenceReservation.LoadBillingAccounts(resFormData.BackEndReservation);
+                resFormData.BillingAccounts = lBillingAccounts;
+            }
+
+            internal async Task LoadTransactions()
+            {
+                var lFolioID = resFormData.BackEndReservation.GroupReservationFolio > 0
+                    ? resFormData.BackEndReservation.GroupReservationFolio
+                    : resFormData.BackEndReservation.ReservationID;
+                var lTransactions = new List<SdhTransactionModel>();
+
+                if (lFolioID > 0)
+                {
+                    var lIsGroup = resFormData.BackEndReservation.GroupReservationFolio > 0;
+                    lTransactions = await SdhTransaction.GetResGroupTrans(lFolioID, lIsGroup, false, null, null) ?? new List<SdhTransactionModel>();
+
+                    if (SdlCache.ActiveVenue.CommAutomate)
+                    {
+                        SdhReservationModel lReservation;
+                        if (lFolioID == resFormData.BackEndReservation.ReservationID)
+                            lReservation = resFormData.BackEndReservation;
+                        else
+                            lReservation = await SdhReservation.Load(lFolioID, null, null);
+
+                        SdhCommission.CheckCommissionForReservation(ref lTransactions, lReservation, pActiveUserID, null, null);
+                        if (lTransactions == null)
+                            lTransactions = new List<SdhTransactionModel>();
+                    }
+
+                    resFormData.Transactions = lTransactions;
+                }
+
+                resFormData.TransDisplayInfo = new SdhTransactionLayout(TransactionViewConsts.Reservation, resFormData.BackEndReservation, lTransactions, HTMLDocType.Html, true, false, false).Transactions ?? new List<sTransDispInfo>();
+                resFormData.ResBalances = SdhTransaction.CalcReservationBalances(pReservationID, false);
+            }
+
+            internal async Task LoadUserHolding()
+            {
+                resFormData.UserHoldingID = await SdlOpenReservations.GetUserID(resFormData.BackEndReservation.ReservationID, resFormData.BackEndReservation.GroupReservationFolio, pActiveUserID);
+                if (resFormData.UserHoldingID > 0)
+                {
+                    resFormData.UserHoldingName = SdlUser.GetUserFirstLastName(resFormData.UserHoldingID);
+                }
+                else
+                {
+                    resFormData.IsHeld = await SdlOpenReservations.ReservationExist(resFormData.BackEndReservation, resFormData.UserHoldingID, false, pActiveUserID);
+                }
+            }
+        }
+
+        private sealed class ConferenceVenuesFormLoader
+        {
+            public List<SdhRateNameModel> rates;
+            public SdlVenueInfoModel venue;
+            public ConferenceVenuesFormData resFormData;
+            public List<SdhProductModel> products;
+            public List<SdhProductTypeModel> productTypes;
+
+            internal async Task LoadVenueRates()
+            {
+                var lToday = DateTime.Now.Date;
+                List<PosRateNames> lRates = await SdhRateName.GetRateNames(-1, -1, RateConsts.Active, true, true, ShAppTypes.Conference, lToday, lToday, true);
+
+                var foundRate = rates.Find(rate => rate.RateNameID == venue.DefaultConferenceRateNameID);
+                if (foundRate is not null && !lRates.Any(rate => rate.RateNameID == foundRate.RateNameID))
+                {
+                    lRates.Add(new PosRateNames { RateName = foundRate.Name, RateNameID = foundRate.RateNameID });
+                }
+
+                resFormData.VenueRates = lRates;
+            }
+
+            internal void LoadVenueProducts()
+            {
+                resFormData.VenueProducts = products.Where(P => P.IsActive && productTypes.Any(PT => PT.ProductTypeType == ProductTypeTypes.Venue && PT.ProductTypeID == P.ProductTypeID));
+            }
+
+            internal void LoadAccomProducts()
+            {
+                resFormData.AccomProducts = products.Where(P => P.IsActive && productTypes.Any(PT => PT.ProductTypeType == ProductTypeTypes.Accommodation && PT.ProductTypeID == P.ProductTypeID));
+            }
+
+            internal async Task LoadAccomRates()
+            {
+                var lToday = DateTime.Now.Date;
+                List<PosRateNames> lRates = await SdhRateName.GetRateNames(-1, -1, RateConsts.Active, true, false, ShAppTypes.Conference, lToday, lToday, true);
+                resFormData.AccomRates = lRates;
+            }
+        }
+
+        private sealed class ChannelSetupLoader
+        {
+            public LordaliaChannelLoadStruct load;
+            public int pVenueID;
+            public int pChannelID;
+            public int pChannelPropertyID;
+
+            internal async Task<List<OnlinePortalLocalAccount>> LoadLocalAgentAccounts()
+            {
+                List<OnlinePortalLocalAccount> lAccounts = await SdlAccount.OnlinePortalGetLocalAccounts(true);
+                return load.AllOnlinePortalLocalAgentAccounts = lAccounts;
+            }
+
+            internal async Task<List<AgentVenueMapping>> LoadVenuesMappedAgentAccounts()
+            {
+                List<AgentVenueMapping> lMappings = await ChannelManagement.OnlinePortal.OnlinePortal.GetVenuesMappedAgentAccounts(pVenueID);
+                return load.VenuesMappedAgentAccounts = lMappings;
+            }
+
+            internal SdlInterfacesModel LoadApiInterfaceDetails()
+            {
+                return load.ApiInterfaceDetails = SdlCache.Interfaces;
+            }
+
+            internal async Task<VenueChannelInfo> LoadVenueChannel()
+            {
+                var lVenueChannels = await ChannelManagement.VenueChannels.GetVenueChannels(pVenueID);
+                return load.VenueChannel = WebVenueChannelInfo.Map(lVenueChannels).FirstOrDefault(C => C.Channel.ChannelID == pChannelID);
+            }
+
+            internal async Task<List<RoomTypeDetails>> LoadChannelRoomTypes()
+            {
+                List<RoomTypeDetails> lRoomTypes = await ChannelManagement.Channels.Lordalia.GetRoomTypes(pVenueID, pChannelID, true);
+                return load.ChannelRoomTypes = lRoomTypes;
+            }
+
+            internal async Task LoadChannelRooms()
+            {
+                var lRooms = new ChannelManagement.Rooms(pVenueID, pChannelID, pChannelPropertyID, true);
+                List<RoomsSetup> lChannelRooms = await lRooms.GetVenueChannelRooms();
+                load.ChannelRooms = lChannelRooms;
+            }
+        }
+
+        private static async Task<bool> ReverseTransaction(int pTranID, bool pReverseRefundInvoices, string pReason, int pActiveUserID, int pAccountID)
+        {
+            if (pTranID <= 0)
+                return false;
+
+            var lTransaction = await SdhTransaction.Load(pTranID, null, null);
+            var lReversed = false;
+            List<SdhTransactionModel> lRefundTransactions = null;
+
+            if (lTransaction.PaymentTypeID <= 0 || SdhTransaction.CheckRefundedPaymentForCancel(lTransaction, ref lRefundTransactions, pReverseRefundInvoices, pReason, pActiveUserID))
+            {
+                lReversed = await SdhTransaction.CancelTransaction(lTransaction, pReason, pActiveUserID, lRefundTransactions, -1, null, null);
+            }
+
+            if (pAccountID > 0 && lReversed)
+            {
+                var lDebtorName = await SdlAccount.GetName(pAccountID, null, null);
+                await SdlActivityLog.AddActivity("User reversed transaction for debtor: " + lDebtorName, ActivityCategory.Transaction, pTranID, pActiveUserID);
+            }
+
+            return lReversed;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using TorteBex.Constants;
+using Infrastructure.Common.Models;
+using BelraBex;
+using Infrastructure.Common.Enums;
+
+namespace TorteBex.Cashup
+{
+    public partial class CashUpNewReport
+    {
+    }
+}
