@@ -9,11 +9,11 @@ namespace BelraBex
 {
     public partial class SdhTransactionLayout
     {
-        groupDetails[] mGroupDetails;
-        SdhReservationModel mRes;
-        TransactionViewConsts mTransView;
+        // groupDetails[] mGroupDetails;
+        // SdhReservationModel mRes;
+        // TransactionViewConsts mTransView;
 
-        bool mShowLocalRates;
+        // bool mShowLocalRates;
 
         void packDispInfo(out sTransDispInfo info, SdhTransactionModel trans, List<SdhTransactionModel> translist, bool isPackage,
             decimal pLevies, decimal pLevyTaxes)

@@ -15,7 +15,7 @@ using Twilio;
 
 namespace BelraBex
 {
-    public class SdhReservation
+    public partial class SdhReservation
     {
         private static bool willChangeAvailability(SdhReservationModel pModel)
         {

@@ -15,15 +15,15 @@ namespace BelraBex
     /// <summary>
     /// Class to manage all data transformation functionality relating to sTransDispInfo structs
     /// </summary>
-    public class SdhTransactionLayout
+    public partial class SdhTransactionLayout
     {
         #region Private Members
-        private groupDetails[] mGroupDetails;           // Group information used to add group folio row/room details
-        private SdhReservationModel mRes;               // Reservation information
-        private bool mExcludeLevyFromPDFAmount;         // Move levy amount to the line just above the accommodation line and hide from line
-        private TransactionViewConsts mTransView;       // Summarise transactions when creating the sTransDispInfo
-        private SdhQuoteModel mQuote;                   // Quote information
-        private bool mShowLocalRates;                   // Set the NET and other currency amounts
+        // private groupDetails[] mGroupDetails;           // Group information used to add group folio row/room details
+        // private SdhReservationModel mRes;               // Reservation information
+        // private bool mExcludeLevyFromPDFAmount;         // Move levy amount to the line just above the accommodation line and hide from line
+        // private TransactionViewConsts mTransView;       // Summarise transactions when creating the sTransDispInfo
+        // private SdhQuoteModel mQuote;                   // Quote information
+        // private bool mShowLocalRates;                   // Set the NET and other currency amounts
         #endregion
 
         #region Private Methods

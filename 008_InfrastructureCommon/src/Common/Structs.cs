@@ -4,7 +4,6 @@ using System.Data.SqlTypes;
 using System.Xml.XPath;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Repositories;
 using Infrastructure.Common.Services;
 using DbType = System.Data.DbType;
 
@@ -1033,35 +1032,35 @@ namespace Infrastructure.Common.Structs
     #region Form Data
     public struct ResFormData
     {
-        public IEnumerable<GarletorMarketCategoryModel> ActiveReservationText1Items { get; set; }
-        public IEnumerable<GarletorReservationTextThreeModel> ActiveReservationText3Items { get; set; }
+        public IEnumerable<SdlMarketCategoryModel> ActiveReservationText1Items { get; set; }
+        public IEnumerable<SdlReservationTextThreeModel> ActiveReservationText3Items { get; set; }
         public RoomStatusModel RoomStatus { get; set; }
         public string CreatedByUserName { get; set; }
-        public IEnumerable<GarletorReferalModel> Refferals { get; set; }
-        public IEnumerable<GarletorLookupElement> LookupTitles { get; set; }
-        public IEnumerable<GarletorContactText1Model> ContactText1s { get; set; }
-        public IEnumerable<GarletorContactText2Model> ContactText2s { get; set; }
-        public IEnumerable<GarletorReservationReasonModel> ReservationReasons { get; set; }
+        public IEnumerable<SdlReferalModel> Refferals { get; set; }
+        public IEnumerable<SdlLookupElement> LookupTitles { get; set; }
+        public IEnumerable<SdlContactText1Model> ContactText1s { get; set; }
+        public IEnumerable<SdlContactText2Model> ContactText2s { get; set; }
+        public IEnumerable<SdlReservationReasonModel> ReservationReasons { get; set; }
     }
 
     public struct ConferenceFormData
     {
         public string CreatedByUserName { get; set; }
-        public IEnumerable<GarletorReferalModel> Refferals { get; set; }
-        public IEnumerable<GarletorLookupElement> LookupTitles { get; set; }
-        public IEnumerable<GarletorConferenceTypeModel> ConferenceTypes { get; set; }
-        public IEnumerable<GarletorUserModel> Employees { get; set; }
-        public IEnumerable<GarletorCountryModel> Countries { get; set; }
-        public IEnumerable<GarletorContactText1Model> ContactText1s { get; set; }
-        public IEnumerable<GarletorContactText2Model> ContactText2s { get; set; }
+        public IEnumerable<SdlReferalModel> Refferals { get; set; }
+        public IEnumerable<SdlLookupElement> LookupTitles { get; set; }
+        public IEnumerable<SdlConferenceTypeModel> ConferenceTypes { get; set; }
+        public IEnumerable<SdlUserModel> Employees { get; set; }
+        public IEnumerable<SdlCountryModel> Countries { get; set; }
+        public IEnumerable<SdlContactText1Model> ContactText1s { get; set; }
+        public IEnumerable<SdlContactText2Model> ContactText2s { get; set; }
     }
 
     public struct ConferenceSearchFormData
     {
-        public IEnumerable<GarletorReservationStatusModel> ReservationStatuses { get; set; }
+        public IEnumerable<SdlReservationStatusModel> ReservationStatuses { get; set; }
         public IEnumerable<AccountsStruct> Accounts { get; set; }
-        public IEnumerable<GarletorConferenceTypeModel> ConferenceTypes { get; set; }
-        public IEnumerable<GarletorUserModel> Users { get; set; }
+        public IEnumerable<SdlConferenceTypeModel> ConferenceTypes { get; set; }
+        public IEnumerable<SdlUserModel> Users { get; set; }
     }
 
     /// <summary>
@@ -1079,7 +1078,7 @@ namespace Infrastructure.Common.Structs
         public bool EnableStartDate { get; set; }
         public bool EnableEndDate { get; set; }
         public bool EnableCreatedDate { get; set; }
-        public GarletorReservationStatusModel ResStatus { get; set; }
+        public SdlReservationStatusModel ResStatus { get; set; }
         public int UserID { get; set; }
         public int AccountID { get; set; }
         public int ConfTypeID { get; set; }
@@ -1241,7 +1240,7 @@ namespace Infrastructure.Common.Structs
         /// <summary>
         /// The collection of all the accommodation products
         /// </summary>
-        public IEnumerable<BrameviaProductModel> AccomProducts { get; set; }
+        public IEnumerable<SdhProductModel> AccomProducts { get; set; }
 
         /// <summary>
         /// The collection of all available accomodation rate names
@@ -1251,7 +1250,7 @@ namespace Infrastructure.Common.Structs
         /// <summary>
         /// The collection of all the venue products
         /// </summary>
-        public IEnumerable<BrameviaProductModel> VenueProducts { get; set; }
+        public IEnumerable<SdhProductModel> VenueProducts { get; set; }
 
         /// <summary>
         /// The collection of all available venue rate names

@@ -1,5 +1,5 @@
 using System;
-using static Infrastructure.Common.Enums;
+using Infrastructure.Common.Enums;
 
 namespace Infrastructure.Common.Structs
 {

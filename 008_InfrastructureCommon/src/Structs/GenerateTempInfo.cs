@@ -7,7 +7,7 @@ namespace Infrastructure.Common.Structs
     {
         public bool IsConference { get; set; }
         public bool IsQuote { get; set; }
-        public BrameviaQuoteModel Quote { get; set; }
+        public SdhQuoteModel Quote { get; set; }
         public bool IsGroup { get; set; }
         public bool ChargeMaster { get; set; }
         public List<StructuredReservationModel> Group { get; set; }

@@ -15,7 +15,7 @@ using Infrastructure.Common.ExternalApis;
 
 namespace JalvaVel
 {
-	public class Legacy2API
+	public partial class Legacy2API
     {
         public static MessagesResponseStruct GetUnprocessedAndErrorScripts()
         {
@@ -605,9 +605,9 @@ namespace JalvaVel
             return GetCommunicationWrapper().Get<bool>(Methods.ApiFunctionPaths.Utils_GOARemoveRequest + "?pRequestID=" + pRequestID);
         }
 
-        private static global::Legacy2API.CommunicationWrapper GetCommunicationWrapper(bool pStandalonePOS = false)
+        private static Legacy2API.CommunicationWrapper GetCommunicationWrapper(bool pStandalonePOS = false)
         {
-            return new global::Legacy2API.CommunicationWrapper(pStandalonePOS);
+            return new Legacy2API.CommunicationWrapper(pStandalonePOS);
         }
 
         public static bool UpdateDBScripts(int pVenueID)

@@ -16,7 +16,7 @@ using TorteBex.ReportConverter;
 
 namespace TorteBex.Companies
 {
-    using ClosedXML = BelraBex.ClosedXML;
+    using ClosedXML = TorteBex.ClosedXML;
 
     public class TopTourOperators{
 

@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Infrastructure.Common.Models;
-using Infrastructure.Database.Interfaces;
+// using Infrastructure.Database.Interfaces;
 
 namespace TorteBex
 {
@@ -166,35 +166,35 @@ namespace TorteBex
             }
         }
 
-        public void setColAlignment(int pCol, ClosedXML.Excel.XLDrawingHorizontalAlignment pAlign)
+        public void setColAlignment(int pCol, global::ClosedXML.Excel.XLDrawingHorizontalAlignment pAlign)
         {
             Microsoft.Office.Interop.Excel.Range wsCol = mExcelWorksheet.Columns[pCol, System.Type.Missing];
-            if (pAlign == ClosedXML.Excel.XLDrawingHorizontalAlignment.Left)
+            if (pAlign == global::ClosedXML.Excel.XLDrawingHorizontalAlignment.Left)
             {
                 wsCol.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignLeft;
             }
-            else if (pAlign == ClosedXML.Excel.XLDrawingHorizontalAlignment.Right)
+            else if (pAlign == global::ClosedXML.Excel.XLDrawingHorizontalAlignment.Right)
             {
                 wsCol.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignRight;
             }
-            else if (pAlign == ClosedXML.Excel.XLDrawingHorizontalAlignment.Center)
+            else if (pAlign == global::ClosedXML.Excel.XLDrawingHorizontalAlignment.Center)
             {
                 wsCol.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
             }
         }
 
-        public void setCellAlignment(int pRow, int pCol, ClosedXML.Excel.XLDrawingHorizontalAlignment pAlign)
+        public void setCellAlignment(int pRow, int pCol, global::ClosedXML.Excel.XLDrawingHorizontalAlignment pAlign)
         {
             Microsoft.Office.Interop.Excel.Range wsCol = mExcelWorksheet.Cells[pRow, pCol];
-            if (pAlign == ClosedXML.Excel.XLDrawingHorizontalAlignment.Left)
+            if (pAlign == global::ClosedXML.Excel.XLDrawingHorizontalAlignment.Left)
             {
                 wsCol.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignLeft;
             }
-            else if (pAlign == ClosedXML.Excel.XLDrawingHorizontalAlignment.Right)
+            else if (pAlign == global::ClosedXML.Excel.XLDrawingHorizontalAlignment.Right)
             {
                 wsCol.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignRight;
             }
-            else if (pAlign == ClosedXML.Excel.XLDrawingHorizontalAlignment.Center)
+            else if (pAlign == global::ClosedXML.Excel.XLDrawingHorizontalAlignment.Center)
             {
                 wsCol.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
             }

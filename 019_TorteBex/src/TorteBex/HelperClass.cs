@@ -10,7 +10,7 @@ namespace TorteBex
     using System.Reflection;
     using System.Threading.Tasks;
 
-    using ClosedXML.Excel;
+    using global::ClosedXML.Excel;
     using Infrastructure.Common.Enums;
     using Infrastructure.Common.Models;
     using Infrastructure.Common.Structs;

@@ -15,7 +15,7 @@ using System.Web;
 
 namespace BelraBex
 {
-    public class GarletorAccountingExports
+    public partial class GarletorAccountingExports
     {
         private static async Task<long> getSupplierInternalID(long pSupplierID, int pAccountID)
         {

@@ -10,7 +10,7 @@ using Infrastructure.Common.Models;
 
 namespace BelraBex
 {
-	public class SdlMonthEnds
+	public partial class SdlMonthEnds
     {
         #region Trial Balance Operations
 

@@ -252,44 +252,6 @@ ORDER BY ResCount DESC";
                 };
             }
 
-            private static async Task<Models.DashStatsModel.DailyStatsItem> getStatItem(string pSQLStr, List<DBParam> pParameters = null)
-            {
-                var item = new Models.DashStatsModel.DailyStatsItem();
-
-                using (var DB = DatabaseHandler.GetDatabaseHandler())
-                {
-                    DB.CreateCommand(pSQLStr);
-                    if (pParameters != null)
-                    {
-                        foreach (var param in pParameters)
-                            DB.AddParameter(param.Name, param.DBType, param.Value, ParameterDirection.Input);
-                    }
-
-
-                    using (var dbResult = await DB.ExecuteReader())
-                    {
-                        if (dbResult != null)
-                        {
-                            if (await dbResult.ReadAsync())
-                            {
-                                decimal currValue = await DB.SQLGetDecimal(dbResult, "First");
-                                decimal prevValue = decimal.Zero;
-                                item.Value = currValue;
-
-                                if (DB.ColumnExists(dbResult, "Previous"))
-                                {
-                                    prevValue = await DB.SQLGetDecimal(dbResult, "Previous");
-                                    item.Percentage = getPercentageDifference(currValue, prevValue);
-                                }
-
-                            }
-                        }
-                    }
-                }
-
-                return item;
-            }
-
             private static decimal getPercentageDifference(decimal pCurrent, decimal pPrevious)
             {
                 if (pCurrent == decimal.Zero && pPrevious == decimal.Zero)

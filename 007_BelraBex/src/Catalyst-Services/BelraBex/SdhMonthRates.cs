@@ -17,7 +17,7 @@ using Infrastructure.MISM.Enums;
 using System.Threading.Tasks;
 namespace BelraBex
 {
-    public class SdhMonthRates
+    public partial class SdhMonthRates
     {
         static SdhMonthRatesModel add(SdhMonthRatesModel pModel, int pProdID, int pProdTypeID, int rateType, int pMonth, int pYear)
         {

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-    public class DayEndAnalysisClass
+    public partial class DayEndAnalysisClass
     {
         #region Variables
         private const string mSuppliersGLCode = "Suppliers";

@@ -160,7 +160,7 @@ namespace BelraBex
 
         public static async Task<SdhMonthRatesModel.APIRateValues[]> GetAPIRate(int pMonth, int pYear, int pRateNameID)
         {
-            string whereSTR = " AND RateVal.YearVal=" + pYear.ToString() + " AND RateVal.MonthVal=" + pMonth.ToString() + " AND RateVal.RateNameID =" + pRateNameID.ToString();
+            string whereSTR = " WHERE YearVal=" + pYear.ToString() + " AND MonthVal=" + pMonth.ToString() + " AND RateNameID =" + pRateNameID.ToString() + " AND ProductTypeID IS NOT NULL AND IsActive=" + DatabaseHandler.SQLBoolean(true);
 
             SdhMonthRatesModel.APIRateValues[] vals = new SdhMonthRatesModel.APIRateValues[0];
             SdhMonthRatesModel.APIRateValues[] rateList = new SdhMonthRatesModel.APIRateValues[0];
@@ -192,54 +192,6 @@ namespace BelraBex
             }
 
             return vals;
-        }
-
-        private static async Task<SdhMonthRatesModel.APIRateValues[]> APILoadRates(string pWhereSTR)
-        {
-            SdhMonthRatesModel.APIRateValues[] rates = new SdhMonthRatesModel.APIRateValues[0];
-            using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())
-            {
-                string query = "SELECT RateVal.*,ProductType.ProductTypeCode FROM SdMonthRates RateVal";
-                query += " INNER JOIN SdProductType ProductType WITH (NOLOCK) ON ProductType.ProductTypeID=RateVal.ProductTypeID";
-                query += " WHERE RateVal.IsActive=1 AND Deleted IS NULL AND ProductType.IsDeleted = 0";
-                if (pWhereSTR != null && !string.IsNullOrEmpty(pWhereSTR)) query += pWhereSTR;
-                using (DbDataReader sqlDta = await DB.ExecuteReader(query))
-                {
-                    while (await sqlDta.ReadAsync())
-                    {
-                        SdhMonthRatesModel.APIRateValues avals = new SdhMonthRatesModel.APIRateValues();
-
-                        avals.RateNameID = await DB.SQLGetId(sqlDta, "RateNameID");
-                        avals.MonthRateID = await DB.SQLGetId(sqlDta, "MonthRateID");
-                        avals.RoomTypeID = await DB.SQLGetId(sqlDta, "ProductTypeID");
-                        avals.Month = await DB.SQLGetId(sqlDta, "MonthVal");
-                        avals.Year = await DB.SQLGetId(sqlDta, "YearVal");
-                        avals.RateType = await DB.SQLGetId(sqlDta, "RateType") == 0 ? "perunit" : (await DB.SQLGetId(sqlDta, "RateType") == 1 ? "perperson" : "sliding");
-                        avals.RoomTypeCode = await DB.SQLGetString(sqlDta, "ProductTypeCode");
-                        avals.Single = await DB.SQLGetValuesArray(sqlDta, "Adult1", 31);
-                        avals.Sharing = await DB.SQLGetValuesArray(sqlDta, "Adult2", 31);
-                        avals.Adult3 = await DB.SQLGetValuesArray(sqlDta, "Adult3", 31);
-                        avals.Adult4 = await DB.SQLGetValuesArray(sqlDta, "Adult4", 31);
-                        avals.Adult5 = await DB.SQLGetValuesArray(sqlDta, "Adult5", 31);
-                        avals.Adult6 = await DB.SQLGetValuesArray(sqlDta, "Adult6", 31);
-                        avals.Adult7 = await DB.SQLGetValuesArray(sqlDta, "Adult7", 31);
-                        avals.Adult8 = await DB.SQLGetValuesArray(sqlDta, "Adult8", 31);
-                        avals.Adult9p = await DB.SQLGetValuesArray(sqlDta, "Adult9p", 31);
-                        avals.Child1 = await DB.SQLGetValuesArray(sqlDta, "Child1", 31);
-                        avals.Child2 = await DB.SQLGetValuesArray(sqlDta, "Child2", 31);
-                        avals.Child3 = await DB.SQLGetValuesArray(sqlDta, "Child3", 31);
-                        avals.Unit = await DB.SQLGetValuesArray(sqlDta, "Unit", 31);
-                        avals.Adultpp = await DB.SQLGetValuesArray(sqlDta, "Adultpp", 31);
-                        avals.Child1pp = await DB.SQLGetValuesArray(sqlDta, "Child1pp", 31);
-                        avals.Child2pp = await DB.SQLGetValuesArray(sqlDta, "Child2pp", 31);
-                        avals.Child3pp = await DB.SQLGetValuesArray(sqlDta, "Child3pp", 31);
-
-                        Array.Resize(ref rates, rates.Length + 1);
-                        rates[rates.Length - 1] = avals;
-                    }
-                }
-            }
-            return rates;
         }
 
         private static void add(ref SdhMonthRatesModel.APIRateValues[] pVals, int pProdTypeID, string pRateType, int pMonth, int pYear)

@@ -7,7 +7,7 @@ using Infrastructure.Common.Enums;
 
 namespace BelraBex
 {
-	public class SdhDebtor
+	public partial class SdhDebtor
 	{
 		public static async Task<ReservationAllocateDetails> LoadGuestDebtorDetailsWebForReservation(int pResID, int pContactID, int pAccountID)
 		{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaAccountRatesModel
+    public class SdhAccountRatesModel
     {
         public int AccountID { get; set; } = -1;
         public List<AccountRatesInfo> AgentRates { get; set; }

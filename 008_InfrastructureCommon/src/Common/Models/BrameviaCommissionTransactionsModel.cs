@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaCommissionTransactionsModel
+    public class SdhCommissionTransactionsModel
     {
         public List<CommTransactions>CommissionTransactions { get; set; } = new List <CommTransactions>();
     }

@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaConferenceSetupModel
+    public class SdhConferenceSetupModel
     {
         public int ConferenceSetupID { get; set; } = -1;
         public int ConferenceSetupTypeID { get; set; } = -1;

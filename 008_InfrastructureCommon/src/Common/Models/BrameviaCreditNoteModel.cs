@@ -3,7 +3,7 @@ using System;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaCreditNoteModel
+    public class SdhCreditNoteModel
     {
         public int CreditNoteID { get; set; } = -1;
         public int InvoiceID { get; set; } = -1;
@@ -11,8 +11,8 @@ namespace Infrastructure.Common.Models
         public int VenueID { get; set; } = -1;
         public DateTime DateCreated { get; set; } = Methods.GetCurrentDate();
         public string Comments { get; set; }= string.Empty;
-        public BrameviaTransactionModel mTrans { get; set; }
-        public BrameviaInvoiceModel mInvoice { get; set; }
+        public SdhTransactionModel mTrans { get; set; }
+        public SdhInvoiceModel mInvoice { get; set; }
         public bool Saved { get;  set; }
     }
 }

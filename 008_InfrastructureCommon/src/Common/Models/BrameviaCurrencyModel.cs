@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaCurrencyModel
+    public class SdhCurrencyModel
     {
         public int CurrencyID { get; set; } = -1;
         public int CurrencyNumber { get; set; } = -1;

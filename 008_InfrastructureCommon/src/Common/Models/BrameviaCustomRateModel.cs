@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaCustomRateModel
+    public class SdhCustomRateModel
     {
         public int CustomRateID { get; set; } = -1;
         public short RateType { get; set; } = 2;

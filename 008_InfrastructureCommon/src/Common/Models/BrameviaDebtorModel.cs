@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaDebtorModel
+    public class SdhDebtorModel
     {
         public int AccountID { get; set; } = -1;
         public int ReservationID { get; set; } = -1;

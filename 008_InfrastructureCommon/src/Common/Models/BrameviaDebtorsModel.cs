@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaDebtorsModel
+    public class SdhDebtorsModel
     {
         public int AccountID { get; set; } = -1;
          public Function InhouseRes { get; set; }

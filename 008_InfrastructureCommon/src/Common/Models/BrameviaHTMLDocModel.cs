@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaHTMLDocModel
+    public class SdhHTMLDocModel
     {
         public int HTMLDocID { get; set; } = -1;
         public string Name { get; set; } = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaInvoiceLayoutModel
+    public class SdhInvoiceLayoutModel
     {
         public bool Saved { get; set; }
         public List<InvoiceLayoutInfo> InvoiceLayouts { get; set; } = new List<InvoiceLayoutInfo>();

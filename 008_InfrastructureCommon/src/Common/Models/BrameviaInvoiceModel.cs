@@ -8,12 +8,12 @@ namespace Infrastructure.Common.Models
     public struct InvoiceSaveResponseStruct
     {
         public string ErrorMessage { get; set; }
-        public BrameviaInvoiceModel Invoice { get; set; }
+        public SdhInvoiceModel Invoice { get; set; }
     }
-    public class BrameviaInvoiceModel
+    public class SdhInvoiceModel
     {
-        public BrameviaInvoiceModel() { }
-        public BrameviaInvoiceModel(int pVenueID)
+        public SdhInvoiceModel() { }
+        public SdhInvoiceModel(int pVenueID)
         {
             VenueID = pVenueID;
         }
@@ -53,8 +53,8 @@ namespace Infrastructure.Common.Models
         public bool ESDHasNoLineItems { get; set; }
         public List<int> TransIDs { get; set; }
         public List<InvoiceList> Invoices { get; set; }
-        public List<BrameviaCreditNoteModel> CreditNotes { get; set; }
-        public List<BrameviaTransactionModel> Transactions { get; set; }
+        public List<SdhCreditNoteModel> CreditNotes { get; set; }
+        public List<SdhTransactionModel> Transactions { get; set; }
         public DateTime CancelDate { get; set; } = Methods.GetCurrentDate();
         public string CancelReason { get; set; } = string.Empty;
         public int CancelByUserID { get; set; } = -1;

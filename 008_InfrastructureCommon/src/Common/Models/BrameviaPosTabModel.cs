@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class BrameviaPosTabModel
+    public class SdhPosTabModel
     {
         public int ClosedMealCategoryTimeID { get; set; }
         public decimal Total { get; set; }
@@ -56,9 +56,9 @@ namespace Infrastructure.Common.Models
         public DateTime CurrencyDateTime { get; set; }
 
 
-        public BrameviaPosTabModel Clone()
+        public SdhPosTabModel Clone()
         {
-            return (BrameviaPosTabModel)this.MemberwiseClone();
+            return (SdhPosTabModel)this.MemberwiseClone();
         }
     }
 }

@@ -40,6 +40,7 @@ namespace AzurePortal
                 case ConnType.SHORTURLAPI: VarName = "SHORTURLAPI"; break;
                 case ConnType.GOS: VarName = "GOS"; break;
                 case ConnType.HOSTEDBYCLIENT: VarName = "HOSTEDBYCLIENT"; break;
+                case ConnType.SQL_SERVER_SERVER: VarName = "SQL_SERVER_SERVER"; break;
 
                 default:
                     return string.Empty;
@@ -88,6 +89,7 @@ namespace AzurePortal
             SHORTURLAPI,
             GOS,
             HOSTEDBYCLIENT,
+            SQL_SERVER_SERVER,
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
 
 namespace Infrastructure.Common.Models
 {

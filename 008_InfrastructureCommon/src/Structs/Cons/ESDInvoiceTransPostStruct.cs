@@ -7,8 +7,8 @@ namespace Infrastructure.Common.Structs
     public struct ESDInvoiceTransPostStruct
     {
         public TransactionViewConsts TransView { get; set; }
-        public BrameviaReservationModel Res { get; set; }
-        public List<BrameviaTransactionModel> Trans { get; set; }
+        public SdhReservationModel Res { get; set; }
+        public List<SdhTransactionModel> Trans { get; set; }
         public HTMLDocType DocType { get; set; }
         public bool DoSort { get; set; }
     }

@@ -10,7 +10,7 @@ namespace TorteBex.Reservations {
   using System.Data.Common;
   using System.Globalization;
   using System.Threading.Tasks;
-  using ClosedXML = BelraBex.ClosedXML;
+  using ClosedXML = TorteBex.ClosedXML;
   using SdlCache = BelraBex.SdlCache;
   using XLDrawingHorizontalAlignment = ReportBuilder.XLDrawingHorizontalAlignment;
 

@@ -17,7 +17,7 @@ namespace BelraBex
     ///<summary>
     /// Class to represent a quotes or reservation transactions
     ///</summary>
-    public class SdhTransaction
+    public partial class SdhTransaction
     {
         /// <summary>
         /// This method gets the transaction records of a quote, or a single transaction record, and returns them as data objects.

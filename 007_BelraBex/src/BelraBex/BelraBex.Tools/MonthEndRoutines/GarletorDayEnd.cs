@@ -24,7 +24,7 @@ namespace BelraBex
     {
         #region Definitions
         
-        const string mSuppliersGLCode = "Suppliers";
+        // const string mSuppliersGLCode = "Suppliers";
         #endregion
 
         #region Formatting

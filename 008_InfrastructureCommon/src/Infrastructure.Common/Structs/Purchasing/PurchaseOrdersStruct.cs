@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Structs
 {
-    using static Infrastructure.Common.Enums;
+    using Infrastructure.Common.Enums;
     using System;
 
     public struct PurchaseOrdersStruct

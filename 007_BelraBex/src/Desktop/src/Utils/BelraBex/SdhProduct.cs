@@ -10,7 +10,7 @@ using Logging;
 
 namespace BelraBex
 {
-    public class SdhProduct
+    public partial class SdhProduct
     {
         /// <summary>
         /// Method to load all ESD products that are active or were used since the ESD start date

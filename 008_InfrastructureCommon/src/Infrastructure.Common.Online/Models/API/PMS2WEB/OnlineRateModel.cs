@@ -42,7 +42,7 @@ namespace Infrastructure.Common.PMS2WEB.Models
 
         public struct APIRateStruct
         {
-            public BrameviaMonthRatesModel.APIRateValues[] Rates { get; set; }
+            public SdhMonthRatesModel.APIRateValues[] Rates { get; set; }
             public int ChannelID { get; set; }
             public int VenueID { get; set; }
         }

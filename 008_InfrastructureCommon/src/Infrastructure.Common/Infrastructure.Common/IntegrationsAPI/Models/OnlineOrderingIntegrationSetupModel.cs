@@ -1,4 +1,4 @@
-using Infrastructure.Common.IntegrationsAPI.StructsCollection;
+using static Infrastructure.Common.IntegrationsAPI.StructsCollection;
 using Newtonsoft.Json;
 
 namespace Infrastructure.Common.IntegrationsAPI.Models

@@ -5,7 +5,7 @@ namespace TorteBex.Revenue
     using System.Data;
     using System.Drawing;
     using System.Threading.Tasks;
-    using ClosedXML.Excel;
+    using global::ClosedXML.Excel;
     using DatabaseHandlers;
     using Infrastructure.Common.Models;
     using Infrastructure.Common.Structs;
@@ -13,7 +13,7 @@ namespace TorteBex.Revenue
     using BelraBex;
     using ReportConverter;
     using static BelraBex.DBUtils;
-    using ClosedXML = TorteBex.ReportConverter.ClosedXML;
+    using ClosedXML = TorteBex.ClosedXML;
 
     public class CashFlowForecast
     {

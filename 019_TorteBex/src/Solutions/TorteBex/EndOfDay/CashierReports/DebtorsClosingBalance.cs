@@ -1,6 +1,6 @@
 namespace TorteBex.Debtors
 {
-    using ClosedXML.Excel;
+    using global::ClosedXML.Excel;
     using Infrastructure.Common.Constants;
     using System;
     using Infrastructure.Common.Models;

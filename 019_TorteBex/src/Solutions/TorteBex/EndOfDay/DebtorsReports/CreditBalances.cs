@@ -3,7 +3,7 @@ namespace TorteBex.Debtors
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using ClosedXML.Excel;
+    using global::ClosedXML.Excel;
     using Infrastructure.Common.Models;
     using Infrastructure.Common.Utilities;
     using BelraBex;

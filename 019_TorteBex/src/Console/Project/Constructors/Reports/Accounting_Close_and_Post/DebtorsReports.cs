@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ClosedXML = TorteBex.ReportConverter.ClosedXML;
+using ClosedXML = TorteBex.ClosedXML;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using BelraBex;
