@@ -29,7 +29,7 @@ namespace BelraBex
                     List<double> taxRates = new List<double>();
                     List<int> invoices = new List<int>();
 
-                    Infrastructure.Common.Models.GarletorVenueInfoModel venue = BelraBex.GarletorCache.ActiveVenue;
+                    Infrastructure.Common.Models.SdlVenueInfoModel venue = BelraBex.GarletorCache.ActiveVenue;
                     #endregion
 
                     #region Check Tax Exclusive Tax Rates

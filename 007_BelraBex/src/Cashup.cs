@@ -19,11 +19,11 @@ namespace BelraBex
             try
             {
                 var allRevItems = new List<CashupContentRevenueModel>();
-                var luRevenues = new List<GarletorLookupElement>{
-                    new GarletorLookupElement{ ID = 0, name = "< Unspecified >", IsActive = true }
+                var luRevenues = new List<SdlLookupElement>{
+                    new SdlLookupElement{ ID = 0, name = "< Unspecified >", IsActive = true }
                 };
                 luRevenues.AddRange(GarletorCache.LuLookupPOSRevenueIDs.List);
-                foreach (GarletorLookupElement rev in luRevenues)
+                foreach (SdlLookupElement rev in luRevenues)
                 {
                     CashUpContentModel allItems = new CashUpContentModel();
                     var items = new List<CashUpHeadingModel>();

@@ -48,7 +48,7 @@ namespace BelraBex
 
                         if (pBalanceStruct.CheckDeposits)
                         {
-                            if (GarletorAccountingExports.IsDeposit(pBalanceStruct.Transactions[transCt], pBalanceStruct.CloseDate) !=
+                            if (SdlAccountingExports.IsDeposit(pBalanceStruct.Transactions[transCt], pBalanceStruct.CloseDate) !=
                                pBalanceStruct.IsDeposit)
                             {
                                 continue;
@@ -130,7 +130,7 @@ namespace BelraBex
                             }
                         }
 
-                        if (!GarletorAccountingExports.CanPostToAccountingSystem(GarletorCache.ActiveVenue.AccountingSystem,
+                        if (!SdlAccountingExports.CanPostToAccountingSystem(GarletorCache.ActiveVenue.AccountingSystem,
                             pBalanceStruct.Transactions[transCt], pBalanceStruct.CloseDate))
                         {
                             continue;
@@ -172,7 +172,7 @@ namespace BelraBex
                                 continue;
                             }
 
-                            if (GarletorAccountingExports.IsDeposit(pBalanceStruct.Transactions[transCt], pBalanceStruct.CloseDate))
+                            if (SdlAccountingExports.IsDeposit(pBalanceStruct.Transactions[transCt], pBalanceStruct.CloseDate))
                             {
                                 continue;
                             }

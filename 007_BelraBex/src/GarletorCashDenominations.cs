@@ -13,21 +13,21 @@ namespace BelraBex
 {
     public class GarletorCashDenominations
     {
-        public static List<GarletorCashDenominationsModel> GetAllCashDenominations(bool pIncludeInActive = false)
+        public static List<SdlCashDenominationsModel> GetAllCashDenominations(bool pIncludeInActive = false)
         {
             if (pIncludeInActive)
                 return GarletorCache.CashDenominations;
             return GarletorCache.CashDenominations.Where(CD => CD.IsActive).ToList();
         }
 
-        public static GarletorCashDenominationsModel Load(int pCashDenominationID)
+        public static SdlCashDenominationsModel Load(int pCashDenominationID)
         {
-            return GarletorCache.CashDenominations.FirstOrDefault(CD => CD.CashDenominationID == pCashDenominationID) ?? new GarletorCashDenominationsModel();
+            return GarletorCache.CashDenominations.FirstOrDefault(CD => CD.CashDenominationID == pCashDenominationID) ?? new SdlCashDenominationsModel();
         }
 
-        public static async Task<List<GarletorCashDenominationsModel>> load(string pWhere)
+        public static async Task<List<SdlCashDenominationsModel>> load(string pWhere)
         {
-            List<GarletorCashDenominationsModel> cashDemoninations = new List<GarletorCashDenominationsModel>();
+            List<SdlCashDenominationsModel> cashDemoninations = new List<SdlCashDenominationsModel>();
             try
             {
                 string sqlRequest = "SELECT CashDenominationID,CashDenominationType,Value,IsActive FROM GarletorCashDenominations WITH (NOLOCK) " + pWhere;
@@ -40,7 +40,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            GarletorCashDenominationsModel Model = new GarletorCashDenominationsModel()
+                            SdlCashDenominationsModel Model = new SdlCashDenominationsModel()
                             {
                                 CashDenominationID = await DB.SQLGetId(SQLdta, 0),
                                 CashDenominationType = await DB.SQLGetId(SQLdta, 1),
@@ -61,7 +61,7 @@ namespace BelraBex
             return cashDemoninations;
         }
         
-        public static async Task<GarletorCashDenominationsModel> Save(GarletorCashDenominationsModel pModel, int pActiveUser)
+        public static async Task<SdlCashDenominationsModel> Save(SdlCashDenominationsModel pModel, int pActiveUser)
         {
             pModel.Saved = false;
 
@@ -74,7 +74,7 @@ namespace BelraBex
 
             if (pModel.CashDenominationID <= 0)
             {
-                pModel.CashDenominationID = await GarletorSequence.GetNextValue("GarletorCashDenominations");
+                pModel.CashDenominationID = await SdlSequence.GetNextValue("GarletorCashDenominations");
 
                 sqlRequest = "INSERT INTO GarletorCashDenominations " +
                            "( CashDenominationID " +
@@ -107,7 +107,7 @@ namespace BelraBex
                 }
 
                 if (pModel.Saved && pModel.CashDenominationID > 0 && !pModel.IsActive)
-                    await GarletorActivityLog.AddActivity("User removed cash denomination (" + pModel.Value.ToString() + " " + ((CashDenominationType)pModel.CashDenominationType).ToString() + ")", ActivityCategory.System, -1, pActiveUser);
+                    await SdlActivityLog.AddActivity("User removed cash denomination (" + pModel.Value.ToString() + " " + ((CashDenominationType)pModel.CashDenominationType).ToString() + ")", ActivityCategory.System, -1, pActiveUser);
             }
             catch (Exception exc)
             {

@@ -14,13 +14,13 @@ namespace BelraBex
 {
     public class GarletorFeePolicies
     {
-        public static async Task<List<GarletorFeePoliciesModel>> LoadAll(int pChannelPropertyID)
+        public static async Task<List<SdlFeePoliciesModel>> LoadAll(int pChannelPropertyID)
         {
             string lStrWhereSQL = pChannelPropertyID > 0
                 ? ("WHERE ChannelPropertyID = " + pChannelPropertyID.ToString())
                 : "";
 
-            List<GarletorFeePoliciesModel> FeePolicies = new List<GarletorFeePoliciesModel>();//List of FeePolicies
+            List<SdlFeePoliciesModel> FeePolicies = new List<SdlFeePoliciesModel>();//List of FeePolicies
             try
             {
                 string lStrSQLFeePolicies = "SELECT FeePolicyID,MinimumAmount,ChannelPropertyID,PerTicketFees,PerOrderFees, ActiveFrom,ActiveTo,IsPriorityPoints,isActive FROM GarletorFeePolicies with (nolock) " + lStrWhereSQL;
@@ -34,7 +34,7 @@ namespace BelraBex
 
                         while (await SQLLoder.ReadAsync())
                         {
-                            GarletorFeePoliciesModel lObjFeePolicies = new GarletorFeePoliciesModel()
+                            SdlFeePoliciesModel lObjFeePolicies = new SdlFeePoliciesModel()
                             {
                                 FeePolicyID = await DB.SQLGetId(SQLLoder, 0),
                                 MinimumAmount = await DB.SQLGetDecimal(SQLLoder, 1),
@@ -60,7 +60,7 @@ namespace BelraBex
             return FeePolicies;
         }
 
-        public static async Task<bool> SaveVenueFeePolicies(List<GarletorFeePoliciesModel> pFeePolicies)
+        public static async Task<bool> SaveVenueFeePolicies(List<SdlFeePoliciesModel> pFeePolicies)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace BelraBex
             }
         }
 
-        public static bool UploadVenueFeePolicies(List<GarletorFeePoliciesModel> pFeePolicies, int pChannelID, out string pMessage)
+        public static bool UploadVenueFeePolicies(List<SdlFeePoliciesModel> pFeePolicies, int pChannelID, out string pMessage)
         {
             pMessage = string.Empty;
             try

@@ -9,10 +9,10 @@ using Infrastructure.Common.Structs;
 namespace BelraBex
 {
 
-    public class GarletorGLCodesWeb : GarletorGLCodesWebModel
+    public class GarletorGLCodesWeb : SdlGLCodesWebModel
     {
-        private List<GarletorGLCodeModel> mGLCodes = new List<GarletorGLCodeModel>();
-        private GarletorGLCodeModel mNewGLCode = new GarletorGLCodeModel();
+        private List<SdlGLCodeModel> mGLCodes = new List<SdlGLCodeModel>();
+        private SdlGLCodeModel mNewGLCode = new SdlGLCodeModel();
 
         public GarletorGLCodesWeb(List<XeroAccount> pXeroAccounts)
         {
@@ -26,9 +26,9 @@ namespace BelraBex
             bool lUsesStock = false;
             bool lUsesPurchasing = false;
             bool lUsesRewards = false;
-            (_, lUsesStock, lUsesPurchasing, lUsesRewards) = await GarletorGLCode.CheckAccountingExported();
+            (_, lUsesStock, lUsesPurchasing, lUsesRewards) = await SdlGLCode.CheckAccountingExported();
             var lProducts = await SdhProduct.LoadAllForGLCodes(lUsesStock, lUsesPurchasing, lUsesRewards);
-            mGLCodes = await GarletorGLCode.loadall("");
+            mGLCodes = await SdlGLCode.loadall("");
 
             List<int> lCatIDs = new List<int>();
             List<int> lSubCatIDs = new List<int>();
@@ -197,7 +197,7 @@ namespace BelraBex
                 }
             }
 
-            foreach (GarletorPaymentTypeModel lPayment in await GarletorPaymentType.LoadAllForGLCodes(lUsesStock, lUsesPurchasing, lUsesRewards))
+            foreach (SdlPaymentTypeModel lPayment in await SdlPaymentType.LoadAllForGLCodes(lUsesStock, lUsesPurchasing, lUsesRewards))
             {
                 if (lPayment.TransExist || lPayment.IsActive)
                 {
@@ -210,7 +210,7 @@ namespace BelraBex
                 }
             }
 
-            foreach (GarletorExpenseTypeModel lExpense in await GarletorExpenseType.LoadAllForGLCodes(lUsesStock, lUsesPurchasing, lUsesRewards))
+            foreach (SdlExpenseTypeModel lExpense in await SdlExpenseType.LoadAllForGLCodes(lUsesStock, lUsesPurchasing, lUsesRewards))
             {
                 if (lExpense.TransExist || lExpense.IsActive)
                 {
@@ -275,7 +275,7 @@ namespace BelraBex
 
         public GLCodesTableRow GetCodeInfo(int pProductID, int pPaymentID, int pExpenseID, int pLevyID, int pPurchase_ProductID, int pCategoryID, int pSubCategoryID, int pPurchCategoryID, int pPurchSubCategoryID)
         {
-            GarletorGLCodeModel lGLCode = getGLCode(pProductID, pPaymentID, pExpenseID, pLevyID, pPurchase_ProductID, pCategoryID, pSubCategoryID, pPurchCategoryID, pPurchSubCategoryID);
+            SdlGLCodeModel lGLCode = getGLCode(pProductID, pPaymentID, pExpenseID, pLevyID, pPurchase_ProductID, pCategoryID, pSubCategoryID, pPurchCategoryID, pPurchSubCategoryID);
 
             GLCodesTableRow lRow = new GLCodesTableRow();
             lRow.PosRevenueID = -1;
@@ -320,7 +320,7 @@ namespace BelraBex
                     }
                     if (pPaymentID > 0)
                     {
-                        if (pPaymentID == 31 || GarletorPaymentType.IsRefund(pPaymentID))
+                        if (pPaymentID == 31 || SdlPaymentType.IsRefund(pPaymentID))
                         {
                             lRow.GLAccountType = "Current Liabilities";
                         }
@@ -371,7 +371,7 @@ namespace BelraBex
                     }
                     if (pPaymentID > 0)
                     {
-                        if (pPaymentID == 31 || GarletorPaymentType.IsRefund(pPaymentID))
+                        if (pPaymentID == 31 || SdlPaymentType.IsRefund(pPaymentID))
                         {
                             lRow.GLAccountType = "Current Liability";
                         }
@@ -454,7 +454,7 @@ namespace BelraBex
                         }
                         else
                         {
-                            if (pPaymentID <= 0 || pPaymentID == 31 || GarletorPaymentType.IsRefund(pPaymentID))
+                            if (pPaymentID <= 0 || pPaymentID == 31 || SdlPaymentType.IsRefund(pPaymentID))
                             {
                                 lRow.GLAccountType = "Current Liability";
                             }
@@ -486,9 +486,9 @@ namespace BelraBex
             return lRow;
         }
 
-        private GarletorGLCodeModel getGLCode(int pProductID, int pPaymentID, int pExpenseID, int pLevyID, int pPurchase_ProductID, int pCategoryID, int pSubCategoryID, int pPurchCategoryID, int pPurchSubCategoryID)
+        private SdlGLCodeModel getGLCode(int pProductID, int pPaymentID, int pExpenseID, int pLevyID, int pPurchase_ProductID, int pCategoryID, int pSubCategoryID, int pPurchCategoryID, int pPurchSubCategoryID)
         {
-            GarletorGLCodeModel lGLCode = mNewGLCode;
+            SdlGLCodeModel lGLCode = mNewGLCode;
 
             if (pProductID > 0)
             {

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using BelraBex;
 
 namespace BelraBex {
-  public partial class GarletorAccountingExports {
+  public partial class SdlAccountingExports {
     private static async Task<(bool, JArray, string)> PaymentTypes(JArray pObjList, string pMessage, bool pRetainedCreditOnly=false) {
       pObjList = new JArray();
       bool allSaved=true;
@@ -40,7 +40,7 @@ namespace BelraBex {
               objClass["InternalGuid"]=await DB.SQLGetGuid(SQLdta, 3);
               int paymentTypeId=await DB.SQLGetId(SQLdta, 4);
               objClass["PaymentTypeID"]=paymentTypeId;
-              bool isRefund=GarletorPaymentType.IsRefund(paymentTypeId);
+              bool isRefund=SdlPaymentType.IsRefund(paymentTypeId);
               objClass["IsRefund"]=isRefund;
 
               if (isRefund || GarletorCache.ActiveVenue.AccountingSystem==DatabaseHandlers.AccountingSystemTypes.Xero) {

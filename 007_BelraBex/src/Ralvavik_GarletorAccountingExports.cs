@@ -9,7 +9,7 @@ using JsonConvert = Newtonsoft.Json.JsonConvert;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         public static async Task<(bool success, string message)> UpdateAccountingData(JObject pAccountingData)
         {

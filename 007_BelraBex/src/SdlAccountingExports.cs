@@ -395,11 +395,11 @@ namespace BelraBex
                     switch (pAccountingType)
                     {
                         case (int)ReportAccountingType.MonthEnd:
-                            ExportData = await SdlMonthEnds.GetAcountingSummaryData(ReportAccountingType.MonthEnd, ReconID);
+                            ExportData = await GarletorMonthEnds.GetAcountingSummaryData(ReportAccountingType.MonthEnd, ReconID);
                             break;
 
                         case (int)ReportAccountingType.Recon:
-                            ExportData = await SdlMonthEnds.GetAcountingSummaryData(ReportAccountingType.Recon, ReconID);
+                            ExportData = await GarletorMonthEnds.GetAcountingSummaryData(ReportAccountingType.Recon, ReconID);
                             break;
                     }
 

@@ -18,7 +18,7 @@ using CurrencyCodes;
 using jsreport;
 using Infrastructure.Common.OnlinePortal;
 
-using CommunicationWrapper;
+using Wrapper;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
 using Logging;

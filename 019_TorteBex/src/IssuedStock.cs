@@ -9,7 +9,7 @@ using System.Data;
 using System.Threading.Tasks;
 using static BelraBex.DBUtils;
 using static BelraBex.GarletorCache;
-using static BelraBex.GarletorUser;
+using static BelraBex.SdlUser;
 using static BelraBex.StorageArea;
 
 namespace TorteBex.POS_And_Stock

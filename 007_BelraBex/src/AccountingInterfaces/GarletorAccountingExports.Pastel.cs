@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         public static async Task<(bool success, List<JObject> objList, string resultString)> Debtors(bool pDoPost, List<JObject> pObjList, int pStartExportID, int pExportID)
         {
@@ -191,7 +191,7 @@ namespace BelraBex
                             objClass["PostalAddress02"] = await DB.SQLGetStringMax(SQLdta, 9, 99);
                             objClass["PostalAddress03"] = await DB.SQLGetStringMax(SQLdta, 10, 99);
                             objClass["PostalAddress04"] = await DB.SQLGetStringMax(SQLdta, 11, 99);
-                            objClass["PostalAddress05"] = GarletorCountry.GetCountryString(await DB.SQLGetId(SQLdta, 12));
+                            objClass["PostalAddress05"] = SdlCountry.GetCountryString(await DB.SQLGetId(SQLdta, 12));
                             objClass["AccountNumber"] = await DB.SQLGetString(SQLdta, 13);
                             objClass["ContactName"] = await DB.SQLGetString(SQLdta, 14);
                             objClass["Category"] = new JObject(new JProperty("ID", GarletorCache.ActiveVenue.PastelCustomerCatCompany));
@@ -338,7 +338,7 @@ namespace BelraBex
                                 objClass["PostalAddress02"] = await DB.SQLGetStringMax(SQLdta, 7, 99);
                                 objClass["PostalAddress03"] = await DB.SQLGetStringMax(SQLdta, 8, 99);
                                 objClass["PostalAddress04"] = await DB.SQLGetStringMax(SQLdta, 9, 99);
-                                objClass["PostalAddress05"] = GarletorCountry.GetCountryString(await DB.SQLGetId(SQLdta, 10));
+                                objClass["PostalAddress05"] = SdlCountry.GetCountryString(await DB.SQLGetId(SQLdta, 10));
                                 objClass["ContactName"] = await DB.SQLGetString(SQLdta, 11);
                                 objClass["Category"] = new JObject(new JProperty("ID", GarletorCache.ActiveVenue.PastelCustomerCatGuest));
                                 var pastel_id = await DB.SQLGetLongId(SQLdta, 12);

@@ -12,7 +12,7 @@ using DatabaseHandlers.DatabaseInterface;
 using System.Data;
 using System.Net.Http;
 using System.Web;
-using CommunicationWrapper;
+using Wrapper;
 using Infrastructure.Common.CustomExceptions;
 using Infrastructure.Common.Structs;
 using Ionic.Zip;

@@ -689,7 +689,7 @@ namespace BelraBex
                         string goodsCode = string.Empty;
                         if (t.mExpenseTypeID > 0)
                         {
-                            goodsCode = (GarletorExpenseType.GetExpenseType(t.mExpenseTypeID) ?? new GarletorExpenseTypeModel()).ESDGoodsCode;
+                            goodsCode = (SdlExpenseType.GetExpenseType(t.mExpenseTypeID) ?? new SdlExpenseTypeModel()).ESDGoodsCode;
                         }
 
                         // add description

@@ -111,7 +111,7 @@ namespace BelraBex
             pTranDispInfo.mContactID = pTransaction.ContactID;
             if (pTransaction.AccountID > 0)
             {
-                pTranDispInfo.mAllocated = SdlAccount.GetName(pTransaction.AccountID).Result;
+                pTranDispInfo.mAllocated = GarletorAccount.GetName(pTransaction.AccountID).Result;
             }
             else
             {

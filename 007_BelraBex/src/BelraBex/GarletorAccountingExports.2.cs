@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         public static async Task<(bool, string)> SaveTaxMappings(List<TaxMapping> pTaxMapping,int pAccountingSystem)
         {
@@ -211,7 +211,7 @@ namespace BelraBex
                                 ["PostalAddress02"] = await DB.SQLGetStringMax(SQLdta, 9, 99), //string (Max len is 99)
                                 ["PostalAddress03"] = await DB.SQLGetStringMax(SQLdta, 10, 99),//string (Max len is 99)
                                 ["PostalAddress04"] = await DB.SQLGetStringMax(SQLdta, 11, 99),//string (Max len is 99)
-                                ["PostalAddress05"] = GarletorCountry.GetCountryString(await DB.SQLGetId(SQLdta, 12)), //string
+                                ["PostalAddress05"] = SdlCountry.GetCountryString(await DB.SQLGetId(SQLdta, 12)), //string
                                 ["AccountNumber"] = await DB.SQLGetString(SQLdta, 13),         //string
                                 ["ContactName"] = await DB.SQLGetString(SQLdta, 14),           //string
                                 ["ID"] = await DB.SQLGetLongId(SQLdta, 15) is long PastelReference && PastelReference > 0 ? PastelReference : 0, //PastelPartnerAPI stuff

@@ -15,7 +15,7 @@ using BelraBex;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
 
         private static async Task<(bool, JArray, string)> AnalysisCategories(JArray pObjList, string pMessage, bool pPost = false)

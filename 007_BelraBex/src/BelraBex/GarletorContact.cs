@@ -18,19 +18,19 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-  public partial class GarletorContact
+  public partial class SdlContact
   {
     public static async Task<bool> MergeContactInfo(List<int> pContactIDs, int pMainContactID, int pActiveUserID)
     {
       int tContactID = -1;
-      GarletorContactModel tNewContact = await GarletorContact.Load(pMainContactID);
+      SdlContactModel tNewContact = await SdlContact.Load(pMainContactID);
 
       foreach (int tContID in pContactIDs)
       {
         tContactID = tContID;
         if (tContactID > 0 && tContactID != pMainContactID)
         {
-          GarletorContactModel tOldContactDetailsStruct = await GarletorContact.Load(tContactID);
+          SdlContactModel tOldContactDetailsStruct = await SdlContact.Load(tContactID);
 
           if (tNewContact.AccountID <= 0)
             tNewContact.AccountID = tOldContactDetailsStruct.AccountID;
@@ -125,7 +125,7 @@ namespace BelraBex
         }
       }
       // Copy all needed info to Main contact
-      tNewContact = await GarletorContact.Save(tNewContact, pActiveUserID);
+      tNewContact = await SdlContact.Save(tNewContact, pActiveUserID);
       if (tNewContact.Saved)
       {
         await Tables.UpdateContactIDsAfterMerge(pContactIDs, pMainContactID);
@@ -265,13 +265,13 @@ namespace BelraBex
       return contacts;
     }
       
-    public static async Task<GarletorContactModel> Load(int pContID, DatabaseHandlers.DatabaseInterface.IDatabase DB = null,
+    public static async Task<SdlContactModel> Load(int pContID, DatabaseHandlers.DatabaseInterface.IDatabase DB = null,
                                      System.Data.Common.DbTransaction pDBTran = null)
     {
       return await doLoad("WHERE ContactID=" + pContID.ToString(), DB, pDBTran);
     }
 
-    public static async Task<GarletorContactModel> Load(string pWhere, DatabaseHandlers.DatabaseInterface.IDatabase DB = null,
+    public static async Task<SdlContactModel> Load(string pWhere, DatabaseHandlers.DatabaseInterface.IDatabase DB = null,
                                      System.Data.Common.DbTransaction pDBTran = null)
     {
         return await doLoad(pWhere, DB, pDBTran);

@@ -354,7 +354,7 @@ namespace BelraBex
                                                                    (await DB.SQLGetDecimal(SQLdta, 0) >
                                                                     decimal.Zero)) ||
                                                                   (payID != 31 &&
-                                                                   GarletorPaymentType.IsRefund(payID))))
+                                                                   SdlPaymentType.IsRefund(payID))))
                                                 {
                                                     var D = refunds;
                                                     var D2 = await DB.SQLGetDecimal(SQLdta, 0); //Amount

@@ -10,10 +10,10 @@ using static BelraBex.DBUtils;
 
 namespace BelraBex
 {
-    public partial class GarletorVenueInfo
+    public partial class SdlVenueInfo
     {
         #pragma warning disable 1998
-        private static async System.Threading.Tasks.Task<GarletorVenueInfoModel> doSave(GarletorVenueInfoModel pModel, int venueID, bool isNew)
+        private static async System.Threading.Tasks.Task<SdlVenueInfoModel> doSave(SdlVenueInfoModel pModel, int venueID, bool isNew)
         {
             pModel.Saved = false;
             
@@ -1738,7 +1738,7 @@ namespace BelraBex
 
                     if(pModel.CurrencyNumber != GarletorCache.ActiveVenue.CurrencyNumber)
                     {
-                        await GarletorPaymentType.UpdateLocalCurrenciesLinkedToPaymentTypes(GarletorCache.ActiveVenue.CurrencyNumber, pModel.CurrencyNumber, DB, dbTran);
+                        await SdlPaymentType.UpdateLocalCurrenciesLinkedToPaymentTypes(GarletorCache.ActiveVenue.CurrencyNumber, pModel.CurrencyNumber, DB, dbTran);
                     }
                 }
 

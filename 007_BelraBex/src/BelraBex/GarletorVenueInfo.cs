@@ -12,7 +12,7 @@ using Infrastructure.Common.Interfaces;
 
 namespace BelraBex
 {
-    public partial class GarletorVenueInfo
+    public partial class SdlVenueInfo
     {
         public static async Task<bool> CheckCRSActive(int pVenueID)
         {
@@ -42,7 +42,7 @@ namespace BelraBex
             return sync;
         }
 
-        public static async Task UpdateExportPath(GarletorVenueInfoModel pModel)
+        public static async Task UpdateExportPath(SdlVenueInfoModel pModel)
         {
             try
             {
@@ -64,7 +64,7 @@ namespace BelraBex
                 throw new Exception("Could not change the export path", e);
             }
         }
-        public static async Task UpdateVenueSupport(GarletorVenueInfoModel pModel)
+        public static async Task UpdateVenueSupport(SdlVenueInfoModel pModel)
         {
             try
             {
@@ -86,7 +86,7 @@ namespace BelraBex
                 throw new Exception("Could not change the venue support", e);
             }
         }
-        public static async Task<GarletorVenueInfoModel> Save(GarletorVenueInfoModel pModel)
+        public static async Task<SdlVenueInfoModel> Save(SdlVenueInfoModel pModel)
         {
             return await doSave(pModel, pModel.VenueID, false);
         }

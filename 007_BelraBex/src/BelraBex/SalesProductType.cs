@@ -28,7 +28,7 @@ namespace BelraBex
             {
                 await doSalesProductTypeActivityLogs(pModel, origSalesProductType, pActiveUserID, isNew);
                 // Update online ordering sequence to move the category on Back Office
-                await SdlOnlineOrderingProduct.UpdateOnlineOrderingDisplaySequence(
+                await GarletorOnlineOrderingProduct.UpdateOnlineOrderingDisplaySequence(
                     (
                         await OnlineOrderingSetup.LoadOnlineOrderingExistingSettings().ConfigureAwait(false)
                     ).TerminalID
@@ -217,7 +217,7 @@ namespace BelraBex
                 // Update online ordering sequence to move the category on Back Office
                 if (saved && !pIsCategory && !pIsActive)
                 {
-                    await SdlOnlineOrderingProduct.UpdateSubCategoryDisplaySequence(
+                    await GarletorOnlineOrderingProduct.UpdateSubCategoryDisplaySequence(
                         SalesProductType.GetSalesProductTypeFromSubCat(pCategoryID).SalesProductTypeID
                     ).ConfigureAwait(false);
                 }

@@ -63,7 +63,7 @@ namespace BelraBex
                     string customerName = "";
                     if (item.AccountID > 0)
                     {
-                        customerName = SdlAccount.GetAccountName(item.AccountID);
+                        customerName = GarletorAccount.GetAccountName(item.AccountID);
                     }
                     else if (item.AccountID <= 0 && item.ReservationID > 0)
                     {

@@ -335,7 +335,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            string accountName = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 4));
+                            string accountName = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 4));
                             var quote = new SdhQuotesList();
                             quote.QuoteID = await DB.SQLGetId(SQLdta, 0);
                             quote.GroupName = await DB.SQLGetString(SQLdta, 1);

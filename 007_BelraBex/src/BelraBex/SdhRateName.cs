@@ -312,7 +312,7 @@ namespace BelraBex
             }
             if (pAccountID > 0 && rateNames.Count > 0)
             {
-                int defaultRateNameID = await SdlAccount.GetDefaultReservationRateNameID(pAccountID);
+                int defaultRateNameID = await GarletorAccount.GetDefaultReservationRateNameID(pAccountID);
                 if (defaultRateNameID > 0)
                 {
                     int idx = rateNames.FindIndex(x =>

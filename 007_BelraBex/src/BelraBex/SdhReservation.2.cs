@@ -34,7 +34,7 @@ namespace BelraBex
                             var displayText = "";
                             if (bill.AccountID > 0)
                             {
-                                displayText = await SdlAccount.GetName(bill.AccountID);
+                                displayText = await GarletorAccount.GetName(bill.AccountID);
                             }
                             else
                             {
@@ -323,7 +323,7 @@ namespace BelraBex
                         else
                             status = GetResStatusText(reservation.ReservationStatusID);
 
-                        string source = SdlAccount.GetAccountName(reservation.OtherAccID);
+                        string source = GarletorAccount.GetAccountName(reservation.OtherAccID);
 
                         var newMod = new ReservationModel()
                         {
@@ -341,7 +341,7 @@ namespace BelraBex
                             AgentID = reservation.OtherAccID,
                             AgentName = reservation.OtherAccID > 0 ? source : "Guest",
                             ReferralID = reservation.ReferalID,
-                            ReferralName = SdlReferal.GetName(reservation.ReferalID)
+                            ReferralName = GarletorReferal.GetName(reservation.ReferalID)
                         };
 
                         int pTypeID = SdhProduct.GetProductTypeID(newMod.ProductID);

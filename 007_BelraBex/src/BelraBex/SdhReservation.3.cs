@@ -472,11 +472,11 @@ namespace BelraBex
                 string toName = "Guest";
                 if (pDBReservation.OtherAccID > 0)
                 {
-					fromName = await SdlAccount.GetName(pDBReservation.OtherAccID);
+					fromName = await GarletorAccount.GetName(pDBReservation.OtherAccID);
                 }
                 if (pReservation.OtherAccID > 0)
                 {
-					toName = await SdlAccount.GetName(pReservation.OtherAccID);
+					toName = await GarletorAccount.GetName(pReservation.OtherAccID);
                 }
                 activityLogs.Add("User changed booked by from " + fromName + " to " + toName);
             }
@@ -491,11 +491,11 @@ namespace BelraBex
                 string toName = "Guest";
                 if (pDBReservation.AgentID > 0)
                 {
-					toName = await SdlAccount.GetName(pDBReservation.AgentID);
+					toName = await GarletorAccount.GetName(pDBReservation.AgentID);
                 }
                 if (pReservation.AgentID > 0)
                 {
-					fromName = await SdlAccount.GetName(pReservation.AgentID);
+					fromName = await GarletorAccount.GetName(pReservation.AgentID);
                 }
                 activityLogs.Add("User changed payment responsibility from " + toName + " to " + fromName);
             }
@@ -509,11 +509,11 @@ namespace BelraBex
                 string toName = "Guest";
                 if (pDBReservation.AgentID2 > 0)
                 {
-                    fromName = await SdlAccount.GetName(pDBReservation.AgentID2);
+                    fromName = await GarletorAccount.GetName(pDBReservation.AgentID2);
                 }
                 if (pReservation.AgentID2 > 0)
                 {
-                    toName = await SdlAccount.GetName(pReservation.AgentID2);
+                    toName = await GarletorAccount.GetName(pReservation.AgentID2);
                 }
                 activityLogs.Add("User changed payment responsibility 2 from " + fromName + " to " + toName);
             }

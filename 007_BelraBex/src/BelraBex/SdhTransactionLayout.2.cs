@@ -41,7 +41,7 @@ namespace BelraBex
                 if (currencyNumber <= 0 && trans.AccountID > 0)
                 {
                     // Check the account currency number
-                    SdlAccountModel account = SdlAccount.Load(trans.AccountID).Result;
+                    SdlAccountModel account = GarletorAccount.Load(trans.AccountID).Result;
                     if (account != null)
                         currencyNumber = account.CurrencyNumber > 0 && account.CurrencyNumber != activeVenue.CurrencyNumber ? account.CurrencyNumber : activeVenue.CurrencyNumber;
                 }
@@ -111,7 +111,7 @@ namespace BelraBex
             info.mContactID = trans.ContactID;
             info.mTransactionID = trans.TransactionID;
 
-            info.mAllocated = (trans.AccountID > 0 ? SdlAccount.GetName(trans.AccountID).Result : SdhReservation.GetContactDisplayName(mRes, trans.ContactID).Result);
+            info.mAllocated = (trans.AccountID > 0 ? GarletorAccount.GetName(trans.AccountID).Result : SdhReservation.GetContactDisplayName(mRes, trans.ContactID).Result);
 
             info.mQuantity = 0;
             info.mTax = 0;

@@ -88,7 +88,7 @@ namespace BelraBex
                 }
                 if (currNo <= 0 && trans.AccountID > 0)
                 {
-                    var acc = SdlAccount.Load(trans.AccountID).Result;
+                    var acc = GarletorAccount.Load(trans.AccountID).Result;
                     if (acc != null && acc.CurrencyNumber > 0)
                     {
                         currNo = acc.CurrencyNumber;

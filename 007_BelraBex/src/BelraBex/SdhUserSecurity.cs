@@ -232,9 +232,9 @@ namespace BelraBex
 
         public static async Task<bool> UserMayExecute(int pUserID, int pSecurityID)
         {
-            List<GarletorUserModel> users = GarletorCache.Users.ToList();
+            List<SdlUserModel> users = GarletorCache.Users.ToList();
 
-            foreach (GarletorUserModel U in users)
+            foreach (SdlUserModel U in users)
             {
                 if (U.UserID == pUserID)
                 {
@@ -245,7 +245,7 @@ namespace BelraBex
             return pSecurityID <= 0;
         }
 
-        public static async Task<bool> UserMayExecute(GarletorUserModel pUser, int securityID)
+        public static async Task<bool> UserMayExecute(SdlUserModel pUser, int securityID)
         {
             if (pUser.IsSuperUser) return true;
 
@@ -362,7 +362,7 @@ namespace BelraBex
                 {
                     if (pSecurities[S] == true)
                     {
-                       int linkID = await BelraBex.GarletorSequence.GetNextValue("SxUserAppSecurity");
+                       int linkID = await BelraBex.SdlSequence.GetNextValue("SxUserAppSecurity");
                        Cmd = @"INSERT INTO SxUserAppSecurity (LinkID,UserID,AppSecuretyID) VALUES (" + linkID.ToString() + "," + pUserID.ToString() + "," + BelraBex.GarletorCache.AppSecurities[S].mAppSecuretyID.ToString() + ")";
                        DB.CreateCommand(Cmd, dbTran);
                        if (await DB.ExecuteNonQuery() == 1) okay = true;
@@ -444,14 +444,14 @@ namespace BelraBex
                         {
                             if (GarletorCache.AppSecurities.Any(_ => _.mAppSecuretyID == pSecurities[S]))
                             {
-                                int linkID = await BelraBex.GarletorSequence.GetNextValue("SxUserAppSecurity");
+                                int linkID = await BelraBex.SdlSequence.GetNextValue("SxUserAppSecurity");
                                 Cmd = @"INSERT INTO SxUserAppSecurity (LinkID,UserID,AppSecuretyID) VALUES (" + linkID.ToString() + "," + pUserID.ToString() + "," + pSecurities[S].ToString() + ")";
                                 DB.CreateCommand(Cmd, dbTran);
                                 if (await DB.ExecuteNonQuery() != 1) okay = false;
 
                                 if (okay)
                                 {
-                                    GarletorUserModel userModel = GarletorCache.Users.FirstOrDefault(_ => _.UserID == pUserID);
+                                    SdlUserModel userModel = GarletorCache.Users.FirstOrDefault(_ => _.UserID == pUserID);
                                     if (userModel != null && !userMayAccessDashboard && userModel.WebHomePageID == (int)ApplicationType2.Dashboard)
                                     {
                                         if ((userModel.AuthApps & AuthorisedApp2.Pos) == AuthorisedApp2.Pos)
@@ -467,7 +467,7 @@ namespace BelraBex
                                             userModel.WebHomePageID = (int)ApplicationType2.Opera; //default back to opera.
                                         }
 
-                                        await GarletorUser.Save(userModel, -1);
+                                        await SdlUser.Save(userModel, -1);
                                     }
 
                                 }

@@ -34,7 +34,7 @@ namespace BelraBex
                             ClosingStockListID = await DB.SQLGetId(SQLdta, 0),
                             CloseDate = await DB.SQLGetDateTime(SQLdta, 1),
                             CreatedUserID = await DB.SQLGetId(SQLdta, 2),
-                            CreatedUser = GarletorUser.GetUserFirstLastName(await DB.SQLGetId(SQLdta, 2)),
+                            CreatedUser = SdlUser.GetUserFirstLastName(await DB.SQLGetId(SQLdta, 2)),
                         });
                     }
                 }
@@ -46,7 +46,7 @@ namespace BelraBex
         public static async Task<bool> CloseStock(int pActiveUserID,int pSalesReconID=-1)
         {
             DateTime closeDate = GetCurrentDate();
-            int closingStockListID = await GarletorSequence.GetNextValue("SdClosingStockList");
+            int closingStockListID = await SdlSequence.GetNextValue("SdClosingStockList");
             const string SQLClosingStockList = "INSERT INTO SdClosingStockList ( ClosingStockListID,CloseDate,CreatedUserID,SalesReconID)"
                                             + " VALUES ( @ClosingStockListID,@CloseDate,@CreatedUserID,@SalesReconID)";
 
@@ -80,7 +80,7 @@ namespace BelraBex
                 DB?.Dispose();
             }
 
-            await GarletorActivityLog.AddActivity("User performed stock close for " + closeDate.ToString("dd MMMM"), ActivityCategory.StockManagement, -1, pActiveUserID);
+            await SdlActivityLog.AddActivity("User performed stock close for " + closeDate.ToString("dd MMMM"), ActivityCategory.StockManagement, -1, pActiveUserID);
             return true;
         }
 

@@ -17,7 +17,7 @@ namespace BelraBex
         {
             pModel.Saved = false;
 
-            pModel.StockLossID = await GarletorSequence.GetNextValue("GarletorStockLoss");
+            pModel.StockLossID = await SdlSequence.GetNextValue("GarletorStockLoss");
 
             string SQL;
             SQL = "INSERT INTO GarletorStockLoss"

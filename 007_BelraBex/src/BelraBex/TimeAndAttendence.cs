@@ -143,7 +143,7 @@ namespace BelraBex
                     }
                     else
                     {
-                        model.TimeAndAttendanceID = await GarletorSequence.GetNextValue("SdTimeAndAttendance");
+                        model.TimeAndAttendanceID = await SdlSequence.GetNextValue("SdTimeAndAttendance");
 
                         sSQL = "INSERT INTO SdTimeAndAttendance (" +
                                     "TimeAndAttendanceID" +
@@ -217,7 +217,7 @@ namespace BelraBex
 
                     if(pActiveUserID != -1)
                         foreach (TimeAndAttendanceModel tOutModel in pUserInfo)
-                            await GarletorActivityLog.AddActivity(GarletorUser.GetUserFirstLastName(pActiveUserID) + " changed Time & Attendance Clockin/out times for " + GarletorUser.GetUserFirstLastName(tOutModel.UserID)
+                            await SdlActivityLog.AddActivity(SdlUser.GetUserFirstLastName(pActiveUserID) + " changed Time & Attendance Clockin/out times for " + SdlUser.GetUserFirstLastName(tOutModel.UserID)
                                 , ActivityCategory.DatabaseChange, pActiveUserID, pActiveUserID, DB, dbTran);
                 }
 

@@ -78,8 +78,8 @@ namespace BelraBex
                             changeLog += " / ";
 
                         if (pAccountID > 0)
-                            changeLog += "Account changed to " + await SdlAccount.GetName(pAccountID) + " from " + await SdlAccount.GetName(transferTrans[i].AccountID);
-                        else changeLog += "Removed from account " + await SdlAccount.GetName(transferTrans[i].AccountID);
+                            changeLog += "Account changed to " + await GarletorAccount.GetName(pAccountID) + " from " + await GarletorAccount.GetName(transferTrans[i].AccountID);
+                        else changeLog += "Removed from account " + await GarletorAccount.GetName(transferTrans[i].AccountID);
                     }
                     transferTrans[i].ReservationID = pResID;
                     transferTrans[i].ContactID = pContactID;
@@ -342,7 +342,7 @@ namespace BelraBex
                                                         tExpense += pParam.pTransactions[tCount2].mAmount;
                                                 }
                                             }
-                                            var tAccName = await SdlAccount.GetName(pParam.pTransactions[tCount].mAccountID);
+                                            var tAccName = await GarletorAccount.GetName(pParam.pTransactions[tCount].mAccountID);
                                             if (Math.Abs((double)tCharge) > 0.005)
                                             {
                                                 ViewTransSummaryData.Add(packInvoiceDetails("", "", 0, -1));
@@ -461,7 +461,7 @@ namespace BelraBex
                             int tTipUserID = await DB.SQLGetId(SQLdta, 1);
                             int tTipAccountID = await DB.SQLGetId(SQLdta, 9);
                             if (tTipUserID == -1 && tTipAccountID > 0)
-                                tTipInfo.StaffMember = await SdlAccount.GetName(tTipAccountID, DB);
+                                tTipInfo.StaffMember = await GarletorAccount.GetName(tTipAccountID, DB);
                             else if (tTipUserID > 0)
                                 tTipInfo.StaffMember = SdlUser.GetUserFirstLastName(tTipUserID);
                             tTipInfo.POSTerminal = (await SQLdta.IsDBNullAsync(2) ? "" : SQLdta.GetString(2)) + (await SQLdta.IsDBNullAsync(3) ? "" : " - " + SQLdta.GetString(3));

@@ -31,7 +31,7 @@ namespace BelraBex
             Adjustment = 4
         }
 
-        public static async Task SignInvoice(SdhInvoiceModel pInvoice, int pExpTransID, SdhTransactionModel pTran, GarletorVenueInfoModel pActiveVenue, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
+        public static async Task SignInvoice(SdhInvoiceModel pInvoice, int pExpTransID, SdhTransactionModel pTran, SdlVenueInfoModel pActiveVenue, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
         {
             if (GarletorCache.ListIsNullOrEmpty(pInvoice.Transactions))
                 return;
@@ -40,7 +40,7 @@ namespace BelraBex
                 PostUnsigned(pActiveVenue, pActiveUserID);
         }
 
-        private static async Task PostUnsigned(GarletorVenueInfoModel pActiveVenue, int pActiveUserID)
+        private static async Task PostUnsigned(SdlVenueInfoModel pActiveVenue, int pActiveUserID)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace BelraBex
             public string Code;
         }
 
-        private static async Task<bool> signInvoice(SdhInvoiceModel pInvoice, int pCreditNoteTransID, SdhTransactionModel pWriteOffTran, GarletorVenueInfoModel pActiveVenue, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
+        private static async Task<bool> signInvoice(SdhInvoiceModel pInvoice, int pCreditNoteTransID, SdhTransactionModel pWriteOffTran, SdlVenueInfoModel pActiveVenue, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
         {
             try
             {
@@ -715,7 +715,7 @@ namespace BelraBex
 
         private static string getUserName(int pActiveUserID)
         {
-            string username = GarletorUser.GetUserFirstLastName(pActiveUserID);
+            string username = SdlUser.GetUserFirstLastName(pActiveUserID);
             if (!String.IsNullOrEmpty(username) && username.Length > 60)
                 username = username.Substring(0, 60);
             return username;

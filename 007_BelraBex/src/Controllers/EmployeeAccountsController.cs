@@ -33,7 +33,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <param name="pStorageAreaID">The storage area id</param>
         /// <param name="pAccount">The account details</param>
         /// <returns></returns>
-        public static async Task<decimal> GetStaffAmount(int pProductID, decimal pAmountPrice, int pQty, int pPOSTabID, int pStorageAreaID, GarletorAccountModel pAccount)
+        public static async Task<decimal> GetStaffAmount(int pProductID, decimal pAmountPrice, int pQty, int pPOSTabID, int pStorageAreaID, SdlAccountModel pAccount)
         {
             var product = SdhProduct.GetProduct(pProductID);
             return await PosEmployeeAccount.GetStaffAmount(product, pAmountPrice, pQty, pStorageAreaID, pAccount);
@@ -51,7 +51,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             bool applied = await PosEmployeeAccount.ApplyStaffAmountToTable(posTab, pActiveUserID);
             if (applied)
             {
-                await GarletorActivityLog.AddActivity("User chose to apply the staff rate to existing table transactions.", ActivityCategory.Point_Of_Sale, pPOSTabID, pActiveUserID);
+                await SdlActivityLog.AddActivity("User chose to apply the staff rate to existing table transactions.", ActivityCategory.Point_Of_Sale, pPOSTabID, pActiveUserID);
             }
             return applied;
         }
@@ -76,7 +76,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             bool saved = posTab.Saved;
             if (saved)
             {
-                await GarletorActivityLog.AddActivity("Allocated table '" + posTab.Name + "' to the employee account of " + pName, ActivityCategory.Point_Of_Sale, pPOSTabID, pActiveUserID);
+                await SdlActivityLog.AddActivity("Allocated table '" + posTab.Name + "' to the employee account of " + pName, ActivityCategory.Point_Of_Sale, pPOSTabID, pActiveUserID);
             }
             return saved;
         }

@@ -15,9 +15,9 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Expense types data
         /// </summary>
         /// <returns>List of ExpenseTypes</returns>
-        public async Task<List<GarletorExpenseTypeModel>> GetDataAsync()
+        public async Task<List<SdlExpenseTypeModel>> GetDataAsync()
         {
-            var retVal = new List<GarletorExpenseTypeModel>();
+            var retVal = new List<SdlExpenseTypeModel>();
             try
             {
                 retVal = await Task.Run(() => GetPOSExpenseTypes().ToList());
@@ -34,7 +34,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Get all the active POS Expense Types
         /// </summary>
         /// <returns>List of GarletorExpenseTypeModel</returns>
-        public static List<GarletorExpenseTypeModel> GetPOSExpenseTypes()
+        public static List<SdlExpenseTypeModel> GetPOSExpenseTypes()
         {
             return (from PT in GarletorCache.ExpenseTypes where PT.IsActive select PT).ToList();
         }
@@ -43,7 +43,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Get all the POS Expense Types
         /// </summary>
         /// <returns>List of GarletorExpenseTypeModel</returns>
-        public static List<GarletorExpenseTypeModel> GetAllPOSExpenseTypes()
+        public static List<SdlExpenseTypeModel> GetAllPOSExpenseTypes()
         {
             return GarletorCache.ExpenseTypes;
         }

@@ -16,9 +16,9 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Interface Deetails
         /// </summary>
         /// <returns>GarletorInterfaces</returns>
-        public async Task<GarletorInterfacesModel> GetDataAsync()
+        public async Task<SdlInterfacesModel> GetDataAsync()
         {
-            var retVal = new GarletorInterfacesModel();
+            var retVal = new SdlInterfacesModel();
             try
             {
                 retVal = await Task.Run(() => GetInterfaceInfo());
@@ -35,7 +35,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Gets the interface info from the cache
         /// </summary>
         /// <returns>GarletorInterfacesModel</returns>
-        public static GarletorInterfacesModel GetInterfaceInfo()
+        public static SdlInterfacesModel GetInterfaceInfo()
         {
             try
             {

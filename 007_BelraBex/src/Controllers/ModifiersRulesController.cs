@@ -13,11 +13,11 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Gets list of modifier rules
         /// </summary>
         /// <returns></returns>
-        public async Task<List<GarletorModifierRulesModel>> GetDataAsync()
+        public async Task<List<SdlModifierRulesModel>> GetDataAsync()
         {
             try
             {
-                return await GarletorModifierRules.LoadAll(-1, false);
+                return await SdlModifierRules.LoadAll(-1, false);
             }
             catch (Exception ex)
             {
@@ -31,11 +31,11 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <param name="pProductID">POS Product ID</param>
         /// <param name="pInclInActive">Include inactive rules</param>
         /// <returns></returns>
-        public static async Task<List<GarletorModifierRulesModel>> GetValidModifierRules(int pProductID, bool pInclInActive = false)
+        public static async Task<List<SdlModifierRulesModel>> GetValidModifierRules(int pProductID, bool pInclInActive = false)
         {
             try
             {
-                return await GarletorModifierRules.LoadAll(-1, pInclInActive);
+                return await SdlModifierRules.LoadAll(-1, pInclInActive);
             }
             catch (Exception ex)
             {

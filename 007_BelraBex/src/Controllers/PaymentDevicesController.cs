@@ -10,10 +10,10 @@ namespace BelraBex.Point_Of_Sale.Controllers
 {
     public class PaymentDevicesController
     {
-        public async Task<List<GarletorPaymentDevicesModel>> GetDataAsync()
+        public async Task<List<SdlPaymentDevicesModel>> GetDataAsync()
         {
 
-            var retVal = new List<GarletorPaymentDevicesModel>();
+            var retVal = new List<SdlPaymentDevicesModel>();
             try
             {
                 retVal = await Task.Run(() => GetAllPaymentDevices().ToList());
@@ -30,7 +30,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Gets all the payment devices methods
         /// </summary>
         /// <returns>List of GarletorPaymentDevicesModel</returns>
-        public static List<GarletorPaymentDevicesModel> GetAllPaymentDevices()
+        public static List<SdlPaymentDevicesModel> GetAllPaymentDevices()
         {
             return GarletorCache.PaymentDevices.ToList();
         }
@@ -39,7 +39,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Gets only the Active payment devices methods
         /// </summary>
         /// <returns>List of GarletorPaymentDevicesModel</returns>
-        public static List<GarletorPaymentDevicesModel> GetActivePaymentDevices()  
+        public static List<SdlPaymentDevicesModel> GetActivePaymentDevices()  
         {
             return (from P in GarletorCache.PaymentDevices where P.IsActive select P).ToList();
         }

@@ -14,9 +14,9 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Payment types data
         /// </summary>
         /// <returns>List of PaymentTypes</returns>
-        public async Task<List<GarletorPaymentTypeModel>> GetDataAsync()
+        public async Task<List<SdlPaymentTypeModel>> GetDataAsync()
         {
-            var retVal = new List<GarletorPaymentTypeModel>();
+            var retVal = new List<SdlPaymentTypeModel>();
             try
             {
                 retVal = await Task.Run(() => GetPOSPaymentTypes().ToList());
@@ -33,7 +33,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// Get all the active POS Payment Types
         /// </summary>
         /// <returns>List of GarletorPaymentTypeModel</returns>
-        public static List<GarletorPaymentTypeModel> GetPOSPaymentTypes()
+        public static List<SdlPaymentTypeModel> GetPOSPaymentTypes()
         {
          
             return (from PT in GarletorCache.PaymentTypes where PT.IsActive select PT).ToList();

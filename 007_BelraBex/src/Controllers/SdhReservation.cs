@@ -177,7 +177,7 @@ namespace BelraBex
                 string emial = "";
                 if (pRes.PaymentContactID > 0)
                 {
-                    List<AccountContactDetails> contacts = await SdlAccount.GetContactDetails(docVariables.AccountID);
+                    List<AccountContactDetails> contacts = await GarletorAccount.GetContactDetails(docVariables.AccountID);
 
                     // Get Doc again reset doc to original and get fresh doc
                     SdhHTMLDoc doc = await SdhHTMLDoc.Load(docVariables.HTMLDocID);
@@ -202,7 +202,7 @@ namespace BelraBex
                 else if (string.IsNullOrEmpty(emial))
                 {
                     string mobile = "";
-                    SdlAccount.GetAccountEmailCell(docVariables.AccountID, out emial, out mobile);
+                    GarletorAccount.GetAccountEmailCell(docVariables.AccountID, out emial, out mobile);
 
                     SdhHTMLDoc doc = await SdhHTMLDoc.Load(docVariables.HTMLDocID); ;
                     GetDocumentWithVariables(ref doc, docVariables, pActiveUserID);

@@ -204,7 +204,7 @@ namespace BelraBex
             }
             else
             {
-                return SdlAccount.GetAccountDepositPercentage(pOtherAccID);
+                return GarletorAccount.GetAccountDepositPercentage(pOtherAccID);
             }
         }
 

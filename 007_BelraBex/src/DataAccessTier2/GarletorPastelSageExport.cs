@@ -23,9 +23,9 @@ namespace BelraBex
         private StreamWriter mPaymentSR;
         private StreamWriter mSupplierInvoiceSR;
 
-        private GarletorGLCode mGLCode = new GarletorGLCode();
-        private GarletorContactModel mCustomer = new GarletorContactModel(GarletorCache.ActiveVenue.VenueID);
-        private GarletorAccountModel mAccount = new GarletorAccountModel();
+        private SdlGLCode mGLCode = new SdlGLCode();
+        private SdlContactModel mCustomer = new SdlContactModel(GarletorCache.ActiveVenue.VenueID);
+        private SdlAccountModel mAccount = new SdlAccountModel();
 
         private PastelSageFileHandler mExportFileHandler = new PastelSageFileHandler();
 
@@ -124,20 +124,20 @@ namespace BelraBex
         public GarletorPastelSageExport(int pExportID)
         {
             mExportID = pExportID;
-            mExportDate = GarletorAccountingExports.GetClosedAccountingDate(pExportID, (int)ReportAccountingType.CodeBEPastelSage, false).Result;
-            if (mCustomer == null) { mCustomer = new GarletorContactModel(GarletorCache.ActiveVenue.VenueID); }
-            if (mAccount == null) { mAccount = new GarletorAccountModel(); }
-            if (mGLCode == null) { mGLCode = new GarletorGLCode(); }
+            mExportDate = SdlAccountingExports.GetClosedAccountingDate(pExportID, (int)ReportAccountingType.CodeBEPastelSage, false).Result;
+            if (mCustomer == null) { mCustomer = new SdlContactModel(GarletorCache.ActiveVenue.VenueID); }
+            if (mAccount == null) { mAccount = new SdlAccountModel(); }
+            if (mGLCode == null) { mGLCode = new SdlGLCode(); }
         }
 
         public GarletorPastelSageExport(int pExportID, int pAccountingType)
         {
             mExportID = pExportID;
             mAccountingType = pAccountingType;
-            mExportDate = GarletorAccountingExports.GetClosedAccountingDate(pExportID, pAccountingType, false).Result;
-            if (mCustomer == null) { mCustomer = new GarletorContactModel(GarletorCache.ActiveVenue.VenueID); }
-            if (mAccount == null) { mAccount = new GarletorAccountModel(); }
-            if (mGLCode == null) { mGLCode = new GarletorGLCode(); }
+            mExportDate = SdlAccountingExports.GetClosedAccountingDate(pExportID, pAccountingType, false).Result;
+            if (mCustomer == null) { mCustomer = new SdlContactModel(GarletorCache.ActiveVenue.VenueID); }
+            if (mAccount == null) { mAccount = new SdlAccountModel(); }
+            if (mGLCode == null) { mGLCode = new SdlGLCode(); }
         }
 
         private void createWriters()
@@ -204,7 +204,7 @@ namespace BelraBex
                 List<JObject> jobjs = new List<JObject>();
                 List<JObject> jobjs2;
 
-                (success, jobjs, error) = await GarletorAccountingExports.Debtors(false, jobjs, mExportID, mExportID);
+                (success, jobjs, error) = await SdlAccountingExports.Debtors(false, jobjs, mExportID, mExportID);
                 if (success)
                 {
                     foreach (JObject jobj in jobjs)
@@ -217,7 +217,7 @@ namespace BelraBex
                 }
 
                 jobjs = new List<JObject>();
-                (success, jobjs, error) = await GarletorAccountingExports.TaxInvoices(false, false, mExportID, mExportID, -1, true);
+                (success, jobjs, error) = await SdlAccountingExports.TaxInvoices(false, false, mExportID, mExportID, -1, true);
                 if (success)
                 {
                     foreach (JObject jobj in jobjs)
@@ -239,7 +239,7 @@ namespace BelraBex
                 jobjs = new List<JObject>();
                 if (!GarletorCache.ActiveVenue.PastelExcludePayments)
                 {
-                    (success, jobjs, error) = await GarletorAccountingExports.RetainedCredits(false, jobjs, mExportID, mExportID, -1);
+                    (success, jobjs, error) = await SdlAccountingExports.RetainedCredits(false, jobjs, mExportID, mExportID, -1);
                     if (success)
                     {
                         foreach (JObject jobj in jobjs)
@@ -256,7 +256,7 @@ namespace BelraBex
 
                 jobjs = new List<JObject>();
                 jobjs2 = new List<JObject>();
-                (success, jobjs, jobjs2, error) = await GarletorAccountingExports.CreditNotes(false, jobjs, jobjs2, false, mExportID, mExportID, -1, true);
+                (success, jobjs, jobjs2, error) = await SdlAccountingExports.CreditNotes(false, jobjs, jobjs2, false, mExportID, mExportID, -1, true);
                 if (success)
                 {
                     foreach (JObject jobj in jobjs)
@@ -295,7 +295,7 @@ namespace BelraBex
                 }
 
                 jobjs = new List<JObject>();
-                (success, jobjs, error) = await GarletorAccountingExports.Payments(false, jobjs, mExportID, mExportID, -1, true);
+                (success, jobjs, error) = await SdlAccountingExports.Payments(false, jobjs, mExportID, mExportID, -1, true);
                 if (success)
                 {
                     foreach (JObject jobj in jobjs)
@@ -320,7 +320,7 @@ namespace BelraBex
                 }
 
                 jobjs = new List<JObject>();
-                (success, jobjs, error) = await GarletorAccountingExports.ExpenseAllocations(false, jobjs, mExportID, mExportID, -1);
+                (success, jobjs, error) = await SdlAccountingExports.ExpenseAllocations(false, jobjs, mExportID, mExportID, -1);
 				if (success)
 				{
 					foreach (JObject jc in jobjs)
@@ -337,7 +337,7 @@ namespace BelraBex
 				if (!GarletorCache.ActiveVenue.PastelExludeSuppliersGRVs)
                 {
                     jobjs = new List<JObject>();
-                    (success, jobjs, error) = await GarletorAccountingExports.Suppliers(false, jobjs, mExportID, mExportID, ReportAccountingType.CodeBEPastelSage);
+                    (success, jobjs, error) = await SdlAccountingExports.Suppliers(false, jobjs, mExportID, mExportID, ReportAccountingType.CodeBEPastelSage);
                     if (success)
                     {
                         foreach (JObject jobj in jobjs)
@@ -350,7 +350,7 @@ namespace BelraBex
                     }
 
                     jobjs = new List<JObject>();
-                    (success, jobjs, error) = await GarletorAccountingExports.SupplierInvoices(false, jobjs, mExportID, mExportID, -1);
+                    (success, jobjs, error) = await SdlAccountingExports.SupplierInvoices(false, jobjs, mExportID, mExportID, -1);
                     if(success)
                     {
                         foreach (JObject jobj in jobjs)
@@ -366,7 +366,7 @@ namespace BelraBex
                     }
 
                     jobjs = new List<JObject>();
-                    (success, jobjs, error) = await GarletorAccountingExports.SupplierCreditNotes(false, jobjs, mExportID, mExportID, -1);
+                    (success, jobjs, error) = await SdlAccountingExports.SupplierCreditNotes(false, jobjs, mExportID, mExportID, -1);
                     if(success)
                     {
                         foreach (JObject jobj in jobjs)
@@ -391,7 +391,7 @@ namespace BelraBex
                 closeWriters();
 				if(!rePost)
 				{
-					await GarletorAccountingExports.SavePostingDate(mExportID, ReportAccountingType.CodeBEPastelSage);
+					await SdlAccountingExports.SavePostingDate(mExportID, ReportAccountingType.CodeBEPastelSage);
 				}
 			}
             catch (Exception ex)
@@ -420,7 +420,7 @@ namespace BelraBex
                 AccountingExportStruct data = new AccountingExportStruct();
                 if (mAccountingType == (int)ReportAccountingType.CodeBEPastelSage)
                 {
-                    (data, _) = await GarletorAccountingExports.GetAccountingExportData(mExportID);
+                    (data, _) = await SdlAccountingExports.GetAccountingExportData(mExportID);
                 }
                 switch (mAccountingType)
                 {
@@ -428,10 +428,10 @@ namespace BelraBex
                     case (int)ReportAccountingType.CodeBEZohoBooks: data = await GarletorMonthEnds.GetAcountingSummaryData(ReportAccountingType.CodeBEZohoBooks, mExportID); break;
                 }
                 var postData = new AccountingPostData() { ExportID = mExportID, ExportDate = data.Balances.CloseDate, ReportAccountingType = (ReportAccountingType)mAccountingType };
-                postData.LineItems = GarletorAccountingExports.DoSummaryTotals(data, (ReportAccountingType)mAccountingType, mExportID);
+                postData.LineItems = SdlAccountingExports.DoSummaryTotals(data, (ReportAccountingType)mAccountingType, mExportID);
 
-                List<GarletorAccountingExports.PastelMapping> mappings;
-                (mappings, error) = await GarletorAccountingExports.GetMapping("");
+                List<SdlAccountingExports.PastelMapping> mappings;
+                (mappings, error) = await SdlAccountingExports.GetMapping("");
                 if (mappings == null || mappings.Count<=0)
                 {
                     if(String.IsNullOrEmpty(error))
@@ -447,7 +447,7 @@ namespace BelraBex
 					{
 						JArray mFailedTaxGLMappings = new JArray();
 						bool mPassed;
-						(mPassed, postData, mFailedTaxGLMappings, error) = await GarletorAccountingExports.SetTaxTypeID(postData, true, mFailedTaxGLMappings, error);
+						(mPassed, postData, mFailedTaxGLMappings, error) = await SdlAccountingExports.SetTaxTypeID(postData, true, mFailedTaxGLMappings, error);
 						if (!mPassed)
 						{
 							throw new Exception("Could not save taxes" + (String.IsNullOrEmpty(error) ? "" : "\n" + error));
@@ -461,7 +461,7 @@ namespace BelraBex
 				}
 
 				jobjs = new List<JObject>();
-                (success, jobjs, error) = await GarletorAccountingExports.Debtors(false, jobjs, mExportID, mExportID);
+                (success, jobjs, error) = await SdlAccountingExports.Debtors(false, jobjs, mExportID, mExportID);
                 if (success && !GarletorCache.ListIsNullOrEmpty(jobjs))
                 {
                     foreach (JObject jobj in jobjs)
@@ -475,7 +475,7 @@ namespace BelraBex
 
                 jobjs = new List<JObject>();
                 var objClass1 = new JObject();
-                (success, objClass1, error) = await GarletorAccountingExports.TaxInvoicesNew(postData, mappings, objClass1, false);
+                (success, objClass1, error) = await SdlAccountingExports.TaxInvoicesNew(postData, mappings, objClass1, false);
                 if (success && !objClass1.IsNullOrEmpty() && !objClass1["Lines"].IsNullOrEmpty())
                 {
                     foreach (JToken jt in objClass1["Lines"])
@@ -489,7 +489,7 @@ namespace BelraBex
 
                 jobjs = new List<JObject>();
                 var jobjs2 = new List<JObject>();
-                (success, jobjs, error) = await GarletorAccountingExports.CreditNotesNew(postData, mappings, jobjs, false);
+                (success, jobjs, error) = await SdlAccountingExports.CreditNotesNew(postData, mappings, jobjs, false);
                 if (success && !GarletorCache.ListIsNullOrEmpty(jobjs))
                 {
                     foreach (JObject jobj in jobjs)
@@ -549,7 +549,7 @@ namespace BelraBex
 				}
 
                 jobjs = new List<JObject>();
-                (success, jobjs, error) = await GarletorAccountingExports.PaymentsNew(postData, mappings, jobjs, false);
+                (success, jobjs, error) = await SdlAccountingExports.PaymentsNew(postData, mappings, jobjs, false);
                 if (success && !GarletorCache.ListIsNullOrEmpty(jobjs))
                 {
                     decimal mTotal = 0;
@@ -603,7 +603,7 @@ namespace BelraBex
                 if (!GarletorCache.ActiveVenue.PastelExludeSuppliersGRVs)
                 {
                     jobjs = new List<JObject>();
-                    (success, jobjs, error) = await GarletorAccountingExports.Suppliers(false, jobjs, mExportID, mExportID, (ReportAccountingType)mAccountingType);
+                    (success, jobjs, error) = await SdlAccountingExports.Suppliers(false, jobjs, mExportID, mExportID, (ReportAccountingType)mAccountingType);
                     if (success && !GarletorCache.ListIsNullOrEmpty(jobjs))
                     {
                         foreach (JObject jobj in jobjs)
@@ -616,7 +616,7 @@ namespace BelraBex
                     }
 
                     jobjs = new List<JObject>();
-                    (success, jobjs, error) = await GarletorAccountingExports.SupplierInvoicesNew(postData, mappings, data, jobjs, false);
+                    (success, jobjs, error) = await SdlAccountingExports.SupplierInvoicesNew(postData, mappings, data, jobjs, false);
                     if (success && !GarletorCache.ListIsNullOrEmpty(jobjs))
                     {
                         foreach (JObject jobj in jobjs)
@@ -635,7 +635,7 @@ namespace BelraBex
                     }
 
                     jobjs = new List<JObject>();
-                    (success, jobjs, error) = await GarletorAccountingExports.SupplierCreditNotesNew(postData, mappings, data, jobjs, false);
+                    (success, jobjs, error) = await SdlAccountingExports.SupplierCreditNotesNew(postData, mappings, data, jobjs, false);
                     if (success && !GarletorCache.ListIsNullOrEmpty(jobjs))
                     {
                         foreach (JObject jobj in jobjs)
@@ -663,7 +663,7 @@ namespace BelraBex
                 closeWriters();
                 if(!rePost)
                 {
-                    await GarletorAccountingExports.SavePostingDate(mExportID, (ReportAccountingType)mAccountingType);
+                    await SdlAccountingExports.SavePostingDate(mExportID, (ReportAccountingType)mAccountingType);
                 }
             }
             catch (Exception ex)

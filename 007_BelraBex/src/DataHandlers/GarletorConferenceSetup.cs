@@ -203,7 +203,7 @@ namespace BelraBex
 			string SQL;
 			if (pModel.ConferenceMenuItemID == -1)
 			{
-				pModel.ConferenceMenuItemID = await GarletorSequence.GetNextValue("GarletorConferenceMenuItems");
+				pModel.ConferenceMenuItemID = await SdlSequence.GetNextValue("GarletorConferenceMenuItems");
 				SQL = "INSERT INTO GarletorConferenceMenuItems (ConferenceMenuItemID,Name,IsActive)" +
 					" VALUES (" + DBUtils.SQLSetIdStr(pModel.ConferenceMenuItemID) + "," + DBUtils.SQLString(pModel.Name, true) + "," + DatabaseHandler.SQLBoolean(pModel.IsActive) + ")";
 			}
@@ -237,7 +237,7 @@ namespace BelraBex
 				if (pModel.ConferenceSetupID == -1)
 				{
 					insert = true;
-					pModel.ConferenceSetupID = await GarletorSequence.GetNextValue("GarletorConferenceSetups");
+					pModel.ConferenceSetupID = await SdlSequence.GetNextValue("GarletorConferenceSetups");
 				}
 				if (insert)
 				{
@@ -271,7 +271,7 @@ namespace BelraBex
 				}
 
 				//Activity Log
-				await GarletorActivityLog.AddActivity("User set up new conference: #" + pModel.ConferenceSetupID, ActivityCategory.Conference, -1, pActiveUserID);
+				await SdlActivityLog.AddActivity("User set up new conference: #" + pModel.ConferenceSetupID, ActivityCategory.Conference, -1, pActiveUserID);
 			}
 			catch (Exception ex)
 			{

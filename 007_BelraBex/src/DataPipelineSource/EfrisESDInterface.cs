@@ -29,7 +29,7 @@ namespace BelraBex
 {
     public partial class EfrisESDInterface
     {
-        private static async System.Threading.Tasks.Task<bool> signInvoice(SdhInvoiceModel pInvoice, int pCreditNoteTransID, SdhTransactionModel pWriteOffTran, GarletorVenueInfoModel pActiveVenue, int pActiveUserID, string pSignature, string pReason)
+        private static async System.Threading.Tasks.Task<bool> signInvoice(SdhInvoiceModel pInvoice, int pCreditNoteTransID, SdhTransactionModel pWriteOffTran, SdlVenueInfoModel pActiveVenue, int pActiveUserID, string pSignature, string pReason)
         {
             if (pInvoice.IssueDate < GarletorCache.Interfaces.ESDStartDate)
             {
@@ -39,7 +39,7 @@ namespace BelraBex
                 return true;
             }
 
-            string userName = GarletorUser.GetUserFirstLastName(pActiveUserID);
+            string userName = SdlUser.GetUserFirstLastName(pActiveUserID);
 
             if (!string.IsNullOrEmpty(userName))
             {
@@ -235,7 +235,7 @@ namespace BelraBex
                         }
                         else if (pInvoice.Transactions[tIdx].ExpenseTypeID > 0)
                         {
-                            GarletorExpenseTypeModel ete = GarletorCache.ExpenseTypes.Find(E => E.ExpenseTypeID == pInvoice.Transactions[tIdx].ExpenseTypeID);
+                            SdlExpenseTypeModel ete = GarletorCache.ExpenseTypes.Find(E => E.ExpenseTypeID == pInvoice.Transactions[tIdx].ExpenseTypeID);
 
                             if (ete != null)
                             {

@@ -108,7 +108,7 @@ namespace BelraBex
             info.mAccountID = trans.AccountID;
             info.mContactID = trans.ContactID;
             info.mTransactionID = trans.TransactionID;
-            info.mAllocated = trans.AccountID > 0 ? SdlAccount.GetName(trans.AccountID, null, null).Result : SdhReservation.GetContactDisplayName(mRes, trans.ContactID).Result;
+            info.mAllocated = trans.AccountID > 0 ? GarletorAccount.GetName(trans.AccountID, null, null).Result : SdhReservation.GetContactDisplayName(mRes, trans.ContactID).Result;
 
             // Just in case totals not packed - prepopulated
             info.mQuantity = 0;

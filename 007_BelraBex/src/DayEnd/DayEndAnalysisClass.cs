@@ -28,7 +28,7 @@ namespace BelraBex
             {
                 decimal totalapplied = 0;
 
-                AccountingExportStruct summaryData = await SdlMonthEnds.GetAcountingSummaryData(pAccountingType, pReconID, pReconID);
+                AccountingExportStruct summaryData = await GarletorMonthEnds.GetAcountingSummaryData(pAccountingType, pReconID, pReconID);
                 for (int i = 0; i < summaryData.Transactions.Count; i++)
                 {
                     if (pAccountingType != ReportAccountingType.AccountingExport)

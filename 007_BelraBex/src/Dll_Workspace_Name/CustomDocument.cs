@@ -289,7 +289,7 @@ namespace BelraBex
                     email.AttachHTML.AddRange(documentsBundle);
                 }
 
-                await GarletorMapiEmail.SendServer(email);
+                await SdlMapiEmail.SendServer(email);
 
                 await UpdateEmailedHTMLDocFields(pUserID, document, data);
 

@@ -36,7 +36,7 @@ namespace BelraBex
                             break;
                         case 0:
                             roomType = pTran.PaymentTypeID > 0 ?
-                                GarletorPaymentType.GetPaymentTypeDescription(pTran.PaymentTypeID) : pTran.Comments;
+                                SdlPaymentType.GetPaymentTypeDescription(pTran.PaymentTypeID) : pTran.Comments;
                             break;
                     }
                     continue;
@@ -57,7 +57,7 @@ namespace BelraBex
                             break;
                         case 0:
                             roomType = pTran.PaymentTypeID > 0 ?
-                                GarletorPaymentType.GetPaymentTypeDescription(pTran.PaymentTypeID) : pTran.Comments;
+                                SdlPaymentType.GetPaymentTypeDescription(pTran.PaymentTypeID) : pTran.Comments;
                             break;
                     }
                     continue;
@@ -345,10 +345,10 @@ namespace BelraBex
                 if (contactID > 0)
                 {
                     string cname;
-                    GarletorContactModel contact = mConference.Contacts.FirstOrDefault(C => C.ContactID == contactID);
+                    SdlContactModel contact = mConference.Contacts.FirstOrDefault(C => C.ContactID == contactID);
                     cname = " - ";
                     if (contact == null)
-                        cname += (GarletorContact.GetTitleNameSurname(contactID)).Result;
+                        cname += (SdlContact.GetTitleNameSurname(contactID)).Result;
                     else
                     {
                         string title = GarletorCache.LuLookupTitles.List.FirstOrDefault(T => T.ID == contact.TitleID)?.name == null

@@ -179,7 +179,7 @@ namespace BelraBex
             }
             if (!GarletorCache.ListIsNullOrEmpty(transIds))
             {
-                return await GarletorAccountingExports.GetCreditNoteTransactions(new List<AccountingLineItem>() { new AccountingLineItem() { TransIds = transIds } });
+                return await SdlAccountingExports.GetCreditNoteTransactions(new List<AccountingLineItem>() { new AccountingLineItem() { TransIds = transIds } });
             }
             return new List<AccountingTransStruct>();
         }

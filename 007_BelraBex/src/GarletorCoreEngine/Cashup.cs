@@ -162,7 +162,7 @@ namespace BelraBex
         /// <param name="pUser"></param>
         /// <param name="pExpenseType"></param>
         /// <returns></returns>
-        static private DataModel createTempEmployeeCommissions(GarletorUserModel pUser, ExpenseTypeConsts pExpenseType)
+        static private DataModel createTempEmployeeCommissions(SdlUserModel pUser, ExpenseTypeConsts pExpenseType)
         {
             DataModel DataModel = new DataModel();
             TransCashupItem TransCashupItem = new TransCashupItem();
@@ -267,7 +267,7 @@ namespace BelraBex
 
             if (pPosted == false)
                 ExpenseStr = " (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN "
-                    + GarletorExpenseType.GetExpensePayments() + "))" + pCashupWhereStr;
+                    + SdlExpenseType.GetExpensePayments() + "))" + pCashupWhereStr;
             else
                 ExpenseStr = "(SdTransactions.PaymentTypeID IS NOT NULL AND SdTransactions.PosTabID IS NOT NULL AND (((SELECT SdPosTabs.ExternalReservationID "
                     + "FROM SdPosTabs WHERE SdPosTabs.PosTabID = SdTransactions.PosTabID)"
@@ -335,7 +335,7 @@ namespace BelraBex
 
             if (pPosted == false)
                 ExpenseStr = " (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN "
-                    + GarletorExpenseType.GetExpensePayments() + "))" + pCashupWhereStr;
+                    + SdlExpenseType.GetExpensePayments() + "))" + pCashupWhereStr;
             else
                 ExpenseStr = "(SdTransactions.PaymentTypeID IS NOT NULL AND SdTransactions.PosTabID IS NOT NULL AND (((SELECT SdPosTabs.ExternalReservationID "
                     + "FROM SdPosTabs WHERE SdPosTabs.PosTabID = SdTransactions.PosTabID)"

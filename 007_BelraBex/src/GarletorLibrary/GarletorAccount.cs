@@ -24,9 +24,9 @@ namespace BelraBex
 
         private const int mContactDetailsBatchSize = 1000;
 
-        public static async Task<Dictionary<int, GarletorAccountModel>> LoadContactDetails(List<int> pAccountIDs)
+        public static async Task<Dictionary<int, SdlAccountModel>> LoadContactDetails(List<int> pAccountIDs)
         {
-            var accounts = new Dictionary<int, GarletorAccountModel>();
+            var accounts = new Dictionary<int, SdlAccountModel>();
 
             var accountIDs = pAccountIDs.Distinct().ToList();
 
@@ -56,7 +56,7 @@ namespace BelraBex
             return accounts;
         }
 
-        private static async Task loadContactDetailsBatch(IDatabase pDB, List<int> pAccountIDs, Dictionary<int, GarletorAccountModel> pAccounts)
+        private static async Task loadContactDetailsBatch(IDatabase pDB, List<int> pAccountIDs, Dictionary<int, SdlAccountModel> pAccounts)
         {
             var commandText = @"SELECT AccountID, TelNumberWork, FaxNumberWork, Email "
                               + @"FROM " + GarletorCache.GetSharedTableName("SdAccounts") + @" WITH (NOLOCK) "
@@ -73,7 +73,7 @@ namespace BelraBex
             {
                 while (await SQLdta.ReadAsync())
                 {
-                    var account = new GarletorAccountModel
+                    var account = new SdlAccountModel
                         {
                             AccountID = await pDB.SQLGetId(SQLdta, 0),
                             TelNo = await pDB.SQLGetString(SQLdta, 1),
@@ -87,9 +87,9 @@ namespace BelraBex
         }
 
 
-        public static async Task<GarletorAccountModel> Load(int pAccountID = -1, bool pLoadContacts = false, Guid? pWebGUID = null, IDatabase DB = null, DbTransaction pDBTran = null)
+        public static async Task<SdlAccountModel> Load(int pAccountID = -1, bool pLoadContacts = false, Guid? pWebGUID = null, IDatabase DB = null, DbTransaction pDBTran = null)
         {
-            var result = new GarletorAccountModel();
+            var result = new SdlAccountModel();
 
             if (pAccountID <= 0)
             {
@@ -160,7 +160,7 @@ namespace BelraBex
                         result.AddressPostalCntryID = await SQLdta.IsDBNullAsync(33) ? 223 : SQLdta.GetInt32(33);
                         if (result.AddressPostalCntryID > 0)
                         {
-                            result.AddressPostalCntry = GarletorCountry.getName(result.AddressPostalCntryID);
+                            result.AddressPostalCntry = SdlCountry.getName(result.AddressPostalCntryID);
                         }
                         result.AddressWorkAddress = await SQLdta.IsDBNullAsync(34) ? string.Empty : SQLdta.GetString(34);
                         result.AddressWorkProv = await SQLdta.IsDBNullAsync(35) ? string.Empty : SQLdta.GetString(35);
@@ -169,7 +169,7 @@ namespace BelraBex
                         result.AddressWorkCntryID = await SQLdta.IsDBNullAsync(38) ? 223 : SQLdta.GetInt32(38);
                         if (result.AddressWorkCntryID > 0)
                         {
-                            result.AddressWorkCntry = GarletorCountry.getName(result.AddressWorkCntryID);
+                            result.AddressWorkCntry = SdlCountry.getName(result.AddressWorkCntryID);
                         }
                         result.RealTimeRateNameID = await DB.SQLGetId(SQLdta, 39);
                         result.SpecialAutoDisplay = SQLdta.GetBoolean(40);
@@ -273,7 +273,7 @@ namespace BelraBex
             return result;
         }
 
-        private static async Task doActivityLogs(GarletorAccountModel pNewAccount, GarletorAccountModel pOldAccount, int pActiveUserID)
+        private static async Task doActivityLogs(SdlAccountModel pNewAccount, SdlAccountModel pOldAccount, int pActiveUserID)
         {
             try
             {
@@ -284,107 +284,107 @@ namespace BelraBex
 
                 if (pOldAccount.Name != pNewAccount.Name)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's name from '" + pOldAccount.Name + "' to '" + pNewAccount.Name + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's name from '" + pOldAccount.Name + "' to '" + pNewAccount.Name + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AccountNumber != pNewAccount.AccountNumber)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's account number from '" + pOldAccount.AccountNumber + "' to '" + pNewAccount.AccountNumber + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's account number from '" + pOldAccount.AccountNumber + "' to '" + pNewAccount.AccountNumber + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.VATRegNumber != pNewAccount.VATRegNumber)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's tax reg number from '" + pOldAccount.VATRegNumber + "' to '" + pNewAccount.VATRegNumber + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's tax reg number from '" + pOldAccount.VATRegNumber + "' to '" + pNewAccount.VATRegNumber + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.CompanyRegNumber != pNewAccount.CompanyRegNumber)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's company reg number from '" + pOldAccount.CompanyRegNumber + "' to '" + pNewAccount.CompanyRegNumber + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's company reg number from '" + pOldAccount.CompanyRegNumber + "' to '" + pNewAccount.CompanyRegNumber + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.EmailAddress != pNewAccount.EmailAddress)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's email address from '" + pOldAccount.EmailAddress + "' to '" + pNewAccount.EmailAddress + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's email address from '" + pOldAccount.EmailAddress + "' to '" + pNewAccount.EmailAddress + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressPostalAddress != pNewAccount.AddressPostalAddress)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's postal address from '" + pOldAccount.AddressPostalAddress + "' to '" + pNewAccount.AddressPostalAddress + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's postal address from '" + pOldAccount.AddressPostalAddress + "' to '" + pNewAccount.AddressPostalAddress + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressPostalCity != pNewAccount.AddressPostalCity)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's postal address city from '" + pOldAccount.AddressPostalCity + "' to '" + pNewAccount.AddressPostalCity + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's postal address city from '" + pOldAccount.AddressPostalCity + "' to '" + pNewAccount.AddressPostalCity + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressPostalCntryID != pNewAccount.AddressPostalCntryID)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's postal address country from '" + pOldAccount.AddressPostalCntryID.ToString() + "' to '" + pNewAccount.AddressPostalCntryID.ToString() + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's postal address country from '" + pOldAccount.AddressPostalCntryID.ToString() + "' to '" + pNewAccount.AddressPostalCntryID.ToString() + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressPostalProv != pNewAccount.AddressPostalProv)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's postal address province from '" + pOldAccount.AddressPostalProv + "' to '" + pNewAccount.AddressPostalProv + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's postal address province from '" + pOldAccount.AddressPostalProv + "' to '" + pNewAccount.AddressPostalProv + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressPostalCode != pNewAccount.AddressPostalCode)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's postal address code from '" + pOldAccount.AddressPostalCode + "' to '" + pNewAccount.AddressPostalCode + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's postal address code from '" + pOldAccount.AddressPostalCode + "' to '" + pNewAccount.AddressPostalCode + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressWorkAddress != pNewAccount.AddressWorkAddress)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's work address from '" + pOldAccount.AddressWorkAddress + "' to '" + pNewAccount.AddressWorkAddress + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's work address from '" + pOldAccount.AddressWorkAddress + "' to '" + pNewAccount.AddressWorkAddress + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressWorkCity != pNewAccount.AddressWorkCity)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's work address city from '" + pOldAccount.AddressWorkCity + "' to '" + pNewAccount.AddressWorkCity + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's work address city from '" + pOldAccount.AddressWorkCity + "' to '" + pNewAccount.AddressWorkCity + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressWorkCntry != pNewAccount.AddressWorkCntry)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's work address country from '" + pOldAccount.AddressWorkCntry + "' to '" + pNewAccount.AddressWorkCntry + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's work address country from '" + pOldAccount.AddressWorkCntry + "' to '" + pNewAccount.AddressWorkCntry + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressWorkProv != pNewAccount.AddressWorkProv)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's work address province from '" + pOldAccount.AddressWorkProv + "' to '" + pNewAccount.AddressWorkProv + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's work address province from '" + pOldAccount.AddressWorkProv + "' to '" + pNewAccount.AddressWorkProv + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.AddressWorkCode != pNewAccount.AddressWorkCode)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's work address code from '" + pOldAccount.AddressWorkCode + "' to '" + pNewAccount.AddressWorkCode + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's work address code from '" + pOldAccount.AddressWorkCode + "' to '" + pNewAccount.AddressWorkCode + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.TelNo != pNewAccount.TelNo)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's tel number from '" + pOldAccount.TelNo + "' to '" + pNewAccount.TelNo + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's tel number from '" + pOldAccount.TelNo + "' to '" + pNewAccount.TelNo + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.CellNo != pNewAccount.CellNo)
                 {
-                    await GarletorActivityLog.AddActivity("User changed account's cell number from '" + pOldAccount.CellNo + "' to '" + pNewAccount.CellNo + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's cell number from '" + pOldAccount.CellNo + "' to '" + pNewAccount.CellNo + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (!pOldAccount.HasCreditLimit && pNewAccount.HasCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity("User activated the 'Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User activated the 'Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.HasCreditLimit && !pNewAccount.HasCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity("User deactivated the 'Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User deactivated the 'Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.HasCreditLimit && pNewAccount.HasCreditLimit && pOldAccount.CreditLimit != pNewAccount.CreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity(string.Format("User changed account's credit limit from {0:0.##} to {1:0.##} on account {2}", pOldAccount.CreditLimit, pNewAccount.CreditLimit, pNewAccount.Name), ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity(string.Format("User changed account's credit limit from {0:0.##} to {1:0.##} on account {2}", pOldAccount.CreditLimit, pNewAccount.CreditLimit, pNewAccount.Name), ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (!pOldAccount.HasDailyCreditLimit && pNewAccount.HasDailyCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity("User activated the 'Daily Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User activated the 'Daily Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.HasDailyCreditLimit && !pNewAccount.HasDailyCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity("User deactivated the 'Daily Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User deactivated the 'Daily Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.HasDailyCreditLimit && pNewAccount.HasDailyCreditLimit && pOldAccount.DailyCreditLimit != pNewAccount.DailyCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity(string.Format("User changed account's daily credit limit from {0:0.##} to {1:0.##} on account {2}", pOldAccount.DailyCreditLimit, pNewAccount.DailyCreditLimit, pNewAccount.Name), ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity(string.Format("User changed account's daily credit limit from {0:0.##} to {1:0.##} on account {2}", pOldAccount.DailyCreditLimit, pNewAccount.DailyCreditLimit, pNewAccount.Name), ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (!pOldAccount.HasMaxCreditLimit && pNewAccount.HasMaxCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity("User activated the 'Max Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User activated the 'Max Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.HasMaxCreditLimit && !pNewAccount.HasMaxCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity("User deactivated the 'Max Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User deactivated the 'Max Credit Limit' setting on account " + pNewAccount.Name, ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.HasMaxCreditLimit && pNewAccount.HasMaxCreditLimit && pOldAccount.MaxCreditLimit != pNewAccount.MaxCreditLimit)
                 {
-                    await GarletorActivityLog.AddActivity(string.Format("User changed account's max credit limit from {0:0.##} to {1:0.##} on account {2}", pOldAccount.MaxCreditLimit, pNewAccount.MaxCreditLimit, pNewAccount.Name), ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity(string.Format("User changed account's max credit limit from {0:0.##} to {1:0.##} on account {2}", pOldAccount.MaxCreditLimit, pNewAccount.MaxCreditLimit, pNewAccount.Name), ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
                 if (pOldAccount.ResponsibleUserID != pNewAccount.ResponsibleUserID)
                 {
@@ -409,7 +409,7 @@ namespace BelraBex
                     }
 
 
-                    await GarletorActivityLog.AddActivity("User changed account's responsible person from '" + oldUserName + "' to '" + newUserName + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User changed account's responsible person from '" + oldUserName + "' to '" + newUserName + "' on '" + pNewAccount.Name + "'", ActivityCategory.Accounts, pNewAccount.AccountID, pActiveUserID);
                 }
             }
             catch (Exception ex)
@@ -533,7 +533,7 @@ namespace BelraBex
             }
         }
 
-        public static async Task<GarletorContactModel> GetMainContact(int pAccountID)
+        public static async Task<SdlContactModel> GetMainContact(int pAccountID)
         {
             if (pAccountID >= 0)
             {
@@ -569,7 +569,7 @@ namespace BelraBex
                         }
                     }
 
-                    return await GarletorContact.Load(contactID);
+                    return await SdlContact.Load(contactID);
                 }
                 catch (Exception ex)
                 {
@@ -577,7 +577,7 @@ namespace BelraBex
                 }
             }
 
-            return new GarletorContactModel(GarletorCache.ActiveVenue.VenueID);
+            return new SdlContactModel(GarletorCache.ActiveVenue.VenueID);
         }
 
         public static async Task<List<int>> GetContactIDs(int pAccountID)
@@ -622,7 +622,7 @@ namespace BelraBex
                     ContactTelNo = con.TelNumberWork,
                     ContactMobile = con.TelNumberCell,
                     ContactFax = con.FaxNumberWork,
-                    ContactCountry = GarletorCountry.getName(con.CountryID),
+                    ContactCountry = SdlCountry.getName(con.CountryID),
                     ContactProv = con.AddressWorkProv,
                     ContactCity = con.AddressWorkCity,
                     ContactAddress = con.AddressWorkAddress,
@@ -638,7 +638,7 @@ namespace BelraBex
             var contact = await GetContact(pAccountID, pContactID);
             if (!pStrictlyLoad && contact.ContactID <= 0 && pContactID > 0)
             {
-                contact = await GarletorContact.Load(pContactID);
+                contact = await SdlContact.Load(pContactID);
             }
 
             var accountName = await GetName(pAccountID);
@@ -658,7 +658,7 @@ namespace BelraBex
                 ContactTelNo = contact.TelNumberWork,
                 ContactMobile = contact.TelNumberCell,
                 ContactFax = contact.FaxNumberWork,
-                ContactCountry = GarletorCountry.getName(contact.CountryID),
+                ContactCountry = SdlCountry.getName(contact.CountryID),
                 ContactProv = contact.AddressWorkProv,
                 ContactCity = contact.AddressWorkCity,
                 ContactAddress = contact.AddressWorkAddress,
@@ -666,39 +666,39 @@ namespace BelraBex
             };
         }
 
-        public static async Task<GarletorContactModel> GetAccountContact(int pAccountID, string pBookedByContactPerson)
+        public static async Task<SdlContactModel> GetAccountContact(int pAccountID, string pBookedByContactPerson)
         {
             var contacts = await GetContacts(pAccountID, pBookedByContactPerson);
             if (contacts != null && contacts.Count > 0)
             {
                 return contacts[0];
             }
-            return new GarletorContactModel(GarletorCache.ActiveVenue.VenueID);
+            return new SdlContactModel(GarletorCache.ActiveVenue.VenueID);
         }
 
-        public static async Task<List<GarletorContactModel>> GetContacts(int pAccountID)
+        public static async Task<List<SdlContactModel>> GetContacts(int pAccountID)
         {
-            return await GarletorContact.LoadAll("WHERE " + GarletorCache.GetSharedTableName("SdContacts")
+            return await SdlContact.LoadAll("WHERE " + GarletorCache.GetSharedTableName("SdContacts")
                                                       + ".AccountID=" + pAccountID);
         }
 
-        public static async Task<List<GarletorContactModel>> GetContactModels(int pAccountID, IDatabase DB = null, DbTransaction pDBTran = null)
+        public static async Task<List<SdlContactModel>> GetContactModels(int pAccountID, IDatabase DB = null, DbTransaction pDBTran = null)
         {
-            return await GarletorContact.LoadContactModels(pAccountID, DB, pDBTran);
+            return await SdlContact.LoadContactModels(pAccountID, DB, pDBTran);
         }
 
-        public static async Task<GarletorContactModel> GetContact(int pAccountID, int pContactID)
+        public static async Task<SdlContactModel> GetContact(int pAccountID, int pContactID)
         {
             var contactsTableName = GarletorCache.GetSharedTableName("SdContacts");
-            return (await GarletorContact.Load("WHERE " + contactsTableName
+            return (await SdlContact.Load("WHERE " + contactsTableName
                                                       + ".AccountID=" + pAccountID
                                                       + " AND " + contactsTableName + ".ContactID =" + pContactID));
         }
 
-        public static async Task<List<GarletorContactModel>> GetContacts(int pAccountID, string pBookedByContactPerson)
+        public static async Task<List<SdlContactModel>> GetContacts(int pAccountID, string pBookedByContactPerson)
         {
             var contactsTableName = GarletorCache.GetSharedTableName("SdContacts");
-            return await GarletorContact.LoadAll("WHERE " + contactsTableName
+            return await SdlContact.LoadAll("WHERE " + contactsTableName
                                                       + ".AccountID=" + pAccountID
                                                       + " and (TRIM(" + contactsTableName + ".Firstname + ' ' + " + contactsTableName + ".Lastname) = '" + pBookedByContactPerson.Trim().Replace("'", "''") + "')");
         }
@@ -1501,7 +1501,7 @@ namespace BelraBex
             return companySources;
         }
 
-        public static async Task<GarletorAccountModel> Save(GarletorAccountModel pAccountModel, int pActiveUserID)
+        public static async Task<SdlAccountModel> Save(SdlAccountModel pAccountModel, int pActiveUserID)
         {
             pAccountModel.Saved = false;
 
@@ -1509,7 +1509,7 @@ namespace BelraBex
             if (pAccountModel.AccountID <= 0)
             {
                 isNewAccount = true;
-                pAccountModel.AccountID = await GarletorSequence.GetNextValue("SdAccounts");
+                pAccountModel.AccountID = await SdlSequence.GetNextValue("SdAccounts");
             }
 
             var commandText = "";
@@ -1576,7 +1576,7 @@ namespace BelraBex
                 + @" WHERE AccountID=@AccountID";
             }
 
-            var oldAccount = new GarletorAccountModel();
+            var oldAccount = new SdlAccountModel();
             if (!isNewAccount)
             {
                 try
@@ -1699,7 +1699,7 @@ namespace BelraBex
             }
             else if (isNewAccount && pAccountModel.Saved)
             {
-                await GarletorActivityLog.AddActivity("User created account - " + pAccountModel.Name, ActivityCategory.Accounts, pAccountModel.AccountID, pActiveUserID);
+                await SdlActivityLog.AddActivity("User created account - " + pAccountModel.Name, ActivityCategory.Accounts, pAccountModel.AccountID, pActiveUserID);
             }
 
             await Reload(); //update the cache
@@ -1734,7 +1734,7 @@ namespace BelraBex
                         account.EmailAddress = await DB.SQLGetString(SQLdta, 4);
                         var regionID = await DB.SQLGetId(SQLdta, 5);
                         account.AddressCountryID = regionID;
-                        account.AddressCountry = GarletorCountry.GetCountryString(regionID);
+                        account.AddressCountry = SdlCountry.GetCountryString(regionID);
                         account.AddressProvince = await DB.SQLGetString(SQLdta, 6);
                         account.AddressCity = await DB.SQLGetString(SQLdta, 7);
                         account.AccountTypeID = await DB.SQLGetId(SQLdta, 8);

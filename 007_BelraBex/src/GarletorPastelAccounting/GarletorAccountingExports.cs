@@ -17,7 +17,7 @@ using System.Net.Http.Headers;
 
     namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         public static async Task<(bool, List<JObject> pObjList, string)> SupplierInvoices
             (bool pDoPost, List<JObject> pObjList, int pStartExportID, int pExportID, Int32 pAccountID = -1, bool pBatchLineQueries = false)

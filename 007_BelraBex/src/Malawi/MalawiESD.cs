@@ -499,12 +499,12 @@ namespace BelraBex.ESD.Malawi
       {
         if (pInvoice.ContactID > 0)
         {
-          GarletorContactModel contact = GarletorContact.Load(pInvoice.ContactID).Result;
+          SdlContactModel contact = SdlContact.Load(pInvoice.ContactID).Result;
           pMessage = string.Format(pMessage, $"{contact.Firstname} {contact.Lastname}");
         }
         else if (pInvoice.AccountID > 0)
         {
-          GarletorAccountModel account = GarletorAccount.Load(pInvoice.AccountID).Result;
+          SdlAccountModel account = GarletorAccount.Load(pInvoice.AccountID).Result;
           pMessage = string.Format(pMessage, account.Name);
         }
         else
@@ -601,7 +601,7 @@ namespace BelraBex.ESD.Malawi
         else if (pContactID > 0)
         {
           // Contact
-          var contact = await GarletorContact.Load(pContactID);
+          var contact = await SdlContact.Load(pContactID);
           if (contact == null || contact.ContactID <= 0)
             throw new Exception($"Could not load contact with id {pContactID}");
 
@@ -694,7 +694,7 @@ namespace BelraBex.ESD.Malawi
         }
         else if (pContactID > 0)
         {
-          var contact = await GarletorContact.Load(pContactID);
+          var contact = await SdlContact.Load(pContactID);
           return contact != null && contact.ContactID > 0 ? (BuyerInvoiceType)contact.BuyerInvoiceType : BuyerInvoiceType.Invoice;
         }
         else if (pReservationID > 0)

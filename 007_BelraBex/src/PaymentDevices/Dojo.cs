@@ -464,7 +464,7 @@ namespace PaymentDevices.Dojo
             {
                 Task.Run(async () =>
                 {
-                    int DevicePaymentInfoId = await BelraBex.GarletorSequence.GetNextValue("SlDevicePaymentInfo");
+                    int DevicePaymentInfoId = await BelraBex.SdlSequence.GetNextValue("SlDevicePaymentInfo");
                     string cmdText = @"INSERT INTO SlDevicePaymentInfo (PaymentInfoID,[Provider],TransactionReference,CreatedDate,ReservationID,PosTabID,AccountID,POSTerminalID,UserID,Successful,TransactionAmount,TransactionType,DojoJsonData,DojoTerminalID) 
                             VALUES (@PaymentInfoID,@Provider,@TransactionReference,@CurrentDate ,@ReservationID,@PosTabID,@AccountID,@POSTerminalID,@UserID,@Successful,@TransactionAmount,@TransactionType,@DojoJsonData,@DojoTerminalID)";
                     using (var DB = DatabaseHandlers.DatabaseHandler.GetDatabaseHandler(""))

@@ -23,11 +23,11 @@ namespace BelraBex
             cbSpecification.ID = -1;
             cbSpecification.Description = "< ALL >";
             lst.Add(cbSpecification);
-            foreach (GarletorUserModel mUs in GarletorCache.Users.Where(U => U.IsActive))
+            foreach (SdlUserModel mUs in GarletorCache.Users.Where(U => U.IsActive))
             {
                 cbSpecification = new SearchUserComboModel();
                 cbSpecification.ID = mUs.UserID;
-                cbSpecification.Description = GarletorUser.UserDisplayName(mUs.UserID);
+                cbSpecification.Description = SdlUser.UserDisplayName(mUs.UserID);
                 lst.Add(cbSpecification);
             }
             return lst;
@@ -442,7 +442,7 @@ namespace BelraBex
 
                                         userDataForRevCentre = new ManagementUsersDataStruct();
                                         userDataForRevCentre.UserID = i;
-                                        userDataForRevCentre.User = GarletorUser.UserDisplayName(await DB.SQLGetId(SQLDta, 0));
+                                        userDataForRevCentre.User = SdlUser.UserDisplayName(await DB.SQLGetId(SQLDta, 0));
                                         userDataForRevCentre.CashupNumberID = numberID;
                                         userDataForRevCentre.CashupDate = (await DB.SQLGetDateTime(SQLDta, 2)).ToString("HH:mm:ss");
                                         userDataForRevCentre.Sales = salesInclPosting.ToString("0.00");
@@ -479,7 +479,7 @@ namespace BelraBex
 
                                         i = await DB.SQLGetId(SQLDta, 0);
                                         displayed.userID = i;
-                                        displayed.displayName = GarletorUser.UserDisplayName(await DB.SQLGetId(SQLDta, 0));
+                                        displayed.displayName = SdlUser.UserDisplayName(await DB.SQLGetId(SQLDta, 0));
                                         displayed.time = "N/A";
                                         displayed.salesIncl += salesInclPosting;
                                         displayed.expenses += expenses;
@@ -658,7 +658,7 @@ namespace BelraBex
                         detailedLoad.Add(item);
                     }
                     // Expenses
-                    sql = "SELECT SdTransactions.ExpenseTypeID, GarletorExpenseTypes.Name, GarletorExpenseTypes.Description,SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) INNER JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID NOT IN " + GarletorExpenseType.GetExpensePayments() + " AND SdTransactions.CashUpNumber=" + cashUpID + " ORDER BY GarletorExpenseTypes.Name";
+                    sql = "SELECT SdTransactions.ExpenseTypeID, GarletorExpenseTypes.Name, GarletorExpenseTypes.Description,SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) INNER JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID NOT IN " + SdlExpenseType.GetExpensePayments() + " AND SdTransactions.CashUpNumber=" + cashUpID + " ORDER BY GarletorExpenseTypes.Name";
                     DB.CreateCommand(sql);
                     using (DbDataReader SQLdta = await DB.ExecuteReader(true))
                     {
@@ -675,7 +675,7 @@ namespace BelraBex
                         }
                     }
                     // Expense Reversals
-                    sql = "SELECT SdTransactions.ExpenseTypeID, GarletorExpenseTypes.Name, GarletorExpenseTypes.Description,SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) INNER JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID NOT IN " + GarletorExpenseType.GetExpensePayments() + " AND SdTransactions.Reversed_CashUpNumber=" + cashUpID + " ORDER BY GarletorExpenseTypes.Name";
+                    sql = "SELECT SdTransactions.ExpenseTypeID, GarletorExpenseTypes.Name, GarletorExpenseTypes.Description,SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) INNER JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID NOT IN " + SdlExpenseType.GetExpensePayments() + " AND SdTransactions.Reversed_CashUpNumber=" + cashUpID + " ORDER BY GarletorExpenseTypes.Name";
                     DB.CreateCommand(sql);
                     using (DbDataReader SQLdta = await DB.ExecuteReader(true))
                     {
@@ -699,7 +699,7 @@ namespace BelraBex
                         detailedLoad.Add(item);
                     }
                     // Payments
-                    sql = "SELECT SdTransactions.PaymentTypeID, isnull(GarletorPaymentTypes.Name,GarletorExpenseTypes.Name), isnull(GarletorPaymentTypes.Description,GarletorExpenseTypes.Description),SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) LEFT JOIN GarletorPaymentTypes WITH (NOLOCK) ON GarletorPaymentTypes.PaymentTypeID=SdTransactions.PaymentTypeID LEFT JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN " + GarletorExpenseType.GetExpensePayments() + ")) AND SdTransactions.CashUpNumber=" + cashUpID + " ORDER BY GarletorPaymentTypes.Name,GarletorExpenseTypes.Name";
+                    sql = "SELECT SdTransactions.PaymentTypeID, isnull(GarletorPaymentTypes.Name,GarletorExpenseTypes.Name), isnull(GarletorPaymentTypes.Description,GarletorExpenseTypes.Description),SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) LEFT JOIN GarletorPaymentTypes WITH (NOLOCK) ON GarletorPaymentTypes.PaymentTypeID=SdTransactions.PaymentTypeID LEFT JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN " + SdlExpenseType.GetExpensePayments() + ")) AND SdTransactions.CashUpNumber=" + cashUpID + " ORDER BY GarletorPaymentTypes.Name,GarletorExpenseTypes.Name";
                     DB.CreateCommand(sql);
                     using (DbDataReader SQLdta = await DB.ExecuteReader(true))
                     {
@@ -716,7 +716,7 @@ namespace BelraBex
                         }
                     }
                     // Payment Reversals
-                    sql = "SELECT SdTransactions.PaymentTypeID, isnull(GarletorPaymentTypes.Name,GarletorExpenseTypes.Name), isnull(GarletorPaymentTypes.Description,GarletorExpenseTypes.Description),SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) LEFT JOIN GarletorPaymentTypes WITH (NOLOCK) ON GarletorPaymentTypes.PaymentTypeID=SdTransactions.PaymentTypeID LEFT JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN " + GarletorExpenseType.GetExpensePayments() + ")) AND SdTransactions.Reversed_CashUpNumber=" + cashUpID + " ORDER BY GarletorPaymentTypes.Name,GarletorExpenseTypes.Name";
+                    sql = "SELECT SdTransactions.PaymentTypeID, isnull(GarletorPaymentTypes.Name,GarletorExpenseTypes.Name), isnull(GarletorPaymentTypes.Description,GarletorExpenseTypes.Description),SdTransactions.Amount FROM SdTransactions WITH (NOLOCK) LEFT JOIN GarletorPaymentTypes WITH (NOLOCK) ON GarletorPaymentTypes.PaymentTypeID=SdTransactions.PaymentTypeID LEFT JOIN GarletorExpenseTypes WITH (NOLOCK) ON GarletorExpenseTypes.ExpenseTypeID=SdTransactions.ExpenseTypeID WHERE (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN " + SdlExpenseType.GetExpensePayments() + ")) AND SdTransactions.Reversed_CashUpNumber=" + cashUpID + " ORDER BY GarletorPaymentTypes.Name,GarletorExpenseTypes.Name";
                     DB.CreateCommand(sql);
 
                     using (DbDataReader SQLdta = await DB.ExecuteReader(true))

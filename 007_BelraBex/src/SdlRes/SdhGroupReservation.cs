@@ -285,7 +285,7 @@ namespace BelraBex
 				{
 					case "IntTourOperatorID":
 						{
-							String name = await SdlAccount.GetName(pVal);
+							String name = await GarletorAccount.GetName(pVal);
 							details = "User changed the groups international tour operator to '" + name + "'";
 							break;
 						}
@@ -315,12 +315,12 @@ namespace BelraBex
 						}
 					case "ReferalID":
 						{
-							details = "User changed group reservation business source to '" + SdlReferal.GetName(pVal) + "'";
+							details = "User changed group reservation business source to '" + GarletorReferal.GetName(pVal) + "'";
 							break;
 						}
 					case "Other_AccountID":
 						{
-							String acc = await SdlAccount.GetName(pVal);
+							String acc = await GarletorAccount.GetName(pVal);
 							details = "User changed group booked by to '" + acc + "'";
 							break;
 						}
@@ -332,7 +332,7 @@ namespace BelraBex
 						}
 					case "Agent_AccountID":
 						{
-							String acc = await SdlAccount.GetName(pVal);
+							String acc = await GarletorAccount.GetName(pVal);
 							details = "User changed group pay by to '" + acc + "'";
 							break;
 						}
@@ -953,7 +953,7 @@ namespace BelraBex
 										res.AccID = agentID;
 										res.ContactID = -1;
 
-										string name = await SdlAccount.GetName(agentID);
+										string name = await GarletorAccount.GetName(agentID);
 										res.Name = name;
 
 										resers.Add(res);
@@ -965,7 +965,7 @@ namespace BelraBex
 										res.AccID = agent2ID;
 										res.ContactID = -1;
 
-										string name = await SdlAccount.GetName(agent2ID);
+										string name = await GarletorAccount.GetName(agent2ID);
 										res.Name = name;
 
 										resers.Add(res);
@@ -1048,7 +1048,7 @@ namespace BelraBex
 											ResID = resId,
 											AccID = agentId,
 											ProdName = await SQLdta.IsDBNullAsync(4) ? "" : SQLdta.GetString(4),
-											Name = await SdlAccount.GetName(agentId, DB),
+											Name = await GarletorAccount.GetName(agentId, DB),
 											ContactID = -1,
 											IsConference = false
 										});
@@ -1062,7 +1062,7 @@ namespace BelraBex
 											ResID = resId,
 											AccID = agent2Id,
 											ProdName = await SQLdta.IsDBNullAsync(4) ? "" : SQLdta.GetString(4),
-											Name = await SdlAccount.GetName(agent2Id, DB),
+											Name = await GarletorAccount.GetName(agent2Id, DB),
 											ContactID = -1,
 											IsConference = false
 										});

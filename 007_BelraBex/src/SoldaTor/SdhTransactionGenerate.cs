@@ -350,7 +350,7 @@ namespace BelraBex
             if (!SdhProduct.IsAccommodation(pAccProductID)) return;
             if (SdhProduct.IsAccommodation(pRateProductID)) return;
 
-            var lMealCateogory = SdlMealCategory.GetMealCategory(pRateProductID, DB, pDBTran).Result;
+            var lMealCateogory = GarletorMealCategory.GetMealCategory(pRateProductID, DB, pDBTran).Result;
 
             if (lMealCateogory != null)
             {

@@ -14,7 +14,7 @@ using static Logging.CustomLogger;
 
 namespace BelraBex
 {
-	public partial class SdlMonthEnds
+	public partial class GarletorMonthEnds
 	{
 		#region GetLedgerTransactions
 		/// <summary>Gets the ledger transactions and the ledger movements for the specified recon and ledger type.</summary>

@@ -4,7 +4,6 @@ using System.Data.SqlTypes;
 using System.Xml.XPath;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Services;
 using DbType = System.Data.DbType;
 
 namespace Infrastructure.Common.Structs

@@ -4,14 +4,14 @@ using Infrastructure.Common;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Properties;
+//using Infrastructure.Common.Properties;
 using Infrastructure.Common.Utilities;
 using Logging;
 using JalvaVel.Properties;
 using System.Xml;
 using System.Globalization;
-using CurrencyCodes;
-using Infrastructure.Common.ExternalApis;
+//using CurrencyCodes;
+//using Infrastructure.Common.ExternalApis;
 
 namespace JalvaVel
 {

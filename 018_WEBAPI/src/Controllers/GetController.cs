@@ -11,10 +11,10 @@ using static BelraBex.DayEndAnalysisClass;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
-    [Attributes.ReloadCache]
-    public class GetController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    public partial class GetController : Controller
     {
         [HttpGet("LoadInvoiceSetupDataOnRes")]
         public List<sTransDispInfo> LoadInvoiceSetupDataOnRes(int pResID, int pQuoteID, bool pIsQuote)
@@ -83,14 +83,14 @@ namespace WEBAPI.Controllers
         [HttpGet("OnlineOrderingTerminalExecuteUpdateProcedure")]
         public async Task<bool> OnlineOrderingTerminalExecuteUpdateProcedure(int pTerminalID, int pRateNameID = -1)
         {
-            var returnVal = await SdlOnlineOrderingProduct.ExecuteUpdateProcedure(pTerminalID, pRateNameID);
+            var returnVal = await GarletorOnlineOrderingProduct.ExecuteUpdateProcedure(pTerminalID, pRateNameID);
             return returnVal;
         }
 
         [HttpGet("DeactivateOnlineOrderingCategory")]
         public async Task<bool> DeactivateOnlineOrderingCategory(int pCatID, bool pDeactivate)
         {
-            var returnVal = await SdlOnlineOrderingProduct.DeactivateOnlineOrderingSalesCategory(pCatID, pDeactivate);
+            var returnVal = await GarletorOnlineOrderingProduct.DeactivateOnlineOrderingSalesCategory(pCatID, pDeactivate);
             return returnVal;
         }
 
@@ -118,14 +118,14 @@ namespace WEBAPI.Controllers
         [HttpGet("LoadOnlineOrderingProducts")]
         public async Task<List<OnlineOrderingProductModel>> LoadOnlineOrderingProducts(bool pImages, bool pViewInactive = false)
         {
-            var returnVal = await SdlOnlineOrderingProduct.LoadOnlineOrderingProducts(pImages, pViewInactive);
+            var returnVal = await GarletorOnlineOrderingProduct.LoadOnlineOrderingProducts(pImages, pViewInactive);
             return returnVal;
         }
 
         [HttpGet("GetOnlineOrderingProductsTable")]
         public async Task<List<OnlineOrderingProductModel>> GetOnlineOrderingProductsTable(bool pViewInactive, int pTerminalID)
         {
-            var returnVal = await SdlOnlineOrderingProduct.GetOnlineOrderingProductsTable(pViewInactive, pTerminalID);
+            var returnVal = await GarletorOnlineOrderingProduct.GetOnlineOrderingProductsTable(pViewInactive, pTerminalID);
             return returnVal;
         }
 
@@ -146,35 +146,35 @@ namespace WEBAPI.Controllers
         [HttpGet("LoadOnlineOrderingDisplaySequenceCategories")]
         public List<OnlineOrderingCategoryModel> LoadOnlineOrderingDisplaySequenceCategories()
         {
-            var returnVal = SdlOnlineOrderingProduct.LoadOnlineOrderingDisplaySequenceCategories();
+            var returnVal = GarletorOnlineOrderingProduct.LoadOnlineOrderingDisplaySequenceCategories();
             return returnVal;
         }
 
         [HttpGet("LoadOnlineOrderingProductCategoriesDisplay")]
         public async Task<List<OnlineOrderingCategoryModel>> LoadOnlineOrderingProductCategoriesDisplay(int pTerminalID)
         {
-            var returnVal = await SdlOnlineOrderingProduct.LoadOnlineOrderingProductCategoriesDisplay(pTerminalID);
+            var returnVal = await GarletorOnlineOrderingProduct.LoadOnlineOrderingProductCategoriesDisplay(pTerminalID);
                 return returnVal;
         }
 
         [HttpGet("GetOnlineOrderingSelectedCategories")]
         public async Task<List<SelectedOnlineOrderCategoriesModel>> GetOnlineOrderingSelectedCategories(int pTerminalID)
         {
-            var returnVal = await SdlOnlineOrderingProduct.GetOnlineOrderingSelectedCategories(pTerminalID);
+            var returnVal = await GarletorOnlineOrderingProduct.GetOnlineOrderingSelectedCategories(pTerminalID);
             return returnVal;
         }
 
         [HttpGet("GetSubCategoryDisplaySequenceCategories")]
         public List<OnlineOrderingCategoryModel> GetSubCategoryDisplaySequenceCategories(int pSubCategoryID)
         {
-            var returnVal = SdlOnlineOrderingProduct.GetSubCategoryItems(pSubCategoryID);
+            var returnVal = GarletorOnlineOrderingProduct.GetSubCategoryItems(pSubCategoryID);
             return returnVal;
         }
 
         [HttpGet("GetOnlineOrderingCategories")]
         public async Task<List<OnlineOrderingCategoryModel>> GetOnlineOrderingCategories(int pTerminalID)
         {
-            var returnVal = await SdlOnlineOrderingProduct.LoadOnlineOrderingProductCategories(pTerminalID);
+            var returnVal = await GarletorOnlineOrderingProduct.LoadOnlineOrderingProductCategories(pTerminalID);
             return returnVal;
         }
 
@@ -182,7 +182,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetOnlineOrderingProductModifiers")]
         public List<SellingOptionsModel> GetOnlineOrderingProductModifiers(int pProductID)
         {
-            var returnVal = SdlOnlineOrderingProduct.GetProductModifiers(pProductID);
+            var returnVal = GarletorOnlineOrderingProduct.GetProductModifiers(pProductID);
             return returnVal;
         }
 
@@ -233,7 +233,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetAcountingSummaryData")]
         public async Task<AccountingExportStruct> GetAcountingSummaryData(ReportAccountingType pType, int pReconID)
         {
-            var returnVal = await SdlMonthEnds.GetAcountingSummaryData(pType, pReconID);
+            var returnVal = await GarletorMonthEnds.GetAcountingSummaryData(pType, pReconID);
 
             return returnVal;
         }
@@ -241,7 +241,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetDuplicateAccNumbers")]
         public async Task<List<string>> GetDuplicateAccNumbers()
         {
-            var returnVal = await SdlAccount.GetDuplicateAccNumbers();
+            var returnVal = await GarletorAccount.GetDuplicateAccNumbers();
             return returnVal;
         }
 
@@ -266,6 +266,7 @@ namespace WEBAPI.Controllers
             return returnVal;
         }
 
+#if false // declared twice; the route is kept once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs (DoMonthEnd)
         [HttpGet("doMonthEnd")]
         public async Task<bool> doMonthEnd(int pMonthEndID, DateTime pMonthEndDate, bool pDetailedRadioButton, MonthEndFilter pMonthEndFilter, bool pAccountSummaryButton, int pActiveUserID)
         {
@@ -273,6 +274,7 @@ namespace WEBAPI.Controllers
 
             return returnVal;
         }
+#endif
 
         [HttpGet("AllowMonthEndPreCheck")]
         public async Task<bool> AllowMonthEndPreCheck()
@@ -326,7 +328,7 @@ namespace WEBAPI.Controllers
         [HttpGet("UnallocatedPaymentsOrExpensesAccounts")]
         public async Task<string> UnallocatedPaymentsOrExpensesAccounts(DateTime pMonthEndDate)
         {
-            var (exists, returnVal) = await SdlMonthEnds.UnallocatedPaymentsOrExpensesExist(pMonthEndDate);
+            var (exists, returnVal) = await GarletorMonthEnds.UnallocatedPaymentsOrExpensesExist(pMonthEndDate);
             return exists ? returnVal : string.Empty;
         }
 
@@ -419,7 +421,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetDepositLedgerReportData")]
         public async Task<AccountingReconStruct> GetDepositLedgerReportData(int pReconID)
         {
-            var (pRecon, pLedgerStatus) = await SdlMonthEnds.GetDepositLedgerReportData(pReconID);
+            var (pRecon, pLedgerStatus) = await GarletorMonthEnds.GetDepositLedgerReportData(pReconID);
           
             return pRecon;
         }
@@ -458,7 +460,7 @@ namespace WEBAPI.Controllers
         [HttpGet("AccountingSummaryExportPrintReport")]
         public async Task<AccountingSummaryExportModel> AccountingSummaryExportPrintReport(int pStartReconID, int pReconID, ReportAccountingType AccountingType, bool pDisplayRevCentres)
         {
-            var pAccountExport = await SdlMonthEnds.GetAcountingSummaryData(AccountingType, pStartReconID, pReconID);
+            var pAccountExport = await GarletorMonthEnds.GetAcountingSummaryData(AccountingType, pStartReconID, pReconID);
 
             return DayEndAnalysisClass.AccountingSummaryExportPrintReport(pAccountExport, pStartReconID, pReconID, AccountingType, pDisplayRevCentres);
         }

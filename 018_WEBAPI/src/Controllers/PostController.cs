@@ -4,7 +4,7 @@ using DatabaseHandlers;
 using Infrastructure.Common.Data;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Models.POS;
-using Infrastructure.Common.Models.GarletorReportModels;
+using Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Response;
 using Infrastructure.Common.GarletorEnums;
 using Infrastructure.Common.Structs;
@@ -156,7 +156,7 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveVenueEnvironmentData")]
         public async Task<bool> SaveVenueEnvironmentData(VenueEnvironmentStruct pEnvStruct)
         {
-            return await GarletorVenueInfo.SaveVenueEnvironmentData(pEnvStruct);
+            return await SdlVenueInfo.SaveVenueEnvironmentData(pEnvStruct);
         }
 
         [HttpPost("ResetProductVolumes")]
@@ -408,7 +408,7 @@ namespace WEBAPI.Controllers
             => await TakeoutContactController.SaveTakeOutContact(pPosTabID, pActiveUserID, pContact);
 
         [HttpPost("ChargeRateRuleDiscount")]
-        public async Task<List<SdhTransactionModel>> ChargeRateRuleDiscount(List<GarletorModifierRulesModel> pRules, int pProductID, int pRateNameID, int pPosTabID, string pTerminalNo, int pActiveUserID)
+        public async Task<List<SdhTransactionModel>> ChargeRateRuleDiscount(List<SdlModifierRulesModel> pRules, int pProductID, int pRateNameID, int pPosTabID, string pTerminalNo, int pActiveUserID)
             => await TransactionsController.ChargeRateRuleDiscount(pRules, pProductID, pRateNameID, pPosTabID, pTerminalNo, pActiveUserID);
 
         [HttpPost("EditRepeatTransaction")]
@@ -424,7 +424,7 @@ namespace WEBAPI.Controllers
             => await TransactionsController.TransactionHasModifiers(pTran);
 
         [HttpPost("PosRateRuleValid")]
-        public async Task<bool> PosRateRuleValid(GarletorPOSRateRulesModel pPOSRateRule, string pTerminalNo, DateTime pProductCharged, int pPosTabID, int pActiveUserID)
+        public async Task<bool> PosRateRuleValid(SdlPOSRateRulesModel pPOSRateRule, string pTerminalNo, DateTime pProductCharged, int pPosTabID, int pActiveUserID)
             => await RateRulesController.PosRateRuleValid(pPOSRateRule, pTerminalNo, pProductCharged, pPosTabID, pActiveUserID);
 
         [HttpPost("GetPosTabRoomsList")]

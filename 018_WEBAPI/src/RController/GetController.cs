@@ -11,17 +11,17 @@ using Infrastructure.Common.Utilities;
 
 namespace WEBAPI.Controllers
 {
-	[Route("LordaliaServer/WEB")]
-	[ApiController]
-	[ReloadCache]
-	public class GetController : Controller
+	// [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+	// [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
+	// [ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+	public partial class GetController : Controller
 	{
 		//=== User ================================================================================================================
 
 		[HttpGet("LogOut")]
 		public async Task<bool> LogOut(int pCurrentUserID, int pAppType)
 		{
-			return await SdlUserLogin.LogOut(pCurrentUserID, (Infrastructure.Common.Enums.ShAppTypes)pAppType);
+			return await GarletorUserLogin.LogOut(pCurrentUserID, (Infrastructure.Common.Enums.ShAppTypes)pAppType);
 		}
 
 		//=== Backups ==============================================================================================================
@@ -224,7 +224,7 @@ namespace WEBAPI.Controllers
 		[HttpGet("GetVenueSupplierAccountsString")]
 		public async Task<string> GetVenueSupplierAccountsString(bool pDoBalance)
 		{
-			return await SdlAccount.GetVenueSupplierAccountsString(pDoBalance);
+			return await GarletorAccount.GetVenueSupplierAccountsString(pDoBalance);
 		}
 
 		[HttpGet("GetPosPerUnitPrice")]

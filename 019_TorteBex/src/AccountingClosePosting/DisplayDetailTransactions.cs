@@ -27,7 +27,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
             description.Add("This report shows all the data that was exported to your accounting system for the selected period that was closed off");
 
-            DateTime prevCloseDate = await GarletorAccountingExports.GetPreviousExportCloseDate(pExportId);
+            DateTime prevCloseDate = await SdlAccountingExports.GetPreviousExportCloseDate(pExportId);
 
             if (pExportId == 1 || prevCloseDate == DateTime.MinValue)
             {
@@ -79,7 +79,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
             List<string> invoiceList = new List<string>();
             List<JObject> invoices = new List<JObject>();
-            (bool hasRecords, List<JObject> objList, string HTMLString) invoiceItem = await BelraBex.GarletorAccountingExports.TaxInvoices(false,
+            (bool hasRecords, List<JObject> objList, string HTMLString) invoiceItem = await BelraBex.SdlAccountingExports.TaxInvoices(false,
                                                                               true,
                                                                               pExportId,
                                                                               pExportId,
@@ -131,7 +131,7 @@ namespace TorteBex.Accounting_Close_and_Post
             
             invoiceList = new List<string>();
             invoices = new List<JObject>();
-            invoiceItem = await BelraBex.GarletorAccountingExports.RetainedCredits(false,
+            invoiceItem = await BelraBex.SdlAccountingExports.RetainedCredits(false,
                                                                    invoices,
                                                                    pExportId,
                                                                    pExportId,
@@ -187,7 +187,7 @@ namespace TorteBex.Accounting_Close_and_Post
             invoiceList = new List<string>();
             invoices = new List<JObject>();
 
-            invoiceItem = await BelraBex.GarletorAccountingExports.Payments(false,
+            invoiceItem = await BelraBex.SdlAccountingExports.Payments(false,
                                                         invoices,
                                                         pExportId,
                                                         pExportId,
@@ -232,7 +232,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 if (!mayShow(jLine, pGuestOnly)) continue;
 
-                if (!BelraBex.GarletorPaymentType.IsRefund(Convert.ToInt32(jLine["PaymentTypeID"]))) continue;
+                if (!BelraBex.SdlPaymentType.IsRefund(Convert.ToInt32(jLine["PaymentTypeID"]))) continue;
 
                 mRow++;
                 mCol = 1;
@@ -418,7 +418,7 @@ namespace TorteBex.Accounting_Close_and_Post
             invoiceList = new List<string>();
             invoices = new List<JObject>();
 
-            invoiceItem = await GarletorAccountingExports.ExpenseAllocations(false,
+            invoiceItem = await SdlAccountingExports.ExpenseAllocations(false,
                                                              invoices,
                                                              pExportId,
                                                              pExportId,
@@ -485,7 +485,7 @@ namespace TorteBex.Accounting_Close_and_Post
             invoices = new List<JObject>();
             List<JObject> paymentTypes = new List<JObject>();
             List<string> paymentList = new List<string>();
-            (bool hasRecords, List<JObject> objList, List<JObject> paymentList, string HTMLString) creditNoteItem = await BelraBex.GarletorAccountingExports.CreditNotes(false,
+            (bool hasRecords, List<JObject> objList, List<JObject> paymentList, string HTMLString) creditNoteItem = await BelraBex.SdlAccountingExports.CreditNotes(false,
                                                                invoices,
                                                                paymentTypes,
                                                                true,
@@ -563,7 +563,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
             invoiceList = new List<string>();
             invoices = new List<JObject>();
-            invoiceItem = await BelraBex.GarletorAccountingExports.SupplierInvoices(false,
+            invoiceItem = await BelraBex.SdlAccountingExports.SupplierInvoices(false,
                                                                     invoices,
                                                                     pExportId,
                                                                     pExportId,
@@ -715,7 +715,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 if (Convert.ToInt32(jLine["PaymentTypeID"]) <= 0) break;
 
-                if (BelraBex.GarletorPaymentType.IsRefund(Convert.ToInt32(jLine["PaymentTypeID"]))) continue;
+                if (BelraBex.SdlPaymentType.IsRefund(Convert.ToInt32(jLine["PaymentTypeID"]))) continue;
 
                 DateTime EffDate = Convert.ToDateTime(jLine["DateEffective"]);
                 Int32 invID = Convert.ToInt32(jLine["InvoiceID"]);

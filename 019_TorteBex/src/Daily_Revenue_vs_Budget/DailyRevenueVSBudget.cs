@@ -1,6 +1,6 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Templates;

@@ -1,7 +1,7 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.SHD.Structs;
+using static Infrastructure.Common.SHD.Structs;
 using Infrastructure.Common.Structs;
 using Newtonsoft.Json;
 using TorteBex.ReportConverter;
@@ -236,7 +236,7 @@ namespace TorteBex.FrontDesk
                 foreach (System.Data.DataRow dr in dt.Rows) {
                     mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetString(dr[0]));                    // ROOM CODE
                     mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetId(dr[1]));                        // FOLIO
-                    mExcelView.setCellValue(mRow, mCol++, GarletorReservationStatus.GetReservationStatus(DBUtils.SQLObjectGetId(dr[2])).Description);     // RESERVATION STATUS
+                    mExcelView.setCellValue(mRow, mCol++, SdlReservationStatus.GetReservationStatus(DBUtils.SQLObjectGetId(dr[2])).Description);     // RESERVATION STATUS
                     mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetString(dr[3]));                    // GUEST  
                     mExcelView.setCellFontColor(mRow, mCol, Color.Green); mExcelView.setColAlignment(mCol, XLDrawingHorizontalAlignment.Center);
                     mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetString(dr[4]));                    // ARRIVAL

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.SHD.Models;
-using Infrastructure.Common.SHD.Structs;
+using static Infrastructure.Common.SHD.Models;
+using static Infrastructure.Common.SHD.Structs;
 using Newtonsoft.Json;
 using TorteBex.ReportConverter;
 using BelraBex;

@@ -581,7 +581,7 @@ namespace TorteBex.FrontDesk
 
                 if (DBUtils.SQLObjectGetId(dbRow[5]) > 0)
                 {
-                    mExcelView.setCellValue(mRow, mCol, await SdlAccount.GetName(DBUtils.SQLObjectGetId(dbRow[5]), null, null));
+                    mExcelView.setCellValue(mRow, mCol, await GarletorAccount.GetName(DBUtils.SQLObjectGetId(dbRow[5]), null, null));
                     mCol = mCol + 1;
                 }
                 else
@@ -690,7 +690,7 @@ namespace TorteBex.FrontDesk
 
                 if (DBUtils.SQLObjectGetId(dbRow[5]) > 0)
                 {
-                    mExcelView.setCellValue(mRow, mCol, await SdlAccount.GetName(DBUtils.SQLObjectGetId(dbRow[5]), null, null));
+                    mExcelView.setCellValue(mRow, mCol, await GarletorAccount.GetName(DBUtils.SQLObjectGetId(dbRow[5]), null, null));
                     mCol = mCol + 1;
                 }
                 else

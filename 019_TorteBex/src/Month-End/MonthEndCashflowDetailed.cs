@@ -72,7 +72,7 @@ namespace TorteBex.Month_End
             if (GarletorCache.ExpenseTypes != null)
             {
                 // Add columns for each type of refund that should be displayed (CC, EFT, CASH)
-                foreach (GarletorExpenseTypeModel expenseType in GarletorCache.ExpenseTypes)
+                foreach (SdlExpenseTypeModel expenseType in GarletorCache.ExpenseTypes)
                 {
                     if (!expenseType.IsActive || !expenseType.ShowAsRefund) continue;
 
@@ -212,7 +212,7 @@ namespace TorteBex.Month_End
 
             if (GarletorCache.ExpenseTypes != null)
             {
-                foreach (GarletorExpenseTypeModel eE in GarletorCache.ExpenseTypes)
+                foreach (SdlExpenseTypeModel eE in GarletorCache.ExpenseTypes)
                 {
                     if (!eE.IsActive || !eE.ShowAsRefund) continue;
 

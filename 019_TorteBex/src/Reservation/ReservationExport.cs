@@ -1,6 +1,6 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Utilities;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -473,7 +473,7 @@ namespace TorteBex.Reservations
     {
       if (!mAccountNames.TryGetValue(pAccountID, out string lName))
       {
-        lName = await SdlAccount.GetName(pAccountID);
+        lName = await GarletorAccount.GetName(pAccountID);
         mAccountNames.Add(pAccountID, lName);
       }
 

@@ -13,7 +13,7 @@ using BelraBex.Conference;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Extensions;
 using DatabaseHandlers;
 using System.Threading.Tasks;

@@ -272,8 +272,8 @@ namespace TorteBex.Revenue
                 {
                     col = 1;
                     productID = DBUtils.SQLObjectGetId(D[1]);
-                    bookedBy = await SdlAccount.GetName(DBUtils.SQLObjectGetId(D[2]));
-                    bookedFor = await SdlAccount.GetName(DBUtils.SQLObjectGetId(D[3]));
+                    bookedBy = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(D[2]));
+                    bookedFor = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(D[3]));
                     dateCreated = DBUtils.SQLObjectGetDateTime(D[6]);
                     dateArrival = DBUtils.SQLObjectGetDateTime(D[7]);
                     dateDepart = DBUtils.SQLObjectGetDateTime(D[8]);

@@ -1,4 +1,5 @@
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
 using System;
 using System.IO;
 using System.Reflection;
@@ -16,7 +17,7 @@ namespace TorteBex
 
         private string mReportName;
 
-        private GarletorVenueInfoModel mActiveVenue;
+        private SdlVenueInfoModel mActiveVenue;
 
         private string doReplace(string pStr)
         {

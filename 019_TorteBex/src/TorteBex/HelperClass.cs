@@ -21,7 +21,7 @@ namespace TorteBex
 
     #endregion
 
-    public class HelperClass
+    public partial class HelperClass
     {
         #region Public Static Methods
 

@@ -17,6 +17,7 @@ using System.Runtime;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Linq;
+using Environment = System.Environment;
 
 namespace ShNBint
 {
@@ -227,7 +228,7 @@ namespace ShNBint
 				System.Threading.Mutex mutexVenueVerify = new System.Threading.Mutex(true, DateTime.Today.ToShortDateString(), out canCreateMutex);
 				if (canCreateMutex)
 				{
-					string url = "https://updates.example/download/ShVerify.asp?pLink=" + pActiveVenue.VenueID.ToString() +
+					string url = JalvaVel.Properties.Settings.Default.UpdateServerURL + "ShVerify.asp?pLink=" + pActiveVenue.VenueID.ToString() +
 								 "&pDateTime=" + System.DateTime.Now.ToString();
 					WebClient wc = new WebClient();
 					pActiveVenue.VenueSupport = System.Text.Encoding.ASCII.GetString(wc.DownloadData(url)).Trim();

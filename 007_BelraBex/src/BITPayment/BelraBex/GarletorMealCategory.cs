@@ -11,12 +11,12 @@ namespace BelraBex
 {
     public class GarletorMealCategory
     {
-        public static async Task<GarletorMealCategoryModel> Save(GarletorMealCategoryModel pModel)
+        public static async Task<SdlMealCategoryModel> Save(SdlMealCategoryModel pModel)
         {
             string sqlstr;
             if (pModel.MealCategoryID == -1)
             {
-                pModel.MealCategoryID = await GarletorSequence.GetNextValue("GarletorMealCategory");
+                pModel.MealCategoryID = await SdlSequence.GetNextValue("GarletorMealCategory");
                 sqlstr = "INSERT INTO GarletorMealCategory (MealCategoryID,Description,IsActive,ChargeOnArrival) VALUES (" +
                          DBUtils.SQLSetIdStr(pModel.MealCategoryID) +
                          ",'" + pModel.Description?.Replace("'", "''") + "'" +
@@ -68,9 +68,9 @@ namespace BelraBex
             return "";
         }
 
-        public static async Task<List<GarletorMealCategoryModel>> LoadAll()
+        public static async Task<List<SdlMealCategoryModel>> LoadAll()
         {
-            List<GarletorMealCategoryModel> mMealCategory = new List<GarletorMealCategoryModel>();
+            List<SdlMealCategoryModel> mMealCategory = new List<SdlMealCategoryModel>();
             try
             {
                 var sqlstr = "SELECT MealCategoryID,Description,IsActive,ChargeOnArrival FROM GarletorMealCategory WITH (NOLOCK) ORDER BY Description";
@@ -82,7 +82,7 @@ namespace BelraBex
 
                         while (await SQLdta.ReadAsync())
                         {
-                            var mealCat = new GarletorMealCategoryModel
+                            var mealCat = new SdlMealCategoryModel
                             {
                                 MealCategoryID = await DB.SQLGetId(SQLdta, 0),
                                 Description = await SQLdta.IsDBNullAsync(1) ? "" : SQLdta.GetString(1),
@@ -103,7 +103,7 @@ namespace BelraBex
             return mMealCategory;
         }
 
-        public static async Task<GarletorMealCategoryModel> GetMealCategory(int pProductID, IDatabase DB = null, DbTransaction pDBTran = null)
+        public static async Task<SdlMealCategoryModel> GetMealCategory(int pProductID, IDatabase DB = null, DbTransaction pDBTran = null)
         {
             if(GarletorCache.MealCategories == null)
             {

@@ -13,7 +13,7 @@ namespace BelraBex
             {
                 return false;
             }
-            int lLoggedInID = await GarletorSequence.GetNextValue("SsLoggedInUsers");
+            int lLoggedInID = await SdlSequence.GetNextValue("SsLoggedInUsers");
             string lSQL = "IF ((SELECT COUNT (*) FROM SsLoggedInUsers WITH (NOLOCK) WHERE UserID=" + pCurrentUserID.ToString() +
             " AND AppType=" + ((int)pAppType).ToString() + ") = 0) BEGIN INSERT INTO SsLoggedInUsers (UserID, AppType, LoggedInUserID) VALUES (" + DBUtils.SQLSetIdStr(pCurrentUserID) + "," + ((int)pAppType).ToString() + "," + lLoggedInID.ToString() +
             ") SELECT 0 END ELSE SELECT 1";
@@ -51,7 +51,7 @@ namespace BelraBex
                 return false;
             }
 
-            int lLoggedInID = await GarletorSequence.GetNextValue("SsLoggedInUsers");
+            int lLoggedInID = await SdlSequence.GetNextValue("SsLoggedInUsers");
             DatabaseHandlers.DatabaseInterface.IDatabase DB = DatabaseHandlers.DatabaseHandler.GetDatabaseHandler();
             try
             {

@@ -10,7 +10,7 @@ using Infrastructure.Common.Structs;
 using DatabaseHandlers.DatabaseInterface;
 using System.Data;
 using Infrastructure.Common.Enums;
-using BelraBex.Utils;
+using static BelraBex.Utils;
 using Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -284,7 +284,7 @@ namespace PaymentDevices.TJ
             {
                 Task.Run(async () =>
                 {
-                    int mPaymentInfoID = await GarletorSequence.GetNextValue("SlDevicePaymentInfo");
+                    int mPaymentInfoID = await SdlSequence.GetNextValue("SlDevicePaymentInfo");
                     string SQL = "INSERT INTO SlDevicePaymentInfo " +
                                         "(PaymentInfoID,[Provider],TransactionReference,CreatedDate" +
                                         ",ReservationID,PosTabID,AccountID,POSTerminalID,UserID" +

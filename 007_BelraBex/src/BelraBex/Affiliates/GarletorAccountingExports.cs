@@ -15,7 +15,7 @@ using System.Web;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         private static async Task<long> getSupplierInternalID(long pSupplierID, int pAccountID)
         {

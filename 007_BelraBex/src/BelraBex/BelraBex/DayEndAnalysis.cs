@@ -95,7 +95,7 @@ namespace BelraBex
                                                     {
                                                         if (listInvOrders!=null && listInvOrders.Count>0 &&  listInvOrders.Contains(pReportdata.Transactions[IDXTItems].InvoiceID))
                                                         {
-                                                            if (ParentTag.IsPayment && ParentTag.IsDeposit != GarletorAccountingExports.IsDeposit(pReportdata.Transactions[IDXTItems], pReportdata.Balances.CloseDate))
+                                                            if (ParentTag.IsPayment && ParentTag.IsDeposit != SdlAccountingExports.IsDeposit(pReportdata.Transactions[IDXTItems], pReportdata.Balances.CloseDate))
                                                             {
                                                                 continue;
                                                             }
@@ -173,7 +173,7 @@ namespace BelraBex
                                                     }
                                                     else if (pReportdata.Transactions[IDXTItems].PaymentTypeID > 0)
                                                     {
-                                                        if (ParentTag.IsPayment && ParentTag.IsDeposit == GarletorAccountingExports.IsDeposit(pReportdata.Transactions[IDXTItems], pReportdata.Balances.CloseDate))
+                                                        if (ParentTag.IsPayment && ParentTag.IsDeposit == SdlAccountingExports.IsDeposit(pReportdata.Transactions[IDXTItems], pReportdata.Balances.CloseDate))
                                                         {
 
                                                             decimal decTrx = pReportdata.Transactions[IDXTItems].Amount;
@@ -214,7 +214,7 @@ namespace BelraBex
                                                             NewTag.ReservationID = pReportdata.Transactions[IDXTItems].ReservationID;
                                                             NewTag.AccountID = pReportdata.Transactions[IDXTItems].AccountID;
                                                             NewTag.IsPayment = true;
-                                                            NewTag.IsDeposit = GarletorAccountingExports.IsDeposit(pReportdata.Transactions[IDXTItems], pReportdata.Balances.CloseDate);
+                                                            NewTag.IsDeposit = SdlAccountingExports.IsDeposit(pReportdata.Transactions[IDXTItems], pReportdata.Balances.CloseDate);
                                                             NewItem.Tag = NewTag;
                                                             NewItem.GLCode = pReportdata.Transactions[IDXTItems].GLCode;
                                                             NewItem.GLDescription = pReportdata.Transactions[IDXTItems].Description;
@@ -550,7 +550,7 @@ namespace BelraBex
         {
             if (reportdata.Transactions != null && reportdata.Transactions.Count > 0)
             {
-               return reportdata.Transactions.Where(T => (T.ReconID == pReconID|| T.IsReversal) && T.PaymentTypeID>0 &&  pSelectedGLCode == T.GLCode && pIsDeposits ==GarletorAccountingExports.IsDeposit(T,reportdata.Balances.CloseDate) && pTax.Value == T.TaxPercentage).ToList();
+               return reportdata.Transactions.Where(T => (T.ReconID == pReconID|| T.IsReversal) && T.PaymentTypeID>0 &&  pSelectedGLCode == T.GLCode && pIsDeposits ==SdlAccountingExports.IsDeposit(T,reportdata.Balances.CloseDate) && pTax.Value == T.TaxPercentage).ToList();
             }
             return null;
         }

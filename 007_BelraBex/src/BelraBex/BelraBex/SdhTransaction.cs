@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using BelraBex;
 using Infrastructure.Common;
 using Infrastructure.Common.Controls;
-using CommunicationWrapper;
+using Wrapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
 using Microsoft.SqlServer.Server;

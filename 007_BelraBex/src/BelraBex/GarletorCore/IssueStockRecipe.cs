@@ -282,7 +282,7 @@ namespace BelraBex
         /// <param name="pNoStockToIssueProds">Holds the list of products that could not be issued due to insufficient stock</param>
         static async Task<bool> CreateIssueStockActivityLog(int pUserID, int pActiveUserID, string pRecipeName, string pReason, List<IssueStockStruct> pNoStockToIssueProds, IDatabase DB, System.Data.Common.DbTransaction pDBTran)
         {
-            string vUserName = GarletorUser.GetUserFirstLastName(pUserID);
+            string vUserName = SdlUser.GetUserFirstLastName(pUserID);
             System.Text.StringBuilder vMsg = new System.Text.StringBuilder("User issued the following recipe, '");
             vMsg.Append(pRecipeName).Append("' to ").Append(vUserName).Append(", Reason: '").Append(pReason).Append("'");
             if (pNoStockToIssueProds != null && pNoStockToIssueProds.Count > 0)
@@ -298,7 +298,7 @@ namespace BelraBex
                 }
             }
 
-            await GarletorActivityLog.AddActivity(vMsg.ToString(), ActivityCategory.ProductIssue, -1, pActiveUserID, DB, pDBTran);
+            await SdlActivityLog.AddActivity(vMsg.ToString(), ActivityCategory.ProductIssue, -1, pActiveUserID, DB, pDBTran);
 
             return true;
         }

@@ -10,7 +10,7 @@ using Infrastructure.Common.Models;
 
 namespace BelraBex
 {
-	public partial class SdlMonthEnds
+	public partial class GarletorMonthEnds
     {
         #region Trial Balance Operations
 

@@ -52,7 +52,7 @@ namespace BelraBex
 				return pRes;
 			}
 
-			if (pForceRecalc == false && await GarletorVenueInfo.AutomateTransactions(pRes, false) != AutomateTransConsts.On)
+			if (pForceRecalc == false && await SdlVenueInfo.AutomateTransactions(pRes, false) != AutomateTransConsts.On)
 			{
 				return pRes;
 			}
@@ -198,7 +198,7 @@ namespace BelraBex
                     {
                         for (int i = 0; i < activityLogs.Count; i++)
                         {
-                            await GarletorActivityLog.AddActivity(activityLogs[i], ActivityCategory.Reservation, pRes.ReservationID, pActiveUserID);
+                            await SdlActivityLog.AddActivity(activityLogs[i], ActivityCategory.Reservation, pRes.ReservationID, pActiveUserID);
                         }
                     }
 

@@ -139,7 +139,7 @@ namespace BelraBex
             String contactName = "No contact specified";
 
             if (res.AgentID > 0)
-                contactName = await SdlAccount.GetName(res.AgentID);
+                contactName = await GarletorAccount.GetName(res.AgentID);
             else if (res.ContactID > 0)
                 contactName = SdlContact.ContactDisplayName(await SdlContact.getContact(res.ContactID));
 
@@ -355,7 +355,7 @@ namespace BelraBex
                 if (lChannelPropertiesID > 0)
                 {
 
-                    List<SdlFeePoliciesModel> fp = await SdlFeePolicies.LoadAll(lChannelPropertiesID);
+                    List<SdlFeePoliciesModel> fp = await GarletorFeePolicies.LoadAll(lChannelPropertiesID);
 
                     if (!SdlCache.ListIsNullOrEmpty(fp))
                     {

@@ -168,7 +168,7 @@ namespace BelraBex
                 return result;
             }
 
-            AutomateTransConsts automateTransactions = await GarletorVenueInfo.AutomateTransactions(conference, false);
+            AutomateTransConsts automateTransactions = await SdlVenueInfo.AutomateTransactions(conference, false);
             bool automateVenueTransactions = (automateTransactions == AutomateTransConsts.AutomateVenueTransactions);
 
             // Fast exit when nothing needs to be charged or moved.

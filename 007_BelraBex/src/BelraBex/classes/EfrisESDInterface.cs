@@ -64,13 +64,13 @@ namespace BelraBex
             return decimal.Round(pAmount, 2, MidpointRounding.AwayFromZero);
         }
 
-        private static JObject doRequest(JObject pData, GarletorVenueInfoModel pActiveVenue, GarletorInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, out string pMessage)
+        private static JObject doRequest(JObject pData, SdlVenueInfoModel pActiveVenue, SdlInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, out string pMessage)
         {
             return doRequest(pData, pActiveVenue, pInterfaceSettings, pUserName, pInterfaceCode, string.Empty, out pMessage);
 
         }
 
-        private static JObject doRequest(JObject pData, GarletorVenueInfoModel pActiveVenue, GarletorInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, string pContentData, out string pMessage)
+        private static JObject doRequest(JObject pData, SdlVenueInfoModel pActiveVenue, SdlInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, string pContentData, out string pMessage)
         {
             var responseString = doRequest(pData, pActiveVenue, pInterfaceSettings, pUserName, pInterfaceCode, out var requestString, false);
             pMessage = string.Empty;
@@ -167,7 +167,7 @@ namespace BelraBex
         }
 
 
-        private static string doRequest(JObject pData, GarletorVenueInfoModel pActiveVenue, GarletorInterfacesModel pInterfaceSettings, InterfaceCode pInterfaceCode, string pUserName, string pContentData, out string pMessage)
+        private static string doRequest(JObject pData, SdlVenueInfoModel pActiveVenue, SdlInterfacesModel pInterfaceSettings, InterfaceCode pInterfaceCode, string pUserName, string pContentData, out string pMessage)
         {
             pMessage = string.Empty;
             var result = doRequest(pData, pActiveVenue, pInterfaceSettings, pUserName, pInterfaceCode, out var requestString, false);
@@ -248,13 +248,13 @@ namespace BelraBex
             return result;
         }
 
-        private static string doRequest(JObject pData, GarletorVenueInfoModel pActiveVenue, GarletorInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, bool pDoWriteLog = true)
+        private static string doRequest(JObject pData, SdlVenueInfoModel pActiveVenue, SdlInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, bool pDoWriteLog = true)
         {
             string requestString;
             return doRequest(pData, pActiveVenue, pInterfaceSettings, pUserName, pInterfaceCode, out requestString, pDoWriteLog);
         }
 
-        private static string doRequest(JObject pData, GarletorVenueInfoModel pActiveVenue, GarletorInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, out string pRequestString, bool pDoWriteLog = true)
+        private static string doRequest(JObject pData, SdlVenueInfoModel pActiveVenue, SdlInterfacesModel pInterfaceSettings, string pUserName, InterfaceCode pInterfaceCode, out string pRequestString, bool pDoWriteLog = true)
         {
             var result = string.Empty;
             pRequestString = string.Empty;

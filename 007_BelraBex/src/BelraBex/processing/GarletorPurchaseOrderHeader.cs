@@ -20,7 +20,7 @@ namespace BelraBex
 {
     public class GarletorPurchaseOrderHeader
     {
-        public async Task<GarletorPurchaseOrderHeaderModel> Save(GarletorPurchaseOrderHeaderModel pModel, string pOldOrderNumber)
+        public async Task<SdlPurchaseOrderHeaderModel> Save(SdlPurchaseOrderHeaderModel pModel, string pOldOrderNumber)
         {
             pModel.Saved = false;
             string SQL;
@@ -64,7 +64,7 @@ namespace BelraBex
                 string lEmployeeID = pModel.UserID.ToString();
 
                 string lcomplete = pModel.CompletedIndicator.ToString();
-                int lGxmOrderID = await GarletorSequence.GetNextValue("GarletorPurchaseOrderHeader");
+                int lGxmOrderID = await SdlSequence.GetNextValue("GarletorPurchaseOrderHeader");
 
                 SQL = "INSERT INTO GarletorPurchaseOrderHeader " +
                 "VALUES (" + mOrderNumberStr + "," + mInternalNumberStr + "," + "@CaptureDateTime" + "," + "@DeliveryDateTime" + "," + lTaxPercentage + "," +
@@ -177,7 +177,7 @@ namespace BelraBex
                                 order.InternalReference = await DB.SQLGetString(SQLdta, 3);
                                 order.SupplierName = await DB.SQLGetString(SQLdta, 2);
                                 order.Amount = await DB.SQLGetDecimal(SQLdta, 4);
-                                order.Employee = GarletorUser.UserDisplayName(await DB.SQLGetId(SQLdta, 5));
+                                order.Employee = SdlUser.UserDisplayName(await DB.SQLGetId(SQLdta, 5));
                                 order.SupplierID = await DB.SQLGetId(SQLdta, 8);
                                 switch (await DB.SQLGetId(SQLdta, 6))
                                 {
@@ -245,7 +245,7 @@ namespace BelraBex
                             }
                             info.SupplierID = await DB.SQLGetId(SQLdta, 2);
                             info.DeliveryDate = Methods.GetCurrentDate();
-                            GarletorUserModel orderUser = await GarletorUser.Load(await DB.SQLGetId(SQLdta, 4));
+                            SdlUserModel orderUser = await SdlUser.Load(await DB.SQLGetId(SQLdta, 4));
                             info.UserID = orderUser.UserID;
                             info.Employee = orderUser.Firstname + " " + orderUser.Lastname;
                             info.StorageAreaID = await DB.SQLGetId(SQLdta, 8);
@@ -305,11 +305,11 @@ namespace BelraBex
                             info.DeliveryInclusiveTax = await DB.SQLGetBoolean(SQLdta, 7);
                             info.VenueAccount = await DB.SQLGetString(SQLdta, 8);
                             info.SupplierID = await DB.SQLGetId(SQLdta, 9);
-                            GarletorContactModel contact = await GarletorContact.Load(await DB.SQLGetId(SQLdta, 10));
+                            SdlContactModel contact = await SdlContact.Load(await DB.SQLGetId(SQLdta, 10));
                             info.SupplierContactID = contact.ContactID;
                             info.ContactTel = await DB.SQLGetString(SQLdta, 11) == "" ? contact.TelNumberWork : await DB.SQLGetString(SQLdta, 11);
                             info.ContactCell = await DB.SQLGetString(SQLdta, 12) == "" ? contact.TelNumberCell : await DB.SQLGetString(SQLdta, 12);
-                            GarletorUserModel orderUser = await GarletorUser.Load(await DB.SQLGetId(SQLdta, 13));
+                            SdlUserModel orderUser = await SdlUser.Load(await DB.SQLGetId(SQLdta, 13));
                             info.UserID = orderUser.UserID;
                             info.Employee = orderUser.Firstname + " " + orderUser.Lastname;
                             info.StorageAreaID = await DB.SQLGetId(SQLdta, 16);

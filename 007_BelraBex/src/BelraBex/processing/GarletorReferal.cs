@@ -13,13 +13,13 @@ namespace BelraBex
 {
     public class GarletorReferal
     {
-        public static async Task<GarletorReferalModel> Save(GarletorReferalModel pModel)
+        public static async Task<SdlReferalModel> Save(SdlReferalModel pModel)
         {
             pModel.Saved = false;
             string SQL;
             if (pModel.ReferalID == -1)
             {
-                pModel.ReferalID = await GarletorSequence.GetNextValue("GarletorReferals");
+                pModel.ReferalID = await SdlSequence.GetNextValue("GarletorReferals");
                 string idStr = DBUtils.SQLSetIdStr(pModel.ReferalID);
                 string modelActiveStr = DatabaseHandler.SQLBoolean(true);
                 string modelNameStr = await Tables.SQLString("GarletorReferals", "Name", pModel.Name);
@@ -45,9 +45,9 @@ namespace BelraBex
             return pModel;
         }
 
-        public static async Task<List<GarletorReferalModel>> LoadAll()
+        public static async Task<List<SdlReferalModel>> LoadAll()
         {
-            List<GarletorReferalModel> mReferals = new List<GarletorReferalModel>();
+            List<SdlReferalModel> mReferals = new List<SdlReferalModel>();
             try
             {
                 var SQL = "SELECT ReferalID,IsActive,Name FROM GarletorReferals WITH (NOLOCK) ORDER BY Name";
@@ -58,7 +58,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            mReferals.Add(new GarletorReferalModel
+                            mReferals.Add(new SdlReferalModel
                             {
                                 ReferalID = await DB.SQLGetId(SQLdta, 0),
                                 IsActive = SQLdta.GetBoolean(1),
@@ -80,7 +80,7 @@ namespace BelraBex
             {
                 if (refID > 0)
                 {
-                    foreach (GarletorReferalModel model in GarletorCache.Referals)
+                    foreach (SdlReferalModel model in GarletorCache.Referals)
                     {
                         if (refID == model.ReferalID)
                         {

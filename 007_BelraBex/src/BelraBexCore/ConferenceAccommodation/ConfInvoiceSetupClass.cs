@@ -129,7 +129,7 @@ namespace BelraBex
             }
             else
             {
-                pModel.SetupID = await GarletorSequence.GetNextValue("SdConfInvoiceSetup");
+                pModel.SetupID = await SdlSequence.GetNextValue("SdConfInvoiceSetup");
                 if (string.IsNullOrEmpty(pModel.ConfCustomDescription))
                 {
                     pModel.ConfCustomDescription = "Conference";

@@ -155,7 +155,7 @@ namespace BelraBex
 								ReservationID = pRes.ReservationID,
 								AccountID = pRes.OtherAccID,
 								UserID = pRes.UserID,
-								Comments = GarletorPaymentType.GetPaymentTypeDescription(12) + " on Folio: " + pRes.ReservationID.ToString(),
+								Comments = SdlPaymentType.GetPaymentTypeDescription(12) + " on Folio: " + pRes.ReservationID.ToString(),
 								Amount = pRes.OnlineDepositTotal,
 								DateEffective = pRes.DateDeparture
 							};
@@ -278,7 +278,7 @@ namespace BelraBex
 		public static decimal GetQuoteCommissionTaxAmount(decimal pAmount, SdhReservationModel pRes)
 		{
 			bool accTaxable = GarletorAccount.IsTaxable(pRes.OtherAccID);
-			GarletorExpenseTypeModel exp = GarletorExpenseType.GetExpenseType((int)ExpenseTypes.Commission);
+			SdlExpenseTypeModel exp = SdlExpenseType.GetExpenseType((int)ExpenseTypes.Commission);
 			if (!accTaxable || !exp.IsTaxable) { return 0; }
 
 			List<TaxInfo> taxes = SdhTaxes.GetExpenseTaxInfos((int)ExpenseTypes.Commission);
@@ -300,7 +300,7 @@ namespace BelraBex
 			try
 			{
 				string pTerminalID = "";
-				GarletorExpenseTypeModel expense = GarletorExpenseType.GetExpenseType((int)ExpenseTypes.Commission);
+				SdlExpenseTypeModel expense = SdlExpenseType.GetExpenseType((int)ExpenseTypes.Commission);
 				pTran.Amount = 0;
 				pTran.Tax1 = 0;
 				pTran.Tax1ID = -1;

@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 using Utils;
 namespace BelraBex
 {
-	public partial class GarletorAccountingExports
+	public partial class SdlAccountingExports
 	{
 		public static async Task<(bool, JObject, string)> TaxInvoicesNew(AccountingPostData pData, List<PastelMapping> pMappings, JObject pObjClass, bool pDoPost = true)
 		{
@@ -71,7 +71,7 @@ namespace BelraBex
 				JArray lines = new JArray();
 				decimal lineTotal = 0;
 				decimal lineTotalTax = 0;
-				List<GarletorLookupElement> revenues = GarletorCache.LuLookupPOSRevenueIDs.List;
+				List<SdlLookupElement> revenues = GarletorCache.LuLookupPOSRevenueIDs.List;
 
 				for(int x = 0; x < lineItems.Count; x++)
 				{
@@ -193,7 +193,7 @@ namespace BelraBex
                         }
                         else
                         {
-                            GarletorLookupElement el = revenues.Find(P => P.ID == lineItems[x].PosRevenueID);
+                            SdlLookupElement el = revenues.Find(P => P.ID == lineItems[x].PosRevenueID);
                             L["AnalysisCategoryId1"] = 0;
                             L["TrackingOptionID"] = Guid.Empty;
                             L["PosRevenueID"] = lineItems[x].PosRevenueID;

@@ -1981,7 +1981,7 @@ namespace BelraBex
                                 }
                                 else if (item.AccountID > 0)
                                 {
-                                    string name = await SdlAccount.GetName(item.AccountID);
+                                    string name = await GarletorAccount.GetName(item.AccountID);
                                     item.PostedToStr = name;
                                 }
                                 else
@@ -2075,7 +2075,7 @@ namespace BelraBex
                                     }
                                     else if (item.AccountID > 0)
                                     {
-                                        var name = await SdlAccount.GetName(item.AccountID);
+                                        var name = await GarletorAccount.GetName(item.AccountID);
                                         item.PostedToStr = name;
                                     }
                                     else
@@ -2133,7 +2133,7 @@ namespace BelraBex
                                     }
                                     else if (item.AccountID > 0)
                                     {
-                                        string name = await SdlAccount.GetName(item.AccountID);
+                                        string name = await GarletorAccount.GetName(item.AccountID);
                                         item.PostedToStr = name;
                                     }
                                     else
@@ -2707,7 +2707,7 @@ namespace BelraBex
                                                     ContactID = contactID,
                                                     AccountID = agentID
                                                 };
-                                                tag.Name = (await SdlAccount.GetName(tag.AccountID)).Trim();
+                                                tag.Name = (await GarletorAccount.GetName(tag.AccountID)).Trim();
 
                                                 List<ReservationProductDetails> resProducts = await GetResUnProcessedProducts(tag.ResID, tag.AccountID, tag.ContactID);
                                                 tag.Products = resProducts;
@@ -2727,7 +2727,7 @@ namespace BelraBex
                                                     ContactID = contactID,
                                                     AccountID = otherAccountID
                                                 };
-                                                tag.Name = (await SdlAccount.GetName(tag.AccountID)).Trim();
+                                                tag.Name = (await GarletorAccount.GetName(tag.AccountID)).Trim();
 
                                                 List<ReservationProductDetails> resProducts = await GetResUnProcessedProducts(tag.ResID, tag.AccountID, tag.ContactID);
                                                 tag.Products = resProducts;
@@ -2783,7 +2783,7 @@ namespace BelraBex
 
                                                             if (tag.AccountID > 0)
                                                             {
-                                                                tag.Name = (await SdlAccount.GetName(tag.AccountID)).Trim();
+                                                                tag.Name = (await GarletorAccount.GetName(tag.AccountID)).Trim();
                                                             }
                                                             else if (tag.ContactID > 0)
                                                             {
@@ -2823,7 +2823,7 @@ namespace BelraBex
                                                 ContactID = -1,
                                                 AccountID = await DB.SQLGetId(SQLdta, 7)
                                             };
-                                            tag.Name = (await SdlAccount.GetName(tag.AccountID)).Trim();
+                                            tag.Name = (await GarletorAccount.GetName(tag.AccountID)).Trim();
 
                                             List<ReservationProductDetails> prodList = await GetResUnProcessedProducts(tag.ResID, tag.AccountID, tag.ContactID);
                                             tag.Products = prodList;
@@ -2851,7 +2851,7 @@ namespace BelraBex
                                                 ContactID = -1,
                                                 AccountID = await DB.SQLGetId(SQLdta, 8)
                                             };
-                                            tag.Name = (await SdlAccount.GetName(tag.AccountID)).Trim();
+                                            tag.Name = (await GarletorAccount.GetName(tag.AccountID)).Trim();
 
                                             List<ReservationProductDetails> prodList = await GetResUnProcessedProducts(tag.ResID, tag.AccountID, tag.ContactID);
                                             tag.Products = prodList;
@@ -2886,7 +2886,7 @@ namespace BelraBex
                                                 ContactID = -1,
                                                 AccountID = await DB.SQLGetId(SQLdta, 9)
                                             };
-                                            tag.Name = (await SdlAccount.GetName(tag.AccountID)).Trim();
+                                            tag.Name = (await GarletorAccount.GetName(tag.AccountID)).Trim();
 
                                             List<ReservationProductDetails> prodList = await GetResUnProcessedProducts(tag.ResID, tag.AccountID, tag.ContactID);
                                             tag.Products = prodList;

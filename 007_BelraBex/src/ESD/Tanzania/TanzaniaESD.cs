@@ -239,7 +239,7 @@ namespace BelraBex.ESD.Tanzania
         /// <summary>
         /// Normalise API url to be used to make a web request.
         /// </summary>
-        private static string getNormalizedAPIURL(GarletorInterfacesModel pInterfaceSettings)
+        private static string getNormalizedAPIURL(SdlInterfacesModel pInterfaceSettings)
         {
             string hostName = pInterfaceSettings.ESDHostName.Trim();
             bool useHttps = false;

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         #region BUILD RECORDS - Pastel/Sage
 

@@ -20,7 +20,7 @@ namespace BelraBex
         {
             if (pModel.LinkID != -1) return pModel;
 
-            int id = await GarletorSequence.GetNextValue("GarletorAutomatedCorrespondenceSent");
+            int id = await SdlSequence.GetNextValue("GarletorAutomatedCorrespondenceSent");
 
             string sql = "INSERT INTO GarletorAutomatedCorrespondenceSent (LinkID, ReservationID, AutomateID, DateCreated) " +
                 "VALUES ( " + id + ", " + pModel.ReservationID + ", " + pModel.AutomateID + ", @DATE_CREATED )";

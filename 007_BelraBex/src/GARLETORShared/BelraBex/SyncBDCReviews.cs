@@ -20,7 +20,7 @@ namespace BelraBex
 
                 string result;
 
-                return (GarletorContact.RetrieveBDCGuestReviews(out result));
+                return (SdlContact.RetrieveBDCGuestReviews(out result));
             }
             catch (Exception ex)
             {

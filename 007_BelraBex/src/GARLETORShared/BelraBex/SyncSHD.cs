@@ -14,7 +14,7 @@ namespace BelraBex
         {
             try
             {
-                await GarletorVenueInfo.UpdateVenueSupport(GarletorCache.ActiveVenue);
+                await SdlVenueInfo.UpdateVenueSupport(GarletorCache.ActiveVenue);
                 await BelraBex.SHD.PMS2SHD.UpdateVenueInfo(GarletorCache.Interfaces.GuestRevuActive, GarletorCache.Interfaces.MajesticActive);
 
                 return true;

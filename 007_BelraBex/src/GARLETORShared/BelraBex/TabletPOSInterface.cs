@@ -66,7 +66,7 @@ namespace BelraBex
 		public async static Task<Boolean> AddPOSRestaurants(String pTabletPOSName, string pTabletPOSCode)
 		{
 
-			int POSRestaurantID = await GarletorSequence.GetNextValue("GarletorPOSRestaurant");
+			int POSRestaurantID = await SdlSequence.GetNextValue("GarletorPOSRestaurant");
 
 			string sqlCmd = "INSERT INTO GarletorPOSRestaurant " +
 							"(POSRestaurantID," + 

@@ -16,7 +16,7 @@ using Logging;
 using System.Data.SqlTypes;
 using Infrastructure.Common.Constants;
 using DatabaseHandlers;
-using CommunicationWrapper;
+using Wrapper;
 using CurrencyCodes;
 using NightsbridgePosApi;
 using AutoMapper;
@@ -37,7 +37,7 @@ namespace BelraBex {
     /// GarletorAccountingExports
     /// <para>Performs accounting data collection, conversion and posting to the various accounting systems</para>
     /// </summary>
-    public partial class GarletorAccountingExports {
+    public partial class SdlAccountingExports {
 
         /* Inner Structs */
         #region Inner Structs
@@ -103,7 +103,7 @@ namespace BelraBex {
 
         public static async Task<(bool, AccountingPostData, JArray, string)> Taxes(bool pUpdateTaxes, JArray pObjList, string pMessage, bool pDoPost, AccountingPostData pData) {
             if (pUpdateTaxes) {
-                var data = await GarletorAccountingExports.Taxes(pObjList, pMessage, pDoPost);
+                var data = await SdlAccountingExports.Taxes(pObjList, pMessage, pDoPost);
                 var success = data.Item1;
                 pObjList = data.Item2;
                 pMessage = data.Item3;
@@ -183,9 +183,9 @@ namespace BelraBex {
                     found = true;
                 }
                 if (found == false) {
-                    T.TaxTypeID = await GarletorAccountingExports.getSageTaxID(L.TaxID);
+                    T.TaxTypeID = await SdlAccountingExports.getSageTaxID(L.TaxID);
 
-                    T.TaxTypeCode = await GarletorAccountingExports.getInternalCode(L.TaxID, @"TaxID");
+                    T.TaxTypeCode = await SdlAccountingExports.getInternalCode(L.TaxID, @"TaxID");
                     T.TaxID = L.TaxID;
                     if (GarletorCache.ActiveVenue.AccountingSystem == ExportMModule.SagePastelWorX.GetHashCode()) {
                         TaxInfo currentTax = SdhTaxes.GetTaxInfo(L.TaxID);
@@ -207,7 +207,7 @@ namespace BelraBex {
 
         private static async Task<(bool, string)> getWebResponse(string pRequestUrl, JObject pOriginalData, string pResponse, int pExportID, bool pCheckDuplicate = true) {
             List<JObject> orderNumberList = null;
-            var data = await GarletorAccountingExports.getWebResponse(pRequestUrl, pOriginalData, pResponse, pExportID, orderNumberList, pCheckDuplicate);
+            var data = await SdlAccountingExports.getWebResponse(pRequestUrl, pOriginalData, pResponse, pExportID, orderNumberList, pCheckDuplicate);
             var success = data.Item1;
             pResponse = data.Item2;
             return (success, pResponse);

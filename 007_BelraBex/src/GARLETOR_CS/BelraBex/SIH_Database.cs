@@ -40,7 +40,7 @@ namespace BelraBex
                 return pModel;
             }
 
-            pModel.LinkID = await GarletorSequence.GetNextValue("SxConferenceSetup");
+            pModel.LinkID = await SdlSequence.GetNextValue("SxConferenceSetup");
 
             string strLinkID = DBUtils.SQLSetIdStr(pModel.LinkID);
             string strConferenceSetupID = DBUtils.SQLSetIdStr(pModel.ConferenceSetupID);

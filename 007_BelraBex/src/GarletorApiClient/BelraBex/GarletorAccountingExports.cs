@@ -12,7 +12,7 @@ using Infrastructure.Common;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         #region public methods
 
@@ -43,7 +43,7 @@ namespace BelraBex
                             temp = JObject.Parse(lvResult);
 
                             //Add entry to PastelMappings.
-                            GarletorAccountingExports.AddLinkStruct link = GarletorAccountingExports.initStruct();
+                            SdlAccountingExports.AddLinkStruct link = SdlAccountingExports.initStruct();
                             link.UpdateFieldName = "Pastel_InternalID";
                             link.Pastel_InternalID = (long)temp["ID"];
                             link.TransactionID = (int)x["TransactionID"];

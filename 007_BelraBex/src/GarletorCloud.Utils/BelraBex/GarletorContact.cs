@@ -13,9 +13,9 @@ using Logging;
 
 namespace BelraBex
 {
-    public partial class GarletorContact
+    public partial class SdlContact
     {
-        public static async Task<GarletorContactModel> Save(GarletorContactModel pModel, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
+        public static async Task<SdlContactModel> Save(SdlContactModel pModel, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
         {
             pModel.Saved = true;
 
@@ -32,9 +32,9 @@ namespace BelraBex
             bool insert = false;
             bool doDispose = DB == null;
 
-            pModel.ContactType = GarletorContactType.GetContactType(pModel.ContactTypeID);
+            pModel.ContactType = SdlContactType.GetContactType(pModel.ContactTypeID);
 
-            GarletorContactModel oldContact = new GarletorContactModel(GarletorCache.ActiveVenue.VenueID);
+            SdlContactModel oldContact = new SdlContactModel(GarletorCache.ActiveVenue.VenueID);
 
             var sql = "";
 
@@ -42,7 +42,7 @@ namespace BelraBex
             {
                 if (pModel.TelNumberWork.Trim().Length <= 0 || pModel.FaxNumberWork.Trim().Length <= 0 || (pModel.EmailAddress != null && pModel.EmailAddress.Trim().Length <= 0))
                 {
-                    GarletorAccountModel garletorAccount = await GarletorAccount.Load(pModel.AccountID, pDB: DB, pDBTran: pDBTran);
+                    SdlAccountModel garletorAccount = await GarletorAccount.Load(pModel.AccountID, pDB: DB, pDBTran: pDBTran);
                     if (pModel.TelNumberWork.Trim().Length <= 0)
                     {
                         pModel.TelNumberWork = garletorAccount.TelNo;
@@ -56,7 +56,7 @@ namespace BelraBex
 
             if (pModel.ContactID <= 0)
             {
-                pModel.ContactID = await GarletorSequence.GetNextValue("SdContacts");
+                pModel.ContactID = await SdlSequence.GetNextValue("SdContacts");
                 insert = true;
 
                 sql = "INSERT INTO " + GarletorCache.GetSharedTableName("SdContacts") +

@@ -35,7 +35,7 @@ namespace BelraBex
                 TagStruct tagStruct = new TagStruct();
                 List<int> lstAddedInvoices = new List<int>();
                 List<int> lstInvoiceIDs = new List<int>();
-                GarletorVenueInfoModel objVenue = null;
+                SdlVenueInfoModel objVenue = null;
 
                 double dTaxPercentage = 0.00;
                 try
@@ -100,22 +100,22 @@ namespace BelraBex
                                 {
                                     if (tagItem.IsExpenseSection == isExpense(reportData.Transactions[i], AccountingType, pStartReconID, pReconID))
                                     {
-                                        if (tagItem.IsExpenseSection && tagItem.IsDeposit != GarletorAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate))
+                                        if (tagItem.IsExpenseSection && tagItem.IsDeposit != SdlAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate))
                                             continue;
 
-                                        if (AccountingType == ReportAccountingType.Manual && !tagItem.ExcludeOthers && tagItem.IsDeposit != GarletorAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate))
+                                        if (AccountingType == ReportAccountingType.Manual && !tagItem.ExcludeOthers && tagItem.IsDeposit != SdlAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate))
                                             continue;
 
                                         if (tagItem.IsPayment == (reportData.Transactions[i].PaymentTypeID > 0 || reportData.Transactions[i].IsReFund))
                                         {
-                                            if (tagItem.IsPayment == true && !GarletorAccountingExports.CanPostToAccountingSystem(GarletorCache.ActiveVenue.AccountingSystem, reportData.Transactions[i], reportData.Balances.CloseDate))
+                                            if (tagItem.IsPayment == true && !SdlAccountingExports.CanPostToAccountingSystem(GarletorCache.ActiveVenue.AccountingSystem, reportData.Transactions[i], reportData.Balances.CloseDate))
                                                 continue;
 
                                             if (reportData.Transactions[i].InvoiceID > 0 && AccountingType == ReportAccountingType.Manual)
                                             {
                                                 if (!tagItem.IsPaymentMade && !lstAddedInvoices.Contains(reportData.Transactions[i].InvoiceID) && !GarletorCache.ListIsNullOrEmpty(lstInvoiceIDs) && lstInvoiceIDs.Contains(reportData.Transactions[i].InvoiceID))
                                                 {
-                                                    if (tagItem.IsPayment && (tagItem.IsDeposit != GarletorAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate) || (tagItem.IsDeposit && tagItem.IsReversal != reportData.Transactions[i].IsReversal)))
+                                                    if (tagItem.IsPayment && (tagItem.IsDeposit != SdlAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate) || (tagItem.IsDeposit && tagItem.IsReversal != reportData.Transactions[i].IsReversal)))
                                                         continue;
 
                                                     lstAddedInvoices.Add(reportData.Transactions[i].InvoiceID);
@@ -177,7 +177,7 @@ namespace BelraBex
 
                                             if (reportData.Transactions[i].PaymentTypeID > 0)
                                             {
-                                                if (tagItem.IsPayment && (tagItem.IsDeposit == ((!reportData.Transactions[i].IsReversal) ? GarletorAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate) : (reportData.Transactions[i].ReservationID > 0 && reportData.Transactions[i].EffectiveDate > reportData.Balances.PrevCloseDate)) && !(tagItem.IsDeposit && tagItem.IsReversal != reportData.Transactions[i].IsReversal) && !(tagItem.IsPaymentMade && (reportData.Transactions[i].InvoiceID > 0 || reportData.Transactions[i].PaymentTypeID != 20)) && !(!tagItem.IsPaymentMade && reportData.Transactions[i].PaymentTypeID == 20 && reportData.Transactions[i].InvoiceID <= 0)))
+                                                if (tagItem.IsPayment && (tagItem.IsDeposit == ((!reportData.Transactions[i].IsReversal) ? SdlAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate) : (reportData.Transactions[i].ReservationID > 0 && reportData.Transactions[i].EffectiveDate > reportData.Balances.PrevCloseDate)) && !(tagItem.IsDeposit && tagItem.IsReversal != reportData.Transactions[i].IsReversal) && !(tagItem.IsPaymentMade && (reportData.Transactions[i].InvoiceID > 0 || reportData.Transactions[i].PaymentTypeID != 20)) && !(!tagItem.IsPaymentMade && reportData.Transactions[i].PaymentTypeID == 20 && reportData.Transactions[i].InvoiceID <= 0)))
                                                 {
                                                     decimal dIncl = reportData.Transactions[i].Amount;
 
@@ -208,7 +208,7 @@ namespace BelraBex
                                                     tagStruct.ReservationID = reportData.Transactions[i].ReservationID;
                                                     tagStruct.AccountID = reportData.Transactions[i].AccountID;
                                                     tagStruct.IsPayment = true;
-                                                    tagStruct.IsDeposit = GarletorAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate);
+                                                    tagStruct.IsDeposit = SdlAccountingExports.IsDeposit(reportData.Transactions[i], reportData.Balances.CloseDate);
                                                     tagStruct.IsPaymentMade = tagItem.IsPaymentMade;
                                                     tagStruct.IsInvoiced = tagItem.IsInvoiced;
 

@@ -442,7 +442,7 @@ namespace BelraBex
             return reservations;
         }
 
-        private static GarletorReservationStatusModel getReservationStatus(int pReservationStatusID)
+        private static SdlReservationStatusModel getReservationStatus(int pReservationStatusID)
         {
             foreach (var reservationStatus in GarletorCache.ReservationStatuses)
             {
@@ -539,11 +539,11 @@ namespace BelraBex
 
         public static async Task<CalendarProperties> GetUsersCalendarProperties(int pUserID)
         {
-            return await GarletorUser.GetCalendarProperties(pUserID);
+            return await SdlUser.GetCalendarProperties(pUserID);
         }
         public static async Task<bool> SaveUsersCalendarProperties(CalendarProperties pCalendarProperties)
         {
-            return await GarletorUser.SaveCalendarProperties(pCalendarProperties);
+            return await SdlUser.SaveCalendarProperties(pCalendarProperties);
         }
 
         public static async Task<List<CalendarRoomTypeAvailability>> GetAvailability(DateTime pStartDate, DateTime pEndDate)

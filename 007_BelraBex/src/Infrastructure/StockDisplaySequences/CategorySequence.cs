@@ -12,7 +12,7 @@ namespace StockDisplaySequences
             string sql = "";
             if (pModel.DisplaySequenceCategoryID <= 0)
             {
-                pModel.DisplaySequenceCategoryID = await BelraBex.GarletorSequence.GetNextValue("GarletorDisplaySequenceCategory");
+                pModel.DisplaySequenceCategoryID = await BelraBex.SdlSequence.GetNextValue("GarletorDisplaySequenceCategory");
                 sql = "INSERT INTO GarletorDisplaySequenceCategory ( DisplaySequenceCategoryID,TerminalID,CategoryID,DisplayIndex) VALUES (  @DisplaySequenceCategoryID,@TerminalID,@CategoryID,@DisplayIndex)";
             }
             else

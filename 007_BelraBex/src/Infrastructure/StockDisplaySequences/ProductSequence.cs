@@ -12,7 +12,7 @@ namespace StockDisplaySequences
             string sql = "";
             if (pModel.DisplaySequenceProductID <= 0)
             {
-                pModel.DisplaySequenceProductID = await BelraBex.GarletorSequence.GetNextValue("GarletorDisplaySequenceProduct"); 
+                pModel.DisplaySequenceProductID = await BelraBex.SdlSequence.GetNextValue("GarletorDisplaySequenceProduct"); 
                 sql = "INSERT INTO GarletorDisplaySequenceProduct ( DisplaySequenceProductID,TerminalID,CategoryID,SubCategoryID,ProductID,DisplayIndex) VALUES (  @DisplaySequenceProductID,@TerminalID,@CategoryID,@SubCategoryID,@ProductID,@DisplayIndex)";
             }
             else

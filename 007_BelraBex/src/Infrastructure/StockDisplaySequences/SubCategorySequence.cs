@@ -12,7 +12,7 @@ namespace StockDisplaySequences
             string sql = "";
             if (pModel.DisplaySequenceSubCategoryID <= 0)
             {
-                pModel.DisplaySequenceSubCategoryID = await BelraBex.GarletorSequence.GetNextValue("GarletorDisplaySequenceSubCategory");
+                pModel.DisplaySequenceSubCategoryID = await BelraBex.SdlSequence.GetNextValue("GarletorDisplaySequenceSubCategory");
                 sql = "INSERT INTO GarletorDisplaySequenceSubCategory ( DisplaySequenceSubCategoryID,TerminalID,CategoryID,SubCategoryID,DisplayIndex) VALUES (  @DisplaySequenceSubCategoryID,@TerminalID,@CategoryID,@SubCategoryID,@DisplayIndex)";
             }
             else

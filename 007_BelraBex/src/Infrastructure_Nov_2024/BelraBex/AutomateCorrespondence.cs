@@ -29,7 +29,7 @@ namespace BelraBex
 
                     foreach (AutomateEntry E in pAutomateEntries)
                     {
-                        var Id = await GarletorSequence.GetNextValue("GarletorAutomateEntries");
+                        var Id = await SdlSequence.GetNextValue("GarletorAutomateEntries");
                         string cmd = "INSERT INTO GarletorAutomateEntries " +
                             "( AutomateEntryID," + 
                                 "Active," +

@@ -175,7 +175,7 @@ namespace BelraBex
                             else if (accID > 0)
                             {
                                 //Gotta be an account.
-                                guest = await SdlAccount.GetName(accID, null, null);
+                                guest = await GarletorAccount.GetName(accID, null, null);
                             }
                             data.Guest = guest;
                             data.UserName = user;

@@ -512,10 +512,10 @@ namespace BelraBex
 				switch ((Enums.ReportAccountingType)mAccountingType) 
 				{
 					case Enums.ReportAccountingType.Monthly:
-						data = await SdlMonthEnds.GetAcountingSummaryData(Enums.ReportAccountingType.Monthly, mExportID);
+						data = await GarletorMonthEnds.GetAcountingSummaryData(Enums.ReportAccountingType.Monthly, mExportID);
 						break;
 					case Enums.ReportAccountingType.Weekly:
-						data = await SdlMonthEnds.GetAcountingSummaryData(Enums.ReportAccountingType.Weekly, mExportID);
+						data = await GarletorMonthEnds.GetAcountingSummaryData(Enums.ReportAccountingType.Weekly, mExportID);
 						break;
 						
 				}

@@ -340,7 +340,7 @@ namespace BelraBex
                                     mAccount = new SdlAccountModel();
                                 }
 
-                                mAccount = SdlAccount.Load(tAccountID, false).Result;
+                                mAccount = GarletorAccount.Load(tAccountID, false).Result;
 
                                 if (mAccount.Saved)
                                 {
@@ -905,7 +905,7 @@ namespace BelraBex
                 return mAccountNumbers[pAccountID];
             }
 
-            string accountNumber = await SdlAccount.GetAccountNumber(pAccountID);
+            string accountNumber = await GarletorAccount.GetAccountNumber(pAccountID);
             mAccountNumbers[pAccountID] = accountNumber;
 
             return accountNumber;

@@ -148,7 +148,7 @@ namespace BelraBex
             pModel.AccountID = pAccountID;
             pModel.Originator_UserID = pOriginator_UserID;
             return await EditTransaction(pModel,
-                "Account changed to " + await SdlAccount.GetName(pAccountID, null
+                "Account changed to " + await GarletorAccount.GetName(pAccountID, null
                     , null
                 ), pActiveUserID, pUpdateStock, pExcludeLevies);
         }

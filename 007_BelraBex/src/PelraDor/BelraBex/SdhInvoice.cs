@@ -405,7 +405,7 @@ namespace BelraBex
                         string tempMigID = "";
                         if (pModel.AccountID > 0)
                         {
-                            SdlAccountModel tempAccModel = SdlAccount.Load(pModel.AccountID, false, null, DB, pDBTran).Result;
+                            SdlAccountModel tempAccModel = GarletorAccount.Load(pModel.AccountID, false, null, DB, pDBTran).Result;
                             if ((tempAccModel != null) && (tempAccModel.AccountID > 0))
                             {
                                 tempMigID = tempAccModel.Name;
@@ -2691,7 +2691,7 @@ namespace BelraBex
                             invTrans.TransactionID = tran.TransactionID;
                             if (tran.AccountID > 0)
                             {
-                                invTrans.accountID = await SdlAccount.GetName(tran.AccountID);
+                                invTrans.accountID = await GarletorAccount.GetName(tran.AccountID);
                             }
                             else
                             {
@@ -2726,7 +2726,7 @@ namespace BelraBex
                             invTrans.TransactionID = tran.TransactionID;
                             if (tran.AccountID > 0)
                             {
-                                invTrans.accountID = await SdlAccount.GetName(tran.AccountID);
+                                invTrans.accountID = await GarletorAccount.GetName(tran.AccountID);
                             }
                             else
                             {

@@ -15,7 +15,7 @@ using Infrastructure.Common.Dependancies.Constants;
 using System.Security.Cryptography;
 using System.IO.Compression;
 using Newtonsoft.Json;
-using CommunicationWrapper;
+using Wrapper;
 
 namespace BelraBex.Point_Of_Sale.Controllers
 {

@@ -11,7 +11,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 {
     public class RateRulesController
     {
-        public async Task<List<GarletorPOSRateRulesModel>> GetDataAsync()
+        public async Task<List<SdlPOSRateRulesModel>> GetDataAsync()
         {
             try
             {
@@ -24,7 +24,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             }
         }
         
-        public static async Task<List<GarletorPOSRateRulesModel>> LoadAllPOSRateRules(bool pInclInActive, string pTerminalNo)
+        public static async Task<List<SdlPOSRateRulesModel>> LoadAllPOSRateRules(bool pInclInActive, string pTerminalNo)
         {
             try
             {
@@ -37,7 +37,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             }
         }
 
-        public static List<GarletorPOSRateRulesModel> GetValidPOSRateRules(PosRateRulesStruct pPosRateRulesStruct)
+        public static List<SdlPOSRateRulesModel> GetValidPOSRateRules(PosRateRulesStruct pPosRateRulesStruct)
         {
             try
             {
@@ -63,7 +63,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             }
         }
 
-        public static async Task<bool> PosRateRuleValid(GarletorPOSRateRulesModel pPOSRateRule, string pTerminalNo, DateTime pProductCharged, int pPosTabID, int pActiveUserID)
+        public static async Task<bool> PosRateRuleValid(SdlPOSRateRulesModel pPOSRateRule, string pTerminalNo, DateTime pProductCharged, int pPosTabID, int pActiveUserID)
         {
             try
             {

@@ -16,7 +16,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
         #region variables
 
-        private static GarletorVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
+        private static SdlVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
         private static bool mReceiptChecked = false; //if we've checked this receipt before (has to reset for tips, etc)
         private static bool mReceiptExist = false;
         private static SdhReservationModel mRes = null;
@@ -567,7 +567,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
                     found = false;
                     pTypeID = Convert.ToInt32(ts.Product);
-                    foreach (GarletorPaymentTypeModel pInfo in GarletorCache.PaymentTypes)
+                    foreach (SdlPaymentTypeModel pInfo in GarletorCache.PaymentTypes)
                     {
                         if (pInfo.PaymentTypeID == pTypeID)
                         {
@@ -595,7 +595,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
                     found = false;
                     pTypeID = Convert.ToInt32(ts.Product);
-                    foreach (GarletorPaymentTypeModel pInfo in GarletorCache.PaymentTypes)
+                    foreach (SdlPaymentTypeModel pInfo in GarletorCache.PaymentTypes)
                     {
                         if (pInfo.PaymentTypeID == pTypeID)
                         {
@@ -622,7 +622,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
                     found = false;
                     pTypeID = Convert.ToInt32(ts.Product);
-                    foreach (GarletorPaymentTypeModel pInfo in GarletorCache.PaymentTypes)
+                    foreach (SdlPaymentTypeModel pInfo in GarletorCache.PaymentTypes)
                     {
                         if (pInfo.PaymentTypeID == pTypeID)
                         {
@@ -1095,11 +1095,11 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
             if (expenseTypeID > 0)
             {
-                mTran.Comments = GarletorExpenseType.GetExpenseTypeName(expenseTypeID) + revGroupName;
+                mTran.Comments = SdlExpenseType.GetExpenseTypeName(expenseTypeID) + revGroupName;
             }
             else if (paymentTypeID > 0)
             {
-                mTran.Comments = GarletorPaymentType.GetPaymentTypeName(paymentTypeID) + revGroupName;
+                mTran.Comments = SdlPaymentType.GetPaymentTypeName(paymentTypeID) + revGroupName;
             }
             else if (productID > 0)
             {
@@ -1231,7 +1231,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             {
                 if (mPosTerminals.PosTerminals != null)
                 {
-                    foreach (RemotePOSTerminals.GarletorPosTerminal pTerm in mPosTerminals.PosTerminals)
+                    foreach (RemotePOSTerminals.SdlPosTerminal pTerm in mPosTerminals.PosTerminals)
                     {
                         if (pTerm.TermNo == pTermNo)
                         {
@@ -1269,7 +1269,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             {
                 if (mPosTerminals.PosTerminals != null)
                 {
-                    foreach (RemotePOSTerminals.GarletorPosTerminal pTerm in mPosTerminals.PosTerminals)
+                    foreach (RemotePOSTerminals.SdlPosTerminal pTerm in mPosTerminals.PosTerminals)
                     {
                         if (pTerm.TermNo == pTermNo)
                         {
@@ -1387,7 +1387,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
                 if (!found)
                 {
-                    userID = await GarletorUser.GetEmployeeID(pWaiterName);
+                    userID = await SdlUser.GetEmployeeID(pWaiterName);
                     mEmployeesDictionary.Add(pWaiterName, userID);
                 }
             }
@@ -1442,7 +1442,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             if (string.IsNullOrEmpty(pExpense) || string.IsNullOrEmpty(pExpense.Trim()))
                 return -1;
 
-            GarletorExpenseTypeModel expType;
+            SdlExpenseTypeModel expType;
 
             //list exists
             if (GarletorCache.ExpenseTypes != null)
@@ -1454,11 +1454,11 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     return expType.ExpenseTypeID;
             }
 
-            expType = new GarletorExpenseTypeModel();
+            expType = new SdlExpenseTypeModel();
             expType.Name = pExpense;
-            expType = await GarletorExpenseType.Save(expType);
+            expType = await SdlExpenseType.Save(expType);
 
-            GarletorCache.ExpenseTypes = await GarletorExpenseType.LoadAll();
+            GarletorCache.ExpenseTypes = await SdlExpenseType.LoadAll();
 
 
             return expType.ExpenseTypeID;

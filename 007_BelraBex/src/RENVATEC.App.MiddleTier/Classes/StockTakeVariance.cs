@@ -465,7 +465,7 @@ namespace BelraBex
                     grHeader.SupplierDiscount = 0;
                     grHeader.DeliveryCost = 0;
                     grHeader.DeliveryTaxAmount = 0;
-                    grHeader.Supplier = await SdlAccount.Load(activeVenue.AccountID, false, null, DB, dbTran);
+                    grHeader.Supplier = await GarletorAccount.Load(activeVenue.AccountID, false, null, DB, dbTran);
                     grHeader.VenueAccountNumber = "Venue Account";
                     grHeader.UserID = pStockTakeData.ActiveUserID;
                     grHeader.DeliveryDate = Methods.GetCurrentDate();

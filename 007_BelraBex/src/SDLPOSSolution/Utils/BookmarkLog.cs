@@ -646,48 +646,48 @@ namespace BelraBex
 					{
 						header += getTableData(SdhProduct.GetProductName(R.ProductID), false, "left", 1);
 						header += getTableData(SdhProduct.GetProductDescription(R.ProductID), false, "left", 1);
-						header += getTableData(await GarletorContact.GetTitleNameSurname(R.ContactID), false, "left", 1);
+						header += getTableData(await SdlContact.GetTitleNameSurname(R.ContactID), false, "left", 1);
 						header += getTableData(R.Adults.ToString(), false, "center", 1);
 						header += getTableData((R.Child1 + R.Child2 + R.Child3).ToString(), false, "center", 1);
 					}
 					else if (pList == 2)
 					{
 						header += getTableData(SdhProduct.GetProductDescription(R.ProductID), false, "left", 1);
-						header += getTableData(await GarletorContact.GetTitleNameSurname(R.ContactID), false, "left", 1);
+						header += getTableData(await SdlContact.GetTitleNameSurname(R.ContactID), false, "left", 1);
 						header += getTableData(R.Adults.ToString(), false, "center", 1);
 						header += getTableData((R.Child1 + R.Child2 + R.Child3).ToString(), false, "center", 1);
 					}
 					else if (pList == 3)
 					{
-						header += getTableData(await GarletorContact.GetTitleNameSurname(R.ContactID), false, "left", 1);
+						header += getTableData(await SdlContact.GetTitleNameSurname(R.ContactID), false, "left", 1);
 						header += getTableData(R.Adults.ToString(), false, "center", 1);
 						header += getTableData((R.Child1 + R.Child2 + R.Child3).ToString(), false, "center", 1);
 					}
 					header += "</tr>";
 					if (R.Contacts != null && R.Contacts.Count > 1)
 					{
-						System.Collections.Generic.List<GarletorContactModel> otherGuests = R.Contacts.Where(c => c.ContactID != R.ContactID).ToList();
-						foreach (GarletorContactModel other in otherGuests)
+						System.Collections.Generic.List<SdlContactModel> otherGuests = R.Contacts.Where(c => c.ContactID != R.ContactID).ToList();
+						foreach (SdlContactModel other in otherGuests)
 						{
 							header += "<tr>";
 							if (pList == 1)
 							{
 								header += getTableData(string.Empty, false, "left", 1);
 								header += getTableData(string.Empty, false, "left", 1);
-								header += getTableData(await GarletorContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
+								header += getTableData(await SdlContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
 								header += getTableData(string.Empty, false, "center", 1);
 								header += getTableData(string.Empty, false, "center", 1);
 							}
 							else if (pList == 2)
 							{
 								header += getTableData(string.Empty, false, "left", 1);
-								header += getTableData(await GarletorContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
+								header += getTableData(await SdlContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
 								header += getTableData(string.Empty, false, "center", 1);
 								header += getTableData(string.Empty, false, "center", 1);
 							}
 							else if (pList == 3)
 							{
-								header += getTableData(await GarletorContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
+								header += getTableData(await SdlContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
 								header += getTableData(string.Empty, false, "center", 1);
 								header += getTableData(string.Empty, false, "center", 1);
 							}
@@ -710,17 +710,17 @@ namespace BelraBex
 				header += "<th style=\"background-color:" + backColour + "; font-family: Arial, Helvetica, sans-serif; text-align:center; vertical-align:middle; border-bottom: solid; width:20%\"><span style=\"color:" + bkColour + "\">Children</span></th>";
 				header += "</tr>";
 				header += "<tr>";
-				header += getTableData(await GarletorContact.GetTitleNameSurname(pRes.ContactID), false, "left", 1);
+				header += getTableData(await SdlContact.GetTitleNameSurname(pRes.ContactID), false, "left", 1);
 				header += getTableData(pRes.Adults.ToString(), false, "center", 1);
 				header += getTableData((pRes.Child1 + pRes.Child2 + pRes.Child3).ToString(), false, "center", 1);
 				header += "</tr>";
 				if (pRes.Contacts != null && pRes.Contacts.Count > 1)
 				{
-					System.Collections.Generic.List<GarletorContactModel> otherGuests = pRes.Contacts.Where(c => c.ContactID != pRes.ContactID).ToList();
-					foreach (GarletorContactModel other in otherGuests)
+					System.Collections.Generic.List<SdlContactModel> otherGuests = pRes.Contacts.Where(c => c.ContactID != pRes.ContactID).ToList();
+					foreach (SdlContactModel other in otherGuests)
 					{
 						header += "<tr>";
-						header += getTableData(await GarletorContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
+						header += getTableData(await SdlContact.GetTitleNameSurname(other.ContactID), false, "left", 1);
 						header += getTableData(string.Empty, false, "center", 1);
 						header += getTableData(string.Empty, false, "center", 1);
 						header += "</tr>";

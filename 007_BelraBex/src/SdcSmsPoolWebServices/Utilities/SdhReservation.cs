@@ -335,7 +335,7 @@ namespace BelraBex
                     pRes.ResTypeID != 1)
                 {
                     if (pRes.OtherAccID <= 0 ||
-                        SdlAccount.GetAccountDepositPercentage(pRes.OtherAccID) > 0)
+                        GarletorAccount.GetAccountDepositPercentage(pRes.OtherAccID) > 0)
                     {
                         bool payMade = DBUtils.Exists("SdTransactions",
                             " WHERE Cancel_TransactionID IS NULL AND PaymentTypeID IS NOT NULL AND ReservationID =" +
@@ -380,7 +380,7 @@ namespace BelraBex
                     var payRes = GetPaymentResponsibility(pRes.ReservationID).Result;
                     if (payRes.PaymentResponsibilityID > 0)
                     {
-                        var account = SdlAccount.Load(payRes.PaymentResponsibilityID).Result;
+                        var account = GarletorAccount.Load(payRes.PaymentResponsibilityID).Result;
                         if (account != null)
                         {
                             if (VFMSESDInterface.IsVfmsPayerCompanyType(account.AccountTypeID))

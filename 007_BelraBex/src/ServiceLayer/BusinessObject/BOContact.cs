@@ -98,7 +98,7 @@ namespace BelraBex
             }
             if (pModel.TelNumberWork.Trim().Length <= 0 || pModel.FaxNumberWork.Trim().Length <= 0 || (pModel.EmailAddress != null && pModel.EmailAddress.Trim().Length <= 0))
             {
-                SdlAccountModel accountModel = await SdlAccount.Load(pModel.AccountID, false, null, DB, pDBTran);
+                SdlAccountModel accountModel = await GarletorAccount.Load(pModel.AccountID, false, null, DB, pDBTran);
                 if (pModel.TelNumberWork.Trim().Length <= 0)
                 {
                     pModel.TelNumberWork = accountModel.TelNo;

@@ -26,7 +26,7 @@ namespace BelraBex {
                 CustomLogger.CreateLog(GarletorCache.ActiveVenue.VenueID, LordaliaLogType.User, "Device Info NOT VALID (AppType: " + pDeviceInfo.AppType + " MacAddress: " + pDeviceInfo.MacAddress + ")", log: false);
                 return executeInfo;
             }
-            var NextPrimaryID = await GarletorSequence.GetNextValue("Devices");
+            var NextPrimaryID = await SdlSequence.GetNextValue("Devices");
             var SQLcmd = "INSERT INTO Devices (PrimaryID, AppType, MacAddress) VALUES ( " + DBUtils.SQLSetIdStr(NextPrimaryID) + "," + DBUtils.SQLSetIdStr(pDeviceInfo.AppType) + ",@MAC)";
             using (IDatabase DB = DatabaseHandler.GetDatabaseHandler()) {
                 try {

@@ -18,7 +18,7 @@ using static TCPClientInterface.TCPClientMessages;
 
 namespace BelraBex
 {
-	public partial class SdlMonthEnds
+	public partial class GarletorMonthEnds
 	{
         public static async Task UpdateMonthEndID(int pMonthEndID, DateTime pMonthEndDate, SdlUserModel pActiveUser)
         {

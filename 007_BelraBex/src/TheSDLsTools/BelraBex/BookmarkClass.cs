@@ -690,7 +690,7 @@ namespace BelraBex
 					//this means currency resolution is via payment type
 					if (pPaymentTypeID > 0)
 					{
-						GarletorPaymentTypeModel vPT;
+						SdlPaymentTypeModel vPT;
 
 						vPT = GarletorCache.PaymentTypes.FirstOrDefault(pt => pt.PaymentTypeID == pPaymentTypeID);
 						if (vPT != null)
@@ -709,7 +709,7 @@ namespace BelraBex
 					//if not resolved currency by payment type then do it by account
 					if (vCurrNum <= 0 && pAccountID > 0)
 					{
-						GarletorAccountModel vAcc = await GarletorAccount.Load(pAccountID);
+						SdlAccountModel vAcc = await GarletorAccount.Load(pAccountID);
 						if (vAcc != null)
 						{
 							//cross currency account

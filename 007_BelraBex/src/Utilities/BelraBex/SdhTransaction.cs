@@ -337,7 +337,7 @@ namespace BelraBex
                             ContactID = (pAccID > 0) ? -1 : await SdhReservation.GetContactID(pRes.ReservationID),
                             VenueID = SdlCache.ActiveVenue.VenueID,
                             Comments = "Folio: " + pRes.ReservationID + " - " + ((pAccID > 0) ? 
-                                        await SdlAccount.GetName(pAccID) : await SdhReservation.GetGuestName(pRes.ReservationID)),
+                                        await GarletorAccount.GetName(pAccID) : await SdhReservation.GetGuestName(pRes.ReservationID)),
                             Transactions = transactions
                         };
                         lInvoice = SdhInvoice.SaveInvoice(lInvoice, pActiveUserID, out string error, pIsCancelledRes);
@@ -377,7 +377,7 @@ namespace BelraBex
                     string name = String.Empty;
                     if (pAccID > 0)
                     {
-                        name = await SdlAccount.GetName(pAccID);
+                        name = await GarletorAccount.GetName(pAccID);
                     }
                     if (String.IsNullOrEmpty(name) && pResID > 0)
                     {

@@ -63,7 +63,7 @@ namespace BelraBex
                             product.SalesSubCategory = await DB.SQLGetString(SQLdta, 12);
                             if (pImage && product.ImageID > 0)
                             {
-                                GarletorImageModel image = await GarletorImage.Load(product.ImageID, DB);
+                                SdlImageModel image = await SdlImage.Load(product.ImageID, DB);
                                 product.Base64Image = image != null && image.Image != null ? Convert.ToBase64String(image.Image) : null;
                             }
                             else
@@ -121,7 +121,7 @@ namespace BelraBex
                             product.SalesSubCategory = await DB.SQLGetString(SQLdta, 12);
                             if (product.ImageID > 0)
                             {
-                                GarletorImageModel image = await GarletorImage.Load(product.ImageID, DB);
+                                SdlImageModel image = await SdlImage.Load(product.ImageID, DB);
                                 product.Base64Image = image != null && image.Image != null ? Convert.ToBase64String(image.Image) : null;
                             }
                             else
@@ -239,15 +239,15 @@ namespace BelraBex
                     if (!string.IsNullOrEmpty(pModel.Base64Image))
                     {
                         // Save the image
-                        GarletorImageModel image = await GarletorImage.Load(pModel.ImageID, DB, pDBTran);
+                        SdlImageModel image = await SdlImage.Load(pModel.ImageID, DB, pDBTran);
                         image.Image = Convert.FromBase64String(pModel.Base64Image);
-                        image = await GarletorImage.Save(image, DB, pDBTran);
+                        image = await SdlImage.Save(image, DB, pDBTran);
                         pModel.ImageID = image.ImageID;
                     }
                     else if (pModel.ImageID > 0)
                     {
                         // Delete the image
-                        await GarletorImage.Delete((await GarletorImage.Load(pModel.ImageID, DB, pDBTran)).ImageID, DB, pDBTran);
+                        await SdlImage.Delete((await SdlImage.Load(pModel.ImageID, DB, pDBTran)).ImageID, DB, pDBTran);
                         pModel.ImageID = -1;
                     }
                 }
@@ -661,7 +661,7 @@ namespace BelraBex
                         //For each product Type in category Selected
                         for (int i = 0; i < pCat.Count; i++)
                         {
-                            int ID = await GarletorSequence.GetNextValue("SxCategoryStorageArea");
+                            int ID = await SdlSequence.GetNextValue("SxCategoryStorageArea");
                             sqlStr = "INSERT INTO SxCategoryStorageArea (LinkID,TerminalID, CategoryID, StorageAreaID, Printer, Printer2, CombinedPrint, UseRecipeStorageArea) VALUES (" + ID + "," + DBUtils.SQLSetIdStr(pTerminalID) + "," + DBUtils.SQLSetIdStr(pCat[i].CategoryID) + "," + DBUtils.SQLSetIdStr(pCat[i].StorageAreaID) + "," + DBUtils.SQLString(pCat[i].Printer, true) + "," + DBUtils.SQLString(pCat[i].Printer2, true) + "," + DatabaseHandler.SQLBoolean(pCat[i].CombinedPrint) + "," + DatabaseHandler.SQLBoolean(pCat[i].UseRecipeStorageArea) + ")";
                             DB.CreateCommand(sqlStr, dbTran);
                             ID = await DB.ExecuteNonQuery();

@@ -13,7 +13,7 @@ namespace BelraBex
     {
         public static async Task<bool> AllowEmployeeAccount(int pUserID)
         {
-            var canAddEmployeeAccount = GarletorUser.getUserFromUserID(pUserID).IsSuperUser;
+            var canAddEmployeeAccount = SdlUser.getUserFromUserID(pUserID).IsSuperUser;
 
             if (!canAddEmployeeAccount)
             {
@@ -54,7 +54,7 @@ namespace BelraBex
             return false;
         }
 
-        public static async Task<decimal> GetStaffAmount(SdhProductModel pProduct, decimal pAmountPrice, int pQty, int pStorageAreaID, GarletorAccountModel pAccount)
+        public static async Task<decimal> GetStaffAmount(SdhProductModel pProduct, decimal pAmountPrice, int pQty, int pStorageAreaID, SdlAccountModel pAccount)
         {
             if (pAccount == null)
             {

@@ -199,7 +199,7 @@ namespace BelraBex
 
                         foreach (var id in entry.ExludeCompaniesIDs.IDs)
                             if (id != "-1")
-                                entryDetails.Companies.Add(await SdlAccount.GetName(Convert.ToInt32(id)));
+                                entryDetails.Companies.Add(await GarletorAccount.GetName(Convert.ToInt32(id)));
                     }
                 }
 
@@ -1465,7 +1465,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
                         }
                         else
                         {
-                            acc = await SdlAccount.Load(pRes.OtherAccID);
+                            acc = await GarletorAccount.Load(pRes.OtherAccID);
                             addEmailAndSMSDetails(ref emailsContacts, ref smsContacts, ref whatsAppContacts, null, acc, pEntry.SendEmail, pEntry.SendSMS, pEntry.SendWhatsApp);
                         }
 
@@ -1486,7 +1486,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
                         }
                         else
                         {
-                            acc = await SdlAccount.Load(pRes.AgentID);
+                            acc = await GarletorAccount.Load(pRes.AgentID);
                             addEmailAndSMSDetails(ref emailsContacts, ref smsContacts, ref whatsAppContacts, null, acc, pEntry.SendEmail, pEntry.SendSMS, pEntry.SendWhatsApp);
                         }
 
@@ -1500,7 +1500,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
                             return false;
                         }
 
-                        acc = await SdlAccount.Load(pRes.AgentID2);
+                        acc = await GarletorAccount.Load(pRes.AgentID2);
                         addEmailAndSMSDetails(ref emailsContacts, ref smsContacts, ref whatsAppContacts, null, acc, pEntry.SendEmail, pEntry.SendSMS, pEntry.SendWhatsApp);
 
                         getDocInvoiceType(ref docType, ref invoiceType, doc, pEntry, pRes.AgentID2);
@@ -1542,7 +1542,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
                         }
                         else
                         {
-                            acc = await SdlAccount.Load(pRes.OtherAccID);
+                            acc = await GarletorAccount.Load(pRes.OtherAccID);
                             addEmailAndSMSDetails(ref emailsContacts, ref smsContacts, ref whatsAppContacts, null, acc, pEntry.SendEmail, pEntry.SendSMS, pEntry.SendWhatsApp);
                         }
                     }
@@ -1563,7 +1563,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
                         }
                         else
                         {
-                            acc = await SdlAccount.Load(pRes.AgentID);
+                            acc = await GarletorAccount.Load(pRes.AgentID);
                             addEmailAndSMSDetails(ref emailsContacts, ref smsContacts, ref whatsAppContacts, null, acc, pEntry.SendEmail, pEntry.SendSMS, pEntry.SendWhatsApp);
                         }
                     }
@@ -1947,7 +1947,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
 
                         if (pAccountID > 0)
                         {
-                            pDoc.Name += " - " + SdlAccount.GetAccountName(pAccountID);
+                            pDoc.Name += " - " + GarletorAccount.GetAccountName(pAccountID);
                         }
                         else if (pRes.ContactID > 0)
                         {
@@ -2006,7 +2006,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
 
                             if (pAccountID > 0)
                             {
-                                invDoc.Name += " - " + SdlAccount.GetAccountName(pAccountID);
+                                invDoc.Name += " - " + GarletorAccount.GetAccountName(pAccountID);
                             }
                             else if (pRes.ContactID > 0)
                             {
@@ -2052,7 +2052,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
 
                             if (pAccountID > 0)
                             {
-                                doc.Name += " - " + SdlAccount.GetAccountName(pAccountID);
+                                doc.Name += " - " + GarletorAccount.GetAccountName(pAccountID);
                             }
                             else if (pRes.ContactID > 0)
                             {

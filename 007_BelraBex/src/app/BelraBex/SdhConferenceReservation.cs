@@ -30,7 +30,7 @@ namespace BelraBex
             {
                 bill.ContactID = -1;
                 bill.AccountID = pConfRes.AgentID;
-                bill.DisplayText = SdlAccount.GetAccountName(pConfRes.AgentID);
+                bill.DisplayText = GarletorAccount.GetAccountName(pConfRes.AgentID);
                 billAccounts.Add(bill);
 
                 if(pConfRes.PaymentContactID != pConfRes.ContactID && pConfRes.PaymentContactID > 0)
@@ -50,7 +50,7 @@ namespace BelraBex
                 {
                     bill.ContactID = -1;
                     bill.AccountID = pConfRes.OtherAccID;
-                    bill.DisplayText = SdlAccount.GetAccountName(pConfRes.OtherAccID);
+                    bill.DisplayText = GarletorAccount.GetAccountName(pConfRes.OtherAccID);
                     billAccounts.Add(bill);
                 }
 
@@ -326,7 +326,7 @@ namespace BelraBex
                               
                                 result.Name = await DB.SQLGetString(SQLdta, 3);
                                 result.Contact = await DB.SQLGetString(SQLdta, 4);
-                                result.BookedBy = SdlAccount.GetAccountName(await DB.SQLGetId(SQLdta, 5));
+                                result.BookedBy = GarletorAccount.GetAccountName(await DB.SQLGetId(SQLdta, 5));
 
                                 int typeTemp = await DB.SQLGetId(SQLdta, 6);
                                 result.Type = SdlCache.ConferenceTypes.Find(delegate (SdlConferenceTypeModel item) { return item.ConferenceTypeID == typeTemp; }).Name;
@@ -1140,7 +1140,7 @@ namespace BelraBex
 
                 if ( pConfRes.PaymentRespDetails.AgentID > 0 )
                 {
-                    await SdlActivityLog.AddActivity ( "User Changed Pay by Responsibility on Conference from 'Guest Account' to '" + SdlAccount.GetAccountName ( pConfRes.PaymentRespDetails.AgentID ) + "'", ActivityCategory.Conferencing, pConfRes.ReservationID, pActiveUserID );
+                    await SdlActivityLog.AddActivity ( "User Changed Pay by Responsibility on Conference from 'Guest Account' to '" + GarletorAccount.GetAccountName ( pConfRes.PaymentRespDetails.AgentID ) + "'", ActivityCategory.Conferencing, pConfRes.ReservationID, pActiveUserID );
                 }
 
                 return true;
@@ -1235,7 +1235,7 @@ namespace BelraBex
 
                 if ( pConfRes.PaymentRespDetails.AgentID > 0 )
                 {
-                    await SdlActivityLog.AddActivity ( "User Changed Pay by Responsibility on Accommodation from '" + SdlAccount.GetAccountName ( pConfRes.PaymentRespDetails.AgentID ) + "' to 'Guest Account'", ActivityCategory.Conferencing, pConfRes.ReservationID, pActiveUserID );
+                    await SdlActivityLog.AddActivity ( "User Changed Pay by Responsibility on Accommodation from '" + GarletorAccount.GetAccountName ( pConfRes.PaymentRespDetails.AgentID ) + "' to 'Guest Account'", ActivityCategory.Conferencing, pConfRes.ReservationID, pActiveUserID );
                 }
 
                 return true;

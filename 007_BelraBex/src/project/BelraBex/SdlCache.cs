@@ -33,7 +33,7 @@ namespace BelraBex
     //NOTES: To cache every access, meaning to populate when needed. Any changes that and need to be applied to data in upper layer, must have there own helper functions
     // to reflect the changes to the data layer. Contact is a good example.
 
-    public class SdlCache
+    public partial class SdlCache
     {
         public const int DefaultContactID = 1;
         //LIST
@@ -217,7 +217,7 @@ namespace BelraBex
         public static SdlLookupListModel LuLookupStatus { get { if (mLookupStatus == null) { mLookupStatus = SdlLookupList.Load(GetSharedTableName("SlStatus") ?? "", "StatusID", "Name", "", "ORDER BY Name").Result; } return mLookupStatus; } set { mLookupStatus = value; } }
 
         public static List<SdlContactTypeModel> LuContactTypes { get { if (mContactTypes == null) { mContactTypes = SdlContactType.LoadAll().Result; } return mContactTypes; } set { mContactTypes = value; } }
-        public static List<SdlAccountTypeModel> LuAccountTypes { get { if (mAccountTypes == null) { mAccountTypes = SdlAccountType.LoadAll().Result; } return mAccountTypes; } set { mAccountTypes = value; } }
+        public static List<SdlAccountTypeModel> LuAccountTypes { get { if (mAccountTypes == null) { mAccountTypes = GarletorAccountType.LoadAll().Result; } return mAccountTypes; } set { mAccountTypes = value; } }
         public static SdhInvoiceLayoutModel InvoiceLayout { get { if (mInvoiceLayout == null) { mInvoiceLayout = SdhInvoiceLayout.LoadAll().Result; } return mInvoiceLayout; } set { mInvoiceLayout = value; } }
         public static List<AppSecurityInfo> AppSecurities { get { if (mAppSecurities == null) { mAppSecurities = SdhUserSecurity.LoadAll(); } return mAppSecurities; } set { mAppSecurities = value; } }
         public static List<TaxInfo> Taxes { get { if (mTaxes == null) { mTaxes = SdhTaxes.LoadAll().Result; } return mTaxes; } set { mTaxes = value; } }
@@ -226,14 +226,14 @@ namespace BelraBex
         public static List<SdhBudgetModel> Budgets { get { if (mBudgets == null) { mBudgets = SdhBudget.LoadAll().Result; } return mBudgets; } set { mBudgets = value; } }
         public static List<SdhProductStatusModel> ProductStatuses { get { if (mProductStatuses == null) { mProductStatuses = SdhProductStatus.LoadAll(false).Result; } return mProductStatuses; } set { mProductStatuses = value; } }
         public static List<SdlReservationReasonModel> ReservationReasons { get { if (mReservationReasons == null) { mReservationReasons = SdlReservationReason.LoadAll(-1).Result; } return mReservationReasons; } set { mReservationReasons = value; } }
-        public static List<SdlMealCategoryModel> MealCategories { get { if (mMealCategories == null) { mMealCategories = SdlMealCategory.LoadAll().Result; } return mMealCategories; } set { mMealCategories = value; } }
+        public static List<SdlMealCategoryModel> MealCategories { get { if (mMealCategories == null) { mMealCategories = GarletorMealCategory.LoadAll().Result; } return mMealCategories; } set { mMealCategories = value; } }
 
         public static List<SdhTerminalModel> Terminals { get { if (mTerminals == null) { mTerminals = SdhTerminal.LoadAll().Result; } return mTerminals; } set { mTerminals = value; } }
-        public static List<SdlCashDenominationsModel> CashDenominations { get { if (mCashDenominations == null) { mCashDenominations = SdlCashDenominations.load("").Result; } return mCashDenominations; } set { mCashDenominations = value; } }
+        public static List<SdlCashDenominationsModel> CashDenominations { get { if (mCashDenominations == null) { mCashDenominations = GarletorCashDenominations.load("").Result; } return mCashDenominations; } set { mCashDenominations = value; } }
         public static SHD2WebCache SHD2WebCache { get { if (mSHD2WebCache == null) { mSHD2WebCache = new SHD2WebCache(); } return mSHD2WebCache; } set { mSHD2WebCache = value; } }
         public static List<SdlUserModel> Users { get { if (mUsers == null) { mUsers = SdlUser.LoadAll("").Result; } return mUsers; } set { mUsers = value; } }
         public static List<SdhRateNameModel> RateNames { get { if (mRateNames == null) { mRateNames = SdhRateName.LoadAll(false).Result; } return mRateNames; } set { mRateNames = value; } }
-        public static List<AccountsStruct> Accounts { get { if (mAccounts == null) { mAccounts = SdlAccount.GetAccountsStruct("").Result; } return mAccounts; } set { mAccounts = value; } }
+        public static List<AccountsStruct> Accounts { get { if (mAccounts == null) { mAccounts = GarletorAccount.GetAccountsStruct("").Result; } return mAccounts; } set { mAccounts = value; } }
         public static List<SdlMarketCategoryModel> MarketCategories { get { if (mMarketCategories == null) { mMarketCategories = SdlMarketCategory.LoadAll().Result; } return mMarketCategories; } set { mMarketCategories = value; } }
         public static List<SdlReservationTextThreeModel> ReservationText3s { get { if (mReservationText3s == null) { mReservationText3s = SdlReservationTextThree.LoadAll().Result; } return mReservationText3s; } set { mReservationText3s = value; } }
         /* faster lookup using a dictionary */
@@ -341,7 +341,7 @@ namespace BelraBex
         public static List<SdlContactText1Model> ContactText1s { get { if (mContacText1s == null) { mContacText1s = SdlContactText1.LoadAll().Result; } return mContacText1s; } set { mContacText1s = value; } }
         public static List<SdlContactText2Model> ContactText2s { get { if (mContacText2s == null) { mContacText2s = SdlContactText2.LoadAll().Result; } return mContacText2s; } set { mContacText2s = value; } }
         public static List<SdlCountryModel> Countries { get { if (mCountries == null) { mCountries = SdlCountry.LoadAll().Result; } return mCountries; } set { mCountries = value; } }
-        public static List<SdlReferalModel> Referals { get { if (mReferals == null) { mReferals = SdlReferal.LoadAll().Result; } return mReferals; } set { mReferals = value; } }
+        public static List<SdlReferalModel> Referals { get { if (mReferals == null) { mReferals = GarletorReferal.LoadAll().Result; } return mReferals; } set { mReferals = value; } }
         public static List<SdlPaymentTypeModel> PaymentTypes { get { if (mPaymentTypes == null) { mPaymentTypes = SdlPaymentType.LoadAll(false).Result; } return mPaymentTypes; } set { mPaymentTypes = value; } }
         public static List<SdlExpenseTypeModel> ExpenseTypes { get { if (mExpenseTypes == null) { mExpenseTypes = SdlExpenseType.LoadAll(false).Result; } return mExpenseTypes; } set { mExpenseTypes = value; } }
         public static List<LevyInfo> Levies { get { if (mLevies == null) { mLevies = SdhLevies.LoadAll(false).Result; } return mLevies; } set { mLevies = value; } }
@@ -354,7 +354,7 @@ namespace BelraBex
         public static List<string> IssueReasons { get { if (mIssueReasons == null) { mIssueReasons = SdlIssueReason.LoadAll().Result; } return mIssueReasons; } set { mIssueReasons = value; } }
         public static List<SdlProductVolumeModel> ProductVolumes { get { if (mProductVolumes == null) { mProductVolumes = SdlProductVolume.LoadAll().Result; } return mProductVolumes; } set { mProductVolumes = value; } }
         public static List<SdlProductWeightModel> ProductWeights { get { if (mProductWeights == null) { mProductWeights = SdlProductWeight.LoadAll().Result; } return mProductWeights; } set { mProductWeights = value; } }
-        public static List<SdlPaymentDevicesModel> PaymentDevices { get { if (mPaymentDevices == null) { mPaymentDevices = SdlPaymentDevices.LoadAll().Result; } return mPaymentDevices; } set { mPaymentDevices = value; } }
+        public static List<SdlPaymentDevicesModel> PaymentDevices { get { if (mPaymentDevices == null) { mPaymentDevices = GarletorPaymentDevices.LoadAll().Result; } return mPaymentDevices; } set { mPaymentDevices = value; } }
         public static List<SdlPOSRateRulesModel> PosRateRules { get { if (mPosRateRules == null) { mPosRateRules = BelraBex.SdlPOSRateRules.LoadAll(-1, true, false, string.Empty).Result; } return mPosRateRules; } set { mPosRateRules = value; } }
         public static CurrencyCodes.CurrencyCodes CurrencyCodes { get { if (mCurrencyCodes == null) { mCurrencyCodes = new CurrencyCodes.CurrencyCodes(); } return mCurrencyCodes; } }
 

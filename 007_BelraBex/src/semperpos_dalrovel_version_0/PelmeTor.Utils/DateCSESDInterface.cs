@@ -92,12 +92,12 @@ namespace BelraBex
                             else if (pInvoice.Transactions[i].ExpenseTypeID > 0)
                             {
                                 pTranItem.ExpenseTypeID = pInvoice.Transactions[i].ExpenseTypeID;
-                                pTranItem.Comment = GarletorExpenseType.GetExpenseTypeName(pInvoice.Transactions[i].ExpenseTypeID);
+                                pTranItem.Comment = SdlExpenseType.GetExpenseTypeName(pInvoice.Transactions[i].ExpenseTypeID);
                             }
                             else if (pInvoice.Transactions[i].PaymentTypeID > 0)
                             {
                                 pTranItem.PaymentTypeID = pInvoice.Transactions[i].PaymentTypeID;
-                                pTranItem.Comment = GarletorPaymentType.GetPaymentTypeName(pInvoice.Transactions[i].PaymentTypeID);
+                                pTranItem.Comment = SdlPaymentType.GetPaymentTypeName(pInvoice.Transactions[i].PaymentTypeID);
                             }
                             Items.Add(pTranItem);
                         }

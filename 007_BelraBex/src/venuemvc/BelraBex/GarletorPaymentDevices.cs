@@ -13,9 +13,9 @@ namespace BelraBex
 {
     public class GarletorPaymentDevices
     {
-        public static async Task<GarletorPaymentDevicesModel> Load(int pPaymentDeviceID)
+        public static async Task<SdlPaymentDevicesModel> Load(int pPaymentDeviceID)
         {
-            GarletorPaymentDevicesModel device = new GarletorPaymentDevicesModel();
+            SdlPaymentDevicesModel device = new SdlPaymentDevicesModel();
             try
             {
                 string sql = "SELECT PaymentDeviceID,ModelID,Name,PortNumber,[Provider],WCStationID" +
@@ -44,9 +44,9 @@ namespace BelraBex
             }
             return device;
         }
-        public static async Task<List<GarletorPaymentDevicesModel>> LoadAll()
+        public static async Task<List<SdlPaymentDevicesModel>> LoadAll()
         {
-            List<GarletorPaymentDevicesModel> devices = new List<GarletorPaymentDevicesModel>();
+            List<SdlPaymentDevicesModel> devices = new List<SdlPaymentDevicesModel>();
             try
             {
                 string sql = "SELECT PaymentDeviceID,ModelID,Name,PortNumber,[Provider],WCStationID,TJPosID,IsActive,DojoTerminalID,PFDeviceID,DeviceStatus" +
@@ -58,7 +58,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            GarletorPaymentDevicesModel device = new GarletorPaymentDevicesModel();
+                            SdlPaymentDevicesModel device = new SdlPaymentDevicesModel();
                             device.PaymentDeviceID = await DB.SQLGetId(SQLdta, 0);
                             device.ModelID = await DB.SQLGetId(SQLdta, 1);
                             device.Name = await DB.SQLGetString(SQLdta, 2);
@@ -99,13 +99,13 @@ namespace BelraBex
             }
             return false;
         }
-        public static async Task<GarletorPaymentDevicesModel> Save(GarletorPaymentDevicesModel pModel)
+        public static async Task<SdlPaymentDevicesModel> Save(SdlPaymentDevicesModel pModel)
         {
             pModel.Saved = false;
             if (pModel.PaymentDeviceID <= 0)
             {
                 // add
-                pModel.PaymentDeviceID = await GarletorSequence.GetNextValue("PaymentDevices");
+                pModel.PaymentDeviceID = await SdlSequence.GetNextValue("PaymentDevices");
                 string sql = "INSERT INTO PaymentDevices (PaymentDeviceID,ModelID,Name,PortNumber,[Provider],WCStationID,TJPosID,DojoTerminalID,PFDeviceID) " +
                              "VALUES (@PaymentDeviceID,@ModelID,@Name,@PortNumber,@Provider,@WCStationID,@TJPosID,@DojoTerminalID,@PFDeviceID)";
                 using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())

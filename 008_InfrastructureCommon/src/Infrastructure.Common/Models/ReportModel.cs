@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace Infrastructure.Common.Models
 {
-    public class ReportModel
+    public partial class ReportModel
     {
         public enum EntityTypeEnum
         {
@@ -22,7 +22,8 @@ namespace Infrastructure.Common.Models
             Account = 1,
 
             [Display(Name = "Contact")]
-            Contact = 2
+            Contact = 2,
+            Unspecified = None,
         }
 
         public string DateGenerated { get; set; }
@@ -156,7 +157,7 @@ namespace Infrastructure.Common.Models
             public List<Row> SubRows { get; set; }
         }
 
-        public class Cell
+        public partial class Cell
         {
             public int Tag { get; set; }
 

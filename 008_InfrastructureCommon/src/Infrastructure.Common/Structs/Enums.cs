@@ -239,6 +239,10 @@ namespace Infrastructure.Common.Enums
         NonAccommodation = 1,
         IsConference = 2,
         IsNone = 3,
+        Accommodation = IsAccommodation,
+        Room = IsAccommodation,
+        Extra = NonAccommodation,
+        Conference = IsConference,
     }
 
     public enum ProductTypeConsts
@@ -560,6 +564,10 @@ namespace Infrastructure.Common.Enums
         SageOneAccounting,
         Xero // Not released...
         , Sage200, Pastel, Sage300,
+        PastelPartnerHO,
+        PastelEvolution,
+        ReSeal,
+        Sage100,
     }
 
     public enum ChargePackageExtrasOn
@@ -721,6 +729,9 @@ namespace Infrastructure.Common.Enums
         SMS,
         [Display(Name = @"Auto Payments")]
         AutoPayments = 18,
+        Accounts = Account,
+        Contacts = Contact,
+        Product = Products,
     }
 
     public enum DayType
@@ -842,7 +853,8 @@ namespace Infrastructure.Common.Enums
         DayEnd = 0,
         MonthEnd,
         AccClose,
-        TimeBased
+        TimeBased,
+        EndOfDay = DayEnd,
     }
 
     public enum BDCRoomTypeCodes
@@ -919,7 +931,11 @@ namespace Infrastructure.Common.Enums
         Expense,
         Payment,
         AlteredTransactions,
-        Returns
+        Returns,
+        Sales = Charge,
+        Expenses = Expense,
+        Payments = Payment,
+        Reversals = 5,
     }
 
     public enum CMSCalendarViews

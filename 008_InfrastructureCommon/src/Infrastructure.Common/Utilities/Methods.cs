@@ -182,5 +182,28 @@ namespace Infrastructure.Common.Utilities
 
             return property.GetValue(loadConfig());
         }
+
+        /// <summary>
+        /// A money amount rounded to cents (half away from zero)
+        /// </summary>
+        public static decimal RoundMoney(decimal pAmount)
+        {
+            return Math.Round(pAmount, 2, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// All bytes of a stream (e.g. an embedded resource)
+        /// </summary>
+        public static byte[] ReadAllBytes(Stream pStream)
+        {
+            if (pStream == null)
+                return new byte[0];
+
+            using (MemoryStream ms = new MemoryStream())
+            {
+                pStream.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
     }
 }

@@ -20,6 +20,7 @@ using System.Security.AccessControl;
 using System.Net.Sockets;
 using Logging;
 using Newtonsoft.Json;
+using Environment = System.Environment;
 
 namespace JalvaVel
 {

@@ -181,7 +181,7 @@ namespace Lordalia.Api.Attributes
             }
 
             int lVenueID = resolveLocalVenueID(context);
-            if (lVenueID > 0 && !string.IsNullOrWhiteSpace(Infrastructure.Common.Utilities.VenueToken.GetSigningKey(lVenueID, VenueKeySource.Local)))
+            if (lVenueID > 0 && !string.IsNullOrWhiteSpace(Infrastructure.Common.Utilities.VenueToken.GetSigningKey(lVenueID, VenueKeySource.LocalRegistry)))
             {
                 return true;
             }

@@ -6,7 +6,7 @@ namespace Lordalia.Domain
     /// <summary>
     /// Provides methods for creating and managing database connections, commands, and adapters.
     /// </summary>
-    public class DataFactory : IDataFactory
+    public class DataFactory : IDataFactory, IDisposable
     {
         private IDbConnection? _connection;
         private bool _disposed;

@@ -46,7 +46,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<string>("GetAccountName?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<string>("GetAccountName?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -65,7 +65,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("CheckIfAccountNameExist?pAccountName=" + HttpUtility.UrlEncode(pAccountName) + "&pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("CheckIfAccountNameExist?pAccountName=" + HttpUtility.UrlEncode(pAccountName) + "&pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -84,7 +84,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdlAccountModel>("LoadAccount?pAccountID=" + pAccountID.ToString() + "&pLoadContacts=" + pLoadContacts.ToString(), Method.GET);
+                return await _restClient.WebApiCall<SdlAccountModel>("LoadAccount?pAccountID=" + pAccountID.ToString() + "&pLoadContacts=" + pLoadContacts.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -101,7 +101,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<AccountsStruct>>("LoadAllAccounts", Method.GET);
+                return await _restClient.WebApiCall<List<AccountsStruct>>("LoadAllAccounts", Method.Get);
             }
             catch (Exception)
             {
@@ -119,7 +119,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<AccountsStruct>>("GetAccountTypes?pAccountType=" + pAccountType.ToString(), Method.GET);
+                return await _restClient.WebApiCall<List<AccountsStruct>>("GetAccountTypes?pAccountType=" + pAccountType.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -137,7 +137,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<string>("GetVenueSupplierAccountsString?pDoBalance=" + pDoBalance.ToString(), Method.GET);
+                return await _restClient.WebApiCall<string>("GetVenueSupplierAccountsString?pDoBalance=" + pDoBalance.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -154,7 +154,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdlAccountTypeModel>>("GetAllAccountTypes", Method.GET);
+                return await _restClient.WebApiCall<List<SdlAccountTypeModel>>("GetAllAccountTypes", Method.Get);
             }
             catch (Exception)
             {
@@ -171,7 +171,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<CompanySource>>("GetAllCompanySources", Method.GET);
+                return await _restClient.WebApiCall<List<CompanySource>>("GetAllCompanySources", Method.Get);
             }
             catch (Exception)
             {
@@ -189,7 +189,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdlAccountTypeModel>("GetAccountType?pAccountTypeID=" + pAccountTypeID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<SdlAccountTypeModel>("GetAccountType?pAccountTypeID=" + pAccountTypeID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -207,7 +207,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<string>("GetAccountNumber?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<string>("GetAccountNumber?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -228,7 +228,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 string pEncodedCode = HttpUtility.UrlEncode(pAccountNumber, Encoding.UTF8);
-                return await _restClient.WebApiCall<bool>("CheckAccountExists?pAccountID=" + pAccountID.ToString() + "&pAccountNumber=" + pEncodedCode, Method.GET);
+                return await _restClient.WebApiCall<bool>("CheckAccountExists?pAccountID=" + pAccountID.ToString() + "&pAccountNumber=" + pEncodedCode, Method.Get);
 
             }
             catch (Exception)
@@ -248,7 +248,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdlContactModel>>("GetAccountContacts?pAccountID=" + pAccountID.ToString() + "&pOnlyIsActive=" + pOnlyIsActive.ToString(), Method.GET);
+                return await _restClient.WebApiCall<List<SdlContactModel>>("GetAccountContacts?pAccountID=" + pAccountID.ToString() + "&pOnlyIsActive=" + pOnlyIsActive.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -267,7 +267,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdlAccountModel>("SaveAccount?pActiveUserID=" + pActiveUserID.ToString(), pAccount, Method.POST);
+                return await _restClient.WebApiCall<SdlAccountModel>("SaveAccount?pActiveUserID=" + pActiveUserID.ToString(), pAccount, Method.Post);
             }
             catch (Exception)
             {
@@ -286,7 +286,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("RemoveAccountContact?pAccountID=" + pAccountID.ToString() + "&pContactID=" + pContactID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("RemoveAccountContact?pAccountID=" + pAccountID.ToString() + "&pContactID=" + pContactID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -305,7 +305,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("AddAccountContact?pAccountID=" + pAccountID.ToString() + "&pContactID=" + pContactID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("AddAccountContact?pAccountID=" + pAccountID.ToString() + "&pContactID=" + pContactID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -323,7 +323,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<string>("GetSpecialText?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<string>("GetSpecialText?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -341,7 +341,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("GetSpecialAutoDisplay?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("GetSpecialAutoDisplay?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -359,7 +359,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhAccountRatesModel>("LoadAllAccountRates?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<SdhAccountRatesModel>("LoadAllAccountRates?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -376,7 +376,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhAccountRatesModel>("LoadAllOwnWebsiteAgentAccountRates?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<SdhAccountRatesModel>("LoadAllOwnWebsiteAgentAccountRates?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -394,7 +394,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<MergableAccounts>>("GetMergableAccounts?pHideInactives=" + pHideInactives.ToString(), Method.GET);
+                return await _restClient.WebApiCall<List<MergableAccounts>>("GetMergableAccounts?pHideInactives=" + pHideInactives.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -413,7 +413,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhAccountRatesModel>("SaveAccountRates?pActiveUserID=" + pActiveUserID.ToString(), pAccountRates, Method.POST);
+                return await _restClient.WebApiCall<SdhAccountRatesModel>("SaveAccountRates?pActiveUserID=" + pActiveUserID.ToString(), pAccountRates, Method.Post);
             }
             catch (Exception)
             {
@@ -433,7 +433,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("MergeAccountInfo?pMainAccount=" + pMainAccount.ToString() + "&pActiveUserID=" + pActiveUserID.ToString(), pAccountIDs, Method.POST);
+                return await _restClient.WebApiCall<bool>("MergeAccountInfo?pMainAccount=" + pMainAccount.ToString() + "&pActiveUserID=" + pActiveUserID.ToString(), pAccountIDs, Method.Post);
             }
             catch (Exception)
             {
@@ -452,7 +452,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("IsRateInUseByAccOnRes?pAccountID=" + pAccountID.ToString() + "&pRateNameID=" + pRateNameID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("IsRateInUseByAccOnRes?pAccountID=" + pAccountID.ToString() + "&pRateNameID=" + pRateNameID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -471,7 +471,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("DeleteAllRatesFromAccount?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("DeleteAllRatesFromAccount?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -490,7 +490,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("SupplierHasGRVRecorded?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("SupplierHasGRVRecorded?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -505,7 +505,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<OnlinePortalLocalAccount>>("OnlinePortalGetLocalAccounts?pIncludeDeactivated=" + pIncludeDeactivated.ToString(), Method.GET);
+                return await _restClient.WebApiCall<List<OnlinePortalLocalAccount>>("OnlinePortalGetLocalAccounts?pIncludeDeactivated=" + pIncludeDeactivated.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -522,7 +522,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<POSFileAccountData>>("GetPOSFileAccountData", Method.GET);
+                return await _restClient.WebApiCall<List<POSFileAccountData>>("GetPOSFileAccountData", Method.Get);
             }
             catch (Exception)
             {
@@ -540,7 +540,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<int>>("GetPOSTransactionsAccounts?pAccountNumber=" + HttpUtility.UrlEncode(pAccountNumber), Method.GET);
+                return await _restClient.WebApiCall<List<int>>("GetPOSTransactionsAccounts?pAccountNumber=" + HttpUtility.UrlEncode(pAccountNumber), Method.Get);
             }
             catch (Exception)
             {
@@ -558,7 +558,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("CheckAccountExistsForAccountID?pPosRef=" + pPosRef.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("CheckAccountExistsForAccountID?pPosRef=" + pPosRef.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -575,7 +575,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<string>("GetPMSAPIAccountsString", Method.GET);
+                return await _restClient.WebApiCall<string>("GetPMSAPIAccountsString", Method.Get);
             }
             catch (Exception)
             {
@@ -593,7 +593,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<int>("GetAccountID?pAccNum=" + HttpUtility.UrlEncode(pAccNum), Method.GET);
+                return await _restClient.WebApiCall<int>("GetAccountID?pAccNum=" + HttpUtility.UrlEncode(pAccNum), Method.Get);
             }
             catch (Exception)
             {
@@ -612,7 +612,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("CheckAccountNumberExists?pAccountID=" + pAccountID.ToString() + "&pAccountNumber=" + HttpUtility.UrlEncode(pAccountNumber), Method.GET);
+                return await _restClient.WebApiCall<bool>("CheckAccountNumberExists?pAccountID=" + pAccountID.ToString() + "&pAccountNumber=" + HttpUtility.UrlEncode(pAccountNumber), Method.Get);
             }
             catch (Exception)
             {
@@ -631,7 +631,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<POSAccountsListStruct>>("GetRemotePOSVenueSupplierAccounts?pAccTypeFilter=" + pAccTypeFilter.ToString() + "&pStaffOnly=" + pStaffOnly.ToString(), pSearchVals, Method.POST);
+                return await _restClient.WebApiCall<List<POSAccountsListStruct>>("GetRemotePOSVenueSupplierAccounts?pAccTypeFilter=" + pAccTypeFilter.ToString() + "&pStaffOnly=" + pStaffOnly.ToString(), pSearchVals, Method.Post);
             }
             catch (Exception)
             {
@@ -647,7 +647,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<int>("GetRealTimeRateNameID?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<int>("GetRealTimeRateNameID?pAccountID=" + pAccountID.ToString(), Method.Get);
 
             }
             catch (Exception)

@@ -35,7 +35,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ActivitarBookingInfoModel>("SaveActivitarBookedActivity?pActiveUserID=" + pActiveUserID.ToString(), pData, Method.POST);
+                return await _restClient.WebApiCall<ActivitarBookingInfoModel>("SaveActivitarBookedActivity?pActiveUserID=" + pActiveUserID.ToString(), pData, Method.Post);
             }
             catch (Exception)
             {
@@ -48,7 +48,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("UnlinkActivitarTransaction?pTransactionID=" + pTransactionID.ToString() + "&pActiveUserID=" + pActiveUserID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("UnlinkActivitarTransaction?pTransactionID=" + pTransactionID.ToString() + "&pActiveUserID=" + pActiveUserID.ToString(), Method.Get);
             }
             catch (Exception)
             {

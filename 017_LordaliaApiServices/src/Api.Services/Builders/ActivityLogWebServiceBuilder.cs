@@ -41,7 +41,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<Categories>>("LoadCategories?pCurrentApp=" + pCurrentApp.ToString(), Method.GET);
+                return await _restClient.WebApiCall<List<Categories>>("LoadCategories?pCurrentApp=" + pCurrentApp.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -64,7 +64,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ActivityDetails>>("GetActivities?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pResID=" + pResID.ToString() + "&pTableName=" + pTableName +
-                                                                          "&pSearchDates=" + pSearchDates.ToString(), Method.GET);
+                                                                          "&pSearchDates=" + pSearchDates.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -90,7 +90,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ActivityDatatableView>>("GetActivitiesWithCategories?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pResID=" + pResID.ToString() + "&pTableName=" + pTableName +
-                                                                                 "&pSearchDates=" + pSearchDates.ToString() + "&pCategoryID=" + pCategoryID.ToString() + "&pUserID=" + pUserID.ToString() + "&pOnReservation=" + pOnReservation.ToString(), Method.GET);
+                                                                                 "&pSearchDates=" + pSearchDates.ToString() + "&pCategoryID=" + pCategoryID.ToString() + "&pUserID=" + pUserID.ToString() + "&pOnReservation=" + pOnReservation.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -109,7 +109,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<ActivityDatatableView>>("ActivitiesLoadWeb?pCategoryID=" + pCategoryID.ToString() + "&pUserID=" + pUserID.ToString(), pActivities, Method.POST);
+                return await _restClient.WebApiCall<List<ActivityDatatableView>>("ActivitiesLoadWeb?pCategoryID=" + pCategoryID.ToString() + "&pUserID=" + pUserID.ToString(), pActivities, Method.Post);
             }
             catch (Exception)
             {
@@ -129,7 +129,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("AddActivity?pIsGroup=" + pIsGroup.ToString(), pActivityData, Method.POST);
+                return await _restClient.WebApiCall<bool>("AddActivity?pIsGroup=" + pIsGroup.ToString(), pActivityData, Method.Post);
             }
             catch (Exception)
             {

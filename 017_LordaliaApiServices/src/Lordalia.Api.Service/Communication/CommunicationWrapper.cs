@@ -43,10 +43,10 @@ public class CommunicationWrapper : ICommunicationWrapper
     {
         switch (pMethod)
         {
-            case Method.GET:
+            case Method.Get:
                 return await Get<T>(endpoint);
 
-            case Method.DELETE:
+            case Method.Delete:
                 return await Delete<T>(endpoint);
 
             default:
@@ -66,10 +66,10 @@ public class CommunicationWrapper : ICommunicationWrapper
     {
         switch (pMethod)
         {
-            case Method.GET:
+            case Method.Get:
                 return await Get<T>(endpoint);
 
-            case Method.DELETE:
+            case Method.Delete:
                 return await Delete<T>(endpoint);
 
             default:
@@ -89,10 +89,10 @@ public class CommunicationWrapper : ICommunicationWrapper
     {
         switch (pMethod)
         {
-            case Method.POST:
+            case Method.Post:
                 return await Post<T>(pEndpoint, pData);
 
-            case Method.PUT:
+            case Method.Put:
                 return await PutAsync<T>(pEndpoint, pData);
 
             default:
@@ -113,10 +113,10 @@ public class CommunicationWrapper : ICommunicationWrapper
     {
         switch (pMethod)
         {
-            case Method.POST:
+            case Method.Post:
                 return await Post<T>(pEndpoint, pData);
 
-            case Method.PUT:
+            case Method.Put:
                 return await PutAsync<T>(pEndpoint, pData);
 
             default:

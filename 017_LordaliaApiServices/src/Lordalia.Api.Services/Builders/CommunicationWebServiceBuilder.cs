@@ -25,7 +25,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<CommunicationModel>>($"LoadCommunicationData?pSentDate={pSentDate.ToString("yyyy-MM-dd")}&pCategoryID={pCategoryID}", Method.GET);
+                return await _restClient.WebApiCall<List<CommunicationModel>>($"LoadCommunicationData?pSentDate={pSentDate.ToString("yyyy-MM-dd")}&pCategoryID={pCategoryID}", Method.Get);
             }
             catch (Exception)
             {

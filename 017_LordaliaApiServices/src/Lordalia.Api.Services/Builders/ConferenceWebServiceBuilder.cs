@@ -25,7 +25,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"ConferenceIsInvoiced?pConfReservationID={pConfReservationID}", Method.GET);
+                return await _restClient.WebApiCall<bool>($"ConferenceIsInvoiced?pConfReservationID={pConfReservationID}", Method.Get);
             }
             catch (Exception)
             {
@@ -36,7 +36,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"AllocateConferenceToAccount?pActiveUserID={pActiveUserID}", pConfRes, Method.POST);
+                return await _restClient.WebApiCall<bool>($"AllocateConferenceToAccount?pActiveUserID={pActiveUserID}", pConfRes, Method.Post);
             }
             catch (Exception)
             {
@@ -47,7 +47,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"AllocateConferenceToGuest?pActiveUserID={pActiveUserID}", pConfRes, Method.POST);
+                return await _restClient.WebApiCall<bool>($"AllocateConferenceToGuest?pActiveUserID={pActiveUserID}", pConfRes, Method.Post);
             }
             catch (Exception)
             {
@@ -58,7 +58,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"AddConferenceBillAccount?pConfResID={pConfResID}", pBillingAcc, Method.POST);
+                return await _restClient.WebApiCall<bool>($"AddConferenceBillAccount?pConfResID={pConfResID}", pBillingAcc, Method.Post);
             }
             catch (Exception)
             {
@@ -69,7 +69,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"RemoveConferenceBillAccount?pConfResID={pConfResID}", pBillingAcc, Method.POST);
+                return await _restClient.WebApiCall<bool>($"RemoveConferenceBillAccount?pConfResID={pConfResID}", pBillingAcc, Method.Post);
             }
             catch (Exception)
             {
@@ -80,7 +80,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<ConferenceVenuesStruct>>($"LoadConferenceBookingData?pConfReservationID={pConfReservationID}&pIsVenue={pIsVenue}", Method.GET);
+                return await _restClient.WebApiCall<List<ConferenceVenuesStruct>>($"LoadConferenceBookingData?pConfReservationID={pConfReservationID}&pIsVenue={pIsVenue}", Method.Get);
             }
             catch (Exception)
             {
@@ -91,7 +91,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ConferenceVenuesFormData>($"LoadConfAccomVenuesFormData", Method.GET);
+                return await _restClient.WebApiCall<ConferenceVenuesFormData>($"LoadConfAccomVenuesFormData", Method.Get);
             }
             catch (Exception)
             {
@@ -102,7 +102,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ConferenceSearchFormData>($"LoadConfSearchFormData", Method.GET);
+                return await _restClient.WebApiCall<ConferenceSearchFormData>($"LoadConfSearchFormData", Method.Get);
             }
             catch (Exception)
             {
@@ -113,7 +113,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                SdhReservationModel response = await _restClient.WebApiCall<SdhReservationModel>($"GetConferenceMasterAccommodation?pConfID={pConfID}", Method.GET);
+                SdhReservationModel response = await _restClient.WebApiCall<SdhReservationModel>($"GetConferenceMasterAccommodation?pConfID={pConfID}", Method.Get);
                 return _mapper.Map<SdhReservationModel, StructuredReservationModel>(response);
             }
             catch (Exception)
@@ -125,7 +125,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ResponseStruct>($"DeleteConferenceReservation?pResID={pResID}&pConfResID={pConfResID}&pIsVenue={pIsVenue}&pActiveUserID={pActiveUserID}",Method.GET);
+                return await _restClient.WebApiCall<ResponseStruct>($"DeleteConferenceReservation?pResID={pResID}&pConfResID={pConfResID}&pIsVenue={pIsVenue}&pActiveUserID={pActiveUserID}",Method.Get);
             }
             catch (Exception)
             {
@@ -136,9 +136,9 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                SdhReservationModel response = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pReservation.ReservationID}", Method.GET);
+                SdhReservationModel response = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pReservation.ReservationID}", Method.Get);
                 response = _mapper.Map<StructuredReservationModel, SdhReservationModel>(pReservation, response);
-                return await _restClient.WebApiCall<bool>($"SaveCancelledConference?pActiveUserID={pActiveUserID}", response, Method.POST);
+                return await _restClient.WebApiCall<bool>($"SaveCancelledConference?pActiveUserID={pActiveUserID}", response, Method.Post);
             }
             catch (Exception)
             {
@@ -147,7 +147,7 @@ namespace Lordalia.Api.Services.Builders
         }
         public async Task<ResponseStruct> CancelConfAndTrans(ProcCancelStruct pData)
         {
-            SdhReservationModel resMod = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pData.Res.ReservationID}", Method.GET);
+            SdhReservationModel resMod = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pData.Res.ReservationID}", Method.Get);
             resMod = _mapper.Map<StructuredReservationModel, SdhReservationModel>(pData.Res, resMod);
             ProcessCancellationStruct str = new ProcessCancellationStruct()
             {
@@ -156,13 +156,13 @@ namespace Lordalia.Api.Services.Builders
                 CancelReason = pData.CancelReason,
                 TerminalID = pData.TerminalID
             };
-            return await _restClient.WebApiCall<ResponseStruct>("CancelConfAndTrans", str, Method.POST);
+            return await _restClient.WebApiCall<ResponseStruct>("CancelConfAndTrans", str, Method.Post);
         }
         public async Task<List<SdhProductModel>> LoadConferenceRooms()
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdhProductModel>>($"LoadConferenceRooms", Method.GET);
+                return await _restClient.WebApiCall<List<SdhProductModel>>($"LoadConferenceRooms", Method.Get);
             }
             catch (Exception)
             {
@@ -173,7 +173,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdhProductModel>>($"LoadConfAccommodationRooms", Method.GET);
+                return await _restClient.WebApiCall<List<SdhProductModel>>($"LoadConfAccommodationRooms", Method.Get);
             }
             catch (Exception)
             {
@@ -184,7 +184,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<ConferenceSearchResult>>("SearchConferenceReservations", pSearchFilters, Method.POST);
+                return await _restClient.WebApiCall<List<ConferenceSearchResult>>("SearchConferenceReservations", pSearchFilters, Method.Post);
             }
             catch (Exception)
             {
@@ -195,7 +195,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ResponseStruct>($"CopyConference?pActiveUserID={pActiveUserID}&pActiveTerminalNo={pActiveTerminalNo}",pConfVenueData, Method.POST);
+                return await _restClient.WebApiCall<ResponseStruct>($"CopyConference?pActiveUserID={pActiveUserID}&pActiveTerminalNo={pActiveTerminalNo}",pConfVenueData, Method.Post);
             }
             catch (Exception)
             {
@@ -206,7 +206,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ConferenceVenueResponse>($"SaveConferenceReservations?pActiveUserID={pActiveUserID}&pIsVenue={pIsVenue}", pConfVenueData, Method.POST);
+                return await _restClient.WebApiCall<ConferenceVenueResponse>($"SaveConferenceReservations?pActiveUserID={pActiveUserID}&pIsVenue={pIsVenue}", pConfVenueData, Method.Post);
             }
             catch (Exception)
             {
@@ -217,7 +217,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<ConferenceVenuesStruct>>($"SaveConfAccomReservations?pActiveUserID={pActiveUserID}&pActiveTerminalID={pActiveTerminalID}", pReservations, Method.POST);
+                return await _restClient.WebApiCall<List<ConferenceVenuesStruct>>($"SaveConfAccomReservations?pActiveUserID={pActiveUserID}&pActiveTerminalID={pActiveTerminalID}", pReservations, Method.Post);
             }
             catch (Exception)
             {
@@ -228,7 +228,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"SaveConferenceReservationSetup?pActiveUserID={pActiveUserID}", pConfResSetup, Method.POST);
+                return await _restClient.WebApiCall<bool>($"SaveConferenceReservationSetup?pActiveUserID={pActiveUserID}", pConfResSetup, Method.Post);
             }
             catch (Exception)
             {
@@ -239,7 +239,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ConferenceTransactionsResponseStruct>($"AutoChargeConference?pConfResID={pConfResID}&pActiveUserID={pActiveUserID}&pActiveTerminalID={pActiveTerminalID}&pOriginalDateArrival={pOriginalDateArrival.ToString("yyyy-MM-dd")}", Method.GET);
+                return await _restClient.WebApiCall<ConferenceTransactionsResponseStruct>($"AutoChargeConference?pConfResID={pConfResID}&pActiveUserID={pActiveUserID}&pActiveTerminalID={pActiveTerminalID}&pOriginalDateArrival={pOriginalDateArrival.ToString("yyyy-MM-dd")}", Method.Get);
             }
             catch (Exception)
             {
@@ -250,7 +250,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdhTransactionModel>>($"LoadConferenceTransactions?pConfResID={pConfResID}", Method.GET);
+                return await _restClient.WebApiCall<List<SdhTransactionModel>>($"LoadConferenceTransactions?pConfResID={pConfResID}", Method.Get);
             }
             catch (Exception)
             {
@@ -261,7 +261,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<ConferenceAvailabilityStruct>>($"GetConferenceAvailability?pProductID={pProductID}&pStartDateTime={pStartDateTime.ToString("yyyy-MM-dd HH:mm")}&pEndDateTime={pEndDateTime.ToString("yyyy-MM-dd HH:mm")}&pProductEndTime={pProductEndTime}", Method.GET);
+                return await _restClient.WebApiCall<List<ConferenceAvailabilityStruct>>($"GetConferenceAvailability?pProductID={pProductID}&pStartDateTime={pStartDateTime.ToString("yyyy-MM-dd HH:mm")}&pEndDateTime={pEndDateTime.ToString("yyyy-MM-dd HH:mm")}&pProductEndTime={pProductEndTime}", Method.Get);
             }
             catch (Exception)
             {
@@ -272,7 +272,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var response = await _restClient.WebApiCall<ReservationTransFormData>($"LoadConferenceTransFormData?pReservationID={pReservationID}&pActiveUserID={pActiveUserID}", Method.GET);
+                var response = await _restClient.WebApiCall<ReservationTransFormData>($"LoadConferenceTransFormData?pReservationID={pReservationID}&pActiveUserID={pActiveUserID}", Method.Get);
                 response.Reservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(response.BackEndReservation);
                 response.BackEndReservation = null;
                 return response;

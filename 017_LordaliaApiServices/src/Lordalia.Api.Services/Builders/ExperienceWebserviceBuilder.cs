@@ -24,12 +24,12 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<ExperienceBookingModel>> ListReservationsModify(string pStartDate, string pEndDate)
         {
-            return await _restClient.WebApiCall<List<ExperienceBookingModel>>("ListReservationsModify?pStartDate=" + pStartDate + "&pEndDate=" + pEndDate, Method.GET);
+            return await _restClient.WebApiCall<List<ExperienceBookingModel>>("ListReservationsModify?pStartDate=" + pStartDate + "&pEndDate=" + pEndDate, Method.Get);
         }
 
         public async Task<List<RoomType>> GetRoomTypes()
         {
-            return await _restClient.WebApiCall<List<RoomType>>("GetRoomTypes", Method.GET);
+            return await _restClient.WebApiCall<List<RoomType>>("GetRoomTypes", Method.Get);
         }
     }
 }

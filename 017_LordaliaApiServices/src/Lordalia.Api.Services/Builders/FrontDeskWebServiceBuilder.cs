@@ -92,7 +92,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<List<CashupContentRevenueModel>>($"LoadCashUpTransactions?pUserID={pUserID}&pCashUpID={pCashUpID}", pTerminalNos, Method.POST);
+            return await _restClient.WebApiCall<List<CashupContentRevenueModel>>($"LoadCashUpTransactions?pUserID={pUserID}&pCashUpID={pCashUpID}", pTerminalNos, Method.Post);
         }
         catch (Exception)
         {
@@ -104,7 +104,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<CashUpTurnoverModel>($"LoadTurnOverAmounts?pUserID={pUserID}", pTerminalNos , Method.POST);
+            return await _restClient.WebApiCall<CashUpTurnoverModel>($"LoadTurnOverAmounts?pUserID={pUserID}", pTerminalNos , Method.Post);
         }
         catch (Exception)
         {
@@ -128,7 +128,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<List<CashupManagementUsers>>($"loadCashUpManagement", pData, Method.POST);
+            return await _restClient.WebApiCall<List<CashupManagementUsers>>($"loadCashUpManagement", pData, Method.Post);
         }
         catch (Exception)
         {
@@ -140,7 +140,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<List<TransCashupItem>>($"PrintCashupTransSubItemData", pSubRowData, Method.POST);
+            return await _restClient.WebApiCall<List<TransCashupItem>>($"PrintCashupTransSubItemData", pSubRowData, Method.Post);
         }
         catch (Exception)
         {
@@ -152,7 +152,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"RemoveDoNotSummariseInvoice?pID={pID}&pType={pType}", pList, Method.POST);
+            return await _restClient.WebApiCall<bool>($"RemoveDoNotSummariseInvoice?pID={pID}&pType={pType}", pList, Method.Post);
         }
         catch (Exception)
         {
@@ -164,7 +164,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<CashUpMessageResponseStruct>($"GetCashupMessage?pSingleUser={pSingleUser}&pActiveUserID={pActiveUserID}&pUserID={pUserID}", pUsersSelected , Method.POST);
+            return await _restClient.WebApiCall<CashUpMessageResponseStruct>($"GetCashupMessage?pSingleUser={pSingleUser}&pActiveUserID={pActiveUserID}&pUserID={pUserID}", pUsersSelected , Method.Post);
         }
         catch (Exception)
         {
@@ -176,7 +176,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"CashupExistsOnDifferentTerminal?pActiveTerminalID={pActiveTerminalID}", pUsers, Method.POST);
+            return await _restClient.WebApiCall<bool>($"CashupExistsOnDifferentTerminal?pActiveTerminalID={pActiveTerminalID}", pUsers, Method.Post);
         }
         catch (Exception)
         {
@@ -188,7 +188,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<List<CashupResponseStruct>>($"PerformCashup?pActiveUserID={pActiveUserID}&pTotalCashOnHand={pTotalCashOnHand}", pUsers , Method.POST );
+            return await _restClient.WebApiCall<List<CashupResponseStruct>>($"PerformCashup?pActiveUserID={pActiveUserID}&pTotalCashOnHand={pTotalCashOnHand}", pUsers , Method.Post );
         }
         catch (Exception)
         {
@@ -212,7 +212,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"ConsolidateCashupPosCheck", pUserIDs , Method.POST);
+            return await _restClient.WebApiCall<bool>($"ConsolidateCashupPosCheck", pUserIDs , Method.Post);
         }
         catch (Exception)
         {
@@ -272,7 +272,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<List<CashUpManagementReportData>>($"LoadSummarizedUserCashUps", pData , Method.POST);
+            return await _restClient.WebApiCall<List<CashUpManagementReportData>>($"LoadSummarizedUserCashUps", pData , Method.Post);
         }
         catch (Exception)
         {
@@ -380,7 +380,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"SaveBlockedRooms?pCurrentApp={pCurrentApp}&pActiveUserID={pActiveUserID}", pBlockedRooms , Method.POST);
+            return await _restClient.WebApiCall<bool>($"SaveBlockedRooms?pCurrentApp={pCurrentApp}&pActiveUserID={pActiveUserID}", pBlockedRooms , Method.Post);
         }
         catch (Exception)
         {
@@ -392,7 +392,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"SaveCashupPayments?pCashupID={pCashupID}", pCashupUserPayments, Method.POST);
+            return await _restClient.WebApiCall<bool>($"SaveCashupPayments?pCashupID={pCashupID}", pCashupUserPayments, Method.Post);
         }
         catch (Exception)
         {
@@ -404,7 +404,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"ChangeBlockedRoomsDates?pFromDate={pFromDate.ToString("yyyy-MM-dd HH:mm:ss")}&pToDate={pToDate.ToString("yyyy-MM-dd HH:mm:ss")}&pActiveUserID={pActiveUserID}&pCheckTimes={pCheckTimes}", pBlockedRooms, Method.POST);
+            return await _restClient.WebApiCall<bool>($"ChangeBlockedRoomsDates?pFromDate={pFromDate.ToString("yyyy-MM-dd HH:mm:ss")}&pToDate={pToDate.ToString("yyyy-MM-dd HH:mm:ss")}&pActiveUserID={pActiveUserID}&pCheckTimes={pCheckTimes}", pBlockedRooms, Method.Post);
         }
         catch (Exception)
         {
@@ -416,7 +416,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>($"RemoveBlockedRooms?pActiveUserID={pActiveUserID}", pBlockedRooms , Method.POST);
+            return await _restClient.WebApiCall<bool>($"RemoveBlockedRooms?pActiveUserID={pActiveUserID}", pBlockedRooms , Method.Post);
         }
         catch (Exception)
         {
@@ -428,7 +428,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<List<GuestOnlineAccountGuestsStruct>>($"GoaLoadAllInHouseGuests", pData , Method.POST );
+            return await _restClient.WebApiCall<List<GuestOnlineAccountGuestsStruct>>($"GoaLoadAllInHouseGuests", pData , Method.Post );
         }
         catch (Exception)
         {
@@ -440,7 +440,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<ResponseStruct>($"GoaSendActivations?pActiveUserID={pActiveUserID}", pGuests, Method.POST);
+            return await _restClient.WebApiCall<ResponseStruct>($"GoaSendActivations?pActiveUserID={pActiveUserID}", pGuests, Method.Post);
         }
         catch (Exception)
         {
@@ -452,7 +452,7 @@ public class FrontDeskWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<ResponseStruct>($"EGuestSendActivations?pActiveUserID={pActiveUserID}", pGuests, Method.POST);
+            return await _restClient.WebApiCall<ResponseStruct>($"EGuestSendActivations?pActiveUserID={pActiveUserID}", pGuests, Method.Post);
         }
         catch (Exception)
         {

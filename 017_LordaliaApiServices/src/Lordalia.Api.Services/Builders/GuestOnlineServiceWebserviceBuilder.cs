@@ -30,27 +30,27 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> GOSSaveServiceMessage(int pResID, int pContactID, string pRemarks)
         {
-            return await _restClient.WebApiCall<bool>($"GOSSaveServiceMessage?pResID={pResID}&pContactID={pContactID}", pRemarks, Method.POST);
+            return await _restClient.WebApiCall<bool>($"GOSSaveServiceMessage?pResID={pResID}&pContactID={pContactID}", pRemarks, Method.Post);
         }
 
         public async Task<bool> GOSSavePayment(int pResID, int pContactID, OnlinePaymentData pPaymentData)
         {
-            return await _restClient.WebApiCall<bool>($"GOSSavePayment?pResID={pResID}&pContactID={pContactID}", pPaymentData, Method.POST);
+            return await _restClient.WebApiCall<bool>($"GOSSavePayment?pResID={pResID}&pContactID={pContactID}", pPaymentData, Method.Post);
         }
 
         public async Task<bool> GOSSaveInvoiceOption(int pResID, int pContactID, string pEmailAddress)
         {
-            return await _restClient.WebApiCall<bool>($"GOSSaveInvoiceOption?pResID={pResID}&pContactID={pContactID}", pEmailAddress, Method.POST);
+            return await _restClient.WebApiCall<bool>($"GOSSaveInvoiceOption?pResID={pResID}&pContactID={pContactID}", pEmailAddress, Method.Post);
         }
 
         public async Task<bool> GOSWriteDebugLog(int pResID, int pContactID, string pComponentName, string pMessage, object pObject)
         {
-            return await _restClient.WebApiCall<bool>($"GOSWriteDebugLog?pResID={pResID}&pContactID={pContactID}&pComponentName={Uri.EscapeDataString(pComponentName ?? string.Empty)}&pMessage={Uri.EscapeDataString(pMessage ?? string.Empty)}", pObject, Method.POST);
+            return await _restClient.WebApiCall<bool>($"GOSWriteDebugLog?pResID={pResID}&pContactID={pContactID}&pComponentName={Uri.EscapeDataString(pComponentName ?? string.Empty)}&pMessage={Uri.EscapeDataString(pMessage ?? string.Empty)}", pObject, Method.Post);
         }
 
         public async Task<bool> GOSUpdateLastOpened(int pReservationID, int pContactID)
         {
-            return await _restClient.WebApiCall<bool>($"GOSUpdateLastOpened?pReservationID={pReservationID}&pContactID={pContactID}", null, Method.POST);
+            return await _restClient.WebApiCall<bool>($"GOSUpdateLastOpened?pReservationID={pReservationID}&pContactID={pContactID}", null, Method.Post);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>($"UpdateHousekeepingProductStatus?pProductStatusID={pProductStatusID}&pUserID={pUserID}", pRoom, Method.POST);
+                return await _restClient.WebApiCall<bool>($"UpdateHousekeepingProductStatus?pProductStatusID={pProductStatusID}&pUserID={pUserID}", pRoom, Method.Post);
             }
             catch (Exception)
             {

@@ -5,7 +5,7 @@ using Infrastructure.Common.Structs;
 using Lordalia.Api.Services.Communication;
 using RestSharp;
 using AutoMapper;
-using Lordalia.Domain.Models;
+// using Lordalia.Domain.Models;
 using System.Collections.Generic;
 
 namespace Lordalia.Api.Services.Builders
@@ -23,7 +23,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<SdhPosTabModel>> GetPosTablesWeb(bool pShowClosedTables) {
             try {
-                var tables = await _restClient.WebApiCall<List<SdhPosTabModel>>($"GetPosTablesWeb?pShowClosedTables={pShowClosedTables}", Method.GET);
+                var tables = await _restClient.WebApiCall<List<SdhPosTabModel>>($"GetPosTablesWeb?pShowClosedTables={pShowClosedTables}", Method.Get);
                 return tables;
             }
             catch (Exception) {
@@ -33,7 +33,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<PosDeliveryModel> LoadPosDelivery(int pPosTabID) {
             try {
-                var delivery = await _restClient.WebApiCall<PosDeliveryModel>($"LoadPosDelivery?pPosTabID={pPosTabID}", Method.GET);
+                var delivery = await _restClient.WebApiCall<PosDeliveryModel>($"LoadPosDelivery?pPosTabID={pPosTabID}", Method.Get);
                 return delivery;
             }
             catch (Exception) {
@@ -43,7 +43,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<DeliveryContact>> PosDeliveryPersonSearch(ContactSearchCriteria pCriteria) {
             try {
-                var deliveries = await _restClient.WebApiCall<List<DeliveryContact>>($"PosDeliveryPersonSearch", pCriteria, Method.POST);
+                var deliveries = await _restClient.WebApiCall<List<DeliveryContact>>($"PosDeliveryPersonSearch", pCriteria, Method.Post);
                 return deliveries;
             }
             catch (Exception) {
@@ -53,7 +53,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<PosDeliveryModel>> LoadPosDeliveries(int pContactID, int pCount) {
             try {
-                var deliveries = await _restClient.WebApiCall<List<PosDeliveryModel>>($"PosDeliveryPersonSearch?pContactID={pContactID}&pCount={pCount}", Method.GET);
+                var deliveries = await _restClient.WebApiCall<List<PosDeliveryModel>>($"PosDeliveryPersonSearch?pContactID={pContactID}&pCount={pCount}", Method.Get);
                 return deliveries;
             }
             catch (Exception) {
@@ -63,7 +63,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<SdhPosTabModel> LoadPosTab(int pPosTabID) {
             try {
-                var pos = await _restClient.WebApiCall<SdhPosTabModel>($"LoadPosTab?pPosTabID={pPosTabID}", Method.GET);
+                var pos = await _restClient.WebApiCall<SdhPosTabModel>($"LoadPosTab?pPosTabID={pPosTabID}", Method.Get);
                 return pos;
             }
             catch (Exception) {
@@ -73,7 +73,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> OpenTableNameExists(int pActiveUserID, string pName, bool pPermitDuplicates) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"OpenTableNameExists?pActiveUserID={pActiveUserID}&pName={Uri.EscapeDataString(pName ?? string.Empty)}&pPermitDuplicates={pPermitDuplicates}", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"OpenTableNameExists?pActiveUserID={pActiveUserID}&pName={Uri.EscapeDataString(pName ?? string.Empty)}&pPermitDuplicates={pPermitDuplicates}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -86,7 +86,7 @@ namespace Lordalia.Api.Services.Builders
                 var pos = await _restClient.WebApiCall<SdhPosTabModel>(
                     $"SavePosTab",
                     pPosTab,
-                    Method.POST);
+                    Method.Post);
 
                 return pos;
             }
@@ -97,7 +97,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> ApplyPosStaffAmountToTable(SdhPosTabModel pPosTab, int pActiveUserID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"ApplyPosStaffAmountToTable?pActiveUserID={pActiveUserID}", pPosTab, Method.POST);
+                var result = await _restClient.WebApiCall<bool>($"ApplyPosStaffAmountToTable?pActiveUserID={pActiveUserID}", pPosTab, Method.Post);
                 return result;
             }
             catch (Exception) {
@@ -107,7 +107,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> UpdatePOSTransLPOTax(int pPosTabID, int pActiveUserID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"UpdatePOSTransLPOTax?pPosTabID={pPosTabID}&pActiveUserID={pActiveUserID}", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"UpdatePOSTransLPOTax?pPosTabID={pPosTabID}&pActiveUserID={pActiveUserID}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -117,7 +117,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> UserHasOpenTables(int pUserID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"UserHasOpenTables?pUserID={pUserID}", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"UserHasOpenTables?pUserID={pUserID}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -127,7 +127,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> SyncTabletPOS(int pVenueID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"SyncTabletPOS", new List<int>() { pVenueID }, Method.POST);
+                var result = await _restClient.WebApiCall<bool>($"SyncTabletPOS", new List<int>() { pVenueID }, Method.Post);
                 return result;
             }
             catch (Exception) {
@@ -137,7 +137,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> PostInterfaceReservation(bool pIsTelephone, int pTag, int pPosTelID, int pActiveUserID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"PostInterfaceReservation?pIsTelephone={pIsTelephone}&pTag={pTag}&pPosTelID={pPosTelID}&pActiveUserID={pActiveUserID}", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"PostInterfaceReservation?pIsTelephone={pIsTelephone}&pTag={pTag}&pPosTelID={pPosTelID}&pActiveUserID={pActiveUserID}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -147,7 +147,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> PostInterfaceAccount(bool pIsTelephone, int pTag, int pPosTelID, int pActiveUserID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"PostInterfaceAccount?pIsTelephone={pIsTelephone}&pTag={pTag}&pPosTelID={pPosTelID}&pActiveUserID={pActiveUserID}", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"PostInterfaceAccount?pIsTelephone={pIsTelephone}&pTag={pTag}&pPosTelID={pPosTelID}&pActiveUserID={pActiveUserID}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -157,7 +157,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<InterfaceResersPostStruct>> GetInterfacePostResersList(bool pIsTelephone, int pPosTelID) {
             try {
-                var result = await _restClient.WebApiCall<List<InterfaceResersPostStruct>>($"GetInterfacePostResersList?pIsTelephone={pIsTelephone}&pPosTelID={pPosTelID}", Method.GET);
+                var result = await _restClient.WebApiCall<List<InterfaceResersPostStruct>>($"GetInterfacePostResersList?pIsTelephone={pIsTelephone}&pPosTelID={pPosTelID}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -167,7 +167,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<InterfaceAccountsPostStruct>> GetInterfacePostAccountList(bool pIsTelephone, int pPosTelID) {
             try {
-                var result = await _restClient.WebApiCall<List<InterfaceAccountsPostStruct>>($"GetInterfacePostAccountList?pIsTelephone={pIsTelephone}&pPosTelID={pPosTelID}", Method.GET);
+                var result = await _restClient.WebApiCall<List<InterfaceAccountsPostStruct>>($"GetInterfacePostAccountList?pIsTelephone={pIsTelephone}&pPosTelID={pPosTelID}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -177,7 +177,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<List<TELInterfaceStruct>> GetTELInterfaceList(DateTime pFilterDate, bool pUnpostedChecked) {
             try {
-                var result = await _restClient.WebApiCall<List<TELInterfaceStruct>>($"GetTELInterfaceList?pFilterDate={pFilterDate.ToString("yyyy-MM-dd HH:mm")}&pUnpostedChecked={pUnpostedChecked}", Method.GET);
+                var result = await _restClient.WebApiCall<List<TELInterfaceStruct>>($"GetTELInterfaceList?pFilterDate={pFilterDate.ToString("yyyy-MM-dd HH:mm")}&pUnpostedChecked={pUnpostedChecked}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -187,7 +187,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<POSInterfaceStructWrapper> GetPOSInterfaceList(DateTime pFilterDate, bool pPOSSocketInterface, bool pUnpostedChecked) {
             try {
-                var result = await _restClient.WebApiCall<POSInterfaceStructWrapper>($"GetPOSInterfaceList?pFilterDate={pFilterDate.ToString("yyyy-MM-dd HH:mm")}&pPOSSocketInterface={pPOSSocketInterface}&pUnpostedChecked={pUnpostedChecked}", Method.GET);
+                var result = await _restClient.WebApiCall<POSInterfaceStructWrapper>($"GetPOSInterfaceList?pFilterDate={pFilterDate.ToString("yyyy-MM-dd HH:mm")}&pPOSSocketInterface={pPOSSocketInterface}&pUnpostedChecked={pUnpostedChecked}", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -197,7 +197,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> ClearPOSInterfaceFiles() {
             try {
-                var result = await _restClient.WebApiCall<bool>($"ClearPOSInterfaceFiles", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"ClearPOSInterfaceFiles", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -207,7 +207,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> GetIsPosSocket() {
             try {
-                var result = await _restClient.WebApiCall<bool>($"GetIsPosSocket", Method.GET);
+                var result = await _restClient.WebApiCall<bool>($"GetIsPosSocket", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -217,7 +217,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<POSInteraceInfoModel> LoadPOSInterfaceInfo() {
             try {
-                var result = await _restClient.WebApiCall<POSInteraceInfoModel>($"LoadPOSInterfaceInfo", Method.GET);
+                var result = await _restClient.WebApiCall<POSInteraceInfoModel>($"LoadPOSInterfaceInfo", Method.Get);
                 return result;
             }
             catch (Exception) {
@@ -227,7 +227,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> TransferTransactionToPOS(List<int> pTransactionIDs, int pPosTabID, int pActiveUserID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"TransferTransactionToPOS?pPosTabID={pPosTabID}&pActiveUserID={pActiveUserID}", pTransactionIDs, Method.POST);
+                var result = await _restClient.WebApiCall<bool>($"TransferTransactionToPOS?pPosTabID={pPosTabID}&pActiveUserID={pActiveUserID}", pTransactionIDs, Method.Post);
                 return result;
             }
             catch (Exception) {
@@ -237,7 +237,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<int> SavePosDelivery(PosDeliveryModel pDelivery, int pActiveUserID) {
             try {
-                var deliveryID = await _restClient.WebApiCall<int>($"SavePosDelivery?pActiveUserID={pActiveUserID}", pDelivery, Method.POST);
+                var deliveryID = await _restClient.WebApiCall<int>($"SavePosDelivery?pActiveUserID={pActiveUserID}", pDelivery, Method.Post);
                 return deliveryID;
             }
             catch (Exception) {
@@ -247,7 +247,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task UpdateGoodsOnHandForPosOrders(List<int> pVenueIDs) {
             try {
-                await _restClient.WebApiCall($"UpdateGoodsOnHandForPosOrders", pVenueIDs, Method.POST);
+                await _restClient.WebApiCall($"UpdateGoodsOnHandForPosOrders", pVenueIDs, Method.Post);
             }
             catch (Exception) {
                 throw;
@@ -256,7 +256,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<POSInteraceInfoModel> SavePOSInterfaceInfo(POSInteraceInfoModel pModel) {
             try {
-                var posinfo = await _restClient.WebApiCall<POSInteraceInfoModel>($"SavePOSInterfaceInfo", pModel, Method.POST);
+                var posinfo = await _restClient.WebApiCall<POSInteraceInfoModel>($"SavePOSInterfaceInfo", pModel, Method.Post);
                 return posinfo;
             }
             catch (Exception) {
@@ -266,7 +266,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<TelSetupFormInfo> SaveTelSetup(TelSetupFormInfo pModel, int pActiveVenueID) {
             try {
-                var telForm = await _restClient.WebApiCall<TelSetupFormInfo>($"SaveTelSetup?pActiveVenueID={pActiveVenueID}", pModel, Method.POST);
+                var telForm = await _restClient.WebApiCall<TelSetupFormInfo>($"SaveTelSetup?pActiveVenueID={pActiveVenueID}", pModel, Method.Post);
                 return telForm;
             }
             catch (Exception) {
@@ -276,7 +276,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<string> GetPOSDirectory() {
             try {
-                var posDirectory = await _restClient.WebApiCall<string>($"GetPOSDirectory", Method.GET);
+                var posDirectory = await _restClient.WebApiCall<string>($"GetPOSDirectory", Method.Get);
                 return posDirectory;
             }
             catch (Exception) {
@@ -286,7 +286,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> SyncLightSpeedTabletPOS(List<int> pActiveVenueID) {
             try {
-                var result = await _restClient.WebApiCall<bool>($"SyncLightSpeedTabletPOS", pActiveVenueID, Method.POST);
+                var result = await _restClient.WebApiCall<bool>($"SyncLightSpeedTabletPOS", pActiveVenueID, Method.Post);
                 return result;
             }
             catch (Exception) {

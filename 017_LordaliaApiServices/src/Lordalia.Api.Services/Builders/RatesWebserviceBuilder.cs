@@ -254,7 +254,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ResponseStruct>("SaveRoomRateWizardData?pActiveUserID=" + pActiveUserID, pRateData, Method.POST);
+                return await _restClient.WebApiCall<ResponseStruct>("SaveRoomRateWizardData?pActiveUserID=" + pActiveUserID, pRateData, Method.Post);
             }
             catch (Exception)
             {
@@ -266,7 +266,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ResponseStruct>("AddRoomRatePeriod?pActiveUserID=" + pActiveUserID + "&pIsAccom=" + pIsAccom + "&pRateNameID=" + pRateNameID, pRateData, Method.POST);
+                return await _restClient.WebApiCall<ResponseStruct>("AddRoomRatePeriod?pActiveUserID=" + pActiveUserID + "&pIsAccom=" + pIsAccom + "&pRateNameID=" + pRateNameID, pRateData, Method.Post);
             }
             catch (Exception)
             {
@@ -387,7 +387,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhAccountRatesModel>("SaveAccountRatesList?pRateNameID=" + pRateNameID + "&pActiveUserID=" + pActiveUserID, pAccountRates, Method.POST);
+                return await _restClient.WebApiCall<SdhAccountRatesModel>("SaveAccountRatesList?pRateNameID=" + pRateNameID + "&pActiveUserID=" + pActiveUserID, pAccountRates, Method.Post);
             }
             catch (Exception)
             {
@@ -399,7 +399,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhRateNameModel>("SaveRateName?pActiveUserID=" + pActiveUserID, pRateName, Method.POST);
+                return await _restClient.WebApiCall<SdhRateNameModel>("SaveRateName?pActiveUserID=" + pActiveUserID, pRateName, Method.Post);
             }
             catch (Exception)
             {
@@ -411,7 +411,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("SaveMonthRate?pActiveUserID=" + pActiveUserID + "&pIsAccom=" + pIsAccom + "&pProductID=" + pProductID, pMonthRate, Method.POST);
+                return await _restClient.WebApiCall<bool>("SaveMonthRate?pActiveUserID=" + pActiveUserID + "&pIsAccom=" + pIsAccom + "&pProductID=" + pProductID, pMonthRate, Method.Post);
             }
             catch (Exception)
             {
@@ -423,7 +423,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<PackageInvoiceDescriptionModel>>("SavePackageInvoiceDescriptions?pRateNameID=" + pRateNameID, pItems, Method.POST);
+                return await _restClient.WebApiCall<List<PackageInvoiceDescriptionModel>>("SavePackageInvoiceDescriptions?pRateNameID=" + pRateNameID, pItems, Method.Post);
             }
             catch (Exception)
             {
@@ -471,7 +471,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("PutLevies?pActiveUserID=" + pActiveUserID + "&pRateNameID=" + pRateNameID, pLevyInfos, Method.POST);
+                return await _restClient.WebApiCall<bool>("PutLevies?pActiveUserID=" + pActiveUserID + "&pRateNameID=" + pRateNameID, pLevyInfos, Method.Post);
             }
             catch (Exception)
             {
@@ -483,7 +483,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ResponseStruct>("CopyToOtherMonths?pFromDate=" + pFromDate.ToString("yyyy-MM-dd") + "&pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pMonths=" + pMonths + "&pRetainPattern=" + pRetainPattern + "&pRateNameID=" + pRateNameID + "&pActiveUserID=" + pActiveUserID + "&pIsAccom=" + pIsAccom, null, Method.POST);
+                return await _restClient.WebApiCall<ResponseStruct>("CopyToOtherMonths?pFromDate=" + pFromDate.ToString("yyyy-MM-dd") + "&pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pMonths=" + pMonths + "&pRetainPattern=" + pRetainPattern + "&pRateNameID=" + pRateNameID + "&pActiveUserID=" + pActiveUserID + "&pIsAccom=" + pIsAccom, null, Method.Post);
             }
             catch (Exception)
             {
@@ -591,7 +591,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("SaveCalculateAllRatesData?pRateNameID=" + pRateNameID + "&pActiveUserID=" + pActiveUserID, pProducts, Method.POST);
+                return await _restClient.WebApiCall<bool>("SaveCalculateAllRatesData?pRateNameID=" + pRateNameID + "&pActiveUserID=" + pActiveUserID, pProducts, Method.Post);
             }
             catch (Exception)
             {
@@ -615,7 +615,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhMonthRatesModel.kRateVals>("GetRateValsFromParent?pChildRateNameID=" + pChildRateNameID, pRateVals, Method.POST);
+                return await _restClient.WebApiCall<SdhMonthRatesModel.kRateVals>("GetRateValsFromParent?pChildRateNameID=" + pChildRateNameID, pRateVals, Method.Post);
             }
             catch (Exception)
             {
@@ -651,7 +651,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("UpdateNewProductTypeRatesForLinkedRate", pModel, Method.POST);
+                return await _restClient.WebApiCall<bool>("UpdateNewProductTypeRatesForLinkedRate", pModel, Method.Post);
             }
             catch (Exception)
             {
@@ -663,7 +663,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<int>>("GetRateNameIDs", pData, Method.POST);
+                return await _restClient.WebApiCall<List<int>>("GetRateNameIDs", pData, Method.Post);
             }
             catch (Exception)
             {
@@ -675,7 +675,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhAccountRatesModel>("InsertAccountRates", pData, Method.POST);
+                return await _restClient.WebApiCall<SdhAccountRatesModel>("InsertAccountRates", pData, Method.Post);
             }
             catch (Exception)
             {
@@ -687,7 +687,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhAccountRatesModel>("RemoveAccountRate?pRateNameID=" + pRateNameID, pAccountRates, Method.POST);
+                return await _restClient.WebApiCall<SdhAccountRatesModel>("RemoveAccountRate?pRateNameID=" + pRateNameID, pAccountRates, Method.Post);
             }
             catch (Exception)
             {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using RestSharp;
 using Lordalia.Api.Services.Communication;
@@ -33,7 +33,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<List<TypeStruct>>("LoadReportProductTypes?pIncludeConf=" + pIncludeConf,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -52,7 +52,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<List<ReportStruct>>("SaveFavouriteReports?pUserID=" + pUserID,
-                pFavourites, Method.POST);
+                pFavourites, Method.Post);
         }
         catch (Exception ex)
         {
@@ -71,7 +71,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<List<ReportInfo>>(
-                "GetReportsList?pAppType=" + pAppType + "&pInclude=" + pInclude, Method.GET);
+                "GetReportsList?pAppType=" + pAppType + "&pInclude=" + pInclude, Method.Get);
         }
         catch (Exception ex)
         {
@@ -91,7 +91,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<List<ReportStruct>>("LoadReportFavourites?pUserID=" + pUserID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -112,7 +112,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<List<OnlineReportInfo>>("GetOnlineReports",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -129,7 +129,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<bool>("DeleteOnlineReport?pFilename=" + pFilename, Method.GET);
+            return await _restClient.WebApiCall<bool>("DeleteOnlineReport?pFilename=" + pFilename, Method.Get);
         }
         catch (Exception ex)
         {
@@ -147,7 +147,7 @@ public class ReportsWebServiceBuilder
         try
         {
             var result = await _restClient.WebApiCall<byte[]>("ExportOnlineReport?pFilename=" + pFilename, null,
-                Method.POST, 1800000);
+                Method.Post, 1800000);
 
             if (result == null || result.Length == 0)
             {
@@ -179,7 +179,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<bool>(
                 "GenerateDetailedAccountInvoices?pStartDate=" + pStartDate + "&pEndDate=" + pEndDate + "&pByEffective=" +
-                pByEffective, Method.GET);
+                pByEffective, Method.Get);
         }
         catch (Exception ex)
         {
@@ -200,7 +200,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetBirthdaysAnniversariesTestReport", Method.POST);
+                "GetBirthdaysAnniversariesTestReport", Method.Post);
         }
         catch (Exception ex)
         {
@@ -216,7 +216,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            var result = await _restClient.WebApiCall<byte[]>("ConvertReportToExcel", pRequest, Method.POST);
+            var result = await _restClient.WebApiCall<byte[]>("ConvertReportToExcel", pRequest, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -235,7 +235,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            var result = await _restClient.WebApiCall<byte[]>("ExportMonthEnd", pSelected, Method.POST);
+            var result = await _restClient.WebApiCall<byte[]>("ExportMonthEnd", pSelected, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -254,7 +254,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            var result = await _restClient.WebApiCall<byte[]>("ConvertReportToPDF", pReport, Method.POST);
+            var result = await _restClient.WebApiCall<byte[]>("ConvertReportToPDF", pReport, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -279,7 +279,7 @@ public class ReportsWebServiceBuilder
         {
             var result = await _restClient.WebApiCall<byte[]>("PostToPastel?pAccountingExportID=" + pAccountingExportID,
                 null,
-                Method.POST);
+                Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -301,7 +301,7 @@ public class ReportsWebServiceBuilder
             var result = await _restClient.WebApiCall<byte[]>("PostToPastelSummary?pAccountingExportID=" +
                                                               pAccountingExportID +
                                                               "&pAccountingType=" + pAccountingType, null,
-                Method.POST);
+                Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -326,7 +326,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDepositsOnHandReport?pCloseDate=" + pCloseDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pExportId=" + pExportId, Method.GET);
+                "&pExportId=" + pExportId, Method.Get);
         }
         catch (Exception ex)
         {
@@ -341,7 +341,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateAllDebtorsReport?pExcludeDeposits=" + pExcludeDeposits + "&pExportID=" + pExportID +
                 "&pCloseDate=" +
-                pCloseDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pCloseDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -355,7 +355,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateGuestDebtorsReport?pExcludeDeposits=" + pExcludeDeposits + "&pExportID=" + pExportID +
-                "&pCloseDate=" + pCloseDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "&pCloseDate=" + pCloseDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -370,7 +370,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDisplayDetailTransactionsReport?pExportId=" + pExportId + "&pGuestOnly=" + pGuestOnly +
-                "&pCloseDate=" + pCloseDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pOpenBal=" + pOpenBal, Method.GET);
+                "&pCloseDate=" + pCloseDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pOpenBal=" + pOpenBal, Method.Get);
         }
         catch (Exception ex)
         {
@@ -386,7 +386,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateSelectedCompanyReport?pExportId=" + pExportId + "&pSummarise=" + pSummarise + "&pCloseDate=" +
                 pCloseDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pOpenBal=" + pOpenBal + "&pAccount=" + pAccount,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -402,7 +402,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDepositsRecAndAppliedReport?pExportId=" + pExportId + "&pCloseDate=" +
                 pCloseDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pOpenBal=" + pOpenBal + "&pPrevCloseDate=" +
-                pPrevCloseDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pPrevCloseDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -419,7 +419,7 @@ public class ReportsWebServiceBuilder
                 "GenerateDisplayAsPostedReport?pExportId=" + pExportId + "&pSummarise=" + pSummarise +
                 "&pGuestOnly=" + pGuestOnly + "&pCloseDate=" + pCloseDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pPrevCloseDate=" + pPrevCloseDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pOpenBal=" + pOpenBal,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -433,7 +433,7 @@ public class ReportsWebServiceBuilder
         {
             var result = await _restClient.WebApiCall<byte[]>(
                 "GenerateDetailExportReport?pReconID=" + pReconID, pDetailExportPrintingData,
-                Method.POST);
+                Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -465,7 +465,7 @@ public class ReportsWebServiceBuilder
                 "GenerateDetailExportReport?pStartReconID=" + pStartReconID +
                 "&pReconID=" + pReconID +
                 "&AccountingType=" + AccountingType +
-                "&pDisplayRevCentres=" + pDisplayRevCentres, Method.GET,
+                "&pDisplayRevCentres=" + pDisplayRevCentres, Method.Get,
                 1800000);
 
             if (result == null || result.Length == 0)
@@ -489,7 +489,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateSummaryExportReport?pFromReconID=" + pFromReconID + "&pReconID=" + pReconID +
                 "&pReportAccountingType=" + pReportAccountingType + "&pDisplayRevCentres=" + pDisplayRevCentres,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -506,7 +506,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetCommissionsOutstandingReport",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -519,7 +519,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetCommissionsPaidReport",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -535,7 +535,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetTopTourOperatorReport?pIncludeCompTypes=" + pIncludeCompTypes + "&pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes, Method.POST);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -554,7 +554,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetCompaniesPaymentsReceivedReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -570,7 +570,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetCancelledCompanyInvoicesReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pDateFilter=" + pDateFilter, Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pDateFilter=" + pDateFilter, Method.Get);
         }
         catch (Exception ex)
         {
@@ -586,7 +586,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetActiveCompanyInvoicesReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByEffective=" + pByEffective,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -602,7 +602,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetCommissionTransactionReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByEffective=" + pByEffective,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -617,7 +617,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetCompanyDepositsAppliedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -632,7 +632,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetCompanyDepositsReceivedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -648,7 +648,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetUninvoicedTransCompaniesReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pCharges=" + pCharges + "&pExpenses=" +
-                pExpenses + "&pPayments=" + pPayments, Method.GET);
+                pExpenses + "&pPayments=" + pPayments, Method.Get);
         }
         catch (Exception ex)
         {
@@ -662,7 +662,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAgentRatesReport"
-                , Method.GET);
+                , Method.Get);
         }
         catch (Exception ex)
         {
@@ -686,7 +686,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetSalesRevInvoiceCMSReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -707,7 +707,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetSalesRevenueRESReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInclConf=" + pInclConf, Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInclConf=" + pInclConf, Method.Get);
         }
         catch (Exception ex)
         {
@@ -728,7 +728,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetSalesRevInvoiceRESReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -753,7 +753,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetCancelledFunctionsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -773,7 +773,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetFunctionByDayReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pInclOutOfService=" + pInclOutOfService, Method.GET);
+                "&pInclOutOfService=" + pInclOutOfService, Method.Get);
         }
         catch (Exception ex)
         {
@@ -793,7 +793,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetWeeklyFunctionSummaryReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pInclOutOfService=" + pInclOutOfService, Method.GET);
+                "&pInclOutOfService=" + pInclOutOfService, Method.Get);
         }
         catch (Exception ex)
         {
@@ -810,7 +810,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetFunctionsWithCreditBalancesReport",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -834,7 +834,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetFunctionForecastReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pOutOfService=" + pOutOfService + "&pSelectedStatus=" +
-                pSelectedStatus, Method.GET);
+                pSelectedStatus, Method.Get);
         }
         catch (Exception ex)
         {
@@ -855,7 +855,7 @@ public class ReportsWebServiceBuilder
                 "GetGoodsReceivedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" + pByDate +
                 "&pLordaliaVariance=" + pLordaliaVariance + "&pEmployee=" + pEmployee +
-                "&pFilterByDateCreated=" + pFilterByDateCreated, Method.GET);
+                "&pFilterByDateCreated=" + pFilterByDateCreated, Method.Get);
         }
         catch (Exception ex)
         {
@@ -868,7 +868,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetSelectedGoodsReceivedReport?pOrderNumber=" +
-                                                             pOrderNumber, Method.GET);
+                                                             pOrderNumber, Method.Get);
         }
         catch (Exception ex)
         {
@@ -884,7 +884,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetGoodsReturnedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" + pByDate +
-                "&pEmployee=" + pEmployee, Method.GET);
+                "&pEmployee=" + pEmployee, Method.Get);
         }
         catch (Exception ex)
         {
@@ -898,7 +898,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetIssuedStockReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEmployee=" + pEmployee, Method.GET);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEmployee=" + pEmployee, Method.Get);
         }
         catch (Exception ex)
         {
@@ -912,7 +912,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetSelectedIssuedStockReport?pIssueDate=" + pIssueDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pIssueUserID=" + pIssueUserID, Method.GET);
+                "&pIssueUserID=" + pIssueUserID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -928,7 +928,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetPricelistReport?pRateID=" + pRateID + "&pStockOnHandOnly=" + pStockOnHandOnly +
                 "&pRecalculate=" + pRecalculate + "&pActiveUserID=" + pActiveUserID +
-                "&pStoreOnline=" + pStoreOnline, Method.GET);
+                "&pStoreOnline=" + pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -943,7 +943,7 @@ public class ReportsWebServiceBuilder
             var result = await _restClient.WebApiCall<byte[]>(
                 "GetPricelistReportExcel?pRateID=" + pRateID + "&pStockOnHandOnly=" + pStockOnHandOnly +
                 "&pRecalculate=" + pRecalculate, null,
-                Method.POST);
+                Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -968,7 +968,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetFunctionByCoordinatorReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInclOutOfService=" + pInclOutOfService +
-                "&pEmployee=" + pEmployee, Method.GET);
+                "&pEmployee=" + pEmployee, Method.Get);
         }
         catch (Exception ex)
         {
@@ -985,7 +985,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetFunctionByStatusReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInclOutOfService=" + pInclOutOfService + "&pStatus=" +
-                pStatus, Method.GET);
+                pStatus, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1011,7 +1011,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetTotalRevenueCMSReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pIsAltDisplay=" + pIsAltDisplay,
-                pReservationByStruct, Method.POST);
+                pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -1032,7 +1032,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                             "&pActiveVenueID=" + pActiveVenueID, pParams, Method.POST);
+                                                             "&pActiveVenueID=" + pActiveVenueID, pParams, Method.Post);
         }
         catch (Exception ex)
         {
@@ -1052,7 +1052,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pParams,
-                Method.POST, 1800000);
+                Method.Post, 1800000);
         }
         catch (Exception ex)
         {
@@ -1069,7 +1069,7 @@ public class ReportsWebServiceBuilder
                 "GenerateBirthdayAnniversaryReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pBirthday=" + pBirthday + "&pAnniversary=" + pAnniversary + "&pSelectedViewOption=" +
-                pSelectedViewOption, Method.GET);
+                pSelectedViewOption, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1084,7 +1084,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetCRMReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1119,7 +1119,7 @@ public class ReportsWebServiceBuilder
                 "&pExcludeDeposits=" + pExcludeDeposits + "&pInclRetainCredit=" + pInclRetainCredit +
                 "&pInclExpenses=" + pInclExpenses + "&pAll=" + pAll + "&pGuestOnly=" + pGuestOnly +
                 "&pCompaniesOnly=" + pCompaniesOnly + "&pIncludeUnInvoicedTrans=" + pIncludeUnInvoicedTrans,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1147,7 +1147,7 @@ public class ReportsWebServiceBuilder
                 "GetAgedAnalCustomReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pExcludeDeposits=" + pExcludeDeposits + "&pInclRetainCredit=" + pInclRetainCredit +
                 "&pInclExpenses=" + pInclExpenses + "&pAll=" + pAll +
-                "&pGuestOnly=" + pGuestOnly + "&pCompaniesOnly=" + pCompaniesOnly, Method.GET);
+                "&pGuestOnly=" + pGuestOnly + "&pCompaniesOnly=" + pCompaniesOnly, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1179,7 +1179,7 @@ public class ReportsWebServiceBuilder
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pProcessed=" + pProcessed + "&pUnprocessed=" + pUnprocessed + "&pAll=" + pAll +
                 "&pAccount=" + pAccount + "&pCompany=" + pCompany + "&pGuest=" + pGuest + "&pBookedBy=" + pBookedBy +
-                "&pRefunds=" + pRefunds, Method.GET);
+                "&pRefunds=" + pRefunds, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1196,7 +1196,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetRetainedCreditsReport",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1213,7 +1213,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetAllUninvoicedTransactionsReport", Method.GET);
+                "GetAllUninvoicedTransactionsReport", Method.Get);
         }
         catch (Exception ex)
         {
@@ -1230,7 +1230,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetDebtorsCreditBalanceReport",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1249,7 +1249,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetPatronAccountsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1267,7 +1267,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetPatronAccountsCustomReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "GetPatronAccountsCustomReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1292,7 +1292,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAllUninvoicedTransactionsReportParams?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pCharges=" + pCharges + "&pExpenses=" +
-                pExpenses + "&pPayments=" + pPayments, Method.GET);
+                pExpenses + "&pPayments=" + pPayments, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1312,7 +1312,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAllocatedRetainCreditReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1336,7 +1336,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAgedAnalysisInvoicesReport?pBookedBy=" + pBookedBy + "&pAll=" + pAll + "&pGuest=" + pGuest +
-                "&pCompany=" + pCompany + "&pInclContact=" + pInclContact, Method.GET);
+                "&pCompany=" + pCompany + "&pInclContact=" + pInclContact, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1362,7 +1362,7 @@ public class ReportsWebServiceBuilder
                 "GetGuestUninvoicedTransactionsReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pCharges=" + pCharges + "&pExpenses=" +
-                pExpenses + "&pPayments=" + pPayments, Method.GET);
+                pExpenses + "&pPayments=" + pPayments, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1380,7 +1380,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateCreditBalancesReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "GenerateCreditBalancesReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1399,7 +1399,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDebtorsBasedTransactionsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1417,7 +1417,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateDebtorsClosingBalanceReport?pReconID=" + pReconID, Method.GET);
+                "GenerateDebtorsClosingBalanceReport?pReconID=" + pReconID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1435,7 +1435,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateInHouseClosingBalanceReport?pReconID=" + pReconID, Method.GET);
+                "GenerateInHouseClosingBalanceReport?pReconID=" + pReconID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1453,7 +1453,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateStaffAccountsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "GenerateStaffAccountsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1472,7 +1472,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetStaffAccountsCustomReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1493,7 +1493,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDepositsReceivedAndAppliedReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1517,7 +1517,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDepositsOutstandingReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pAll=" + pAll + "&pOutstanding=" + pOutstanding + "&pArrivingIn=" + pArrivingIn, Method.GET);
+                "&pAll=" + pAll + "&pOutstanding=" + pOutstanding + "&pArrivingIn=" + pArrivingIn, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1536,7 +1536,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDepositsOnHandAtMonthEndReport?pStartDate=" +
-                pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1555,7 +1555,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetDepositsOnHandAtMonthEndExclRefundsReport?pStartDate=" +
-                pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1573,7 +1573,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetDepositsHeldReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "GetDepositsHeldReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1597,7 +1597,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateSMSReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1617,7 +1617,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAvailabilityByProductReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pHighlightDate=" +
-                pHighlightDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pHighlightDiff=" + pHighlightDiff, Method.GET);
+                pHighlightDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pHighlightDiff=" + pHighlightDiff, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1632,7 +1632,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetRoomingListCustom1Report?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -1647,7 +1647,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetRoomingListSummarisedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -1660,7 +1660,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetRoomingListCustom2Report?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "GetRoomingListCustom2Report?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1676,7 +1676,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pExclude=" +
-                                                             pExclude, Method.GET);
+                                                             pExclude, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1703,7 +1703,7 @@ public class ReportsWebServiceBuilder
                 "GetAvailabilityByProductTypeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pHighlightDate=" +
                 pHighlightDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pHighlightDiff=" + pHighlightDiff + "&pAvailable=" + pAvailable, Method.GET);
+                "&pHighlightDiff=" + pHighlightDiff + "&pAvailable=" + pAvailable, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1725,7 +1725,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetPaxListReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypeIDs,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -1739,7 +1739,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateGroupPaxListReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1771,7 +1771,7 @@ public class ReportsWebServiceBuilder
                 "GenerateUserTrackingReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEmployeeID=" + pEmployeeID + "&pNewRes=" + pNewRes +
                 "&pNewTrans=" + pNewTrans + "&pCancelledRes=" + pCancelledRes + "&pCancelledTrans=" + pCancelledTrans,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -1801,7 +1801,7 @@ public class ReportsWebServiceBuilder
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pArrival=" +
                                                              pArrival + "&pDeparture=" + pDeparture +
                                                              "&pCheckResStatus=" + pCheckResStatus,
-                pArrivalDepartStruct, Method.POST);
+                pArrivalDepartStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -1833,7 +1833,7 @@ public class ReportsWebServiceBuilder
                                                              pDeparture + "&pRoomingList=" + pRoomingList +
                                                              "&pAvailableProducts=" + pAvailableProducts +
                                                              "&pCheckResStatus=" + pCheckResStatus, pArrivalDepartStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -1857,7 +1857,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetGroupRoomingListReport?pGroupFolio=" +
                                                              pGroupFolio + "&pGroupName=" + pGroupName +
                                                              "&pCheckResStatus=" + pCheckResStatus, pArrivalDepartStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -1886,7 +1886,7 @@ public class ReportsWebServiceBuilder
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pArrival=" +
                                                              pArrival + "&pDeparture=" + pDeparture +
                                                              "&pCheckResStatus=" + pCheckResStatus,
-                pArrivalDepartStruct, Method.POST);
+                pArrivalDepartStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -1909,7 +1909,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateBookingsAndCancellationsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                             "&pFilter=" + pFilter, Method.GET);
+                                                             "&pFilter=" + pFilter, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1929,7 +1929,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateGuestOnlineCommentsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -1950,7 +1950,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateMealPlanReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pDetailed=" + pDetailed, Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pDetailed=" + pDetailed, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1974,7 +1974,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateMealPlanCustomLayout1Report?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pTranDate=" + pTranDate + "&pResDate=" + pResDate, Method.GET);
+                "&pTranDate=" + pTranDate + "&pResDate=" + pResDate, Method.Get);
         }
         catch (Exception ex)
         {
@@ -1992,7 +1992,7 @@ public class ReportsWebServiceBuilder
                 "GenerateHousekeepDetailedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pArrivals=" + pArrivals + "&pRoomingList=" + pRoomingList + "&pDepartures=" + pDepartures +
                 "&pAvailableProducts=" + pAvailableProducts +
-                "&pCheckResStatus=" + pCheckResStatus, Method.GET);
+                "&pCheckResStatus=" + pCheckResStatus, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2020,7 +2020,7 @@ public class ReportsWebServiceBuilder
                 "GenerateHousekeepDetailedCustomReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pArrivals=" + pArrivals + "&pRoomingList=" + pRoomingList + "&pDepartures=" + pDepartures +
                 "&pAvailableProducts=" + pAvailableProducts +
-                "&pCheckResStatus=" + pCheckResStatus, Method.GET);
+                "&pCheckResStatus=" + pCheckResStatus, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2048,7 +2048,7 @@ public class ReportsWebServiceBuilder
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pArrivals=" + pArrivals + "&pRoomingList=" + pRoomingList + "&pDepartures=" + pDepartures +
                 "&pAvailableProducts=" + pAvailableProducts +
-                "&pCheckResStatus=" + pCheckResStatus, Method.GET);
+                "&pCheckResStatus=" + pCheckResStatus, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2075,7 +2075,7 @@ public class ReportsWebServiceBuilder
                 "GenerateHouseKeepingSummarisedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pArrivals=" + pArrivals + "&pRoomingList=" + pRoomingList + "&pDepartures=" + pDepartures +
                 "&pAvailableProducts=" + pAvailableProducts +
-                "&pCheckResStatus=" + pCheckResStatus, Method.GET);
+                "&pCheckResStatus=" + pCheckResStatus, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2100,7 +2100,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateArrivalsDeparturesCustomReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pResStatus=" + pResStatus + "&pArrivals=" + pArrivals + "&pDepartures=" + pDepartures, Method.GET);
+                "&pResStatus=" + pResStatus + "&pArrivals=" + pArrivals + "&pDepartures=" + pDepartures, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2120,7 +2120,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateCateringForecastReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -2140,7 +2140,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateQuoteEmailsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -2162,7 +2162,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateQuotesReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInactive=" +
-                                                             pInactive, Method.GET);
+                                                             pInactive, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2181,7 +2181,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" +
-                                                             pStoreOnline, pInvoiceInfo, Method.POST);
+                                                             pStoreOnline, pInvoiceInfo, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2197,7 +2197,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetInvoicesByProdTypeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByEffective=" + pByEffective +
-                "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, Method.GET);
+                "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2213,7 +2213,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetDailyInvoicesByProductReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByEffective=" + pByEffective +
-                "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, Method.GET);
+                "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2229,7 +2229,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetCancelledInvoiceDetailsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" +
-                                                             pByDate, Method.GET);
+                                                             pByDate, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2243,7 +2243,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetCreditNotesDetailsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -2259,7 +2259,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetTrailForCancelledInvoicesReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" +
-                                                             pByDate, Method.GET);
+                                                             pByDate, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2273,7 +2273,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetTrailForInvoicesReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" + pByDate, Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" + pByDate, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2290,7 +2290,7 @@ public class ReportsWebServiceBuilder
                 "GetInvoiceTransByGLCodeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" + pByDate + "&pActiveUserID=" +
                 pActiveUserID
-                + "&pStoreOnline=" + pStoreOnline, Method.GET);
+                + "&pStoreOnline=" + pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2306,7 +2306,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetDepartmentalIncomeForAllReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEntity=" + pEntity + "&pEffective=" +
-                pEffective, Method.GET);
+                pEffective, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2322,7 +2322,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetInvoiceDetailsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByDate=" + pByDate + "&pIncludeESD=" + pIncludeESD
-                + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, Method.GET);
+                + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2348,7 +2348,7 @@ public class ReportsWebServiceBuilder
                 "&pBookedBy=" + pBookedBy + "&pPayResp=" + pPayResp + "&pResPax=" + pResPax + "&pResText1=" +
                 pResText1 + "&pResType=" + pResType + "&pBusSource=" + pBusSource + "&pNationality=" + pNationality +
                 "&pShowGhostRooms=" + pShowGhostRooms
-                + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, pProductTypes, Method.POST);
+                + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2364,7 +2364,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetKeyStatsYearlyReport?pComplimentary=" +
                                                              pComplimentary + "&pShowAmountVatIncl=" +
                                                              pShowAmountVatIncl + "&pShowGhostRooms=" + pShowGhostRooms,
-                pProductTypes, Method.POST);
+                pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2380,7 +2380,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<OccGraphStruct>("CalculateOccupancyGraph?pStartDate=" +
                                                                 pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                                 pEndDate.ToString("yyyy-MM-dd"), pOccGraphStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -2399,7 +2399,7 @@ public class ReportsWebServiceBuilder
                 pStartDate.ToString("yyyy-MM-dd")
                 + "&pIncludeCompTypes=" + pIncludeCompTypes + "&pBookedBy=" + pBookedBy + "&pPayResp=" + pPayResp +
                 "&pResPax=" + pResPax + "&pResText1=" + pResText1 + "&pResType=" + pResType + "&pBusSource=" +
-                pBusSource + "&pNationality=" + pNationality, pProductTypes, Method.POST);
+                pBusSource + "&pNationality=" + pNationality, pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2421,7 +2421,7 @@ public class ReportsWebServiceBuilder
                 "&pResPax=" + pResPax + "&pResText1=" + pResText1 + "&pResType=" + pResType + "&pBusSource=" +
                 pBusSource + "&pNationality=" + pNationality + "&pShowAmountVatIncl=" + pShowAmountVatIncl +
                 "&pShowGhostRooms=" + pShowGhostRooms
-                , pProductTypes, Method.POST);
+                , pProductTypes, Method.Post);
             if (result == null || result.Length == 0)
             {
                 throw new Exception("File not found");
@@ -2441,7 +2441,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateManagementStatisticsReport?&pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.POST);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Post);
         }
         catch (Exception ex)
         {
@@ -2457,7 +2457,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationAnalysisReport?pStartDate=" +
                 pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pComplimentary=" +
-                pComplimentary, pProductTypes, Method.POST);
+                pComplimentary, pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2474,7 +2474,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pType=" +
                                                              pType + "&pComplimentary=" + pComplimentary +
                                                              "&pGhostRoom=" + pGhostRoom + "&pExclProvBookings=" +
-                                                             pExclProvBookings, pProductTypes, Method.POST);
+                                                             pExclProvBookings, pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2491,7 +2491,7 @@ public class ReportsWebServiceBuilder
                                                                     pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                                     "&pEndDate=" +
                                                                     pEndDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                pOccGraphStruct, Method.POST);
+                pOccGraphStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2513,7 +2513,7 @@ public class ReportsWebServiceBuilder
                 "&pResPax=" + pResPax + "&pResText1=" + pResText1 + "&pResType=" + pResType + "&pBusSource=" +
                 pBusSource + "&pNationality=" + pNationality + "&pShowAmountVatIncl=" + pShowAmountVatIncl +
                 "&pShowGhostRooms=" + pShowGhostRooms
-                , pProductTypes, Method.POST);
+                , pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2529,7 +2529,7 @@ public class ReportsWebServiceBuilder
             var result = await _restClient.WebApiCall<byte[]>("GenerateOccupancyGraph?pStartDate=" +
                                                               pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                               pEndDate.ToString("yyyy-MM-dd"), pOccGraphStruct,
-                Method.POST);
+                Method.Post);
             if (result == null || result.Length == 0)
             {
                 throw new Exception("File not found");
@@ -2552,7 +2552,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pComplimentary=" + pComplimentary + "&pDetailed=" +
-                                                             pDetailed, pProductTypes, Method.POST);
+                                                             pDetailed, pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2569,7 +2569,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pComplimentary=" + pComplimentary + "&pDetailed=" +
-                                                             pDetailed, pProductTypes, Method.POST);
+                                                             pDetailed, pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2583,7 +2583,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetIncomePercentageByRateReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                             "&pAccountID=" + pAccountID, Method.GET);
+                                                             "&pAccountID=" + pAccountID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2604,7 +2604,7 @@ public class ReportsWebServiceBuilder
                                                               "&pSummarise=" + pSummarise +
                                                               "&pGroupAccounts=" + pGroupAccounts +
                                                               "&pMonthEndFilter=" + pMonthEndFilter +
-                                                              "&pIsDayEnd=" + pIsDayEnd, null, Method.POST);
+                                                              "&pIsDayEnd=" + pIsDayEnd, null, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -2629,7 +2629,7 @@ public class ReportsWebServiceBuilder
                                                              pMonthEndID +
                                                              "&pSummarise=" + pSummarise + "&pGroupAccounts=" +
                                                              pGroupAccounts +
-                                                             "&pMonthEndFilter=" + pMonthEndFilter, Method.GET);
+                                                             "&pMonthEndFilter=" + pMonthEndFilter, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2642,7 +2642,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GeneratePostingExportReport?pMonthEndID=" + pMonthEndID, null, Method.POST);
+                "GeneratePostingExportReport?pMonthEndID=" + pMonthEndID, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2655,7 +2655,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GeneratePostingExportReportDayEnd?pDayEndReconID=" + pDayEndReconID, null, Method.POST);
+                "GeneratePostingExportReportDayEnd?pDayEndReconID=" + pDayEndReconID, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2669,7 +2669,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetMonthEndSummarisedByGlCodesReport?pMonthEndID=" + pMonthEndID + "&pSummarised=" + pSummarised, null,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -2682,7 +2682,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateIncomeAnalysisReport?pMonthEndID=" + pMonthEndID, null, Method.POST);
+                "GenerateIncomeAnalysisReport?pMonthEndID=" + pMonthEndID, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2699,7 +2699,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pEffective=" + pEffective + "&pCreated=" + pCreated, null,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -2714,7 +2714,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetMonthEndBalanceReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd")
-                , null, Method.POST);
+                , null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2727,7 +2727,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetMonthEndCashflowSummaryReport?pMonthEndID=" + pMonthEndID, null, Method.POST);
+                "GetMonthEndCashflowSummaryReport?pMonthEndID=" + pMonthEndID, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2740,7 +2740,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetMonthEndCashflowDetailedReport?pMonthEndID=" +
-                                                             pMonthEndID, null, Method.POST);
+                                                             pMonthEndID, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2754,7 +2754,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<List<TypeStruct>>("GetIncomeCompReportRoomTypes?pInclGhostRooms=" +
                                                                   pInclGhostRooms + "&pInclHourlyRooms=" +
-                                                                  pInclHourlyRooms, Method.GET);
+                                                                  pInclHourlyRooms, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2767,7 +2767,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetMonthEndMovementReport?pMonthEndID=" + pMonthEndID,
-                null, Method.POST);
+                null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2780,7 +2780,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetMonthOutstandingAllocationsReport", null,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -2794,7 +2794,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAccountDepositsAppliedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -2808,7 +2808,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAccountDepositsReceivedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -2822,7 +2822,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetAccountPaymentsReceivedReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -2840,7 +2840,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pEffective=" + pEffective + "&pCreated=" + pCreated,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -2857,7 +2857,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pEffective=" + pEffective + "&pCreated=" + pCreated +
-                                                             "&pCancelled=" + pCancelled, Method.GET);
+                                                             "&pCancelled=" + pCancelled, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2874,7 +2874,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pCharges=" +
                                                              pCharges + "&pExpenses=" +
-                                                             pExpenses + "&pPayments=" + pPayments, Method.GET);
+                                                             pExpenses + "&pPayments=" + pPayments, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2901,7 +2901,7 @@ public class ReportsWebServiceBuilder
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pCategoryID=" +
                                                              pCategoryID + "&pSubCategoryID=" + pSubCategoryID +
-                                                             "&pGroupBy=" + pGroupBy, null, Method.POST);
+                                                             "&pGroupBy=" + pGroupBy, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2919,7 +2919,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetStockMarginsReport?pStorageAreaID=" +
-                pStorageAreaID + "&pCategoryID=" + pCategoryID + "&pIsAllProducts=" + pIsAllProducts, Method.GET);
+                pStorageAreaID + "&pCategoryID=" + pCategoryID + "&pIsAllProducts=" + pIsAllProducts, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2934,7 +2934,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetStockOnHandReport?pStorageAreaID=" + pStorageAreaID + "&pCategoryID=" + pCategoryID +
-                "&pSubCategoryID=" + pSubCategoryID + "&pShowBulkProducts=" + pShowBulkProducts, Method.GET);
+                "&pSubCategoryID=" + pSubCategoryID + "&pShowBulkProducts=" + pShowBulkProducts, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2951,7 +2951,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetStorageAreaVarianceReport", pSelected, Method.POST);
+                "GetStorageAreaVarianceReport", pSelected, Method.Post);
         }
         catch (Exception ex)
         {
@@ -2967,7 +2967,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetIssuedStockStorageAreaReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pStorageAreaID=" + pStorageAreaID, Method.GET);
+                "&pStorageAreaID=" + pStorageAreaID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -2986,7 +2986,7 @@ public class ReportsWebServiceBuilder
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInclLordaliaVariance=" + pInclLordaliaVariance +
                 "&pCategoryID=" + pCategoryID + "&pSubCategoryID=" + pSubCategoryID + "&pFilterByDateCreated=" +
                 pFilterByDateCreated +
-                "&pSplitBySubCategory=" + pSplitBySubCategory, Method.GET);
+                "&pSplitBySubCategory=" + pSplitBySubCategory, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3000,7 +3000,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetSelectedStockTransferReport?pDate=" + pDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pUserID=" + pUserID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3017,7 +3017,7 @@ public class ReportsWebServiceBuilder
                 "GetStockTransferReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pFromStorageAreaID=" + pFromStorageAreaID +
                 "&pToStorageAreaID=" + pToStorageAreaID + "&pProductID=" + pProductID
-                + "&pCategoryID=" + pCategoryID + "&pSubCategoryID=" + pSubCategoryID, Method.GET);
+                + "&pCategoryID=" + pCategoryID + "&pSubCategoryID=" + pSubCategoryID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3031,7 +3031,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetIncomeSalesTypeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pStatusID=" + pStatusID, Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pStatusID=" + pStatusID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3047,7 +3047,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetPromotionalLossReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pCategoryID=" + pCategoryID +
-                "&pProductID=" + pProductID, Method.GET);
+                "&pProductID=" + pProductID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3066,7 +3066,7 @@ public class ReportsWebServiceBuilder
                 pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pInclLordaliaVariance=" + pInclLordaliaVariance +
                 "&pSupplierID=" + pSupplierID + "&pFilterByDateCreated=" + pFilterByDateCreated,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3081,7 +3081,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetGrossProfitReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByCreated=" +
-                                                             pByCreated, Method.GET);
+                                                             pByCreated, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3096,7 +3096,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("TopTwentyProductsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByCreated=" +
-                                                             pByCreated, Method.GET);
+                                                             pByCreated, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3112,7 +3112,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetBottomMoversReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pUseMainCat=" + pUseMainCat
-                + "&pProducts=" + pProducts + "&pCategoryID=" + pCategoryID, Method.GET);
+                + "&pProducts=" + pProducts + "&pCategoryID=" + pCategoryID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3129,7 +3129,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pByCreated=" +
                                                              pByCreated + "&pProducts=" + pProducts,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3143,7 +3143,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetCoversReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3158,7 +3158,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetVoidedPOSTransactionsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3172,7 +3172,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetStockLossReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3187,7 +3187,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetIssuedStockUserReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3203,7 +3203,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd 00:00:00") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd 23:59:59") + "&pReason=" +
                                                              pReason,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3217,7 +3217,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetIncomeTypeReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3230,7 +3230,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetStockOnHandPerProductReport",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3244,7 +3244,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetRecipeProductReport?pRecalculate=" + pRecalculate +
                                                              "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" +
-                                                             pStoreOnline, Method.GET);
+                                                             pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3261,7 +3261,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetVoidedPostransactionsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3277,7 +3277,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetIncomeAnalCatReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3295,7 +3295,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetDailyPrepSheetReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd 00:00:00") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd 23:59:59"), Method.GET);
+                pEndDate.ToString("yyyy-MM-dd 23:59:59"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3318,7 +3318,7 @@ public class ReportsWebServiceBuilder
                 pStockScheduleID +
                 "&pStockOtherID=" + pStockOtherID + "&pProductID=" + pProductID + "&pStorageAreaID=" + pStorageAreaID
                 + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline,
-                null, Method.POST, 1800000);
+                null, Method.Post, 1800000);
         }
         catch (Exception ex)
         {
@@ -3337,7 +3337,7 @@ public class ReportsWebServiceBuilder
                 pStockScheduleID +
                 "&pStockOtherID=" + pStockOtherID + "&pProductID=" + pProductID + "&pStorageAreaID=" + pStorageAreaID,
                 null,
-                Method.POST, 1800000);
+                Method.Post, 1800000);
 
             if (result == null || result.Length == 0)
             {
@@ -3361,7 +3361,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("StockTakeItemListReport?pScheduleID=" +
                                                              pScheduleID +
                                                              "&pStorageAreaID=" + pStorageAreaID + "&pOrderBy=" +
-                                                             pOrderBy, Method.GET);
+                                                             pOrderBy, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3378,7 +3378,7 @@ public class ReportsWebServiceBuilder
                                                              pNotActive + "&pByProduct=" + pByProduct + "&pCategoryID=" +
                                                              pCategoryID + "&pSubCategoryID=" +
                                                              pSubCategoryID + "&pMainCategory=" + pMainCategory,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3394,7 +3394,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "StockTakeVarianceReport?pScheduleID=" + pScheduleID +
                 "&pStorageAreaID=" + pStorageAreaID + "&pIsSummary=" + pIsSummary + "&pInclZeroVariances=" +
-                pInclZeroVariances, Method.GET);
+                pInclZeroVariances, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3409,7 +3409,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetStockClosedReport?pStockCloseID=" + pStockCloseID, null,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -3421,7 +3421,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<ReportModel>("GetUnProcessedSalesReport", pDetails, Method.POST);
+            return await _restClient.WebApiCall<ReportModel>("GetUnProcessedSalesReport", pDetails, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3433,7 +3433,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            var result = await _restClient.WebApiCall<byte[]>("GetUnProcessedSalesReportExcel", pDetails, Method.POST);
+            var result = await _restClient.WebApiCall<byte[]>("GetUnProcessedSalesReportExcel", pDetails, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -3456,7 +3456,7 @@ public class ReportsWebServiceBuilder
             var result = await _restClient.WebApiCall<byte[]>(
                 "GetOutstandingBalancesReportExcel?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pReservationStatus=" + pReservationStatus,
-                null, Method.POST);
+                null, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -3477,7 +3477,7 @@ public class ReportsWebServiceBuilder
         {
             var result = await _restClient.WebApiCall<byte[]>(
                 "GetRecipeProductReportExcel?pRecalculate=" + pRecalculate, null,
-                Method.POST);
+                Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -3504,7 +3504,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetActivityScheduleReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -3519,7 +3519,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateInHouseGuestBalanceReport", Method.GET);
+                "GenerateInHouseGuestBalanceReport", Method.Get);
         }
         catch (Exception ex)
         {
@@ -3532,7 +3532,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetReservationMonthlyReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd"), Method.GET);
+                "GetReservationMonthlyReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3549,7 +3549,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pInclRemarks=" +
                                                              pInclRemarks +
                                                              "&pGroupNameAndPax=" + pGroupNameAndPax,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3563,7 +3563,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateActiveReservationsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3579,7 +3579,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetHospitalityReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3593,7 +3593,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetResText1PaxList?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3607,7 +3607,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetGroupForecastReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3625,7 +3625,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateAllOutstandingBalancesReport?pReservationStatus=" + pReservationStatus,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -3641,7 +3641,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateReservationRevenueReport?&pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd"), pProductTypes,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -3655,7 +3655,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateCancelledReservationsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3669,7 +3669,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateCancelledPercentageReservationsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3685,7 +3685,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateCRSTransactionsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&mPayments=" +
-                                                             mPayments + "&mExtras=" + mExtras, Method.GET);
+                                                             mPayments + "&mExtras=" + mExtras, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3702,7 +3702,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByStatusReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd") + "&pReservationStatus=" + pReservationStatus, pReservationByStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -3718,7 +3718,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByVoucherReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                pEndDate.ToString("yyyy-MM-dd") + "&pVoucher=" + pVoucher, pResVoucherStruct, Method.POST);
+                pEndDate.ToString("yyyy-MM-dd") + "&pVoucher=" + pVoucher, pResVoucherStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3734,7 +3734,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateReservationByPayPercentageReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&mInclConfRes=" +
-                                                             mInclConfRes, Method.GET);
+                                                             mInclConfRes, Method.Get);
         }
         catch (Exception ex)
         {
@@ -3748,7 +3748,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateNewlyCreatedReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3762,7 +3762,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateNoShowsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3778,7 +3778,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateOutstandingBalancesReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&pReservationStatus=" +
-                                                             pReservationStatus, null, Method.POST);
+                                                             pReservationStatus, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3792,7 +3792,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateReservationContactReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -3808,7 +3808,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateReservationListReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd"), pReservationByStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -3826,7 +3826,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetReservationExportReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd"), pReservationByStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -3843,7 +3843,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByRateReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd") +
-                "&pSelectedRate=" + pSelectedRate, pReservationByStruct, Method.POST);
+                "&pSelectedRate=" + pSelectedRate, pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3860,7 +3860,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&pResReason=" +
                                                              pResReason,
-                pReservationByStruct, Method.POST);
+                pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3876,7 +3876,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateOwnWebsiteReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd"),
-                pReservationByStruct, Method.POST);
+                pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3896,7 +3896,7 @@ public class ReportsWebServiceBuilder
                                                              pEmployee + "&pCreatedEmployee=" + pCreatedEmployee +
                                                              "&pActiveUserID=" + pActiveUserID +
                                                              "&pStoreOnline=" + pStoreOnline,
-                pResEmployeeStruct, Method.POST, 1800000);
+                pResEmployeeStruct, Method.Post, 1800000);
         }
         catch (Exception ex)
         {
@@ -3914,7 +3914,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&pNationality=" +
                                                              pNationality + "&pUseRepServer=" + pUseRepServer,
-                pResNationalityStruct, Method.POST,
+                pResNationalityStruct, Method.Post,
                 1800000);
         }
         catch (Exception ex)
@@ -3933,7 +3933,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&pBusSource=" +
                                                              pBusSource + "&pUseRepServer=" + pUseRepServer,
-                pResBusSourceStruct, Method.POST);
+                pResBusSourceStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3950,7 +3950,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByRoomReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd") + "&pRoom=" + pRoom + "&pUseRepServer=" + pUseRepServer,
-                pResRoomStruct, Method.POST);
+                pResRoomStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3966,7 +3966,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByRoomTypeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd") +
-                "&pRoomType=" + pRoomType + "&pUseRepServer=" + pUseRepServer, pResRoomTypeStruct, Method.POST);
+                "&pRoomType=" + pRoomType + "&pUseRepServer=" + pUseRepServer, pResRoomTypeStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3982,7 +3982,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByTypeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd") + "&pType=" + pType + "&pUseRepServer=" + pUseRepServer +
-                "&pIncCompTypes=" + pIncCompTypes, pResTypeStruct, Method.POST);
+                "&pIncCompTypes=" + pIncCompTypes, pResTypeStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -3999,7 +3999,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateReservationByProvinceReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                 pEndDate.ToString("yyyy-MM-dd") + "&pCountry=" + pCountry + "&pProvince=" + pProvince +
-                "&pUseRepServer=" + pUseRepServer, pResProvinceStruct, Method.POST);
+                "&pUseRepServer=" + pUseRepServer, pResProvinceStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4020,7 +4020,7 @@ public class ReportsWebServiceBuilder
                                                              pBookedBy + "&pUseRepServer=" + pUseRepServer +
                                                              "&pAll=" + pAll + "&pAccount=" + pAccount +
                                                              "&pCompany=" + pCompany + "&pGuest=" + pGuest,
-                pResBookedByStruct, Method.POST,
+                pResBookedByStruct, Method.Post,
                 1800000);
         }
         catch (Exception ex)
@@ -4041,7 +4041,7 @@ public class ReportsWebServiceBuilder
                                                              pBookedBy + "&pUseRepServer=" + pUseRepServer +
                                                              "&pAll=" + pAll + "&pAccount=" + pAccount +
                                                              "&pCompany=" + pCompany, pResPayResponsibilityStruct,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -4059,7 +4059,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd") + "&pResText1=" +
                                                              pResText1 + "&pUseRepServer=" + pUseRepServer,
-                pResText1Struct, Method.POST);
+                pResText1Struct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4075,7 +4075,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateDetailedCancelledTransactionsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pByArrival=" +
-                pByArrival + "&pByCancelled=" + pByCancelled, Method.GET);
+                pByArrival + "&pByCancelled=" + pByCancelled, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4095,7 +4095,7 @@ public class ReportsWebServiceBuilder
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pRoomType=" + pRoomType + "&pExcludeProvisional=" +
                 pExcludeProvisional + "&pInclGhost=" + pInclGhost + "&pExcludeTradeDiscounts=" +
                 pExcludeTradeDiscounts + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline
-                , Method.GET);
+                , Method.Get);
         }
         catch (Exception ex)
         {
@@ -4111,7 +4111,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateThreeMonthForecastReport?pMonthID=" + pMonthID +
                                                              "&pPackage=" +
-                                                             pPackage + "&pYear=" + pYear, Method.GET);
+                                                             pPackage + "&pYear=" + pYear, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4127,7 +4127,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetRevenueCompareReport?pRevenueID=" + pRevenueID + "&pStartDate=" +
-                pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4140,7 +4140,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetRevenueVSBudget", pDailyRevenueDetails, Method.POST);
+                "GetRevenueVSBudget", pDailyRevenueDetails, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4153,7 +4153,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<List<RevenueBudgetsDayEnds>>("GetRevenueBudgetsDayEnds",
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4168,7 +4168,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateIncomeCompProductTypeReport", pParams, Method.POST);
+                "GenerateIncomeCompProductTypeReport", pParams, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4181,7 +4181,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetIncomeCompProductMonthlyReport", pParams, Method.POST);
+                "GetIncomeCompProductMonthlyReport", pParams, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4194,7 +4194,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetIncomeCompProductReport", pParams, Method.POST);
+                "GetIncomeCompProductReport", pParams, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4210,7 +4210,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetRoomIncomeIclResReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -4226,7 +4226,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetRoomIncomeSummarisedByRoomReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pProductTypes,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -4244,7 +4244,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pComplimentary=" + pComplimentary,
-                pProductTypes, Method.POST);
+                pProductTypes, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4257,7 +4257,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateIncomeCompProductTypeMonthlyReport", pParams, Method.POST);
+                "GenerateIncomeCompProductTypeMonthlyReport", pParams, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4273,7 +4273,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateTotalRevSelectedPeriodReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                pReservationByStruct, Method.POST);
+                pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4290,7 +4290,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateManageByDepartmentReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") +
                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEffective=" + pEffective + "&pBank=" +
-                pBank + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, null, Method.POST,
+                pBank + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, null, Method.Post,
                 1800000);
         }
         catch (Exception ex)
@@ -4312,7 +4312,7 @@ public class ReportsWebServiceBuilder
                                                              pRevenueCentreID + "&pCategoryID=" + pCategoryID +
                                                              "&pProductID=" +
                                                              pProductID + "&pActiveUserID=" + pActiveUserID +
-                                                             "&pStoreOnline=" + pStoreOnline, Method.GET,
+                                                             "&pStoreOnline=" + pStoreOnline, Method.Get,
                 1800000);
         }
         catch (Exception ex)
@@ -4327,7 +4327,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateRevenueByProductTypeReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4344,7 +4344,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd") + "&pComplimentary=" +
                                                              pComplimentary
                                                              + "&pGhostHouse=" + pGhostHouse + "&pHourly=" + pHourly +
-                                                             "&pTaxInclusive=" + pTaxInclusive, Method.GET);
+                                                             "&pTaxInclusive=" + pTaxInclusive, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4360,7 +4360,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetRevByProductReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                "GetRevByProductReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4386,7 +4386,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetTotalRevAlternativeDisplayReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), pReservationByStruct, Method.POST);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4408,7 +4408,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GetTotalRevAlternativeDisplay2Report?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") +
-                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), pReservationByStruct, Method.POST);
+                "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), pReservationByStruct, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4426,7 +4426,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetCashFlowForecastReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4440,7 +4440,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateRevenueProjectionsReport?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss"),
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4466,7 +4466,7 @@ public class ReportsWebServiceBuilder
                                                              "&pSearchDates=" + pSearchDates + "&pUserID=" + pUserID
                                                              + "&pTableName=" + pTableName + "&pActiveUserID=" +
                                                              pActiveUserID + "&pStoreOnline=" + pStoreOnline, null,
-                Method.POST,
+                Method.Post,
                 1200000);
         }
         catch (Exception ex)
@@ -4481,7 +4481,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateTimeAndAttendanceReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET,
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get,
                 1800000);
         }
         catch (Exception ex)
@@ -4502,7 +4502,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GenerateGRVCompareReport?pOrderNumber=" + pOrderNumber + "&pDateReceived=" +
                 pDateReceived.ToString("yyyy-MM-dd HH:mm:ss") + "&pSupplierName=" + pSupplierName + "&pForSupplier=" +
-                pForSupplier, null, Method.POST);
+                pForSupplier, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4520,7 +4520,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>(
                 "GetManageByDepartmentReportDayEnd?pFromReconID=" + pFromReconID + "&pToReconID=" + pToReconID +
                 "&pIsDayEnd=" + pIsDayEnd + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" + pStoreOnline, null,
-                Method.POST, 1800000);
+                Method.Post, 1800000);
         }
         catch (Exception ex)
         {
@@ -4533,7 +4533,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GenerateManagementBySummaryReport?pReconID=" + pReconID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4546,7 +4546,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateDayEndReport?pReconID=" + pReconID + "&pSummarised=" + pSummarised, null, Method.POST);
+                "GenerateDayEndReport?pReconID=" + pReconID + "&pSummarised=" + pSummarised, null, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4566,7 +4566,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("DepositLedgerPrintReportClick?pReconID=" + pReconID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4579,7 +4579,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("DebtorLedgerPrintReportClick?pReconID=" + pReconID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4592,7 +4592,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GuestLedgerPrintReportClick?pReconID=" + pReconID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4606,7 +4606,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("ExportTrailBalancePrintReportClick",
-                pExportTrailBalancePrintingData, Method.POST);
+                pExportTrailBalancePrintingData, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4623,7 +4623,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GenerateGratuityReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pPaidGratuities=" +
-                                                             pPaidGratuities, Method.GET);
+                                                             pPaidGratuities, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4638,7 +4638,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetPerDayByProductReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                             "&pIncInActive=" + pIncInActive, Method.GET);
+                                                             "&pIncInActive=" + pIncInActive, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4653,7 +4653,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetSummarisedByResReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pDeparture=" +
-                                                             pDeparture, Method.GET);
+                                                             pDeparture, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4670,7 +4670,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pHeldBF=" +
                                                              pHeldBF + "&pReceived=" + pReceived + "&pApplied=" +
                                                              pApplied + "&pHeldCF=" + pHeldCF + "&pAccomIncome=" +
-                                                             pAccomIncome, Method.GET);
+                                                             pAccomIncome, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4684,7 +4684,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetReversedTransactionsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4697,7 +4697,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>("GetInhouseReservationsReport?pStartDate=" +
-                                                             pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pStartDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4715,7 +4715,7 @@ public class ReportsWebServiceBuilder
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pAccountID=" +
                                                              pAccountID
                                                              + "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" +
-                                                             pStoreOnline, Method.GET);
+                                                             pStoreOnline, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4731,7 +4731,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetPostedToReservationReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pUserID=" +
-                                                             pUserID, Method.GET);
+                                                             pUserID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4746,7 +4746,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetPostedToAccountsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pUserID=" +
-                                                             pUserID, Method.GET);
+                                                             pUserID, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4760,7 +4760,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetCasualSalesReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4776,7 +4776,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetSummarisedByProdTypeReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                             "&pMainCategory=" + pMainCategory, Method.GET);
+                                                             "&pMainCategory=" + pMainCategory, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4790,7 +4790,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetSummarisedByProductReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
         }
         catch (Exception ex)
         {
@@ -4807,7 +4807,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pIncludeInActive=" + pIncludeInActive + "&pMainCategory=" +
-                                                             pMainCategory, Method.GET);
+                                                             pMainCategory, Method.Get);
         }
         catch (Exception ex)
         {
@@ -4825,7 +4825,7 @@ public class ReportsWebServiceBuilder
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss") +
                                                              "&pActiveUserID=" + pActiveUserID + "&pStoreOnline=" +
-                                                             pStoreOnline, pUserInfo, Method.POST,
+                                                             pStoreOnline, pUserInfo, Method.Post,
                 1800000);
         }
         catch (Exception ex)
@@ -4845,7 +4845,7 @@ public class ReportsWebServiceBuilder
         {
             return await _restClient.WebApiCall<ReportModel>("GetTransByGLCodesReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
-                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pData, Method.POST);
+                                                             pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), pData, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4865,7 +4865,7 @@ public class ReportsWebServiceBuilder
                                                              "&pSummariseBy=" + pSummariseBy + "&pPrintReservations=" +
                                                              pPrintReservations + "&pPrintAccounts=" + pPrintAccounts +
                                                              "&pPrintCasualSales=" + pPrintCasualSales, null,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -4880,7 +4880,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GeneratePosReturnsReport?pStartDate=" +
                                                              pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pEndDate=" +
                                                              pEndDate.ToString("yyyy-MM-dd HH:mm:ss"), null,
-                Method.POST);
+                Method.Post);
         }
         catch (Exception ex)
         {
@@ -4895,7 +4895,7 @@ public class ReportsWebServiceBuilder
         try
         {
             await _restClient.WebApiCall("DoTimeBasedAutomatedReports",
-                pVenueIDs, Method.POST);
+                pVenueIDs, Method.Post);
         }
         catch (Exception ex)
         {
@@ -4913,7 +4913,7 @@ public class ReportsWebServiceBuilder
         try
         {
             var result = await _restClient.WebApiCall<byte[]>("ExportStockPlanner?pActiveUserID=" + pActiveUserID,
-                pStockPlannerList, Method.POST);
+                pStockPlannerList, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -4932,7 +4932,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            var result = await _restClient.WebApiCall<byte[]>("DownloadNewCashupReport", pData, Method.POST);
+            var result = await _restClient.WebApiCall<byte[]>("DownloadNewCashupReport", pData, Method.Post);
 
             if (result == null || result.Length == 0)
             {
@@ -4955,7 +4955,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetCashupSummaryReport?pUserID=" + pUserID +
                                                              "&pCashUpID=" + pCashUpID + "&pExcludeChecked=" +
                                                              pExcludeChecked + "&pActiveUserID=" + pActiveUserID,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4970,7 +4970,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetCashupDetailedReport?pUserID=" + pUserID +
                                                              "&pCashUpID=" + pCashUpID + "&pExcludeChecked=" +
                                                              pExcludeChecked,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4985,7 +4985,7 @@ public class ReportsWebServiceBuilder
             return await _restClient.WebApiCall<ReportModel>("GetCashupConsolidatedReport?pUserID=" + pUserID +
                                                              "&pCashUpID=" + pCashUpID + "&pExcludeChecked=" +
                                                              pExcludeChecked,
-                Method.GET);
+                Method.Get);
         }
         catch (Exception ex)
         {
@@ -4998,7 +4998,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GetCashupManagementSummaryReport", pData, Method.POST);
+                "GetCashupManagementSummaryReport", pData, Method.Post);
         }
         catch (Exception ex)
         {
@@ -5011,7 +5011,7 @@ public class ReportsWebServiceBuilder
         try
         {
             return await _restClient.WebApiCall<ReportModel>(
-                "GenerateEmployeeSettingsReport?pUserID=" + pUserID, pSecurities, Method.POST);
+                "GenerateEmployeeSettingsReport?pUserID=" + pUserID, pSecurities, Method.Post);
         }
         catch (Exception ex)
         {
@@ -5023,7 +5023,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<DataTable>("GetCancelledReservationsData", Method.GET);
+            return await _restClient.WebApiCall<DataTable>("GetCancelledReservationsData", Method.Get);
         }
         catch (Exception ex)
         {
@@ -5035,7 +5035,7 @@ public class ReportsWebServiceBuilder
     {
         try
         {
-            return await _restClient.WebApiCall<DataTable>("GetCancelledResersWithActiveTrans", Method.GET);
+            return await _restClient.WebApiCall<DataTable>("GetCancelledResersWithActiveTrans", Method.Get);
         }
         catch (Exception ex)
         {

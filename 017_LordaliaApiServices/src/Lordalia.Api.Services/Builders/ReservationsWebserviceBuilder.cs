@@ -1,3 +1,5 @@
+using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct;
+using DownloadStruct = Infrastructure.Common.Structs.DownloadStruct;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.OnlinePortal.Models;
@@ -38,7 +40,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("RemoveAllocations?pActiveUserID=" + pActiveUserID,
-                                pAllocations, RestSharp.Method.POST);
+                                pAllocations, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -59,7 +61,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("SaveAllocations?pActiveUserID=" + pActiveUserID,
-                                 pAllocations, RestSharp.Method.POST);
+                                 pAllocations, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -78,7 +80,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<AllocationModel>>("GetAllAllocations?pVenueID=" + pVenueID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -98,7 +100,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("SetConfirmationDocumentSent?pReservationID=" + pReservationID + "&pSent=" + pSent,
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -120,7 +122,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<AllocatableRoom>>("GetAllocatableRooms?pVenueID=" + pVenueID +
                                 "&pFromDate=" + pFromDate.ToString("yyyy-MM-dd") + "&pToDate=" + pToDate.ToString("yyyy-MM-dd"),
-                                    RestSharp.Method.GET);
+                                    RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -141,7 +143,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ResInfo>>("GetOtherReservations?pGroupResID=" + pGroupResID + "&pGroupOnly=" + pGroupOnly,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -163,7 +165,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<ResInfo>>("GetAllocatableResContactsInfo?pResID=" + pResID +
                             "&pIsGroup=" + pIsGroup + "&pIsConf=" + pIsConf,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -184,7 +186,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<AvailableProductType>>("GetAvailableProductTypes?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + 
                                     "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pIs24Hours=" + pIs24Hours,
-                                        RestSharp.Method.GET);
+                                        RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -205,7 +207,7 @@ namespace Lordalia.Api.Services.Builders
             {
 
                 return await _restClient.WebApiCall<Boolean>("IsRedFlagAccount?pAccountID=" + pAccountID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -229,7 +231,7 @@ namespace Lordalia.Api.Services.Builders
 
                 return await _restClient.WebApiCall<List<AllAvailableWizardRooms>>("GetAvailableRooms?pStartDate=" + pStartDate.ToString("yyyy-MM-dd HH:mm:ss") + 
                                 "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pIs24Hours=" + pIs24Hours,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -249,7 +251,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<ReservationSummary>("GetReservation?pReservationID=" + pReservationID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -268,7 +270,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("SetVirtualCreditCardAsProcessed?pReservationID=" + pReservationID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch
             {
@@ -286,7 +288,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservationID,
-                                        RestSharp.Method.GET);
+                                        RestSharp.Method.Get);
                 return _mapper.Map<SdhReservationModel, StructuredReservationModel>(lReservation);
             }
             catch (Exception)
@@ -307,7 +309,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservationID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -328,10 +330,10 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 List<SdlLookupElement> titles = await _restClient.WebApiCall<List<SdlLookupElement>>("GetLookupTitles",
-                                                RestSharp.Method.GET);
+                                                RestSharp.Method.Get);
 
                 SdhReservationModel pmsRes = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservationID,
-                                                RestSharp.Method.GET);
+                                                RestSharp.Method.Get);
 
                 if (pmsRes.ReservationID < 0)
                 {
@@ -383,7 +385,7 @@ namespace Lordalia.Api.Services.Builders
                 };
 
                 List<SdhTransactionModel> transactions = await _restClient.WebApiCall<List<SdhTransactionModel>>("GetReservationGroupTransactions?pReservationID=" + pReservationID + "&pIsGroup=false",
-                                                        null, RestSharp.Method.POST);
+                                                        null, RestSharp.Method.Post);
 
                 foreach (var transaction in transactions)
                 {
@@ -416,15 +418,15 @@ namespace Lordalia.Api.Services.Builders
                 }
 
                 onlinePortalRes.RateName = await _restClient.WebApiCall<String>("GetRateName?pRateNameID=" + pmsRes.RateNameID,
-                                                    RestSharp.Method.GET);
+                                                    RestSharp.Method.Get);
 
                 var product = await _restClient.WebApiCall<SdhProductModel>("GetProduct?pProductID=" + pmsRes.ProductID,
-                                                RestSharp.Method.GET);
+                                                RestSharp.Method.Get);
 
                 if (product != null)
                 {
                     onlinePortalRes.RoomTypeName = await _restClient.WebApiCall<String>("GetProductTypeName?pProductTypeID=" + product.ProductTypeID,
-                                                    RestSharp.Method.GET);
+                                                    RestSharp.Method.Get);
                 }
 
                 return onlinePortalRes;
@@ -449,7 +451,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ArrivalDepartureDateStruct>("GetArrivalDepartureDate?pProductID=" + pProductID +
                                     "&pDate=" + pDate.ToString("yyyy-MM-dd") + "&pResID=" + pResID,
-                                      RestSharp.Method.GET);
+                                      RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -471,7 +473,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<BillingAccountDetails>>("GetCheckOutBillingAccounts?pResID=" + pResID +
                                      "&pEntireGroup=" + pEntireGroup + "&pIsConference=" + pIsConference,
-                                        RestSharp.Method.GET);
+                                        RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -490,7 +492,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservationID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
                 return _mapper.Map<SdhReservationModel, StructuredReservationModel>(lReservation);
             }
             catch (Exception)
@@ -510,7 +512,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<GroupInfo>>("LoadGroups?pDateArrive=" + pDateArrive.ToString("yyyy-MM-dd"),
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -530,13 +532,13 @@ namespace Lordalia.Api.Services.Builders
         public async Task<bool> addToGroup(int pResGroupFolio, string pActiveTerminalNo, int pActiveUserID, StructuredReservationModel pRes)
         {
             SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pRes.ReservationID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             try
             {
 
                 return await _restClient.WebApiCall<bool>("AddToGroup?pResGroupFolio=" + pResGroupFolio +
                                     "&pActiveTerminalNo=" + encodeQueryValue(pActiveTerminalNo) + "&pActiveUserID=" + pActiveUserID,
-                                        lReservation, RestSharp.Method.POST);
+                                        lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -558,10 +560,10 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pRes.ReservationID,
-                                                           RestSharp.Method.GET);
+                                                           RestSharp.Method.Get);
 
                 return await _restClient.WebApiCall<bool>("DoAllocation?pCancelInvoices=" + pCancelInvoices + "&pCancelReason=" + encodeQueryValue(pCancelReason) +
-                            "&pActiveUserID=" + pActiveUserID, lReservation, RestSharp.Method.POST);
+                            "&pActiveUserID=" + pActiveUserID, lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -578,7 +580,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<SdlContactText1Model>>("GetAllContactText1s",
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -596,7 +598,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<SdlContactText2Model>>("GetAllContactText2s",
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -613,7 +615,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<SdlReferalModel>>("GetReferals",
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -636,7 +638,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Decimal>("GetReservationContactAccountBalance?pReservationID=" + pReservationID +
                                     "&pContactID=" + pContactID + "&pAccountID=" + pAccountID + "&pReturnContactBalance=" + pReturnContactBalance,
-                                        RestSharp.Method.GET);
+                                        RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -656,7 +658,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("CheckIfGOAGuestActive?pReservationID=" + pReservationID + "&pContactID=" + pContactID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
 
             }
             catch (Exception)
@@ -676,7 +678,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<AccountsStruct>>("GetBookedByPayByAccounts?pAccountName=" + encodeQueryValue(pAccountName),
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -694,7 +696,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<int>("GetGroupResPax?pGroupReservationFolio=" + pGroupReservationFolio,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -716,7 +718,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("ChangeAllocationDates?pFromDate=" + pFromDate.ToString("yyyy-MM-dd HH:mm:ss") + 
                         "&pToDate=" + pToDate.ToString("yyyy-MM-dd HH:mm:ss") + "&pActiveUserID=" + pActiveUserID,
-                            pAllocations, RestSharp.Method.POST);
+                            pAllocations, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -736,7 +738,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<AllocationAccountStruct>("GetAllocationAccount?pProductID=" + pProductID +
                         "&pArrivalDate=" + pArrivalDate.ToString("yyyy-MM-dd"),
-                            RestSharp.Method.GET);
+                            RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -757,7 +759,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("ConvertToWaitlist?pReservationID=" + pReservationID + "&pEntireGroup=" + pEntireGroup +
                             "&pActiveUserID=" + pActiveUserID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -775,7 +777,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ReservationManagementStruct>>("LoadOnlineReservations",
-                           pFilterData, RestSharp.Method.POST);
+                           pFilterData, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -795,7 +797,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<ReadyForCheckInReservations>>("loadReadyForCheckInReservations?pArrivalDate=" + pArrivalDate.ToString("yyyy-MM-dd") +
                             "&pCheckAllGuests=" + pCheckAllGuests,
-                             RestSharp.Method.GET);
+                             RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -813,7 +815,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<CancelledReservations>>("GetCancelledReservationStruct?pFutureChecked=" + pFutureChecked,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -831,7 +833,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<CancelledConference>>("GetCancelledConferenceStruct?pFutureChecked=" + pFutureChecked,
-                                     RestSharp.Method.GET);
+                                     RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -849,7 +851,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<RefundReservations>>("GetRefundReservations?pShowProcessed=" + pShowProcessed,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -868,7 +870,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("CheckRefund?pResID=" + pResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -888,7 +890,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<ReadyForCheckOutReservations>>("loadReadyForCheckOutReservations?pDepartureDate=" + pDepartureDate.ToString("yyyy-MM-dd") +
                                 "&pZeroBalanceIsActive=" + pZeroBalanceIsActive,
-                                    RestSharp.Method.GET);
+                                    RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -909,7 +911,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<NoShowReservations>>("LoadNoShowReservations?pByArrivalDate=" + pByArrivalDate +
                             "&pByBalance=" + pByBalance + "&pArrivalDate=" + pArrivalDate.ToString("yyyy-MM-dd"),
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -933,7 +935,7 @@ namespace Lordalia.Api.Services.Builders
                 return await _restClient.WebApiCall<List<int>>("CountReservationsOnAllProducts?pDateArrival=" + pDateArrival.ToString("yyyy-MM-dd") +
                             "&pDateDeparture=" + pDateDeparture.ToString("yyyy-MM-dd") + "&pStartTime=" + encodeQueryValue(pStartTime) + "&pEndTime=" + encodeQueryValue(pEndTime) +
                             "&pIgnoreResID=" + pIgnoreResID,
-                             RestSharp.Method.GET);
+                             RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -958,7 +960,7 @@ namespace Lordalia.Api.Services.Builders
                 return await _restClient.WebApiCall<Int32>("CountReservationsOnProduct1?pDateArrival=" + pDateArrival.ToString("yyyy-MM-dd") +
                             "&pDateDeparture=" + pDateDeparture.ToString("yyyy-MM-dd") + "&pStartTime=" + encodeQueryValue(pStartTime) + "&pEndTime=" + encodeQueryValue(pEndTime) +
                             "&pProductID=" + pProductID + "&pIgnoreResID=" + pIgnoreResID,
-                             RestSharp.Method.GET);
+                             RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -976,7 +978,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("UpdateRestoredID?pResID=" + pResID + "&pRestoredID=" + pRestoredID, RestSharp.Method.GET);
+                return await _restClient.WebApiCall<bool>("UpdateRestoredID?pResID=" + pResID + "&pRestoredID=" + pRestoredID, RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1001,7 +1003,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("UploadBookingComReports?pNewDateDepart=" + pNewDateDepart.ToString("yyyy-MM-dd") + "&pNewTotal=" + pNewTotal +
                             "&pWebResNum=" + encodeQueryValue(pWebResNum) + "&pResID=" + pResID + "&pVenueID=" + pVenueID + "&pReportType=" + pReportType,
-                             RestSharp.Method.GET);
+                             RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1020,7 +1022,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("SetCCReported?pWebresNumber=" + encodeQueryValue(pWebresNumber) + "&pVenueID=" + pVenueID,
-                                     RestSharp.Method.GET);
+                                     RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1039,7 +1041,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("CheckCCReported?pWebresNumber=" + encodeQueryValue(pWebresNumber),
-                                     RestSharp.Method.GET);
+                                     RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1058,7 +1060,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<AccountContactDetails>>("GetAccountContactsDetails?pAccountID=" + pAccountID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1080,7 +1082,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<AccountContactDetails>("GetAccountContactDetails?pAccountID=" + pAccountID +
                             "&pContactID=" + pContactID + "&pStrictlyLoad=" + pStrictlyLoad,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1102,7 +1104,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("AddContact1?pResID=" + pResID + "&pContactID=" + pContactID +
                         "&pHaveAccount=" + pHaveAccount + "&pActiveUserID=" + pActiveUserID,
-                            RestSharp.Method.GET);
+                            RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1161,7 +1163,7 @@ namespace Lordalia.Api.Services.Builders
                 return await _restClient.WebApiCall<bool>("PostLordaliaWebAttachmentFile?pAccountID=" + pAccountID +
                                           "&pContactID=" + pContactID + "&pReservationID=" + pReservationID + 
                                           "&pActiveUserID=" + pActiveUserID,
-                                           postedFile, RestSharp.Method.POST);
+                                           postedFile, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1182,7 +1184,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("AddContactToRes?pContactID=" + pContactID + "&pResID=" + pResID +
                         "&pActiveUserID=" + pActiveUserID,
-                         RestSharp.Method.GET);
+                         RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1201,7 +1203,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<String>("CheckEnforcedFieldsText",
-                                pContact, RestSharp.Method.POST);
+                                pContact, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1226,7 +1228,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<ResAttachmentsDatatableView>>("LoadLordaliaWebAttachments?pResID=" + pResID +
                             "&pAccountID=" + pAccountID + "&pContactID=" + pContactID + "&pAttachmentIsNull=" + pAttachmentIsNull,
-                                pAtt, RestSharp.Method.POST);
+                                pAtt, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1245,9 +1247,9 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                                     RestSharp.Method.GET);
+                                     RestSharp.Method.Get);
                 return await _restClient.WebApiCall<ResponseStruct>("NoShowRemoveFromGroup?pActiveUserID=" + pActiveUserID,
-                                lReservation, RestSharp.Method.POST);
+                                lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1266,9 +1268,9 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                                     RestSharp.Method.GET);
+                                     RestSharp.Method.Get);
                 return await _restClient.WebApiCall<bool>("NoShowUploadBookingComReports?pWaiveNoShowFees=" + pWaiveNoShowFees,
-                                lReservation, RestSharp.Method.POST);
+                                lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1293,7 +1295,7 @@ namespace Lordalia.Api.Services.Builders
 
                 return await _restClient.WebApiCall<bool>("CanReportToBookingCom?pReportType=" + pReportType +
                                     "&pOrigDateDeparture=" + pOrigDateDeparture.ToString("yyyy-MM-dd"),
-                                    lReservation, RestSharp.Method.POST);
+                                    lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1312,7 +1314,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("SetWebChecked2?pActiveUserID=" + pActiveUserID,
-                                pResIDs, RestSharp.Method.POST);
+                                pResIDs, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1332,12 +1334,12 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                                           RestSharp.Method.GET);
+                                           RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pReservation, lReservation);
 
                 return await _restClient.WebApiCall<ResponseStruct>("NoShowGroupResult?pActiveUserID=" + pActiveUserID,
-                                 lReservation, RestSharp.Method.POST);
+                                 lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1358,7 +1360,7 @@ namespace Lordalia.Api.Services.Builders
                 SdhReservationModel pReservation = _mapper.Map<StructuredReservationModel, SdhReservationModel>(pRes);
 
                 return await _restClient.WebApiCall<List<ReservationMoveDetail>>("ReservationMoveContactDetails?pActiveUserID=" + pActiveUserID,
-                               pReservation, RestSharp.Method.POST);
+                               pReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1377,7 +1379,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<ResponseStruct>("MoveReservation?pActiveUserID=" + pActiveUserID,
-                                 pMoveResDetails, RestSharp.Method.POST);
+                                 pMoveResDetails, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1399,7 +1401,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ReserCopyResponseStruct>("ReservationCopyMultiple?pActiveUserID=" + pActiveUserID +
                             "&pAddResToGroup=" + pAddResToGroup + "&pActiveTerminalID=" + encodeQueryValue(pActiveTerminalID),
-            pData, RestSharp.Method.POST);
+            pData, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1417,7 +1419,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<LoadSelectedReservationsRoomsModel>>("ReservationCopyLoadRoomsMultiple?pRoomTypeID=" + pRoomTypeID,
-                                     pDate, RestSharp.Method.POST);
+                                     pDate, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1436,7 +1438,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<LoadRoomsDataTable>>("ReservationCopyLoadRooms",
-                                 pDate, RestSharp.Method.POST);
+                                 pDate, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1461,14 +1463,14 @@ namespace Lordalia.Api.Services.Builders
             {
 
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pRes.ReservationID,
-                             RestSharp.Method.GET);
+                             RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pRes, lReservation);
 
                 return await _restClient.WebApiCall<ResponseStruct>("CopyReservation?pArrivalDate=" + encodeQueryValue(pArrivalDate) +
                                 "&pDepartureDate=" + encodeQueryValue(pDepartureDate) + "&pProdID=" + pProdID + "&pAddResToGroup=" + pAddResToGroup
                                 + "&pActiveUserID=" + pActiveUserID,
-                                lReservation, RestSharp.Method.POST);
+                                lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1487,7 +1489,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<float>("GetDepositPercFromRes?pOtherAccID=" + pOtherAccID + "&pIsConference=" + pIsConference ,
-                               null, RestSharp.Method.POST);
+                               null, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1505,12 +1507,12 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pReservation, lReservation);
 
                 return await _restClient.WebApiCall<ResponseStruct>("SaveCancelledReservation?pActiveUserID=" + pActiveUserID,
-                                    lReservation, RestSharp.Method.POST);
+                                    lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1529,7 +1531,7 @@ namespace Lordalia.Api.Services.Builders
             var lProcCancelStruct = await buildProcessCancellation(pData);
 
             return await _restClient.WebApiCall<ResponseStruct>("CancelResAndTrans",
-                                lProcCancelStruct, RestSharp.Method.POST);
+                                lProcCancelStruct, RestSharp.Method.Post);
         }
 
         /// <summary>
@@ -1543,7 +1545,7 @@ namespace Lordalia.Api.Services.Builders
             var lProcCancelStruct = await buildProcessCancellation(pData);
 
             return await _restClient.WebApiCall<ResponseStruct>("CancelOnlineResAndTrans?pCommissionDeducted=" + pCommissionDeducted,
-                    lProcCancelStruct, RestSharp.Method.POST);
+                    lProcCancelStruct, RestSharp.Method.Post);
         }
 
 
@@ -1557,7 +1559,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<ResponseStruct>("CancelChannelRes",
-                                pCancelChannelRes, RestSharp.Method.POST);
+                                pCancelChannelRes, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1581,7 +1583,7 @@ namespace Lordalia.Api.Services.Builders
                 SdhReservationModel lReservation = _mapper.Map<StructuredReservationModel, SdhReservationModel>(pReservation);
 
                 return await _restClient.WebApiCall<ResponseStruct>("SaveReservation?pActiveUserID=" + pActiveUserID +
-                        "&pDoChecks=" + pDoChecks + "&pDoAutomatedEntries=" + pDoAutomatedEntries, lReservation, RestSharp.Method.POST);
+                        "&pDoChecks=" + pDoChecks + "&pDoAutomatedEntries=" + pDoAutomatedEntries, lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1601,7 +1603,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<MoveGroupResModel>("CheckAvail?pCalcFromDatabase=" + pCalcFromDatabase + "&pGroupResID=" + pGroupResID,
-                                    pTable, RestSharp.Method.POST);
+                                    pTable, RestSharp.Method.Post);
 
             }
             catch (Exception)
@@ -1625,7 +1627,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<moveGroupResResponse>("MovingGroupRes?pCount=" + pCount + "&pGroupReservationFolio=" + pGroupReservationFolio +
                             "&pApplyTargetRate=" + pApplyTargetRate + "&pActiveUserID=" + pActiveUserID,
-                                        pMoveGroupAvailData, RestSharp.Method.POST);
+                                        pMoveGroupAvailData, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1643,7 +1645,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("AutoCancelReservation",
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1660,7 +1662,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("LordaliaWebLoginRemindersCheck",
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1678,12 +1680,12 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                           RestSharp.Method.GET);
+                           RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pReservation, lReservation);
 
                 return await _restClient.WebApiCall<ResponseStruct>("ReservationDoAllChecks",
-                                lReservation, RestSharp.Method.POST);
+                                lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1702,12 +1704,12 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                          RestSharp.Method.GET);
+                          RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pReservation, lReservation);
 
                 return await _restClient.WebApiCall<ResponseStruct>("CheckEnforcedFields",
-                                lReservation, RestSharp.Method.POST);
+                                lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1727,12 +1729,12 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                           RestSharp.Method.GET);
+                           RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pReservation, lReservation);
 
                 return await _restClient.WebApiCall<bool>("RemoveContactFromReservation?pActiveUserID=" + pActiveUserID + "&pContactID=" + pContactID,
-                               lReservation, RestSharp.Method.POST);
+                               lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1754,7 +1756,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ResponseStruct>("SaveWizardReservation?pActiveTerminalID=" + encodeQueryValue(pActiveTerminalID) +
                                     "&pMasterProductID=" + pMasterProductID,
-                                        pData, RestSharp.Method.POST);
+                                        pData, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1774,7 +1776,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("SaveWizardReservationTrans?pResID=" + pResID + "&pActiveTerminalID=" + encodeQueryValue(pActiveTerminalID),
-                                     pResDetails, RestSharp.Method.POST);
+                                     pResDetails, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1793,7 +1795,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("AddGroupMember?pActiveTerminalID=" + encodeQueryValue(pActiveTerminalID),
-                                  pData, RestSharp.Method.POST);
+                                  pData, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1817,13 +1819,13 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                                                   RestSharp.Method.GET);
+                                                   RestSharp.Method.Get);
 
                 lReservation = _mapper.Map(pReservation, lReservation);
 
                 return await _restClient.WebApiCall<Boolean>("ProcessDeductDepositReservationCancelation?pActiveUserID=" + pActiveUserID + 
                         "&pReason=" + encodeQueryValue(pReason) + "&pProcessGuestPayment=" + pProcessGuestPayment + "&pReverseAll=" + pReverseAll + "&pActiveUserID=" + pActiveUserID,
-                                     lReservation, RestSharp.Method.POST);
+                                     lReservation, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -1842,7 +1844,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<decimal>("CalculateReservationBalance?pResID=" + pResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1860,7 +1862,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<decimal>("CalculateBalanceOnGroup?pResID=" + pReservationID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1879,7 +1881,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<BillAccount>>("GetBillingAccounts?pReservationID=" + pReservationID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1897,7 +1899,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<int>("IsGroupBooking?pResID=" + pResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1919,7 +1921,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("CanCancelBooking?pReservationID=" + pReservationID +
                        "&pGroupFolio=" + pGroupFolio + "&pConfResID=" + pConfResID,
-                        RestSharp.Method.GET);
+                        RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1938,7 +1940,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<int>("GetDefaultReservationRateNameID?pAccountID=" + pAccountID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1957,7 +1959,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("IsDisableCancelRooms?pConfID=" + pConfResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1976,7 +1978,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("CancelAutoCancelDate?pResID=" + pResID + "&pIsAutoCancel=" + pIsAutoCancel,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -1998,7 +2000,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Int32>("GetUserID?pReservationID=" + pReservationID +
                         "&pGroupResID=" + pGroupResID + "&pActiveUserID=" + pActiveUserID,
-                            RestSharp.Method.GET);
+                            RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2020,7 +2022,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("ReservationExist?pReservationID=" + pReservationID + "&pUserID=" + pUserID
                                    + "&pResetToActive=" + pResetToActive + "&pActiveUserID=" + pActiveUserID,
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2039,7 +2041,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("IsConferenceReservation?pResID=" + pResID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2057,7 +2059,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("RemoveReservation?pReservationID=" + pReservationID + "&pUserID=" + pUserID, RestSharp.Method.GET);
+                return await _restClient.WebApiCall<bool>("RemoveReservation?pReservationID=" + pReservationID + "&pUserID=" + pUserID, RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2079,7 +2081,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("ChangeGroupTentative?pResID=" + pResID + "&pGroupResID=" + pGroupResID
                                   + "&pIsTentative=" + pIsTentative + "&pStatusChanged=" + pStatusChanged,
-                                    RestSharp.Method.GET);
+                                    RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2103,7 +2105,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<bool>("ChangeGroupVals?pResID=" + pResID + "&pGroupResID=" + pGroupResID
                         + "&pField=" + encodeQueryValue(pField) + "&pVal=" + pVal + "&pChange=" + pChange + "&pActiveUserID=" + pActiveUserID,
-                                    RestSharp.Method.GET);
+                                    RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2121,7 +2123,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var lReservationModels = await _restClient.WebApiCall<List<SdhReservationModel>>("GetConferenceReservations?pConfID=" + pConfID,
-                            RestSharp.Method.GET);
+                            RestSharp.Method.Get);
                 return _mapper.Map<List<SdhReservationModel>, List<StructuredReservationModel>>(lReservationModels);
             }
             catch (Exception)
@@ -2140,7 +2142,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var lReservationModels = await _restClient.WebApiCall<List<SdhReservationModel>>("GetGroupReservations?pGroupReservationFolio=" + pGroupReservationFolio,
-                                                    null, RestSharp.Method.POST);
+                                                    null, RestSharp.Method.Post);
                 return _mapper.Map<List<SdhReservationModel>, List<StructuredReservationModel>>(lReservationModels);
             }
             catch (Exception)
@@ -2161,7 +2163,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("GetCommissionDeducted?pAccountID=" + pAccountID + "&pRateNameID=" + pRateNameID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (ApplicationException)
             {
@@ -2179,12 +2181,12 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 SdhReservationModel pRes = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pReservation.ReservationID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
 
                 pRes = _mapper.Map(pReservation, pRes);
 
                 return await _restClient.WebApiCall<bool>("ReservationHasInHouseTables",
-                                 pRes, RestSharp.Method.POST);
+                                 pRes, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2203,7 +2205,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("CheckForConfVenueCharge",
-                                 pOriginalResIDs, RestSharp.Method.POST);
+                                 pOriginalResIDs, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2222,7 +2224,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("GroupReservationsAllHavePax?pGroupReservationFolio=" + pGroupReservationFolio,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2244,7 +2246,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ResponseStruct>("GetAllowCheckOutMsg?pResID=" + pResID + "&pEntireGroup=" + pEntireGroup + 
                                 "&pIsConference=" + pIsConference,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2268,7 +2270,7 @@ namespace Lordalia.Api.Services.Builders
                                       "&pCheckGroup=" + pData.CheckGroup + "&pActiveUserMayCheckout=" + pData.ActiveUserMayCheckout
                                       + "&pEntireGroup=" + pData.EntireGroup + "&pAllowedStatus=" + pData.AllowedStatus +
                                       "&pActiveUserID=" + pData.ActiveUserID,
-                                        modelReservation, RestSharp.Method.POST);
+                                        modelReservation, RestSharp.Method.Post);
 
                 var reservationModel = _mapper.Map(lRes.Reservation, new StructuredReservationModel());
 
@@ -2290,7 +2292,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<RoomTypeMaxPax>>("GetMaxPaxPerProductType",
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2310,7 +2312,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Int32>("GetProductMaxPax?pProductID=" + pProductID,
-                                    RestSharp.Method.GET);
+                                    RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2331,7 +2333,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("HasPackageExtras?pResID=" + pResID + "&pUseOriginal=" + pUseOriginal,
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2350,7 +2352,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                await _restClient.WebApiCall<Boolean>("AddSRSAvailability?pReservationID=" + pReservationID + "&pForEntireGroup=" + pForEntireGroup,RestSharp.Method.GET);
+                await _restClient.WebApiCall<Boolean>("AddSRSAvailability?pReservationID=" + pReservationID + "&pForEntireGroup=" + pForEntireGroup,RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2368,7 +2370,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                  return await _restClient.WebApiCall<List<CreditNoteReservations>>("GetCreditNoteReservations?pAccountID=" + pAccountID,
-                                     RestSharp.Method.GET);
+                                     RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2388,7 +2390,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("ChangeGroupName?pGroupResID=" + pGroupResID + "&pGroupName=" + encodeQueryValue(pGroupName) + "&pActiveUserID=" + pActiveUserID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2408,7 +2410,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("ChangeGroupVoucher?pGroupResID=" + pGroupResID + "&pVoucher=" + encodeQueryValue(pVoucher) + "&pActiveUserID=" + pActiveUserID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2427,7 +2429,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("UpdateGroupContactNationalities?pResGroupFolio=" + pResGroupFolio + "&pCountryID=" + pCountryID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2447,7 +2449,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("ChangeGroupRemarks?pGroupResID=" + pGroupResID + "&pRemarks=" + encodeQueryValue(pRemarks) + "&pActiveUserID=" + pActiveUserID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2466,7 +2468,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<bool>("UpdateGroupRateAmounts?pGroupResID=" + pGroupResID + "&pActiveTerminalID=" + encodeQueryValue(pActiveTerminalID),
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2486,7 +2488,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Dictionary<int, int>>("CountReservationsOnProduct?pDateArrival=" + pDateArrival.ToString("yyyy-MM-dd HH:mm") + "&pDateDeparture=" + pDateDeparture.ToString("yyyy-MM-dd HH:mm"),
-                                  pProductIDs, RestSharp.Method.POST);
+                                  pProductIDs, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2510,7 +2512,7 @@ namespace Lordalia.Api.Services.Builders
                 System.Drawing.Color pBackColor = getColor(pRGBBackColor);
                 return await _restClient.WebApiCall<bool>("ChangeGroupColor?pGroupResID=" + pGroupResID + "&pSpecialColor=" + pSpecialColor +
                             "&pForeColor=" + pForeColor.ToArgb().ToString() + "&pBackColor=" + pBackColor.ToArgb().ToString(),
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2549,7 +2551,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<SdlReservationStatusModel>("GetReservationStatus?pReservationStatusID=" + pReservationStatusID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2567,7 +2569,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<int>("GetReservationStatusID?pResID=" + pResID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2585,7 +2587,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("IsDatesLockedFromConferences?pConfID=" + pConfID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2602,7 +2604,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<RoomingListDataStruct>>("GetRoomingListData?pGroupReservationFolio=" + pGroupReservationFolio, RestSharp.Method.GET);
+                return await _restClient.WebApiCall<List<RoomingListDataStruct>>("GetRoomingListData?pGroupReservationFolio=" + pGroupReservationFolio, RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2624,7 +2626,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("ChangeContact?pReservationID=" + pReservationID + "&pOldContactID=" + pOldContactID
                                     + "&pNewContactID=" + pNewContactID + "&pActiveUserID=" + pActiveUserID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2646,7 +2648,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("GetInvoiceBetweenDates?pConfResID=" + pConfResID
                                     + "&pReservationID=" + pReservationID + "&pArrivalDate=" + pArrivalDate.ToString("yyyy-MM-dd") + "&pDepartDate=" + pDepartDate.ToString("yyyy-MM-dd"),
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2666,7 +2668,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("SaveGroupDetailsToMembers?pGroupResID=" + pGroupResID + "&pActiveUserID=" + pActiveUserID,
-                                   pGroupDetails, RestSharp.Method.POST);
+                                   pGroupDetails, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2686,7 +2688,7 @@ namespace Lordalia.Api.Services.Builders
                 if (pConfID <= 0)
                     return false;
                 return await _restClient.WebApiCall<Boolean>("IsRoomLocked?pConfID=" + pConfID,
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2703,7 +2705,7 @@ namespace Lordalia.Api.Services.Builders
         private async Task<ProcessCancellationStruct> buildProcessCancellation(ProcCancelStruct pData)
         {
             var lReservation = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pData.Res.ReservationID,
-                                         RestSharp.Method.GET);
+                                         RestSharp.Method.Get);
 
             lReservation = _mapper.Map(pData.Res, lReservation);
 
@@ -2734,7 +2736,7 @@ namespace Lordalia.Api.Services.Builders
                             + "&pDateDeparture=" + pDateDeparture.ToString("yyyy-MM-dd") + "&pStartTime=" + encodeQueryValue(pStartTime) + "&pEndTime=" + encodeQueryValue(pEndTime)
                             + "&pIgnoreResID=" + pIgnoreResID + "&pConference=" + pConference,
 
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2757,13 +2759,13 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var lRes = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pMoveRes.ReservationID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
 
                 lRes = _mapper.Map(pMoveRes, lRes);
 
                 return await _restClient.WebApiCall<ResponseStruct>("MoveReservationTo?pProductID=" + pProductID + "&pDoRate=" + pDoRate
                                     + "&pApplyTargetRate=" + pApplyTargetRate + "&pActiveUserID=" + pActiveUserID,
-                                    lRes, RestSharp.Method.POST);
+                                    lRes, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2783,7 +2785,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<ResponseStruct>("RemoveFromGroup?pReservationID=" + pReservationID + "&pActiveUserID=" + pActiveUserID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2807,7 +2809,7 @@ namespace Lordalia.Api.Services.Builders
                 return await _restClient.WebApiCall<ResponseStruct>("MakeMasterRoom?pReservationID=" + pReservationID
                     + "&pCancelInvoices=" + pCancelInvoices + "&pCancelReason=" + encodeQueryValue(pCancelReason)
                     + "&pActiveUserID=" + pActiveUserID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2826,7 +2828,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<MessagesResponseStruct>("SaveRoomingListData",
-                                pRoomingListData, RestSharp.Method.POST);
+                                pRoomingListData, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2845,7 +2847,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ConfListStruct>>("GetActiveConferences",
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2867,7 +2869,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("AddGroupToConference?pConfResID=" + pConfResID + "&pGroupResID=" + pGroupResID
                                     + "&pActiveUserID=" + pActiveUserID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2890,7 +2892,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ResponseStruct>("DoResDayRates?pReservationID="
                        + pReservationID + "&pActiveTerminalNo=" + encodeQueryValue(pActiveTerminalNo) + "&pActiveUserID=" + pActiveUserID,
-                                 pDayRates, RestSharp.Method.POST);
+                                 pDayRates, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2908,7 +2910,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<String>("GetGuestName?pResID=" + pResID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2930,7 +2932,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<CalculatedDepositAmount>("CalculateDepositAmount?pReservationID=" + pReservationID
                         + "&pAccomOnly=" + pAccomOnly + "&pIncludeCommission=" + pIncludeCommission,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2950,7 +2952,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<float>("GetDepositPerc?pOtherAccID=" + pOtherAccID
                         + "&pIsConference=" + pIsConference,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -2968,7 +2970,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("SaveReservationDepositValues", pResDepositVals,
-                                  RestSharp.Method.POST);
+                                  RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -2989,7 +2991,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<ResSplitRoomItem>>("GetSplitRoomsList?pResID=" + pResID
                                     + "&pDateArrival=" + pDateArrival.ToString("yyyy-MM-dd") + "&pDateDeparture=" + pDateDeparture.ToString("yyyy-MM-dd"),
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3015,7 +3017,7 @@ namespace Lordalia.Api.Services.Builders
                 return await _restClient.WebApiCall<ResponseStruct>("SplitReservation?pReservationID="
                             + pReservationID + "&pApplyTargetRate=" + pApplyTargetRate + "&pUseLongStay=" + pUseLongStay +
                             "&pSplitInvoiced=" + pSplitInvoiced + "&pActiveUserID=" + pActiveUserID + "&pActiveTerminalNo=" + encodeQueryValue(pActiveTerminalNo) ,
-                                 pSelectedRoom, RestSharp.Method.POST);
+                                 pSelectedRoom, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -3033,7 +3035,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("IsDisableSplitRooms?pConfResID=" + pConfResID,
-                                  RestSharp.Method.GET);
+                                  RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3059,7 +3061,7 @@ namespace Lordalia.Api.Services.Builders
                 return await _restClient.WebApiCall<List<OverrideItem>>("GetOverrideRatesList?pRateNameID=" + pRateNameID
                                    + "&pDateArrival=" + pDateArrival.ToString("yyyy-MM-dd") + "&pProductID=" + pProductID + "&pAdults=" + pAdults + "&pResID=" + pResID
                                    + "&pConfResID=" + pConfResID,
-                                   RestSharp.Method.GET);
+                                   RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3105,7 +3107,7 @@ namespace Lordalia.Api.Services.Builders
 
 
                 return await _restClient.WebApiCall<bool>("OverrideRates",
-                               pGenerateInfoModel, RestSharp.Method.POST);
+                               pGenerateInfoModel, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -3123,7 +3125,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Int32>("GetReservationProductID?pResID=" + pResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3141,7 +3143,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Int32>("GetActiveInHouseResIDForTelProductID?pProductID=" + pProductID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3162,7 +3164,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ManageGroupRow>>("GetManageGroups?pDateArrival=" + pDateArrival.ToString("yyyy-MM-dd") + "&pSearchStr=" + encodeQueryValue(pSearchStr),
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3185,7 +3187,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("DeleteAttachment?pAttachmentID=" + pAttachmentID + "&pReservationID=" + pReservationID
                                        + "&pFileName=" + Uri.EscapeDataString(pFileName) + "&pActiveUserID=" + pActiveUserID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3205,7 +3207,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ResFormData>("LoadResFormData?pProductID=" + pProductID
                         + "&pResUserID=" + pResUserID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3223,7 +3225,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<ConferenceFormData>("LoadConferenceFormData?pResUserID=" + pResUserID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3244,7 +3246,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("UpdateResFromMotoPayment?pResID=" + pResID
                             + "&pAmount=" + pAmount,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3263,7 +3265,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<String>("GetPaymentResponsibilityName?pResID=" + pResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3282,7 +3284,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<String>("GetConferenceName?pResID=" + pResID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3305,7 +3307,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<Boolean>("UpdateWebReference?pReservationID=" + pReservationID
                            + "&pWebReference=" + encodeQueryValue(pWebReference) + "&pChannelID=" + pChannelID + "&pActiveUserID=" + pActiveUserID,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3321,7 +3323,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<bool> UpdatePastVCC()
         {
             return await _restClient.WebApiCall<Boolean>("UpdatePastVCC",
-                           RestSharp.Method.GET);
+                           RestSharp.Method.Get);
         }
 
         /// <summary>
@@ -3337,7 +3339,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<ResponseStruct>("CheckProdExistOnRate?pProductID=" + pProductID + "&pRateNameID=" + pRateNameID
                               + "&pArrivalDate=" + pArrivalDate.ToString("yyyy-MM-dd"),
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3355,7 +3357,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("GroupMemberHasCheckedOut?pGroupResID=" + pGroupResID,
-                                    RestSharp.Method.GET);
+                                    RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3382,7 +3384,7 @@ namespace Lordalia.Api.Services.Builders
                     "&pNewDepartureDate=" + pNewDepartureDate.ToString("yyyy-MM-dd") + 
                     "&pOldArrivalDate=" + pOldArrivalDate.ToString("yyyy-MM-dd") + 
                     "&pOldDepartDate=" + pOldDepartDate.ToString("yyyy-MM-dd"),
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3404,7 +3406,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<POSFileReservationData>>("GetPosFileReservationData?pResStatus=" + pResStatus
                         + "&pActiveOutsInPos=" + pActiveOutsInPos,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3422,7 +3424,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<InHouseConfResDataForAllocate>>("GetInHouseConfResDataForAllocate?pConfID=" + pConfID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3443,7 +3445,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 return await _restClient.WebApiCall<List<ConfDateForProd>>("GetConfDateForProd?pProductID=" + pProductID
                         + "&pArrivalDate=" + pArrivalDate.ToString("yyyy-MM-dd") + "&pDepartDate=" + pDepartDate.ToString("yyyy-MM-dd"),
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3462,7 +3464,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<List<ConfResIDProdID>>("GetConfResIDProdID?pConfResID=" + pConfResID,
-                                RestSharp.Method.GET);
+                                RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3479,7 +3481,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<String>("GetSHAPIInHouseGuests",
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3500,7 +3502,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<Boolean>("SetResersUpdated?pReservationStatusID=" + pReservationStatusID + "&pChannelID=" + pChannelID,
-                              pResers, RestSharp.Method.POST);
+                              pResers, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -3518,7 +3520,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<String>("GetPMSAPIInhouseGuests?pActiveOutStatus=" + pActiveOutStatus,
-                                 RestSharp.Method.GET);
+                                 RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3571,7 +3573,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhReservationModel>("SaveReservationModel?pUserID=" + pUserID, pRes, RestSharp.Method.POST);
+                return await _restClient.WebApiCall<SdhReservationModel>("SaveReservationModel?pUserID=" + pUserID, pRes, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -3590,7 +3592,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("SetConfSetupTypeDispSequence?seqNo=" + seqNo + "&pID=" + pID, pConfSetupTypes, RestSharp.Method.POST);
+                return await _restClient.WebApiCall<bool>("SetConfSetupTypeDispSequence?seqNo=" + seqNo + "&pID=" + pID, pConfSetupTypes, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -3606,7 +3608,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<Boolean>("CheckReserExistsWithProductID?pProductID=" + pProductID,RestSharp.Method.GET);
+                return await _restClient.WebApiCall<Boolean>("CheckReserExistsWithProductID?pProductID=" + pProductID,RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3624,7 +3626,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<String>("GetReservationsGuestString?pInclProducts=" + pInclProducts,RestSharp.Method.GET);
+                return await _restClient.WebApiCall<String>("GetReservationsGuestString?pInclProducts=" + pInclProducts,RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3640,7 +3642,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<String>("GetResGuestsAndAccountsString",RestSharp.Method.GET);
+                return await _restClient.WebApiCall<String>("GetResGuestsAndAccountsString",RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3656,7 +3658,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<POSRemoteResInHouseGuests>>("GetRemotePOSGuestsAndAccounts", RestSharp.Method.GET);
+                return await _restClient.WebApiCall<List<POSRemoteResInHouseGuests>>("GetRemotePOSGuestsAndAccounts", RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3674,7 +3676,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("CheckIfRateLinkedToReser?pRemoveID=" + pRemoveID + "&pOtherAccID=" + pOtherAccID, RestSharp.Method.GET);
+                return await _restClient.WebApiCall<bool>("CheckIfRateLinkedToReser?pRemoveID=" + pRemoveID + "&pOtherAccID=" + pOtherAccID, RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3697,7 +3699,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 // 30 Minutes
                 return await _restClient.WebApiCall<CheckedOutPastReservationsModel>("CheckOutPastReservations?pDateDepart=" + pDateDepart.ToString("yyyy-MM-dd") +
-                               "&pActiveUserID=" + pActiveUserID, RestSharp.Method.GET, 1800000);
+                               "&pActiveUserID=" + pActiveUserID, RestSharp.Method.Get, 1800000);
             }
             catch (Exception)
             {
@@ -3718,7 +3720,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 return await _restClient.WebApiCall<ReservationSummaryFormData>("LoadReservationSummaryFormData?pReservationID=" + pReservationID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
             }
             catch (Exception)
             {
@@ -3735,7 +3737,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var reservationDetailsData = await _restClient.WebApiCall<ReservationDetailsFormData>("LoadReservationDetailsFormData?pActiveUserID=" + pActiveUserID,
-                              pParams, RestSharp.Method.POST);
+                              pParams, RestSharp.Method.Post);
 
                 reservationDetailsData.Reservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(reservationDetailsData.backEndReservation);
                 reservationDetailsData.backEndReservation = null;
@@ -3756,7 +3758,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("IsTempStorage", pParams, RestSharp.Method.POST);
+                return await _restClient.WebApiCall<bool>("IsTempStorage", pParams, RestSharp.Method.Post);
             }
             catch (Exception)
             {
@@ -3773,7 +3775,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var reservationTransData = await _restClient.WebApiCall<ReservationTransFormData>("LoadReservationTransFormData?pReservationID=" + pReservationID + "&pActiveUserID=" + pActiveUserID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
 
                 reservationTransData.Reservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(reservationTransData.BackEndReservation);
                 reservationTransData.BackEndReservation = null;
@@ -3795,7 +3797,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var reservationGroupDetailsData = await _restClient.WebApiCall<ReservationGroupDetailsFormData>("LoadReservationGroupDetailsFormData?pReservationID=" + pReservationID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
                 reservationGroupDetailsData.Reservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(reservationGroupDetailsData.BackEndReservation);
                 reservationGroupDetailsData.BackEndReservation = null;
                 reservationGroupDetailsData.MasterReservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(reservationGroupDetailsData.BackEndMasterReservation);
@@ -3819,7 +3821,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var reservationGroupRoomingData = await _restClient.WebApiCall<ReservationGroupRoomingFormData>("LoadReservationGroupRoomingFormData?pReservationID=" + pReservationID + "&pActiveUserID=" + pActiveUserID,
-                              RestSharp.Method.GET);
+                              RestSharp.Method.Get);
                 reservationGroupRoomingData.Reservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(reservationGroupRoomingData.BackEndReservation);
                 reservationGroupRoomingData.BackEndReservation = null;
                 reservationGroupRoomingData.MasterReservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(reservationGroupRoomingData.BackEndMasterReservation);
@@ -3839,7 +3841,7 @@ namespace Lordalia.Api.Services.Builders
         /// <returns></returns>
         public async Task<int> GetFolioFromWebRef(string pWebRes)
         {
-            return await _restClient.WebApiCall<int>("GetFolioFromWebRef?pWebRes=" + System.Web.HttpUtility.UrlEncode(pWebRes), RestSharp.Method.GET);
+            return await _restClient.WebApiCall<int>("GetFolioFromWebRef?pWebRes=" + System.Web.HttpUtility.UrlEncode(pWebRes), RestSharp.Method.Get);
         }
 
         /// <summary>
@@ -3848,7 +3850,7 @@ namespace Lordalia.Api.Services.Builders
         /// <returns></returns>
         public async Task<List<NBIntAvailability>> GetNBIntAvailability()
         {
-            return await _restClient.WebApiCall<List<NBIntAvailability>>("GetNBIntAvailability", RestSharp.Method.GET);
+            return await _restClient.WebApiCall<List<NBIntAvailability>>("GetNBIntAvailability", RestSharp.Method.Get);
         }
 
 
@@ -3864,7 +3866,7 @@ namespace Lordalia.Api.Services.Builders
             {
 
                 return await _restClient.WebApiCall<String>("RestoreConference?pConfID=" + pConfID + "&pActiveUserID=" + pActiveUserID,
-                        null, Method.POST);
+                        null, Method.Post);
             }
             catch (Exception)
             {
@@ -3880,7 +3882,7 @@ namespace Lordalia.Api.Services.Builders
         /// <returns></returns>
         public async Task<Boolean> SaveOnlinePortalReservations(List<DownloadInfo> pReservations)
         {
-            return await _restClient.WebApiCall<bool>("SaveOnlinePortalReservations", pReservations, Method.POST);
+            return await _restClient.WebApiCall<bool>("SaveOnlinePortalReservations", pReservations, Method.Post);
         }
 
         /// <summary>
@@ -3895,7 +3897,7 @@ namespace Lordalia.Api.Services.Builders
         {
             return await _restClient.WebApiCall<List<GroupPreCheckInGuest>>(
                 "GetGroupPreCheckInGuests?pReservationID=" + pReservationID,
-                Method.GET);
+                Method.Get);
         }
 
 
@@ -3911,7 +3913,7 @@ namespace Lordalia.Api.Services.Builders
             return await _restClient.WebApiCall<GroupPreCheckInContactUpdateDto>(
                 "SaveGroupPreCheckInGuest",
                 pDto,
-                Method.POST);
+                Method.Post);
         }
 
         /// <summary>
@@ -3926,7 +3928,7 @@ namespace Lordalia.Api.Services.Builders
             return await _restClient.WebApiCall<List<GroupPreCheckInSendStatusDto>>(
                 "SendGroupPreCheckInLinks",
                 pDtos,
-                Method.POST);
+                Method.Post);
         }
 
 

@@ -46,7 +46,7 @@ namespace Lordalia.Api.Services.Builders
 
 		public async Task<bool> ResetCache()
 		{
-            bool result = await _restClient.WebApiCall<bool>("ResetCache", null, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("ResetCache", null, Method.Post);
             return result;
         }
 
@@ -55,7 +55,7 @@ namespace Lordalia.Api.Services.Builders
 		/// </summary>
 		public async Task<bool> SendEmail(Email pEmail)
         {
-            bool result = await _restClient.WebApiCall<bool>("SendEmail", pEmail, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("SendEmail", pEmail, Method.Post);
             return result;
         }
 
@@ -67,7 +67,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<string> CheckIfUpgradeNeeded(VersionStruct pVersion)
         {
-            string result = await _restClient.WebApiCall<string>("CheckIfUpgradeNeeded", pVersion, Method.POST);
+            string result = await _restClient.WebApiCall<string>("CheckIfUpgradeNeeded", pVersion, Method.Post);
             return result;
         }
 
@@ -119,7 +119,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> SaveVenueSigningKey(string pSigningKey)
         {
-            bool result = await _restClient.WebApiCall<bool>("SaveVenueSigningKey", pSigningKey, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("SaveVenueSigningKey", pSigningKey, Method.Post);
             return result;
         }
 
@@ -155,7 +155,7 @@ namespace Lordalia.Api.Services.Builders
                 }
 
                 string lParameters = "?pImportDocID=" + pImportDocID + "&pActiveUserID=" + pActiveUserID;
-                bool result = await _restClient.WebApiCall<bool>("PostImportedFile" + lParameters, lFile, Method.POST);
+                bool result = await _restClient.WebApiCall<bool>("PostImportedFile" + lParameters, lFile, Method.Post);
                 return result;
             }
             catch (Exception)
@@ -182,7 +182,7 @@ namespace Lordalia.Api.Services.Builders
                 }
 
                 string lParameters = "?pImportDocID=" + pImportDocID + "&pActiveUserID=" + pActiveUserID;
-                var result = await _restClient.WebApiCall<ImportedProductsStruct>("ImportProducts" + lParameters, lFile, Method.POST);
+                var result = await _restClient.WebApiCall<ImportedProductsStruct>("ImportProducts" + lParameters, lFile, Method.Post);
                 return result;
             }
             catch (Exception)
@@ -208,7 +208,7 @@ namespace Lordalia.Api.Services.Builders
                     fs.Read(lFile.Data, 0, lFile.ContentLength);
                 }
 
-                var result = await _restClient.WebApiCall<SdlGLCodesWebModel>("ImportGLCodes", lFile, Method.POST);
+                var result = await _restClient.WebApiCall<SdlGLCodesWebModel>("ImportGLCodes", lFile, Method.Post);
                 return result;
             }
             catch (Exception)
@@ -271,7 +271,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<string> GetShortURL(ShortURLParams pParams)
 		{
-            string result = await _restClient.WebApiCall<string>("GetShortURL", pParams, Method.POST);
+            string result = await _restClient.WebApiCall<string>("GetShortURL", pParams, Method.Post);
             return result;
         }
 
@@ -303,7 +303,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<int> GetSuperUserPassword(string pPassword)
 		{
             String lParameters = "?pPassword=" + HttpUtility.UrlEncode(pPassword);
-            int result = await _restClient.WebApiCall<int>("GetSuperUserPassword" + lParameters, null, Method.POST);
+            int result = await _restClient.WebApiCall<int>("GetSuperUserPassword" + lParameters, null, Method.Post);
             return result;
         }
 
@@ -533,7 +533,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 String lParameters = "?pActiveUserID=" + pActiveUserID + "&pBody=" + HttpUtility.UrlEncode(pBody) + "&pContactID=" + pContactID;
-                SMSModel result = await _restClient.WebApiCall<SMSModel>("LoadSMSMessage" + lParameters, pContacts, Method.POST);
+                SMSModel result = await _restClient.WebApiCall<SMSModel>("LoadSMSMessage" + lParameters, pContacts, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -591,21 +591,21 @@ namespace Lordalia.Api.Services.Builders
         public async Task<bool> SendSMS(SMSModel pMessage, int pActiveUserID, string pName, string pNumber)
         {
             String lParameters = "?pActiveUserID=" + pActiveUserID + "&pName=" + HttpUtility.UrlEncode(pName) + "&pNumber=" + HttpUtility.UrlEncode(pNumber);
-            bool result = await _restClient.WebApiCall<bool>("SendSMS" + lParameters, pMessage, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("SendSMS" + lParameters, pMessage, Method.Post);
             return result;
         }
 
         public async Task<bool> SendPreCheckInWhatsApp(WhatsAppPreCheckInVariables pVariables, int pActiveUserID)
         {
             String lParameters = "?pActiveUserID=" + pActiveUserID;
-            bool result = await _restClient.WebApiCall<bool>("SendPreCheckInWhatsApp" + lParameters, pVariables, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("SendPreCheckInWhatsApp" + lParameters, pVariables, Method.Post);
             return result;
         }
 
         public async Task<bool> SendLegacySMS(SdhReservationModel pRes, string pMessage, int pActiveUserID)
         {
             String lParameters = "?pMessage=" + HttpUtility.UrlEncode(pMessage) + "&pActiveUserID=" + pActiveUserID;
-            bool result = await _restClient.WebApiCall<bool>("SendLegacySMS" + lParameters, pRes, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("SendLegacySMS" + lParameters, pRes, Method.Post);
             return result;
         }
 
@@ -646,7 +646,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<byte[]> DownloadWebBackup(BackupDetails pBackup, int pVenueID)
         {
             String lParameters = "?pVenueID=" + pVenueID;
-            var result = await _restClient.WebApiCall<byte[]>("DownloadWebBackup" + lParameters, pBackup, Method.POST);
+            var result = await _restClient.WebApiCall<byte[]>("DownloadWebBackup" + lParameters, pBackup, Method.Post);
             return result;
         }
 
@@ -692,7 +692,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<QRCodeMFA> GetUserQRCode(QRCodeMFA pData)
         {
-            var result = await _restClient.WebApiCall<QRCodeMFA>("GetUserQRCode", pData, Method.POST);
+            var result = await _restClient.WebApiCall<QRCodeMFA>("GetUserQRCode", pData, Method.Post);
             return result;
         }
 
@@ -700,7 +700,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                bool result = await _restClient.WebApiCall<bool>("CheckMFA", pDetails, Method.POST);
+                bool result = await _restClient.WebApiCall<bool>("CheckMFA", pDetails, Method.Post);
                 return result;
             }
             catch
@@ -711,7 +711,7 @@ namespace Lordalia.Api.Services.Builders
 
         public async Task<bool> SaveAttachmentWeb(SdlAttachmentModel pAttachment)
         {
-            bool result = await _restClient.WebApiCall<bool>("SaveAttachmentWeb", pAttachment, Method.POST);
+            bool result = await _restClient.WebApiCall<bool>("SaveAttachmentWeb", pAttachment, Method.Post);
             return result;
         }
 
@@ -727,7 +727,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 String lParameters = "?pUserID=" + pUserID;
-                bool result = await _restClient.WebApiCall<bool>("UserAcceptedTerms" + lParameters, null, Method.POST);
+                bool result = await _restClient.WebApiCall<bool>("UserAcceptedTerms" + lParameters, null, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -756,7 +756,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                await _restClient.WebApiCall("RemoveServerStartUpData", Method.POST);
+                await _restClient.WebApiCall("RemoveServerStartUpData", Method.Post);
             }
             catch (ApplicationException)
             {
@@ -768,7 +768,7 @@ namespace Lordalia.Api.Services.Builders
 		{
             try
             {
-                await _restClient.WebApiCall("FixAgentRates", Method.POST);
+                await _restClient.WebApiCall("FixAgentRates", Method.Post);
             }
             catch (ApplicationException)
             {
@@ -780,7 +780,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                await _restClient.WebApiCall("StartPayBayListeners", Method.POST);
+                await _restClient.WebApiCall("StartPayBayListeners", Method.Post);
             }
             catch (ApplicationException)
             {
@@ -792,7 +792,7 @@ namespace Lordalia.Api.Services.Builders
 		{
             try
             {
-                await _restClient.WebApiCall("SyncDailyProductStatusReset", pVenueIDs, Method.POST);
+                await _restClient.WebApiCall("SyncDailyProductStatusReset", pVenueIDs, Method.Post);
             }
             catch (ApplicationException)
             {
@@ -804,7 +804,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var result = await _restClient.WebApiCall<bool>("SyncSRS", pVenueIDs, Method.POST);
+                var result = await _restClient.WebApiCall<bool>("SyncSRS", pVenueIDs, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -817,7 +817,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var result = await _restClient.WebApiCall<bool>("CleanupReportCache", pVenueIDs, Method.POST);
+                var result = await _restClient.WebApiCall<bool>("CleanupReportCache", pVenueIDs, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -830,7 +830,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var result = await _restClient.WebApiCall<bool>("SyncSurveys", pVenueIDs, Method.POST);
+                var result = await _restClient.WebApiCall<bool>("SyncSurveys", pVenueIDs, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -843,7 +843,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var result = await _restClient.WebApiCall<bool>("SyncBDCReviews", pVenueIDs, Method.POST);
+                var result = await _restClient.WebApiCall<bool>("SyncBDCReviews", pVenueIDs, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -857,7 +857,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 String lParameters = "?pLastChecked=" + Uri.EscapeDataString(pLastChecked.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
-                var result = await _restClient.WebApiCall<bool>("MustReloadCache" + lParameters, null, Method.POST);
+                var result = await _restClient.WebApiCall<bool>("MustReloadCache" + lParameters, null, Method.Post);
                 return result;
             }
             catch (ApplicationException)
@@ -870,7 +870,7 @@ namespace Lordalia.Api.Services.Builders
 		{
 			try
 			{
-                int result = await _restClient.WebApiCall<int>("MetaReindex", null, Method.POST);
+                int result = await _restClient.WebApiCall<int>("MetaReindex", null, Method.Post);
                 return result;
             }
 			catch (ApplicationException)
@@ -883,7 +883,7 @@ namespace Lordalia.Api.Services.Builders
 		{
 			try
 			{
-                int result = await _restClient.WebApiCall<int>("MetaUpdateSequences", null, Method.POST);
+                int result = await _restClient.WebApiCall<int>("MetaUpdateSequences", null, Method.Post);
                 return result;
 			}
 			catch (ApplicationException)
@@ -896,7 +896,7 @@ namespace Lordalia.Api.Services.Builders
 		{
 			try
 			{
-                int result = await _restClient.WebApiCall<int>("DeleteReplication", null, Method.POST);
+                int result = await _restClient.WebApiCall<int>("DeleteReplication", null, Method.Post);
                 return result;
 			}
 			catch (ApplicationException)
@@ -922,7 +922,7 @@ namespace Lordalia.Api.Services.Builders
         {
 			try
 			{
-                var result = await _restClient.WebApiCall<bool>("DoMetaUpdate", pDBScripts, Method.POST);
+                var result = await _restClient.WebApiCall<bool>("DoMetaUpdate", pDBScripts, Method.Post);
                 return result;
 			}
 			catch (ApplicationException)
@@ -935,7 +935,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                await _restClient.WebApiCall("SyncSHD", pVenueIDs, Method.POST);
+                await _restClient.WebApiCall("SyncSHD", pVenueIDs, Method.Post);
             }
             catch (ApplicationException)
             {
@@ -947,7 +947,7 @@ namespace Lordalia.Api.Services.Builders
 		{
             try
             {
-                var lResult = await _restClient.WebApiCall<AddPaymentFormData>("LoadAddPaymentFormData", pParams, Method.POST);
+                var lResult = await _restClient.WebApiCall<AddPaymentFormData>("LoadAddPaymentFormData", pParams, Method.Post);
                 lResult.Reservation = _mapper.Map<SdhReservationModel, StructuredReservationModel>(lResult.BackEndReservation);
                 lResult.BackEndReservation = null;
                 return lResult;

@@ -4,7 +4,7 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Lordalia.Api.Services.Communication;
 using System.Collections.Generic;
-using static Infrastructure.Common.Enums;
+using Infrastructure.Common.Enums;
 using Message = Infrastructure.Common.Message;
 
 namespace Lordalia.Api.Services.Builders

@@ -1,6 +1,6 @@
 using AutoMapper;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Structs;
 using Lordalia.Api.Services.Communication;
 using RestSharp;

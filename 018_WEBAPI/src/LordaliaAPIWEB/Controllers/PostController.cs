@@ -56,7 +56,7 @@ namespace WEBAPI.Controllers
     [HttpPost("PostToPastel")]
     public async Task<byte[]> PostToPastel(int pAccountingExportID)
     {
-      SdlPastelSageExport posting = new SdlPastelSageExport(pAccountingExportID);
+      GarletorPastelSageExport posting = new GarletorPastelSageExport(pAccountingExportID);
       await posting.DoExport();
       return posting.DownloadZipFile();
     }
@@ -73,7 +73,7 @@ namespace WEBAPI.Controllers
        }
        else
        {
-         SdlPastelSageExport posting = new SdlPastelSageExport(pAccountingExportID, pAccountingType);
+         GarletorPastelSageExport posting = new GarletorPastelSageExport(pAccountingExportID, pAccountingType);
          await posting.DoExportSummary();
          return posting.DownloadZipFile();
        }
@@ -106,9 +106,9 @@ namespace WEBAPI.Controllers
     }
 
     [HttpPost("LoadGLCodesData")]
-    public SdlGLCodesWeb LoadGLCodesData(List<XeroAccount> pXeroAccounts)
+    public GarletorGLCodesWeb LoadGLCodesData(List<XeroAccount> pXeroAccounts)
     {
-      SdlGLCodesWeb GLCodes = new SdlGLCodesWeb(pXeroAccounts);
+      GarletorGLCodesWeb GLCodes = new GarletorGLCodesWeb(pXeroAccounts);
       return GLCodes;
     }
 

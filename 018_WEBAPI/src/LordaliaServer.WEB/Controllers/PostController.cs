@@ -234,7 +234,7 @@ namespace WEBAPI.Controllers
             {
                 if (reservation.OtherAccID > 0)
                 {
-                    string specialBtnText = await SdlAccount.GetSpecialText(reservation.OtherAccID);
+                    string specialBtnText = await GarletorAccount.GetSpecialText(reservation.OtherAccID);
                     resFormData.SpecialButtonText = specialBtnText;
                 }
                 else

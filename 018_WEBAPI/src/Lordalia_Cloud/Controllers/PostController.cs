@@ -28,35 +28,35 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveProductsList")]
         public async Task<bool> SaveProductsList(List<OnlineOrderingProductModel> pProduct)
         {
-            bool saveProdList = await SdlOnlineOrderingProduct.SaveProductsList(pProduct);
+            bool saveProdList = await GarletorOnlineOrderingProduct.SaveProductsList(pProduct);
             return saveProdList;
         }
 
         [HttpPost("SaveOnlineOrderingProductFromAdd")]
         public async Task<int> SaveOnlineOrderingProductFromAdd(OnlineOrderingProdModel pProduct)
         {
-            int result = await SdlOnlineOrderingProduct.SaveAddedProd(pProduct);
+            int result = await GarletorOnlineOrderingProduct.SaveAddedProd(pProduct);
             return result;
         }
 
         [HttpPost("SaveCategoryToTerminal")]
         public async Task<bool> SaveCategoryToTerminal(List<CategoryStoragePrinter> pCat, int pTerminalID)
         {
-            bool save = await SdlOnlineOrderingProduct.SaveCategoryToTerminal(pCat, pTerminalID);
+            bool save = await GarletorOnlineOrderingProduct.SaveCategoryToTerminal(pCat, pTerminalID);
             return save;
         }
 
         [HttpPost("SaveOnlineOrderingDisplaySequenceCategories")]
         public async Task<bool> SaveOnlineOrderingDisplaySequenceCategories(List<SaveCategoriesModel> pCategoryDisplay)
         {
-            bool save = await SdlOnlineOrderingProduct.SaveDisplaySequenceCategories(pCategoryDisplay);
+            bool save = await GarletorOnlineOrderingProduct.SaveDisplaySequenceCategories(pCategoryDisplay);
             return save;
         }
 
         [HttpPost("SaveOnlineOrderingDisplaySequenceSubCategories")]
         public async Task<bool> SaveOnlineOrderingDisplaySequenceSubCategories(List<SaveCategoriesModel> pSubCategoryDisplay)
         {
-            bool save = await SdlOnlineOrderingProduct.SaveDisplaySequenceSubCategories(pSubCategoryDisplay);
+            bool save = await GarletorOnlineOrderingProduct.SaveDisplaySequenceSubCategories(pSubCategoryDisplay);
             return save;
         }
 
@@ -162,7 +162,7 @@ namespace WEBAPI.Controllers
         [HttpPost("UpdateReconBalances")]
         public bool UpdateReconBalances(int pReconID, decimal pOpeningBalance, int pActiveUserID)
         {
-            SdlMonthEnds.UpdateReconBalances(pReconID, pOpeningBalance, pActiveUserID);
+            GarletorMonthEnds.UpdateReconBalances(pReconID, pOpeningBalance, pActiveUserID);
             return true;
         }
 

@@ -349,7 +349,7 @@ namespace WEBAPI.Controllers
         [HttpGet("LoadCommunicationData")]
         public async Task<List<CommunicationModel>> LoadCommunicationData(DateTime pSentDate, int pCategoryID)
         {
-            return await SdlCommunication.LoadCommunicationData(pSentDate, pCategoryID);
+            return await GarletorCommunication.LoadCommunicationData(pSentDate, pCategoryID);
         }
 
         [HttpGet("GetLIRSInvoices")]
@@ -390,7 +390,7 @@ namespace WEBAPI.Controllers
         [HttpGet("DeactivateOnlineOrderingProduct")]
         public async Task<bool> DeactivateOnlineOrderingProduct(bool pDeactivate, int pOnlineOrderingProductID)
         {
-            return await SdlOnlineOrderingProduct.DeactivateOnlineOrderingProduct(pDeactivate, pOnlineOrderingProductID);
+            return await GarletorOnlineOrderingProduct.DeactivateOnlineOrderingProduct(pDeactivate, pOnlineOrderingProductID);
         }
 
         [HttpGet("LoadReservationSummaryFormData")]
@@ -434,7 +434,7 @@ namespace WEBAPI.Controllers
 
                 Task.Run(async () => {
                     lResFormData.BookedByName = lResFormData.Reservation.OtherAccID <= 0 ?
-                    "< Guest >" : await SdlAccount.GetName(lResFormData.Reservation.OtherAccID);
+                    "< Guest >" : await GarletorAccount.GetName(lResFormData.Reservation.OtherAccID);
                     if (lResFormData.Reservation.AgentID == lResFormData.Reservation.OtherAccID)
                     {
                         lResFormData.PaymentResponsibilityName = lResFormData.BookedByName;
@@ -444,7 +444,7 @@ namespace WEBAPI.Controllers
 
                 Task.Run(async () => {
                     lResFormData.PaymentResponsibilityName = lResFormData.Reservation.AgentID <= 0 ?
-                    "< Guest >" : await SdlAccount.GetName(lResFormData.Reservation.AgentID);
+                    "< Guest >" : await GarletorAccount.GetName(lResFormData.Reservation.AgentID);
                     if (lResFormData.Reservation.OtherAccID == lResFormData.Reservation.AgentID)
                     {
                         lResFormData.BookedByName = lResFormData.PaymentResponsibilityName;
@@ -489,7 +489,7 @@ namespace WEBAPI.Controllers
 
                 Task.Run(async () => {
                     lResFormData.BookedByName = lResFormData.BackEndReservation.OtherAccID <= 0 ?
-                    "< Guest >" : await SdlAccount.GetName(lResFormData.BackEndReservation.OtherAccID);
+                    "< Guest >" : await GarletorAccount.GetName(lResFormData.BackEndReservation.OtherAccID);
                     if (lResFormData.BackEndReservation.AgentID == lResFormData.BackEndReservation.OtherAccID)
                     {
                         lResFormData.PaymentResponsibilityName = lResFormData.BookedByName;
@@ -499,7 +499,7 @@ namespace WEBAPI.Controllers
 
                 Task.Run(async () => {
                     lResFormData.PaymentResponsibilityName = lResFormData.BackEndReservation.AgentID <= 0 ?
-                    "< Guest >" : await SdlAccount.GetName(lResFormData.BackEndReservation.AgentID);
+                    "< Guest >" : await GarletorAccount.GetName(lResFormData.BackEndReservation.AgentID);
                     if (lResFormData.BackEndReservation.OtherAccID == lResFormData.BackEndReservation.AgentID)
                     {
                         lResFormData.BookedByName = lResFormData.PaymentResponsibilityName;

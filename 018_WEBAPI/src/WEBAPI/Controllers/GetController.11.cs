@@ -14,12 +14,13 @@ using BelraBex.Lordalia;
 using BelraBex.SvcApi;
 using BelraBex.SvcApi.Structs;
 using WEBAPI.Attributes;
+using Microsoft.AspNetCore.Mvc;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController, ReloadCache]
-    public class GetController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ApiController, ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    public partial class GetController : Controller
     {
         #region [Functions]
         #region [Misc]

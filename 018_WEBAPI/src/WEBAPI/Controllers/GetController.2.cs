@@ -325,13 +325,13 @@ namespace WEBAPI.Controllers
         [HttpGet("IsLoggedOn")]
         public async System.Threading.Tasks.Task<bool> IsLoggedOn(int pCurrentUserID, ShAppTypes pAppType)
         {
-            return await SdlUserLogin.IsLoggedOn(pCurrentUserID, pAppType);
+            return await GarletorUserLogin.IsLoggedOn(pCurrentUserID, pAppType);
         }
 
         [HttpGet("LogIn")]
         public async System.Threading.Tasks.Task<bool> LogIn(int pCurrentUserID, ShAppTypes pAppType)
         {
-            return await SdlUserLogin.LogIn(pCurrentUserID, pAppType);
+            return await GarletorUserLogin.LogIn(pCurrentUserID, pAppType);
         }
 
         [HttpGet("GetOccupancyAnalysisDashboardData")]

@@ -33,7 +33,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GenerateSummaryExportReport")]
         public async Task<ReportModel> GenerateSummaryExportReport(int pFromReconID, int pReconID, ReportAccountingType pReportAccountingType, bool pDisplayRevCentres)
         {
-            AccountingExportStruct lAccountingExportStruct = await SdlMonthEnds.GetAcountingSummaryData(pReportAccountingType, pFromReconID, pReconID);
+            AccountingExportStruct lAccountingExportStruct = await GarletorMonthEnds.GetAcountingSummaryData(pReportAccountingType, pFromReconID, pReconID);
             AccountingSummaryExportPrintingData lAccountingSummaryExportPrintData = new AccountingSummaryExportPrintingData { itemData = DayEndAnalysisClass.AccountingSummaryExportPrintReport(lAccountingExportStruct, pFromReconID, pReconID, pReportAccountingType, pDisplayRevCentres) };
             ExportSummary lExportSummaryReport = new ExportSummary();
             return lExportSummaryReport.doExportSummaryPrint(pFromReconID, pReconID, lAccountingSummaryExportPrintData);
@@ -42,21 +42,21 @@ namespace WEBAPI.Controllers
         [HttpGet("DebtorprintReport")]
         public async Task<DebtorLedgerModel> DebtorprintReport(int pReconID)
         {
-            (AccountingReconStruct recon, DayEndAnalysisClass.LedgerMovements ledgerItems) = await SdlMonthEnds.GetDebtorLedgerReportData(pReconID);
+            (AccountingReconStruct recon, DayEndAnalysisClass.LedgerMovements ledgerItems) = await GarletorMonthEnds.GetDebtorLedgerReportData(pReconID);
             return DayEndAnalysisClass.DebtorprintReport(recon, pReconID);
         }
 
         [HttpGet("GuestLedgerPrintReport")]
         public async Task<GuestLedgerModel> GuestLedgerPrintReport(int pReconID)
         {
-            (AccountingReconStruct recon, DayEndAnalysisClass.LedgerMovements ledgerItems) = await SdlMonthEnds.GetGuestLedgerReportData(pReconID);
+            (AccountingReconStruct recon, DayEndAnalysisClass.LedgerMovements ledgerItems) = await GarletorMonthEnds.GetGuestLedgerReportData(pReconID);
             return DayEndAnalysisClass.GuestLedgerPrintReport(recon, pReconID);
         }
 
         [HttpGet("DepositLedgerPrintReport")]
         public async Task<DepositLedgerModel> DepositLedgerPrintReport(int pReconID)
         {
-            (AccountingReconStruct recon, DayEndAnalysisClass.LedgerMovements ledgerItems) = await SdlMonthEnds.GetDepositLedgerReportData(pReconID);
+            (AccountingReconStruct recon, DayEndAnalysisClass.LedgerMovements ledgerItems) = await GarletorMonthEnds.GetDepositLedgerReportData(pReconID);
             return DayEndAnalysisClass.DepositLedgerPrintReport(recon, pReconID);
         }
 
@@ -149,13 +149,13 @@ namespace WEBAPI.Controllers
         [HttpGet("CheckIfAccountNameExist")]
         public bool CheckIfAccountNameExist(string pAccountName, int pAccountID)
         {
-            return SdlAccount.CheckIfAccountNameExist(pAccountName, pAccountID);
+            return GarletorAccount.CheckIfAccountNameExist(pAccountName, pAccountID);
         }
 
         [HttpGet("IsRedFlagAccount")]
         public async Task<bool> IsRedFlagAccount(int pAccountID)
         {
-            return await SdlAccount.IsRedFlag(pAccountID);
+            return await GarletorAccount.IsRedFlag(pAccountID);
         }
 
         [HttpGet("ContactIsRedFlag")]

@@ -244,13 +244,13 @@ namespace WEBAPI.Controllers
         [HttpGet("GetAllCompanySources")]
         public async Task<List<CompanySource>> GetAllCompanySources()
         {
-            return await BelraBex.SdlAccount.GetAllCompanySources();
+            return await BelraBex.GarletorAccount.GetAllCompanySources();
         }
 
         [HttpGet("GetAccountType")]
         public SdlAccountTypeModel GetAccountType(int pAccountTypeID)
         {
-            SdlAccountTypeModel lAccountType = BelraBex.SdlAccountType.GetAccountType(pAccountTypeID);
+            SdlAccountTypeModel lAccountType = BelraBex.GarletorAccountType.GetAccountType(pAccountTypeID);
             return lAccountType;
         }
 
@@ -270,14 +270,14 @@ namespace WEBAPI.Controllers
         [HttpGet("GetBookedByPayByAccounts")]
         public async Task<List<AccountsStruct>> GetBookedByPayByAccounts(string pAccountName)
         {
-            List<AccountsStruct> lAccounts = await BelraBex.SdlAccount.LoadBookedByPayByAccounts(pAccountName);
+            List<AccountsStruct> lAccounts = await BelraBex.GarletorAccount.LoadBookedByPayByAccounts(pAccountName);
             return lAccounts;
         }
 
         [HttpGet("GetAccountContacts")]
         public async Task<List<SdlContactModel>?> GetAccountContacts(int pAccountID, bool pOnlyIsActive)
         {
-            List<SdlContactModel>? lContacts = await BelraBex.SdlAccount.GetContacts(pAccountID);
+            List<SdlContactModel>? lContacts = await BelraBex.GarletorAccount.GetContacts(pAccountID);
             if ((lContacts != null && lContacts.Count > 0)  && pOnlyIsActive) 
             {
                 lContacts = lContacts.Where(ac => ac.IsActive).ToList();
@@ -289,14 +289,14 @@ namespace WEBAPI.Controllers
         [HttpGet("GetAccountContactsDetails")]
         public async Task<List<AccountContactDetails>> GetAccountContactsDetails(int pAccountID)
         {
-            List<AccountContactDetails> lContactDetailsList = await BelraBex.SdlAccount.GetContactDetails(pAccountID);
+            List<AccountContactDetails> lContactDetailsList = await BelraBex.GarletorAccount.GetContactDetails(pAccountID);
             return lContactDetailsList;
         }
 
         [HttpGet("GetAccountContactDetails")]
         public async Task<AccountContactDetails> GetAccountContactDetails(int pAccountID, int pContactID, bool pStrictlyLoad)
         {
-            AccountContactDetails lContactDetails = await BelraBex.SdlAccount.GetContactDetails(pAccountID, pContactID, pStrictlyLoad);
+            AccountContactDetails lContactDetails = await BelraBex.GarletorAccount.GetContactDetails(pAccountID, pContactID, pStrictlyLoad);
             return lContactDetails;
         }
 
@@ -456,7 +456,7 @@ namespace WEBAPI.Controllers
         [HttpGet("OnlinePortalGetLocalAccounts")]
         public async Task<List<OnlinePortalLocalAccount>> OnlinePortalGetLocalAccounts(bool pIncludeDeactivated)
         {
-            List<OnlinePortalLocalAccount> lOnlinePortalLocalAccount = await BelraBex.SdlAccount.OnlinePortalGetLocalAccounts(pIncludeDeactivated);
+            List<OnlinePortalLocalAccount> lOnlinePortalLocalAccount = await BelraBex.GarletorAccount.OnlinePortalGetLocalAccounts(pIncludeDeactivated);
             return lOnlinePortalLocalAccount;
         }
 

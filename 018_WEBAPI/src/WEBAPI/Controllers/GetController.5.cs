@@ -366,7 +366,7 @@ namespace WEBAPI.Controllers
         {
             try
             {
-                return await SdlPaymentDevices.GetCardMachineStatus(pDeviceID);
+                return await GarletorPaymentDevices.GetCardMachineStatus(pDeviceID);
             }
             catch (Exception ex)
             {
@@ -389,7 +389,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetRealTimeRateNameID")]
         public async Task<int> GetRealTimeRateNameID(int pAccountID)
         {
-            return await SdlAccount.GetRealTimeRateNameID(pAccountID);
+            return await GarletorAccount.GetRealTimeRateNameID(pAccountID);
         }
 
         [HttpGet("GetFolioFromWebRef")]

@@ -290,7 +290,7 @@ namespace WEBAPI.Controllers
 				MessageText = ""
 			};
 
-			(bool lResult, string lMessage) = await SdlMonthEnds.CanExport(pReportAccountingType, pExportID);
+			(bool lResult, string lMessage) = await GarletorMonthEnds.CanExport(pReportAccountingType, pExportID);
 
 			response.Result = lResult;
 			response.MessageText = lMessage;
@@ -482,7 +482,7 @@ namespace WEBAPI.Controllers
 		[HttpGet("GetInValidPastelAccounts")]
 		public async Task<List<string>> GetInValidPastelAccounts(int pReconID, bool pIsDayEnd)
 		{
-			List<string> lList = await SdlAccount.GetInValidPastelAccounts(pReconID, pIsDayEnd);
+			List<string> lList = await GarletorAccount.GetInValidPastelAccounts(pReconID, pIsDayEnd);
 
 			return lList;
 		}

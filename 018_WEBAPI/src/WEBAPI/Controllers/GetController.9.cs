@@ -5,7 +5,7 @@ using Google.Authenticator;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models.Channel_Management;
 using Infrastructure.Common.Models.Permissions;
-using Infrastructure.Common.Models.GarletorReportModels;
+using Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
@@ -28,7 +28,7 @@ using System.Text.Json;
 using WEBAPI.Attributes;
 using WEBAPI.Mappers;
 using static Infrastructure.Common.Models.Permissions.FnPermissionModel;
-using Chart = Infrastructure.Common.Models.GarletorReportModels.Chart;
+using Chart = Infrastructure.Common.Models.SdlReportModels.Chart;
 using TaskStatus = Infrastructure.Common.Enums.TaskStatus;
 using Methods = Infrastructure.Common.Utilities.Methods;
 using Task = System.Threading.Tasks.Task;
@@ -413,7 +413,7 @@ namespace WEBAPI.Controllers
         }
 
         [HttpGet("LoadAllPaymentTypes")]
-        public List<GarletorPaymentTypeModel> LoadAllPaymentTypes()
+        public List<SdlPaymentTypeModel> LoadAllPaymentTypes()
         {
             return GarletorCache.PaymentTypes;
         }
@@ -421,7 +421,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetSQLVersion")]
         public async Task<int> GetSQLVersion()
         {
-            var mGetSQLVersion = await GarletorVenueInfo.GetSQLVersion();
+            var mGetSQLVersion = await SdlVenueInfo.GetSQLVersion();
             return mGetSQLVersion;
         }
 
@@ -439,18 +439,18 @@ namespace WEBAPI.Controllers
         }
        
         [HttpGet("LoadAllVenues")]
-        public async Task<List<GarletorVenueInfoModel>?> LoadAllVenues()
+        public async Task<List<SdlVenueInfoModel>?> LoadAllVenues()
         {
-            var mAllVenues = await GarletorVenueInfo.LoadAll();
+            var mAllVenues = await SdlVenueInfo.LoadAll();
 
-            List<GarletorVenueInfoModel> mVenues = new List<GarletorVenueInfoModel>();
+            List<SdlVenueInfoModel> mVenues = new List<SdlVenueInfoModel>();
             if (mAllVenues == null || mAllVenues.Count <= 0 || mAllVenues[0] == null)
             {
-                mVenues.Add(new GarletorVenueInfoModel());
+                mVenues.Add(new SdlVenueInfoModel());
                 return mVenues;
             }
 
-            foreach (GarletorVenueInfoModel mVenue in mAllVenues)
+            foreach (SdlVenueInfoModel mVenue in mAllVenues)
             {
                 mVenues.Add(mVenue);
             }
@@ -459,18 +459,18 @@ namespace WEBAPI.Controllers
         }
 
         [HttpGet("GetActiveVenueBase")]
-        public async Task<GarletorVenueInfoModel?> GetActiveVenueBase()
+        public async Task<SdlVenueInfoModel?> GetActiveVenueBase()
         {
-            var mAllVenues = await GarletorVenueInfo.LoadAll();
+            var mAllVenues = await SdlVenueInfo.LoadAll();
 
-            List<GarletorVenueInfoModel> mVenues = new List<GarletorVenueInfoModel>();
+            List<SdlVenueInfoModel> mVenues = new List<SdlVenueInfoModel>();
             if (mAllVenues == null || mAllVenues.Count <= 0 || mAllVenues[0] == null)
             {
-                mVenues.Add(new GarletorVenueInfoModel());
+                mVenues.Add(new SdlVenueInfoModel());
                 return mVenues[0];
             }
 
-            foreach (GarletorVenueInfoModel mVenue in mAllVenues)
+            foreach (SdlVenueInfoModel mVenue in mAllVenues)
             {
                 mVenues.Add(mVenue);
             }
@@ -510,21 +510,21 @@ namespace WEBAPI.Controllers
         [HttpGet("RunBackgroundScripts")]
         public async Task<bool> RunBackgroundScripts()
         {
-            var mRunBackgroundScripts = await GarletorVenueInfo.RunBackgroundScripts();
+            var mRunBackgroundScripts = await SdlVenueInfo.RunBackgroundScripts();
             return mRunBackgroundScripts;
         }
                
         [HttpGet("CheckCRSActive")]
         public async Task<bool> CheckCRSActive(int pVenueID)
         {
-            var mCheckCRSActive = await GarletorVenueInfo.CheckCRSActive(pVenueID);
+            var mCheckCRSActive = await SdlVenueInfo.CheckCRSActive(pVenueID);
             return mCheckCRSActive;
         }
 
         [HttpGet("GetVenueID")]
         public async Task<int> GetVenueID()
         {
-            var mVenueID = await GarletorVenueInfo.GetVenueID();
+            var mVenueID = await SdlVenueInfo.GetVenueID();
              return mVenueID;
         }
 

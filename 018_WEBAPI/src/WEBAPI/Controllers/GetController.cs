@@ -376,7 +376,7 @@ namespace WEBAPI.Controllers
         [Route("GetAccountName")]
         public async Task<string> GetAccountName(int pAccountID)
         {
-            return await SdlAccount.GetName(pAccountID, null, null);
+            return await GarletorAccount.GetName(pAccountID, null, null);
         }
 
         [HttpGet()]
@@ -591,7 +591,7 @@ namespace WEBAPI.Controllers
                     //
                     // Sorted by  'Account Name', 'Account Reference', Checkin Date', and 'RateName'.
                     //
-                    return (await SdlAccount.GeneralSearch(key: pKey)).OrderBy(acc => acc.DisplayValue2.ToString() != "" && acc.DisplayValue2.ToString().ToUpper() != "WALK IN" ? acc.Name.ToUpper() : acc.Name).ThenBy(acc => acc.DisplayValue2.ToString() != "" && acc.DisplayValue2.ToString().ToUpper() != "WALK IN" ? acc.DisplayValue2.ToString().ToUpper() : acc.DisplayValue2.ToString()).ThenBy(acc => DateTime.TryParseExact(acc.DisplayValue7.ToString(), "dd MMM yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime CheckInDate1) ? CheckInDate1 : acc.DisplayValue7).ThenBy(acc => DateTime.TryParseExact(acc.DisplayValue7.ToString(), "dd MMM yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime CheckInDate2) ? CheckInDate2 : acc.DisplayValue8)?.ToList();
+                    return (await GarletorAccount.GeneralSearch(key: pKey)).OrderBy(acc => acc.DisplayValue2.ToString() != "" && acc.DisplayValue2.ToString().ToUpper() != "WALK IN" ? acc.Name.ToUpper() : acc.Name).ThenBy(acc => acc.DisplayValue2.ToString() != "" && acc.DisplayValue2.ToString().ToUpper() != "WALK IN" ? acc.DisplayValue2.ToString().ToUpper() : acc.DisplayValue2.ToString()).ThenBy(acc => DateTime.TryParseExact(acc.DisplayValue7.ToString(), "dd MMM yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime CheckInDate1) ? CheckInDate1 : acc.DisplayValue7).ThenBy(acc => DateTime.TryParseExact(acc.DisplayValue7.ToString(), "dd MMM yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime CheckInDate2) ? CheckInDate2 : acc.DisplayValue8)?.ToList();
 
                 case (int)GeneralSearchType.MEALDEALS:
                     return await SdlResaurantMenu.GeneralSearch(pKey);

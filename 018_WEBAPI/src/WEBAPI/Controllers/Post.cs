@@ -18,7 +18,7 @@ namespace WEBAPI.Controllers
     public partial class PostController : Controller
     {
         [HttpPost("GetValidPOSRateRules")]
-        public List<GarletorPOSRateRulesModel> GetValidPOSRateRules(PosRateRulesStruct pPosRateRulesStruct)
+        public List<SdlPOSRateRulesModel> GetValidPOSRateRules(PosRateRulesStruct pPosRateRulesStruct)
         {
 	        return RateRulesController.GetValidPOSRateRules(pPosRateRulesStruct);
         }
@@ -297,7 +297,7 @@ namespace WEBAPI.Controllers
         [HttpPost("LoadPreCheckInVariablesForCustomText")]
         public async Task<string> LoadPreCheckInVariablesForCustomText([FromQuery]int pContactID, [FromBody]string pText)
         {
-	        var con = await GarletorContact.Load(pContactID);
+	        var con = await SdlContact.Load(pContactID);
 	        return VariableClass.DoPreCheckInVariables(con, pText);
         }
         #endregion

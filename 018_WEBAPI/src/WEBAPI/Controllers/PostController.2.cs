@@ -17,9 +17,9 @@ using DayEndAnalysisClass = BelraBex.DayEndAnalysisClass;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController, ReloadCache]
-    public class PostController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    // [ApiController, ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    public partial class PostController : Controller
     {
         [HttpPost("SaveMonthRate")]
         public async Task<bool> SaveMonthRate(SdhMonthRatesModel pMonthRates, bool pIsAccom, int pProductID, int pActiveUserID)
@@ -166,7 +166,7 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveReferal")]
         public async Task<SdlReferalModel> SaveReferal(SdlReferalModel pReferal)
         {
-            var loadedReferal = await BelraBex.SdlReferal.Save(pReferal);
+            var loadedReferal = await BelraBex.GarletorReferal.Save(pReferal);
             return loadedReferal;
         }
 
@@ -251,7 +251,7 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveAccount")]
         public async Task<SdlAccountModel> SaveAccount(SdlAccountModel pAccount, int pActiveUserID)
         {
-            var result = await BelraBex.SdlAccount.Save(pAccount, pActiveUserID);
+            var result = await BelraBex.GarletorAccount.Save(pAccount, pActiveUserID);
             return result;
         }
 
@@ -362,14 +362,14 @@ namespace WEBAPI.Controllers
         }
 
         [HttpPost("ImportGLCodes")]
-        public async Task<SdlGLCodesWeb> ImportGLCodes(PostedFile pFile)
+        public async Task<GarletorGLCodesWeb> ImportGLCodes(PostedFile pFile)
         {
             var result = await ImportDatabaseActivities.ImportGLCodes(pFile);
             return result;
         }
 
         [HttpPost("ExportGLCodesToExcel")]
-        public byte[] ExportGLCodesToExcel(SdlGLCodesWeb pData)
+        public byte[] ExportGLCodesToExcel(GarletorGLCodesWeb pData)
         {
             var reportObj = new ExportGLCodes(pData);
             return reportObj.GetBytes();
@@ -485,14 +485,14 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveOnlineOrderingProductChange")]
         public async Task<bool> SaveOnlineOrderingProductChange(EditedOnlineOrderingProductStruct pProduct)
         {
-            var result = await BelraBex.SdlOnlineOrderingProduct.SaveOnlineOrderingProductChange(pProduct);
+            var result = await BelraBex.GarletorOnlineOrderingProduct.SaveOnlineOrderingProductChange(pProduct);
             return result;
         }
 
         [HttpPost("SaveOnlineOrderingModifiers")]
         public async Task<bool> SaveOnlineOrderingModifiers(IEnumerable<SellingOptionsModel> pModifiers)
         {
-            var result = await BelraBex.SdlOnlineOrderingProduct.SaveOnlineOrderingModifiers(pModifiers);
+            var result = await BelraBex.GarletorOnlineOrderingProduct.SaveOnlineOrderingModifiers(pModifiers);
             return result;
         }
 

@@ -390,7 +390,7 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveCashDenomination")]
         public async Task<SdlCashDenominationsModel> SaveCashDenomination([FromBody] SdlCashDenominationsModel pCashDenomination, [FromQuery] int pActiveUserID)
         {
-            return await BelraBex.SdlCashDenominations.Save(pCashDenomination, pActiveUserID);
+            return await BelraBex.GarletorCashDenominations.Save(pCashDenomination, pActiveUserID);
 
         }
 
@@ -486,7 +486,7 @@ namespace WEBAPI.Controllers
         [HttpPost("MergeAccountInfo")]
         public async Task<bool> MergeAccountInfo([FromBody] List<int> pAccountIDs, [FromQuery] int pMainAccount, [FromQuery] int pActiveUserID)
         {
-            return await BelraBex.SdlAccount.MergeAccountInfo(pAccountIDs, pMainAccount, pActiveUserID);
+            return await BelraBex.GarletorAccount.MergeAccountInfo(pAccountIDs, pMainAccount, pActiveUserID);
         }
 
     }

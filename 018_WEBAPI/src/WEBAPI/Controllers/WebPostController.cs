@@ -93,13 +93,13 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveVenueFeePolicies")]
         public async Task<bool> SaveVenueFeePolicies(List<SdlFeePoliciesModel> pFeePolicies)
         {
-            return await SdlFeePolicies.SaveVenueFeePolicies(pFeePolicies);
+            return await GarletorFeePolicies.SaveVenueFeePolicies(pFeePolicies);
         }
 
         [HttpPost("UploadVenueFeePolicies")]
         public ResponseStruct UploadVenueFeePolicies(List<SdlFeePoliciesModel> pFeePolicies, int pChannelID)
         {
-            bool lRes = SdlFeePolicies.UploadVenueFeePolicies(pFeePolicies, pChannelID, out var lMessageText);
+            bool lRes = GarletorFeePolicies.UploadVenueFeePolicies(pFeePolicies, pChannelID, out var lMessageText);
             return new ResponseStruct() { ID = -1, Result = lRes, MessageText = lMessageText };
         }
 

@@ -86,25 +86,25 @@ namespace WEBAPI.Controllers
         public bool HasVisibleNon24HourRooms() => BelraBex.SdhProduct.HasVisibleNon24HourRooms();
 
         [HttpGet("SupplierHasGRVRecorded")]
-        public async Task<bool> SupplierHasGRVRecorded(int pAccountID) => await BelraBex.SdlAccount.SupplierHasGRVRecorded(pAccountID);
+        public async Task<bool> SupplierHasGRVRecorded(int pAccountID) => await BelraBex.GarletorAccount.SupplierHasGRVRecorded(pAccountID);
 
         [HttpGet("GetPOSFileAccountData")]
-        public async Task<List<POSFileAccountData>> GetPOSFileAccountData() => await BelraBex.SdlAccount.GetPOSFileAccountData();        
+        public async Task<List<POSFileAccountData>> GetPOSFileAccountData() => await BelraBex.GarletorAccount.GetPOSFileAccountData();        
 
         [HttpGet("GetPOSTransactionsAccounts")]
-        public async Task<List<int>> GetPOSTransactionsAccounts(string pAccountNumber) => await BelraBex.SdlAccount.GetPOSTransactionsAccounts(pAccountNumber);
+        public async Task<List<int>> GetPOSTransactionsAccounts(string pAccountNumber) => await BelraBex.GarletorAccount.GetPOSTransactionsAccounts(pAccountNumber);
 
         [HttpGet("GetPMSAPIAccountsString")]
-        public async Task<string> GetPMSAPIAccountsString() => await BelraBex.SdlAccount.GetPMSAPIAccountsString();
+        public async Task<string> GetPMSAPIAccountsString() => await BelraBex.GarletorAccount.GetPMSAPIAccountsString();
 
         [HttpGet("GetAccountID")]
-        public async Task<int> GetAccountID(string pAccNum) => await BelraBex.SdlAccount.GetAccountID(pAccNum);
+        public async Task<int> GetAccountID(string pAccNum) => await BelraBex.GarletorAccount.GetAccountID(pAccNum);
 
         [HttpGet("CheckAccountExistsForAccountID")]
-        public async Task<bool> CheckAccountExistsForAccountID(int pPosRef) => await BelraBex.SdlAccount.CheckAccountExistsForAccountID(pPosRef);
+        public async Task<bool> CheckAccountExistsForAccountID(int pPosRef) => await BelraBex.GarletorAccount.CheckAccountExistsForAccountID(pPosRef);
 
         [HttpGet("CheckAccountNumberExists")]
-        public async Task<bool> CheckAccountNumberExists(int pAccountID, string pAccountNumber) => await BelraBex.SdlAccount.CheckAccountNumberExists(pAccountID, pAccountNumber);        
+        public async Task<bool> CheckAccountNumberExists(int pAccountID, string pAccountNumber) => await BelraBex.GarletorAccount.CheckAccountNumberExists(pAccountID, pAccountNumber);        
 
 		[HttpGet("IsLordaliaBpayClient")]
         public bool IsLordaliaBpayClient(int pVenueID) => BelraBex.SHD.PMS2SHD.IsLordaliaBpayClient(pVenueID);
@@ -218,10 +218,10 @@ namespace WEBAPI.Controllers
         public async Task<List<GuestOnlineMessage>> GetGuestOnlineComments(bool pViewHistoric, DateTime pStartDate, DateTime pEndDate) => await BelraBex.GuestOnlineAccount.GetGuestOnlineComments(pViewHistoric, pStartDate, pEndDate);
 
         [HttpGet("GetSpecialText")]
-        public async Task<string> GetSpecialText(int pAccountID) => await BelraBex.SdlAccount.GetSpecialText(pAccountID);
+        public async Task<string> GetSpecialText(int pAccountID) => await BelraBex.GarletorAccount.GetSpecialText(pAccountID);
 
         [HttpGet("GetSpecialAutoDisplay")]
-        public async Task<bool> GetSpecialAutoDisplay(int pAccountID) => await BelraBex.SdlAccount.GetSpecialAutoDisplay(pAccountID);
+        public async Task<bool> GetSpecialAutoDisplay(int pAccountID) => await BelraBex.GarletorAccount.GetSpecialAutoDisplay(pAccountID);
 
         [HttpGet("GOSCheckOut")]
         public async Task<bool> GOSCheckOut(int pResID, int pContactID)

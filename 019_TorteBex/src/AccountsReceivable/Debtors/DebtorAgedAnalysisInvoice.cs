@@ -29,7 +29,7 @@ namespace TorteBex.Debtors
         private decimal mDays90Total;
         private decimal mDays120Total;
 
-        private Dictionary<int, GarletorAccountModel> mAccountDetails = new Dictionary<int, GarletorAccountModel>();
+        private Dictionary<int, SdlAccountModel> mAccountDetails = new Dictionary<int, SdlAccountModel>();
 
         public async Task<ReportModel> AgedAnalysisInvoicesReport(int pBookedBy, bool pAll, bool pGuest, bool pCompany, bool pInclContact)
         {
@@ -270,9 +270,9 @@ namespace TorteBex.Debtors
 
             if (pInclContact && pDebtor.AccountID > 0)
             {
-                GarletorAccountModel account;
+                SdlAccountModel account;
                 if (!mAccountDetails.TryGetValue(pDebtor.AccountID, out account))
-                    account = new GarletorAccountModel();
+                    account = new SdlAccountModel();
 
                 addAgedAnalInvoicesSortCol(pDebtor, 1, pInclContact);
                 mExcelView.setCellValue(mRow, mCol++, "Tel No. : ");

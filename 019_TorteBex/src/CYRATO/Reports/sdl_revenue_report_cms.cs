@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using ClosedXML.Excel;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
@@ -329,9 +329,9 @@ namespace TorteBex.Conference
                 index++;
                 DBUtils.SQLGetObjectBoolean(D[index++]);
                 DBUtils.SQLGetObjectBoolean(D[index++]);
-                string clientName = await SdlAccount.GetName(DBUtils.SQLObjectGetId(D[index++]));
-                string BookedByName = await SdlAccount.GetName(DBUtils.SQLObjectGetId(D[index++]));
-                AgentName = await SdlAccount.GetName(DBUtils.SQLObjectGetId(D[index++]));
+                string clientName = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(D[index++]));
+                string BookedByName = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(D[index++]));
+                AgentName = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(D[index++]));
                 day1 = DBUtils.SQLObjectGetDateTime(D[index++]);
                 day2 = DBUtils.SQLObjectGetDateTime(D[index++]);
 
@@ -1382,7 +1382,7 @@ namespace TorteBex.Conference
                 mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetDateTime(DR[index++]).ToString("dd/MM/yyyy"));
                 mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetDateTime(DR[index++]).ToString("dd/MM/yyyy"));
                 var accountId = DBUtils.SQLObjectGetId(DR[index++]);
-                confName = await SdlAccount.GetName(accountId);
+                confName = await GarletorAccount.GetName(accountId);
                 mExcelView.setCellValue(mRow, mCol++, confName == "" ? "<Guest>" : confName);
                 mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetString(DR[index]).Trim());
                 index++;

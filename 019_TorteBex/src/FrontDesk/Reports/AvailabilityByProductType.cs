@@ -95,7 +95,7 @@ namespace TorteBex.FrontDesk
 
             mCol = 1;
 
-            var availableProductTypes = await GarletorVenueInfo.GetAvailProductTypes(GarletorCache.ActiveVenue.VenueID, mStartDate, mEndDate, "ProductTypeID");
+            var availableProductTypes = await SdlVenueInfo.GetAvailProductTypes(GarletorCache.ActiveVenue.VenueID, mStartDate, mEndDate, "ProductTypeID");
             if (availableProductTypes != null)
             {
                 foreach (var prodType in availableProductTypes)

@@ -3,7 +3,7 @@ using TorteBex.ReportConverter;
 using BelraBex;
 using System;
 using DatabaseHandlers;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Models;
 using Logging;
 using System.Data;
@@ -251,12 +251,12 @@ namespace TorteBex.Transactions
                 {
                     if (GarletorCache.PaymentTypes != null)
                     {
-                        List<GarletorPaymentTypeModel> payTypes = mUserInfo.InActiveProds ? GarletorCache.PaymentTypes : GarletorCache.PaymentTypes.Where(P => P.IsActive).ToList();
+                        List<SdlPaymentTypeModel> payTypes = mUserInfo.InActiveProds ? GarletorCache.PaymentTypes : GarletorCache.PaymentTypes.Where(P => P.IsActive).ToList();
 
                         mWhereStr = " AND SdTransactions.PaymentTypeID IS NOT NULL" + mUserWhereStr;
                         Dictionary<int, List<DataRow>> rowsByProduct = await getDetailsByKey(mWhereStr, "SdTransactions.PaymentTypeID");
                         mCol = 1;
-                        foreach (GarletorPaymentTypeModel PT in payTypes)
+                        foreach (SdlPaymentTypeModel PT in payTypes)
                         {
                             await printDetailedRowsForKey(rowsByProduct, PT.PaymentTypeID);
                         }
@@ -388,7 +388,7 @@ namespace TorteBex.Transactions
                         mWhereStr = " AND SdTransactions.ExpenseTypeID IS NOT NULL" + mUserWhereStr;
                         Dictionary<int, List<DataRow>> rowsByProduct = await getDetailsByKey(mWhereStr, "SdTransactions.ExpenseTypeID");
                         mCol = 1;
-                        foreach (GarletorExpenseTypeModel ET in GarletorCache.ExpenseTypes)
+                        foreach (SdlExpenseTypeModel ET in GarletorCache.ExpenseTypes)
                         {
                             await printDetailedRowsForKey(rowsByProduct, ET.ExpenseTypeID);
                         }
@@ -1192,7 +1192,7 @@ namespace TorteBex.Transactions
             {
                 Dictionary<int, TaxAmountResult> amounts = await getTaxAmountsByKey(pWhereStr, "SdTransactions.PaymentTypeID", (pUseSelectedDate ? null : (ByDate?)ByDate.BankDate));
                 mCol = 1;
-                foreach (GarletorPaymentTypeModel P in GarletorCache.PaymentTypes)
+                foreach (SdlPaymentTypeModel P in GarletorCache.PaymentTypes)
                 {
                     TaxAmountResult r = getTaxAmountForKey(amounts, P.PaymentTypeID);
                     qty = r.Quantity; netAmount = r.AmountExcl; tax = r.Tax; amount = r.AmountInc;
@@ -1239,7 +1239,7 @@ namespace TorteBex.Transactions
             {
                 Dictionary<int, TaxAmountResult> amounts = await getTaxAmountsByKey(pWhereStr, "SdTransactions.ExpenseTypeID", (pUseSelectedDate ? null : (ByDate?)ByDate.EffectiveDate));
                 mCol = 1;
-                foreach (GarletorExpenseTypeModel E in GarletorCache.ExpenseTypes)
+                foreach (SdlExpenseTypeModel E in GarletorCache.ExpenseTypes)
                 {
                     TaxAmountResult r = getTaxAmountForKey(amounts, E.ExpenseTypeID);
                     qty = r.Quantity; netAmount = r.AmountExcl; tax = r.Tax; amount = r.AmountInc;
@@ -1551,7 +1551,7 @@ namespace TorteBex.Transactions
 
                 if (mUserInfo.UserChecked == true)
                 {
-                    mExcelView.setCellValue(mRow, mCol, GarletorUser.UserDisplayName(DBUtils.SQLObjectGetId(D[14])));
+                    mExcelView.setCellValue(mRow, mCol, SdlUser.UserDisplayName(DBUtils.SQLObjectGetId(D[14])));
                     mCol++;
                 }
 
@@ -1611,7 +1611,7 @@ namespace TorteBex.Transactions
             {
                 return titleNameSurname;
             }
-            titleNameSurname = await GarletorContact.GetTitleNameSurname(pContactID);
+            titleNameSurname = await SdlContact.GetTitleNameSurname(pContactID);
             mTitleNameSurnames.Add(pContactID, titleNameSurname);
             return titleNameSurname;
         }

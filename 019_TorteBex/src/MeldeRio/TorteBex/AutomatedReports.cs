@@ -3,7 +3,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Logging;
 using Newtonsoft.Json;
@@ -38,7 +38,7 @@ namespace TorteBex
             try
             {
                 string garletorAutomatedReport = GarletorCache.GetSharedTableName("GarletorAutomatedReports");
-                pModel.AutomatedReportID = await GarletorSequence.GetNextValue(garletorAutomatedReport);
+                pModel.AutomatedReportID = await SdlSequence.GetNextValue(garletorAutomatedReport);
 
                 string strSQL = "INSERT INTO " + garletorAutomatedReport + " (" +
                                 "AutomatedReportID, AutomatedReportType, ReportID, ReportName, Frequency, Weekdays, Time, StartDays, EndDays, StartBefore, EndBefore, Email," +
@@ -76,7 +76,7 @@ namespace TorteBex
                 }
 
                 if (pModel.Saved)
-                    await GarletorActivityLog.AddActivity("User created new automated report", ActivityCategory.AutomatedReport, pModel.AutomatedReportID, pUserID);
+                    await SdlActivityLog.AddActivity("User created new automated report", ActivityCategory.AutomatedReport, pModel.AutomatedReportID, pUserID);
             }
             catch (Exception ex)
             {
@@ -179,7 +179,7 @@ namespace TorteBex
                 }
 
                 if (saved)
-                    await GarletorActivityLog.AddActivity("User deleted automated report", ActivityCategory.AutomatedReport, pAutoReportID, pUserID);
+                    await SdlActivityLog.AddActivity("User deleted automated report", ActivityCategory.AutomatedReport, pAutoReportID, pUserID);
             }
             catch (Exception ex)
             {
@@ -395,7 +395,7 @@ namespace TorteBex
                                 PackagesOnly = autoReport.ReportOption5,
                                 SplitGL = autoReport.ReportOption6,
                                 checkBoxBL = false,
-                                DayEndDate = await GarletorAccountingExports.GetClosedAccountingDate(pID)
+                                DayEndDate = await SdlAccountingExports.GetClosedAccountingDate(pID)
                             };
 
                             DailyRevenueVSBudget rvb = new DailyRevenueVSBudget();
@@ -534,16 +534,16 @@ namespace TorteBex
                     switch (autoReport.ReportID)
                     {
                         case 13: //Transaction Summary
-                            DateTime dateExported = await GarletorAccountingExports.GetClosedAccountingDate(pID, ReportAccountingType.AccountingClosed, false);
+                            DateTime dateExported = await SdlAccountingExports.GetClosedAccountingDate(pID, ReportAccountingType.AccountingClosed, false);
                             Infrastructure.Common.Models.ReportModel reportData = await new DebtorsReports().GetReport(DebtorsReports.DebtorType.All, autoReport.ReportOption1, pID, dateExported);
 
                             bytes = Converter.ConvertToExcel(reportData);
                             break;
                         case 14: // Accouting Summary
-                            var accountsExportedL = await GarletorAccountingExports.loadAccountsExported(pID);
+                            var accountsExportedL = await SdlAccountingExports.loadAccountsExported(pID);
                             AccountingExportData accountsExportedD = accountsExportedL.Find(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate = pID > 1 ?
-                                        await GarletorAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -567,7 +567,7 @@ namespace TorteBex
                                     hasRevCentre = SdhTerminal.TerminalsHasRevenueCentre(ReportAccountingType.AccountingClosed, pID, ref revenueCentreError, -1);
                             }
 
-                            exportDetails = await GarletorAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD.DateExported);
+                            exportDetails = await SdlAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD.DateExported);
 
                             AccountingSummaryExportModel reportDataTableRows = DayEndAnalysisClass.AccountingSummaryExportPrintReport(exportDetails, pID, exportBalances.ReportAccountingType, hasRevCentre);
 
@@ -590,10 +590,10 @@ namespace TorteBex
                             bytes = exportReportToPDF.GetBytes();
                             break;
                         case 15: //Revenue Summary
-                            var accountsExportedL2 = await GarletorAccountingExports.loadAccountsExported(1);
+                            var accountsExportedL2 = await SdlAccountingExports.loadAccountsExported(1);
                             AccountingExportData accountsExportedD2 = accountsExportedL2.FirstOrDefault(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate2 = pID > 1 ?
-                                        await GarletorAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -604,7 +604,7 @@ namespace TorteBex
                                 CloseDate = accountsExportedD2.DateClosed,
                                 PrevCloseDate = prevCloseDate2
                             };
-                            exportDetails = await GarletorAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD2.DateExported);
+                            exportDetails = await SdlAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD2.DateExported);
 
                             var revenueSummary = await DayEndAnalysisClass.AccountingSummaryDeposits(exportDetails, AccountingSummaryDepositsReportType.Revenue, ReportAccountingType.AccountingClosed, pID);
                             var revenueSummaryData = revenueSummary.Item1;
@@ -612,10 +612,10 @@ namespace TorteBex
                             bytes = revenueReport.GetBytes();
                             break;
                         case 16: // Deposit List
-                            var accountsExportedL3 = await GarletorAccountingExports.loadAccountsExported(1);
+                            var accountsExportedL3 = await SdlAccountingExports.loadAccountsExported(1);
                             AccountingExportData accountsExportedD3 = accountsExportedL3.FirstOrDefault(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate3 = pID > 1 ?
-                                        await GarletorAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -626,7 +626,7 @@ namespace TorteBex
                                 CloseDate = accountsExportedD3.DateClosed,
                                 PrevCloseDate = prevCloseDate3
                             };
-                            exportDetails = await GarletorAccountingExports.GetAccountingExportData(pID, exportBalances, Methods.GetCurrentDate());
+                            exportDetails = await SdlAccountingExports.GetAccountingExportData(pID, exportBalances, Methods.GetCurrentDate());
 
                             var depositSummary = await DayEndAnalysisClass.AccountingSummaryDeposits(exportDetails, AccountingSummaryDepositsReportType.Deposits, ReportAccountingType.AccountingClosed, pID);
                             var depositSummaryData = depositSummary.Item1;
@@ -634,10 +634,10 @@ namespace TorteBex
                             bytes = depositReport.GetBytes();
                             break;
                         case 17: // City Ledger Allocation
-                            var accountsExportedL4 = await GarletorAccountingExports.loadAccountsExported(1);
+                            var accountsExportedL4 = await SdlAccountingExports.loadAccountsExported(1);
                             AccountingExportData accountsExportedD4 = accountsExportedL4.FirstOrDefault(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate4 = pID > 1 ?
-                                        await GarletorAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -648,7 +648,7 @@ namespace TorteBex
                                 CloseDate = accountsExportedD4.DateClosed,
                                 PrevCloseDate = prevCloseDate4
                             };
-                            exportDetails = await GarletorAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD4.DateClosed);
+                            exportDetails = await SdlAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD4.DateClosed);
 
                             var cityLedgerSummary = await DayEndAnalysisClass.AccountingSummaryDeposits(exportDetails, AccountingSummaryDepositsReportType.CityLedger, ReportAccountingType.AccountingClosed, pID);
                             var cityLedgerSummaryData = cityLedgerSummary.Item1;
@@ -687,7 +687,7 @@ namespace TorteBex
             attachments.Add(filePath);
             recipents = GetEmailsFromCommaSeparatedString(pAutoReport.Email);
 
-            if (await GarletorMapiEmail.SendServer(new Infrastructure.Common.Structs.Email
+            if (await SdlMapiEmail.SendServer(new Infrastructure.Common.Structs.Email
             {
                 Body = GetAutoReportEmailBody(pAutoReport.ReportName),
                 Subject = GarletorCache.ActiveVenue.Name + " - " + pAutoReport.ReportName,
@@ -697,9 +697,9 @@ namespace TorteBex
                 AttachFile = attachments,
                 AttachHTML = null
             }))
-                await GarletorActivityLog.AddActivity("Automated ReportModel successfully sent", ActivityCategory.AutomatedReport, pAutoReport.AutomatedReportID, -1);
+                await SdlActivityLog.AddActivity("Automated ReportModel successfully sent", ActivityCategory.AutomatedReport, pAutoReport.AutomatedReportID, -1);
             else
-                await GarletorActivityLog.AddActivity("Automated ReportModel failed to send", ActivityCategory.AutomatedReport, pAutoReport.AutomatedReportID, -1);
+                await SdlActivityLog.AddActivity("Automated ReportModel failed to send", ActivityCategory.AutomatedReport, pAutoReport.AutomatedReportID, -1);
         }
 
         public static List<string> GetEmailsFromCommaSeparatedString(string pCommaEmails)

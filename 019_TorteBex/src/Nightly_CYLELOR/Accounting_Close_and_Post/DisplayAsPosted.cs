@@ -114,7 +114,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 // sales
                 var lObjList = new List<JObject>();
-                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lInvoicesResult = await GarletorAccountingExports.TaxInvoices(false, !pSummarise, pExportId, pExportId, -1, false, false);
+                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lInvoicesResult = await SdlAccountingExports.TaxInvoices(false, !pSummarise, pExportId, pExportId, -1, false, false);
                 lObjList = lInvoicesResult.lObjList;
 
                 bool lOneLine = (lReportType != reportType.Detailed && pSummarise == true ? true : false);
@@ -209,7 +209,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 // Claims
                 lObjList = new List<JObject>();
-                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lCreditsResult = await GarletorAccountingExports.RetainedCredits(false, lObjList, pExportId, pExportId, -1);
+                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lCreditsResult = await SdlAccountingExports.RetainedCredits(false, lObjList, pExportId, pExportId, -1);
                 lObjList = lCreditsResult.lObjList;
 
                 List<string> lDebtorsDone = new List<string>();
@@ -327,7 +327,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 mRow++; mRow++; mRow++;
                 lObjList = new List<JObject>();
-                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lPaymentsResult = await GarletorAccountingExports.Payments(false, lObjList, pExportId, pExportId, -1, false);
+                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lPaymentsResult = await SdlAccountingExports.Payments(false, lObjList, pExportId, pExportId, -1, false);
                 lObjList = lPaymentsResult.lObjList;
 
                 #region "Deposits"
@@ -371,7 +371,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 {
                     if (mayShow(refund, pGuestOnly))
                     {
-                        if (GarletorPaymentType.IsRefund(Convert.ToInt32(refund["PaymentTypeID"])))
+                        if (SdlPaymentType.IsRefund(Convert.ToInt32(refund["PaymentTypeID"])))
                         {
                             mRow++; mCol = 1;
                             int lResvID = Convert.ToInt32(refund["ResID"]);
@@ -554,7 +554,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 excelView.setCellValue(mRow, mCol, "Amount (Incl.)");
 
                 lObjList = new List<JObject>();
-                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lAllocationsResult = await GarletorAccountingExports.ExpenseAllocations(false, lObjList, pExportId, pExportId, -1);
+                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lAllocationsResult = await SdlAccountingExports.ExpenseAllocations(false, lObjList, pExportId, pExportId, -1);
                 lObjList = lAllocationsResult.lObjList;
 
                 lGrandTotalIncl = 0;
@@ -613,7 +613,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 lObjList = new List<JObject>();
                 List<JObject> lPayObjList = new List<JObject>();
-                (bool lFromCache, List<JObject> lObjList, List<JObject> lPayObjList, string lAPIPath) lCreditNotesResult = await GarletorAccountingExports.CreditNotes(false, lObjList, lPayObjList, true, pExportId, pExportId, -1, false, true);
+                (bool lFromCache, List<JObject> lObjList, List<JObject> lPayObjList, string lAPIPath) lCreditNotesResult = await SdlAccountingExports.CreditNotes(false, lObjList, lPayObjList, true, pExportId, pExportId, -1, false, true);
                 lObjList = lCreditNotesResult.lObjList;
                 lPayObjList = lCreditNotesResult.lPayObjList;
 
@@ -677,7 +677,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 excelView.setCellValue(mRow, mCol, "Amount (Incl.)");
 
                 lObjList = new List<JObject>();
-                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lSuppliersResult = await GarletorAccountingExports.SupplierInvoices(false, lObjList, pExportId, pExportId, -1, true);
+                (bool lFromCache, List<JObject> lObjList, string lAPIPath) lSuppliersResult = await SdlAccountingExports.SupplierInvoices(false, lObjList, pExportId, pExportId, -1, true);
                 lObjList = lSuppliersResult.lObjList;
 
                 lGrandTotalIncl = 0;
@@ -836,7 +836,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     if (Convert.ToInt32(payment["PaymentTypeID"]) <= 0)
                         break;
 
-                    if (!GarletorPaymentType.IsRefund(Convert.ToInt32(payment["PaymentTypeID"])))
+                    if (!SdlPaymentType.IsRefund(Convert.ToInt32(payment["PaymentTypeID"])))
                     {
                         DateTime lEffDate = Convert.ToDateTime(payment["DateEffective"]);
                         int lResvID = Convert.ToInt32(payment["ResID"]);

@@ -169,7 +169,7 @@ namespace TorteBex.Transactions
 
                     if (lRow[1].SQLObjectGetId() > 0)
                     {
-                        mExcelView.setCellValue(mRow, mCol, await SdlAccount.GetName(lRow[1].SQLObjectGetId(), null, null));
+                        mExcelView.setCellValue(mRow, mCol, await GarletorAccount.GetName(lRow[1].SQLObjectGetId(), null, null));
                         mCol = mCol + 1;
                     }
                     else

@@ -127,7 +127,7 @@ namespace TorteBex.Revenue
             {
                 printRevenueHeader("Payments - By Bank Date");
                 Dictionary<int, TaxAmountStruct[]> totals = await getGroupedTaxAmounts("PaymentTypeID", true, periodStarts, periodEnds);
-                foreach (GarletorPaymentTypeModel pay in GarletorCache.PaymentTypes)
+                foreach (SdlPaymentTypeModel pay in GarletorCache.PaymentTypes)
                 {
                     TaxAmountStruct[] vals = getTotalsForKey(totals, pay.PaymentTypeID);
                     printRevenueValues(pay.Name, pay.Description, vals[0], vals[1], vals[2], vals[3], vals[4]);
@@ -139,7 +139,7 @@ namespace TorteBex.Revenue
             {
                 printRevenueHeader("Expenses - By Effective Date");
                 Dictionary<int, TaxAmountStruct[]> totals = await getGroupedTaxAmounts("ExpenseTypeID", false, periodStarts, periodEnds);
-                foreach (GarletorExpenseTypeModel exp in GarletorCache.ExpenseTypes)
+                foreach (SdlExpenseTypeModel exp in GarletorCache.ExpenseTypes)
                 {
                     if (exp.ShowAsRefund == false)
                     {

@@ -634,7 +634,7 @@ namespace TorteBex.Marketing
     {
       if (!pCache.TryGetValue(pAccountID, out var name))
       {
-        name = await SdlAccount.GetName(pAccountID, null, null);
+        name = await GarletorAccount.GetName(pAccountID, null, null);
         pCache[pAccountID] = name;
       }
       return name;

@@ -339,7 +339,7 @@ namespace TorteBex.Transactions
                 decimal aPaytTotalTax = 0;
                 decimal aPaytTotalAmountInc = 0;
 
-                foreach (GarletorPaymentTypeModel aPaymentType in GarletorCache.PaymentTypes)
+                foreach (SdlPaymentTypeModel aPaymentType in GarletorCache.PaymentTypes)
                 {
                     TaxAmountResult aResult = getTaxAmountForKey(aResults, aPaymentType.PaymentTypeID);
 
@@ -423,7 +423,7 @@ namespace TorteBex.Transactions
                 decimal aExptTotalTax = 0;
                 decimal aExptTotalAmountInc = 0;
 
-                foreach (GarletorExpenseTypeModel aExpenseType in GarletorCache.ExpenseTypes)
+                foreach (SdlExpenseTypeModel aExpenseType in GarletorCache.ExpenseTypes)
                 {
                     TaxAmountResult aResult = getTaxAmountForKey(aResults, aExpenseType.ExpenseTypeID);
 

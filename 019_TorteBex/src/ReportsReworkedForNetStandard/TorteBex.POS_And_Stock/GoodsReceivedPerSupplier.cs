@@ -164,7 +164,7 @@ namespace TorteBex.POS_And_Stock
           DeliveryTaxIncl = DBUtils.SQLGetObjectBoolean(row[10]),
           SupplierName = SupplierName,
           StorageArea = StorageArea.GetStorageAreaName(DBUtils.SQLObjectGetId(row[6])),
-          ReceivingUser = GarletorUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(row[7])),
+          ReceivingUser = SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(row[7])),
           TotalIncl = invAmount,
           Tax = taxTotal,
           ForeignRate = DBUtils.SQLObjectGetDecimal(row[13]),

@@ -33,12 +33,12 @@ namespace TorteBex.Cashup
         {
             string cashUpText = pCashUpID.ToString();
             DateTime titleDate = await getCashUpDate(pCashUpID, false);
-            mExcel = new ClosedXML("Cash-up " + cashUpText + " - " + titleDate.ToShortDateString() + " - " + GarletorUser.UserDisplayName(pUserID));
+            mExcel = new ClosedXML("Cash-up " + cashUpText + " - " + titleDate.ToShortDateString() + " - " + SdlUser.UserDisplayName(pUserID));
             List<string> list = new List<string>();
             List<string> subHeader = list;
             string headerCashUpText = pCashUpID.ToString();
             DateTime cashUpDate = await getCashUpDate(pCashUpID, false);
-            list.Add("Cash-up " + headerCashUpText + " - " + cashUpDate.ToShortDateString() + " - " + GarletorUser.UserDisplayName(pUserID));
+            list.Add("Cash-up " + headerCashUpText + " - " + cashUpDate.ToShortDateString() + " - " + SdlUser.UserDisplayName(pUserID));
             string whereStr = "";
             if (pCashUpID > 0)
             {
@@ -179,7 +179,7 @@ namespace TorteBex.Cashup
             string pBankDateStr = "";
             pSelectStr = "isnull((SELECT GarletorPaymentTypes.Name FROM GarletorPaymentTypes WITH (NOLOCK) WHERE GarletorPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID), (SELECT GarletorExpenseTypes.Name FROM GarletorExpenseTypes WHERE GarletorExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID)) AS Payment, ";
             pBankDateStr = ",SdTransactions.BankDate";
-            pWhereStr = " (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN " + GarletorExpenseType.GetExpensePayments() + "))" + pCashupWhereStr;
+            pWhereStr = " (SdTransactions.PaymentTypeID IS NOT NULL OR (SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID IN " + SdlExpenseType.GetExpensePayments() + "))" + pCashupWhereStr;
             pWhereStr += " GROUP BY SdTransactions.DateCreated, SdTransactions.ReservationID, SdTransactions.DateEffective, SdTransactions.AccountID, SdTransactions.Comments, SdTransactions.UserID, SdTransactions.PaymentTypeID, SdTransactions.ExpenseTypeID, SdTransactions.Cancel_TransactionID, SdTransactions.ForexCurrencyID,SdTransactions.PosTabID,SdTransactions.TransactionID,SdTransactions.BankDate,SdTransactions.ChargedByUserID";
             pWhereStr += " ORDER BY SdTransactions.UserID,SdTransactions.PaymentTypeID,SdTransactions.ExpenseTypeID";
             return await printCashupDetails(pSelectStr, pWhereStr, pIsPayment: true, pBankDateStr, pReversals: false);
@@ -190,7 +190,7 @@ namespace TorteBex.Cashup
             string pSelectStr = "";
             string pWhereStr = "";
             pSelectStr = "(SELECT GarletorExpenseTypes.Name FROM GarletorExpenseTypes WITH (NOLOCK) WHERE GarletorExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID) As Expense, ";
-            pWhereStr = " SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID NOT IN " + GarletorExpenseType.GetExpensePayments() + mExcludeEmployeeCommissionStr + pCashupWhereStr;
+            pWhereStr = " SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID NOT IN " + SdlExpenseType.GetExpensePayments() + mExcludeEmployeeCommissionStr + pCashupWhereStr;
             pWhereStr += " GROUP BY SdTransactions.DateCreated, SdTransactions.ReservationID, SdTransactions.DateEffective, SdTransactions.AccountID, SdTransactions.Comments, SdTransactions.UserID, SdTransactions.ExpenseTypeID, SdTransactions.Cancel_TransactionID, SdTransactions.ForexCurrencyID,SdTransactions.PosTabID,SdTransactions.TransactionID,SdTransactions.ChargedByUserID";
             pWhereStr += " ORDER BY SdTransactions.UserID,SdTransactions.ExpenseTypeID";
             return await printCashupDetails(pSelectStr, pWhereStr, "");
@@ -232,7 +232,7 @@ namespace TorteBex.Cashup
                     itemName = DBUtils.SQLObjectGetString(row[4]);
                     comments = DBUtils.SQLObjectGetString(row[5]);
                     decimal amount = pReversals ? (DBUtils.SQLObjectGetDecimal(row[6]) * decimal.MinusOne) : DBUtils.SQLObjectGetDecimal(row[6]);
-                    user = GarletorUser.UserDisplayName(DBUtils.SQLObjectGetId(row[7]));
+                    user = SdlUser.UserDisplayName(DBUtils.SQLObjectGetId(row[7]));
                     tabName = DBUtils.SQLObjectGetString(row[11]);
                     invoiceId = DBUtils.SQLObjectGetId(row[12]);
                     chargedByUserId = DBUtils.SQLObjectGetId(row[13]);
@@ -243,7 +243,7 @@ namespace TorteBex.Cashup
                     }
                     if (chargedByUserId > 0)
                     {
-                        chargedByUser = GarletorUser.UserDisplayName(chargedByUserId);
+                        chargedByUser = SdlUser.UserDisplayName(chargedByUserId);
                     }
                     if (pIsPayment && itemName != tempPaymentType)
                     {
@@ -296,7 +296,7 @@ namespace TorteBex.Cashup
                     }
                     else if (reservationId > 0 && externalReservationId <= 0)
                     {
-                        guest = await GarletorContact.GetTitleSurname(await SdhReservation.GetContactID(reservationId));
+                        guest = await SdlContact.GetTitleSurname(await SdhReservation.GetContactID(reservationId));
                     }
                     else if (externalReservationId > 0)
                     {

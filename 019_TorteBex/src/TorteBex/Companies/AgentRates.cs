@@ -81,7 +81,7 @@ namespace TorteBex.Companies
             Dictionary<int, List<DataRow>> ratesByAccount = new Dictionary<int, List<DataRow>>();
 
             //We will load all agent rates now to determine which companies had an agent rate and what the rate is.
-            DataTable rateData = await SdlAccount.GetAllAgentRateData();
+            DataTable rateData = await GarletorAccount.GetAllAgentRateData();
 
             foreach(DataRow row in rateData.Rows)
             {

@@ -83,7 +83,7 @@ namespace TorteBex.Conference
 
       if (mEmployee >= 0)
       {
-        foreach (GarletorUserModel X in BelraBex.GarletorCache.Users)
+        foreach (SdlUserModel X in BelraBex.GarletorCache.Users)
         {
           if (X.UserID == mEmployee)
           {
@@ -130,7 +130,7 @@ namespace TorteBex.Conference
           confID = BelraBex.DBUtils.SQLObjectGetId(D[1]);
           if (confID > 0)
           {
-            contact = await BelraBex.GarletorContact.GetNameSurname(BelraBex.DBUtils.SQLObjectGetId(D[3]));
+            contact = await BelraBex.SdlContact.GetNameSurname(BelraBex.DBUtils.SQLObjectGetId(D[3]));
             account = await BelraBex.GarletorAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(D[4]));
 
             mExcelView.setCellValue(mRow, 1, BelraBex.DBUtils.SQLObjectGetDateTime(D[0]).ToString());
@@ -145,8 +145,8 @@ namespace TorteBex.Conference
 
             mExcelView.setCellValue(mRow, 6, (string.IsNullOrEmpty(contact) ? "Unknown" : contact));
             mExcelView.setCellValue(mRow, 7, (string.IsNullOrEmpty(account) ? "<Guest>" : account));
-            mExcelView.setCellValue(mRow, 8, BelraBex.DBUtils.SQLObjectGetId(D[5]) <= 0 ? "Unknown" : BelraBex.GarletorUser.GetUserFirstLastName(BelraBex.DBUtils.SQLObjectGetId(D[5])));
-            mExcelView.setCellValue(mRow, 9, BelraBex.DBUtils.SQLObjectGetId(D[6]) > -1 ? BelraBex.GarletorReservationStatus.GetReservationStatus(BelraBex.DBUtils.SQLObjectGetId(D[6])).Description : "");
+            mExcelView.setCellValue(mRow, 8, BelraBex.DBUtils.SQLObjectGetId(D[5]) <= 0 ? "Unknown" : BelraBex.SdlUser.GetUserFirstLastName(BelraBex.DBUtils.SQLObjectGetId(D[5])));
+            mExcelView.setCellValue(mRow, 9, BelraBex.DBUtils.SQLObjectGetId(D[6]) > -1 ? BelraBex.SdlReservationStatus.GetReservationStatus(BelraBex.DBUtils.SQLObjectGetId(D[6])).Description : "");
 
             rate = await BelraBex.SdhReservation.CalcChargesOnConference(confID);
             totAmount = totAmount + rate;

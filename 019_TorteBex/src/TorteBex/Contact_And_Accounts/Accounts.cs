@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Utilities;
 using DatabaseHandlers;

@@ -11,7 +11,7 @@ using Infrastructure.Common.MVP.Model;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using static DatabaseHandlers.DatabaseHandler;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 
 namespace TorteBex.Contact_And_Accounts
 {
@@ -288,7 +288,7 @@ namespace TorteBex.Contact_And_Accounts
                     mWhereStr += "ProfileInstanceID = " + pParams.InstanceID;
                 else if (pParams.InstanceID < 0 )
                 {
-                    List<ProfileInstance> instances = await GarletorProfiles.LoadInstances(pParams.ClassID);
+                    List<ProfileInstance> instances = await SdlProfiles.LoadInstances(pParams.ClassID);
                     mWhereStr += "ProfileInstanceID = " + instances[0].ID;
                     for (int i = 1; i < instances.Count; i++)
                     {

@@ -23,13 +23,13 @@ namespace TorteBex.Day_End
         int mPeriod = 1;
 
         private ReportBuilder mBuilder;
-        private GarletorVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
+        private SdlVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
         private DateTime mReconDate;
         private decimal mTotalQty;
         private decimal mTotalExcl;
         private decimal mTotalTax;
         private decimal mTotal;
-        private GarletorPastelExport mExport;
+        private SdlPastelExport mExport;
         private ClosedXML mExcelView;
         private int mCol;
         private int mRow;
@@ -54,7 +54,7 @@ namespace TorteBex.Day_End
                 mCol = 1;
                 mTotalQty = 0;
                 mTotalExcl = mTotalTax = mTotal = 0;
-                mExport = new GarletorPastelExport(pReconID, mReconDate, true);
+                mExport = new SdlPastelExport(pReconID, mReconDate, true);
                 mExcelView = new ClosedXML("Day-end No: " + (pReconID == -2 ? 0 : pReconID));
                 mCurrencyFormat = mExcelView.getCurrencyFormat();
 
@@ -1082,7 +1082,7 @@ namespace TorteBex.Day_End
                     {
                         //Sub-Total
                         mExcelView.setRowFontBold(mRow);
-                        mExcelView.setCellValue(mRow, 9, "Total " + (paymentTypeID > 0 ? GarletorPaymentType.GetPaymentTypeName(paymentTypeID) : GarletorExpenseType.GetExpenseTypeName(expenseTypeID)));
+                        mExcelView.setCellValue(mRow, 9, "Total " + (paymentTypeID > 0 ? SdlPaymentType.GetPaymentTypeName(paymentTypeID) : SdlExpenseType.GetExpenseTypeName(expenseTypeID)));
                         mExcelView.setCellFormat(mRow, 10, mCurrencyFormat);
                         mExcelView.setCellValue(mRow, 10, payTaxExclTotal);
                         mExcelView.setCellFormat(mRow, 11, mCurrencyFormat);
@@ -1132,7 +1132,7 @@ namespace TorteBex.Day_End
                     {
                         //Sub-Total
                         mExcelView.setRowFontBold(mRow);
-                        mExcelView.setCellValue(mRow, 9, "Total " + (paymentTypeID > 0 ? GarletorPaymentType.GetPaymentTypeName(paymentTypeID) : GarletorExpenseType.GetExpenseTypeName(expenseTypeID)));
+                        mExcelView.setCellValue(mRow, 9, "Total " + (paymentTypeID > 0 ? SdlPaymentType.GetPaymentTypeName(paymentTypeID) : SdlExpenseType.GetExpenseTypeName(expenseTypeID)));
                         mExcelView.setCellFormat(mRow, 10, mCurrencyFormat);
                         mExcelView.setCellValue(mRow, 10, payTaxExclTotal);
                         mExcelView.setCellFormat(mRow, 11, mCurrencyFormat);
@@ -1198,7 +1198,7 @@ namespace TorteBex.Day_End
                 //Sub-Total
                 mRow++;
                 mExcelView.setRowFontBold(mRow);
-                mExcelView.setCellValue(mRow, 9, "Total " + (paymentTypeID > 0 ? GarletorPaymentType.GetPaymentTypeName(paymentTypeID) : GarletorExpenseType.GetExpenseTypeName(expenseTypeID)));
+                mExcelView.setCellValue(mRow, 9, "Total " + (paymentTypeID > 0 ? SdlPaymentType.GetPaymentTypeName(paymentTypeID) : SdlExpenseType.GetExpenseTypeName(expenseTypeID)));
                 mExcelView.setCellFormat(mRow, 10, mCurrencyFormat);
                 mExcelView.setCellValue(mRow, 10, payTaxExclTotal);
                 mExcelView.setCellFormat(mRow, 11, mCurrencyFormat);

@@ -4,7 +4,7 @@ using System.Data;
 using System.Threading.Tasks;
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using TorteBex.ReportConverter;
 using BelraBex;
@@ -12,7 +12,7 @@ using static DatabaseHandlers.DatabaseHandler;
 using static BelraBex.DBUtils;
 using static BelraBex.SdhProduct;
 using static BelraBex.SdhReservation;
-using static BelraBex.SdlAccount;
+using static BelraBex.GarletorAccount;
 using static BelraBex.SdlCache;
 
 namespace TorteBex.FrontDesk

@@ -114,7 +114,7 @@ namespace TorteBex.FrontDesk
                 mExcelView.setCellValue(mRow, mCol, "Available Products");
                 mRow++;
                 List<AvailableProductType> availableProductList =
-                    await BelraBex.GarletorVenueInfo.GetReservationsOnAllProducts(pStartDate, mEndDate.AddDays(1), "", "", -1, "");
+                    await BelraBex.SdlVenueInfo.GetReservationsOnAllProducts(pStartDate, mEndDate.AddDays(1), "", "", -1, "");
 
                 if (availableProductList != null)
                 {

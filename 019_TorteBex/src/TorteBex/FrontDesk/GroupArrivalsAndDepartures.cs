@@ -2,7 +2,7 @@ using ClosedXML.Excel;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using ExcelAlignment = ClosedXML.Excel.XLDrawingHorizontalAlignment;
 

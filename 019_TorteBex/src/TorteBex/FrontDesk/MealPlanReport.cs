@@ -319,7 +319,7 @@ namespace TorteBex.FrontDesk
                     totQuantity += quantity;
 
                     mCol = 1;
-                    GarletorContactModel guest = await GarletorContact.getContact(contactID);
+                    SdlContactModel guest = await SdlContact.getContact(contactID);
                     mExcelView.setRowWrapText(mRow);
                     mExcelView.setCellValue(mRow, mCol++, effdate.ToString("dd/MM/yyyy"));
                     mExcelView.setCellValue(mRow, mCol++, SdhProduct.GetProductDescription(prodID));
@@ -861,7 +861,7 @@ namespace TorteBex.FrontDesk
                 totQuantity += row.Quantity;
 
                 mCol = 1;
-                GarletorContactModel guest = await GarletorContact.getContact(row.ContactID);
+                SdlContactModel guest = await SdlContact.getContact(row.ContactID);
                 mExcelView.setRowWrapText(mRow);
                 mExcelView.setCellValue(mRow, mCol++, row.RoomNumber.Trim());
                 mExcelView.setCellValue(mRow, mCol++, row.ReservationID == -1 ? "" : row.ReservationID.ToString());

@@ -1,7 +1,7 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
@@ -857,7 +857,7 @@ namespace TorteBex.FrontDesk
                     }
                     else
                     {
-                        string accountName = await SdlAccount.GetName(DBUtils.SQLObjectGetId(drCurrentRow[12]), null, null);
+                        string accountName = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(drCurrentRow[12]), null, null);
                         mExcelView.setCellValue(mRow, mCol++, accountName);
                     }
                 }
@@ -870,7 +870,7 @@ namespace TorteBex.FrontDesk
                     }
                     else
                     {
-                        string accountName = await SdlAccount.GetName(DBUtils.SQLObjectGetId(drCurrentRow[13]), null, null);
+                        string accountName = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(drCurrentRow[13]), null, null);
                         mExcelView.setCellValue(mRow, mCol++, accountName);
                     }
                 }

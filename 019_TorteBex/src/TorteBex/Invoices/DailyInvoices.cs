@@ -62,7 +62,7 @@ namespace TorteBex.Invoices
             }
 
             DailyInvoiceSection payments = new DailyInvoiceSection { TotalLabel = "Total Payments" };
-            foreach (GarletorPaymentTypeModel type in (BelraBex.GarletorCache.PaymentTypes ?? new List<GarletorPaymentTypeModel>()).Where(P => P.IsActive))
+            foreach (SdlPaymentTypeModel type in (BelraBex.GarletorCache.PaymentTypes ?? new List<SdlPaymentTypeModel>()).Where(P => P.IsActive))
             {
                 int paymentTypeID = type.PaymentTypeID;
                 payments.Labels.Add(type.Name);
@@ -70,7 +70,7 @@ namespace TorteBex.Invoices
             }
 
             DailyInvoiceSection expenses = new DailyInvoiceSection { TotalLabel = "Total Expenses " };
-            foreach (GarletorExpenseTypeModel type in (BelraBex.GarletorCache.ExpenseTypes ?? new List<GarletorExpenseTypeModel>()).Where(E => E.IsActive))
+            foreach (SdlExpenseTypeModel type in (BelraBex.GarletorCache.ExpenseTypes ?? new List<SdlExpenseTypeModel>()).Where(E => E.IsActive))
             {
                 int expenseTypeID = type.ExpenseTypeID;
                 expenses.Labels.Add(type.Name);

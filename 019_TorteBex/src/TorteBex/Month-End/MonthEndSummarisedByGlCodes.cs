@@ -26,10 +26,10 @@ namespace TorteBex.Month_End
         private bool mGroupAccounts = false;
         private int mMonthEndID = -1;
         private DateTime mMonthEndDate = Methods.GetCurrentDate();
-        private GarletorVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
+        private SdlVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
         private int mPeriod = 1;
 
-        private GarletorPastelExport mExport;
+        private SdlPastelExport mExport;
 
         public async Task<ReportModel> GetMonthEndSummarisedByGlCodesReport(int pMonthEndID, bool pSummarised)
         {
@@ -63,7 +63,7 @@ namespace TorteBex.Month_End
                 mRow = 1;
                 mCol = 1;
                 mTotal = 0;
-                mExport = new GarletorPastelExport(mMonthEndID, mMonthEndDate);
+                mExport = new SdlPastelExport(mMonthEndID, mMonthEndDate);
 
                 mExcelView = new ClosedXML("Month-end " + mMonthEndID.ToString() + " - " + mMonthEndDate.ToString("MMMM yyyy"));
 

@@ -1580,7 +1580,7 @@ namespace TorteBex.POS_And_Stock
 
         private string getSupplierName(int pAccountID)
         {
-            return BelraBex.SdlAccount.GetAccountName(pAccountID);
+            return BelraBex.GarletorAccount.GetAccountName(pAccountID);
         }
         #endregion
 

@@ -6,7 +6,7 @@ using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using DatabaseHandlers.Interfaces;
-using DatabaseHandlers.DatabaseHandler;
+using static DatabaseHandlers.DatabaseHandler;
 using System.Data;
 using ClosedXML.Excel;
 using BelraBex;

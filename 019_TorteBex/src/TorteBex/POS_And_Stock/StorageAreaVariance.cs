@@ -1,6 +1,6 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using TorteBex.ReportConverter;
 using BelraBex;

@@ -115,7 +115,7 @@ namespace TorteBex.POS_And_Stock
             foreach (DataRow dr in dt.Rows)
             {
                 
-                string receivingUserName = GarletorUser.UserDisplayName(dr[0].SQLObjectGetId());
+                string receivingUserName = SdlUser.UserDisplayName(dr[0].SQLObjectGetId());
                 SdhProductModel productModel = SdhProduct.GetProduct(dr[1].SQLObjectGetId());
                 decimal quantity = Convert.ToDecimal(dr[2]);
                 int storageAreaNumber = dr[3].SQLObjectGetId();

@@ -74,34 +74,34 @@ namespace TorteBex.Reservations
 
             #region colour key
 
-            mExcelView.setCellFontColor(mRow, 3, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Conditional).FontColor);
-            mExcelView.setCellColor(mRow, 3, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Conditional).FillColor);
-            mExcelView.setCellValue(mRow, 3, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Conditional).Description);
+            mExcelView.setCellFontColor(mRow, 3, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Conditional).FontColor);
+            mExcelView.setCellColor(mRow, 3, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Conditional).FillColor);
+            mExcelView.setCellValue(mRow, 3, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Conditional).Description);
             mExcelView.mergeAndAlign(mRow, 3, mRow, 5, XLDrawingHorizontalAlignment.Center, XLDrawingVerticalAlignment.Center);
 
-            mExcelView.setCellFontColor(mRow, 6, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Confirmed).FontColor);
-            mExcelView.setCellColor(mRow, 6, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Confirmed).FillColor);
-            mExcelView.setCellValue(mRow, 6, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Confirmed).Description);
+            mExcelView.setCellFontColor(mRow, 6, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Confirmed).FontColor);
+            mExcelView.setCellColor(mRow, 6, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Confirmed).FillColor);
+            mExcelView.setCellValue(mRow, 6, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Confirmed).Description);
             mExcelView.mergeAndAlign(mRow, 6, mRow, 8, XLDrawingHorizontalAlignment.Center, XLDrawingVerticalAlignment.Center);
 
-            mExcelView.setCellFontColor(mRow, 9, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.DeclinedUnavailable).FontColor);
-            mExcelView.setCellColor(mRow, 9, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.DeclinedUnavailable).FillColor);
-            mExcelView.setCellValue(mRow, 9, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.DeclinedUnavailable).Description);
+            mExcelView.setCellFontColor(mRow, 9, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.DeclinedUnavailable).FontColor);
+            mExcelView.setCellColor(mRow, 9, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.DeclinedUnavailable).FillColor);
+            mExcelView.setCellValue(mRow, 9, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.DeclinedUnavailable).Description);
             mExcelView.mergeAndAlign(mRow, 9, mRow, 11, XLDrawingHorizontalAlignment.Center, XLDrawingVerticalAlignment.Center);
 
-            mExcelView.setCellFontColor(mRow, 12, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Pending).FontColor);
-            mExcelView.setCellColor(mRow, 12, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Pending).FillColor);
-            mExcelView.setCellValue(mRow, 12, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Pending).Description);
+            mExcelView.setCellFontColor(mRow, 12, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Pending).FontColor);
+            mExcelView.setCellColor(mRow, 12, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Pending).FillColor);
+            mExcelView.setCellValue(mRow, 12, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Pending).Description);
             mExcelView.mergeAndAlign(mRow, 12, mRow, 14, XLDrawingHorizontalAlignment.Center, XLDrawingVerticalAlignment.Center);
 
-            mExcelView.setCellFontColor(mRow, 15, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Enquiry).FontColor);
-            mExcelView.setCellColor(mRow, 15, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Enquiry).FillColor);
-            mExcelView.setCellValue(mRow, 15, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Enquiry).Description);
+            mExcelView.setCellFontColor(mRow, 15, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Enquiry).FontColor);
+            mExcelView.setCellColor(mRow, 15, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Enquiry).FillColor);
+            mExcelView.setCellValue(mRow, 15, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Enquiry).Description);
             mExcelView.mergeAndAlign(mRow, 15, mRow, 17, XLDrawingHorizontalAlignment.Center, XLDrawingVerticalAlignment.Center);
 
-            mExcelView.setCellFontColor(mRow, 18, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Cancelled).FontColor);
-            mExcelView.setCellColor(mRow, 18, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Cancelled).FillColor);
-            mExcelView.setCellValue(mRow, 18, GarletorReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Cancelled).Description);
+            mExcelView.setCellFontColor(mRow, 18, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Cancelled).FontColor);
+            mExcelView.setCellColor(mRow, 18, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Cancelled).FillColor);
+            mExcelView.setCellValue(mRow, 18, SdlReservationStatus.GetReservationStatus((int)ReservationStatusTypes.Cancelled).Description);
             mExcelView.mergeAndAlign(mRow, 18, mRow, 20, XLDrawingHorizontalAlignment.Center, XLDrawingVerticalAlignment.Center);
 
             mRow++;
@@ -324,7 +324,7 @@ namespace TorteBex.Reservations
         }
 
         private void writeBooking(Booking pBooking, int pStartRow, Dictionary<int, int> pBookingRows,
-            Dictionary<int, GarletorReservationStatusModel> pStatuses, ReportTotal[] pRowTotals)
+            Dictionary<int, SdlReservationStatusModel> pStatuses, ReportTotal[] pRowTotals)
         {
             if (!pBookingRows.TryGetValue(pBooking.ReservationID, out int row))
             {
@@ -440,7 +440,7 @@ namespace TorteBex.Reservations
         }
 
         private Dictionary<int, List<Booking>> groupByRoom(List<Booking> pBookings,
-            Dictionary<int, GarletorReservationStatusModel> pStatuses)
+            Dictionary<int, SdlReservationStatusModel> pStatuses)
         {
             var result = new Dictionary<int, List<Booking>>();
             foreach (var booking in pBookings)
@@ -471,9 +471,9 @@ namespace TorteBex.Reservations
             return result == 0 ? pLeft.ReservationID.CompareTo(pRight.ReservationID) : result;
         }
 
-        private static Dictionary<int, GarletorReservationStatusModel> getStatuses()
+        private static Dictionary<int, SdlReservationStatusModel> getStatuses()
         {
-            var result = new Dictionary<int, GarletorReservationStatusModel>();
+            var result = new Dictionary<int, SdlReservationStatusModel>();
             if (GarletorCache.ReservationStatuses == null)
             {
                 return result;

@@ -73,29 +73,29 @@ namespace TorteBex.Reservations
                 mRow++;
 
                 //status description
-                mExcelView.setCellFontColor(mRow, 3, GarletorReservationStatus.GetReservationStatus(0).FontColor);
-                mExcelView.setCellColor(mRow, 3, GarletorReservationStatus.GetReservationStatus(0).FillColor);
-                mExcelView.setCellValue(mRow, 3, GarletorReservationStatus.GetReservationStatus(0).Description);
+                mExcelView.setCellFontColor(mRow, 3, SdlReservationStatus.GetReservationStatus(0).FontColor);
+                mExcelView.setCellColor(mRow, 3, SdlReservationStatus.GetReservationStatus(0).FillColor);
+                mExcelView.setCellValue(mRow, 3, SdlReservationStatus.GetReservationStatus(0).Description);
 
-                mExcelView.setCellFontColor(mRow, 4, GarletorReservationStatus.GetReservationStatus(1).FontColor);
-                mExcelView.setCellColor(mRow, 4, GarletorReservationStatus.GetReservationStatus(1).FillColor);
-                mExcelView.setCellValue(mRow, 4, GarletorReservationStatus.GetReservationStatus(1).Description);
+                mExcelView.setCellFontColor(mRow, 4, SdlReservationStatus.GetReservationStatus(1).FontColor);
+                mExcelView.setCellColor(mRow, 4, SdlReservationStatus.GetReservationStatus(1).FillColor);
+                mExcelView.setCellValue(mRow, 4, SdlReservationStatus.GetReservationStatus(1).Description);
 
-                mExcelView.setCellFontColor(mRow, 5, GarletorReservationStatus.GetReservationStatus(2).FontColor);
-                mExcelView.setCellColor(mRow, 5, GarletorReservationStatus.GetReservationStatus(2).FillColor);
-                mExcelView.setCellValue(mRow, 5, GarletorReservationStatus.GetReservationStatus(2).Description);
+                mExcelView.setCellFontColor(mRow, 5, SdlReservationStatus.GetReservationStatus(2).FontColor);
+                mExcelView.setCellColor(mRow, 5, SdlReservationStatus.GetReservationStatus(2).FillColor);
+                mExcelView.setCellValue(mRow, 5, SdlReservationStatus.GetReservationStatus(2).Description);
 
-                mExcelView.setCellFontColor(mRow, 6, GarletorReservationStatus.GetReservationStatus(4).FontColor);
-                mExcelView.setCellColor(mRow, 6, GarletorReservationStatus.GetReservationStatus(4).FillColor);
-                mExcelView.setCellValue(mRow, 6, GarletorReservationStatus.GetReservationStatus(4).Description);
+                mExcelView.setCellFontColor(mRow, 6, SdlReservationStatus.GetReservationStatus(4).FontColor);
+                mExcelView.setCellColor(mRow, 6, SdlReservationStatus.GetReservationStatus(4).FillColor);
+                mExcelView.setCellValue(mRow, 6, SdlReservationStatus.GetReservationStatus(4).Description);
 
-                mExcelView.setCellFontColor(mRow, 7, GarletorReservationStatus.GetReservationStatus(3).FontColor);
-                mExcelView.setCellColor(mRow, 7, GarletorReservationStatus.GetReservationStatus(3).FillColor);
-                mExcelView.setCellValue(mRow, 7, GarletorReservationStatus.GetReservationStatus(3).Description);
+                mExcelView.setCellFontColor(mRow, 7, SdlReservationStatus.GetReservationStatus(3).FontColor);
+                mExcelView.setCellColor(mRow, 7, SdlReservationStatus.GetReservationStatus(3).FillColor);
+                mExcelView.setCellValue(mRow, 7, SdlReservationStatus.GetReservationStatus(3).Description);
 
-                mExcelView.setCellFontColor(mRow, 8, GarletorReservationStatus.GetReservationStatus(5).FontColor);
-                mExcelView.setCellColor(mRow, 8, GarletorReservationStatus.GetReservationStatus(5).FillColor);
-                mExcelView.setCellValue(mRow, 8, GarletorReservationStatus.GetReservationStatus(5).Description);
+                mExcelView.setCellFontColor(mRow, 8, SdlReservationStatus.GetReservationStatus(5).FontColor);
+                mExcelView.setCellColor(mRow, 8, SdlReservationStatus.GetReservationStatus(5).FillColor);
+                mExcelView.setCellValue(mRow, 8, SdlReservationStatus.GetReservationStatus(5).Description);
 
                 mRow++;
                 mRow++;
@@ -185,7 +185,7 @@ namespace TorteBex.Reservations
             int _FirstRow = mRow;
 
             // Statuses
-            Dictionary<int, GarletorReservationStatusModel> _Statuses = getStatuses();
+            Dictionary<int, SdlReservationStatusModel> _Statuses = getStatuses();
 
             // Bookings grouped by room
             Dictionary<int, List<Booking>> _RoomBookings = groupByRoom(pBookings, _Statuses);
@@ -339,12 +339,12 @@ namespace TorteBex.Reservations
             return String.IsNullOrEmpty(_FirstName) ? _Name : _FirstName + " " + _Name;
         }
 
-        private void writeBooking(Booking pBooking, int pStartRow, Dictionary<int, int> pBookingRows, Dictionary<int, GarletorReservationStatusModel> pStatuses, ReportTotal[] pRowTotals) {
+        private void writeBooking(Booking pBooking, int pStartRow, Dictionary<int, int> pBookingRows, Dictionary<int, SdlReservationStatusModel> pStatuses, ReportTotal[] pRowTotals) {
             int _Row;
             if (!pBookingRows.TryGetValue(pBooking.ReservationID, out _Row)) {
                 return;
             }
-            GarletorReservationStatusModel _ResStatus;
+            SdlReservationStatusModel _ResStatus;
             if (!pStatuses.TryGetValue(pBooking.StatusID, out _ResStatus)) {
                 return;
             }
@@ -424,7 +424,7 @@ namespace TorteBex.Reservations
         /// <summary>
         /// Groups the bookings by room and sorts each group by arrival date
         /// </summary>
-        private Dictionary<int, List<Booking>> groupByRoom(List<Booking> pBookings, Dictionary<int, GarletorReservationStatusModel> pStatuses) {
+        private Dictionary<int, List<Booking>> groupByRoom(List<Booking> pBookings, Dictionary<int, SdlReservationStatusModel> pStatuses) {
             Dictionary<int, List<Booking>> _RoomBookings = new Dictionary<int, List<Booking>>();
             foreach (Booking _Booking in pBookings) {
                 if (!pStatuses.ContainsKey(_Booking.StatusID)) {
@@ -466,12 +466,12 @@ namespace TorteBex.Reservations
             public int Children;
         }
 
-        private static Dictionary<int, GarletorReservationStatusModel> getStatuses() {
-            Dictionary<int, GarletorReservationStatusModel> _Statuses = new Dictionary<int, GarletorReservationStatusModel>();
+        private static Dictionary<int, SdlReservationStatusModel> getStatuses() {
+            Dictionary<int, SdlReservationStatusModel> _Statuses = new Dictionary<int, SdlReservationStatusModel>();
             if (GarletorCache.ReservationStatuses == null) {
                 return _Statuses;
             }
-            foreach (GarletorReservationStatusModel _Status in GarletorCache.ReservationStatuses) {
+            foreach (SdlReservationStatusModel _Status in GarletorCache.ReservationStatuses) {
                 if (!_Statuses.ContainsKey(_Status.ReservationStatusID)) {
                     _Statuses.Add(_Status.ReservationStatusID, _Status);
                 }

@@ -323,7 +323,7 @@ namespace TorteBex.Reservations
                         mExcelView.setRowFontBold(mRow);
                         mExcelView.setColWidth(mCol, 21.83);
                         mExcelView.setCellValue(mRow, mCol,
-                            GarletorPaymentType.GetPaymentTypeName(paymentTypes[i]));
+                            SdlPaymentType.GetPaymentTypeName(paymentTypes[i]));
                         mExcelView.setColAlignment(mCol, XLDrawingHorizontalAlignment.Right);
                         mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
 
@@ -338,7 +338,7 @@ namespace TorteBex.Reservations
                         mExcelView.setRowFontBold(mRow);
                         mExcelView.setColWidth(mCol, 21.83);
                         mExcelView.setCellValue(mRow, mCol,
-                            GarletorExpenseType.GetExpenseTypeName(expenseTypes[i]));
+                            SdlExpenseType.GetExpenseTypeName(expenseTypes[i]));
                         mExcelView.setColAlignment(mCol, XLDrawingHorizontalAlignment.Right);
                         mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
 
@@ -374,7 +374,7 @@ namespace TorteBex.Reservations
 
                     mExcelView.setCellValue(mRow, mCol++, reportRow.BookedByAgent);
 
-                    mExcelView.setCellValue(mRow, mCol++, GarletorUser.UserDisplayName(reportRow.ResponsibleEmployee));
+                    mExcelView.setCellValue(mRow, mCol++, SdlUser.UserDisplayName(reportRow.ResponsibleEmployee));
 
                     mExcelView.setCellFormat(mRow, mCol, "dd/MM/yyyy");
                     mExcelView.setCellValue(mRow, mCol++, reportRow.DateArrival);

@@ -1,7 +1,7 @@
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Newtonsoft.Json;
 using BelraBex;

@@ -228,7 +228,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Gratuities");
 
-            foreach (GarletorExpenseTypeModel expType in GarletorCache.ExpenseTypes)
+            foreach (SdlExpenseTypeModel expType in GarletorCache.ExpenseTypes)
             {
                 if (expType.IsActive && expType.ExpenseTypeID == 26)
                 {
@@ -383,7 +383,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Gratuities");
 
-            foreach (GarletorExpenseTypeModel expType in GarletorCache.ExpenseTypes)
+            foreach (SdlExpenseTypeModel expType in GarletorCache.ExpenseTypes)
             {
                 if (expType.IsActive && expType.ExpenseTypeID == 26)
                 {
@@ -517,7 +517,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Gratuities");
 
-            foreach (GarletorExpenseTypeModel expType in GarletorCache.ExpenseTypes)
+            foreach (SdlExpenseTypeModel expType in GarletorCache.ExpenseTypes)
             {
                 if (expType.IsActive && expType.ExpenseTypeID == 26)
                 {
@@ -681,7 +681,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Gratuities");
 
-            foreach (GarletorExpenseTypeModel expType in GarletorCache.ExpenseTypes)
+            foreach (SdlExpenseTypeModel expType in GarletorCache.ExpenseTypes)
             {
                 if (expType.IsActive && expType.ExpenseTypeID == 26)
                 {
@@ -772,7 +772,7 @@ namespace TorteBex.Revenue
             excelView.setRowFontBold(iCol);
             excelView.setCellValue(iRow, iCol++, "Expenses");
 
-            foreach (GarletorExpenseTypeModel mycat in GarletorCache.ExpenseTypes)
+            foreach (SdlExpenseTypeModel mycat in GarletorCache.ExpenseTypes)
             {
                 if (mycat.IsActive && mycat.ExpenseTypeID != 26 && mycat.ExpenseTypeID != 6)
                 {
@@ -822,7 +822,7 @@ namespace TorteBex.Revenue
             excelView.setCellValue(iRow, iCol++, "Payments Received");
             excelView.setCellValue(iRow, iCol++, "Deposit Accommodation");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 /*Deposit*/
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
@@ -847,7 +847,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Deposit Conference");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 /*Deposit*/
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
@@ -872,7 +872,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Accommodation");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
                 {
@@ -896,7 +896,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Conference");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
                 {
@@ -920,7 +920,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Debtors");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
                 {
@@ -944,7 +944,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "Casual Sales");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
                 {
@@ -968,7 +968,7 @@ namespace TorteBex.Revenue
             iCol = 2;
             excelView.setCellValue(iRow, iCol, "POS Payments");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 if (paytype.IsActive && paytype.ShowAsRefund == false)
                 {
@@ -1018,7 +1018,7 @@ namespace TorteBex.Revenue
             excelView.setCellValue(iRow, iCol++, "Payments Made");
             excelView.setCellValue(iRow, iCol++, "Refund");
 
-            foreach (GarletorPaymentTypeModel paytype in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel paytype in GarletorCache.PaymentTypes)
             {
                 if (paytype.IsActive && paytype.ShowAsRefund == true)
                 {

@@ -43,7 +43,7 @@ namespace TorteBex.SystemReports
         public async Task BuildReport()
         {
             List<TimeAndAttendanceModel> tbl = await BelraBex.TimeAndAttendance.LoadAllClockedInUsers(mStartDate, mEndDate);
-            GarletorUserModel garletorUserModel = new GarletorUserModel();
+            SdlUserModel garletorUserModel = new SdlUserModel();
             decimal wage = 0m;
             int col = 1;
             int row = 1;
@@ -109,7 +109,7 @@ namespace TorteBex.SystemReports
                 mExcelView.setColAlignment(col, XLDrawingHorizontalAlignment.Right);
                 mExcelView.setCellValue(row, col, "Total Wage");
                 List<TimeAndAttendanceModel> list = tbl.OrderBy((TimeAndAttendanceModel U) => U.UserID).ThenBy((TimeAndAttendanceModel U) => U.DateTimeClockin).ToList();
-                Dictionary<int, GarletorUserModel> pLoadedUsers = new Dictionary<int, GarletorUserModel>();
+                Dictionary<int, SdlUserModel> pLoadedUsers = new Dictionary<int, SdlUserModel>();
                 int currentUserID = -1;
                 int totalHours = 0;
                 int totalMinutes = 0;
@@ -223,15 +223,15 @@ namespace TorteBex.SystemReports
             }
         }
 
-        private async Task<GarletorUserModel> loadUser(Dictionary<int, GarletorUserModel> pLoadedUsers, int pUserID)
+        private async Task<SdlUserModel> loadUser(Dictionary<int, SdlUserModel> pLoadedUsers, int pUserID)
         {
-            GarletorUserModel result;
+            SdlUserModel result;
             if (pLoadedUsers.TryGetValue(pUserID, out result))
             {
                 return result;
             }
 
-            result = await GarletorUser.Load(pUserID);
+            result = await SdlUser.Load(pUserID);
             pLoadedUsers[pUserID] = result;
             return result;
         }

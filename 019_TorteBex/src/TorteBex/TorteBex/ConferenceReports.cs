@@ -133,7 +133,7 @@ namespace TorteBex.Conference
                     confID = DBUtils.SQLObjectGetId(dr[1]);
                     if (confID > 0)
                     {
-                        contact = await GarletorContact.GetNameSurname(DBUtils.SQLObjectGetId(dr[3]));
+                        contact = await SdlContact.GetNameSurname(DBUtils.SQLObjectGetId(dr[3]));
                         guest = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(dr[4]));
 
                         mExcelView.setCellValue(mRow, 1, DBUtils.SQLObjectGetDateTime(dr[0]).ToString());
@@ -150,8 +150,8 @@ namespace TorteBex.Conference
                         }
                         mExcelView.setCellValue(mRow, 6, string.IsNullOrEmpty(contact) ? "Unknown" : contact);
                         mExcelView.setCellValue(mRow, 7, string.IsNullOrEmpty(guest) ? "<Guest>" : guest);
-                        mExcelView.setCellValue(mRow, 8, DBUtils.SQLObjectGetId(dr[5]) <= 0 ? "Unknown" : BelraBex.GarletorUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(dr[5])));
-                        mExcelView.setCellValue(mRow, 9, DBUtils.SQLObjectGetId(dr[6]) > -1 ? GarletorReservationStatus.GetReservationStatus(DBUtils.SQLObjectGetId((dr[6]))).Description : "");
+                        mExcelView.setCellValue(mRow, 8, DBUtils.SQLObjectGetId(dr[5]) <= 0 ? "Unknown" : BelraBex.SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(dr[5])));
+                        mExcelView.setCellValue(mRow, 9, DBUtils.SQLObjectGetId(dr[6]) > -1 ? SdlReservationStatus.GetReservationStatus(DBUtils.SQLObjectGetId((dr[6]))).Description : "");
 
                         chargeAmount = await SdhReservation.CalcChargesOnConference(confID);
                         totAmount += chargeAmount;

@@ -750,11 +750,11 @@ namespace TorteBex.Transactions
                 expId = BelraBex.DBUtils.SQLObjectGetId(dr[1]);
                 if (payId > 0)
                 {
-                    mExcelView.setCellValue(mRow, 1, BelraBex.GarletorPaymentType.GetPaymentTypeName(payId));
+                    mExcelView.setCellValue(mRow, 1, BelraBex.SdlPaymentType.GetPaymentTypeName(payId));
                 }
                 else if (expId > 0)
                 {
-                    mExcelView.setCellValue(mRow, 1, BelraBex.GarletorExpenseType.GetExpenseTypeName(expId));
+                    mExcelView.setCellValue(mRow, 1, BelraBex.SdlExpenseType.GetExpenseTypeName(expId));
                 }
                 amount = BelraBex.DBUtils.SQLObjectGetDecimal(dr[2]);
                 mExcelView.setCellValue(mRow, 3, amount);

@@ -492,7 +492,7 @@ namespace TorteBex.Transactions {
 				var paymentTypeAmounts = await getTaxAmountsByKey("SdTransactions.PaymentTypeID", pUseSelectedDate ? null : "BankDate",false);
 
 				mCol = 1;
-				foreach ( GarletorPaymentTypeModel dr in GarletorCache.PaymentTypes ) {
+				foreach ( SdlPaymentTypeModel dr in GarletorCache.PaymentTypes ) {
 					var taxAmount = getTaxAmountForKey(paymentTypeAmounts,dr.PaymentTypeID);
 					if(taxAmount.Quantity== 0)
 						continue;
@@ -577,7 +577,7 @@ namespace TorteBex.Transactions {
 				var expenseTypeAmounts = await getTaxAmountsByKey("SdTransactions.ExpenseTypeID", pUseSelectedDate ? null : "DateEffective",false);
 
 				mCol = 1;
-				foreach ( GarletorExpenseTypeModel dr in GarletorCache.ExpenseTypes ) {
+				foreach ( SdlExpenseTypeModel dr in GarletorCache.ExpenseTypes ) {
 					var taxAmount = getTaxAmountForKey(expenseTypeAmounts,dr.ExpenseTypeID);
 					if ( taxAmount.AmountInc == 0)
 						continue;

@@ -343,7 +343,7 @@ namespace TorteBex.Transactions
                             }
                             else
                             {
-                                mDataRow[mCol] = await SdlAccount.GetName(DBUtils.SQLObjectGetId(resData[3]));           // booked by      
+                                mDataRow[mCol] = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(resData[3]));           // booked by      
                                 mCol++;
                             }
 

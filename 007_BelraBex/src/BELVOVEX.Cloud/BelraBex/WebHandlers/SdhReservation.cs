@@ -328,7 +328,7 @@ namespace BelraBex
                                                 res.ContactID = await DB.SQLGetId(SQLdta, 6);
                                                 res.AccountID = bookByCompanyID;
                                                 res.Room = "Conference";
-                                                res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 7));
+                                                res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 7));
                                                 res.Group = "";
                                                 res.ArrivalDate = arrival;
                                                 res.DepartureDate = departure;
@@ -342,7 +342,7 @@ namespace BelraBex
                                             res.ContactID = await DB.SQLGetId(SQLdta, 6);
                                             res.AccountID = bookByCompanyID;
                                             res.Room = "Conference";
-                                            res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 7));
+                                            res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 7));
                                             res.Group = "";
                                             res.ArrivalDate = arrival;
                                             res.DepartureDate = departure;
@@ -396,7 +396,7 @@ namespace BelraBex
                                                 res.ContactID = await DB.SQLGetId(SQLdta, 6);
                                                 res.AccountID = payByCompanyID;
                                                 res.Room = "Conference";
-                                                res.Name = await SdlAccount.GetName(payByCompanyID);
+                                                res.Name = await GarletorAccount.GetName(payByCompanyID);
                                                 res.Group = "";
                                                 res.ArrivalDate = arrival;
                                                 res.DepartureDate = departure;
@@ -410,7 +410,7 @@ namespace BelraBex
                                             res.ContactID = await DB.SQLGetId(SQLdta, 6);
                                             res.AccountID = payByCompanyID;
                                             res.Room = "Conference";
-                                            res.Name = await SdlAccount.GetName(payByCompanyID);
+                                            res.Name = await GarletorAccount.GetName(payByCompanyID);
                                             res.Group = "";
                                             res.ArrivalDate = arrival;
                                             res.DepartureDate = departure;
@@ -433,7 +433,7 @@ namespace BelraBex
                                         while (await SQLdta1.ReadAsync())
                                         {
                                             if (await DB.SQLGetId(SQLdta1, 1) > 0)
-                                                res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta1, 1));
+                                                res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta1, 1));
                                             else if (await DB.SQLGetId(SQLdta1, 0) > 0)
                                             {
                                                 SdlContactModel contact = await SdlContact.getContact(await DB.SQLGetId(SQLdta1, 0));
@@ -469,7 +469,7 @@ namespace BelraBex
                                                 res.ContactID = -1;
                                                 res.AccountID = await DB.SQLGetId(SQLdta, 7);
                                                 res.Room = room;
-                                                res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 7));
+                                                res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 7));
                                                 res.Group = group;
                                                 res.ArrivalDate = arrival;
                                                 res.DepartureDate = departure;
@@ -483,7 +483,7 @@ namespace BelraBex
                                             res.ContactID = -1;
                                             res.AccountID = await DB.SQLGetId(SQLdta, 7);
                                             res.Room = room;
-                                            res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 7));
+                                            res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 7));
                                             res.Group = group;
                                             res.ArrivalDate = arrival;
                                             res.DepartureDate = departure;
@@ -502,7 +502,7 @@ namespace BelraBex
                                                 res.ContactID = -1;
                                                 res.AccountID = await DB.SQLGetId(SQLdta, 8);
                                                 res.Room = room;
-                                                res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 8));
+                                                res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 8));
                                                 res.Group = group;
                                                 res.ArrivalDate = arrival;
                                                 res.DepartureDate = departure;
@@ -516,7 +516,7 @@ namespace BelraBex
                                             res.ContactID = -1;
                                             res.AccountID = await DB.SQLGetId(SQLdta, 8);
                                             res.Room = room;
-                                            res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 8));
+                                            res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 8));
                                             res.Group = group;
                                             res.ArrivalDate = arrival;
                                             res.DepartureDate = departure;
@@ -535,7 +535,7 @@ namespace BelraBex
                                                 res.ContactID = -1;
                                                 res.AccountID = await DB.SQLGetId(SQLdta, 9);
                                                 res.Room = room;
-                                                res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 9));
+                                                res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 9));
                                                 res.Group = group;
                                                 res.ArrivalDate = arrival;
                                                 res.DepartureDate = departure;
@@ -549,7 +549,7 @@ namespace BelraBex
                                             res.ContactID = -1;
                                             res.AccountID = await DB.SQLGetId(SQLdta, 9);
                                             res.Room = room;
-                                            res.Name = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 9));
+                                            res.Name = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 9));
                                             res.Group = group;
                                             res.ArrivalDate = arrival;
                                             res.DepartureDate = departure;

@@ -157,7 +157,7 @@ namespace BelraBex
         public static async Task<bool> DayEndGenTransButton(int pActiveUserID)
         {
             bool transGenerated = false;
-            GarletorVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
+            SdlVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
             try
             {
                 //---------get transactions generated from charging reservation---------------

@@ -130,7 +130,7 @@ namespace BelraBex
                         }
                     }
                 }
-                if (!Infrastructure.Common.SdlCache.ListIsNullOrEmpty(ReportData))
+                if (!SdlCache.ListIsNullOrEmpty(ReportData))
                 {
                     for (int i = 0; i < ReportData.Count; i++)
                     {
@@ -512,7 +512,7 @@ namespace BelraBex
             List<ReservationInfo> Results = new List<ReservationInfo>();
             try
             {
-                if (!Infrastructure.Common.SdlCache.ListIsNullOrEmpty(pResersTemp))
+                if (!SdlCache.ListIsNullOrEmpty(pResersTemp))
                 {
                     foreach (SdhReservationModel Reser in pResersTemp)
                     {
@@ -545,7 +545,7 @@ namespace BelraBex
                                     };
                             }
                         }
-                        if (!Infrastructure.Common.SdlCache.ListIsNullOrEmpty(Reser.Contacts))
+                        if (!SdlCache.ListIsNullOrEmpty(Reser.Contacts))
                         {
                             foreach (SdlContactModel con in Reser.Contacts)
                             {

@@ -160,7 +160,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
 
             if (QueueID <= 0)
             {
-                QueueID = await GarletorSequence.GetNextValue("SlipQueue");
+                QueueID = await SdlSequence.GetNextValue("SlipQueue");
 
                 SQLstr = " INSERT INTO SlipQueue ( " +
                          "QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer,CMIsSummaryCashup,CMStartDate,CMEndDate,CMSummaryUserIDs,CMCashupDate,IsStandalone,CashupIDs,CMRevenueCentreIDs,InvoiceFooter" +

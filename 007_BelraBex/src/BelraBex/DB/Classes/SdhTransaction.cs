@@ -75,7 +75,7 @@ namespace BelraBex
                 //now reverse the refunds to the original payments, and create a cancellation fee if required
                 if (pProcessRefund.RefundAmount != 0)
                 {
-                    string payTypeDesc = GarletorPaymentType.GetPaymentTypeDescription(pProcessRefund.RefundTypeID);
+                    string payTypeDesc = SdlPaymentType.GetPaymentTypeDescription(pProcessRefund.RefundTypeID);
                     decimal refundAmount;
 
                     DateTime PaymentDate = Methods.GetCurrentDate();
@@ -116,7 +116,7 @@ namespace BelraBex
                             string guestName = string.Empty;
                             if (pProcessRefund.ContactID > 0)
                             {
-                                guestName = GarletorContact.GetNameSurname(pProcessRefund.ContactID, dbCrud, dbTran).Result;
+                                guestName = SdlContact.GetNameSurname(pProcessRefund.ContactID, dbCrud, dbTran).Result;
                             }
                             else
                             {
@@ -141,11 +141,11 @@ namespace BelraBex
 
                             if (pProcessRefund.ReservationID > 0)
                             {
-                                GarletorActivityLog.AddActivity("User refunded client", ActivityCategory.Reservation, pProcessRefund.ReservationID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
+                                SdlActivityLog.AddActivity("User refunded client", ActivityCategory.Reservation, pProcessRefund.ReservationID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
                             }
                             else if (pProcessRefund.AccountID > 0)
                             {
-                                GarletorActivityLog.AddActivity("User refunded account", ActivityCategory.Account, pProcessRefund.AccountID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
+                                SdlActivityLog.AddActivity("User refunded account", ActivityCategory.Account, pProcessRefund.AccountID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
                             }
 
                             if (pProcessRefund.RefundTypeID == 30)
@@ -231,11 +231,11 @@ namespace BelraBex
 
                             if (pProcessRefund.ReservationID > 0)
                             {
-                                GarletorActivityLog.AddActivity("User added cancellation fee", ActivityCategory.Reservation, pProcessRefund.ReservationID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
+                                SdlActivityLog.AddActivity("User added cancellation fee", ActivityCategory.Reservation, pProcessRefund.ReservationID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
                             }
                             else if (pProcessRefund.AccountID > 0)
                             {
-                                GarletorActivityLog.AddActivity("User added cancellation fee", ActivityCategory.Account, pProcessRefund.AccountID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
+                                SdlActivityLog.AddActivity("User added cancellation fee", ActivityCategory.Account, pProcessRefund.AccountID, pProcessRefund.ActiveUserID, dbCrud, dbTran).Wait();
                             }
                         }
 
@@ -289,7 +289,7 @@ namespace BelraBex
                         }
                         if (string.IsNullOrEmpty(billToName) && originalTran.ContactID > 0)
                         {
-                            billToName = GarletorContact.GetNameSurname(originalTran.ContactID, dbCrud, dbTran).Result;
+                            billToName = SdlContact.GetNameSurname(originalTran.ContactID, dbCrud, dbTran).Result;
                         }
 
                         if (pProcessRefund.ReservationID > 0)
@@ -428,7 +428,7 @@ namespace BelraBex
                         TerminalID = pTerminalID,
                         ConfResID = pConfID,
                     };
-                    t.Comments = GarletorPaymentType.GetPaymentTypeDescription(pRefundTypeID) + " - (" + pResID + " - " + await SdhReservation.GetGuestName(pResID, DB, dbTran) + ")";
+                    t.Comments = SdlPaymentType.GetPaymentTypeDescription(pRefundTypeID) + " - (" + pResID + " - " + await SdhReservation.GetGuestName(pResID, DB, dbTran) + ")";
                     SdhTransactionModel tran = t;
                     tran = await SaveResTran(tran, pActiveUserID, true, DB, dbTran);
                     if (tran.Saved)
@@ -548,7 +548,7 @@ namespace BelraBex
         public static async Task<SdhTransactionModel> AddGratuity(SdhTransactionModel pTran, decimal pAmount)
         {
             pTran.TransactionType = TransactionTypes.Payment;
-            pTran.Comments = GarletorExpenseType.GetExpenseTypeDescription(26);
+            pTran.Comments = SdlExpenseType.GetExpenseTypeDescription(26);
             pTran.Amount = pAmount;
             pTran.TransactionID = -1;
             pTran.ProductID = pTran.LevyID = pTran.PaymentTypeID = -1;

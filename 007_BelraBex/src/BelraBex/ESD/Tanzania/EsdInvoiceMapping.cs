@@ -172,7 +172,7 @@ namespace BelraBex.ESD.Tanzania
         public static EsdInvoice Map(SdhInvoiceModel pInvoice)
         {
             var documentTIN = (string.IsNullOrWhiteSpace(pInvoice.FiscalCode)) ? GarletorCache.Interfaces.TIN : pInvoice.FiscalCode;
-            var invoiceCustomerName = (string.IsNullOrWhiteSpace(pInvoice.BuyerRegName)) ? GarletorContact.GetNameSurname(pInvoice.ContactID).Result : pInvoice.BuyerRegName;
+            var invoiceCustomerName = (string.IsNullOrWhiteSpace(pInvoice.BuyerRegName)) ? SdlContact.GetNameSurname(pInvoice.ContactID).Result : pInvoice.BuyerRegName;
             var tpinSource = (pInvoice.BuyerTPINSource > 0 && pInvoice.ContactID != 1) ? pInvoice.BuyerTPINSource : 6;
             var fullTPIN = (!string.IsNullOrWhiteSpace(pInvoice.BuyerTPIN)) ? string.Format("{0}@{1}", tpinSource, pInvoice.BuyerTPIN) : tpinSource.ToString();
             var configuration = new EsdInvoiceConfiguration

@@ -46,7 +46,7 @@ namespace BelraBex
             }
             else
             {
-                pModel.DeliveryID = await GarletorSequence.GetNextValue("SdPosDeliveries");
+                pModel.DeliveryID = await SdlSequence.GetNextValue("SdPosDeliveries");
                 sqlStr = "INSERT INTO SdPosDeliveries (DeliveryID, PosTabID, ContactID, DateCreated, SpecialRequirements) VALUES ( " +
                             DBUtils.SQLSetIdStr(pModel.DeliveryID) + " ," +
                             DBUtils.SQLSetIdStr(pModel.PosTabID) + " ," +
@@ -67,7 +67,7 @@ namespace BelraBex
                 if (pModel.Saved)
                 {
                     var posTab = await SdhPosTab.Load(pModel.PosTabID);
-                    var contact = await GarletorContact.getContact(pModel.ContactID);
+                    var contact = await SdlContact.getContact(pModel.ContactID);
                     posTab.ContactID = contact.ContactID;
 
                     if (isUpdate)
@@ -82,7 +82,7 @@ namespace BelraBex
                             if (posTab.Saved)
                             {
                                 string posTabName = await SdhPosTab.GetName(pModel.PosTabID);
-                                await GarletorActivityLog.AddActivity("POS Delivery Table was updated: " + posTabName, ActivityCategory.POS, pModel.PosTabID, pActiveUserID);
+                                await SdlActivityLog.AddActivity("POS Delivery Table was updated: " + posTabName, ActivityCategory.POS, pModel.PosTabID, pActiveUserID);
 
                                 await transferContactTransactions(pActiveUserID, pModel.ContactID, pModel.PosTabID);
                             }
@@ -96,7 +96,7 @@ namespace BelraBex
                         if (posTab.Saved)
                         {
                             string posTabName = await SdhPosTab.GetName(pModel.PosTabID);
-                            await GarletorActivityLog.AddActivity("User created a new Delivery: " + posTabName, ActivityCategory.POS, pModel.PosTabID, pActiveUserID);
+                            await SdlActivityLog.AddActivity("User created a new Delivery: " + posTabName, ActivityCategory.POS, pModel.PosTabID, pActiveUserID);
                         }
                     }
                 }
@@ -117,8 +117,8 @@ namespace BelraBex
             {
                 for (int i = 0; i < trans.Count; i++)
                 {
-                    string previousContact = await GarletorContact.GetNameSurname(trans[i].ContactID);
-                    string newContact = await GarletorContact.GetNameSurname(pNewContactID);
+                    string previousContact = await SdlContact.GetNameSurname(trans[i].ContactID);
+                    string newContact = await SdlContact.GetNameSurname(pNewContactID);
                     string transactionComment = "Contact changed from " + previousContact + " to " + newContact;
                     trans[i].ContactID = -1;
                     trans[i] = await SdhTransaction.EditTransaction(trans[i], transactionComment, transactionByUserID: pActiveUserID);
@@ -265,7 +265,7 @@ namespace BelraBex
                 if (string.IsNullOrEmpty(contact.LastName))
                     return pModel;
 
-                var dbContact = await GarletorContact.Load(contact.ContactID);
+                var dbContact = await SdlContact.Load(contact.ContactID);
 
                 if (contact.TitleID > 0)
                     dbContact.TitleID = contact.TitleID;
@@ -289,12 +289,12 @@ namespace BelraBex
 
                 dbContact.PersonalAuth = contact.PersonalAuth;
 
-                dbContact = await GarletorContact.Save(dbContact, pActiveUserID);
+                dbContact = await SdlContact.Save(dbContact, pActiveUserID);
 
                 if (dbContact.Saved)
                 {
                     pModel.ContactID = dbContact.ContactID;
-                    await GarletorActivityLog.AddActivity("User " + (contact.ContactID > 0 ? "updated a" : "added a new") + " contact: " + dbContact.Firstname + " " + dbContact.Lastname, ActivityCategory.Contacts, dbContact.ContactID, pActiveUserID);
+                    await SdlActivityLog.AddActivity("User " + (contact.ContactID > 0 ? "updated a" : "added a new") + " contact: " + dbContact.Firstname + " " + dbContact.Lastname, ActivityCategory.Contacts, dbContact.ContactID, pActiveUserID);
                     pModel.Saved = true;
                     return pModel;
                 }

@@ -13,9 +13,9 @@ namespace BelraBex.Point_Of_Sale.Controllers
     #endregion
     public class PayoutReasonsController
     {
-        public async Task<List<GarletorPayoutReasonModel>> GetDataAsync()
+        public async Task<List<SdlPayoutReasonModel>> GetDataAsync()
         {
-            var payoutReasons = new List<GarletorPayoutReasonModel>();
+            var payoutReasons = new List<SdlPayoutReasonModel>();
             try
             {
                 return await GetPayoutReasons();
@@ -27,6 +27,6 @@ namespace BelraBex.Point_Of_Sale.Controllers
             }
         }
 
-        public static async Task<List<GarletorPayoutReasonModel>> GetPayoutReasons() => await GarletorPayoutReason.GetPayoutReasons();
+        public static async Task<List<SdlPayoutReasonModel>> GetPayoutReasons() => await SdlPayoutReason.GetPayoutReasons();
     }
 }

@@ -86,7 +86,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             {
                 var tran = new SdhTransactionModel(GarletorCache.ActiveVenue.VenueID, TransactionTypes.POSPayment);
                 tran.PaymentTypeID = 20;
-                tran.Comments = GarletorPaymentType.GetPaymentTypeDescription(20);
+                tran.Comments = SdlPaymentType.GetPaymentTypeDescription(20);
                 tran.PayoutReason = pData.Reason.Trim();
                 tran.POSTerminalID = pData.TerminalNo;
                 tran.DateEffective = Methods.GetCurrentDate();
@@ -120,7 +120,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     {
                         var transaction = await SdhTransaction.Load(transactioID);
                         await SdhTransaction.CancelTransaction(transaction, "User Reversed Payout from POS", pActiveUserID);
-                        await GarletorActivityLog.AddActivity("User Reversed Payout Payment in POS", ActivityCategory.POSTender, transaction.TransactionID, pActiveUserID);
+                        await SdlActivityLog.AddActivity("User Reversed Payout Payment in POS", ActivityCategory.POSTender, transaction.TransactionID, pActiveUserID);
                     }
                 }
                 isReversed = true;

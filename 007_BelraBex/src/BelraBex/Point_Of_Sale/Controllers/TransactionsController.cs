@@ -382,7 +382,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
             if (pPayment.PaymentTypeID == 2 && pPayment.PaymentDeviceID > 0)
             {
-                int deviceProvider = await SdlPaymentDevices.GetPaymentDeviceProvider(pPayment.PaymentDeviceID);
+                int deviceProvider = await GarletorPaymentDevices.GetPaymentDeviceProvider(pPayment.PaymentDeviceID);
                 //Whether it is debt,away, paidout whatsoever
                 amount = pPayment.Tendered;
                 string transactionReference = "";
@@ -1900,7 +1900,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     if (pProductChargeStruct.TableAccountID > 0)
                     {
                         var account =
-                            await SdlAccount.Load(pProductChargeStruct.TableAccountID);
+                            await GarletorAccount.Load(pProductChargeStruct.TableAccountID);
                         if (account.AccountTypeID == 7) //Staff
                         {
                             var posAccount = account.StaffPosAccount;

@@ -163,7 +163,7 @@ namespace BelraBex
                     }
                     if (pLoadedProduct.MealCategoryID != pSavedProduct.MealCategoryID)
                     {
-                        await SdlActivityLog.AddActivity("User changed Meal Category for '" + pSavedProduct.Name + "' from " + ((pLoadedProduct.MealCategoryID <= 0) ? "'< None >'" : SdlMealCategory.GetMealDescription(pLoadedProduct.MealCategoryID)) + " to '" + ((pSavedProduct.MealCategoryID < 0) ? "< None >" : SdlMealCategory.GetMealDescription(pSavedProduct.MealCategoryID)) + "'", ActivityCategory.Product, pSavedProduct.ProductID, pActiveUserID);
+                        await SdlActivityLog.AddActivity("User changed Meal Category for '" + pSavedProduct.Name + "' from " + ((pLoadedProduct.MealCategoryID <= 0) ? "'< None >'" : GarletorMealCategory.GetMealDescription(pLoadedProduct.MealCategoryID)) + " to '" + ((pSavedProduct.MealCategoryID < 0) ? "< None >" : GarletorMealCategory.GetMealDescription(pSavedProduct.MealCategoryID)) + "'", ActivityCategory.Product, pSavedProduct.ProductID, pActiveUserID);
                     }
                 }
                 catch (Exception ex)

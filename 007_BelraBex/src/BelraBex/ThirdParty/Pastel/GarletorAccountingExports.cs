@@ -20,7 +20,7 @@ using static BelraBex.GarletorCoreExports;
 
 namespace BelraBex
 {
-  public partial class GarletorAccountingExports
+  public partial class SdlAccountingExports
   {
 
 

@@ -175,7 +175,7 @@ namespace BelraBex
                                 }
                                 else
                                 {
-                                    msg1 += await SdlAccount.GetName(d.ID, null, null);
+                                    msg1 += await GarletorAccount.GetName(d.ID, null, null);
                                 }
                                 msg1 += "\n";
                             }
@@ -187,7 +187,7 @@ namespace BelraBex
                                 }
                                 else
                                 {
-                                    msg2 += await SdlAccount.GetName(d.ID, null, null);
+                                    msg2 += await GarletorAccount.GetName(d.ID, null, null);
                                 }
                                 msg2 += "\n";
                             }
@@ -199,7 +199,7 @@ namespace BelraBex
                                 }
                                 else
                                 {
-                                    msg3 += await SdlAccount.GetName(d.ID, null, null);
+                                    msg3 += await GarletorAccount.GetName(d.ID, null, null);
                                 }
                                 msg3 += "\n";
                             }

@@ -47,7 +47,7 @@ namespace BelraBex
 							Description = await DB.SQLGetString(SQLdta, 5),
                             AllocationDays = await DB.SQLGetId(SQLdta, 6),
                             AccountID = await DB.SQLGetId(SQLdta, 7),
-                            AccountName = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 7)),
+                            AccountName = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 7)),
                             Locked = await DB.SQLGetBoolean(SQLdta, 8),
                             VenueID = await DB.SQLGetId(SQLdta, 9)
                         };
@@ -148,7 +148,7 @@ namespace BelraBex
                     while (await SQLdta.ReadAsync())
                     {
                         Account.mAccountID = await DB.SQLGetId(SQLdta, 0);
-                        Account.mName = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 0), DB);
+                        Account.mName = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 0), DB);
                         Account.mIsLocked = await DB.SQLGetBoolean(SQLdta, 1);
                     }
                 }                
@@ -254,7 +254,7 @@ namespace BelraBex
 								VenueID = pVenueID,
 								AllocationDays = await DB.SQLGetId(SQLdta, 6),
 								AccountID = await DB.SQLGetId(SQLdta, 7),
-								AccountName = await SdlAccount.GetName(await DB.SQLGetId(SQLdta, 7)),
+								AccountName = await GarletorAccount.GetName(await DB.SQLGetId(SQLdta, 7)),
 								Locked = await DB.SQLGetBoolean(SQLdta, 8)
 							});
 						}

@@ -11,7 +11,7 @@ using Infrastructure.Common.Constants;
 
 namespace BelraBex
 {
-    public partial class SdlMonthEnds
+    public partial class GarletorMonthEnds
     {
         public static async Task<TrialBalanceStruct> GetTrialBalanceReportData(int pReconID, bool pIsMonthEnd)
         {

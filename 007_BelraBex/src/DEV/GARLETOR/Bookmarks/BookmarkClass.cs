@@ -398,7 +398,7 @@ namespace BelraBex
            string pHTMLText,
            HTMLDocType pHTMLDocType,
            List<sTransDispInfo> pTrans,
-           GarletorVenueInfoModel pActiveVenue,
+           SdlVenueInfoModel pActiveVenue,
            SdhReservationModel pRes)
         {
             var htmlText = pHTMLText;
@@ -407,7 +407,7 @@ namespace BelraBex
             List<SdhReservationModel> venues = reservations.Where(R => R.IsConfRoom).ToList();
             List<SdhReservationModel> accom = reservations.Where(R => !R.IsConfRoom).ToList();
             var setupTypes = await SdhConferenceSetup.GetConfSetupTypes(true);
-            var contact = await GarletorContact.Load(pRes.ContactID);
+            var contact = await SdlContact.Load(pRes.ContactID);
 
             // Setup table
             if (htmlText.Contains("vConfAccommodationContent"))
@@ -423,7 +423,7 @@ namespace BelraBex
                             r.DateArrival.ToString("dd/MM/yyyy"),
                             SdhProduct.GetProductName(r.ProductID),
                             r.ReservationID,
-                            await GarletorContact.GetTitleSurname(r.ContactID));
+                            await SdlContact.GetTitleSurname(r.ContactID));
                     }
                     accomList += "</ul>";
                 }
@@ -471,7 +471,7 @@ namespace BelraBex
            string pHTMLText,
            HTMLDocType pHTMLDocType,
            List<sTransDispInfo> pTrans,
-           GarletorVenueInfoModel pActiveVenue,
+           SdlVenueInfoModel pActiveVenue,
            SdhReservationModel pRes)
         {
             var htmlText = pHTMLText;
@@ -480,7 +480,7 @@ namespace BelraBex
             List<SdhReservationModel> venues = reservations.Where(R => R.IsConfRoom).ToList();
             var accom = reservations.Where(R => !R.IsConfRoom).ToList();
             var setupTypes = await SdhConferenceSetup.GetConfSetupTypes(true);
-            var contact = await GarletorContact.Load(pRes.ContactID);
+            var contact = await SdlContact.Load(pRes.ContactID);
             var tableRowDefaultBackgroundColour = "#ffffff";
 
             // Venue Table

@@ -87,7 +87,7 @@ namespace BelraBex
 
             if (pModel.LinkID <= 0)
             {
-                pModel.LinkID = await BelraBex.GarletorSequence.GetNextValue("SxReservationRates");
+                pModel.LinkID = await BelraBex.SdlSequence.GetNextValue("SxReservationRates");
             }
 
             try

@@ -168,7 +168,7 @@ namespace BelraBex
                 if (pTransactionID > 0 && pAccountID > 0)
                 {
                     string accountName = string.Empty;
-                    accountName = await BelraBex.SdlAccount.GetName(pAccountID);
+                    accountName = await BelraBex.GarletorAccount.GetName(pAccountID);
                     var tran = await Load(pTransactionID);
                     await reallocateTranToDebtor(pAccountID, pActiveUserID, tran, accountName);
                     return true;
@@ -204,7 +204,7 @@ namespace BelraBex
                     {
                         if (pData.AccountID > -1)
                         {
-                            accountName = await BelraBex.SdlAccount.GetName(pData.AccountID);
+                            accountName = await BelraBex.GarletorAccount.GetName(pData.AccountID);
                         }
                         else
                         {

@@ -30,7 +30,7 @@ namespace BelraBex
                     {
                         if (pIsPayment)
                         {
-                            if (pIsDeposit != GarletorAccountingExports.IsDeposit(reportData.Transactions[q], reportData.Balances.CloseDate))
+                            if (pIsDeposit != SdlAccountingExports.IsDeposit(reportData.Transactions[q], reportData.Balances.CloseDate))
                                 continue;
                         }
 
@@ -109,7 +109,7 @@ namespace BelraBex
 
                         if (pIsPayment)
                         {
-                            if (pIsDeposit != GarletorAccountingExports.IsDeposit(ReportData.Transactions[q], ReportData.Balances.CloseDate))
+                            if (pIsDeposit != SdlAccountingExports.IsDeposit(ReportData.Transactions[q], ReportData.Balances.CloseDate))
                                 continue;
                             if (AccountingType == ReportAccountingType.WEEKLY)
                             {
@@ -471,7 +471,7 @@ namespace BelraBex
 
                         if (pBalanceStruct.CheckDeposits)
                         {
-                            if (pBalanceStruct.IsDeposit != GarletorAccountingExports.IsDeposit(pBalanceStruct.Transactions[q], pBalanceStruct.CloseDate))
+                            if (pBalanceStruct.IsDeposit != SdlAccountingExports.IsDeposit(pBalanceStruct.Transactions[q], pBalanceStruct.CloseDate))
                                 continue;
                         }
 
@@ -640,7 +640,7 @@ namespace BelraBex
 
                         if (pBalanceStruct.IsPayment)
                         {
-                            if (pBalanceStruct.IsDeposit != GarletorAccountingExports.IsDeposit(pBalanceStruct.Transactions[q], pBalanceStruct.CloseDate))
+                            if (pBalanceStruct.IsDeposit != SdlAccountingExports.IsDeposit(pBalanceStruct.Transactions[q], pBalanceStruct.CloseDate))
                                 continue;
                             if (pBalanceStruct.IsDeposit && pBalanceStruct.IsReversal != pBalanceStruct.Transactions[q].IsReversal)
                                 continue;

@@ -18,7 +18,7 @@ namespace BelraBex {
     using GARLETORCommunicate.Static;
     #endregion
 
-    public partial class GarletorAccountingExports {
+    public partial class SdlAccountingExports {
         public static async Task<(bool,List<JObject>,string)> RetainedCredits(bool pDoPost, List<JObject> pObjList, int pStartExportID, int pExportID, int pAccountID = -1) {
             mIsPost = pDoPost;
             var message = string.Empty;

@@ -30,7 +30,7 @@ namespace BelraBex
             }
             if (pModel.AreaID <= 0)
             {
-                pModel.AreaID = await GarletorSequence.GetNextValue("GarletorStorageAreas");
+                pModel.AreaID = await SdlSequence.GetNextValue("GarletorStorageAreas");
                 strSQL = "INSERT INTO GarletorStorageAreas (AreaID,Name,Products,IsActive) VALUES (" +
                     DBUtils.SQLSetIdParm(pModel.AreaID) + "," +
                     DBUtils.SQLString(pModel.Name, false) + "," +

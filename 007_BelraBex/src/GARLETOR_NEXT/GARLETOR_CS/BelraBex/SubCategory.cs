@@ -20,12 +20,12 @@ namespace BelraBex
               
                    if (!existingSubCategory.IsActive && pModel.IsActive)
                    {
-                      await GarletorActivityLog.AddActivity("User activated subcategory '" + existingSubCategory.Name + "'", ActivityCategory.SETUPS, -1, pActiveUserID);
+                      await SdlActivityLog.AddActivity("User activated subcategory '" + existingSubCategory.Name + "'", ActivityCategory.SETUPS, -1, pActiveUserID);
 
                    }
                    else if(existingSubCategory.IsActive && !pModel.IsActive)
                   {
-                      await GarletorActivityLog.AddActivity("User deactivated subcategory '" +  existingSubCategory.Name + "'", ActivityCategory.SETUPS, -1, pActiveUserID);
+                      await SdlActivityLog.AddActivity("User deactivated subcategory '" +  existingSubCategory.Name + "'", ActivityCategory.SETUPS, -1, pActiveUserID);
                   }
                 
                
@@ -46,7 +46,7 @@ namespace BelraBex
             string strSQL;
             if (pModel.SubCategoryID <= 0)
             {
-                pModel.SubCategoryID = await GarletorSequence.GetNextValue("GarletorSubCategories");
+                pModel.SubCategoryID = await SdlSequence.GetNextValue("GarletorSubCategories");
                 strSQL = "INSERT INTO GarletorSubCategories (SubCategoryID,Name,Description,ProductTypeID,IsActive,OnlineOrderingDisplayIndex) VALUES (" +
                     DBUtils.SQLSetIdParm(pModel.SubCategoryID) + "," +
                     DBUtils.SQLString(pModel.Name, false) + "," +

@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-	public partial class SdlMonthEnds
+	public partial class GarletorMonthEnds
 	{
 
 		public static async Task UpdateDayEndID(int pReconID, bool pIncludeAccomm, DateTime pReconDate, int pCreatedUserID, bool pDoClosingStock)

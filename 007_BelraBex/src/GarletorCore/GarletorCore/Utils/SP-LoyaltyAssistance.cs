@@ -22,7 +22,7 @@ namespace BelraBex
                     var tableResponse = new Infrastructure.Common.Structs.ResponseTypeModel() { Success = false };
                     //convert NationalityName to Nationality to be able to query result
                     //do a web request here
-                    var mNat = GarletorCountry.CountryGet(pParams.NationalityName);
+                    var mNat = SdlCountry.CountryGet(pParams.NationalityName);
                     pParams.NationalityName = mNat.Name;
 
                     var bilkerList = await new CommunicationWrapper(APIs.Admin2).GetAsync<Infrastructure.Common.PMS2WEB.Models.OnlineBilkerModel[]>("/GarletorBilker/SearchBilkers?" +

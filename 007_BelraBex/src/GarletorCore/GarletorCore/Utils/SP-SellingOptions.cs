@@ -56,7 +56,7 @@ namespace BelraBex
             string cmdStr;
             if (pModel.CommentID <= 0)
             {
-                pModel.CommentID = await GarletorSequence.GetNextValue("GarletorPOSComments");
+                pModel.CommentID = await SdlSequence.GetNextValue("GarletorPOSComments");
                 cmdStr = $"INSERT INTO GarletorPOSComments (POSCommentID,POSComment,IsActive,Price,Quantity,GroupID,ProductID,OnlineModifierDescription)" +
                     $" VALUES ({DBUtils.SQLSetIdStr(pModel.CommentID)},{DBUtils.SQLString(pModel.Comment)}" +
                     $",{DatabaseHandler.SQLBoolean(pModel.IsActive)}" +

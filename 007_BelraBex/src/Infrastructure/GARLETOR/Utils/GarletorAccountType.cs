@@ -11,11 +11,11 @@ namespace BelraBex
 {
     public class GarletorAccountType
     {
-        public static GarletorAccountTypeModel GetAccountType(int accTypeID)
+        public static SdlAccountTypeModel GetAccountType(int accTypeID)
         {
             if (GarletorCache.LuAccountTypes != null && accTypeID > 0)
             {
-                foreach (GarletorAccountTypeModel accType in GarletorCache.LuAccountTypes)
+                foreach (SdlAccountTypeModel accType in GarletorCache.LuAccountTypes)
                 {
                     if (accTypeID == accType.AccountTypeID)
                     {
@@ -26,9 +26,9 @@ namespace BelraBex
             return null;
         }
 
-        public static async Task<List<GarletorAccountTypeModel>> LoadAll()
+        public static async Task<List<SdlAccountTypeModel>> LoadAll()
         {
-            List<GarletorAccountTypeModel> mAccountTypes = new List<GarletorAccountTypeModel>();
+            List<SdlAccountTypeModel> mAccountTypes = new List<SdlAccountTypeModel>();
             try
             {
                 string sql = "SELECT AccountTypeID,Name,DataFlag,DisplayFlag,InternalAccount FROM GarletorAccountTypes WITH (NOLOCK)";
@@ -40,7 +40,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            var accType = new GarletorAccountTypeModel();
+                            var accType = new SdlAccountTypeModel();
                             accType.AccountTypeID = SQLdta.GetInt32(0);
                             accType.Name = SQLdta.GetString(1);
                             accType.DataFlag = SQLdta.GetInt32(2);

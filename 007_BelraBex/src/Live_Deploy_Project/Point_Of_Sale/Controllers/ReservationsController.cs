@@ -74,7 +74,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                             res.Departure = departure;
                                             res.ContactID = await DB.SQLGetId(SQLdta, 6);
                                             res.AccountID = agentID;
-                                            res.Name = await SdlAccount.GetName(res.AccountID);
+                                            res.Name = await GarletorAccount.GetName(res.AccountID);
                                             res.Name = res.Name.Trim();
                                             res.IsTentative = await DB.SQLGetBoolean(SQLdta, 18);
                                             resers.Add(res);
@@ -91,7 +91,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                                 res.Departure = departure;
                                                 res.ContactID = await DB.SQLGetId(SQLdta, 6);
                                                 res.AccountID = otherAccountID;
-                                                res.Name = await SdlAccount.GetName(res.AccountID);
+                                                res.Name = await GarletorAccount.GetName(res.AccountID);
                                                 res.Name = res.Name.Trim();
                                                 res.IsTentative = await DB.SQLGetBoolean(SQLdta, 18);
                                                 resers.Add(res);
@@ -154,7 +154,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                                 res.AccountID = await DB.SQLGetId(SQLdta1, 1);
                                                 if (res.AccountID > 0)
                                                 {
-                                                    res.Name = await SdlAccount.GetName(res.AccountID);
+                                                    res.Name = await GarletorAccount.GetName(res.AccountID);
                                                     res.Name = res.Name.Trim();
                                                 }
                                                 else if (res.ContactID > 0)
@@ -183,7 +183,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                         res.Departure = departure;
                                         res.ContactID = -1;
                                         res.AccountID = await DB.SQLGetId(SQLdta, 7);
-                                        res.Name = await SdlAccount.GetName(res.AccountID);
+                                        res.Name = await GarletorAccount.GetName(res.AccountID);
                                         res.Name = res.Name.Trim();
                                         res.IsTentative = await DB.SQLGetBoolean(SQLdta, 18);
                                         resers.Add(res);
@@ -203,7 +203,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                             res.Departure = departure;
                                             res.ContactID = -1;
                                             res.AccountID = await DB.SQLGetId(SQLdta, 8);
-                                            res.Name = await SdlAccount.GetName(res.AccountID);
+                                            res.Name = await GarletorAccount.GetName(res.AccountID);
                                             res.Name = res.Name.Trim();
                                             res.IsTentative = await DB.SQLGetBoolean(SQLdta, 18);
                                             resers.Add(res);
@@ -226,7 +226,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                                 res.Departure = departure;
                                                 res.ContactID = -1;
                                                 res.AccountID = await DB.SQLGetId(SQLdta, 9);
-                                                res.Name = await SdlAccount.GetName(res.AccountID);
+                                                res.Name = await GarletorAccount.GetName(res.AccountID);
                                                 res.Name = res.Name.Trim();
                                                 res.IsTentative = await DB.SQLGetBoolean(SQLdta, 18);
                                                 resers.Add(res);

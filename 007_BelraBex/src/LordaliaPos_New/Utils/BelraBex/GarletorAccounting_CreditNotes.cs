@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         public async static Task<(bool, List<JObject>, string)> CreditNotesNew(AccountingPostData pData, List<PastelMapping> pMappings, List<JObject> pObjList, bool pDoPost = true)
         {
@@ -68,11 +68,11 @@ namespace BelraBex
 
                         List<KeyValuePair<int, double>> revCentresKey = new List<KeyValuePair<int, double>>();
 
-                        List<GarletorLookupElement> revCentres;
+                        List<SdlLookupElement> revCentres;
 
                         if (!GarletorCache.ActiveVenue.MapRevCentres)
                         {
-                            revCentres = new List<GarletorLookupElement> { new GarletorLookupElement { ID = -1 } };
+                            revCentres = new List<SdlLookupElement> { new SdlLookupElement { ID = -1 } };
                         }
                         else
                         {
@@ -203,7 +203,7 @@ namespace BelraBex
                     jLine["Inclusive"] = true;
                     jLine["Lines"] = new JArray();
 
-                    List<GarletorLookupElement> revCentresSub = GarletorCache.LuLookupPOSRevenueIDs.List;
+                    List<SdlLookupElement> revCentresSub = GarletorCache.LuLookupPOSRevenueIDs.List;
 
                     for (int i = 0; i < creditNotes.Count; i++)
                     {
@@ -311,7 +311,7 @@ namespace BelraBex
                             }
                             else
                             {
-                                GarletorLookupElement tmp = revCentresSub.Find(n => n.ID == creditNotes[i].PosRevenueID);
+                                SdlLookupElement tmp = revCentresSub.Find(n => n.ID == creditNotes[i].PosRevenueID);
 
                                 jObj["AnalysisCategoryId1"] = 0;
                                 jObj["TrackingOptionID"] = Guid.Empty;

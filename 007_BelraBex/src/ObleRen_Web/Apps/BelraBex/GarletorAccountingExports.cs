@@ -31,7 +31,7 @@ using Ionic.Zip;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         #region mapping
 

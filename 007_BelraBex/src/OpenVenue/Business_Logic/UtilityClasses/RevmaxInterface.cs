@@ -121,7 +121,7 @@ namespace BelraBex
                 }
                 else if (pInvoice.AccountID > 0)
                 {
-                    var accountModel = await SdlAccount.Load(pInvoice.AccountID);
+                    var accountModel = await GarletorAccount.Load(pInvoice.AccountID);
                     customerName = accountModel.Name;
                     customerEmail = accountModel.EmailAddress;
                     customerTel = accountModel.CellNo;

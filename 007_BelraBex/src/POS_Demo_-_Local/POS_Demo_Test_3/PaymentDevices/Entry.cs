@@ -157,7 +157,7 @@ namespace PaymentDevices
 
         public static async Task<DevicePaymentResponse> PerformDevicePayment(DevicePaymentData pDPData)
         {
-            int paymentDeviceType = await BelraBex.SdlPaymentDevices.GetPaymentDeviceProvider(pDPData.PaymentDeviceID);
+            int paymentDeviceType = await BelraBex.GarletorPaymentDevices.GetPaymentDeviceProvider(pDPData.PaymentDeviceID);
 
             DevicePaymentResponse devPayResp = new DevicePaymentResponse();
 

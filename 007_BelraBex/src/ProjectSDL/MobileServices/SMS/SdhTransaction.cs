@@ -95,7 +95,7 @@ namespace BelraBex
                                 note.Description += contact.Firstname + " " + contact.Lastname;
                                 if (tran.AccountID > 0)
                                 {
-                                    note.Description += ", " + await SdlAccount.GetName(tran.AccountID);
+                                    note.Description += ", " + await GarletorAccount.GetName(tran.AccountID);
                                 }
                                 if (res.GroupReservationFolio > 0)
                                 {
@@ -124,7 +124,7 @@ namespace BelraBex
                             {
                                 //Account
                                 note.AccountID = tran.AccountID;
-                                note.Description += await SdlAccount.GetName(tran.AccountID);
+                                note.Description += await GarletorAccount.GetName(tran.AccountID);
                             }
                             note = await SdlNote.Save(note, (int)SdlCache.ActiveVenue.InterfaceUserID);
 

@@ -72,7 +72,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
             DocketConstructionData slipData = new DocketConstructionData();
             try
             {
-                GarletorUserModel user = GarletorCache.Users.Find(U => U.UserID == pItem.UserID);
+                SdlUserModel user = GarletorCache.Users.Find(U => U.UserID == pItem.UserID);
                 TableDocketDataModel data = await getDocketData(new DocketModel
                 {
                     PosTabID = pItem.PosTabID,

@@ -1,4 +1,4 @@
-using Infrastructure.Common.Models.SdhProductModel;
+using static Infrastructure.Common.Models.SdhProductModel;
 using Logging;
 using System;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex {
     public partial class SdhProduct {
-        public async Task<List<OwnerRoomListResponse>> GetOwnerRoomList(int pOwnerID, DatabaseHandlers.DatabaseInterface.IDatabase DB = null, System.Data.Common.DbTransaction pDBTran = null) {
+        public static async Task<List<OwnerRoomListResponse>> GetOwnerRoomList(int pOwnerID, DatabaseHandlers.DatabaseInterface.IDatabase DB = null, System.Data.Common.DbTransaction pDBTran = null) {
             // get owner rooms from DB
             var res = new List<OwnerRoomListResponse>();
 
@@ -85,7 +85,7 @@ ORDER BY
             return res;
 
         }
-        public async Task<List<UnownedRoomListResponse>> GetUnownedRoomList()
+        public static async Task<List<UnownedRoomListResponse>> GetUnownedRoomList()
         {
             var res = new List<UnownedRoomListResponse>();
 

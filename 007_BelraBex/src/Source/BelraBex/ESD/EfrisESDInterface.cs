@@ -18,7 +18,7 @@ namespace BelraBex
 {
     public partial class EfrisESDInterface
     {
-        private static bool validateProductMapping(ref List<SdhProductModel> pProducts, ref List<GarletorExpenseTypeModel> pExpenseTypes, bool pCheckAllFields, out String pMessage)
+        private static bool validateProductMapping(ref List<SdhProductModel> pProducts, ref List<SdlExpenseTypeModel> pExpenseTypes, bool pCheckAllFields, out String pMessage)
         {
             pMessage = "";
 
@@ -31,12 +31,12 @@ namespace BelraBex
                     return SdhProduct.LoadAllESDProducts();
                 });
             }
-            Task<List<GarletorExpenseTypeModel>> LoadExpenseTypes_Task = null;
+            Task<List<SdlExpenseTypeModel>> LoadExpenseTypes_Task = null;
             if (GarletorCache.ListIsNullOrEmpty(pExpenseTypes))
             {
                 LoadExpenseTypes_Task = Task.Run(() =>
                 {
-                    return GarletorExpenseType.LoadAllForESD();
+                    return SdlExpenseType.LoadAllForESD();
                 });
             }
             Task<JArray> GetCommodityCategories_Task = Task.Run(() =>
@@ -244,7 +244,7 @@ namespace BelraBex
             return String.IsNullOrEmpty(pMessage);
         }
 
-        public static GarletorContactModel ValidateTaxPayer(String pTIN)
+        public static SdlContactModel ValidateTaxPayer(String pTIN)
         {
             JObject DataDescription = new JObject()
             {
@@ -261,11 +261,11 @@ namespace BelraBex
             Content["content"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(DataString));
             Content["dataDescription"] = DataDescription;
 
-            GarletorVenueInfoModel pActiveVenue = GarletorCache.ActiveVenue;
+            SdlVenueInfoModel pActiveVenue = GarletorCache.ActiveVenue;
             string AuthReport;
             JObject pData = doRequest(Content, pActiveVenue, GarletorCache.Interfaces, getUserName(pActiveVenue.InterfaceUserID), EfrisESDInterface.InterfaceCode.QueryTaxInfoByTIN, DataString, out AuthReport);
 
-            GarletorContactModel Contact = new GarletorContactModel(GarletorCache.ActiveVenue.VenueID);
+            SdlContactModel Contact = new SdlContactModel(GarletorCache.ActiveVenue.VenueID);
             if ((pData != null) && (!pData["taxpayer"].IsNullOrEmpty()))
             {
                 Contact.BuyerRegName = pData["taxpayer"]["legalName"].GetValue<string>();
@@ -283,7 +283,7 @@ namespace BelraBex
             return Contact;
         }
 
-        public static List<KeyValuePair<string, string>> GetMeasurementUnits(GarletorVenueInfoModel pActiveVenue)
+        public static List<KeyValuePair<string, string>> GetMeasurementUnits(SdlVenueInfoModel pActiveVenue)
         {
             List<KeyValuePair<string, string>> rtn = new List<KeyValuePair<string, string>>();
 
@@ -303,7 +303,7 @@ namespace BelraBex
             return rtn;
         }
 
-        public static List<KeyValuePair<string, string>> GetCurrencies(GarletorVenueInfoModel pActiveVenue)
+        public static List<KeyValuePair<string, string>> GetCurrencies(SdlVenueInfoModel pActiveVenue)
         {
             List<KeyValuePair<string, string>> rtn = new List<KeyValuePair<string, string>>();
 
@@ -323,7 +323,7 @@ namespace BelraBex
             return rtn;
         }
 
-        public static JObject getSystemDictionary(GarletorVenueInfoModel pActiveVenue)
+        public static JObject getSystemDictionary(SdlVenueInfoModel pActiveVenue)
         {
             JObject DataDescription = new JObject()
             {
@@ -413,7 +413,7 @@ namespace BelraBex
         }
         #endregion
         #region Ding
-        private static bool logIn(GarletorVenueInfoModel pActiveVenue, int pActiveUserID, out string pSignature)
+        private static bool logIn(SdlVenueInfoModel pActiveVenue, int pActiveUserID, out string pSignature)
         {
             pSignature = string.Empty;
             JObject DataDescription = new JObject()

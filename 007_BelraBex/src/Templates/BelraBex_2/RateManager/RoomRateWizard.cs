@@ -98,7 +98,7 @@ namespace BelraBex
             rateName = await SdhRateName.Save(rateName);
             if (rateName.Saved)
             {
-                await GarletorActivityLog.AddActivity("User added rate(s) - " + rateName.Name, ActivityCategory.ActivityRoomRates, rateName.RateNameID, pActiveUserID);
+                await SdlActivityLog.AddActivity("User added rate(s) - " + rateName.Name, ActivityCategory.ActivityRoomRates, rateName.RateNameID, pActiveUserID);
             }
             else
             {
@@ -391,7 +391,7 @@ namespace BelraBex
                         if (saved && GarletorCache.ActiveVenue.DefaultRateNameID <= 0)
                         {
                             GarletorCache.ActiveVenue.DefaultRateNameID = pRateName.RateNameID;
-                            await GarletorVenueInfo.SetDefaultRate(GarletorCache.ActiveVenue);
+                            await SdlVenueInfo.SetDefaultRate(GarletorCache.ActiveVenue);
                         }
                     }
                 }

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace BelraBex {
 	public partial class Cashup {
 		public static async Task<KeyValuePair<bool, int>> DoCashUp(int pUserID, decimal pTotalCashOnHand, List<string> pTerminalNos, int pCashUpID = -1) {
-			var user = (GarletorUserModel)null;
+			var user = (SdlUserModel)null;
 			var okay = false;
 			int cashUpID = pCashUpID;
 			if (pUserID <= 0) {
@@ -26,7 +26,7 @@ namespace BelraBex {
 				}
 			}
 			try {
-				user = GarletorUser.GetUserFromUserID(pUserID);
+				user = SdlUser.GetUserFromUserID(pUserID);
 				var totalCashOnHand = 0m;
 				if (user.FloatControl) {
 					totalCashOnHand = pTotalCashOnHand;
@@ -52,7 +52,7 @@ namespace BelraBex {
 
 					if (user.FloatControl) {
 						sql += " INSERT INTO SXCashUps ( LinkID, CashUpNumber, FloatReceived, Total ) VALUES ( " +
-							(await GarletorSequence.GetNextValue("SXCashUps")).ToString() + ", @LatestCashupID, @FloatReceived, @Total);";
+							(await SdlSequence.GetNextValue("SXCashUps")).ToString() + ", @LatestCashupID, @FloatReceived, @Total);";
 					}
 					DB.CreateCommand(sql, tran);
 					DB.AddParameter("@DateCashedUp", DbType.DateTime, cashupDate, ParameterDirection.Input);
@@ -84,7 +84,7 @@ namespace BelraBex {
 		public static void GetNewCashupNumber(ref int pCashupNo, ref DateTime pCashupDate, ref DbTransaction pDBTran, int pUserID, DatabaseHandlers.DatabaseInterface.IDatabase pDB) {
 			pCashupDate = Infrastructure.Common.Utilities.Methods.GetCurrentDate();
 			try {
-				pCashupNo = GarletorSequence.GetNextValue("SdCashups").Result;
+				pCashupNo = SdlSequence.GetNextValue("SdCashups").Result;
 				var sqlStr = "INSERT INTO" +
 					" SdCashups (CashupID,CashupDate,UserID) VALUES (" + DBUtils.SQLSetIdStr(pCashupNo) + ",@CashupDate," +
 					DBUtils.SQLSetIdStr(pUserID) + ")";
@@ -100,12 +100,12 @@ namespace BelraBex {
 			}
 		}
 
-		private static async Task saveEmployeeCommission(GarletorUserModel pUser, int pCashupID, List<string> pTerminalNos) {
+		private static async Task saveEmployeeCommission(SdlUserModel pUser, int pCashupID, List<string> pTerminalNos) {
 			try {
 				if (pUser != null) {
 					if (pUser.FloatControl) {
 						pUser.FloatAmount = 0m;
-						pUser = await GarletorUser.Save(pUser);
+						pUser = await SdlUser.Save(pUser);
 					}
 				}
 				await saveEmpCommTrans(pCashupID, pUser, pTerminalNos);
@@ -114,7 +114,7 @@ namespace BelraBex {
 			}
 		}
 
-		private static async Task<GarletorUserModel> saveEmpCommTrans(int pCashUpID, GarletorUserModel pUser, List<string> pTerminalNos) {
+		private static async Task<SdlUserModel> saveEmpCommTrans(int pCashUpID, SdlUserModel pUser, List<string> pTerminalNos) {
 			pUser.Saved = false;
 			try {
 				if (pUser == null || pUser.UserID <= 0) {
@@ -131,7 +131,7 @@ namespace BelraBex {
 						termNo = term.TermNo;
 					}
 				}
-				var userString = GarletorUser.UserDisplayName(pUser);
+				var userString = SdlUser.UserDisplayName(pUser);
 				if (pUser.CommPercOnPosSales > 0 && getEmployeeCommissions(pCashUpID, pUser, Infrastructure.Common.Enums.ExpenseTypeConsts.CashupCommStafF, out empStruct) && empStruct.CommissionDue > 0) {
 					//Save Employee Commission Trans
 					var tran = new SdhTransactionModel(GarletorCache.ActiveVenue.VenueID, Infrastructure.Common.Enums.TransactionTypes.Box) {
@@ -174,7 +174,7 @@ namespace BelraBex {
 			return pUser;
 		}
 
-		private static bool getEmployeeCommissions(int pCashUpID, GarletorUserModel pUser, Infrastructure.Common.Enums.ExpenseTypeConsts pExpenseType, out EmployeeCommStruct outEmpStruct) {
+		private static bool getEmployeeCommissions(int pCashUpID, SdlUserModel pUser, Infrastructure.Common.Enums.ExpenseTypeConsts pExpenseType, out EmployeeCommStruct outEmpStruct) {
 			try {
 				var sqlExp = " AND SdTransactions.ExpenseTypeID NOT IN (" +
 					(int)Infrastructure.Common.Enums.ExpenseTypeConsts.CashupCommStafF + "," +
@@ -274,8 +274,8 @@ namespace BelraBex {
 				var cashOnHand = new List<CashOnHandModel>();
 				var oRow = new CashOnHandModel();
 				var denoms = LoadAllCashDemoninations();
-				var lstCoins = new List<GarletorCashDenominationsModel>();
-				var lstNotes = new List<GarletorCashDenominationsModel>();
+				var lstCoins = new List<SdlCashDenominationsModel>();
+				var lstNotes = new List<SdlCashDenominationsModel>();
 
 				if (denoms != null) {
 					lstCoins = denoms.Where(D => D.CashDenominationType == (int)Infrastructure.Common.Enums.CashDenominationsTypes.Coins).OrderBy(D => D.Value).ToList();
@@ -298,7 +298,7 @@ namespace BelraBex {
 				throw;
 			}
 		}
-		private static List<GarletorCashDenominationsModel> LoadAllCashDemoninations(bool pIncludeInActive = false) {
+		private static List<SdlCashDenominationsModel> LoadAllCashDemoninations(bool pIncludeInActive = false) {
 			try {
 				return GarletorCashDenominations.GetAllCashDenominations(pIncludeInActive);
 			} catch (Exception ex) {

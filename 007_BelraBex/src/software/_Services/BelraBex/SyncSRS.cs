@@ -151,7 +151,7 @@ namespace BelraBex
                             PMSAllocationID = aPMSAlloc.AllocationID,
                             ProductID = aPMSAlloc.ProductID,
                             ResetDays = aPMSAlloc.AllocationDays,
-                            Company = await SdlAccount.GetName(aPMSAlloc.AccountID),
+                            Company = await GarletorAccount.GetName(aPMSAlloc.AccountID),
                             VenueID = SdlCache.ActiveVenue.VenueID
                         };
 
@@ -919,7 +919,7 @@ namespace BelraBex
 
             if (pAccount.mIsActive && !hasInfo) return false;
 
-            SdlAccountModel account = await SdlAccount.Load(pAccount.mAccountID);
+            SdlAccountModel account = await GarletorAccount.Load(pAccount.mAccountID);
 
             account.IsActive = true;
 
@@ -952,7 +952,7 @@ namespace BelraBex
                     account.CompanyRegNumber = info.EresCompanyNum;
             }
 
-            account = await SdlAccount.Save(account, pActiveUserID);
+            account = await GarletorAccount.Save(account, pActiveUserID);
 
             return account.Saved && hasInfo;
         }
@@ -1110,7 +1110,7 @@ namespace BelraBex
                 Infrastructure.Common.PMS2WEB.Structs.DownloadInfo downloadInfo = new Infrastructure.Common.PMS2WEB.Structs.DownloadInfo();
                 var newReservations = new List<DownloadedReservationEntry>();
 
-                SdlCache.Accounts = await SdlAccount.GetAccountsStruct();
+                SdlCache.Accounts = await GarletorAccount.GetAccountsStruct();
 
                  var isNewRes = false;
 
@@ -1635,7 +1635,7 @@ namespace BelraBex
                 bool ReloadCache = false;
 
                 var newReservations = new List<DownloadedReservationEntry>();
-                SdlCache.Accounts = await SdlAccount.GetAccountsStruct();
+                SdlCache.Accounts = await GarletorAccount.GetAccountsStruct();
 
                 var isNewRes = false;
 

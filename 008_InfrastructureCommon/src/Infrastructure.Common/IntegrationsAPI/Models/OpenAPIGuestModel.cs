@@ -43,7 +43,7 @@ namespace Infrastructure.Common.IntegrationsAPI.Models
         public string SpecialRequirements { get; set; }
 
         [JsonProperty("AddressDetails")]
-        public OpenAPIPOSTCRSAddressModel AddressDetails { get; set; }
+        public OpenAPICRSAddressModel AddressDetails { get; set; }
     }
 
     public class OpenAPIPMSGuestModel

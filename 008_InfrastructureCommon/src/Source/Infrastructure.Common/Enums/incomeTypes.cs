@@ -6,6 +6,11 @@ namespace Infrastructure.Common.Enums
         levies = 1,
         expenses = 2,
         reversals = 3,
-        payments = 4
+        payments = 4,
+        Sales = sales,
+        Levies = levies,
+        Expenses = expenses,
+        Reversals = reversals,
+        Payments = payments,
     }
 }

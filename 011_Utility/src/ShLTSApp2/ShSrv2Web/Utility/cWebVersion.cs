@@ -16,8 +16,8 @@ namespace ShSrv2Web
     {
         #region Version Declarations
 
-        private const string ProdVersionFileUri = "https://vendor-updates.example/download/LTSVersion.json";
-        private const string ProdUpgradeBaseUri = "https://www.vendor-updates.example/download/";
+        private static readonly string ProdVersionFileUri = JalvaVel.Properties.Settings.Default.UpdateServerURL + "LTSVersion.json";
+        private static readonly string ProdUpgradeBaseUri = JalvaVel.Properties.Settings.Default.UpdateServerURL;
         private const string DebugVersionFileUri = "https://office.vendor-updates.example/downloads/Releases/Debug/LTSVersion_Debug.json";
         private const string DebugUpgradeBaseUri = "https://office.vendor-updates.example/downloads/Releases/Debug/";
 
@@ -55,7 +55,7 @@ namespace ShSrv2Web
                 using (WebClient wClient = new WebClient())
                 {
                     SdlVenueInfoModel venue = Legacy2API.GetActiveVenue();
-                    string FileUri = "https://www.vendor-updates.example/download/ShVerify.asp?pLink=" + Cache.ActiveVenueID.ToString() + "&pDateTime=" + DateTime.Now.ToString();
+                    string FileUri = JalvaVel.Properties.Settings.Default.UpdateServerURL + "ShVerify.asp?pLink=" + Cache.ActiveVenueID.ToString() + "&pDateTime=" + DateTime.Now.ToString();
                     Legacy2API.UpdateVenueSupport(venue, System.Text.Encoding.ASCII.GetString(wClient.DownloadData(FileUri)).Trim());
                 }
             }

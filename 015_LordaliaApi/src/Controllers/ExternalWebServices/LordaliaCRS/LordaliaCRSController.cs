@@ -2,7 +2,7 @@ using AutoMapper;
 using Infrastructure.Common.IntegrationsAPI.Models;
 using Microsoft.AspNetCore.Mvc;
 using Lordalia.Api.Attributes;
-using Lordalia.Api.Model.API;
+// using Lordalia.Api.Model.API;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;

@@ -1,8 +1,8 @@
 using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using Lordalia.Api.Attributes;
-using Lordalia.Api.Helpers;
-using Lordalia.Api.Model.API;
+// using Lordalia.Api.Helpers;
+// using Lordalia.Api.Model.API;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;

@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Mvc;
 using System;
 using Lordalia.Api.Services.Interfaces;
 using Infrastructure.Common.Constants.Login;
-using Lordalia.Api.Services.Business;
+// using Lordalia.Api.Services.Business;
 using Infrastructure.Common.IntegrationsAPI.Models;
 using Infrastructure.Common.Constants.WebSite;
 using Infrastructure.Common.Models;

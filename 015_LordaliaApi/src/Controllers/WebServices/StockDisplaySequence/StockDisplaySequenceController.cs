@@ -8,10 +8,10 @@ using Lordalia.Api.Services;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;
-using Lordalia.Api.Services.Models.ApiModel;
-using Lordalia.Api.Services.Models.Conversions;
+// using Lordalia.Api.Services.Models.ApiModel;
+// using Lordalia.Api.Services.Models.Conversions;
 using Lordalia.Api.Services.Models.Manager;
-using Lordalia.Api.Services.Models.Tranasction;
+// using Lordalia.Api.Services.Models.Tranasction;
 using Lordalia.Domain.Interfaces;
 using System.Net.Http;
 

@@ -13,7 +13,7 @@ using Lordalia.Domain.Interfaces;
 
 namespace Lordalia.Api.Services.Builders
 {
-    public class AuthBuilder : IAuth
+    public partial class AuthBuilder : IAuth
     {
         private readonly IMapper mapper;
         private readonly IDataFactory dataFactory;

@@ -1,3 +1,5 @@
+using DayEndTransactionModel = Infrastructure.Common.Structs.DayEndTransactionModel;
+using DayEndModel = Infrastructure.Common.Structs.DayEndModel;
 using AutoMapper;
 
 using Infrastructure.Common.IntegrationsAPI.Models;

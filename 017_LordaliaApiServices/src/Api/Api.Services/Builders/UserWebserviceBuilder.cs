@@ -24,7 +24,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var vFullURL = pActive == null ? "LoadAllUsers" : "LoadAllUsersByActive?pIsActive=" + pActive;
 
                 var vUsers = await _restClient.WebApiCall<List<SdlUserModel>>(vFullURL, vMethod);
@@ -47,7 +47,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
 
                 var vFullURL = "LoadEmployeesDropDown?pIsActive=" + pIsActive;
 
@@ -69,7 +69,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var vFullURL = "LoadUser?pUserID=" + userId;
 
                 var vUser = await _restClient.WebApiCall<SdlUserModel>(vFullURL, vMethod);
@@ -97,7 +97,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var vFullURL = "GetUserDisplayName?pUserID=" + pUserID;
                 return await _restClient.WebApiCall<string>(vFullURL, vMethod);
             }
@@ -112,7 +112,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var vFullURL = "GetRecentFolios?pUserID=" + pUserID + "&pCurrentApp=" + pCurrentApp;
                 return await _restClient.WebApiCall<List<RecentFolioInfo>>(vFullURL, vMethod);
             }
@@ -135,7 +135,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 //get the user from the db here
                 //Load the sdluser to allow for mapping
-                var vMapMethod = Method.GET;
+                var vMapMethod = Method.Get;
                 var vGetUserURL = "LoadUser?pUserID=" + user.User.UserID;
 
                 //load the sdl model for the user from the db
@@ -151,7 +151,7 @@ namespace Lordalia.Api.Services.Builders
                 vMappedUser = _mapper.Map(user, vMappedUser);
 
                 var vUrl = "SaveUser?pActiveUserID=" + pActiveUserID;
-                await _restClient.WebApiCall<SdlUserModel>(vUrl, vMappedUser, Method.POST);
+                await _restClient.WebApiCall<SdlUserModel>(vUrl, vMappedUser, Method.Post);
 
             }
             catch (System.Exception ex)
@@ -165,7 +165,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 var vUrl = "SaveUser";
-                return await _restClient.WebApiCall<SdlUserModel>(vUrl, pUser, Method.POST);
+                return await _restClient.WebApiCall<SdlUserModel>(vUrl, pUser, Method.Post);
             }
             catch (System.Exception ex)
             {
@@ -181,7 +181,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<int> UserExist(UserDetails pData)
         {
             var vUrl = "UserExist";
-            int vResult = await _restClient.WebApiCall<int>(vUrl, pData, Method.POST);
+            int vResult = await _restClient.WebApiCall<int>(vUrl, pData, Method.Post);
 
             return vResult;
         }
@@ -194,7 +194,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<bool> UserIsAuthorisedForAny(int pUserID)
         {
             var vUrl = "UserIsAuthorisedForAny?pUserID=" + pUserID;
-            var vResult = await _restClient.WebApiCall<bool>(vUrl, Method.GET);
+            var vResult = await _restClient.WebApiCall<bool>(vUrl, Method.Get);
             return vResult;
 
         }
@@ -207,7 +207,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<bool> Deactivate(List<int> pUserIDs)
         {
             var vUrl = "DeactivateUsers";
-            var vResult = await _restClient.WebApiCall<bool>(vUrl, pUserIDs, Method.POST);
+            var vResult = await _restClient.WebApiCall<bool>(vUrl, pUserIDs, Method.Post);
             return vResult;
         }
 
@@ -219,7 +219,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<bool> Activate(List<int> pUserIDs)
         {
             var vUrl = "ActivateUsers";
-            var vResult = await _restClient.WebApiCall<bool>(vUrl, pUserIDs, Method.POST);
+            var vResult = await _restClient.WebApiCall<bool>(vUrl, pUserIDs, Method.Post);
             return vResult;
         }
 
@@ -227,7 +227,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.POST;
+                var vMethod = Method.Post;
                 var vFullURL = "AddRecentFolio?pReservationID=" + pReservationID + "&pUserID=" + pUserID + "&pCurrentApp=" + pCurrentApp + "&pIsConference=" + Convert.ToBoolean(pIsConference);
                 return await _restClient.WebApiCall<bool>(vFullURL, null, vMethod);
             }
@@ -241,7 +241,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.POST;
+                var vMethod = Method.Post;
                 var vFullURL = "PutUserSecurityIDValues?pUserID=" + pUserID;
                 return await _restClient.WebApiCall<bool>(vFullURL, pSecurities, vMethod);
             }
@@ -255,7 +255,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.POST;
+                var vMethod = Method.Post;
                 var vFullURL = "PutUsersSecurityBoolValues?pUserID=" + pUserID;
                 return await _restClient.WebApiCall<bool>(vFullURL, pSecurities, vMethod);
             }
@@ -275,7 +275,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.POST;
+                var vMethod = Method.Post;
                 //If pUpdate == true, we are updating to get the end time
                 var vFullURL = "SaveUserTimeAndAttendance?pUpdate=" + pUpdate + "&pActiveUserID=" + pActiveUserID;
                 return await _restClient.WebApiCall<List<TimeAndAttendanceModel>>(vFullURL, pUserInfo, vMethod);
@@ -296,7 +296,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.POST;
+                var vMethod = Method.Post;
                 var vFullURL = $"ESDUserSave?pActiveUserID={pActiveUserID}";
                 return await _restClient.WebApiCall<ESDMessageResponseStruct>(vFullURL, null, vMethod);
             }
@@ -309,7 +309,7 @@ namespace Lordalia.Api.Services.Builders
         public async Task<List<int>> GetUsersSecurityIDValues(int pUserID)
         {
             var vUrl = "GetUsersSecurityIDValues?pUserID=" + pUserID;
-            var vSecurities = await _restClient.WebApiCall<List<int>>(vUrl, Method.GET);
+            var vSecurities = await _restClient.WebApiCall<List<int>>(vUrl, Method.Get);
 
             return vSecurities;
         }
@@ -317,13 +317,13 @@ namespace Lordalia.Api.Services.Builders
         public async Task<List<bool>> GetUserSecurityBoolValues(int pUserID)
         {
             var vUrl = "GetUserSecurityBoolValues?pUserID=" + pUserID;
-            return await _restClient.WebApiCall<List<bool>>(vUrl, Method.GET);
+            return await _restClient.WebApiCall<List<bool>>(vUrl, Method.Get);
         }
 
         public async Task<bool> CopyUsersSecurity(int pFromUserID, int pToUserID)
         {
             var vResult = "CopyUsersSecurity?pFromUserID=" + pFromUserID + "&pToUserID=" + pToUserID;
-            return await _restClient.WebApiCall<bool>(vResult, Method.GET);
+            return await _restClient.WebApiCall<bool>(vResult, Method.Get);
         }
 
         public async Task<bool> SetSuperUser(object pData, int pActiveUserID)
@@ -332,7 +332,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 pData = JsonConvert.DeserializeObject(pData.ToString());
 
-                bool vRet = await _restClient.WebApiCall<bool>($"SetSuperUser?pActiveUserID={pActiveUserID}", pData, Method.POST);
+                bool vRet = await _restClient.WebApiCall<bool>($"SetSuperUser?pActiveUserID={pActiveUserID}", pData, Method.Post);
 
                 return vRet;
             }
@@ -350,7 +350,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var vFullURL = "LoadAllEmployeeGroups?pOnlyActive=" + pOnlyActive;
                 return await _restClient.WebApiCall<List<SdlEmployeeGroupModel>>(vFullURL, vMethod);
             }
@@ -364,7 +364,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "LoadEmployeeGroups?pIsActive=" + pIsActive;
                 return await _restClient.WebApiCall<List<SdlEmployeeGroupModel>>(url, vMethod);
             }
@@ -378,7 +378,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "LoadEmployeeGroup?pEmployeeGroupID=" + pEmployeeGroupID;
                 return await _restClient.WebApiCall<SdlEmployeeGroupModel>(url, vMethod);
             }
@@ -399,7 +399,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "DeactivateEmployeeGroup?pActiveUserID=" + pActiveUserID + "&pEmployeeGroupID=" + pEmployeeGroupID;
                 return await _restClient.WebApiCall<bool>(url, vMethod);
             }
@@ -418,7 +418,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "HasGuidSetup?pUserID=" + pUserID;
                 return await _restClient.WebApiCall<bool>(url, vMethod);
             }
@@ -437,7 +437,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "RemoveMFA?pUserID=" + pUserID;
                 return await _restClient.WebApiCall<SdlUserModel>(url, vMethod);
             }
@@ -456,7 +456,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "GetClockInOutPerUser?pUserID=" + pUserID;
                 return await _restClient.WebApiCall<TimeAndAttendanceModel>(url, vMethod);
             }
@@ -476,7 +476,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.GET;
+                var vMethod = Method.Get;
                 var url = "LoadAllClockedInUsers?pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd");
                 return await _restClient.WebApiCall<List<TimeAndAttendanceModel>>(url, vMethod);
             }
@@ -501,7 +501,7 @@ namespace Lordalia.Api.Services.Builders
 
                 var vUrl = $"LoadTimeAndAttendanceScreenData?pStartDate={pStartDate.ToString("yyyy-MM-dd")}&pEndDate={pEndDate.ToString("yyyy-MM-dd")}&pIsActive={pIsActive}";
 
-                return await _restClient.WebApiCall<TimeAndAttendanceScreenDataResponse>(vUrl, Method.GET);
+                return await _restClient.WebApiCall<TimeAndAttendanceScreenDataResponse>(vUrl, Method.Get);
             }
             catch (System.Exception ex)
             {
@@ -526,7 +526,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 var vUrl = $"LoadTimeAndAttendanceAppData?pStartDate={pStartDate.ToString("yyyy-MM-dd HH:mm:ss")}&pEndDate={pEndDate.ToString("yyyy-MM-dd HH:mm:ss")}&pIsActive={pIsActive}";
 
-                return await _restClient.WebApiCall<List<TimeAndAttendanceHistoryData>>(vUrl, Method.GET);
+                return await _restClient.WebApiCall<List<TimeAndAttendanceHistoryData>>(vUrl, Method.Get);
             }
             catch (System.Exception ex)
             {
@@ -544,7 +544,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                var vMethod = Method.POST;
+                var vMethod = Method.Post;
                 var vUrl = "SaveEmployeeGroup?pActiveUserID=" + pActiveUserID;
 
                 //Then save to db
@@ -562,7 +562,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 pData = JsonConvert.DeserializeObject(pData.ToString());
 
-                bool vRet = await _restClient.WebApiCall<bool>($"PasswordExists", pData, Method.POST);
+                bool vRet = await _restClient.WebApiCall<bool>($"PasswordExists", pData, Method.Post);
 
                 return vRet;
             }
@@ -578,7 +578,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 pData = JsonConvert.DeserializeObject(pData.ToString());
 
-                bool vRet = await _restClient.WebApiCall<bool>($"UsernameExists", pData, Method.POST);
+                bool vRet = await _restClient.WebApiCall<bool>($"UsernameExists", pData, Method.Post);
 
                 return vRet;
             }
@@ -595,7 +595,7 @@ namespace Lordalia.Api.Services.Builders
             {
                 var vUrl = "CheckNotesExistOnGroupID?pEmployeeGroupID=" + pEmployeeGroupID;
 
-                return await _restClient.WebApiCall<bool>(vUrl, Method.GET);
+                return await _restClient.WebApiCall<bool>(vUrl, Method.Get);
             }
             catch (System.Exception ex)
             {

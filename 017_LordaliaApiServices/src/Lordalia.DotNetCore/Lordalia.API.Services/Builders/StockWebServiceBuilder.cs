@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using AutoMapper;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.ChannelManagement;
+using static Infrastructure.Common.Structs.ChannelManagement;
 using RestSharp;
 using Infrastructure.Common.Models;
 using Lordalia.Api.Services.Communication;

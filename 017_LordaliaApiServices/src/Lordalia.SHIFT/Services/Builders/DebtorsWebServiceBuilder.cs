@@ -26,7 +26,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<DataTable>("GetReservationsDebtors?pVerifyZeroValueAccom=" + pVerifyZeroValueAccom.ToString() + "&pReservationStatusID=" + pReservationStatusID.ToString() + "&pAccountID=" + pAccountID.ToString() + "&pStartDate=" + pStartDate.ToString() + "&pEndDate=" + pEndDate.ToString(), Method.GET);
+                return await _restClient.WebApiCall<DataTable>("GetReservationsDebtors?pVerifyZeroValueAccom=" + pVerifyZeroValueAccom.ToString() + "&pReservationStatusID=" + pReservationStatusID.ToString() + "&pAccountID=" + pAccountID.ToString() + "&pStartDate=" + pStartDate.ToString() + "&pEndDate=" + pEndDate.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -38,7 +38,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<DepositsPaidModel>>("GetDepositsPaid", Method.GET); ;
+                return await _restClient.WebApiCall<List<DepositsPaidModel>>("GetDepositsPaid", Method.Get); ;
             }
             catch (Exception)
             {
@@ -50,7 +50,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<DebtorAgeing>>("GetDebtorAgeingDebtors", Method.GET);
+                return await _restClient.WebApiCall<List<DebtorAgeing>>("GetDebtorAgeingDebtors", Method.Get);
             }
             catch (Exception)
             {
@@ -62,7 +62,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhDebtorsModel>("LoadDebtorsCount?pAccountID=" + pAccountID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<SdhDebtorsModel>("LoadDebtorsCount?pAccountID=" + pAccountID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -74,7 +74,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<DebtorReservationsByStatus>>("GetWebResDebtorsByResStatus?pVerifyZeroValueAccom=" + pVerifyZeroValueAccom.ToString() + "&pReservationStatusID=" + pReservationStatusID.ToString() + "&pAccountID=" + pAccountID.ToString() + "&pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), Method.GET);
+                return await _restClient.WebApiCall<List<DebtorReservationsByStatus>>("GetWebResDebtorsByResStatus?pVerifyZeroValueAccom=" + pVerifyZeroValueAccom.ToString() + "&pReservationStatusID=" + pReservationStatusID.ToString() + "&pAccountID=" + pAccountID.ToString() + "&pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd"), Method.Get);
             }
             catch (Exception)
             {
@@ -87,7 +87,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhDebtorModel>("LoadAllDebtors?pAccountID=" + pAccountID.ToString() + "&pDate=" + pDate.ToString("yyyy-MM-dd HH:mm"), Method.GET); ;
+                return await _restClient.WebApiCall<SdhDebtorModel>("LoadAllDebtors?pAccountID=" + pAccountID.ToString() + "&pDate=" + pDate.ToString("yyyy-MM-dd HH:mm"), Method.Get); ;
             }
             catch (Exception)
             {
@@ -100,7 +100,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<AllResersTransactionsStruct>>("GetAllWebReservationTransactions", Method.GET);
+                return await _restClient.WebApiCall<List<AllResersTransactionsStruct>>("GetAllWebReservationTransactions", Method.Get);
             }
             catch (Exception)
             {
@@ -112,7 +112,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<VerifyTransactionsStruct>>("GetWebVerificationTransactions", pTransVerify, Method.POST);
+                return await _restClient.WebApiCall<List<VerifyTransactionsStruct>>("GetWebVerificationTransactions", pTransVerify, Method.Post);
 
             }
             catch (Exception)
@@ -126,7 +126,7 @@ namespace Lordalia.Api.Services.Builders
 
             try
             {
-                return await _restClient.WebApiCall<DebtorUninvoicedReservationsStruct>("LoadDebtorUnInvoiced?pAccountID=" + pAccountID.ToString() + "&pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pRunningTotal=" + pRunningTotal.ToString() + "&pCustomChecked=" + pCustomChecked.ToString(), Method.GET);
+                return await _restClient.WebApiCall<DebtorUninvoicedReservationsStruct>("LoadDebtorUnInvoiced?pAccountID=" + pAccountID.ToString() + "&pStartDate=" + pStartDate.ToString("yyyy-MM-dd") + "&pEndDate=" + pEndDate.ToString("yyyy-MM-dd") + "&pRunningTotal=" + pRunningTotal.ToString() + "&pCustomChecked=" + pCustomChecked.ToString(), Method.Get);
 
             }
             catch (Exception)
@@ -138,7 +138,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<ResponseStruct>("InvoiceAllDebtors?pActiveUserID=" + pActiveUserID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<ResponseStruct>("InvoiceAllDebtors?pActiveUserID=" + pActiveUserID.ToString(), Method.Get);
 
             }
             catch (Exception)
@@ -153,7 +153,7 @@ namespace Lordalia.Api.Services.Builders
             try
             {
                 string lEndpoint = "LoadGuestDebtorDetailsWebForReservation?pResID=" + pResID.ToString() + "&pContactID=" + pContactID.ToString() + "&pAccountID=" + pAccountID.ToString();
-                return await _restClient.WebApiCall<ReservationAllocateDetails>(lEndpoint, Method.GET);
+                return await _restClient.WebApiCall<ReservationAllocateDetails>(lEndpoint, Method.Get);
             }
             catch (Exception)
             {
@@ -165,7 +165,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<ResTrans>>("LoadDepositTransactions?pAccountID=" + pAccountID.ToString(), pDebtor, Method.POST);
+                return await _restClient.WebApiCall<List<ResTrans>>("LoadDepositTransactions?pAccountID=" + pAccountID.ToString(), pDebtor, Method.Post);
             }
             catch (Exception)
             {

@@ -26,7 +26,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<DeviceInfo>>("LoadAllDevices", Method.GET);
+                return await _restClient.WebApiCall<List<DeviceInfo>>("LoadAllDevices", Method.Get);
             }
             catch (Exception)
             {
@@ -38,7 +38,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("RemoveDevice?pMacAddr=" + HttpUtility.UrlEncode(pMacAddr) + "&pAppType=" + pAppType.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("RemoveDevice?pMacAddr=" + HttpUtility.UrlEncode(pMacAddr) + "&pAppType=" + pAppType.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -50,7 +50,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<DeviceExecuteInfo>("SaveDeviceInfo", pDeviceInfo, Method.POST);
+                return await _restClient.WebApiCall<DeviceExecuteInfo>("SaveDeviceInfo", pDeviceInfo, Method.Post);
             }
             catch (Exception)
             {

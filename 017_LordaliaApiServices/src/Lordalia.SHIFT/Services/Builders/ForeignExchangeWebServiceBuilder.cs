@@ -26,7 +26,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<CurrencyCode>>("GetCurrencyCodes", Method.GET);
+                return await _restClient.WebApiCall<List<CurrencyCode>>("GetCurrencyCodes", Method.Get);
             }
             catch (Exception)
             {
@@ -38,7 +38,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<CurrencyCode>>("GetForexSetupCurrencyCodes?pIncludeVenueDefault=" + pIncludeVenueDefault.ToString(), Method.GET);
+                return await _restClient.WebApiCall<List<CurrencyCode>>("GetForexSetupCurrencyCodes?pIncludeVenueDefault=" + pIncludeVenueDefault.ToString(), Method.Get);
             }
 
             catch (Exception)
@@ -51,7 +51,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdhCurrencyModel>>("LoadAllCurrencies", Method.GET);
+                return await _restClient.WebApiCall<List<SdhCurrencyModel>>("LoadAllCurrencies", Method.Get);
             }
             catch (Exception)
             {
@@ -63,7 +63,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<List<SdhCurrencyModel>>("LoadPaymentTypeCurrencies", Method.GET);
+                return await _restClient.WebApiCall<List<SdhCurrencyModel>>("LoadPaymentTypeCurrencies", Method.Get);
             }
             catch (Exception)
             {
@@ -76,7 +76,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhCurrencyModel>("LoadCurrency", Method.GET);
+                return await _restClient.WebApiCall<SdhCurrencyModel>("LoadCurrency", Method.Get);
             }
             catch (Exception)
             {
@@ -88,7 +88,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("DeleteCurrency?pActiveUserID=" + pActiveUserID.ToString(), pCurrency, Method.POST);
+                return await _restClient.WebApiCall<bool>("DeleteCurrency?pActiveUserID=" + pActiveUserID.ToString(), pCurrency, Method.Post);
             }
             catch (Exception)
             {
@@ -99,7 +99,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhCurrencyModel>("SaveCurrency?pActiveUserID=" + pActiveUserID.ToString(), pCurrency, Method.POST);
+                return await _restClient.WebApiCall<SdhCurrencyModel>("SaveCurrency?pActiveUserID=" + pActiveUserID.ToString(), pCurrency, Method.Post);
             }
             catch (Exception)
             {
@@ -111,7 +111,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<DateTime>("GetForexDate", Method.GET);
+                return await _restClient.WebApiCall<DateTime>("GetForexDate", Method.Get);
             }
             catch (Exception)
             {
@@ -123,7 +123,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("SetVenueForexDate?pForexDate=" + pForexDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.GET);
+                return await _restClient.WebApiCall<bool>("SetVenueForexDate?pForexDate=" + pForexDate.ToString("yyyy-MM-dd HH:mm:ss"), Method.Get);
             }
             catch (Exception)
             {
@@ -135,7 +135,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<SdhCurrencyModel>("GetCurrency?pCurrencyID=" + pCurrencyID.ToString(), Method.GET);
+                return await _restClient.WebApiCall<SdhCurrencyModel>("GetCurrency?pCurrencyID=" + pCurrencyID.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -147,7 +147,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<int>("VenueSaveForeignCurrency?pActivateForeignCurrency=" + pActivateForeignCurrency.ToString() + "&pForeignCurrencyCodeNumber=" + pForeignCurrencyCodeNumber.ToString(), Method.GET);
+                return await _restClient.WebApiCall<int>("VenueSaveForeignCurrency?pActivateForeignCurrency=" + pActivateForeignCurrency.ToString() + "&pForeignCurrencyCodeNumber=" + pForeignCurrencyCodeNumber.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -159,9 +159,9 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                SdhReservationModel sdhRes = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pRes.ReservationID.ToString(), Method.GET);
+                SdhReservationModel sdhRes = await _restClient.WebApiCall<SdhReservationModel>("GetReservation?pReservationID=" + pRes.ReservationID.ToString(), Method.Get);
                 sdhRes = _mapper.Map(pRes, sdhRes);
-                return await _restClient.WebApiCall<UpdateResExchangeRateResponse>("UpdateReservationExchangeRate?pActiveUserID=" + pActiveUserID.ToString() + "&pWholeGroup=" + pWholeGroup.ToString() + "&pExchangeRate=" + pExchangeRate.ToString(), sdhRes, Method.POST);
+                return await _restClient.WebApiCall<UpdateResExchangeRateResponse>("UpdateReservationExchangeRate?pActiveUserID=" + pActiveUserID.ToString() + "&pWholeGroup=" + pWholeGroup.ToString() + "&pExchangeRate=" + pExchangeRate.ToString(), sdhRes, Method.Post);
             }
             catch (Exception)
             {
@@ -173,7 +173,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<UpdateResExchangeRateResponse>("UpdateQuoteExchangeRate?pActiveUserID=" + pActiveUserID.ToString() + "&pExchangeRate=" + pExchangeRate.ToString(), pQuote, Method.POST);
+                return await _restClient.WebApiCall<UpdateResExchangeRateResponse>("UpdateQuoteExchangeRate?pActiveUserID=" + pActiveUserID.ToString() + "&pExchangeRate=" + pExchangeRate.ToString(), pQuote, Method.Post);
             }
             catch (Exception)
             {
@@ -185,7 +185,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("GetVenueChannelsIsCurrencyInUse?pCurrencyNumber=" + pCurrencyNumber.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("GetVenueChannelsIsCurrencyInUse?pCurrencyNumber=" + pCurrencyNumber.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -197,7 +197,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("IsCurrencyLinkedToPayment?pCurrencyNumber=" + pCurrencyNumber.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("IsCurrencyLinkedToPayment?pCurrencyNumber=" + pCurrencyNumber.ToString(), Method.Get);
             }
             catch (Exception)
             {
@@ -209,7 +209,7 @@ namespace Lordalia.Api.Services.Builders
         {
             try
             {
-                return await _restClient.WebApiCall<bool>("IsCurrencyLinkedToAccount?pCurrencyNumber=" + pCurrencyNumber.ToString(), Method.GET);
+                return await _restClient.WebApiCall<bool>("IsCurrencyLinkedToAccount?pCurrencyNumber=" + pCurrencyNumber.ToString(), Method.Get);
             }
             catch (Exception)
             {

@@ -121,6 +121,7 @@ namespace WEBAPI.Controllers
       return await lVenue.GetVenueChannelsRates();
     }
 
+#if false // declared twice; the route is kept once, in DotnetPMSCalendar/WEBAPI/Controllers/GetController.cs
     /// <summary>Uploaded Rate Rule</summary>
     public async Task<List<ChannelManagement.Rates.UploadedRateRule>> GetUploadedRateRules(int pProductTypeID,
                                                     int pPublicRateID,
@@ -134,6 +135,7 @@ namespace WEBAPI.Controllers
                                                                 pChannelID,
                                                                 pChannelPropertyID);
     }
+#endif
 
     [Route("ReservationList")]
     [HttpPost]

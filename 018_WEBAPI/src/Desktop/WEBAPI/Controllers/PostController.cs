@@ -15,10 +15,10 @@ using BelraBex.SdlCurrenceConvertor;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
-    [ReloadCache]
-    public class PostController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    // [ApiController] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    // [ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    public partial class PostController : Controller
     {
         [HttpPost("AddSurvey")]
         public async Task<bool> AddSurvey(Survey pSurvey)
@@ -339,14 +339,14 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveMealCategory")]
         public async Task<SdlMealCategoryModel> SaveMealCategory(SdlMealCategoryModel pMealCategory)
         {
-            SdlMealCategoryModel saved = await BelraBex.SdlMealCategory.Save(pMealCategory);
+            SdlMealCategoryModel saved = await BelraBex.GarletorMealCategory.Save(pMealCategory);
             return saved;
         }
 
         [HttpPost("SavePaymentDevice")]
         public async Task<SdlPaymentDevicesModel> SavePaymentDevice(SdlPaymentDevicesModel pPaymentDevice)
         {
-            SdlPaymentDevicesModel saved = await BelraBex.SdlPaymentDevices.Save(pPaymentDevice);
+            SdlPaymentDevicesModel saved = await BelraBex.GarletorPaymentDevices.Save(pPaymentDevice);
             return saved;
         }
         [HttpPost("SaveRevenueDetails")]

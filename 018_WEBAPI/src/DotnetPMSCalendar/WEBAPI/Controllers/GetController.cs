@@ -36,10 +36,10 @@ using ChannelManagement.RateRules;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
-    [ReloadCache]
-    public class GetController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    public partial class GetController : Controller
     {
         [HttpGet("LoadConfSearchFormData")]
         public async Task<ConferenceSearchFormData> LoadConfSearchFormData()
@@ -173,14 +173,14 @@ namespace WEBAPI.Controllers
             LordaliaChannelLoadStruct load = new()
             {
                 OnlinePortalOnlineAgentAccounts = await OnlinePortal.GetAllOnlineAgentAccounts(),
-                OnlinePortalLocalAgentAccounts = await SdlAccount.OnlinePortalGetLocalAccounts(false)
+                OnlinePortalLocalAgentAccounts = await GarletorAccount.OnlinePortalGetLocalAccounts(false)
             };
 
             List<Task> tasks = [];
 
             if (models.Contains("AllOnlinePortalLocalAgentAccounts"))
             {
-                tasks.Add(Task.Run(async () => load.AllOnlinePortalLocalAgentAccounts = await SdlAccount.OnlinePortalGetLocalAccounts(false)));
+                tasks.Add(Task.Run(async () => load.AllOnlinePortalLocalAgentAccounts = await GarletorAccount.OnlinePortalGetLocalAccounts(false)));
             }
 
             if (models.Contains("VenuesMappedAgentAccounts"))
@@ -190,7 +190,7 @@ namespace WEBAPI.Controllers
 
             if (models.Contains("ApiInterfaceDetails"))
             {
-                tasks.Add(Task.Run(() => load.ApiInterfaceDetails = SdlAccount.GetOnlinePortalInterface()));
+                tasks.Add(Task.Run(() => load.ApiInterfaceDetails = GarletorAccount.GetOnlinePortalInterface()));
             }
 
             if (models.Contains("VenueChannel"))
@@ -291,11 +291,13 @@ namespace WEBAPI.Controllers
             return await Rooms.GetAllRoomTypeFacilities();
         }
 
+#if false // declared twice; the route is kept once, in BRIRENEX/WEBAPI/Controllers/GetController.cs
         [HttpGet("GetInternetRoomTypeDetails")]
         public async Task<ChannelManagement.ChannelManagementStructs.InternetRoomTypeDetails> GetInternetRoomTypeDetails(int pVenueID, int pProductTypeID)
         {
             return await Rooms.GetInternetRoomTypeDetails(pVenueID, pProductTypeID);
         }
+#endif
 
         [HttpGet("GetUploadedRateRules")]
         public async Task<List<UploadedRateRule>> GetUploadedRateRules(int pProductTypeID, int pPublicRateID, int pVenueID, int pChannelID, int pChannelPropertyID)

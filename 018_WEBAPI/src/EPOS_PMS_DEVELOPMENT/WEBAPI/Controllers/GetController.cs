@@ -2,6 +2,7 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.PMS2WEB.Models;
 using Newtonsoft.Json;
+using Microsoft.AspNetCore.Mvc;
 using Infrastructure.Common;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.PMS2Booking.Models;
@@ -111,7 +112,7 @@ namespace WEBAPI.Controllers
         [HttpGet("AccountExists")]
         public async Task<Structs.AccountsStruct> AccountExists(string pName)
         {
-            return await SdlAccount.AccountExists(pName);
+            return await GarletorAccount.AccountExists(pName);
         }
 
         [HttpGet("LoadContactPhotoGraphImage")]
@@ -347,7 +348,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetVenueFeePolicies")]
         public async Task<List<Models.SdlFeePoliciesModel>> GetVenueFeePolicies(int pChannelPropertyID)
         {
-            return await SdlFeePolicies.LoadAll(pChannelPropertyID);
+            return await GarletorFeePolicies.LoadAll(pChannelPropertyID);
         }
 
         [HttpGet("GetVenueAttractions")]

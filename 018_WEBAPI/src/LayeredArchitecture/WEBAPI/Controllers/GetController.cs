@@ -15,12 +15,12 @@ using TorteBex.Common.ReportDataStructs;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
-    [WEBAPI.Attributes.ReloadCache]
-    public class GetController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [WEBAPI.Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    public partial class GetController : Controller
     {
-        string _mURL;
+        // string _mURL; (declared once, the fuller, in WEBAPI/Controllers/GetController.cs)
 
         #region LinkedRates
         [HttpGet]

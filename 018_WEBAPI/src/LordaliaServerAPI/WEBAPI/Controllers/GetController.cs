@@ -14,10 +14,10 @@ using static Infrastructure.Common.Structs.ChannelManagement.MirrorParams;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
-    [Attributes.ReloadCache]
-    public class GetController : Controller
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    public partial class GetController : Controller
     {
         #region MFA functions 
 
@@ -153,12 +153,12 @@ namespace WEBAPI.Controllers
             return (pInvoiceID > 0) ? await DBUtils.Exists("SdInvoices", $"WHERE InvoiceID = {pInvoiceID} AND Pastel_ExportID IS NOT NULL") : false;
         }
 
-        #region SdlAccount
+        #region GarletorAccount
 
         [HttpGet("LoadAccount")]
         public async Task<SdlAccountModel> LoadAccount(int pAccountID, bool pLoadContacts = false)
         {
-            return await SdlAccount.Load(pAccountID, pLoadContacts);
+            return await GarletorAccount.Load(pAccountID, pLoadContacts);
         }
 
         [HttpGet("LoadAccountType")]
@@ -170,7 +170,7 @@ namespace WEBAPI.Controllers
         [HttpGet("CheckAccountExists")]
         public async Task<bool> CheckAccountExists(int pAccountID, string pAccountNumber)
         {
-            return await SdlAccount.CheckAccountExists(pAccountID, pAccountNumber);
+            return await GarletorAccount.CheckAccountExists(pAccountID, pAccountNumber);
         }
 
         [HttpGet("GetServerVersion")]
@@ -196,13 +196,13 @@ namespace WEBAPI.Controllers
         [HttpGet("RemoveAccountContact")]
         public async Task<bool> RemoveAccountContact(int pAccountID, int pContactID)
         {
-            return await SdlAccount.RemoveContact(pAccountID, pContactID);
+            return await GarletorAccount.RemoveContact(pAccountID, pContactID);
         }
 
         [HttpGet("AddAccountContact")]
         public async Task<bool> AddAccountContact(int pAccountID, int pContactID)
         {
-            return await SdlAccount.AddContact(pAccountID, pContactID);
+            return await GarletorAccount.AddContact(pAccountID, pContactID);
         }
         #endregion
 
@@ -415,7 +415,7 @@ namespace WEBAPI.Controllers
         [HttpGet("IsInternalRefDupplicate")]
         public async Task<bool> IsInternalRefDupplicate(string pOrderNumber)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.IsInternalRefDupplicate(pOrderNumber);
+            return await BelraBex.GarletorPurchaseOrderHeader.IsInternalRefDupplicate(pOrderNumber);
         }
 
         [HttpGet("UpdateCopyGRVReference")]
@@ -453,13 +453,13 @@ namespace WEBAPI.Controllers
         [HttpGet("GetPOSupplierDetails")]
         public async Task<POSupplierDetails> GetPOSupplierDetails(string pOrderNumber)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.GetPOSupplierDetails(pOrderNumber);
+            return await BelraBex.GarletorPurchaseOrderHeader.GetPOSupplierDetails(pOrderNumber);
         }
 
         [HttpGet("GetOrderCaptureDate")]
         public async Task<DateTime> GetOrderCaptureDate(string pOrderNumber)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.GetOrderCaptureDate(pOrderNumber);
+            return await BelraBex.GarletorPurchaseOrderHeader.GetOrderCaptureDate(pOrderNumber);
         }
 
         #endregion
@@ -476,13 +476,13 @@ namespace WEBAPI.Controllers
         [HttpGet("GetExistingPurchaseOrderInfo")]
         public async Task<PurchaseOrderInfo> GetExistingPurchaseOrderInfo(string pOrderNo, bool pCopyOrder)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.GetExistingPurchaseOrderInfo(pOrderNo, pCopyOrder);
+            return await BelraBex.GarletorPurchaseOrderHeader.GetExistingPurchaseOrderInfo(pOrderNo, pCopyOrder);
         }
 
         [HttpGet("GetGRVPurchaseOrderInfo")]
         public async Task<PurchaseOrderInfo> GetGRVPurchaseOrderInfo(string pOrderNo)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.GetGRVPurchaseOrderInfo(pOrderNo);
+            return await BelraBex.GarletorPurchaseOrderHeader.GetGRVPurchaseOrderInfo(pOrderNo);
         }
 
         [HttpGet("GenerateNewInternalOrderNumber")]
@@ -494,13 +494,13 @@ namespace WEBAPI.Controllers
         [HttpGet("CountSupplierRef")]
         public async Task<bool> CountSupplierRef(string pCurrentPurchaseOrder)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.CountSupplierRef(pCurrentPurchaseOrder);
+            return await BelraBex.GarletorPurchaseOrderHeader.CountSupplierRef(pCurrentPurchaseOrder);
         }
 
         [HttpGet("UpdatePurchaseOrderSupplierRef")]
         public async Task<bool> UpdatePurchaseOrderSupplierRef(string pOrderNumber, string pNewOrderNumber)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.UpdateSupplierRef(pOrderNumber, pNewOrderNumber);
+            return await BelraBex.GarletorPurchaseOrderHeader.UpdateSupplierRef(pOrderNumber, pNewOrderNumber);
         }
 
         [HttpGet("GetExistingPurchaseOrderTableInfo")]
@@ -573,7 +573,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetPurchaseOrderList")]
         public async Task<List<PurchaseOrdersStruct>> GetPurchaseOrderList(int pSupplierID, bool pCancelled)
         {
-            return await BelraBex.SdlPurchaseOrderHeader.GetPurchaseOrderList(pSupplierID, pCancelled);
+            return await BelraBex.GarletorPurchaseOrderHeader.GetPurchaseOrderList(pSupplierID, pCancelled);
         }
     }
 }

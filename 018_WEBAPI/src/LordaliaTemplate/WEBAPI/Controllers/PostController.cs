@@ -22,12 +22,12 @@ using HtmlAgilityPack;
 namespace WEBAPI.Controllers;
 
 
-[Route("LordaliaServer/WEB")]
-[ApiController]
-[ReloadCache]
-public class PostController : Controller
+// [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+// [ApiController] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+// [ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+public partial class PostController : Controller
 {
-    readonly string _mURL = "POST";
+    // readonly string _mURL = "POST"; (declared once, the fuller, in backup/Server_LATEST/WebAPI/Controllers/PostController.cs)
 
     #region DayEnds
     [HttpPost("UpdateDayEndID")]
@@ -35,7 +35,7 @@ public class PostController : Controller
     {
         bool result = false;
 
-        await SdlMonthEnds.UpdateDayEndID(pReconID, pIncludeAccomm, pReconDate, pCreatedUserID, pDoClosingStock);
+        await GarletorMonthEnds.UpdateDayEndID(pReconID, pIncludeAccomm, pReconDate, pCreatedUserID, pDoClosingStock);
 
         await SdlActivityLog.AddActivity("User performed Day-end #" + pReconID.ToString() + (pDEnd.DoClosingStock ? " with a closing stock." : " without a closing stock.") + " Accommodation up to the " + (pIncludeAccomm ? pReconDate.ToString("dd MMMM") : pReconDate.AddDays(-1).ToString("dd MMMM")) + " was included in the Day-end.", ActivityCategory.Edit, -1, pActiveUserID);
 
@@ -64,7 +64,7 @@ public class PostController : Controller
         }
         else
         {
-            accExport = AccountingType == ReportAccountingType.ManualXML ? await SdlAccountingExports.GetAccountingExportData(pReconID, pBalances, pDateExported) : await SdlMonthEnds.GetAcountingSummaryData(AccountingType, pReconID);
+            accExport = AccountingType == ReportAccountingType.ManualXML ? await SdlAccountingExports.GetAccountingExportData(pReconID, pBalances, pDateExported) : await GarletorMonthEnds.GetAcountingSummaryData(AccountingType, pReconID);
         }
 
         var result = await DayEndAnalysisClass.AccountingSummaryDeposits(accExport, pReportType, AccountingType, pReconID);
@@ -83,7 +83,7 @@ public class PostController : Controller
         }
         else
         {
-            accExort = await SdlMonthEnds.GetAcountingSummaryData(AccountingType, pReconID);
+            accExort = await GarletorMonthEnds.GetAcountingSummaryData(AccountingType, pReconID);
 
         }
 

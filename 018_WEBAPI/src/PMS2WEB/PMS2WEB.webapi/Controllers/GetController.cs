@@ -28,12 +28,12 @@ using Microsoft.AspNetCore.Diagnostics;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
 
-    [ReloadCache]
+    // [ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
 
-    public class GetController : Controller
+    public partial class GetController : Controller
     {
 
         [HttpGet]

@@ -39,7 +39,7 @@ namespace WEBAPI.Controllers
         [Route("GetAccountNumber")]
         public async Task<string> GetAccountNumber(int pAccountID)
         {
-            return await SdlAccount.GetAccountNumber(pAccountID);
+            return await GarletorAccount.GetAccountNumber(pAccountID);
         }
 
 
@@ -74,7 +74,7 @@ namespace WEBAPI.Controllers
         [Route("GetMergableAccounts")]
         public async Task<List<MergableAccounts>> GetMergableAccounts(bool pHideInactives)
         {
-            return await SdlAccount.GetMergableAccounts(pHideInactives);
+            return await GarletorAccount.GetMergableAccounts(pHideInactives);
         }
 
 
@@ -399,7 +399,7 @@ namespace WEBAPI.Controllers
         [Route("CheckDenominationExists")]
         public async Task<bool> CheckDenominationExists(int pID, string pValue, int pDenominationID)
         {
-            return await SdlCashDenominations.CheckDenominationExists(pID, pValue, pDenominationID);
+            return await GarletorCashDenominations.CheckDenominationExists(pID, pValue, pDenominationID);
         }
 
         [HttpGet]

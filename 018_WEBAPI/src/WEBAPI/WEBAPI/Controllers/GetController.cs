@@ -145,7 +145,7 @@ public partial class GetController : Controller
     [HttpGet("GetDefaultReservationRateNameID")]
     public async Task<int> GetDefaultReservationRateNameID(int pAccountID)
     {
-        return await SdlAccount.GetDefaultReservationRateNameID(pAccountID);
+        return await GarletorAccount.GetDefaultReservationRateNameID(pAccountID);
     }
 
     [HttpGet("IsDisableCancelRooms")]
@@ -216,7 +216,7 @@ public partial class GetController : Controller
     [HttpGet("GetDefaultReservationAccountRateNameID")]
     public async Task<int> GetDefaultReservationAccountRateNameID(int pAccountID)
     {
-        return await SdlAccount.GetDefaultReservationRateNameID(pAccountID);
+        return await GarletorAccount.GetDefaultReservationRateNameID(pAccountID);
     }
 
     [HttpGet("GetContactTitleSurname")]
@@ -410,13 +410,13 @@ public partial class GetController : Controller
     [HttpGet("ListDayEnds")]
     public async Task<List<Infrastructure.Common.Structs.DayEndModel>> ListDayEnds() 
     { 
-        return await SdlMonthEnds.ListDayEnds(); 
+        return await GarletorMonthEnds.ListDayEnds(); 
     }
 
     [HttpGet("ListDayEndTransactions")]
     public async Task<List<Infrastructure.Common.Structs.DayEndTransactionModel>> ListDayEndTransactions(int pDayEndNo) 
     {
-        return await SdlMonthEnds.ListDayEndTransactions(pDayEndNo);
+        return await GarletorMonthEnds.ListDayEndTransactions(pDayEndNo);
     }
 
     [HttpGet("CanCancelBooking")]

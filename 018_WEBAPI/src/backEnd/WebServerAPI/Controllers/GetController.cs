@@ -486,7 +486,7 @@ namespace WEBAPI.Controllers
         [Route("LoadCashDenomination")]
         public SdlCashDenominationsModel LoadCashDenomination(int pCashDenominationID)
         {
-            return SdlCashDenominations.Load(pCashDenominationID);
+            return GarletorCashDenominations.Load(pCashDenominationID);
         }
 
         [HttpGet]
@@ -567,9 +567,9 @@ namespace WEBAPI.Controllers
 
         [HttpGet]
         [Route("LoadMealCategory")]
-        public SdlMealCategory LoadMealCategory()
+        public GarletorMealCategory LoadMealCategory()
         {
-            SdlMealCategory res = new SdlMealCategory();
+            GarletorMealCategory res = new GarletorMealCategory();
             return res;
         }
 

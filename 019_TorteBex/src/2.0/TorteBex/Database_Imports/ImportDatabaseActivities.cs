@@ -297,7 +297,7 @@ namespace TorteBex.Database_Imports
                                         var bookedByLastName = getValue(dt.Rows[i].ItemArray[29]);
                                         if (!string.IsNullOrEmpty(getValue(dt.Rows[i].ItemArray[27])))
                                         {
-                                            AccountsStruct poBookedByAccount = await SdlAccount.AccountExists(getValue(dt.Rows[i].ItemArray[27]));
+                                            AccountsStruct poBookedByAccount = await GarletorAccount.AccountExists(getValue(dt.Rows[i].ItemArray[27]));
                                             if (poBookedByAccount.mAccountID > 0)
                                             {
                                                 if (!string.IsNullOrEmpty(bookedByFirstName) && !string.IsNullOrEmpty(bookedByLastName))
@@ -335,7 +335,7 @@ namespace TorteBex.Database_Imports
                                                         bookedBy
                                                     }
                                                 };
-                                                await SdlAccount.Save(account, SdlCache.ActiveVenue.InterfaceUserID);
+                                                await GarletorAccount.Save(account, SdlCache.ActiveVenue.InterfaceUserID);
                                                 res.OtherAccID = account.AccountID;
                                                 if (!string.IsNullOrEmpty(bookedByFirstName) && !string.IsNullOrEmpty(bookedByLastName))
                                                 {
@@ -391,7 +391,7 @@ namespace TorteBex.Database_Imports
                                         string payByLastName;
                                         if (!string.IsNullOrEmpty(getValue(dt.Rows[i].ItemArray[32])))//Add Payment Account AccountName
                                         {
-                                            AccountsStruct poPaymentAccount = await SdlAccount.AccountExists(getValue(dt.Rows[i].ItemArray[32]));
+                                            AccountsStruct poPaymentAccount = await GarletorAccount.AccountExists(getValue(dt.Rows[i].ItemArray[32]));
                                             payContact = new SdlContactModel();
                                             payByFirstName = getValue(dt.Rows[i].ItemArray[33]);
                                             payByLastName = getValue(dt.Rows[i].ItemArray[34]);
@@ -433,7 +433,7 @@ namespace TorteBex.Database_Imports
                                                         bookedBy
                                                     }
                                                 };
-                                                await SdlAccount.Save(account, SdlCache.ActiveVenue.InterfaceUserID);
+                                                await GarletorAccount.Save(account, SdlCache.ActiveVenue.InterfaceUserID);
                                                 res.AgentID = account.AccountID;
                                                 if (!string.IsNullOrEmpty(payByFirstName) && !string.IsNullOrEmpty(payByLastName))
                                                 {
@@ -1072,7 +1072,7 @@ namespace TorteBex.Database_Imports
                                     AccountModel.AddressWorkCode = getValue(dt.Rows[i].ItemArray[16]);
                                 }
 
-                                AccountModel = await SdlAccount.Save(AccountModel, pActiveUserID);
+                                AccountModel = await GarletorAccount.Save(AccountModel, pActiveUserID);
                                 if (AccountModel.Saved)
                                 {
                                     saved += 1;
@@ -1385,9 +1385,9 @@ namespace TorteBex.Database_Imports
             return mProductList;
         }
 
-        public static async Task<SdlGLCodesWeb> ImportGLCodes(PostedFile pFile)
+        public static async Task<GarletorGLCodesWeb> ImportGLCodes(PostedFile pFile)
         {
-            SdlGLCodesWeb codesWeb = new SdlGLCodesWeb(null);
+            GarletorGLCodesWeb codesWeb = new GarletorGLCodesWeb(null);
             var glcodes = new List<SdlGLCodesWebModel.GLCodesTableRow>();
 
             try
@@ -1671,7 +1671,7 @@ namespace TorteBex.Database_Imports
                             glcodes.Add(codesWeb.TableData[cw]);
                         }
                     }
-                    glcodes = SdlGLCodesWeb.DoSort(glcodes);
+                    glcodes = GarletorGLCodesWeb.DoSort(glcodes);
                 }
             }
             catch (Exception ex)

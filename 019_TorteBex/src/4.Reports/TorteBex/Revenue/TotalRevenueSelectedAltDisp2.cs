@@ -1,6 +1,6 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
@@ -434,7 +434,7 @@ namespace TorteBex.Revenue
                             BelraBex.DBUtils.SQLObjectGetDateTime(mdrSdTransactions_1[vnCol]).ToString(("dd/MM/yyyy"))
                             );
                         vnCol++;
-                        vsCompanyName = await SdlAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(mdrSdTransactions_1[vnCol]));
+                        vsCompanyName = await GarletorAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(mdrSdTransactions_1[vnCol]));
                         mExcelView.setCellValue(mRow, mCol++, vsCompanyName == "" ? "<Guest>" : vsCompanyName);
                         vnCol++;
                         mExcelView.setCellValue(mRow, mCol++, BelraBex.DBUtils.SQLObjectGetString(mdrSdTransactions_1[vnCol]).Trim());

@@ -152,15 +152,15 @@ namespace TorteBex.POS_And_Stock
 
                 excelView.setCellValue(row, 3, DBUtils.SQLObjectGetDecimal(lRow[1]));  //Amount
 
-                if (GarletorUser.GetUserFromUserID(DBUtils.SQLObjectGetId(lRow[2])).IsSuperUser)  //Cancelled By
+                if (SdlUser.GetUserFromUserID(DBUtils.SQLObjectGetId(lRow[2])).IsSuperUser)  //Cancelled By
                 {
-                    excelView.setCellValue(row, 4, "(SU) " + GarletorUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(lRow[2])));
+                    excelView.setCellValue(row, 4, "(SU) " + SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(lRow[2])));
                     excelView.setCellValue(row, 5, "");
                 }
                 else
                 {
-                    excelView.setCellValue(row, 4, GarletorUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(lRow[2])));
-                    excelView.setCellValue(row, 5, GarletorUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(lRow[7])));
+                    excelView.setCellValue(row, 4, SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(lRow[2])));
+                    excelView.setCellValue(row, 5, SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(lRow[7])));
                 }
 
                 excelView.setCellValue(row, 6, lRow[3].ToString());                     //Reason

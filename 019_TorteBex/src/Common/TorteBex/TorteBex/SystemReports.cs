@@ -44,7 +44,7 @@ namespace TorteBex.SystemReports
 				resID = -1;
 			}
 
-            List<ActivityDetails> activities = await GarletorActivityLog.GetActivities(pStartDate, pEndDate, resID, pTableName, pSearchDates, pSelectedCategory, pUserID);
+            List<ActivityDetails> activities = await SdlActivityLog.GetActivities(pStartDate, pEndDate, resID, pTableName, pSearchDates, pSelectedCategory, pUserID);
 
 			// When the report is oversize, an empty report flagged as oversize is returned instead of the rows.
 			if (activities.Count > 300000)

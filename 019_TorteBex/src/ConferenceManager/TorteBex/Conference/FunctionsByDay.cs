@@ -450,7 +450,7 @@ namespace TorteBex.Conference
             string account;
             if (!pAccountNames.TryGetValue(pFunctionRow.AccountID, out account))
             {
-                account = await SdlAccount.GetName(pFunctionRow.AccountID);
+                account = await GarletorAccount.GetName(pFunctionRow.AccountID);
             }
 
             summary.Company = string.IsNullOrEmpty(account) ? "<Guest>" : account;

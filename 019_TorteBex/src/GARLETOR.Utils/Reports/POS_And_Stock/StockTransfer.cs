@@ -69,7 +69,7 @@ namespace TorteBex.POS_And_Stock
              
                 mExcelView.setCellValue(mRow, mCol++, BelraBex.StorageArea.GetStorageAreaName(BelraBex.DBUtils.SQLObjectGetId(lRow[3])));
                 mExcelView.setCellValue(mRow, mCol++, BelraBex.StorageArea.GetStorageAreaName(BelraBex.DBUtils.SQLObjectGetId(lRow[4])));
-                mExcelView.setCellValue(mRow, mCol++, BelraBex.GarletorUser.GetUserFirstLastName(BelraBex.DBUtils.SQLObjectGetId(lRow[5])));
+                mExcelView.setCellValue(mRow, mCol++, BelraBex.SdlUser.GetUserFirstLastName(BelraBex.DBUtils.SQLObjectGetId(lRow[5])));
                 //Get Cost Price
                 decimal lCost = await getCostPrice(lProduct, lUnits, BelraBex.DBUtils.SQLObjectGetId(lRow[4]));
                 var lTotal = lCost * lUnits;
@@ -151,7 +151,7 @@ namespace TorteBex.POS_And_Stock
 
                 mExcelView.setCellValue(mRow, mCol++, BelraBex.StorageArea.GetStorageAreaName(BelraBex.DBUtils.SQLObjectGetId(lRow[3])));
                 mExcelView.setCellValue(mRow, mCol++, BelraBex.StorageArea.GetStorageAreaName(BelraBex.DBUtils.SQLObjectGetId(lRow[4])));
-                mExcelView.setCellValue(mRow, mCol++, BelraBex.GarletorUser.GetUserFirstLastName(BelraBex.DBUtils.SQLObjectGetId(lRow[5])));
+                mExcelView.setCellValue(mRow, mCol++, BelraBex.SdlUser.GetUserFirstLastName(BelraBex.DBUtils.SQLObjectGetId(lRow[5])));
 
 
 

@@ -199,7 +199,7 @@ namespace TorteBex.POS_And_Stock
 						supplierCell.setCellValue(supplierRow, 8, supplierName);
 
 						excelView.setCellValue(row, 9, BelraBex.StorageArea.GetStorageAreaName(BelraBex.DBUtils.SQLObjectGetId(r[6])));
-						excelView.setCellValue(row, 10, BelraBex.GarletorUser.UserDisplayName(BelraBex.DBUtils.SQLObjectGetId(r[7])));
+						excelView.setCellValue(row, 10, BelraBex.SdlUser.UserDisplayName(BelraBex.DBUtils.SQLObjectGetId(r[7])));
 						excelView.setColFormat(11, excelView.getCurrencyFormat());
 						excelView.setCellValue(row, 11, BelraBex.DBUtils.SQLObjectGetDecimal(r[8]));
 

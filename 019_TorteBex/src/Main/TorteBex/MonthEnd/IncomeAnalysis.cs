@@ -32,7 +32,7 @@ namespace TorteBex.Month_End
             mCol = 1;
             mRow = 1;
 
-            BelraBex.GarletorPastelExport mExport = new BelraBex.GarletorPastelExport(pMonthEndID, monthEndDate, false);
+            BelraBex.SdlPastelExport mExport = new BelraBex.SdlPastelExport(pMonthEndID, monthEndDate, false);
 
             mExcelView.setColWidth(1, 8);
             mExcelView.setColWidth(2, 10);
@@ -216,7 +216,7 @@ namespace TorteBex.Month_End
             return retVal;
         }
 
-        async Task<List<reportRow>> getIncomeAnalysis(DateTime pMonthEndDate, Boolean pCanFees, incomeTypes pType, BelraBex.GarletorPastelExport pExport, List<reportRow> pRows)
+        async Task<List<reportRow>> getIncomeAnalysis(DateTime pMonthEndDate, Boolean pCanFees, incomeTypes pType, BelraBex.SdlPastelExport pExport, List<reportRow> pRows)
         {
             int prodID = -1;
             String desc = "";

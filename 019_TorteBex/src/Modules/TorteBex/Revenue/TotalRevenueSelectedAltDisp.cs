@@ -8,7 +8,7 @@ using ClosedXML.Excel;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
@@ -437,7 +437,7 @@ namespace TorteBex.Revenue
                         mExcelView.setCellValue(mRow, mCol++,
                             DBUtils.SQLObjectGetDateTime(dt.Rows[i][index++]).ToString("dd/MM/yyyy"));
 
-                        billingInst = await SdlAccount.GetName(DBUtils.SQLObjectGetId(dt.Rows[i][index++]));
+                        billingInst = await GarletorAccount.GetName(DBUtils.SQLObjectGetId(dt.Rows[i][index++]));
                         mExcelView.setCellValue(mRow, mCol++, billingInst == "" ? "<Guest>" : billingInst);
 
                         mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetString(dt.Rows[i][index++]).Trim());

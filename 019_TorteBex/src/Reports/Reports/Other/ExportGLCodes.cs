@@ -1,6 +1,6 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Logging;
 using TorteBex.ReportConverter;
 using BelraBex;

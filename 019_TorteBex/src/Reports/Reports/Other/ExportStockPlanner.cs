@@ -1,7 +1,7 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Utilities;
 using Logging;
 using BelraBex;
@@ -21,7 +21,7 @@ namespace TorteBex.Other
 
         public ReportModel GenerateStockPlanner(int pActiveUserID, List<StockPlannerProductList> pStockPlannerList)
         {
-            string _rptTitle = "Stock Planner - " + GarletorUser.UserDisplayName(pActiveUserID);
+            string _rptTitle = "Stock Planner - " + SdlUser.UserDisplayName(pActiveUserID);
 
             mExcel = new ClosedXML("Quotes");
             mCol = 1;

@@ -15,7 +15,7 @@ namespace TorteBex
     {
         public static List<ReportInfo> GetReportsList(bool pInclude)
         {
-            GarletorVenueInfoModel venConfig = GarletorCache.ActiveVenueFromDB;
+            SdlVenueInfoModel venConfig = GarletorCache.ActiveVenueFromDB;
             List<ReportInfo> reports = new List<ReportInfo>();
             ReportInfo report = new ReportInfo();
             ReportFlagTypes flagType = new ReportFlagTypes();

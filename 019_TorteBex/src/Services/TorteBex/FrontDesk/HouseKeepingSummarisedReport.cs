@@ -54,7 +54,7 @@ namespace TorteBex.FrontDesk
 					{
 						continue;
 					}
-					foreach (GarletorUserModel element in GarletorCache.Users)
+					foreach (SdlUserModel element in GarletorCache.Users)
 					{
 						if (respUsers[userCount] != element.UserID)
 						{
@@ -63,7 +63,7 @@ namespace TorteBex.FrontDesk
 						mExcelView.setColAlignment(mCol, XLDrawingHorizontalAlignment.Left);
 						mExcelView.setColFontSize(mCol, 8);
 						mExcelView.setColWidth(mCol, 20.0);
-						mExcelView.setCellValue(mRow, mCol, GarletorUser.UserDisplayName(element.UserID));
+						mExcelView.setCellValue(mRow, mCol, SdlUser.UserDisplayName(element.UserID));
 						mCol++;
 					}
 				}
@@ -131,7 +131,7 @@ namespace TorteBex.FrontDesk
 				mExcelView.setColFontSize(mCol, 8);
 				mExcelView.setCellValue(mRow, 1, "Available Products");
 				mRow++;
-				availableProductsCounter = (await GarletorVenueInfo.CountReservationsOnAllProducts(pStartDate, pStartDate.AddDays(1.0), "", "", -1));
+				availableProductsCounter = (await SdlVenueInfo.CountReservationsOnAllProducts(pStartDate, pStartDate.AddDays(1.0), "", "", -1));
 				if (availableProductsCounter != null)
 				{
 					for (int productNumber = 0; productNumber < availableProductsCounter.Count; productNumber++)

@@ -7,12 +7,12 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using System.Threading.Tasks;
 
-using BelraBex = Infrastructure.Common.Services.BelraBex;
-using DBUtils = Infrastructure.Common.Services.BelraBex.DBUtils;
-using SdhProduct = Infrastructure.Common.Services.BelraBex.SdhProduct;
-using SdlPaymentType = Infrastructure.Common.Services.BelraBex.SdlPaymentType;
-using SdlExpenseType = Infrastructure.Common.Services.BelraBex.SdlExpenseType;
-using SdlUser = Infrastructure.Common.Services.BelraBex.SdlUser;
+// using BelraBex = Infrastructure.Common.Services.BelraBex;
+using DBUtils = global::BelraBex.DBUtils;
+using SdhProduct = global::BelraBex.SdhProduct;
+using SdlPaymentType = global::BelraBex.SdlPaymentType;
+using SdlExpenseType = global::BelraBex.SdlExpenseType;
+using SdlUser = global::BelraBex.SdlUser;
 
 #pragma warning disable CS0618
 namespace TorteBex.Transactions

@@ -6,9 +6,9 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 
-using BelraBex = Infrastructure.Common.Services.BelraBex;
-using SdhTransaction = Infrastructure.Common.Services.BelraBex.SdhTransaction;
-using DBUtils = Infrastructure.Common.Services.BelraBex.DBUtils;
+// using BelraBex = Infrastructure.Common.Services.BelraBex;
+using SdhTransaction = global::BelraBex.SdhTransaction;
+using DBUtils = global::BelraBex.DBUtils;
 
 namespace TorteBex.Transactions
 {

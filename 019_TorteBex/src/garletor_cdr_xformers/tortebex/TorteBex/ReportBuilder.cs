@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Infrastructure.Common.Helpers.Extensions;
 using Infrastructure.Common.Models.Response;
-using Infrastructure.Common.Models.ReportModel;
+using static Infrastructure.Common.Models.ReportModel;
 
 namespace TorteBex
 {

@@ -207,7 +207,7 @@ namespace TorteBex.Debtors
                         ContactID = SQLdta.IsDBNull(0) ? 0 : SQLdta.GetInt32(0);
                 }
             }
-            if (ContactID > 0) return await GarletorContact.GetNameSurname(ContactID);
+            if (ContactID > 0) return await SdlContact.GetNameSurname(ContactID);
             return string.Empty;
         }
     }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Logging;
 using BelraBex;
@@ -99,7 +99,7 @@ namespace TorteBex.Revenue
         private async Task<List<RevenueBudgetsDayEnds>> SdlGetDayEndsForDailyRevBudgets()
         {
             mDayEnds = new List<RevenueBudgetsDayEnds>();
-            DataTable dt = GetDataSetTable(await GetDataSet1("SELECT SalesReconID,SalesReconDate,DayEndTotal,(SELECT SdUsers.Username FROM SdUsers WITH (NOLOCK) WHERE SdUsers.UserID=SdSalesRecon.CreatedUserID),CreatedDate FROM SdSalesRecon WITH (NOLOCK) WHERE SalesReconID > 0 ORDER BY SalesReconID DESC", ""));
+            DataTable dt = HelperClass.GetDataSetTable(await GetDataSet1("SELECT SalesReconID,SalesReconDate,DayEndTotal,(SELECT SdUsers.Username FROM SdUsers WITH (NOLOCK) WHERE SdUsers.UserID=SdSalesRecon.CreatedUserID),CreatedDate FROM SdSalesRecon WITH (NOLOCK) WHERE SalesReconID > 0 ORDER BY SalesReconID DESC", ""));
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)

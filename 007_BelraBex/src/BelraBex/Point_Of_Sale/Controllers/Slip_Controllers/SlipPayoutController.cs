@@ -13,7 +13,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
             string sqlWhere = string.Join(",", pItem.TransactionsIDs);
             List<SdhTransactionModel> trans = await SdhTransaction.LoadTransactions(" WHERE TransactionID IN (" + sqlWhere + ")");
             SdhTerminalModel terminal = await SdhTerminal.Load(pItem.POSTerminalID);
-            string user = GarletorUser.GetUserFirstLastName(pItem.UserID);
+            string user = SdlUser.GetUserFirstLastName(pItem.UserID);
             List<SlipConstructorData> returnData = new List<SlipConstructorData>();
             foreach (SdhTransactionModel transaction in trans)
             {

@@ -73,8 +73,8 @@ namespace BelraBex.Point_Of_Sale.Printing.InvoicePDF
             }
 
             SdhReservationModel res = null;
-            GarletorContactModel contact = null;
-            GarletorAccountModel a = null;
+            SdlContactModel contact = null;
+            SdlAccountModel a = null;
             mTrans = new List<sTransDispInfo>();
             mfilteredTran = new List<sTransDispInfo>();
             pReportPath = mPath = pReportPath + @"Custom\";
@@ -83,7 +83,7 @@ namespace BelraBex.Point_Of_Sale.Printing.InvoicePDF
                 if (pResID > 0)
                 {
                     res = await SdhReservation.Load(pResID);
-                    contact = await GarletorContact.Load(res.ContactID);
+                    contact = await SdlContact.Load(res.ContactID);
                     a = await GarletorAccount.Load(res.AgentID <= 0 ? res.AgentID : res.OtherAccID);
                 }
 
@@ -101,8 +101,8 @@ namespace BelraBex.Point_Of_Sale.Printing.InvoicePDF
                                         int pInvoiceID,
                                         SdhReservationModel pRes,
                                         List<SdhTransactionModel> pTrans,
-                                        GarletorContactModel pContact,
-                                        GarletorAccountModel pAccount,
+                                        SdlContactModel pContact,
+                                        SdlAccountModel pAccount,
                                         int pActiveUserID,
                                         bool pDoSort = true,
                                         int pPosTabID = -1,
@@ -129,15 +129,15 @@ namespace BelraBex.Point_Of_Sale.Printing.InvoicePDF
                 if (pAccount != null && pAccount.AccountID > 0)
                 {
                     if (pContact == null)
-                        pContact = new GarletorContactModel(GarletorCache.ActiveVenue.VenueID);
+                        pContact = new SdlContactModel(GarletorCache.ActiveVenue.VenueID);
                     if (mRes.OtherAccID == pAccount.AccountID && mRes.OtherAccID == mRes.AgentID && mRes.PaymentContactID > 0)
-                        pContact = await GarletorContact.Load(mRes.PaymentContactID);
+                        pContact = await SdlContact.Load(mRes.PaymentContactID);
                     else if (mRes.OtherAccID == pAccount.AccountID)
-                        pContact = await GarletorContact.Load(mRes.BookedByContactID);
+                        pContact = await SdlContact.Load(mRes.BookedByContactID);
                     else if (mRes.AgentID == pAccount.AccountID)
-                        pContact = await GarletorContact.Load(mRes.PaymentContactID);
+                        pContact = await SdlContact.Load(mRes.PaymentContactID);
                     else
-                        pContact = await GarletorContact.Load(pAccount.DefaultContactID);
+                        pContact = await SdlContact.Load(pAccount.DefaultContactID);
                 }
 
                 mInvoiceID = pInvoiceID;
@@ -547,7 +547,7 @@ namespace BelraBex.Point_Of_Sale.Printing.InvoicePDF
                 {
                     userID = posTable.Closed_UserID;
                     closedDate = posTable.Closed_Date;
-                    GarletorUserModel user = GarletorCache.Users.FirstOrDefault(U => U.UserID == userID);
+                    SdlUserModel user = GarletorCache.Users.FirstOrDefault(U => U.UserID == userID);
 
                     if (user != null)
                     {
@@ -556,7 +556,7 @@ namespace BelraBex.Point_Of_Sale.Printing.InvoicePDF
                 }
                 else if (!posTable.Closed)
                 {
-                    GarletorUserModel user = GarletorCache.Users.FirstOrDefault(U => U.UserID == pActiveUserID);
+                    SdlUserModel user = GarletorCache.Users.FirstOrDefault(U => U.UserID == pActiveUserID);
                     if (user != null)
                     {
                         myRow[0].addText("Operator : " + user.Firstname + " " + user.Lastname, mFont, textSize);

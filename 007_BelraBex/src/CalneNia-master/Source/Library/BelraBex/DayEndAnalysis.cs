@@ -66,7 +66,7 @@ namespace BelraBex
                     if (TaxList.Count <= 0)
                         TaxList.Add(new KeyValuePair(0,0));
 
-                    List<Infrastructure.Common.Models.GarletorLookupElement> Revenues = new List< Infrastructure.Common.Models.GarletorLookupElement>() { new Infrastructure.Common.Models.GarletorLookupElement() { ID = -1, name = "Unspecified" } };
+                    List<Infrastructure.Common.Models.SdlLookupElement> Revenues = new List< Infrastructure.Common.Models.SdlLookupElement>() { new Infrastructure.Common.Models.SdlLookupElement() { ID = -1, name = "Unspecified" } };
                     if (pDisplayRevCentres)
                         Revenues.AddRange(GarletorCache.LuLookupPOSRevenueIDs.List);
 
@@ -835,7 +835,7 @@ namespace BelraBex
 
                                 if (ReportDataPayments.Transactions[r].PaymentTypeID > 0 || ReportDataPayments.Transactions[r].IsReFund)
                                 {
-                                    if (!ReportDataPayments.Transactions[r].IsReversal && ReportDataPayments.Transactions[r].PaymentTypeID != 20 && GarletorAccountingExports.IsDeposit(ReportDataPayments.Transactions[r], pReportData.Balances.CloseDate))
+                                    if (!ReportDataPayments.Transactions[r].IsReversal && ReportDataPayments.Transactions[r].PaymentTypeID != 20 && SdlAccountingExports.IsDeposit(ReportDataPayments.Transactions[r], pReportData.Balances.CloseDate))
                                     {
                                         if (!GLCodes.Contains(ReportDataPayments.Transactions[r].GLCode))
                                         {
@@ -912,7 +912,7 @@ namespace BelraBex
 
                                 if (ReportDataPayments.Transactions[r].PaymentTypeID > 0 || ReportDataPayments.Transactions[r].IsReFund)
                                 {
-                                    if (ReportDataPayments.Transactions[r].IsReversal && ReportDataPayments.Transactions[r].PaymentTypeID != 20 && GarletorAccountingExports.IsDeposit(ReportDataPayments.Transactions[r], pReportData.Balances.CloseDate))
+                                    if (ReportDataPayments.Transactions[r].IsReversal && ReportDataPayments.Transactions[r].PaymentTypeID != 20 && SdlAccountingExports.IsDeposit(ReportDataPayments.Transactions[r], pReportData.Balances.CloseDate))
                                     {
                                         if (!GLCodes.Contains(ReportDataPayments.Transactions[r].GLCode))
                                         {
@@ -1126,11 +1126,11 @@ namespace BelraBex
 
                                 if (ReportDataPayments.Transactions[r].PaymentTypeID > 0 || ReportDataPayments.Transactions[r].IsReFund)
                                 {
-                                    if (!GarletorAccountingExports.IsDeposit(ReportDataPayments.Transactions[r], ReportDataPayments.Balances.CloseDate))
+                                    if (!SdlAccountingExports.IsDeposit(ReportDataPayments.Transactions[r], ReportDataPayments.Balances.CloseDate))
                                     {
                                         if (!GLCodes.Contains(ReportDataPayments.Transactions[r].GLCode))
                                         {
-                                            if (GarletorAccountingExports.CanPostToAccountingSystem(GarletorCache.ActiveVenue.AccountingSystem, ReportDataPayments.Transactions[r], ReportDataPayments.Balances.CloseDate))
+                                            if (SdlAccountingExports.CanPostToAccountingSystem(GarletorCache.ActiveVenue.AccountingSystem, ReportDataPayments.Transactions[r], ReportDataPayments.Balances.CloseDate))
                                             {
                                                 GLCodes.Add(ReportDataPayments.Transactions[r].GLCode);
                                                 decimal ValR, TValR;
@@ -1559,7 +1559,7 @@ namespace BelraBex
                                             Decimal Val = 0;
                                             Decimal TVal = 0;
                                             List<Infrastructure.Common.Structs.BalanceStruct> ItmCol = new List<Infrastructure.Common.Structs.BalanceStruct>();
-                                            if (ReportDataOther.Transactions[r].IsReFund || GarletorPaymentType.IsRefund(ReportDataOther.Transactions[r].PaymentTypeID) || ReportDataOther.Transactions[r].PaymentTypeID == 31)
+                                            if (ReportDataOther.Transactions[r].IsReFund || SdlPaymentType.IsRefund(ReportDataOther.Transactions[r].PaymentTypeID) || ReportDataOther.Transactions[r].PaymentTypeID == 31)
                                             {
                                                 ItmCol.Add(new Infrastructure.Common.Structs.BalanceStruct() { GLCode = ReportDataOther.Transactions[r].GLCode, Tax = TaxList[l], Transactions = ReportDataOther.Transactions, AccountingType = AccountingType, ReconID = pReconID, StartReconID = pStartReconID, IsDeposit = false, CheckDeposits = true, CloseDate = ReportDataOther.Balances.CloseDate, IsExpense = ReportDataOther.Transactions[r].ExpenseTypeID > 0, IsLevies = false, OnlyCreditNote = false, ExludeOthers = false });
                                                 ItmCol.Add(new Infrastructure.Common.Structs.BalanceStruct() { GLCode = ReportDataOther.Transactions[r].GLCode, Tax = TaxList[l], Transactions = ReportDataOther.Transactions, AccountingType = AccountingType, StartReconID = pStartReconID, ReconID = pReconID, IsDeposit = true, CheckDeposits = true, CloseDate = ReportDataOther.Balances.CloseDate, IsExpense = ReportDataOther.Transactions[r].ExpenseTypeID > 0, IsLevies = false, OnlyCreditNote = false, ExludeOthers = false });

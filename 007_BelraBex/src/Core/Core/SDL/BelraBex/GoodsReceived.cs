@@ -52,7 +52,7 @@ namespace BelraBex
                             item.OrderNumber = await DB.SQLGetString(SQLdta, 0);
                             item.DateReceived = await DB.SQLGetDateTime(SQLdta, 1);
                             item.AccountID = await DB.SQLGetId(SQLdta, 2);
-                            item.AccountName = SdlAccount.GetAccountName(item.AccountID);
+                            item.AccountName = GarletorAccount.GetAccountName(item.AccountID);
                             item.InvoiceNumber = (await DB.SQLGetString(SQLdta, 3)) == "?" ? "" : await DB.SQLGetString(SQLdta, 3);
                             item.InvoiceAmount = await DB.SQLGetDecimal(SQLdta, 4);
                             item.UserID = Convert.ToInt32(await DB.SQLGetId(SQLdta, 5));
@@ -420,7 +420,7 @@ namespace BelraBex
                                 double detailDiscount = await getDetailsDiscount(pOrderNumber);
                                 double TotalDiscount =   Convert.ToDouble(await DB.SQLGetDecimal(SQLdta, 3));
                                 header.SupplierDiscount = TotalDiscount - detailDiscount;
-                                header.Supplier = await SdlAccount.Load(await DB.SQLGetId(SQLdta, 4));
+                                header.Supplier = await GarletorAccount.Load(await DB.SQLGetId(SQLdta, 4));
                                 header.VenueAccountNumber = (await DB.SQLGetString(SQLdta, 5)) == "?" ? "" : await DB.SQLGetString(SQLdta, 5);
                                 header.DeliveryDate = pCopyGRV ? Methods.GetCurrentDate() : await DB.SQLGetDateTime(SQLdta, 6);
                                 header.UserID = await DB.SQLGetId(SQLdta, 7);

@@ -55,7 +55,7 @@ bool pDisplayRevCentres)
             pBal.OpeningBalance = pOpeningBalance;
             pBal.PrevCloseDate = pPrevCloseDate;
 
-            AccountingExportStruct pData = await GarletorAccountingExports.GetAccountingExportData(pReconID, pBal, pDateExported);
+            AccountingExportStruct pData = await SdlAccountingExports.GetAccountingExportData(pReconID, pBal, pDateExported);
 
             var pAct = ReportAccountingType.EXPORTED_ACCOUNTING_EXPORT;
             return await AccountingSummaryExportPrintReportSubItems(pItem, pReconID, pAct, pDisplayRevCentres, pData);

@@ -18,7 +18,7 @@ namespace BelraBex
 
             if (pModel.ProductStatusID == -1)
             {
-                pModel.ProductStatusID = await GarletorSequence.GetNextValue("GarletorProductStatuses");
+                pModel.ProductStatusID = await SdlSequence.GetNextValue("GarletorProductStatuses");
 
                 string SQLid = DBUtils.SQLSetIdStr(pModel.ProductStatusID);
                 string SQLNam = await BelraBex.Tables.SQLString("GarletorProducts", "Name", pModel.Name, false);
@@ -213,7 +213,7 @@ namespace BelraBex
 
             GarletorCache.Products = await SdhProduct.LoadAll();
 
-            await GarletorActivityLog.AddActivity("Automatic daily housekeeping status reset performed",
+            await SdlActivityLog.AddActivity("Automatic daily housekeeping status reset performed",
                                              ActivityCategory.SystemMaintenance,
                                              -1,
                                              GarletorCache.ActiveVenue.InterfaceUserID);

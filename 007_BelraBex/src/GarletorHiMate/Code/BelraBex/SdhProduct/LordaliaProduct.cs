@@ -604,7 +604,7 @@ namespace BelraBex
                 foreach (var SP in pSalesProducts)
                 {
 
-                    int linkID = await GarletorSequence.GetNextValue("SxSalesCategoryProducts");
+                    int linkID = await SdlSequence.GetNextValue("SxSalesCategoryProducts");
                     string sql = @"INSERT INTO SxSalesCategoryProducts(LinkID, 
                                                                      ProductID, 
                                                                      Name,

@@ -27,7 +27,7 @@ namespace BelraBex
                     await SdlActivityLog.AddActivity(string.Concat("User deactivated sales subcategory '", existingSubCategory.Name, "'"), Infrastructure.Common.Enums.ActivityCategory.Web, -1, pActiveUserID);
                 }
             }
-            await SdlOnlineOrderingProduct.UpdateSubCategoryDisplaySequence(savedSubCategory.SalesProductTypeID);
+            await GarletorOnlineOrderingProduct.UpdateSubCategoryDisplaySequence(savedSubCategory.SalesProductTypeID);
             return savedSubCategory;
         }
 

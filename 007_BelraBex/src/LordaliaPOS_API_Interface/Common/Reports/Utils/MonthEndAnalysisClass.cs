@@ -522,7 +522,7 @@ namespace BelraBex
                 if (pMonthEndID <= 0)
                 {
                     pMonthEndID = SdlSequence.GetNextValue("SdlMonthEnds").Result;
-                    SdlMonthEnds.UpdateMonthEndID(pMonthEndID, closeDateTime, mUser).Wait();
+                    GarletorMonthEnds.UpdateMonthEndID(pMonthEndID, closeDateTime, mUser).Wait();
                 }                
             }
             catch (Exception Ex)

@@ -16,7 +16,7 @@ using CurrencyCodes;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         #region Purchases / Goods Recieved
         public static async Task<(bool success, List<JObject> pObjList, string message)> SupplierCreditNotes(bool pDoPost, List<JObject> pObjList, int pStartExportID, int pExportID, int pAccountID = -1)

@@ -203,7 +203,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <returns></returns>
         public static async Task<bool> GetAccountCreditLimit(int pAccountID, decimal pTotal = 0)
         {
-            return (pAccountID > 0 && await SdlAccount.CreditLimitExceeded(pAccountID, pTotal));
+            return (pAccountID > 0 && await GarletorAccount.CreditLimitExceeded(pAccountID, pTotal));
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <returns></returns>
         public static async Task<string> GetPOSAccountNumber(int pAccountID)
         {
-            return await SdlAccount.GetAccountNumber(pAccountID);
+            return await GarletorAccount.GetAccountNumber(pAccountID);
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <returns></returns>
         public static async Task<string> GetPOSAccountName(int pAccountID)
         {
-            return await SdlAccount.GetName(pAccountID, null, null);
+            return await GarletorAccount.GetName(pAccountID, null, null);
         }
         #endregion
     }

@@ -37,7 +37,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             List<SdlCashDenominationsModel> cashDenominationsList = new List<SdlCashDenominationsModel>();
             try
             {
-               cashDenominationsList = SdlCashDenominations.GetAllCashDenominations(false);
+               cashDenominationsList = GarletorCashDenominations.GetAllCashDenominations(false);
                 
             }
             catch (Exception ex)

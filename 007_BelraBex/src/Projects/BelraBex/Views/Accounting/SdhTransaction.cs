@@ -34,7 +34,7 @@ namespace BelraBex
                     var buyerTaxExempt = false;
                     if (pAccountID > 0)
                     {
-                        var accountModel = SdlAccount.Load(pAccountID).Result;
+                        var accountModel = GarletorAccount.Load(pAccountID).Result;
                         buyerCompany = accountModel.BuyerInvoiceType == (int)LegalEntityTypes.Company;
                         buyerTaxExempt = accountModel.BuyerInvoiceType == (int)LegalEntityTypes.TaxExempt;
                     }

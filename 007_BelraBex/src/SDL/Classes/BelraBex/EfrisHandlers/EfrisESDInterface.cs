@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace BelraBex
 {
-    using Utils;
+    using global::Utils;
 
     public partial class EfrisESDInterface
     {

@@ -136,7 +136,7 @@ namespace BelraBex
             //allocated to
             if (trans.AccountID > 0)
             {
-                info.mAllocated = SdlAccount.GetName(trans.AccountID).Result;
+                info.mAllocated = GarletorAccount.GetName(trans.AccountID).Result;
             }
             else
             {

@@ -83,7 +83,7 @@ namespace BelraBex
                         SdlAccountModel resCompanyAccount = null;
                         if (pRes.OtherAccID > 0)
                         {
-                            resCompanyAccount = await SdlAccount.Load(pRes.OtherAccID);
+                            resCompanyAccount = await GarletorAccount.Load(pRes.OtherAccID);
                             isThirdPartyCompanySelected = resCompanyAccount != null && (resCompanyAccount.AccountTypeID == 4 || resCompanyAccount.AccountTypeID == 10);
                         }
 
@@ -568,7 +568,7 @@ namespace BelraBex
             {
                 var paymentResp = await SdhReservation.GetPaymentResponsibility(pRes.ReservationID);
                 var payByCompany = paymentResp.PaymentResponsibilityID > 0
-                    ? await SdlAccount.Load(paymentResp.PaymentResponsibilityID)
+                    ? await GarletorAccount.Load(paymentResp.PaymentResponsibilityID)
                     : null;
                 bool advancePayment = payByCompany != null && payByCompany.IsForeign
                     && IsVfmsPayerCompanyType(payByCompany.AccountTypeID);

@@ -21,11 +21,11 @@ using Lordalia.Domain.DTOs.Other;
 using Lordalia.Domain.Interfaces;
 using Lordalia.Api.Services.Interfaces;
 using Lordalia.Api.Services.Security;
-using Lordalia.Domain.DTOs.Bookings;
+// using Lordalia.Domain.DTOs.Bookings;
 using System.Text.Json;
 using System.Web;
 using Microsoft.AspNetCore.Rewrite;
-using Infrastructure.Common.SHD.Models;
+using static Infrastructure.Common.SHD.Models;
 using Lordalia.Api.Services.Utility;
 using static Infrastructure.Common.Structs.PaymentStructs;
 
@@ -899,7 +899,7 @@ namespace Lordalia.Api.Controllers.WebServices.Utils
                 {
                     var options = new RestClientOptions(url)
                     {
-                        Timeout = TimeSpan.FromSeconds(1200000)
+                        MaxTimeout = 1200000
                     };
                     RestClient client = new RestClient(options);
                     RestRequest request = new RestRequest();
@@ -937,7 +937,7 @@ namespace Lordalia.Api.Controllers.WebServices.Utils
                 {
                     var options = new RestClientOptions(url)
                     {
-                        Timeout = TimeSpan.FromSeconds(1200000)
+                        MaxTimeout = 1200000
                     };
                     RestClient client = new RestClient(options);
                     RestRequest request = new RestRequest();

@@ -1,3 +1,4 @@
+using DatabaseConfigManager = Lordalia.Api.Services.Models.Manager.DatabaseConfigManager;
 using AutoMapper;
 using Lordalia.Api.Attributes;
 using Lordalia.Api.Middleware;

@@ -1,3 +1,5 @@
+using DayEndModel = Infrastructure.Common.Structs.DayEndModel;
+using DayEndTransactionModel = Infrastructure.Common.Structs.DayEndTransactionModel;
 using AutoMapper;
 using Infrastructure.Common.IntegrationsAPI.Models;
 using Microsoft.AspNetCore.Mvc;

@@ -1,3 +1,5 @@
+using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct;
+using CancelChannelRes = Lordalia.Domain.DTOs.ChannelManagement.CancelChannelRes;
 using AutoMapper;
 using Infrastructure.Common;
 using Infrastructure.Common.Models;
@@ -18,7 +20,7 @@ using Lordalia.Api.Services.Interfaces;
 using Lordalia.Api.Services.Models;
 using Lordalia.Api.Services.Models.Manager;
 using Lordalia.Domain.DTOs.ChannelManagement;
-using Lordalia.Domain.DTOs.LordaliaNxtAPI;
+// using Lordalia.Domain.DTOs.LordaliaNxtAPI;
 using Lordalia.Domain.Interfaces;
 using System;
 using System.Collections.Generic;

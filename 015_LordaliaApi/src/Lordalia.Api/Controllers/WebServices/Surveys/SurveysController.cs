@@ -9,7 +9,7 @@ using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;
 using Lordalia.Domain.Interfaces;
-using Lordalia.Domain.Services.Helpers;
+// using Lordalia.Domain.Services.Helpers;
 using System.Xml;
 
 namespace Lordalia.Api.Controllers.WebServices.Surveys

@@ -6,7 +6,7 @@ using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;
 using Lordalia.Domain.Interfaces;
-using Lordalia.Domain.Services.Helpers;
+// using Lordalia.Domain.Services.Helpers;
 
 namespace Lordalia.Api.Controllers.WebServices.Taxes
 {
@@ -85,7 +85,7 @@ namespace Lordalia.Api.Controllers.WebServices.Taxes
         [LordaliaAuthorize]
         public async Task<TaxInfo?> SaveTaxInfo(int pTaxID, TaxInfo? pTaxInfo, int pActiveUserID)
         {
-            var response = await getWebService().SaveTaxInfo(pTaxID, pTaxInfo, pActiveUserID).ConfigureAwait(false);
+            var response = await getWebService().SaveTaxInfo(pTaxID, pTaxInfo.GetValueOrDefault(), pActiveUserID).ConfigureAwait(false);
             return response;
         }
 

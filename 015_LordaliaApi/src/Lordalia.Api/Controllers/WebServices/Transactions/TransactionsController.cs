@@ -1,3 +1,4 @@
+using DiscountReasons = Infrastructure.Common.Structs.DiscountReasons;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -6,18 +7,18 @@ using AutoMapper;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Lordalia.Api.Attributes;
-using Lordalia.Api.Communication;
-using Lordalia.Api.Controllers.Requests;
+// using Lordalia.Api.Communication;
+// using Lordalia.Api.Controllers.Requests;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;
-using Lordalia.Api.Services.Managers;
+// using Lordalia.Api.Services.Managers;
 using Lordalia.Api.Services.Models.Manager;
 using Lordalia.Domain.Interfaces;
-using Lordalia.Domain.Objects;
+// using Lordalia.Domain.Objects;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.SHD.Models;
+using static Infrastructure.Common.SHD.Models;
 using Infrastructure.Common.Structs;
 using Microsoft.Extensions.Logging;
 

@@ -10,11 +10,12 @@ using System.Web;
 using AutoMapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.SHD.Models;
+using static Infrastructure.Common.SHD.Models;
 using Infrastructure.Common.Structs;
 using RestSharp;
 using Lordalia.Api.Services.Communication;
 using TransactionTypes = Infrastructure.Common.Enums.TransactionTypes;
+using DiscountReasons = Infrastructure.Common.Structs.DiscountReasons;
 
 #endregion
 
@@ -34,7 +35,7 @@ public class TransactionsWebserviceBuilder
 
 	public async Task<List<SdhTransactionModel>> GetReservationGroupTransactions(int pReservationID, bool pIsGroup) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetReservationGroupTransactions?pReservationID={pReservationID}&pIsGroup={pIsGroup}",null, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetReservationGroupTransactions?pReservationID={pReservationID}&pIsGroup={pIsGroup}",null, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -43,7 +44,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetFilterTransactionArray(int pReservationID, int pGroupReservationFolio, bool pIsGuest, int pContactID, int pAccountID) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetFilterTransactionArray?pReservationID={pReservationID}&pGroupReservationFolio={pGroupReservationFolio}&pIsGuest={pIsGuest}&pContactID={pContactID}&pAccountID={pAccountID}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetFilterTransactionArray?pReservationID={pReservationID}&pGroupReservationFolio={pGroupReservationFolio}&pIsGuest={pIsGuest}&pContactID={pContactID}&pAccountID={pAccountID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -52,7 +53,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetFilterTransactionArray1(int pReservationID, int pGroupReservationFolio, InvoiceType pInvoiceType, int pContactID, int pAccountID) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetFilterTransactionArray1?pReservationID={pReservationID}&pGroupReservationFolio={pGroupReservationFolio}&pInvoiceType={pInvoiceType}&pContactID={pContactID}&pAccountID={pAccountID}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetFilterTransactionArray1?pReservationID={pReservationID}&pGroupReservationFolio={pGroupReservationFolio}&pInvoiceType={pInvoiceType}&pContactID={pContactID}&pAccountID={pAccountID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -61,7 +62,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<sTransDispInfo>> GetTransactionLayout(TransactionViewConsts pTranView, int pReservationID, int pQuoteID, HTMLDocType pDocType, bool pDoSort) {
 	  try {
-		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetTransactionLayout?pTranView={pTranView}&pReservationID={pReservationID}&pQuoteID={pQuoteID}&pDocType={pDocType}&pDoSort={pDoSort}",null, Method.POST);
+		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetTransactionLayout?pTranView={pTranView}&pReservationID={pReservationID}&pQuoteID={pQuoteID}&pDocType={pDocType}&pDoSort={pDoSort}",null, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -70,7 +71,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<sTransDispInfo>> GetConfTransactionLayout(TransactionViewConsts pTranView, int pReservationID, int pQuoteID, HTMLDocType pDocType, bool pDoSort) {
 	  try {
-		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetConfTransactionLayout?pTranView={pTranView}&pReservationID={pReservationID}&pQuoteID={pQuoteID}&pDocType={pDocType}&pDoSort={pDoSort}",null, Method.POST);
+		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetConfTransactionLayout?pTranView={pTranView}&pReservationID={pReservationID}&pQuoteID={pQuoteID}&pDocType={pDocType}&pDoSort={pDoSort}",null, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -79,7 +80,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<sTransDispInfo>> GetPackedReservationTransactions(int pReservationID) {
 	  try {
-		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetPackedTransactions?pReservationID={pReservationID}", Method.GET);
+		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetPackedTransactions?pReservationID={pReservationID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -88,7 +89,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<ReservationBalances> CalculateReservationBalances(int pReservationID, bool pisEntireGroup) {
 	  try {
-		return await _restClient.WebApiCall<ReservationBalances>($"CalculateReservationBalances?pReservationID={pReservationID}&pisEntireGroup={pisEntireGroup}", Method.GET);
+		return await _restClient.WebApiCall<ReservationBalances>($"CalculateReservationBalances?pReservationID={pReservationID}&pisEntireGroup={pisEntireGroup}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -97,7 +98,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<string> GetReservationRatePrice(int pResID, string ActiveTerminalID) {
 	  try {
-		return await _restClient.WebApiCall<string>($"GetReservationRatePrice?pResID={pResID}&ActiveTerminalID={ActiveTerminalID}", Method.GET);
+		return await _restClient.WebApiCall<string>($"GetReservationRatePrice?pResID={pResID}&ActiveTerminalID={ActiveTerminalID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -106,7 +107,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetOutStandingESDTrans(int pResID, bool pIsGroup, bool pIsForce) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetOutStandingESDTrans?pResID={pResID}&pIsGroup={pIsGroup}&pIsForce={pIsForce}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetOutStandingESDTrans?pResID={pResID}&pIsGroup={pIsGroup}&pIsForce={pIsForce}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -115,7 +116,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdlPaymentTypeModel>> LoadAllPaymentTypes() {
 	  try {
-		return await _restClient.WebApiCall<List<SdlPaymentTypeModel>>($"LoadAllPaymentTypes", Method.GET);
+		return await _restClient.WebApiCall<List<SdlPaymentTypeModel>>($"LoadAllPaymentTypes", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -124,7 +125,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdlExpenseTypeModel>> LoadAllExpenseTypes(bool? pIsActive) {
 	  try {
-		return await _restClient.WebApiCall<List<SdlExpenseTypeModel>>($"LoadAllExpenseTypes?pIsActive={pIsActive}", Method.GET);
+		return await _restClient.WebApiCall<List<SdlExpenseTypeModel>>($"LoadAllExpenseTypes?pIsActive={pIsActive}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -133,7 +134,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdlPaymentDevicesModel>> LoadAllPaymentDevices() {
 	  try {
-		return await _restClient.WebApiCall<List<SdlPaymentDevicesModel>>($"LoadAllPaymentDevices", Method.GET);
+		return await _restClient.WebApiCall<List<SdlPaymentDevicesModel>>($"LoadAllPaymentDevices", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -142,7 +143,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> CalculateReservationContactAccountBalance(int pResID, int pContactID, int pAccountID, bool pReturnContactBalance) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"CalculateReservationContactAccountBalance?pResID={pResID}&pContactID={pContactID}&pAccountID={pAccountID}&pReturnContactBalance={pReturnContactBalance}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"CalculateReservationContactAccountBalance?pResID={pResID}&pContactID={pContactID}&pAccountID={pAccountID}&pReturnContactBalance={pReturnContactBalance}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -151,7 +152,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<Node>> GetChargesTreeViewData(int pRoomID, int ActiveTerminalID) {
 	  try {
-		return await _restClient.WebApiCall<List<Node>>($"GetChargesTreeViewData?pRoomID={pRoomID}&ActiveTerminalID={ActiveTerminalID}", Method.GET);
+		return await _restClient.WebApiCall<List<Node>>($"GetChargesTreeViewData?pRoomID={pRoomID}&ActiveTerminalID={ActiveTerminalID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -160,7 +161,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> AccommodationChargeExist(int pReservationID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"AccommodationChargeExist?pReservationID={pReservationID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"AccommodationChargeExist?pReservationID={pReservationID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -169,7 +170,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> AccommodationChargeExist2(int pReservationID, DateTime pEffectiveDate, bool pUseOriginal) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"AccommodationChargeExist2?pReservationID={pReservationID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pUseOriginal={pUseOriginal}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"AccommodationChargeExist2?pReservationID={pReservationID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pUseOriginal={pUseOriginal}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -178,7 +179,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> AccommodationChargeExist3(int pReservationID, DateTime pEffectiveDate, bool pUseOriginal, int pContactID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"AccommodationChargeExist3?pReservationID={pReservationID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pUseOriginal={pUseOriginal}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"AccommodationChargeExist3?pReservationID={pReservationID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pUseOriginal={pUseOriginal}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -186,7 +187,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetPerPersonPrice(PriceParamsStruct pParams) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetPerPersonPrice",pParams,  Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetPerPersonPrice",pParams,  Method.Post);
 	  } catch (Exception) {
 		throw;
 	  }
@@ -194,7 +195,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetPerUnitPrice(PriceParamsStruct pParams) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetPerUnitPrice",pParams, Method.POST	  );
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetPerUnitPrice",pParams, Method.Post	  );
 	  } catch (Exception) {
 		throw;
 	  }
@@ -203,7 +204,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> GetDebtorAllocations(int pAccountID, int pResID) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"GetDebtorAllocations?pAccountID={pAccountID}&pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"GetDebtorAllocations?pAccountID={pAccountID}&pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -212,7 +213,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<sTransDispInfo>> GetViewedTransSummaryData(ViewTransSummaryModel pParam, bool pShowAll, bool pOnAccount, bool pShowGroup, bool pViewTransactionSummary) {
 	  try {
-		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetViewedTransSummaryData?pShowAll={pShowAll}&pOnAccount={pOnAccount}&pShowGroup={pShowGroup}&pViewTransactionSummary={pViewTransactionSummary}", pParam, Method.POST);
+		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetViewedTransSummaryData?pShowAll={pShowAll}&pOnAccount={pOnAccount}&pShowGroup={pShowGroup}&pViewTransactionSummary={pViewTransactionSummary}", pParam, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -222,7 +223,7 @@ public class TransactionsWebserviceBuilder
 	public async Task<List<SdhTransactionModel>> ChargeProduct(ChargeInfo pChargeInfo, string pActiveTerminalID) {
 	  var result = new List<SdhTransactionModel>();
 	  try {
-	 	result = await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeProduct?pActiveTerminalID={pActiveTerminalID}", pChargeInfo, Method.POST);
+	 	result = await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeProduct?pActiveTerminalID={pActiveTerminalID}", pChargeInfo, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -232,7 +233,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<ResponseStruct> SaveChargeProductTransactions(List<ChargeProductTransStruct> pChargeItems, int pAccountID, int pContactID, string pTerminalNo, bool pRepeatCharges, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<ResponseStruct>($"SaveChargeProductTransactions?pAccountID={pAccountID}&pContactID={pContactID}&pTerminalNo={pTerminalNo}&pRepeatCharges={pRepeatCharges}&pActiveUserID={pActiveUserID}", pChargeItems, Method.POST);
+		return await _restClient.WebApiCall<ResponseStruct>($"SaveChargeProductTransactions?pAccountID={pAccountID}&pContactID={pContactID}&pTerminalNo={pTerminalNo}&pRepeatCharges={pRepeatCharges}&pActiveUserID={pActiveUserID}", pChargeItems, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -241,7 +242,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> DoDebtorInvoiceAllocation(int pTransactionID, decimal pTranAmount, int pResID, int pActiveUserID, List<Invoice> invoices) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"DoDebtorInvoiceAllocation?pTransactionID={pTransactionID}&pTranAmount={pTranAmount}&pResID={pResID}&pActiveUserID={pActiveUserID}", invoices, Method.POST);
+		return await _restClient.WebApiCall<bool>($"DoDebtorInvoiceAllocation?pTransactionID={pTransactionID}&pTranAmount={pTranAmount}&pResID={pResID}&pActiveUserID={pActiveUserID}", invoices, Method.Post);
 	  } catch (Exception) {
 		throw;
 	  }
@@ -250,7 +251,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SaveInternetCCTransaction(BankingTransaction pBTran) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SaveInternetCCTransaction", pBTran, Method.POST);
+		return await _restClient.WebApiCall<bool>($"SaveInternetCCTransaction", pBTran, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -259,7 +260,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<SdhTransactionModel> LoadTransaction1(int pTransactionID) {
 	  try {
-		return await _restClient.WebApiCall<SdhTransactionModel>($"LoadTransaction1?pTransactionID={pTransactionID}", Method.GET);
+		return await _restClient.WebApiCall<SdhTransactionModel>($"LoadTransaction1?pTransactionID={pTransactionID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -268,7 +269,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<DevicePaymentInfo> GetDevicePaymentInfo(string pCreditCardRef) {
 	  try {
-		return await _restClient.WebApiCall<DevicePaymentInfo>($"GetDevicePaymentInfo?pCreditCardRef={HttpUtility.UrlEncode(pCreditCardRef)}", Method.GET);
+		return await _restClient.WebApiCall<DevicePaymentInfo>($"GetDevicePaymentInfo?pCreditCardRef={HttpUtility.UrlEncode(pCreditCardRef)}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -277,7 +278,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<DevicePaymentInfo> GetDevicePaymentInfoFromTransID(int pTransactionID) {
 	  try {
-		return await _restClient.WebApiCall<DevicePaymentInfo>($"GetDevicePaymentInfoFromTransID?pTransactionID={pTransactionID}", Method.GET);
+		return await _restClient.WebApiCall<DevicePaymentInfo>($"GetDevicePaymentInfoFromTransID?pTransactionID={pTransactionID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -286,7 +287,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> GetTransAllocatedToInvoice(int pTransactionID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"GetTransAllocatedToInvoice?pTransactionID={pTransactionID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"GetTransAllocatedToInvoice?pTransactionID={pTransactionID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -295,7 +296,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<IList<HistoryTransaction>> GetTransactionHistory(int pReservationID) {
 	  try {
-		return await _restClient.WebApiCall<IList<HistoryTransaction>>($"GetTransactionHistory?pReservationID={pReservationID}", Method.GET);
+		return await _restClient.WebApiCall<IList<HistoryTransaction>>($"GetTransactionHistory?pReservationID={pReservationID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -304,7 +305,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<IList<HistoryTransaction>> GetDebtorTransactionHistory(int pDebtorID, DateTime pStartDate, DateTime pEndDate) {
 	  try {
-		return await _restClient.WebApiCall<IList<HistoryTransaction>>($"GetDebtorTransactionHistory?pDebtorID={pDebtorID}&pStartDate={pStartDate.ToString("yyyy-MM-dd")}&pEndDate={pEndDate.ToString("yyyy-MM-dd")}", Method.GET);
+		return await _restClient.WebApiCall<IList<HistoryTransaction>>($"GetDebtorTransactionHistory?pDebtorID={pDebtorID}&pStartDate={pStartDate.ToString("yyyy-MM-dd")}&pEndDate={pEndDate.ToString("yyyy-MM-dd")}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -313,7 +314,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> GetExpenseTypeID(int pTranID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"GetExpenseTypeID?pTranID={pTranID}", Method.GET);
+		return await _restClient.WebApiCall<int>($"GetExpenseTypeID?pTranID={pTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -322,7 +323,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CancelTransaction1(int pTranID, int pAccountID, string pReason, int pActiveUserID, bool pReverseRefundInvoices) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CancelTransaction1?pTranID={pTranID}&pAccountID={pAccountID}&pReason={pReason}&pActiveUserID={pActiveUserID}&pReverseRefundInvoices={pReverseRefundInvoices}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CancelTransaction1?pTranID={pTranID}&pAccountID={pAccountID}&pReason={pReason}&pActiveUserID={pActiveUserID}&pReverseRefundInvoices={pReverseRefundInvoices}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -331,7 +332,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> LoadExistingTransactions(int pTranID) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"LoadExistingTransactions?pTranID={pTranID}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"LoadExistingTransactions?pTranID={pTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -340,7 +341,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<int>> IsExported(List<int> pTranIDs) {
 	  try {
-		return await _restClient.WebApiCall<List<int>>($"TransactionsExported", pTranIDs, Method.POST);
+		return await _restClient.WebApiCall<List<int>>($"TransactionsExported", pTranIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -349,7 +350,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> HasTransOnMonthEnd(int pTranID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"HasTransOnMonthEnd?pTranID={pTranID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"HasTransOnMonthEnd?pTranID={pTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -358,7 +359,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> OnMonthEnds() {
 	  try {
-		return await _restClient.WebApiCall<bool>($"OnMonthEnds", Method.GET);
+		return await _restClient.WebApiCall<bool>($"OnMonthEnds", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -367,7 +368,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> TransactionCreditNoteExist(int pInvID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"TransactionCreditNoteExist?pInvID={pInvID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"TransactionCreditNoteExist?pInvID={pInvID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -376,7 +377,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> GetInvoiceExported(int pInvID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"GetInvoiceExported?pInvID={pInvID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"GetInvoiceExported?pInvID={pInvID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -385,7 +386,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> CheckCommission(int pResID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"CheckCommission?pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<int>($"CheckCommission?pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -394,7 +395,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ReverseCommission(int pTranID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ReverseCommission?pTranID={pTranID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"ReverseCommission?pTranID={pTranID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -403,7 +404,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<DebtorUninvoicedTransactions>> GetDebtorUninvoicedTransactions(int pAccountID, bool pShowComm) {
 	  try {
-		return await _restClient.WebApiCall<List<DebtorUninvoicedTransactions>>($"GetDebtorUninvoicedTransactions?pAccountID={pAccountID}&pShowComm={pShowComm}", Method.GET);
+		return await _restClient.WebApiCall<List<DebtorUninvoicedTransactions>>($"GetDebtorUninvoicedTransactions?pAccountID={pAccountID}&pShowComm={pShowComm}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -412,7 +413,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> ChargeGroupReservations(string pActiveTerminalID, int pGroupID, bool pAllocateMaster, int pActiveUserID, DateTime pDateArrival, bool pCheckTranExist = true) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeGroupReservations?pActiveTerminalID={pActiveTerminalID}&pGroupID={pGroupID}&pAllocateMaster={pAllocateMaster}&pActiveUserID={pActiveUserID}&pOriginalDateArrival={pDateArrival.ToString("yyyy-MM-dd")}&pCheckTranExist={pCheckTranExist}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeGroupReservations?pActiveTerminalID={pActiveTerminalID}&pGroupID={pGroupID}&pAllocateMaster={pAllocateMaster}&pActiveUserID={pActiveUserID}&pOriginalDateArrival={pDateArrival.ToString("yyyy-MM-dd")}&pCheckTranExist={pCheckTranExist}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -421,7 +422,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> TransactionExist(int pProductID, int pQuoteResID, DateTime pEffectiveDate, bool pIsQuote) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"TransactionExist?pProductID={pProductID}&pQuoteResID={pQuoteResID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pIsQuote={pIsQuote}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"TransactionExist?pProductID={pProductID}&pQuoteResID={pQuoteResID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pIsQuote={pIsQuote}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -430,7 +431,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> ChargeReservation(string pActiveTerminalID, int pActiveUserID, bool pCheckTranExist, bool pNoLongStay, ChargeInfo pChargeInfo) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeReservation?pActiveTerminalID={pActiveTerminalID}&pActiveUserID={pActiveUserID}&pCheckTranExist={pCheckTranExist}&pNoLongStay={pNoLongStay}",pChargeInfo, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeReservation?pActiveTerminalID={pActiveTerminalID}&pActiveUserID={pActiveUserID}&pCheckTranExist={pCheckTranExist}&pNoLongStay={pNoLongStay}",pChargeInfo, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -438,9 +439,9 @@ public class TransactionsWebserviceBuilder
 
 	public async Task<List<SdhTransactionModel>> ChargeReservation2(StructuredReservationModel pRes, bool pDoSave, int pActiveUserID, string pActiveTerminalID, bool pNoLongStay) {
 	  try {
-	  	SdhReservationModel res    = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.GET);
+	  	SdhReservationModel res    = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.Get);
 	  	res = _mapper.Map(pRes, res);
-	  	return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeReservation2?pDoSave={pDoSave}&pActiveUserID={pActiveUserID}&pActiveTerminalID={pActiveTerminalID}&pNoLongStay={pNoLongStay}", res,Method.POST);
+	  	return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeReservation2?pDoSave={pDoSave}&pActiveUserID={pActiveUserID}&pActiveTerminalID={pActiveTerminalID}&pNoLongStay={pNoLongStay}", res,Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -449,7 +450,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<SdhTransactionModel> SaveNewTransaction(SdhTransactionModel pTran, int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<SdhTransactionModel>($"SaveNewTransaction?pAccountID={pAccountID}&pResID={pResID}&pProductID={pProductID}&pPaymentID={pPaymentID}&pIsCashSale={pIsCashSale}&pActiveUserID={pActiveUserID}",pTran, Method.POST);
+		return await _restClient.WebApiCall<SdhTransactionModel>($"SaveNewTransaction?pAccountID={pAccountID}&pResID={pResID}&pProductID={pProductID}&pPaymentID={pPaymentID}&pIsCashSale={pIsCashSale}&pActiveUserID={pActiveUserID}",pTran, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -458,7 +459,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> SaveReservationTransaction(SdhTransactionModel pTran, int pActiveUserID, int pNoteUserID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"SaveReservationTransaction?pActiveUserID={pActiveUserID}&pNoteUserID={pNoteUserID}", pTran, Method.POST);
+		return await _restClient.WebApiCall<int>($"SaveReservationTransaction?pActiveUserID={pActiveUserID}&pNoteUserID={pNoteUserID}", pTran, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -467,7 +468,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> TransferTransactions(List<int> pTranIDs, int pResID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"TransferTransactions?pResID={pResID}&pActiveUserID={pActiveUserID}", pTranIDs, Method.POST);
+		return await _restClient.WebApiCall<bool>($"TransferTransactions?pResID={pResID}&pActiveUserID={pActiveUserID}", pTranIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -476,7 +477,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<SdhTransactionModel> LoadTransaction(TransactionTypes pTranType) {
 	  try {
-		return await _restClient.WebApiCall<SdhTransactionModel>($"LoadTransaction?pTranType={pTranType}", Method.GET);
+		return await _restClient.WebApiCall<SdhTransactionModel>($"LoadTransaction?pTranType={pTranType}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -485,7 +486,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> LoadTransactions(string pWhereClause) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"LoadTransactions?pWhereClause={pWhereClause}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"LoadTransactions?pWhereClause={pWhereClause}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -494,7 +495,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CancelTransaction(SdhTransactionModel pTran, string pReason, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CancelTransaction?pActiveUserID={pActiveUserID}&pReason={pReason}", pTran, Method.POST);
+		return await _restClient.WebApiCall<bool>($"CancelTransaction?pActiveUserID={pActiveUserID}&pReason={pReason}", pTran, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -503,7 +504,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<ReservationTransCanceledStruct> CancelReservationTransactions(List<int> pTranIDs, string pReason, int pReservationID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<ReservationTransCanceledStruct>($"CancelReservationTransactions?pReason={pReason}&pReservationID={pReservationID}&pActiveUserID={pActiveUserID}", pTranIDs, Method.POST);
+		return await _restClient.WebApiCall<ReservationTransCanceledStruct>($"CancelReservationTransactions?pReason={pReason}&pReservationID={pReservationID}&pActiveUserID={pActiveUserID}", pTranIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -512,7 +513,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetTransactionList(List<int> pTranIDs) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetTransactionList", pTranIDs, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetTransactionList", pTranIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -521,7 +522,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<double> GetPrevWriteOffAmount(int pInvID) {
 	  try {
-		return await _restClient.WebApiCall<double>($"GetPrevWriteOffAmount?pInvID={pInvID}", Method.GET);
+		return await _restClient.WebApiCall<double>($"GetPrevWriteOffAmount?pInvID={pInvID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -530,7 +531,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SavePaymentAllocation(int pTranID, int pInvoiceID, decimal pAmount, DateTime pDateCreated) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SavePaymentAllocation?pTranID={pTranID}&pInvoiceID={pInvoiceID}&pAmount={pAmount}&pDateCreated={pDateCreated.ToString("yyyy-MM-dd")}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"SavePaymentAllocation?pTranID={pTranID}&pInvoiceID={pInvoiceID}&pAmount={pAmount}&pDateCreated={pDateCreated.ToString("yyyy-MM-dd")}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -539,7 +540,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<WriteOff>> GetPrevWriteOffAmountStruct(int pInvID) {
 	  try {
-		return await _restClient.WebApiCall<List<WriteOff>>($"GetPrevWriteOffAmountStruct?pInvID={pInvID}", Method.GET);
+		return await _restClient.WebApiCall<List<WriteOff>>($"GetPrevWriteOffAmountStruct?pInvID={pInvID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -548,7 +549,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> CommissionInvoiced(int pOtherAccID, int pRateNameID, int pReservationID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"CommissionInvoiced?pOtherAccID={pOtherAccID}&pRateNameID={pRateNameID}&pReservationID={pReservationID}", Method.GET);
+		return await _restClient.WebApiCall<int>($"CommissionInvoiced?pOtherAccID={pOtherAccID}&pRateNameID={pRateNameID}&pReservationID={pReservationID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -557,7 +558,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> MoveInvoice(int pInvID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"MoveInvoice?pInvID={pInvID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"MoveInvoice?pInvID={pInvID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -566,7 +567,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> GetInvoiceIDOnReservation(int pResID, bool pOnAccount) {
 	  try {
-		return await _restClient.WebApiCall<int>($"GetInvoiceIDOnReservation?pResID={pResID}&pOnAccount={pOnAccount}", Method.GET);
+		return await _restClient.WebApiCall<int>($"GetInvoiceIDOnReservation?pResID={pResID}&pOnAccount={pOnAccount}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -575,7 +576,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> IsReservationTransactionInvoiced(int pReservationID, int pGroupReservationFolio, int pConfResID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"IsReservationTransactionInvoiced?pReservationID={pReservationID}&pGroupReservationFolio={pGroupReservationFolio}&pConfResID={pConfResID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"IsReservationTransactionInvoiced?pReservationID={pReservationID}&pGroupReservationFolio={pGroupReservationFolio}&pConfResID={pConfResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -584,7 +585,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> MustRefundReservation(int pResID, bool pForAccount) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"MustRefundReservation?pResID={pResID}&pForAccount={pForAccount}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"MustRefundReservation?pResID={pResID}&pForAccount={pForAccount}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -593,7 +594,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ProcessCancellation(ProcCancelStruct pData) {
 	  try {
-		SdhReservationModel    res                = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pData.Res.ReservationID}", Method.GET);
+		SdhReservationModel    res                = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pData.Res.ReservationID}", Method.Get);
 	  	res = _mapper.Map(pData.Res, res);
 	  	ProcessCancellationStruct pDAta = new() {
 	  		Res =res,
@@ -609,7 +610,7 @@ public class TransactionsWebserviceBuilder
 	  		CancellationFee1 = pData.CancellationFee1,
 	  		CancellationFee2 = pData.CancellationFee2
 	  	};
-	  	return await _restClient.WebApiCall<bool>($"ProcessCancellation", pDAta,Method.POST);
+	  	return await _restClient.WebApiCall<bool>($"ProcessCancellation", pDAta,Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -618,7 +619,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> CalculatePaymentsOnReservation(int pResID, bool pAll, bool pInternetCCOnly) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"CalculatePaymentsOnReservation?pResID={pResID}&pAll={pAll}&pInternetCCOnly={pInternetCCOnly}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"CalculatePaymentsOnReservation?pResID={pResID}&pAll={pAll}&pInternetCCOnly={pInternetCCOnly}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -627,7 +628,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> PaymentTransExist(int pReservationID, bool pIncludeRefunds, bool pIsGroup) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"PaymentTransExist?pReservationID={pReservationID}&pIncludeRefunds={pIncludeRefunds}&pIsGroup={pIsGroup}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"PaymentTransExist?pReservationID={pReservationID}&pIncludeRefunds={pIncludeRefunds}&pIsGroup={pIsGroup}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -636,7 +637,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> GroupBookingsHasPayment(int pGroupReservationFolio) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"GroupBookingsHasPayment?pGroupReservationFolio={pGroupReservationFolio}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"GroupBookingsHasPayment?pGroupReservationFolio={pGroupReservationFolio}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -645,7 +646,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<DiscountReasons>> LoadDiscountReasons(bool pInclInActive) {
 	  try {
-		return await _restClient.WebApiCall<List<DiscountReasons>>($"LoadDiscountReasons?pInclInActive={pInclInActive}", Method.GET);
+		return await _restClient.WebApiCall<List<DiscountReasons>>($"LoadDiscountReasons?pInclInActive={pInclInActive}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -654,7 +655,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<TaxInfo>> GetExpenseTaxInfos(int pExpenseTypeID) {
 	  try {
-		return await _restClient.WebApiCall<List<TaxInfo>>($"GetExpenseTaxInfos?pExpenseTypeID={pExpenseTypeID}", Method.GET);
+		return await _restClient.WebApiCall<List<TaxInfo>>($"GetExpenseTaxInfos?pExpenseTypeID={pExpenseTypeID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -663,7 +664,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> CalculateDepositOnReservation(int pResID, int pContactID, int pAccountID) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"CalculateDepositOnReservation?pResID={pResID}&pContactID={pContactID}&pAccountID={pAccountID}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"CalculateDepositOnReservation?pResID={pResID}&pContactID={pContactID}&pAccountID={pAccountID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -672,7 +673,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<MessagesResponseStruct> RefundBPayPayment(int pTranID, decimal pAmount) {
 	  try {
-		return await _restClient.WebApiCall<MessagesResponseStruct>($"RefundBPayPayment?pTranID={pTranID}&pAmount={pAmount}",null, Method.POST);
+		return await _restClient.WebApiCall<MessagesResponseStruct>($"RefundBPayPayment?pTranID={pTranID}&pAmount={pAmount}",null, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -681,7 +682,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ClearConferenceReservationTransactions(int pConfID, int pActiveUserID, List<ConfCancelTransDetailsStruct> pTransactions) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ClearConferenceReservationTransactions?pConfID={pConfID}&pActiveUserID={pActiveUserID}",pTransactions, Method.POST);
+		return await _restClient.WebApiCall<bool>($"ClearConferenceReservationTransactions?pConfID={pConfID}&pActiveUserID={pActiveUserID}",pTransactions, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -696,7 +697,7 @@ public class TransactionsWebserviceBuilder
 	  try {
 		SdhReservationModel    res                = new(pRes.VenueID);
 		res = _mapper.Map(pRes, res);
-		return await _restClient.WebApiCall<AutomateTransConsts>($"AutomateVenueTransactions?pIsCopy={pIsCopy}",res, Method.POST);
+		return await _restClient.WebApiCall<AutomateTransConsts>($"AutomateVenueTransactions?pIsCopy={pIsCopy}",res, Method.Post);
 
 	  } catch (Exception) {
 	    throw;
@@ -706,7 +707,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> GetCommissionDeducted(int pAccountID, int pRateNameID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"GetCommissionDeducted?pAccountID={pAccountID}&pRateNameID={pRateNameID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"GetCommissionDeducted?pAccountID={pAccountID}&pRateNameID={pRateNameID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -715,7 +716,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CancelAllTransactions(int pResID, bool pIsGroup, string pReason, int pActiveUserID, bool pNotPayments) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CancelAllTransactions?pResID={pResID}&pIsGroup={pIsGroup}&pReason={pReason}&pActiveUserID={pActiveUserID}&pNotPayments={pNotPayments}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CancelAllTransactions?pResID={pResID}&pIsGroup={pIsGroup}&pReason={pReason}&pActiveUserID={pActiveUserID}&pNotPayments={pNotPayments}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -724,7 +725,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<string> GetCreditCardReference(int pPaymentDeviceID, PayBayTransactionType pTransactionType, decimal pAmount, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<string>($"getCreditCardReference?pPaymentDeviceID={pPaymentDeviceID}&pTransactionType={pTransactionType}&pAmount={pAmount}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<string>($"getCreditCardReference?pPaymentDeviceID={pPaymentDeviceID}&pTransactionType={pTransactionType}&pAmount={pAmount}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -733,7 +734,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetReservationGroupTransactions1(SdhTransactionModel pTran, int pResID, bool pIsGroup) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetReservationGroupTransactions1?pResID={pResID}&pIsGroup={pIsGroup}", pTran, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetReservationGroupTransactions1?pResID={pResID}&pIsGroup={pIsGroup}", pTran, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -742,7 +743,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> TransactionInvoicedOnBillAccount(int pResID, int pAccountID, int pContactID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"TransactionInvoicedOnBillAccount?pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"TransactionInvoicedOnBillAccount?pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -751,7 +752,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<ResponseStruct> RetainCreditExistsOrClosedAndPostedTransaction(int pResID, int pContactID) {
 	  try {
-		return await _restClient.WebApiCall<ResponseStruct>($"RetainCreditExistsOrClosedAndPostedTransaction?pResID={pResID}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<ResponseStruct>($"RetainCreditExistsOrClosedAndPostedTransaction?pResID={pResID}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -760,7 +761,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> GetInvoicedTransactions(int pResID, int pAccID, int pContactID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"GetInvoicedTransactions?pResID={pResID}&pAccID={pAccID}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<int>($"GetInvoicedTransactions?pResID={pResID}&pAccID={pAccID}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -769,7 +770,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> GetResTransactions(int pResID, int pAccID, int pContactID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"GetResTransactions?pResID={pResID}&pAccID={pAccID}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<int>($"GetResTransactions?pResID={pResID}&pAccID={pAccID}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -778,7 +779,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CancelAllReservationInvoices(int pReservationID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CancelAllReservationInvoices?pReservationID={pReservationID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CancelAllReservationInvoices?pReservationID={pReservationID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -787,7 +788,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CheckTransactionsExist(int pResID, int pAccountID, int pContactID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CheckTransactionsExist?pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CheckTransactionsExist?pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -796,7 +797,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CancelContactTransactions(int pResID, int pContactID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CancelContactTransactions?pResID={pResID}&pContactID={pContactID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CancelContactTransactions?pResID={pResID}&pContactID={pContactID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -805,7 +806,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CancelAccountTransactions(int pResID, int pAccountID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CancelAccountTransactions?pResID={pResID}&pAccountID={pAccountID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CancelAccountTransactions?pResID={pResID}&pAccountID={pAccountID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -814,9 +815,9 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> InvoiceRefundedZeroBalancedBooking(StructuredReservationModel pRes, int pActiveUserID, int pAccID) {
 	  try {
-		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.GET);
+		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.Get);
 		res = _mapper.Map(pRes, res);
-		return await _restClient.WebApiCall<int>($"InvoiceRefundedZeroBalancedBooking?pActiveUserID={pActiveUserID}&pAccID={pAccID}", res, Method.POST);
+		return await _restClient.WebApiCall<int>($"InvoiceRefundedZeroBalancedBooking?pActiveUserID={pActiveUserID}&pAccID={pAccID}", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -825,7 +826,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> InvoiceRefundedPayments(List<int> pTransIDs, int pActiveUserID, int pAccID, int pContactID, int pResID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"InvoiceRefundedPayments?pActiveUserID={pActiveUserID}&pAccID={pAccID}&pContactID={pContactID}&pResID={pResID}", pTransIDs, Method.POST);
+		return await _restClient.WebApiCall<int>($"InvoiceRefundedPayments?pActiveUserID={pActiveUserID}&pAccID={pAccID}&pContactID={pContactID}&pResID={pResID}", pTransIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -834,7 +835,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> GetExpenseCommissions(int pResID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"GetExpenseCommissions?pResID={pResID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"GetExpenseCommissions?pResID={pResID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -843,7 +844,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<string> GetPaymentTypeName(int pPaymentTypeID) {
 	  try {
-		return await _restClient.WebApiCall<string>($"GetPaymentTypeName?pPaymentTypeID={pPaymentTypeID}", Method.GET);
+		return await _restClient.WebApiCall<string>($"GetPaymentTypeName?pPaymentTypeID={pPaymentTypeID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -852,7 +853,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> TransferAccountTransactions(TransferAccTransStruct pTransferData) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"TransferAccountTransactions", pTransferData, Method.POST);
+		return await _restClient.WebApiCall<bool>($"TransferAccountTransactions", pTransferData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -861,7 +862,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> CountTransactionsToFix() {
 	  try {
-		return await _restClient.WebApiCall<int>($"CountTransactionsToFix", Method.GET);
+		return await _restClient.WebApiCall<int>($"CountTransactionsToFix", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -870,7 +871,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> FixTransactions(int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"FixTransactions?pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"FixTransactions?pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -881,7 +882,7 @@ public class TransactionsWebserviceBuilder
 	  try {
 		SdhReservationModel res = new(pRes.VenueID);
 		res = _mapper.Map(pRes, res);
-		return await _restClient.WebApiCall<bool>($"ChangeTransactionResposible?pOldAccountID={pOldAccountID}&pNewAccountID={pNewAccountID}&pActiveUserID={pActiveUserID}", res, Method.POST);
+		return await _restClient.WebApiCall<bool>($"ChangeTransactionResposible?pOldAccountID={pOldAccountID}&pNewAccountID={pNewAccountID}&pActiveUserID={pActiveUserID}", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -890,7 +891,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<double> GetCommissionPercentage(int pAccountID, int pRateNameID) {
 	  try {
-		return await _restClient.WebApiCall<double>($"GetCommissionPercentage?pAccountID={pAccountID}&pRateNameID={pRateNameID}", Method.GET);
+		return await _restClient.WebApiCall<double>($"GetCommissionPercentage?pAccountID={pAccountID}&pRateNameID={pRateNameID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -899,7 +900,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> SetCommissionValues(int pQuoteID, SdhReservationModel pRes) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"SetCommissionValues?pQuoteID={pQuoteID}", pRes, Method.POST);
+		return await _restClient.WebApiCall<decimal>($"SetCommissionValues?pQuoteID={pQuoteID}", pRes, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -908,7 +909,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> GetQuoteCommissionTaxAmount(decimal pAmount, SdhReservationModel pRes) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"GetQuoteCommissionTaxAmount?pAmount={pAmount}", pRes, Method.POST);
+		return await _restClient.WebApiCall<decimal>($"GetQuoteCommissionTaxAmount?pAmount={pAmount}", pRes, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -917,7 +918,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> TransferAccommTransToGroup(SdhReservationModel pRes, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"TransferAccommTransToGroup?pActiveUserID={pActiveUserID}", pRes, Method.POST);
+		return await _restClient.WebApiCall<bool>($"TransferAccommTransToGroup?pActiveUserID={pActiveUserID}", pRes, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -926,7 +927,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<string> GetePayID(int pVenueID) {
 	  try {
-		return await _restClient.WebApiCall<string>($"GetePayID?pVenueID={pVenueID}", Method.GET);
+		return await _restClient.WebApiCall<string>($"GetePayID?pVenueID={pVenueID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -935,9 +936,9 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<MessagesResponseStruct> CheckTransactionDates(StructuredReservationModel pReservation, int pActiveUserID, DateTime pOriginalArrivalDate) {
 	  try {
-		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pReservation.ReservationID}", Method.GET);
+		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pReservation.ReservationID}", Method.Get);
 		res = _mapper.Map(pReservation, res);
-		return await _restClient.WebApiCall<MessagesResponseStruct>($"CheckTransactionDates?pActiveUserID={pActiveUserID}&pOriginalArrivalDate={pOriginalArrivalDate.ToString("yyyy-MM-dd")}", res, Method.POST);
+		return await _restClient.WebApiCall<MessagesResponseStruct>($"CheckTransactionDates?pActiveUserID={pActiveUserID}&pOriginalArrivalDate={pOriginalArrivalDate.ToString("yyyy-MM-dd")}", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -946,9 +947,9 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ReverseAccommodation(StructuredReservationModel pReservation, string pReason, int pActiveUserID) {
 	  try {
-		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pReservation.ReservationID}", Method.GET);
+		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pReservation.ReservationID}", Method.Get);
 		res = _mapper.Map(pReservation, res);
-		return await _restClient.WebApiCall<bool>($"ReverseAccommodation?pActiveUserID={pActiveUserID}&pReason={pReason}", res, Method.POST);
+		return await _restClient.WebApiCall<bool>($"ReverseAccommodation?pActiveUserID={pActiveUserID}&pReason={pReason}", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -957,7 +958,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CheckCommissionForReservation(List<SdhTransactionModel> pTranArray, int pResID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CheckCommissionForReservation?pResID={pResID}&pActiveUserID={pActiveUserID}", pTranArray, Method.POST);
+		return await _restClient.WebApiCall<bool>($"CheckCommissionForReservation?pResID={pResID}&pActiveUserID={pActiveUserID}", pTranArray, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -966,7 +967,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CheckCommissionForReservation2(int pResID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CheckCommissionForReservation2?pActiveUserID={pActiveUserID}&pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CheckCommissionForReservation2?pActiveUserID={pActiveUserID}&pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -977,7 +978,7 @@ public class TransactionsWebserviceBuilder
 	  try {
 		SdhReservationModel res = new(pRes.VenueID);
 		res = _mapper.Map(pRes, res);
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeReservationForInvoice?pActiveTerminalID={pActiveTerminalID}&pBillingAccountID={pBillingAccountID}&pActiveUserID={pActiveUserID}&pOriginalDateArrival={pOriginalDateArrival.ToString("yyyy-MM-dd")}", res, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"ChargeReservationForInvoice?pActiveTerminalID={pActiveTerminalID}&pBillingAccountID={pBillingAccountID}&pActiveUserID={pActiveUserID}&pOriginalDateArrival={pOriginalDateArrival.ToString("yyyy-MM-dd")}", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -986,9 +987,9 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> GroupAccommodationChargesExist(StructuredReservationModel pRes) {
 	  try {
-		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.GET);
+		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.Get);
 		res = _mapper.Map(pRes, res);
-		return await _restClient.WebApiCall<bool>($"GroupAccommodationChargesExist", res, Method.POST);
+		return await _restClient.WebApiCall<bool>($"GroupAccommodationChargesExist", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -997,7 +998,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<sTransDispInfo>> GetESDInvoicePDFLayoutTrans(ESDInvoiceTransPostStruct pData) {
 	  try {
-		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetESDInvoicePDFLayoutTrans", pData, Method.POST);
+		return await _restClient.WebApiCall<List<sTransDispInfo>>($"GetESDInvoicePDFLayoutTrans", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1006,7 +1007,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<string>> ReverseGroupAccommodation(int pGroupReservationFolio, string pReason, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<List<string>>($"ReverseGroupAccommodation?pGroupReservationFolio={pGroupReservationFolio}&pReason={pReason}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<List<string>>($"ReverseGroupAccommodation?pGroupReservationFolio={pGroupReservationFolio}&pReason={pReason}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1015,7 +1016,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> DeleteGroupReservationsDayRates(int pGroupReservationFolio) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"DeleteGroupReservationsDayRates?pGroupReservationFolio={pGroupReservationFolio}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"DeleteGroupReservationsDayRates?pGroupReservationFolio={pGroupReservationFolio}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1024,9 +1025,9 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> GetReservationRateAmount(StructuredReservationModel pRes, string pActiveTerminalID) {
 	  try {
-		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.GET);
+		SdhReservationModel res = await _restClient.WebApiCall<SdhReservationModel>($"GetReservation?pReservationID={pRes.ReservationID}", Method.Get);
 		res = _mapper.Map(pRes, res);
-		return await _restClient.WebApiCall<decimal>($"GetReservationRateAmount", res, Method.POST);
+		return await _restClient.WebApiCall<decimal>($"GetReservationRateAmount", res, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1035,7 +1036,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> IsInvoiced(int pTranID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"IsInvoiced?pTranID={pTranID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"IsInvoiced?pTranID={pTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1044,7 +1045,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<IList<int>> IsAllInvoiced(List<int> pTranIDs) {
 	  try {
-		return await _restClient.WebApiCall<List<int>>($"IsAllInvoiced", pTranIDs, Method.POST);
+		return await _restClient.WebApiCall<List<int>>($"IsAllInvoiced", pTranIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1053,7 +1054,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetTransactions(List<int> pTranIDs) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetTransactions", pTranIDs, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetTransactions", pTranIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1062,7 +1063,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ProcessCards(List<int> pVenueIds) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ProcessCards", pVenueIds, Method.POST);
+		return await _restClient.WebApiCall<bool>($"ProcessCards", pVenueIds, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1071,7 +1072,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> PollZapperPayments(List<int> pVenueIds) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"PollZapperPayments", pVenueIds, Method.POST);
+		return await _restClient.WebApiCall<bool>($"PollZapperPayments", pVenueIds, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1080,7 +1081,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<SdlExpenseTypeModel> GetExpenseType(int pExpenseTypeID) {
 	  try {
-		return await _restClient.WebApiCall<SdlExpenseTypeModel>($"GetExpenseType?pExpenseTypeID={pExpenseTypeID}", Method.GET);
+		return await _restClient.WebApiCall<SdlExpenseTypeModel>($"GetExpenseType?pExpenseTypeID={pExpenseTypeID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1089,7 +1090,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<TaxInfo>> GetLevyTaxInfos(int pLevyID) {
 	  try {
-		return await _restClient.WebApiCall<List<TaxInfo>>($"GetLevyTaxInfos?pLevyID={pLevyID}", Method.GET);
+		return await _restClient.WebApiCall<List<TaxInfo>>($"GetLevyTaxInfos?pLevyID={pLevyID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1098,7 +1099,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<LevyAmountTypes> GetLevyAmountType(int pLevyID) {
 	  try {
-		return await _restClient.WebApiCall<LevyAmountTypes>($"GetLevyAmountType?pLevyID={pLevyID}", Method.GET);
+		return await _restClient.WebApiCall<LevyAmountTypes>($"GetLevyAmountType?pLevyID={pLevyID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1107,7 +1108,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> GetRefundReservationBalance(int pResID) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"GetRefundReservationBalance?pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"GetRefundReservationBalance?pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1116,7 +1117,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<RefundTransactions>> GetRefundTransactionsByResID(int pResID) {
 	  try {
-		return await _restClient.WebApiCall<List<RefundTransactions>>($"GetRefundTransactionsByResID?pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<List<RefundTransactions>>($"GetRefundTransactionsByResID?pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1125,7 +1126,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<RefundTransactions>> GetRefundTransactions(bool pIncludeProcessed) {
 	  try {
-		return await _restClient.WebApiCall<List<RefundTransactions>>($"GetRefundTransactions?pIncludeProcessed={pIncludeProcessed}", Method.GET);
+		return await _restClient.WebApiCall<List<RefundTransactions>>($"GetRefundTransactions?pIncludeProcessed={pIncludeProcessed}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1134,7 +1135,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<RefundTransactions>> GetRefundedTransactions(int pPaymentTranID) {
 	  try {
-		return await _restClient.WebApiCall<List<RefundTransactions>>($"GetRefundedTransactions?pPaymentTranID={pPaymentTranID}", Method.GET);
+		return await _restClient.WebApiCall<List<RefundTransactions>>($"GetRefundedTransactions?pPaymentTranID={pPaymentTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1143,7 +1144,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> IsReservationFullyInvoiced(int pResID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"IsReservationFullyInvoiced?pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"IsReservationFullyInvoiced?pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1152,7 +1153,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<RateLevyInfo>> GetLevies(int pRateNameID) {
 	  try {
-		return await _restClient.WebApiCall<List<RateLevyInfo>>($"GetLevies?pRateNameID={pRateNameID}", Method.GET);
+		return await _restClient.WebApiCall<List<RateLevyInfo>>($"GetLevies?pRateNameID={pRateNameID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1161,7 +1162,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<GenerateLevyTrans1Struct> GenerateLevyTransaction1(decimal pNewAccomAmount, int pQty, int pResID, int pProductID, DateTime pEffectiveDate, List<RateLevyInfo> pLevies, string pTerminalID, int pCategoryID, bool pIsMainCategory) {
 	  try {
-		return await _restClient.WebApiCall<GenerateLevyTrans1Struct>($"GenerateLevyTransaction1?pNewAccomAmount={pNewAccomAmount}&pQty={pQty}&pResID={pResID}&pProductID={pProductID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pTerminalID={pTerminalID}&pCategoryID={pCategoryID}&pIsMainCategory={pIsMainCategory}", pLevies, Method.POST);
+		return await _restClient.WebApiCall<GenerateLevyTrans1Struct>($"GenerateLevyTransaction1?pNewAccomAmount={pNewAccomAmount}&pQty={pQty}&pResID={pResID}&pProductID={pProductID}&pEffectiveDate={pEffectiveDate.ToString("yyyy-MM-dd")}&pTerminalID={pTerminalID}&pCategoryID={pCategoryID}&pIsMainCategory={pIsMainCategory}", pLevies, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1170,7 +1171,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<SdhTransactionModel> SaveTransactionInterface(SdhTransactionModel pModel, int pAccID, int pResID, int pProdID, int pExpID, int pPayID, int pLevyID, bool pIsCashSale, int pUserID) {
 	  try {
-		return await _restClient.WebApiCall<SdhTransactionModel>($"SaveTransactionInterface?pAccID={pAccID}&pResID={pResID}&pProdID={pProdID}&pExpID={pExpID}&pPayID={pPayID}&pLevyID={pLevyID}&pIsCashSale={pIsCashSale}&pUserID={pUserID}", pModel, Method.POST);
+		return await _restClient.WebApiCall<SdhTransactionModel>($"SaveTransactionInterface?pAccID={pAccID}&pResID={pResID}&pProdID={pProdID}&pExpID={pExpID}&pPayID={pPayID}&pLevyID={pLevyID}&pIsCashSale={pIsCashSale}&pUserID={pUserID}", pModel, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1179,7 +1180,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> CalculateTax(bool pIsLongStay, decimal pAmount, int pTaxID, int pProductID, DateTime pDateEffective, int mRateNameID) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"CalculateTax?pIsLongStay={pIsLongStay}&pAmount={pAmount}&pTaxID={pTaxID}&pProductID={pProductID}&pDateEffective={pDateEffective.ToString("yyyy-MM-dd")}&mRateNameID={mRateNameID}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"CalculateTax?pIsLongStay={pIsLongStay}&pAmount={pAmount}&pTaxID={pTaxID}&pProductID={pProductID}&pDateEffective={pDateEffective.ToString("yyyy-MM-dd")}&mRateNameID={mRateNameID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1188,7 +1189,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CreateCancellationFee(int pResID, int pAccountID, decimal pAmount, int pActiveUserID, string pTerminalID, int pConfID, int pCancellationTransID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CreateCancellationFee?pResID={pResID}&pAccountID={pAccountID}&pAmount={pAmount}&pActiveUserID={pActiveUserID}&pTerminalID={pTerminalID}&pCancellationTransID={pCancellationTransID}&pConfID={pConfID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CreateCancellationFee?pResID={pResID}&pAccountID={pAccountID}&pAmount={pAmount}&pActiveUserID={pActiveUserID}&pTerminalID={pTerminalID}&pCancellationTransID={pCancellationTransID}&pConfID={pConfID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1197,7 +1198,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ReAllocateTransactionToDebtor(int pTransactionID, int pAccountID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ReAllocateTransactionToDebtor?pTransactionID={pTransactionID}&pAccountID={pAccountID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"ReAllocateTransactionToDebtor?pTransactionID={pTransactionID}&pAccountID={pAccountID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1206,7 +1207,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> CreateRefund(int pResID, int pAccountID, int pContactID, decimal pAmount, int pRefundTypeID, int pActiveUserID, string pTerminalID, int pConfID, int pOriginalTranID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"CreateRefund?pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}&pAmount={pAmount}&pRefundTypeID={pRefundTypeID}&pActiveUserID={pActiveUserID}&pTerminalID={pTerminalID}&pOriginalTranID={pOriginalTranID}&pConfID={pConfID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"CreateRefund?pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}&pAmount={pAmount}&pRefundTypeID={pRefundTypeID}&pActiveUserID={pActiveUserID}&pTerminalID={pTerminalID}&pOriginalTranID={pOriginalTranID}&pConfID={pConfID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1215,7 +1216,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<ResponseStruct> ProcessPaymentRefund(ProcessRefundStruct pProcessRefund) {
 	  try {
-		return await _restClient.WebApiCall<ResponseStruct>($"ProcessPaymentRefund", pProcessRefund, Method.POST);
+		return await _restClient.WebApiCall<ResponseStruct>($"ProcessPaymentRefund", pProcessRefund, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1224,7 +1225,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SaveEditedTransactions(List<SdhTransactionModel> pTrans, int pResID, int pRateNameID, string pTerminalNo, bool pCommissionRecalc, int pQuoteID, int pQuoteOtherAccID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SaveEditedTransactions?pResID={pResID}&pRateNameID={pRateNameID}&pTerminalNo={pTerminalNo}&pCommissionRecalc={pCommissionRecalc}&pQuoteID={pQuoteID}&pQuoteOtherAccID={pQuoteOtherAccID}&pActiveUserID={pActiveUserID}", pTrans, Method.POST, 1800000);
+		return await _restClient.WebApiCall<bool>($"SaveEditedTransactions?pResID={pResID}&pRateNameID={pRateNameID}&pTerminalNo={pTerminalNo}&pCommissionRecalc={pCommissionRecalc}&pQuoteID={pQuoteID}&pQuoteOtherAccID={pQuoteOtherAccID}&pActiveUserID={pActiveUserID}", pTrans, Method.Post, 1800000);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1233,7 +1234,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> UnAllocateAccommodation(int pResID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"UnAllocateAccommodation?pResID={pResID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"UnAllocateAccommodation?pResID={pResID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1242,7 +1243,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> AllocateAccommodation(int pResID, int pProductID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"AllocateAccommodation?pResID={pResID}&pProductID={pProductID}&pActiveUserID={pActiveUserID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"AllocateAccommodation?pResID={pResID}&pProductID={pProductID}&pActiveUserID={pActiveUserID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1251,7 +1252,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> UpdateBalances(int pResID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"UpdateBalances?pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"UpdateBalances?pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1260,7 +1261,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> AllocateCreditNoteToReservation(int pResID, int pTranID, int pActiveUserID, string pTerminalID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"AllocateCreditNoteToReservation?pResID={pResID}&pTranID={pTranID}&pActiveUserID={pActiveUserID}&pTerminalID={pTerminalID}", null, Method.POST);
+		return await _restClient.WebApiCall<bool>($"AllocateCreditNoteToReservation?pResID={pResID}&pTranID={pTranID}&pActiveUserID={pActiveUserID}&pTerminalID={pTerminalID}", null, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1269,7 +1270,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> UpdateBalances1(int pResID, decimal pGuestBalance, decimal pAccountBalance) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"UpdateBalances1?pResID={pResID}&pGuestBalance={pGuestBalance}&pAccountBalance={pAccountBalance}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"UpdateBalances1?pResID={pResID}&pGuestBalance={pGuestBalance}&pAccountBalance={pAccountBalance}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1278,7 +1279,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ReversePaymentAllocation(int pTranID, int pUserID, int pInvID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ReversePaymentAllocation?pTranID={pTranID}&pUserID={pUserID}&pInvID={pInvID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"ReversePaymentAllocation?pTranID={pTranID}&pUserID={pUserID}&pInvID={pInvID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1287,7 +1288,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<int> GetProductIDFromTransaction(int pTranID) {
 	  try {
-		return await _restClient.WebApiCall<int>($"GetProductIDFromTransaction?pTranID={pTranID}", Method.GET);
+		return await _restClient.WebApiCall<int>($"GetProductIDFromTransaction?pTranID={pTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1296,7 +1297,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<Invoice>> DoDebtorAllocations(int pTransactionID, decimal pTranAmount, int pAccID, int pResID = -1, int pContactID = -1) {
 	  try {
-		return await _restClient.WebApiCall<List<Invoice>>($"DoDebtorAllocations?pTransactionID={pTransactionID}&pTranAmount={pTranAmount}&pAccID={pAccID}&pResID={pResID}&pContactID={pContactID}", Method.GET);
+		return await _restClient.WebApiCall<List<Invoice>>($"DoDebtorAllocations?pTransactionID={pTransactionID}&pTranAmount={pTranAmount}&pAccID={pAccID}&pResID={pResID}&pContactID={pContactID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1305,7 +1306,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ReAllocateTransToBillingAccount(ReAllocateTransData pData, int pOrigionalReservationID, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ReAllocateTransToBillingAccount?pOrigionalReservationID={pOrigionalReservationID}&pActiveUserID={pActiveUserID}", pData, Method.POST);
+		return await _restClient.WebApiCall<bool>($"ReAllocateTransToBillingAccount?pOrigionalReservationID={pOrigionalReservationID}&pActiveUserID={pActiveUserID}", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1314,7 +1315,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SplitBillingAccountTransactions(SplitTransData pData, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SplitBillingAccountTransactions?pActiveUserID={pActiveUserID}", pData, Method.POST);
+		return await _restClient.WebApiCall<bool>($"SplitBillingAccountTransactions?pActiveUserID={pActiveUserID}", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1323,7 +1324,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ChangeGroupAllocation(int pGroupResID, bool pChargeMaster, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ChangeGroupAllocation?pChargeMaster={pChargeMaster}&pGroupResID={pGroupResID}&pActiveUserID={pActiveUserID}", new List<int>(), Method.POST);
+		return await _restClient.WebApiCall<bool>($"ChangeGroupAllocation?pChargeMaster={pChargeMaster}&pGroupResID={pGroupResID}&pActiveUserID={pActiveUserID}", new List<int>(), Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1332,7 +1333,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<LevyInfo>> LoadAllLevies(bool? pIsActive) {
 	  try {
-		return await _restClient.WebApiCall<List<LevyInfo>>($"LoadAllLevies?pIsActive={pIsActive}", Method.GET);
+		return await _restClient.WebApiCall<List<LevyInfo>>($"LoadAllLevies?pIsActive={pIsActive}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1341,7 +1342,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> IsAccommodationChargeInvoiced(int pResID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"IsAccommodationChargeInvoiced?pResID={pResID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"IsAccommodationChargeInvoiced?pResID={pResID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1350,7 +1351,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SetBPayRefundIDOnTrans(int pBPayTranID, int pTranID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SetBPayRefundIDOnTrans?pBPayTranID={pBPayTranID}&pTranID={pTranID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"SetBPayRefundIDOnTrans?pBPayTranID={pBPayTranID}&pTranID={pTranID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1359,7 +1360,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SetMustRefundOnTrans(int pTranID, bool pMustRefund, decimal pRefundAmount, decimal pCancellationFee, int pRefundMethod) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SetMustRefundOnTrans?pTranID={pTranID}&pMustRefund={pMustRefund}&pRefundAmount={pRefundAmount}&pCancellationFee={pCancellationFee}&pRefundMethod={pRefundMethod}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"SetMustRefundOnTrans?pTranID={pTranID}&pMustRefund={pMustRefund}&pRefundAmount={pRefundAmount}&pCancellationFee={pCancellationFee}&pRefundMethod={pRefundMethod}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1372,7 +1373,7 @@ public class TransactionsWebserviceBuilder
 		  pStartDate = SqlDateTime.MinValue.Value;
 		  pEndDate   = SqlDateTime.MinValue.Value;
 		}
-		return await _restClient.WebApiCall<List<TipInfo>>($"GetTipTransactions?pTipPaid={pTipPaid}&pAddDates={pAddDates}&pStartDate={pStartDate.ToString("yyyy-MM-dd")}&pEndDate={pEndDate.ToString("yyyy-MM-dd")}", Method.GET);
+		return await _restClient.WebApiCall<List<TipInfo>>($"GetTipTransactions?pTipPaid={pTipPaid}&pAddDates={pAddDates}&pStartDate={pStartDate.ToString("yyyy-MM-dd")}&pEndDate={pEndDate.ToString("yyyy-MM-dd")}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1381,7 +1382,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> MarkTipsPaid(List<int> pTransactionIDs, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"MarkTipsPaid?pActiveUserID={pActiveUserID}", pTransactionIDs, Method.POST);
+		return await _restClient.WebApiCall<bool>($"MarkTipsPaid?pActiveUserID={pActiveUserID}", pTransactionIDs, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1390,7 +1391,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<CustomInvoiceProformaTransaction>> GetCustomInvoiceProformaTransactions(int pType, int pResID, int pAccountID, int pContactID, bool pIsAccount, int pGroupResID, bool pIncludeInvoiced) {
 	  try {
-		return await _restClient.WebApiCall<List<CustomInvoiceProformaTransaction>>($"GetCustomInvoiceProformaTransactions?pType={pType}&pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}&pIsAccount={pIsAccount}&pGroupResID={pGroupResID}&pIncludeInvoiced={pIncludeInvoiced}", Method.GET);
+		return await _restClient.WebApiCall<List<CustomInvoiceProformaTransaction>>($"GetCustomInvoiceProformaTransactions?pType={pType}&pResID={pResID}&pAccountID={pAccountID}&pContactID={pContactID}&pIsAccount={pIsAccount}&pGroupResID={pGroupResID}&pIncludeInvoiced={pIncludeInvoiced}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1399,7 +1400,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> ReservationHasExportedTransactions(int pReservationID) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"ReservationHasExportedTransactions?pReservationID={pReservationID}", Method.GET);
+		return await _restClient.WebApiCall<bool>($"ReservationHasExportedTransactions?pReservationID={pReservationID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1408,7 +1409,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetActivitarTransactions(int pReservationID, bool pIsGroup, bool pIgnoreCancelled) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetActivitarTransactions?pReservationID={pReservationID}&pIsGroup={pIsGroup}&pIgnoreCancelled={pIgnoreCancelled}", null, Method.POST);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetActivitarTransactions?pReservationID={pReservationID}&pIsGroup={pIsGroup}&pIgnoreCancelled={pIgnoreCancelled}", null, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1417,7 +1418,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<bool> SaveTelOrPosIntTransaction(SaveIntTransactionData pData) {
 	  try {
-		return await _restClient.WebApiCall<bool>($"SaveTelOrPosIntTransaction", pData, Method.POST);
+		return await _restClient.WebApiCall<bool>($"SaveTelOrPosIntTransaction", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1426,7 +1427,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<sTransDispInfo>> LoadLegacyTransactionLayout(LoadTranLayoutStruct pData) {
 	  try {
-		return await _restClient.WebApiCall<List<sTransDispInfo>>($"LoadLegacyTransactionLayout", pData, Method.POST);
+		return await _restClient.WebApiCall<List<sTransDispInfo>>($"LoadLegacyTransactionLayout", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1435,7 +1436,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<SdhTransactionModel> EditTransaction3(SdhTransactionModel pModel, string pReason, int pActiveUserID, bool pUpdateStock) {
 	  try {
-		return await _restClient.WebApiCall<SdhTransactionModel>($"EditTransaction3?pReason={HttpUtility.UrlEncode(pReason)}&pActiveUserID={pActiveUserID}&pUpdateStock={pUpdateStock}", pModel, Method.POST);
+		return await _restClient.WebApiCall<SdhTransactionModel>($"EditTransaction3?pReason={HttpUtility.UrlEncode(pReason)}&pActiveUserID={pActiveUserID}&pUpdateStock={pUpdateStock}", pModel, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1444,7 +1445,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<List<SdhTransactionModel>> GetPosTableTransactionsWeb(int pPosTabID) {
 	  try {
-		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetPosTableTransactionsWeb?pPosTabID={pPosTabID}", Method.GET);
+		return await _restClient.WebApiCall<List<SdhTransactionModel>>($"GetPosTableTransactionsWeb?pPosTabID={pPosTabID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1453,7 +1454,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<decimal> GetDebtorAgeingDebtorBalance(int pAccountID) {
 	  try {
-		return await _restClient.WebApiCall<decimal>($"GetDebtorAgeingDebtorBalance?pAccountID={pAccountID}", Method.GET);
+		return await _restClient.WebApiCall<decimal>($"GetDebtorAgeingDebtorBalance?pAccountID={pAccountID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1462,7 +1463,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<DevicePaymentResponse> DoCardPayment(DevicePaymentData pData) {
 	  try {
-		return await _restClient.WebApiCall<DevicePaymentResponse>($"DoCardPayment", pData, Method.POST);
+		return await _restClient.WebApiCall<DevicePaymentResponse>($"DoCardPayment", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1471,7 +1472,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<DevicePaymentResponse> DoCardSignatureResult(CardDeviceSignatureFeedback pData) {
 	  try {
-		return await _restClient.WebApiCall<DevicePaymentResponse>($"DoCardSignatureResult", pData, Method.POST);
+		return await _restClient.WebApiCall<DevicePaymentResponse>($"DoCardSignatureResult", pData, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1480,7 +1481,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<string> GetCardMachineStatus(int pDeviceID) {
 	  try {
-		return await _restClient.WebApiCall<string>($"GetCardMachineStatus?pDeviceID={pDeviceID}", Method.GET);
+		return await _restClient.WebApiCall<string>($"GetCardMachineStatus?pDeviceID={pDeviceID}", Method.Get);
 	  } catch (Exception) {
 	    throw;
 	  }
@@ -1489,7 +1490,7 @@ public class TransactionsWebserviceBuilder
 	
 	public async Task<TypedResponseStruct<List<SdhTransactionModel>>> UpdateTransactionsForMalawiESDTax(List<SdhTransactionModel> pTransactions, bool pIsRelief, bool pIsExport, int pActiveUserID) {
 	  try {
-		return await _restClient.WebApiCall<TypedResponseStruct<List<SdhTransactionModel>>>($"UpdateTransactionsForMalawiESDTax?pIsRelief={pIsRelief}&pIsExport={pIsExport}&pActiveUserID={pActiveUserID}", pTransactions, Method.POST);
+		return await _restClient.WebApiCall<TypedResponseStruct<List<SdhTransactionModel>>>($"UpdateTransactionsForMalawiESDTax?pIsRelief={pIsRelief}&pIsExport={pIsExport}&pActiveUserID={pActiveUserID}", pTransactions, Method.Post);
 	  } catch (Exception) {
 	    throw;
 	  }

@@ -200,7 +200,7 @@ namespace TorteBex.POS_And_Stock
                 catRow.InvoiceNumber = DBUtils.SQLObjectGetString(dataRow[3]);
                 catRow.Supplier = DBUtils.SQLObjectGetString(dataRow[4]);
                 catRow.StorageArea = DBUtils.SQLObjectGetString(dataRow[5]);
-                catRow.UserName = GarletorUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(dataRow[6]));
+                catRow.UserName = SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(dataRow[6]));
                 catRow.TotalExcl = DBUtils.SQLObjectGetDecimal(dataRow[7]);
                 catRow.UnitsReturnedTax = DBUtils.SQLObjectGetDecimal(dataRow[8]);
                 catRow.TotalIncl = DBUtils.SQLObjectGetDecimal(dataRow[9]);

@@ -366,7 +366,7 @@ WHERE   ((SdTransactions.PaymentTypeID = @PaymentTypeConstsRetainedCredit ) OR (
                 }
                 else
                 {
-                    mExcelView.setCellValue(mRow, mCol++, GarletorReservationStatus.GetReservationStatus(DBUtils.SQLObjectGetId(mDataRow[15])).Description);
+                    mExcelView.setCellValue(mRow, mCol++, SdlReservationStatus.GetReservationStatus(DBUtils.SQLObjectGetId(mDataRow[15])).Description);
                 }
                 mTotalCanFees += mCancFeeAmount;
                 mTotalRefunds += mRefundAmount;
@@ -483,7 +483,7 @@ WHERE   ((SdTransactions.PaymentTypeID = @PaymentTypeConstsRetainedCredit ) OR (
                     : DBUtils.SQLObjectGetString(mDataRow[4]).Trim()));
                 if (DBUtils.SQLObjectGetId(mDataRow[0]) > 0)
                 {
-                    mExcelView.setCellValue(mRow, mCol++, await GarletorContact.GetTitleSurname(DBUtils.SQLObjectGetId(mDataRow[10])));
+                    mExcelView.setCellValue(mRow, mCol++, await SdlContact.GetTitleSurname(DBUtils.SQLObjectGetId(mDataRow[10])));
                     mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetDateTime(mDataRow[8]).Date.ToString());
                     mExcelView.setCellValue(mRow, mCol++, DBUtils.SQLObjectGetDateTime(mDataRow[9]).Date.ToString());
                 }

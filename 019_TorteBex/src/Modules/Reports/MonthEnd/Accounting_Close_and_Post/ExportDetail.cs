@@ -9,7 +9,7 @@ using static BelraBex.DayEndAnalysisClass;
 using Newtonsoft.Json.Linq;
 using static BelraBex.GarletorCache;
 using static BelraBex.GarletorMonthEnds;
-using static BelraBex.GarletorAccountingExports;
+using static BelraBex.SdlAccountingExports;
 using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Utilities;
 

@@ -1718,7 +1718,7 @@ namespace TorteBex.FrontDesk
                                 mExcelView.setCellValue(this.mRow, 5, DBUtils.SQLObjectGetDateTime(D[4]).ToString("dd/MM/yyyy"));
                                 mExcelView.setCellValue(this.mRow, 6, (DBUtils.SQLObjectGetDateTime(D[4]).Date - DBUtils.SQLObjectGetDateTime(D[3]).Date).Days);
                                 mExcelView.setCellValue(this.mRow, 7, DBUtils.SQLObjectGetString(D[5]).Trim());
-                                mExcelView.setCellValue(this.mRow, 8, (await GarletorContact.CountReservations(DBUtils.SQLObjectGetId(D[6]))).ToString());
+                                mExcelView.setCellValue(this.mRow, 8, (await SdlContact.CountReservations(DBUtils.SQLObjectGetId(D[6]))).ToString());
                                 mExcelView.setCellValue(this.mRow, 9, DBUtils.SQLObjectGetString(D[7]).Trim());
                                 mExcelView.setCellValue(this.mRow, 10, contacts[i].CarReg1No);
                                 mExcelView.setCellFormat(this.mRow, 10, "@");
@@ -1773,7 +1773,7 @@ namespace TorteBex.FrontDesk
                                 mExcelView.setCellValue(this.mRow, 5, DBUtils.SQLObjectGetDateTime(D[4]).ToString("dd/MM/yyyy"));
                                 mExcelView.setCellValue(this.mRow, 6, (DBUtils.SQLObjectGetDateTime(D[4]).Date - DBUtils.SQLObjectGetDateTime(D[3]).Date).Days);
                                 mExcelView.setCellValue(this.mRow, 7, DBUtils.SQLObjectGetString(D[5]).Trim());
-                                mExcelView.setCellValue(this.mRow, 8, (await GarletorContact.CountReservations(DBUtils.SQLObjectGetId(D[6]))).ToString());
+                                mExcelView.setCellValue(this.mRow, 8, (await SdlContact.CountReservations(DBUtils.SQLObjectGetId(D[6]))).ToString());
                                 mExcelView.setCellValue(this.mRow, 9, DBUtils.SQLObjectGetString(D[7]).Trim());
                                 mExcelView.setCellValue(this.mRow, 10, contacts[i].CarReg1No);
                                 mExcelView.setCellFormat(this.mRow, 10, "@");

@@ -218,7 +218,7 @@ namespace TorteBex.Day_End
                         && 24 != (int)aRow[6]
                         && 6 != (int)aRow[6])
                     {
-                        mExcelView.setCellValue(iRow, iCol++, BelraBex.GarletorExpenseType.GetExpenseTypeName((int)aRow[6]));
+                        mExcelView.setCellValue(iRow, iCol++, BelraBex.SdlExpenseType.GetExpenseTypeName((int)aRow[6]));
                         mExcelView.setCellValue(iRow, iCol++, BelraBex.DBUtils.SQLObjectGetDecimal(aRow[2]).ToString("0.00"));
                         aTotal += BelraBex.DBUtils.SQLObjectGetDecimal(aRow[2]);
                         mExcelView.setCellValue(iRow, iCol++, BelraBex.DBUtils.SQLObjectGetDecimal(aRow[1]).ToString("0.00"));
@@ -276,7 +276,7 @@ namespace TorteBex.Day_End
                             mExcelView.setCellValue(iRow, 1, "Cash Balance");
                             mExcelView.setCellValue(iRow++, 4, aPositiveBalance + aNegativeBalance);
                         }
-                        mExcelView.setCellValue(iRow, iCol++, BelraBex.GarletorPaymentType.GetPaymentTypeName((int)aRow[5]));
+                        mExcelView.setCellValue(iRow, iCol++, BelraBex.SdlPaymentType.GetPaymentTypeName((int)aRow[5]));
                         mExcelView.setCellValue(iRow, iCol++, "");
                         mExcelView.setCellValue(iRow, iCol++, "");
                         mExcelView.setCellValue(iRow++, iCol++, BelraBex.DBUtils.SQLObjectGetDecimal(aRow[0]).ToString("0.00"));
@@ -319,7 +319,7 @@ namespace TorteBex.Day_End
                         || 29 == aPymntType
                         )
                         {
-                            mExcelView.setCellValue(iRow, iCol++, BelraBex.GarletorPaymentType.GetPaymentTypeName(aPymntType));
+                            mExcelView.setCellValue(iRow, iCol++, BelraBex.SdlPaymentType.GetPaymentTypeName(aPymntType));
                             mExcelView.setCellValue(iRow, iCol++, "");
                             mExcelView.setCellValue(iRow, iCol++, "");
                             mExcelView.setCellValue(iRow++, iCol++, BelraBex.DBUtils.SQLObjectGetDecimal(aRow[0]).ToString("0.00"));
@@ -361,7 +361,7 @@ namespace TorteBex.Day_End
                     if (BelraBex.DBUtils.SQLObjectGetId(aRow[6]) > 0
                         && 6 == (int)aRow[6])
                     {
-                        mExcelView.setCellValue(iRow, iCol++, BelraBex.GarletorExpenseType.GetExpenseTypeName((int)aRow[6]));
+                        mExcelView.setCellValue(iRow, iCol++, BelraBex.SdlExpenseType.GetExpenseTypeName((int)aRow[6]));
                         mExcelView.setCellValue(iRow, iCol++, "");
                         mExcelView.setCellValue(iRow, iCol++, "");
                         mExcelView.setCellValue(iRow++, iCol++, BelraBex.DBUtils.SQLObjectGetDecimal(aRow[0]).ToString("0.00"));
@@ -400,7 +400,7 @@ namespace TorteBex.Day_End
                     if (BelraBex.DBUtils.SQLObjectGetId(aRow[6]) > 0
                         && 24 == (int)aRow[6])
                     {
-                        mExcelView.setCellValue(iRow, iCol++, BelraBex.GarletorExpenseType.GetExpenseTypeName((int)aRow[6]));
+                        mExcelView.setCellValue(iRow, iCol++, BelraBex.SdlExpenseType.GetExpenseTypeName((int)aRow[6]));
                         mExcelView.setCellValue(iRow, iCol++, "");
                         mExcelView.setCellValue(iRow, iCol++, "");
                         mExcelView.setCellValue(iRow++, iCol++, BelraBex.DBUtils.SQLObjectGetDecimal(aRow[0]).ToString("0.00"));

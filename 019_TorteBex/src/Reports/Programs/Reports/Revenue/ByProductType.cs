@@ -180,7 +180,7 @@ namespace TorteBex.Revenue
                periodStarts,
                periodEnds);
 
-            foreach (GarletorPaymentTypeModel rPaymentType in GarletorCache.PaymentTypes)
+            foreach (SdlPaymentTypeModel rPaymentType in GarletorCache.PaymentTypes)
             {
                TaxAmountStruct[] dTotals = getTotalsForKey(paymentTotals, rPaymentType.PaymentTypeID);
                printRevenueValues(rPaymentType.Name, rPaymentType.Description,
@@ -203,7 +203,7 @@ namespace TorteBex.Revenue
                periodStarts,
                periodEnds);
 
-            foreach (GarletorExpenseTypeModel rExpenseType in GarletorCache.ExpenseTypes)
+            foreach (SdlExpenseTypeModel rExpenseType in GarletorCache.ExpenseTypes)
             {
                if (rExpenseType.ShowAsRefund) { continue; }
 
@@ -491,7 +491,7 @@ AND ((SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffectiv
 
       #region Private Fields
 
-      private GarletorVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
+      private SdlVenueInfoModel mActiveVenue = GarletorCache.ActiveVenue;
 
       private ClosedXML mExcelView;
       private int mCol;

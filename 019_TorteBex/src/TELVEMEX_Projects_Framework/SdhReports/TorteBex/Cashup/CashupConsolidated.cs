@@ -252,7 +252,7 @@ namespace TorteBex.Cashup
                     }
                     else if (accountID > 0)
                     {
-                        guestName = (await SdlAccount.GetName(accountID));
+                        guestName = (await GarletorAccount.GetName(accountID));
                     }
 
                     mExcel.setCellValue(mRow, mCol++, guestName);

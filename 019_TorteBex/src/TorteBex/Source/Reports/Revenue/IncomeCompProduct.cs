@@ -1,6 +1,6 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.GarletorReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using TorteBex.ReportConverter;
 using BelraBex;
@@ -1062,11 +1062,11 @@ namespace TorteBex.Revenue
                             }
                             else if (IDFieldName == "ExpenseTypeID")
                             {
-                                this.mExcelView.setCellValue(this.mRow, 1, BelraBex.GarletorExpenseType.GetExpenseTypeName(result) + " - " + BelraBex.GarletorExpenseType.GetExpenseTypeDescription(result));
+                                this.mExcelView.setCellValue(this.mRow, 1, BelraBex.SdlExpenseType.GetExpenseTypeName(result) + " - " + BelraBex.SdlExpenseType.GetExpenseTypeDescription(result));
                             }
                             else if (IDFieldName == "PaymentTypeID")
                             {
-                                this.mExcelView.setCellValue(this.mRow, 1, BelraBex.GarletorPaymentType.GetPaymentTypeName(result) + " - " + BelraBex.GarletorPaymentType.GetPaymentTypeDescription(result));
+                                this.mExcelView.setCellValue(this.mRow, 1, BelraBex.SdlPaymentType.GetPaymentTypeName(result) + " - " + BelraBex.SdlPaymentType.GetPaymentTypeDescription(result));
                             }
                             else
                             {

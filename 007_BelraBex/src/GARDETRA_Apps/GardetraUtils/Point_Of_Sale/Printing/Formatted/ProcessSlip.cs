@@ -1,4 +1,4 @@
-using CommunicationWrapper;
+using Wrapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Interfaces.Data;
 using Infrastructure.Common.Models;
@@ -43,7 +43,7 @@ public int Quantity;
             try
             {
                 int result = SdhPosTab.GetPOSCovers(pPrintDetails.PosTabId).Result;
-                string value = GarletorUser.GetUserFirstLastName(pPrintDetails.UserId);
+                string value = SdlUser.GetUserFirstLastName(pPrintDetails.UserId);
                 string text = "";
                 pPrintDetails.TableName = SdhPosTab.GetPOSTableName(pPrintDetails.TableName);
                 List<PosProcessStruct> posProcessStruct = ProcessSlip.getPosProcessStruct(pPrintDetails);
@@ -327,7 +327,7 @@ public int Quantity;
                         {
                             if (pPrintDetails.UsingLocalPrinting || current.Printer.ToUpper().Contains(pInstalledPrinters[l].ToUpper()))
                             {
-                                printText = ProcessSlip.AddBlankText() + (pIsPrinter1 ? "" : "** COPY **\n\n") + Methods.GetCurrentDate().ToString() + ((covers > 0) ? ("\nCovers : " + covers.ToString()) : "") + "\n" + pPrintDetails.TableName + "\nOperator : " + GarletorCache.Users.FirstOrDefault((GarletorUserModel u) => u.UserID == pPrintDetails.UserId).FullName + (isVoidSlip ? "\n\n-- VOID --" : "") + printText;
+                                printText = ProcessSlip.AddBlankText() + (pIsPrinter1 ? "" : "** COPY **\n\n") + Methods.GetCurrentDate().ToString() + ((covers > 0) ? ("\nCovers : " + covers.ToString()) : "") + "\n" + pPrintDetails.TableName + "\nOperator : " + GarletorCache.Users.FirstOrDefault((SdlUserModel u) => u.UserID == pPrintDetails.UserId).FullName + (isVoidSlip ? "\n\n-- VOID --" : "") + printText;
                                 if (pPrintDetails.ProcessWithMessage)
                                 {
                                     printText += ProcessSlip.getProcessMessage(pIsPrinter1, current.Printer, current.Printer2, pPrintDetails.PosProductsPerPrinterList, pPrintDetails.PosTerminal.CategoryStoragePrinterList);

@@ -10,7 +10,7 @@ namespace BelraBex
 {
     public partial class EfrisESDInterface
     {
-        public static bool DoMapping(GarletorInterfacesModel pInterfaceSettings, out string pMessage)
+        public static bool DoMapping(SdlInterfacesModel pInterfaceSettings, out string pMessage)
         {
             pMessage = "";
 
@@ -19,7 +19,7 @@ namespace BelraBex
             if (string.IsNullOrEmpty(ValidateTaxPayer(GarletorCache.ActiveVenue.VATRegNo).BuyerRegName)) { pMessage = "Taxpayer with TPIN (" + GarletorCache.ActiveVenue.VATRegNo + ") not found"; return false; }
 
             List<SdhProductModel> Products = null;
-            List<GarletorExpenseTypeModel> Expenses = null;
+            List<SdlExpenseTypeModel> Expenses = null;
             GarletorCache.ESDCommodityCategories = null;
             if (!validateProductMapping(ref Products, ref Expenses, false, out pMessage)) return false;
             Newtonsoft.Json.Linq.JArray goodsArr = GetGoods(GarletorCache.ActiveVenue, pInterfaceSettings, out pMessage, "");
@@ -27,7 +27,7 @@ namespace BelraBex
 
             var prods = new SdhProductModel[Products.Count];
             Products.CopyTo(prods); //get a copy not a ref
-            var expenses = new GarletorExpenseTypeModel[Expenses.Count];
+            var expenses = new SdlExpenseTypeModel[Expenses.Count];
             Expenses.CopyTo(expenses); //get a copy not a ref
 
             doMapping(prods, null, goodsArr, false).Wait();
@@ -41,7 +41,7 @@ namespace BelraBex
             Products = SdhProduct.LoadAllESDProducts().Result;
             if (!PostGoods(Products, goodsArr, false, out pMessage)) return false;
 
-            Expenses = GarletorExpenseType.LoadAllForESD().Result;
+            Expenses = SdlExpenseType.LoadAllForESD().Result;
             if (!PostGoods(Expenses, goodsArr, true, out pMessage)) return false;
 
             return validateProductMapping(ref Products, ref Expenses, true, out pMessage);
@@ -63,7 +63,7 @@ namespace BelraBex
 
                             if (isExpense)
                             {
-                                await GarletorExpenseType.Save((GarletorExpenseTypeModel)pProds[i], -1);
+                                await SdlExpenseType.Save((SdlExpenseTypeModel)pProds[i], -1);
                                 break;
                             }
 

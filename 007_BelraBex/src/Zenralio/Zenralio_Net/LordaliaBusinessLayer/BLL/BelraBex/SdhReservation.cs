@@ -234,7 +234,7 @@ namespace BelraBex
                                         FirstName = await DB.SQLGetString(SQLdta, 6),
                                         LastName = await DB.SQLGetString(SQLdta, 7),
                                         RateTotal = await DB.SQLGetDecimal(SQLdta, 8),
-                                        BusinessSource = SdlReferal.GetName(await DB.SQLGetId(SQLdta, 9)),
+                                        BusinessSource = GarletorReferal.GetName(await DB.SQLGetId(SQLdta, 9)),
                                         Nationality = SdlCountry.GetCountryString(await DB.SQLGetId(SQLdta, 10)),
                                         ReservationType = SdlReservationType.GetName(await DB.SQLGetId(SQLdta, 11)),
                                         Remarks = await DB.SQLGetString(SQLdta, 12),

@@ -229,13 +229,13 @@ namespace BelraBex
             bool isSuccessful = true;
             string message = "Statements sent";
 
-            GarletorUserModel user = GarletorCache.Users.First(u => u.UserID == pActiveUserID);
+            SdlUserModel user = GarletorCache.Users.First(u => u.UserID == pActiveUserID);
             if (user == null)
             {
                 throw new Exception(string.Format("User with id of {0} could not be found", pActiveUserID));
             }
 
-            await GarletorActivityLog.AddActivity(
+            await SdlActivityLog.AddActivity(
                $"User, {user.Firstname} {user.Lastname}, emailed statements to all debtors.", Enums.ActivityCategory.Debtors, -1, pActiveUserID
            );
 
@@ -327,7 +327,7 @@ namespace BelraBex
                     }
                     else
                     {
-                        var contact = await GarletorContact.Load(debtor.ContactID);
+                        var contact = await SdlContact.Load(debtor.ContactID);
                         debtorEmail = contact?.EmailAddress;
                     }
 
@@ -364,7 +364,7 @@ namespace BelraBex
                     }
 
                     // Send email
-                    await GarletorMapiEmail.SendServer(email);
+                    await SdlMapiEmail.SendServer(email);
                 }
                 catch (Exception ex)
                 {
@@ -389,7 +389,7 @@ namespace BelraBex
                     ? "All outstanding statements were emailed successfully"
                     : "All outstanding statements were emailed, but some could not be sent";
 
-                await GarletorNote.Save(new GarletorNoteModel
+                await SdlNote.Save(new SdlNoteModel
                 {
                     Description = noteText,
                     UserCreatedID = pActiveUserID
@@ -793,7 +793,7 @@ namespace BelraBex
                     }
                     else if (pDebtor.ContactID > 0)
                     {
-                        pDebtor.Debtor = GarletorContact.GetNameSurname(pDebtor.ContactID).Result + " (Folio" + pDebtor.ReservationID.ToString() + ")";
+                        pDebtor.Debtor = SdlContact.GetNameSurname(pDebtor.ContactID).Result + " (Folio" + pDebtor.ReservationID.ToString() + ")";
                     }
 
                     pDebtors.Add(pDebtor);

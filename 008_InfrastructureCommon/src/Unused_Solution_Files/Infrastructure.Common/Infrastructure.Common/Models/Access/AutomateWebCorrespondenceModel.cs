@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class AutomateWebCorrespondenceModel
+    public partial class AutomateWebCorrespondenceModel
     {
         public struct SMSStruct
         {
@@ -25,7 +25,10 @@ namespace Infrastructure.Common.Models
         {
             Created = 1,
             Cancelled = 2,
-            NoShow = 3
+            NoShow = 3,
+            CREATED = Created,
+            CANCELLED = Cancelled,
+            NOSHOW = NoShow,
         }
 
         public enum Choice1Enum
@@ -38,32 +41,42 @@ namespace Infrastructure.Common.Models
         {
             DateCreated = 1,
             DateArrival = 2,
-            DateDeparture = 3
+            DateDeparture = 3,
+            ArrivalDate = DateArrival,
+            DepartureDate = DateDeparture,
         }
 
         public enum Choice3Enum
         {
             All = 0,
             BookedBy = 1,
-            PayBy = 2
+            PayBy = 2,
+            PaymentResponsibility = PayBy,
         }
         public enum Choice4Enum
         {
             All = 0,
             Guest = 1,
-            Company = 2
+            Company = 2,
+            None = All,
+            Direct = 3,
+            OTA = 4,
         }
         public enum Choice5Enum
         {
             All = 0,
             BookedBy = 1,
-            PayBy = 2
+            PayBy = 2,
+            PaymentResponsibility = PayBy,
         }
         public enum Choice6Enum
         {
             All = 0,
             Guest = 1,
-            Company = 2
+            Company = 2,
+            None = All,
+            Direct = 3,
+            OTA = 4,
         }
         public enum AutoSendEnum
         {
@@ -75,13 +88,17 @@ namespace Infrastructure.Common.Models
         {
             Guest = 0,
             BookedBy = 1,
-            PayBy = 2
+            PayBy = 2,
+            GUEST = Guest,
+            BOOKEDBY = BookedBy,
+            PAYMENTRESPONSIBILITY = PayBy,
         }
 
         public enum ActivityType
         {
             Email = 0,
-            SMS = 1
+            SMS = 1,
+            EMAIL = Email,
         }
 
         public class MultiSelectionStruct

@@ -3,7 +3,7 @@ using Lordalia.Api.Attributes;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Interfaces;
 using Lordalia.Api.Services.Models;
-using Lordalia.Api.Services.Models.Web_Service_Inputs;
+// using Lordalia.Api.Services.Models.Web_Service_Inputs;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Models.Custom_Models;
 using Infrastructure.Common.Structs;

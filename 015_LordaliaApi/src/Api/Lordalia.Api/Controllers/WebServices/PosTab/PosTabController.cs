@@ -2,7 +2,7 @@ using AutoMapper;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
-using Lordalia.Api.CacheLayer;
+// using Lordalia.Api.CacheLayer;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Models.Manager;

@@ -13,7 +13,7 @@ using Microsoft.AspNetCore.Mvc;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
-using static Lordalia.Api.Services.Models.HelperClassStructs;
+// using static Lordalia.Api.Services.Models.HelperClassStructs;
 using System.Linq;
 using System;
 

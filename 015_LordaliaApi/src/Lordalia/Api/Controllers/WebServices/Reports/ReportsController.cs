@@ -7,7 +7,7 @@ using AutoMapper;
 using Domain.Interfaces;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Models.SQLGeneration;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;

@@ -51,7 +51,7 @@ namespace Lordalia.Api.Controllers.WebServices.Activitar
         [Route("SaveBookedActivity")]
         [HttpPost]
         [LordaliaAuthorize]
-        public async Task<ActivitarBookingInfoModel> SaveBookedActivity([System.Web.Http.FromBody] ActivitarBookingInfoModel pData, [System.Web.Http.FromUri] int pActiveUserID)
+        public async Task<ActivitarBookingInfoModel> SaveBookedActivity([FromBody] ActivitarBookingInfoModel pData, [FromQuery] int pActiveUserID)
         {
             var item = await getWebService().SaveBookedActivity(pData, pActiveUserID);
             return item;

@@ -8,7 +8,7 @@ namespace Lordalia.Api.Controllers.WebServices.Products
     using Microsoft.AspNetCore.Mvc;
     using Lordalia.Api.Services.Builders;
     using Lordalia.Api.Services.Communication;
-    using Lordalia.Domain.Helpers;
+    // using Lordalia.Domain.Helpers;
     using Lordalia.Domain.Interfaces;
     using System;
     using System.Collections.Generic;

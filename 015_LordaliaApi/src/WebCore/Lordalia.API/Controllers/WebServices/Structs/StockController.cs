@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.ChannelManagement;
+using static Infrastructure.Common.Structs.ChannelManagement;
 using Lordalia.Api.Attributes;
 using Lordalia.Api.Controllers.WebServices;
 using Lordalia.Api.Services.Builders;

@@ -41,7 +41,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
         #region Extension CloseAndPostVerification
         public static async Task VerifyCloseAndPost(){
-            var list = await GarletorAccountingExports.loadAccountsExported(-1);
+            var list = await SdlAccountingExports.loadAccountsExported(-1);
             list = list.OrderBy(C => C.AccountingExportID).ToList();
 
             decimal totalCharges = 0;
@@ -119,7 +119,7 @@ namespace TorteBex.Accounting_Close_and_Post
         public async Task<DebtorsReportResult> GetReport(DebtorsReports.DebtorType pDebtorType, bool pExcludeDeposits, int pExportId, DateTime pCloseDate, DebtorsReports.ReportType pReportType)
         {
             pCloseDate = pCloseDate.ToEndOfDay();
-            var startDate = await GarletorAccountingExports.GetPreviousExportCloseDate(pExportId);
+            var startDate = await SdlAccountingExports.GetPreviousExportCloseDate(pExportId);
 
             decimal total = 0;
 
@@ -209,7 +209,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 if (pReportType == ReportType.All || pReportType == ReportType.Charges)
                 {
                     List<JObject> objList = new List<JObject>();
-                    (bool success, List<JObject> objList, string errLog) itResult = await GarletorAccountingExports.TaxInvoices(false, false, 1, exportID, mSelectedAccountID, false, false);
+                    (bool success, List<JObject> objList, string errLog) itResult = await SdlAccountingExports.TaxInvoices(false, false, 1, exportID, mSelectedAccountID, false, false);
                     objList = itResult.objList;
 
                     foreach (JObject obj in objList)
@@ -228,7 +228,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     }
 
                     objList = new List<JObject>();
-                    (bool success, List<JObject> objList, string errLog) rcResult = await GarletorAccountingExports.RetainedCredits(false, objList, 1, exportID, mSelectedAccountID);
+                    (bool success, List<JObject> objList, string errLog) rcResult = await SdlAccountingExports.RetainedCredits(false, objList, 1, exportID, mSelectedAccountID);
                     objList = rcResult.objList;
 
                     foreach (JObject obj in objList)
@@ -251,7 +251,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 var objList2 = new List<JObject>();
                 if (pReportType == ReportType.All || pReportType == ReportType.Payments || pReportType == ReportType.Other)
                 {
-                    (bool success, List<JObject> objList, string errLog) pResult = await GarletorAccountingExports.Payments(false, objList2, 1, exportID, mSelectedAccountID, false);
+                    (bool success, List<JObject> objList, string errLog) pResult = await SdlAccountingExports.Payments(false, objList2, 1, exportID, mSelectedAccountID, false);
                     objList2 = pResult.objList;                 
                 }
 
@@ -266,7 +266,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                     foreach (JObject obj in objList2)
                     {
-                        if (GarletorPaymentType.IsRefund(Convert.ToInt32(obj["PaymentTypeID"])))
+                        if (SdlPaymentType.IsRefund(Convert.ToInt32(obj["PaymentTypeID"])))
                         {
                             if (!pExcludeDeposits || obj["OrigTranIsDeposit"] == null || !Convert.ToBoolean(obj["OrigTranIsDeposit"]))
                             {
@@ -321,7 +321,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     }
 
                     objList2 = new List<JObject>();
-                    (bool success, List<JObject> objList, string errLog) eaResult = await GarletorAccountingExports.ExpenseAllocations(false, objList2, 1, exportID, mSelectedAccountID);
+                    (bool success, List<JObject> objList, string errLog) eaResult = await SdlAccountingExports.ExpenseAllocations(false, objList2, 1, exportID, mSelectedAccountID);
                     objList2 = eaResult.objList;
                     foreach (JObject obj in objList2)
                     {
@@ -335,7 +335,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                     objList2 = new List<JObject>();
                     List<JObject> objList2_DEP = new List<JObject>();
-                    (bool success, List<JObject> objList, List<JObject> objList2_DEP, string errLog) cnResult = await GarletorAccountingExports.CreditNotes(false, objList2, objList2_DEP, false, 1, exportID, mSelectedAccountID, false, true);
+                    (bool success, List<JObject> objList, List<JObject> objList2_DEP, string errLog) cnResult = await SdlAccountingExports.CreditNotes(false, objList2, objList2_DEP, false, 1, exportID, mSelectedAccountID, false, true);
                     objList2 = cnResult.objList;
                     objList2_DEP = cnResult.objList2_DEP;
                     foreach (JObject obj in objList2)
@@ -552,7 +552,7 @@ namespace TorteBex.Accounting_Close_and_Post
             {
                 if (mayShow(obj))
                 {
-                    if (Convert.ToInt32(obj["PaymentTypeID"]) > 0 && !(GarletorPaymentType.IsRefund(Convert.ToInt32(obj["PaymentTypeID"]))))
+                    if (Convert.ToInt32(obj["PaymentTypeID"]) > 0 && !(SdlPaymentType.IsRefund(Convert.ToInt32(obj["PaymentTypeID"]))))
                     {
                         DateTime dateEffective = Convert.ToDateTime(obj["DateEffective"]);
 

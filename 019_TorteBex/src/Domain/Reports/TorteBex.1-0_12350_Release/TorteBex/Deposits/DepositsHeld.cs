@@ -257,7 +257,7 @@ namespace TorteBex.Deposits
                 }
                 else
                 {
-                    mExcelView.setCellValue(mRow, mCol++, await GarletorContact.GetTitleSurname(BelraBex.DBUtils.SQLObjectGetId(row[10])).ConfigureAwait(true));
+                    mExcelView.setCellValue(mRow, mCol++, await SdlContact.GetTitleSurname(BelraBex.DBUtils.SQLObjectGetId(row[10])).ConfigureAwait(true));
                     mExcelView.setCellValue(mRow, mCol++, BelraBex.DBUtils.SQLObjectGetDateTime(row[8]).Date.ToString());
                     mExcelView.setCellValue(mRow, mCol++, BelraBex.DBUtils.SQLObjectGetDateTime(row[9]).Date.ToString());
                 }
@@ -272,7 +272,7 @@ namespace TorteBex.Deposits
                 }
                 else
                 {
-                    mExcelView.setCellValue(mRow, mCol++, GarletorReservationStatus.GetReservationStatus(BelraBex.DBUtils.SQLObjectGetId(row[15])).Description);
+                    mExcelView.setCellValue(mRow, mCol++, SdlReservationStatus.GetReservationStatus(BelraBex.DBUtils.SQLObjectGetId(row[15])).Description);
                 }
                 mTotalCanFees += cancellationAmount;
                 mTotalRefunds += refund;

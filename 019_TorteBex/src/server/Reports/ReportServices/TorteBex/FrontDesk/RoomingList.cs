@@ -1,5 +1,5 @@
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using BelraBex;
 using System;
@@ -1083,7 +1083,7 @@ namespace TorteBex.FrontDesk
                 if (BelraBex.DBUtils.SQLObjectGetId(pDR[12]) <= -1)
                     mExcelView.setCellValue(mRow, mCol++, "Guest");
                 else
-                    mExcelView.setCellValue(mRow, mCol++, await SdlAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(pDR[12])));
+                    mExcelView.setCellValue(mRow, mCol++, await GarletorAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(pDR[12])));
             }
 
             //Pay Responsibility
@@ -1092,7 +1092,7 @@ namespace TorteBex.FrontDesk
                 if (BelraBex.DBUtils.SQLObjectGetId(pDR[13]) <= -1)
                     mExcelView.setCellValue(mRow, mCol++, "Guest");
                 else
-                    mExcelView.setCellValue(mRow, mCol++, await SdlAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(pDR[13])));
+                    mExcelView.setCellValue(mRow, mCol++, await GarletorAccount.GetName(BelraBex.DBUtils.SQLObjectGetId(pDR[13])));
             }
 
             //Group Name

@@ -152,7 +152,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                     {
                         DateTime cashupDateObj = await Cashup.GetCashUpDate(data.CashupIDs[0]);
                         posPrintLines.Add(WrapText("Date:" + cashupDateObj.Date.ToString("dd MMM yyyy"), 40));
-                        posPrintLines.Add(WrapText("User:" + GarletorUser.UserDisplayName(data.UserIDs[0]), 40));
+                        posPrintLines.Add(WrapText("User:" + SdlUser.UserDisplayName(data.UserIDs[0]), 40));
                         if (GarletorCache.ActiveVenue.IsHybridDB == false)
                         {
                             posPrintLines.Add(WrapText("Nr:" + data.CashupIDs[0].ToString(), 40));
@@ -893,7 +893,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                         {
                             if (revCenterID != revenueID)
                             {
-                                GarletorLookupElement pos = new GarletorLookupElement();
+                                SdlLookupElement pos = new SdlLookupElement();
                                 /// 0 = Unspesified
                                 if (revenueID == 0)
                                 {
@@ -918,7 +918,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                             {
                                 posPrintLines.Add(CenterText("----------------------------------", false));
                             }
-                            posPrintLines.Add(WrapText("User: " + GarletorUser.UserDisplayName(userID), 40));
+                            posPrintLines.Add(WrapText("User: " + SdlUser.UserDisplayName(userID), 40));
                             CashupManagementTotalStruct revTotals = new CashupManagementTotalStruct();
                             revTotals.Payments = new List<CashupPaymentsList>();
                             foreach (int _cashupID in cashupIDs)
@@ -1475,7 +1475,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                         {
                             if (revCenterID != revenueID)
                             {
-                                GarletorLookupElement pos = new GarletorLookupElement();
+                                SdlLookupElement pos = new SdlLookupElement();
                                 /// 0 = Unspesified
                                 if (revenueID == 0)
                                 {
@@ -1508,7 +1508,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                                     {
                                         posPrintLines.Add(CenterText("----------------------------------", false));
                                     }
-                                    posPrintLines.Add(WrapText("User: " + GarletorUser.UserDisplayName(userID), 40));
+                                    posPrintLines.Add(WrapText("User: " + SdlUser.UserDisplayName(userID), 40));
                                     posPrintLines.Add(WrapText("Nr: " + cashupID.ToString(), 40));
                                     if (!GarletorCache.IsZero(revTotals.SalesInclPosting))
                                     {

@@ -1,3 +1,4 @@
+using DatabaseConfigManager = Lordalia.Api.Services.Models.Manager.DatabaseConfigManager;
 using AutoMapper;
 using Infrastructure.Common.IntegrationsAPI.Models;
 using Microsoft.AspNetCore.Mvc;

@@ -246,7 +246,7 @@ namespace WEBAPI.Controllers
 
             internal async Task<List<OnlinePortalLocalAccount>> LoadLocalAgentAccounts()
             {
-                List<OnlinePortalLocalAccount> lAccounts = await SdlAccount.OnlinePortalGetLocalAccounts(true);
+                List<OnlinePortalLocalAccount> lAccounts = await GarletorAccount.OnlinePortalGetLocalAccounts(true);
                 return load.AllOnlinePortalLocalAgentAccounts = lAccounts;
             }
 
@@ -297,7 +297,7 @@ namespace WEBAPI.Controllers
 
             if (pAccountID > 0 && lReversed)
             {
-                var lDebtorName = await SdlAccount.GetName(pAccountID, null, null);
+                var lDebtorName = await GarletorAccount.GetName(pAccountID, null, null);
                 await SdlActivityLog.AddActivity("User reversed transaction for debtor: " + lDebtorName, ActivityCategory.Transaction, pTranID, pActiveUserID);
             }
 
