@@ -11,7 +11,6 @@ using CurrencyCodes;
 using System.Threading.Tasks;
 using static Infrastructure.Common.GarletorConstants;
 using Logging;
-using Zapper.Common.Utility;
 
 namespace BelraBex
 {

@@ -112,3 +112,93 @@ BEGIN
     SELECT cmpCode FROM authCompanies WHERE cmpActive = 1 AND cmpHosted = 1 ORDER BY cmpCode;
 END
 GO
+
+-- Adds an API row to a company (ApiUrlDao.Insert). Returns one row, column [output]:
+-- 1 = saved, 0 = the company has a row of that name already, -1 = bad arguments or no such company.
+CREATE PROCEDURE [dbo].[authAPIInsert]
+    @cmpCode int,
+    @apiName nvarchar(255),
+    @apiValue nvarchar(1000)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF @cmpCode IS NULL OR @cmpCode < 1 OR @apiName IS NULL OR @apiName = ''
+        OR NOT EXISTS (SELECT 1 FROM authCompanies WHERE cmpCode = @cmpCode)
+    BEGIN
+        SELECT -1 AS [output];
+        RETURN;
+    END
+    IF EXISTS (SELECT 1 FROM authAPIs WHERE cmpCode = @cmpCode AND apiName = @apiName AND apiActive = 1)
+    BEGIN
+        SELECT 0 AS [output];
+        RETURN;
+    END
+    INSERT INTO authAPIs (cmpCode, apiName, apiValue, keyValue, SigningKey, apiActive)
+    VALUES (@cmpCode, @apiName, @apiValue, '',
+            (SELECT MAX(SigningKey) FROM authAPIs WHERE cmpCode = @cmpCode AND apiActive = 1), 1);
+    SELECT 1 AS [output];
+END
+GO
+
+-- Changes the address of a company's API row (ApiUrlDao.Update). Returns [output]: 1 = saved, 0 = not found.
+CREATE PROCEDURE [dbo].[authAPIUpdate]
+    @cmpCode int,
+    @apiName nvarchar(255),
+    @apiValue nvarchar(1000)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF NOT EXISTS (SELECT 1 FROM authAPIs WHERE cmpCode = @cmpCode AND apiName = @apiName AND apiActive = 1)
+    BEGIN
+        SELECT 0 AS [output];
+        RETURN;
+    END
+    UPDATE authAPIs SET apiValue = @apiValue WHERE cmpCode = @cmpCode AND apiName = @apiName AND apiActive = 1;
+    SELECT 1 AS [output];
+END
+GO
+
+-- Removes a company's API row (ApiUrlDao.Delete). Returns [output]: 1 = deleted, 0 = not found.
+CREATE PROCEDURE [dbo].[authAPIDelete]
+    @cmpCode int,
+    @apiName nvarchar(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF NOT EXISTS (SELECT 1 FROM authAPIs WHERE cmpCode = @cmpCode AND apiName = @apiName)
+    BEGIN
+        SELECT 0 AS [output];
+        RETURN;
+    END
+    DELETE FROM authAPIs WHERE cmpCode = @cmpCode AND apiName = @apiName;
+    SELECT 1 AS [output];
+END
+GO
+
+-- Stores the signing key of a company on its API rows (ApiUrlDao.UpdateSigningKey; authAPISel hands it out).
+-- A key already there is only replaced when @Overwrite is 1. Returns [output]: 1 = saved (or the same key is
+-- there already), 0 = another key exists and was kept, -1 = bad arguments or the company has no API row.
+CREATE PROCEDURE [dbo].[authAPISigningKeyUpdate]
+    @cmpCode int,
+    @SigningKey nvarchar(1000),
+    @Overwrite int = 0
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF @cmpCode IS NULL OR @cmpCode < 1 OR @SigningKey IS NULL OR @SigningKey = ''
+        OR NOT EXISTS (SELECT 1 FROM authAPIs WHERE cmpCode = @cmpCode AND apiActive = 1)
+    BEGIN
+        SELECT -1 AS [output];
+        RETURN;
+    END
+    IF ISNULL(@Overwrite, 0) = 0
+        AND EXISTS (SELECT 1 FROM authAPIs WHERE cmpCode = @cmpCode AND apiActive = 1
+                    AND ISNULL(SigningKey, '') <> '' AND SigningKey <> @SigningKey)
+    BEGIN
+        SELECT 0 AS [output];
+        RETURN;
+    END
+    UPDATE authAPIs SET SigningKey = @SigningKey WHERE cmpCode = @cmpCode AND apiActive = 1;
+    SELECT 1 AS [output];
+END
+GO

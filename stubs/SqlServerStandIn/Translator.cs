@@ -488,7 +488,8 @@ namespace SqlServerStandIn
             return $"ts_convert({x}, '{t}', {st}, '{from}'{(tryMode ? ", 1" : "")})";
         }
 
-        static string PartName(ScalarExpression e) => e is ColumnReferenceExpression c ? c.MultiPartIdentifier.Identifiers.Last().Value : e is StringLiteral s ? s.Value : "day";
+        static string PartName(ScalarExpression e) => e is ColumnReferenceExpression c ? c.MultiPartIdentifier.Identifiers.Last().Value : e is StringLiteral s ? s.Value
+            : e.ScriptTokenStream != null && e.FirstTokenIndex >= 0 ? e.ScriptTokenStream[e.FirstTokenIndex].Text : "day";
 
         string Function(FunctionCall f, Scope sc, out SqlType t)
         {

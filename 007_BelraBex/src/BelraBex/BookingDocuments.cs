@@ -78,17 +78,17 @@ namespace BelraBex
 
                     DB.AddParameter("@ReservationID", DbType.Int32, pModel.ReservationID, ParameterDirection.Input);
                     DB.AddParameter("@DepositInvoiceSent", DbType.Boolean, pModel.DepositInvoiceSent, ParameterDirection.Input);
-                    DB.AddParameter("@DepositInvoiceDateSent", DbType.DateTime, pModel.DepositInvoiceDateSent.SQLSetDateTimeParm(), ParameterDirection.Input);
+                    DB.AddParameter("@DepositInvoiceDateSent", DbType.DateTime, DBUtils.SQLSetDateTimeParm(pModel.DepositInvoiceDateSent), ParameterDirection.Input);
                     DB.AddParameter("@ConfirmationSent", DbType.Boolean, pModel.ConfirmationSent, ParameterDirection.Input);
-                    DB.AddParameter("@ConfirmationDateSent", DbType.DateTime, pModel.ConfirmationDateSent.SQLSetDateTimeParm(), ParameterDirection.Input);
+                    DB.AddParameter("@ConfirmationDateSent", DbType.DateTime, DBUtils.SQLSetDateTimeParm(pModel.ConfirmationDateSent), ParameterDirection.Input);
 
                     DB.AddParameter("@eGuestSent", DbType.Boolean, pModel.eGuestSent, ParameterDirection.Input);
-                    DB.AddParameter("@eGuestDateSent", DbType.DateTime, pModel.eGuestDateSent.SQLSetDateTimeParm(), ParameterDirection.Input);
+                    DB.AddParameter("@eGuestDateSent", DbType.DateTime, DBUtils.SQLSetDateTimeParm(pModel.eGuestDateSent), ParameterDirection.Input);
                     DB.AddParameter("@eGuestRecieved", DbType.Boolean, pModel.eGuestReceived, ParameterDirection.Input);
-                    DB.AddParameter("@eGuestDateRecieved", DbType.DateTime, pModel.eGuestDateRecieved.SQLSetDateTimeParm(), ParameterDirection.Input);
+                    DB.AddParameter("@eGuestDateRecieved", DbType.DateTime, DBUtils.SQLSetDateTimeParm(pModel.eGuestDateRecieved), ParameterDirection.Input);
 
                     DB.AddParameter("@AutoCancelWarningSent", DbType.Boolean, pModel.AutoCancelWarningSent, ParameterDirection.Input);
-                    DB.AddParameter("@AutoCancelWarningDateSent", DbType.DateTime, pModel.AutoCancelWarningDateSent.SQLSetDateTimeParm(), ParameterDirection.Input);
+                    DB.AddParameter("@AutoCancelWarningDateSent", DbType.DateTime, DBUtils.SQLSetDateTimeParm(pModel.AutoCancelWarningDateSent), ParameterDirection.Input);
 
                     pModel.Saved = (await DB.ExecuteNonQuery() > 0);
 

@@ -1,8 +1,6 @@
 using System;
 using Infrastructure.Web.Api.Interfaces.Common;
 using DatabaseHandlers;
-using SyncQueue;
-using InfrastructureConstants;
 
 namespace BelraBex
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using BrameviaDebtors;
-using GarletorHousekeeping;
 
 namespace BelraBex
 {

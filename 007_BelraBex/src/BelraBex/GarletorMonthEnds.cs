@@ -337,7 +337,7 @@ namespace BelraBex
                                         ") AND T.DateCreated < @Date))";
                                     decimal refunds = 0, prevPayments = 0;
                                     DB.CreateCommand(sql);
-                                    DB.AddParameter("@Date", DbType.DateTime, data.CreatedDate.SQLSetDateTimeParm(),
+                                    DB.AddParameter("@Date", DbType.DateTime, DBUtils.SQLSetDateTimeParm(data.CreatedDate),
                                         ParameterDirection.Input);
                                     using (var SQLdta = await DB.ExecuteReader())
                                     {

@@ -10,7 +10,6 @@ using Infrastructure.Common.Utilities;
 using Logging;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using SdlMyJobs;
 using Infrastructure.Common.Enums;
 
 namespace BelraBex

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DatabaseHandlers;
 using System.Data;
 using Infrastructure.Common.Structs;
-using NightsbridgePosApi.Methods;
 using System.Linq;
 using Logging;
 using Infrastructure.Common.Models;

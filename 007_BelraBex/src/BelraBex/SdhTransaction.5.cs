@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using BelraBex.Services;
 
 namespace BelraBex
 {

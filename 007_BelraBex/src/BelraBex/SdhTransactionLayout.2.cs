@@ -15,8 +15,8 @@ namespace BelraBex
 
         // bool mShowLocalRates;
 
-        void packDispInfo(out sTransDispInfo info, SdhTransactionModel trans, List<SdhTransactionModel> translist, bool isPackage,
-            decimal pLevies, decimal pLevyTaxes)
+        void packDispInfo(out sTransDispInfo info, SdhTransactionModel trans, List<SdhTransactionModel> translist, bool isPackage = false,
+            decimal pLevies = 0, decimal pLevyTaxes = 0)
         {
             SdlVenueInfoModel activeVenue = SdlCache.ActiveVenue;
 

@@ -1,4 +1,5 @@
 using System;
+using Environment = System.Environment;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -16,7 +17,6 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
-using SdlSearch;
 
 namespace BelraBex
 {

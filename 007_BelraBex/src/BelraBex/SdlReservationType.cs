@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using BelraBex.Extensions;
 
 namespace BelraBex
 {

@@ -14,7 +14,6 @@ using System.Web.Profile;
 using CurrencyCodes;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using DatabaseHandlers.SageSage50ML;
 using Infrastructure.Common.BaseClasses;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Interfaces;
@@ -23,7 +22,6 @@ using Infrastructure.Common.Security;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
-using CyvavelPosApi;
 using sharpPDF;
 using TCPClient;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlTypes;
 using System.Collections.Generic;
-using Lordalia.CAMSDatabaseService;
-using Lordalia.DatabaseHandlerWrapper;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
 using System.Xml.Linq;

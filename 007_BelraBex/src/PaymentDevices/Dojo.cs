@@ -90,7 +90,7 @@ namespace PaymentDevices.Dojo
                 }
                 
                 //Create Payment Intent (Refunds don't follow this process)
-                if (pDPData.DeviceTransactionType != (int)Counts.PaymentDevices.DeviceTransactionTypes.Refund)
+                if (pDPData.DeviceTransactionType != (int)PDTxnType.Refund)
                 {
                     string jsonResponse = await SendDojoRequest("{\"amount\": {\"value\": " + pDPData.Amount.ToString() + ",\"currencyCode\": \"" + mCurrencyCode + "\"},\"reference\": \"" + pDPData.TransactionReference + "\",\"cardHolderNotPresent\": \"false\"}", "payment-intents", "");
                     if (jsonResponse.Contains("id"))
@@ -128,7 +128,7 @@ namespace PaymentDevices.Dojo
                 //Create Session for processing.
                 string sessionJsonResponse;
                 String jsonRequest = "";
-                if (pDPData.DeviceTransactionType == (int)Counts.PaymentDevices.DeviceTransactionTypes.Refund)
+                if (pDPData.DeviceTransactionType == (int)PDTxnType.Refund)
                 {
                     jsonRequest = "{" +
                         "\"terminalId\": \"" + mDojoTerminalID + "\"," +
@@ -215,7 +215,7 @@ namespace PaymentDevices.Dojo
 
                 await BelraBex.GarletorPaymentDevices.SaveCardMachineStatus(pDPData.PaymentDeviceID, "HALTMESSAGES");
 
-                if (pDPData.DeviceTransactionType == (int)Counts.PaymentDevices.DeviceTransactionTypes.Refund)
+                if (pDPData.DeviceTransactionType == (int)PDTxnType.Refund)
                 {
                     result = GetRefundResult(tSL, pDPData);
                     WriteToDatabase(terminalSessionLoopResponseText, pDPData, result.Successful);
@@ -311,7 +311,7 @@ namespace PaymentDevices.Dojo
 
                 await BelraBex.GarletorPaymentDevices.SaveCardMachineStatus(localData.PaymentDeviceID, "HALTMESSAGES");
 
-                if (localData.DeviceTransactionType == (int)Counts.PaymentDevices.DeviceTransactionTypes.Refund)
+                if (localData.DeviceTransactionType == (int)PDTxnType.Refund)
                 {
                     result = GetRefundResult(tSL, localData);
                     WriteToDatabase(terminalSessionLoopResponseText, localData, result.Successful);
@@ -406,7 +406,7 @@ namespace PaymentDevices.Dojo
             returnValue.TransactionReference = pir.id;
             returnValue.Amount = (decimal)((decimal)pDPData.Amount / (decimal)100);
             returnValue.GratuityAmount = (decimal)((double)pir.tipsAmount.value / (double)100);
-            returnValue.DeviceTransactionType = pir.refundedAmount > 0 ? (int)Counts.PaymentDevices.DeviceTransactionTypes.Refund : (int)Counts.PaymentDevices.DeviceTransactionTypes.Sale;
+            returnValue.DeviceTransactionType = pir.refundedAmount > 0 ? (int)PDTxnType.Refund : (int)PDTxnType.Sale;
             returnValue.TransactionComment = " - " + pir.paymentDetails.transactionID;
             return returnValue;
         }
@@ -426,7 +426,7 @@ namespace PaymentDevices.Dojo
             returnValue.TransactionReference = pDPData.RefundTransactionReference;
             returnValue.Amount = (decimal)((decimal)pDPData.Amount / (decimal)100);
             returnValue.GratuityAmount = decimal.Zero;
-            returnValue.DeviceTransactionType = (int)Counts.PaymentDevices.DeviceTransactionTypes.Refund;
+            returnValue.DeviceTransactionType = (int)PDTxnType.Refund;
             returnValue.TransactionComment = " - " + pDPData.RefundTransactionReference;
             return returnValue;
         }

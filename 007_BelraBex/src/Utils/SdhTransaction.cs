@@ -69,7 +69,7 @@ namespace BelraBex
             return _clause;
         }
 
-        public static async Task CancelConferenceTransactions(int pConfID, int pActiveUserID, bool pIsCancellation, IDatabase? DB = null, DbTransaction? pDBTran = null)
+        public static async Task CancelConferenceTransactions(int pConfID, int pActiveUserID, bool pIsCancellation = true, IDatabase? DB = null, DbTransaction? pDBTran = null)
         {
             if (pConfID <= 0) return;
             TransactionEditBatch batch = new TransactionEditBatch();

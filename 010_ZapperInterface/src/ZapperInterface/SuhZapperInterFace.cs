@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Zapper.QRCode.Enums;
+using Currency = Zapper.QRCode.Enums.Currency;
 using Zapper;
 using Zapper.QRCode.Configuration;
 using Newtonsoft.Json.Linq;
@@ -12,17 +13,16 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using System.Net;
 using System.Data.SqlTypes;
-using Zapper.QRCode.Models;
 using Logging;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Utilities;
 using System.Data.Common;
 using BelraBex.Point_Of_Sale.Controllers;
 using BelraBex;
-using BelraBex.Utils;
+using static BelraBex.Utils;
 
 namespace ZapperInterface
 {
@@ -387,7 +387,7 @@ namespace ZapperInterface
                         {
                             pTran.Tax1ID = _taxInfos[0].mTaxID;
                             vatlable = pTran.TaxLabel;
-                            pTran.Tax1 = SdhTaxes.CalculateTax(ref islongstay, pTran.Amount, _taxInfos[0].mTaxID, pTran.ProductID, Methods.GetCurrentDate().Date, ref vatlable, pTran.Quantity, false, pTran.RateNameID);
+                            pTran.Tax1 = SdhTaxes.CalculateTax(out islongstay, pTran.Amount, _taxInfos[0].mTaxID, pTran.ProductID, Methods.GetCurrentDate().Date, ref vatlable, pTran.Quantity, false, pTran.RateNameID);
                             pTran.TaxLabel = vatlable;
                             pTran.Tax1Perc = _taxInfos[0].mPercentage;
                             pTran.IsLongStay = islongstay;
@@ -489,7 +489,7 @@ namespace ZapperInterface
 
             
 
-            string closeUrl = string.Format(@"https://api.zapper.com/business/api/v1/merchants/{0}/sites/{1}/invoices?externalReference={2}", SdlCache.ActiveVenue.ZapperMerchantID, pSiteID,pPayment.invoiceExternalReference);
+            string closeUrl = string.Format(ZapperConfiguration.ApiUrl + @"/business/api/v1/merchants/{0}/sites/{1}/invoices?externalReference={2}", SdlCache.ActiveVenue.ZapperMerchantID, pSiteID,pPayment.invoiceExternalReference);
             WebRequests.DoWebRequest(new WebRequests.RequestStruct { AuthorizeHeader = false, ContentType = "application/json", Method = "DELETE", LogType = LordaliaLogType.ZAPPER, ExtraHeaders = extraHeaders, URL = closeUrl }, true);
 
         }
@@ -515,7 +515,7 @@ namespace ZapperInterface
                 h.Value = SdlCache.ActiveVenue.ZapperKey.ToString().Replace("-", "");
                 extraHeaders.Add(h);
 
-                string json = WebRequests.DoWebRequest(new WebRequests.RequestStruct { AuthorizeHeader = false, Accept = "application/json", Method = "GET", LogType = LordaliaLogType.ZAPPER, URL = string.Format(@"https://api.zapper.com/business/api/v1/merchants/{0}/sites/{1}/payments?externalReference={2}", SdlCache.ActiveVenue.ZapperMerchantID,pSiteID, reference), ExtraHeaders = extraHeaders }, true);
+                string json = WebRequests.DoWebRequest(new WebRequests.RequestStruct { AuthorizeHeader = false, Accept = "application/json", Method = "GET", LogType = LordaliaLogType.ZAPPER, URL = string.Format(ZapperConfiguration.ApiUrl + @"/business/api/v1/merchants/{0}/sites/{1}/payments?externalReference={2}", SdlCache.ActiveVenue.ZapperMerchantID,pSiteID, reference), ExtraHeaders = extraHeaders }, true);
                 if (json != null && !string.IsNullOrEmpty(json.ToString()) && json.ToString().StartsWith("["))
                 {
                     JArray localTransactions = JArray.Parse(json.ToString());

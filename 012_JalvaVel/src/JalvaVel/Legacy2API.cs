@@ -10,7 +10,7 @@ using Logging;
 using JalvaVel.Properties;
 using System.Xml;
 using System.Globalization;
-//using CurrencyCodes;
+using CurrencyCodes;
 //using Infrastructure.Common.ExternalApis;
 
 namespace JalvaVel

@@ -1,12 +1,12 @@
 using ChannelManagement;
-using CurrencyCodes.Common;
+// using CurrencyCodes.Common; (no such namespace: nothing of it is used)
 using DatabaseHandlers;
-using Infrastructure.Common.Data;
+// using Infrastructure.Common.Data; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.POS;
-using Infrastructure.Common.Models.SdlReportModels;
-using Infrastructure.Common.Response;
-using Infrastructure.Common.GarletorEnums;
+// using Infrastructure.Common.Models.POS; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Models.SdlReportModels;
+// using Infrastructure.Common.Response; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.GarletorEnums; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using TorteBex;
@@ -24,7 +24,7 @@ using TorteBex.Transactions;
 using BelraBex;
 using BelraBex.Point_Of_Sale.Common;
 using BelraBex.Point_Of_Sale.Controllers;
-using BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncUp;
+using static BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncUp;
 using BelraBex.Point_Of_Sale.Processes;
 using BelraBex.Point_Of_Sale.Receipts;
 using BelraBex.Point_Of_Sale.Transfers;

@@ -5,7 +5,7 @@ using WEBAPI.Attributes;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using BelraBex.Point_Of_Sale.Controllers;
-using BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncDown;
+using static BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncDown;
 using Microsoft.AspNetCore.Http;
 using Infrastructure.Common.Utilities;
 

@@ -24,7 +24,7 @@ public static class DependencyInjection
                                                                                          HasRetention         = true };
         }
 
-        lOptions.Categories[StorageCategory.Reports].FileSystemBasePath       = Utils.DefaultReportsPath();
+        lOptions.Categories[StorageCategory.Reports].FileSystemBasePath       = BelraBex.Utils.DefaultReportsPath();
 
         if(lOptions.Categories.ContainsKey(StorageCategory.Attachments) == false)
         {

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 namespace BelraBex
 {
-    public static class ExtensionMethods
+    public static partial class ExtensionMethods
     {
         #region Image Related Utils
 

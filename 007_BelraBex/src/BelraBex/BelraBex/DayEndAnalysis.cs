@@ -3,7 +3,6 @@ using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using NightsbridgePosApi;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using Infrastructure.Common.Utilities;
 using Infrastructure.Common.Enums;
 

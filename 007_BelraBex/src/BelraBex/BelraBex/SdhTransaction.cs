@@ -14,7 +14,6 @@ using Wrapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
 using Microsoft.SqlServer.Server;
-using OpenHtmlToPdf;
 using Infrastructure.Common.Utilities;
 
 namespace BelraBex

@@ -1,8 +1,5 @@
 using AutoMapper;
 using Infrastructure.Common.Models;
-using IntegrationUtils.ExternalApiHandlers;
-using GarletorDatabaseHandlers.CashUpHelpers.TransRatesHandlers;
-using Order;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

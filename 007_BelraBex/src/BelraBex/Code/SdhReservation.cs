@@ -4,7 +4,6 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.PMS2WEB.Models;
 using Infrastructure.Common.Structs;
-using BelraBex.Code.Cache;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,6 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
+using DatabaseHandlers.Extensions;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;

@@ -732,7 +732,7 @@ namespace BelraBex
         /// <param name="pReason">The reason the transactions are cancelled. This will be logged to indicate the reason.</param>
         /// <param name="pActiveUserID">The primary key of the <see cref="SdlUserModel"/> that is executing the operation.</param>
         /// <param name="pIsCancellation">Indicates that transaction action is cancellation related and should not validate "IsClosed"</param>
-        public static async Task<bool> CancelAllTransactions(int pReservationID, bool pIsGroup, string pReason, int pActiveUserID, bool pIsCancellation)
+        public static async Task<bool> CancelAllTransactions(int pReservationID, bool pIsGroup, string pReason, int pActiveUserID, bool pIsCancellation = true)
         {
             return await CancelAllTransactions(pReservationID, pIsGroup, pReason, false, pActiveUserID, pIsCancellation);
         }

@@ -10,7 +10,6 @@ using Infrastructure.Common.Models;
 using Logging;
 using System.Data.Common;
 using DatabaseHandlers.DatabaseInterface;
-using CodeGeneratorCommon.Texts;
 using Infrastructure.MISM.Models;
 using Infrastructure.MISM.Enums;
 

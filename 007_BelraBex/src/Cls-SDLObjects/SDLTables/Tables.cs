@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-    public class Tables
+    public partial class Tables
     {
         public static async Task<List<ColumnModel>> TableColumns(string pTableName)
         {

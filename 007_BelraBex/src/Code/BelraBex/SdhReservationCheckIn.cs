@@ -8,13 +8,12 @@ using Infrastructure.Languages;
 using BelraBex.HTMLDocParams;
 
 using DatabaseHandlers;
-using DatabaseHandlers.Events;
-using DatabaseHandlers.SqlDbHandler;
 using DatabaseHandlers.DatabaseInterface;
 
 using Logging;
 
 using System;
+using Environment = System.Environment;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlTypes;

@@ -8,7 +8,6 @@ using ActivityLog = Logging.ActivityLog;
 using Crypter = Infrastructure.Common.Utilities.Crypter;
 using CustomLogger = Logging.CustomLogger;
 using DatabaseHandler = DatabaseHandlers.DatabaseHandler;
-using Enums = Infrastructure.Common.Enums;
 using IDatabase = DatabaseHandlers.DatabaseInterface.IDatabase;
 using Methods = Infrastructure.Common.Utilities.Methods;
 using Structs = Infrastructure.Common.Structs;

@@ -336,32 +336,32 @@ namespace BelraBex
                             transaction.Amount = await DB.SQLGetDecimal(SQLdta, 7);
                             transaction.VAT = await DB.SQLGetDecimal(SQLdta, 8);
                             transaction.Nett = await DB.SQLGetDecimal(SQLdta, 9);
-                            transaction.CCType = await DB.SQLGetText(SQLdta, 10);
-                            transaction.Field2 = await DB.SQLGetText(SQLdta, 11);
-                            transaction.Field3 = await DB.SQLGetText(SQLdta, 12);
-                            transaction.Field4 = await DB.SQLGetText(SQLdta, 13);
-                            transaction.LinkReference = await DB.SQLGetText(SQLdta, 14);
+                            transaction.CCType = await DB.SQLGetString(SQLdta, 10);
+                            transaction.Field2 = await DB.SQLGetString(SQLdta, 11);
+                            transaction.Field3 = await DB.SQLGetString(SQLdta, 12);
+                            transaction.Field4 = await DB.SQLGetString(SQLdta, 13);
+                            transaction.LinkReference = await DB.SQLGetString(SQLdta, 14);
                             transaction.Kitchen = (await DB.SQLGetInt32(SQLdta, 15)) == 1 ? LordaliaKitchenStatuses.KitchenOrder : LordaliaKitchenStatuses.Dispatched;
                             transaction.IsVoid = (await DB.SQLGetInt32(SQLdta, 16)) == 1;
-                            transaction.User = await DB.SQLGetText(SQLdta, 17);
-                            transaction.TransactionType = await DB.SQLGetText(SQLdta, 18);
+                            transaction.User = await DB.SQLGetString(SQLdta, 17);
+                            transaction.TransactionType = await DB.SQLGetString(SQLdta, 18);
                             transaction.ContactID = await DB.SQLGetId(SQLdta, 19);
-                            transaction.Client = await DB.SQLGetText(SQLdta, 20);
-                            transaction.Notify = await DB.SQLGetText(SQLdta, 21);
-                            transaction.Account = await DB.SQLGetText(SQLdta, 23);
+                            transaction.Client = await DB.SQLGetString(SQLdta, 20);
+                            transaction.Notify = await DB.SQLGetString(SQLdta, 21);
+                            transaction.Account = await DB.SQLGetString(SQLdta, 23);
                             transaction.AccountTypeID = await DB.SQLGetId(SQLdta, 24, 1);
-                            transaction.ResNo = await DB.SQLGetText(SQLdta, 25);
+                            transaction.ResNo = await DB.SQLGetString(SQLdta, 25);
                             transaction.ProductID = await DB.SQLGetId(SQLdta, 26);
-                            transaction.Product = await DB.SQLGetText(SQLdta, 27);
+                            transaction.Product = await DB.SQLGetString(SQLdta, 27);
                             transaction.ProductType = (ProductType)(await DB.SQLGetInt32(SQLdta, 28));
-                            transaction.TableNumber = await DB.SQLGetText(SQLdta, 29);
+                            transaction.TableNumber = await DB.SQLGetString(SQLdta, 29);
 
                             transaction.PaymentTypeID = await DB.SQLGetId(SQLdta, 30);
-                            transaction.PPaymentType = await DB.SQLGetText(SQLdta, 31);
-                            transaction.PCCType = await DB.SQLGetText(SQLdta, 32);
-                            transaction.PMemo = await DB.SQLGetText(SQLdta, 33);
-                            transaction.POrderNo = await DB.SQLGetText(SQLdta, 34);
-                            transaction.ProductClient = await DB.SQLGetText(SQLdta, 35);
+                            transaction.PPaymentType = await DB.SQLGetString(SQLdta, 31);
+                            transaction.PCCType = await DB.SQLGetString(SQLdta, 32);
+                            transaction.PMemo = await DB.SQLGetString(SQLdta, 33);
+                            transaction.POrderNo = await DB.SQLGetString(SQLdta, 34);
+                            transaction.ProductClient = await DB.SQLGetString(SQLdta, 35);
 
                             if (pDayEndNo > 0)
                             {

@@ -21,6 +21,23 @@ namespace Infrastructure.Common.Enums
         RefundCard = PaymentTypeConsts.RefundCreditCard,
         RefundBankTransfer = PaymentTypeConsts.RefundBankTransfer,
         RetainedCredit = PaymentTypeConsts.RetainedCredit,
+        Payment = PaymentTypeConsts.Payment,
+        BPayRefund = PaymentTypeConsts.BPayRefund,
+        // Names that callers give the same payment types:
+        // supplier payments are the payouts (DayEnd adds them to the payouts total and shows their PayoutReason)
+        Supplier_Payment = Payout,
+        // Dashboard colours it as a bank transfer
+        AccountTransfer = BankTransfer,
+        // EFT is the bank transfer; the manual card refund is the credit card refund
+        EftRefund = RefundBankTransfer,
+        CreditCardRefundManual = RefundCard,
+        // refunds made through a card device (BPay, Monetica)
+        DeviceRefund = BPayRefund,
+        CreditCardRefundMonetica = BPayRefund,
+        // a payment received from the guest
+        GuestPayment = Payment,
+        // journal transfers to a debtor's account
+        Debtor = Transfer,
     }
 
     /// <summary>
@@ -51,5 +68,14 @@ namespace Infrastructure.Common.Enums
         CheckedOut = ReservationStatusConsts.CheckedOut,
         ActiveOut = ReservationStatusConsts.ActiveOut,
         Blocked = ReservationStatusConsts.Blocked,
+        // The reports that exclude cancelled bookings exclude status 5 (RoomingListSummarised, TotalRevenueSelected)
+        Cancelled = ReservationStatusConsts.Blocked,
+        CancelledReservation = Cancelled,
+        // Checked out with the room still active: the POS lists these with the in-house guests when ActiveOutsInPOS is set
+        DayVisit = ReservationStatusConsts.ActiveOut,
+        LocalCheckedOut = ReservationStatusConsts.ActiveOut,
+        // A no-show kept for its balance (SdhGroupReservation.NoShow); no number for it in the code: the next free one
+        NoShow = 6,
+        NoShowReservation = NoShow,
     }
 }

@@ -4,7 +4,7 @@ using Infrastructure.Common.Enums;
 
 namespace Infrastructure.Common.Models
 {
-    public class SdhMonthRatesModel
+    public partial class SdhMonthRatesModel
     {
         public SdhMonthRatesModel()
         {

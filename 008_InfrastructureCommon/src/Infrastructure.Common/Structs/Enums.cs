@@ -162,7 +162,10 @@ namespace Infrastructure.Common.Enums
         Child1,
         Child2,
         Child3,
-        Unit
+        Unit,
+        Adult = Adults,
+        // not determined: -1, as the code marks unset values
+        Undefined = -1
     }
 
     public enum InvoiceDisplay
@@ -243,6 +246,10 @@ namespace Infrastructure.Common.Enums
         Room = IsAccommodation,
         Extra = NonAccommodation,
         Conference = IsConference,
+        // Kinds of product type that a transaction carries (SdTransactions.ProductTypeType); not numbered in the code: the next free ones
+        AccommodationBreakfast = 4,
+        Meals = 5,
+        Venue = 6,
     }
 
     public enum ProductTypeConsts
@@ -520,6 +527,7 @@ namespace Infrastructure.Common.Enums
         None = 0,
         Always = 1,
         DayEnd = 2,
+        xNone = None,
     }
 
     public enum DateSelectionConsts
@@ -660,7 +668,53 @@ namespace Infrastructure.Common.Enums
     {
         MonthEnd = 1,
         DayEnd = 2,
-        CloseAndPost = 3
+        CloseAndPost = 3,
+        // The names the accounting exports and reports use; the code gives no numbers for them: in the order listed
+        MYOB = 4,
+        CustomerInvoices = 5,
+        Comparison = 6,
+        SalesRecon = 7,
+        WEEKLY = 8,
+        Manual = 9,
+        Pastel = 10,
+        Detailed = 11,
+        AccountingClosed = 12,
+        Recon = 13,
+        AccountingExport = 14,
+        Pnl = 15,
+        Export = 16,
+        REPORT_ACCOUNTING_SALES = 17,
+        Gl = 18,
+        CodeBEPastelSage = 19,
+        SimphonyBalances = 20,
+        Operations = 21,
+        ManualXML = 22,
+        TrialBalance = 23,
+        StartMonthEnd = 24,
+        SageDesktop = 25,
+        Sage50Export = 26,
+        Resort2020 = 27,
+        Macro = 28,
+        JournalEntry = 29,
+        EndMonthEnd = 30,
+        DateRange = 31,
+        CodeBEZohoBooks = 32,
+        CodeBEReSeal = 33,
+        Accommodation = 34,
+        Sage200Export = 35,
+        PastelExport = 36,
+        Pastel10Export = 37,
+        POS = 38,
+        Micro = 39,
+        ExportFundsTransfer = 40,
+        EXPORTED_ACCOUNTING_EXPORT = 41,
+        AccountingSummaryExport = 42,
+        // other spellings of the same kinds
+        TrailBalance = TrialBalance,
+        AccountingExports = AccountingExport,
+        SalesReconReport = SalesRecon,
+        REPORT_ACCOUNTING_MONTHENDS = MonthEnd,
+        MonthendReport = MonthEnd
     }
 
     public enum ReportType
@@ -732,6 +786,87 @@ namespace Infrastructure.Common.Enums
         Accounts = Account,
         Contacts = Contact,
         Product = Products,
+        // Other names of the same categories
+        Invoices = Invoice,
+        Reservations = Reservation,
+        ReservationChanged = Reservation,
+        ReservationConfirm = Reservation,
+        Booking = Reservation,
+        ReservationActivity = Reservation,
+        Activity_Reservation_Modified = Reservation,
+        EditReservation = Reservation,
+        BookingReInstated = Reservation,
+        BookingCancelled = Reservation,
+        SpecialRequests = Reservation,
+        Conferencing = Conference,
+        ConferenceReservations = Conference,
+        ConferenceRoomTypes = Conference,
+        AutomatedReport = AutomatedReports,
+        AC_AUTOMATED_CORRESPONDENCE = AutomatedCorrespondence,
+        SdhCustomDocs = CustomDocuments,
+        StockMaster = Stock,
+        StockManagement = Stock,
+        StockIssue = Stock,
+        StockControl = Stock,
+        Inventory = Stock,
+        GoodsReceived = Stock,
+        ProductIssue = Stock,
+        Point_Of_Sale = POS,
+        PosTab = POS,
+        POSTender = POS,
+        POSSetup = POS,
+        Table = POS,
+        TRANSACTION = Transaction,
+        TransUpdated = Transaction,
+        SaveRoomRate = Rates,
+        Sales_Rates_History_Log = Rates,
+        ActivityRoomRates = Rates,
+        SurveyReplied = Reviews,
+        Product_Category = Products,
+        ProductCategories = Products,
+        SystemMaintenance = System,
+        Maintenance = System,
+        DatabaseChange = System,
+        Updates = System,
+        ActivityUpdate = System,
+        SDH = System,
+        SdlFunction = System,
+        Guestroom = Housekeeping,
+        // Categories the callers name that the list above does not have; no numbers in the code: the next ones, in the order listed
+        Marketing = 19,
+        Quote = 20,
+        ExpenseType = 21,
+        Setup = 22,
+        RoomTypes = 23,
+        Web = 24,
+        Report = 25,
+        OwnerRooms = 26,
+        LoginLogout = 27,
+        Finance = 28,
+        Sales = 29,
+        Other = 30,
+        MailingList = Marketing,
+        Settings = Setup,
+        SETUPS = Setup,
+        SETUP = Setup,
+        Configuration = Setup,
+        InterfaceChange = Setup,
+        ActivityCategoryParameterChanged = Setup,
+        Admin = Setup,
+        Management = Setup,
+        Reports = Report,
+        LogOn_Off = LoginLogout,
+        Login = LoginLogout,
+        Operator = LoginLogout,
+        Financial = Finance,
+        FIN = Finance,
+        Billing = Finance,
+        SalesUpdate = Sales,
+        SalesActivity = Sales,
+        Generic = Other,
+        Modify = Other,
+        Edit = Other,
+        search = Other,
     }
 
     public enum DayType
@@ -1102,7 +1237,31 @@ namespace Infrastructure.Common.Enums
     {
         Unit = 0,
         Volume = 1,
-        Weight = 2
+        Weight = 2,
+        // Other names of the same IDs. A bulk product of type 1 is counted in thousandths, of type 2 in millionths
+        // (StockCloseOnHandDetails: "MeasurementTypeID == 1 ? 1000 : 1000000"); each name takes the ID whose
+        // divisor the code applies to it.
+        Units = Unit,
+        Quantity = Unit,
+        Count = Unit,
+        None = Unit,
+        Litres = Volume,
+        ML = Volume,
+        Grams = Volume,
+        Kg = Volume,
+        kgs = Volume,
+        mteLiquids = Volume,
+        Liquids = Volume,
+        Decimals = Volume,
+        Millilitres = Weight,
+        L = Weight,
+        ltr = Weight,
+        Kilograms = Weight,
+        Kilogram = Weight,
+        Ton = Weight,
+        mteSolids = Weight,
+        Solids = Weight,
+        Weigh = Weight
     }
 
     public enum ModifierRuleType

@@ -20,7 +20,7 @@ namespace WEBAPI.Controllers
 
   using DatabaseHandlers;
   using DatabaseHandlers.DatabaseInterface;
-  using Infrastructure.Common.Models.SdlGLCodesWebModel;
+  using static Infrastructure.Common.Models.SdlGLCodesWebModel;
   using Infrastructure.Common.PMS2WEB.Models;
   using Microsoft.AspNetCore.Mvc;
   using Lordalia.Storage.Application.Contracts;

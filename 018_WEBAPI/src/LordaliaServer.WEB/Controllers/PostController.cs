@@ -4,14 +4,14 @@ using BelraBex;
 using WEBAPI.Attributes;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Models;
-using Storage.Domain.Accounting;
+// using Storage.Domain.Accounting; (no such namespace: nothing of it is used)
 using ChannelManagement.Channels;
 using ModelReport = Infrastructure.Common.Models.SdlReportModels;
 using Logging;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common;
-using Storage.Domain.Venues;
-using Storage.Domain.Products;
+// using Storage.Domain.Venues; (no such namespace: nothing of it is used)
+// using Storage.Domain.Products; (no such namespace: nothing of it is used)
 
 namespace WEBAPI.Controllers
 {

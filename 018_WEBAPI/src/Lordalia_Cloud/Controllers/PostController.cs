@@ -5,7 +5,7 @@ using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.PMS2WEB.Models;
-using Infrastructure.Common.Resources.Lists;
+// using Infrastructure.Common.Resources.Lists; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;

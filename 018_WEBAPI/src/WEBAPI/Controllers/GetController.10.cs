@@ -18,8 +18,8 @@ using Infrastructure.Common.Enums;
 using BelraBex.Point_Of_Sale.Controllers;
 using Infrastructure.Common.Utilities;
 using BelraBex.Point_Of_Sale.Controllers.Remote_Reservation_Controllers;
-using Global.BLL;
-using BelraBex.SdhReservation;
+// using Global.BLL; (no such namespace: nothing of it is used)
+using static BelraBex.SdhReservation;
 using BelraBex.Droid;
 using BelraBex.Point_Of_Sale.Controllers.Slip_Controllers;
 using BelraBex.Point_Of_Sale.Models;

@@ -2,7 +2,7 @@ using ChannelManagement.Channels;
 using Google.Authenticator;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
+using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
 using Infrastructure.Common.Structs;
 using Logging;
 using TorteBex.ApiReports;
@@ -10,7 +10,7 @@ using BelraBex;
 using BelraBex.ESD;
 using BelraBex.Gladerie;
 using BelraBex.Point_Of_Sale.Controllers;
-using BelraBex.Lordalia;
+// using BelraBex.Lordalia; (no such namespace: nothing of it is used)
 using BelraBex.SvcApi;
 using BelraBex.SvcApi.Structs;
 using WEBAPI.Attributes;
@@ -206,7 +206,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("GetICalendarRooms")]
         public async Task<List<ICalenderRoomDtoStruct>> GetICalendarRooms()
         {
-            List<ICalenderRoomDtoStruct> Rooms = await Channels.ICalendar.GetICalendarRooms();
+            List<ICalenderRoomDtoStruct> Rooms = await ChannelManagement.Channels.ICalendar.GetICalendarRooms();
 
             return Rooms;
         }
@@ -214,7 +214,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("GetICalendarRoomByProductID")]
         public async Task<ICalenderRoomDtoStruct> GetICalendarRoomByProductID(int pProductID)
         {
-            ICalenderRoomDtoStruct Room = await Channels.ICalendar.GetICalendarRoomByProductID(pProductID);
+            ICalenderRoomDtoStruct Room = await ChannelManagement.Channels.ICalendar.GetICalendarRoomByProductID(pProductID);
 
             return Room;
         }
@@ -222,7 +222,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("GetICalendarFeedByID")]
         public async Task<ICalendarFeedDtoStruct> GetICalendarFeedByID(int pICalendarFeedID)
         {
-            ICalendarFeedDtoStruct Feed = await Channels.ICalendar.GetFeedByID(pICalendarFeedID);
+            ICalendarFeedDtoStruct Feed = await ChannelManagement.Channels.ICalendar.GetFeedByID(pICalendarFeedID);
 
             return Feed;
         }
@@ -230,7 +230,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("DeleteICalendarFeedByID")]
         public async Task<bool> DeleteICalendarFeedByID(int pICalendarFeedID)
         {
-            bool Deleted = await Channels.ICalendar.DeleteFeed(pICalendarFeedID);
+            bool Deleted = await ChannelManagement.Channels.ICalendar.DeleteFeed(pICalendarFeedID);
 
             return Deleted;
         }
@@ -238,7 +238,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("UploadICalendarRooms")]
         public ResponseStruct UploadICalendarRooms(int pActiveUserID)
         {
-            ResponseStruct Upload = Channels.ICalendar.UploadRooms(pActiveUserID);
+            ResponseStruct Upload = ChannelManagement.Channels.ICalendar.UploadRooms(pActiveUserID);
 
             return Upload;
         }
@@ -246,7 +246,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("MoveICalendarReservationFromStorageBox")]
         public async Task<ResponseStruct> MoveICalendarReservationFromStorageBox(int pReservationID, int pActiveUserID)
         {
-            ResponseStruct Response = await Channels.ICalendar.MoveICalendarReservationFromStorageBox(pReservationID, pActiveUserID);
+            ResponseStruct Response = await ChannelManagement.Channels.ICalendar.MoveICalendarReservationFromStorageBox(pReservationID, pActiveUserID);
 
             return Response;
         }

@@ -1,8 +1,8 @@
-using DatabaseHandlers.BasicDataAccess;
-using DatabaseHandlers.Notes;
-using DatabaseHandlers.Products;
-using DatabaseHandlers.SdhVenue;
-using DatabaseHandlers.TimeAndAttendance;
+// using DatabaseHandlers.BasicDataAccess; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.Notes; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.Products; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.SdhVenue; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.TimeAndAttendance; (no such namespace: nothing of it is used)
 using Google.Authenticator;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 using BelraBex;
 using BelraBex.DatabaseLogic;
 using BelraBex.DatabaseLogic.POS;
-using BelraBex.SdlCache;
+using static BelraBex.SdlCache;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,7 +3,7 @@ using CurrencyCodes;
 using DatabaseHandlers.DatabaseInterface;
 using Google.Authenticator;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
+// using Infrastructure.Common.Interfaces; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Logging;

@@ -1,16 +1,16 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Exceptions;
+// using Infrastructure.Common.Exceptions; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
-using Infrastructure.Common.SHD.Models;
-using Infrastructure.Common.SpecificBLL;
+using static Infrastructure.Common.SHD.Models;
+// using Infrastructure.Common.SpecificBLL; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.TorqueSystem.Models.RMR;
+// using Infrastructure.Common.TorqueSystem.Models.RMR; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Utilities;
 using Logging;
 using Microsoft.AspNetCore.Mvc;
-using SdlAutomatedMessages;
+// using SdlAutomatedMessages; (no such namespace: nothing of it is used)
 using BelraBex;
 using BelraBex.Point_Of_Sale.Controllers;
 using System.Data.Common;

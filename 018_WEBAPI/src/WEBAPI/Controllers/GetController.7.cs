@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Infrastructure.Common;
-using WEBAPI.Dataroutines;
+// using WEBAPI.Dataroutines; (no such namespace: nothing of it is used)
 using System.Threading.Tasks;
 using System;
 using Newtonsoft.Json;

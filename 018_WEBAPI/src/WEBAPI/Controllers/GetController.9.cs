@@ -3,9 +3,9 @@ using Infrastructure.Common.Models;
 using DatabaseHandlers.DatabaseInterface;
 using Google.Authenticator;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Models.Channel_Management;
-using Infrastructure.Common.Models.Permissions;
-using Infrastructure.Common.Models.SdlReportModels;
+// using Infrastructure.Common.Models.Channel_Management; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Models.Permissions; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
@@ -26,7 +26,7 @@ using System.Linq.Expressions;
 using System.Net.Mail;
 using System.Text.Json;
 using WEBAPI.Attributes;
-using WEBAPI.Mappers;
+// using WEBAPI.Mappers; (no such namespace: nothing of it is used)
 using static Infrastructure.Common.Models.Permissions.FnPermissionModel;
 using Chart = Infrastructure.Common.Models.SdlReportModels.Chart;
 using TaskStatus = Infrastructure.Common.Enums.TaskStatus;

@@ -25,7 +25,7 @@ namespace WEBAPI.Controllers
         [HttpGet("AutomateCorrespondences")]
         public async Task<bool> AutomateCorrespondences()
         {
-            return await AutomateCorrespondence.AutomateCorrespondences();
+            return await BelraBex.AutomateCorrespondence.AutomateCorrespondences();
         }
 
         [HttpGet("LoadReportStockTakes")]

@@ -1,33 +1,34 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.PMS2WEB.Structs;
-using Infrastructure.Common.Performance.Audit;
-using Infrastructure.Common.Performance.Cache;
-using Infrastructure.Common.Security;
+// using Infrastructure.Common.Performance.Audit; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Performance.Cache; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Security; (no such namespace: nothing of it is used)
 using WEBAPI.Attributes;
 using ChannelManagement.Channels;
 using ChannelManagement.Classes;
 using Utilities = BelraBex.Utils;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.PMS2WEB.Errors;
+// using Infrastructure.Common.PMS2WEB.Errors; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs; 
-using Infrastructure.Common.Structs.ChannelManagement;
+using static Infrastructure.Common.Structs.ChannelManagement;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Common.WEB2PMS.Classes;
-using Infrastructure.Common.WEB2PMS.Reporting;
-using Infrastructure.Common.WEB2PMS.Services;
-using Infrastructure.Common.WEB2PMS.Structs;
+// using Infrastructure.Common.WEB2PMS.Classes; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.WEB2PMS.Reporting; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.WEB2PMS.Services; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.WEB2PMS.Structs; (no such namespace: nothing of it is used)
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using BelraBex;
-using BelraBex.ThreadSafeCache;
+// using BelraBex.ThreadSafeCache; (no such namespace or class anywhere: nothing of it is used)
 using System.Data;
 using System.Data.Common;
 using ChannelManagement;
 using Newtonsoft.Json;
-using Infrastructure.Common.Performance.Interface;
-using Infrastructure.Common.Performance.Event;
-using Infrastructure.Common.WEB2PMS.Services.CloudIOT;
+// using Infrastructure.Common.Performance.Interface; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Performance.Event; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.WEB2PMS.Services.CloudIOT; (no such namespace: nothing of it is used)
+using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct; // ResponseStruct here is the action answer (ID, Result, MessageText), not the PMS2WEB reservation response
 
 namespace WEBAPI.Controllers 
 {
@@ -507,7 +508,7 @@ namespace WEBAPI.Controllers
         [Route("UploadGoogleTagID")]
         public async Task<ResponseStruct> UploadGoogleTagID(int pVenueID, int pChannelID, string pGoogleTagID)
         {
-            return await Lordalia.UploadGoogleTagID(pVenueID: pVenueID, pChannelID: pChannelID, pGoogleTagID: pGoogleTagID);
+            return await ChannelManagement.Channels.Lordalia.UploadGoogleTagID(pVenueID: pVenueID, pChannelID: pChannelID, pGoogleTagID: pGoogleTagID);
         }
 
         [HttpGet()]

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;

@@ -1,5 +1,5 @@
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
@@ -7,8 +7,8 @@ using System.Runtime.InteropServices.JavaScript;
 using System.Text;
 using System.Text.Json;
 using WEBAPI.Attributes;
-using WEBAPI.Filters;
-using WEBAPI.Infrastructure.Attributes;
+// using WEBAPI.Filters; (no such namespace: nothing of it is used)
+// using WEBAPI.Infrastructure.Attributes; (no such namespace: nothing of it is used)
 
 namespace WEBAPI.Controllers
 {

@@ -10,36 +10,36 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Infrastructure.Common.Converters;
+// using Infrastructure.Common.Converters; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.XMLFiles;
-using Infrastructure.Common.Security;
-using Storage.Application.SdhAppInfo;
-using Storage.Application.SdlAccountingExportsInfo;
-using Storage.Application.SdlCacheInfo;
-using Storage.Application.SdhProductInfo;
-using Storage.Application.SdhReservationInfo;
-using Storage.Application.SdhTransactionInfo;
-using Storage.Application.SdlImageInfo;
-using Storage.Application.SdlContactInfo;
-using Storage.Application.SdlHardwarePrintersInfo;
-using Storage.Application.SdhTasksInfo;
-using Storage.Application.SdlSettingsInfo;
-using Storage.Application.SdlContactNotesInfo;
-using Storage.Application.SdlLanguageInfo;
-using Storage.Application.SdlCheckPrintoutInfo;
-using Storage.Application.TorteBexDocumentsInfo;
-using Storage.Domain.SdlVenueInfoEntity;
-using Storage.Application.SdlActivityLogInfo;
-using Storage.Application.SdhRunningProcessInfo;
-using Storage.Application.SdhReportInfo;
-using Storage.Application.SdhAccountInfo;
-using Storage.Application.SdhReservationCheckInInfo;
-using Storage.Application.SdlIncExpTransQueryInfo;
-using Storage.Application.SdlResetTransactionInfo;
-using Storage.Infrastructure.Security;
+// using Infrastructure.Common.XMLFiles; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Security; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhAppInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlAccountingExportsInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlCacheInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhProductInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhReservationInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhTransactionInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlImageInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlContactInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlHardwarePrintersInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhTasksInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlSettingsInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlContactNotesInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlLanguageInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlCheckPrintoutInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.TorteBexDocumentsInfo; (no such namespace: nothing of it is used)
+// using Storage.Domain.SdlVenueInfoEntity; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlActivityLogInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhRunningProcessInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhReportInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhAccountInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdhReservationCheckInInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlIncExpTransQueryInfo; (no such namespace: nothing of it is used)
+// using Storage.Application.SdlResetTransactionInfo; (no such namespace: nothing of it is used)
+// using Storage.Infrastructure.Security; (no such namespace: nothing of it is used)
 using DatabaseHandlers.DatabaseInterface;
 
 namespace WEBAPI.Controllers

@@ -1,19 +1,20 @@
 using ChannelManagement;
 using ChannelManagement.Channels;
-using ChannelManagement.ChannelManagementStructs;
+// using ChannelManagement.ChannelManagementStructs; (ImageStruct here is Infrastructure.Common.PMS2WEB.Structs.ImageStruct; nothing else of it is used)
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.OnlinePortal;
 using Infrastructure.Common.PMS2WEB.Models;
 using Infrastructure.Common.PMS2WEB.Structs;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.ChannelManagement;
+using static Infrastructure.Common.Structs.ChannelManagement;
 using Microsoft.AspNetCore.Mvc;
 using BelraBex;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static ChannelManagement.Channels.BookingsCom;
+// using static ChannelManagement.Channels.BookingsCom; (BookingComRoomTypeDetails here is Infrastructure.Common.PMS2WEB.Models.BookingComRoomTypeDetails)
+using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct; // ResponseStruct here is the action answer (ID, Result, MessageText), not the PMS2WEB reservation response
 
 namespace WEBAPI.Controllers
 {
@@ -45,12 +46,12 @@ namespace WEBAPI.Controllers
         [HttpPost("UploadGeneralSettings")]
         public async Task<ResponseStruct> UploadGeneralSettings(SdlVenueInfoModel pVenue, int pActiveUserID, int pChannelID)
         {
-            return await Lordalia.UploadGeneralSettings(pVenue, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.UploadGeneralSettings(pVenue, pChannelID);
         }
         [HttpPost("UploadTheme")]
         public async Task<ResponseStruct> UploadTheme(VenueTheme pTheme, int pActiveUserID, int pChannelID)
         {
-            return await Lordalia.UploadTheme(pTheme, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.UploadTheme(pTheme, pChannelID);
         }
         [HttpPost("UploadChannelVenueInfo")]
         public ResponseStruct UploadChannelVenueInfo(OnlineChannelPropertyModel pChannelProperty, string pGeneralFirstname, string pGeneralLastname, int pActiveUserID)
@@ -136,7 +137,7 @@ namespace WEBAPI.Controllers
             return await SdhTransaction.DeleteQuoteProductTransactions(pModelList, pQuoteID);
         }
         [HttpPost("GetBookingComRoomTypeMatch")]
-        public async Task<BookingComRoomTypeMapping> GetBookingComRoomTypeMatch(List<OnlineRoomTypeModel> pChannelRooms, int pVenueID, int pChannelID, int pChannelPropertyID)
+        public async Task<ChannelManagement.Channels.BookingsCom.BookingComRoomTypeMapping> GetBookingComRoomTypeMatch(List<OnlineRoomTypeModel> pChannelRooms, int pVenueID, int pChannelID, int pChannelPropertyID)
         {
             return await Rooms.GetBookingComRoomMatch(pChannelRooms, pVenueID, pChannelID, pChannelPropertyID);
         }
@@ -144,7 +145,7 @@ namespace WEBAPI.Controllers
         [HttpPost("UploadLordaliaChannelAgents")]
         public async Task<ResponseStruct> UploadLordaliaChannelAgents(int pVenueID, int pChannelID, List<OnlineAgentModel> pAgents)
         {
-            Lordalia lLordaliaChannel = new Lordalia(pVenueID, pChannelID);
+            ChannelManagement.Channels.Lordalia lLordaliaChannel = new ChannelManagement.Channels.Lordalia(pVenueID, pChannelID);
             return await lLordaliaChannel.UploadAgents(pAgents);
         }
 
@@ -218,7 +219,7 @@ namespace WEBAPI.Controllers
         [HttpPost("UploadLordaliaChannelSpecials")]
         public async Task<ResponseStruct> UploadLordaliaChannelSpecials(List<LordaliaActiveSpecial> pSpecials, int pVenueID, int pChannelID, int pActiveUserID)
         {
-            return await Lordalia.UploadSpecials(pSpecials, pVenueID, pChannelID, pActiveUserID);
+            return await ChannelManagement.Channels.Lordalia.UploadSpecials(pSpecials, pVenueID, pChannelID, pActiveUserID);
         }
 
         [HttpPost("UploadOnlinePortalGeneralSettings")]
@@ -228,9 +229,9 @@ namespace WEBAPI.Controllers
         }
 
         [HttpPost("UploadLordaliaChannelExtraProducts")]
-        public async Task<ResponseStruct> UploadLordaliaChannelExtraProducts(List<Lordalia.ExtraProductDetails> pExtraProducts, int pVenueID, int pActiveUserID)
+        public async Task<ResponseStruct> UploadLordaliaChannelExtraProducts(List<ChannelManagement.Channels.Lordalia.ExtraProductDetails> pExtraProducts, int pVenueID, int pActiveUserID)
         {
-            return await Lordalia.UploadExtraProducts(pExtraProducts, pVenueID, pActiveUserID);
+            return await ChannelManagement.Channels.Lordalia.UploadExtraProducts(pExtraProducts, pVenueID, pActiveUserID);
         }
 
         [HttpPost("UploadVenueChannelRates")]
@@ -243,14 +244,14 @@ namespace WEBAPI.Controllers
         [HttpPost("UploadLordaliaChannelRoomTypes")]
         public async Task<ResponseStruct> UploadLordaliaChannelRoomTypes(List<RoomTypeDetails> pData, int pVenueID, int pChannelID, int pActiveUserID)
         {
-            return await Lordalia.UploadRoomTypes(pData, pVenueID, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.UploadRoomTypes(pData, pVenueID, pChannelID);
         }
 
 
         [HttpPost("UploadLordaliaChannelImages")]
-        public async Task<ResponseStruct> UploadLordaliaChannelImages(Lordalia.LordaliaChannelImages pData, int pVenueID, int pActiveUserID, int pChannelID)
+        public async Task<ResponseStruct> UploadLordaliaChannelImages(Infrastructure.Common.Structs.LordaliaChannelImages pData, int pVenueID, int pActiveUserID, int pChannelID)
         {
-            return await Lordalia.UploadImages(pData, pVenueID, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.UploadImages(pData, pVenueID, pChannelID);
         }
 
         [HttpPost("GetChannelRoomTypeImagesByIDs")]
@@ -266,9 +267,9 @@ namespace WEBAPI.Controllers
         }
 
         [HttpPost("UploadLordaliaChannelEnforcedFieldSettings")]
-        public async Task<ResponseStruct> UploadLordaliaChannelEnforcedFieldSettings(Lordalia.LordaliaGuestFieldSettings pData, int pVenueID, int pActiveUserID)
+        public async Task<ResponseStruct> UploadLordaliaChannelEnforcedFieldSettings(ChannelManagement.Channels.Lordalia.LordaliaGuestFieldSettings pData, int pVenueID, int pActiveUserID)
         {
-            return await Lordalia.UploadEnforcedFieldSettings(pData, pVenueID);
+            return await ChannelManagement.Channels.Lordalia.UploadEnforcedFieldSettings(pData, pVenueID);
         }
 
         [HttpPost("SaveContractAgreement")]

@@ -8,7 +8,7 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.PMS2WEB.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Switch;
+// using Infrastructure.Common.Switch; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Utilities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
@@ -19,7 +19,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Lordalia2Utils;
+// using Lordalia2Utils; (no such namespace: nothing of it is used)
 
 namespace WEBAPI.Controllers
 {

@@ -7,6 +7,7 @@ using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
+using BorderSide = TorteBex.ClosedXML.BorderSide;
 
 namespace TorteBex.FrontDesk
 {

@@ -7,7 +7,7 @@ using Infrastructure.Common.Structs;
 using ReservationManagement;
 using ReservationManagement.Interfaces;
 using TorteBex.ReportConverter;
-using TorteBex.Reports;
+// using TorteBex.Reports;
 using BelraBex;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Drawing;
 using Infrastructure.Common.Utilities;
 using BelraBex;
-using BelraBex.CurrencyCodes;
+// using BelraBex.CurrencyCodes;
 using System.IO;
 using System.Collections.Generic;
 using ClosedXML.Excel;
@@ -110,7 +110,7 @@ namespace TorteBex
                 foreach (IXLWorksheet wb in mWorkBook.Worksheets)
                 {
                     if(!wb.Protection.IsProtected)
-                    wb.Protect(Utils.getDailyLordaliaPassword());
+                    wb.Protect(BelraBex.Utils.getDailyLordaliaPassword());
                 }
 
                 //return back to first sheet

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using static Infrastructure.Common.Models.ReportModel;
+using Column = Infrastructure.Common.Models.ReportModel.Column;
 
 namespace TorteBex.ReportConverter
 {

@@ -11,7 +11,7 @@ using System.Data.Common;
 using System.Globalization;
 using System.Threading.Tasks;
 using static DatabaseHandlers.DatabaseHandler;
-using static ReportBuilder;
+using static TorteBex.ReportBuilder;
 using static BelraBex.GarletorCache;
 using static BelraBex.SdhProduct;
 

@@ -2,7 +2,7 @@ using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using TorteBex.Services.Abstract;
+// using TorteBex.Services.Abstract;
 using BelraBex;
 using System;
 using System.Collections.Generic;

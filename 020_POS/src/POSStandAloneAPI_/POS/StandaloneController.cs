@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using Logging;
 using Infrastructure.Common.Enums;
 using System;
-using BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncUp;
+using static BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncUp;
 using System.Reflection;
 using Infrastructure.Common.Structs;
 
@@ -1250,7 +1250,7 @@ namespace POSStandaloneAPI.Controllers
         [HttpGet]
         public async Task<bool> ProcessStandaloneCashDrawers(int pUserID,int pPosTerminalID)
         {
-            return await BelraBex.Point_Of_Sale.Controllers.Slip_Controllers.StandalonePrintingController.ProcessStandaloneCashDrawers(pUserID, pPosTerminalID,pWithCashup:true);
+            return await BelraBex.Point_Of_Sale.Controllers.Slip_Controllers.StandalonePrintingController.ProcessStandaloneCashDrawers(pUserID, pPosTerminalID,pStandalone:true);
         }
 
         [Route("~/POSApp/Slips/ProcessStandalonePayouts")]

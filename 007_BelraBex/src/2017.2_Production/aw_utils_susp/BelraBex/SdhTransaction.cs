@@ -9,8 +9,6 @@ using System.Data.SqlTypes;
 using Infrastructure.Common.Enums;
 using System.Data.Common;
 using DatabaseHandlers;
-using DatabaseHandlers.DatabaseFactory;
-using Infrastructure.Common.DatabaseInfrastructure;
 
 namespace BelraBex
 {
@@ -25,7 +23,7 @@ namespace BelraBex
         /// <param name="pQuoteID">QuoteID whose transactions are loaded.</param>
         /// <param name="pTransID">The id of the transaction in the SdQuoteTransactions table</param>
         /// <returns>The transaction records in data objects, or null if there are none</returns>
-        public async System.Threading.Tasks.Task<List<SdhTransactionModel>> GetQuoteTransactions(int pQuoteID, int pTransID)
+        public static async System.Threading.Tasks.Task<List<SdhTransactionModel>> GetQuoteTransactions(int pQuoteID, int pTransID = -1)
         {
             List<SdhTransactionModel> list = new List<SdhTransactionModel>();
             string filter = "";
@@ -47,7 +45,7 @@ namespace BelraBex
                                      "SdQuoteTransactions.RateNameID,StockUpdated,StockExcluded,Room_ProductID,CostPrice,IsPrePaid,Pastel_ExportID,CreditNote_InvoiceID,WriteOff_InvoiceID,IsLongStay,(SELECT SUM(T.Amount) FROM SdQuoteTransactions T WITH (NOLOCK) WHERE T.LevyID in (SELECT X.LevyID FROM SxRateNameLevy X WITH (NOLOCK) WHERE X.LevyRateType <> 3 AND X.RateNameID = SdQuoteTransactions.RateNameID) AND T.LevySource_TransactionID = SdQuoteTransactions.QuoteTransactionID) + SdQuoteTransactions.Amount,CategoryID,Tip_UserID,RateType,Tip_AccountID,SubCategoryID,ProductTypeType,BPayRefund_TransactionID,Cancellation_TransactionID,SdQuotes.ContactID" +
                                     " FROM SdQuoteTransactions WITH (NOLOCK) LEFT JOIN SdQuotes ON SdQuoteTransactions.QuoteID = SdQuotes.QuoteID " + filter + " ORDER BY ProductID DESC,LevyID DESC,PaymentTypeID DESC,ExpenseTypeID DESC,DateEffective,LevySource_TransactionID,RateNameID";
 
-                using (DatabaseHandler lxHandler = DatabaseHandler.GetDatabaseHandler(string.Empty))
+                using (var lxHandler = DatabaseHandler.GetDatabaseHandler(string.Empty))
                 {
                     lxHandler.CreateCommand(sql);
 

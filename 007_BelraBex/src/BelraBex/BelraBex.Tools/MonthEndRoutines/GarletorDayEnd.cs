@@ -6,7 +6,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Models.GarletorModels;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using DatabaseHandlers;
@@ -214,7 +213,7 @@ namespace BelraBex
                     
                     foreach (ChargeInfo charge in chargeInfos)
                     {
-                        await genTrans.ChargeReservation(charge, pActiveUserID, day_end: true);
+                        await genTrans.ChargeReservation(charge, pActiveUserID, true, false);
                         transGenerated = true;
                     }
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using BelraBex.ProductInfo;
 using Logging;
 
 #endregion
@@ -83,7 +82,7 @@ namespace BelraBex
 			return mTrans;
 		}
 
-		public async Task<List<SdhTransactionModel>> ChargeReservation(SdhReservationModel pRes, bool pDoSave, int pRateNameID, int pActiveUserID, bool pCheckTranExist, bool pIsMainCategory, bool pNoLongStay = false)
+		public async Task<List<SdhTransactionModel>> ChargeReservation(SdhReservationModel pRes, bool pDoSave, int pRateNameID, int pActiveUserID, bool pCheckTranExist, bool pIsMainCategory = true, bool pNoLongStay = false)
 		{
 			ChargeInfo charge = new ChargeInfo
 			{
@@ -254,7 +253,7 @@ namespace BelraBex
 			}
 		}
 
-		public async Task<List<SdhTransactionModel>> ChargeGroupReservations(int pGroupID, bool pAllocateMaster, int pActiveUserID, DateTime pOriginalDateArrival, bool pIsMainCategory, bool pCheckTranExist = true)
+		public async Task<List<SdhTransactionModel>> ChargeGroupReservations(int pGroupID, bool pAllocateMaster, int pActiveUserID, DateTime pOriginalDateArrival, bool pIsMainCategory = true, bool pCheckTranExist = true)
 		{
 			SdhReservationModel res = await SdhReservation.Load(pGroupID);
 			return await ChargeGroupReservations1(res, pAllocateMaster, true, pActiveUserID, pOriginalDateArrival, pIsMainCategory, pCheckTranExist);

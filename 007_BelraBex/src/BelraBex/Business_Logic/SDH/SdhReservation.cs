@@ -1,5 +1,7 @@
 using Infrastructure.Common;
 using Infrastructure.Common.Models;
+using Structs = Infrastructure.Common.Structs;
+using Utilities = Infrastructure.Common.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;

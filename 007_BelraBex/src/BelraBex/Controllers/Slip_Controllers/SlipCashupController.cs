@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Utilities;
 
 namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers

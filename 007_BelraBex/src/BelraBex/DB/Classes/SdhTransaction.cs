@@ -8,7 +8,6 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.Structs.Reporting;
 using Infrastructure.Common.Utilities;
 using Logging;
-using BelraBex.DB.DataFilterHandling;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -3,7 +3,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
@@ -414,7 +414,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     }
 
                     deviceData.Amount = amount;
-                    deviceData.DeviceTransactionType = (int)DeviceTransactionType.Purchase;
+                    deviceData.DeviceTransactionType = (int)PDTxnType.Purchase;
                     deviceData.PaymentDeviceID = pPayment.PaymentDeviceID;
                     deviceData.PosTerminalID =
                         SdlCache.Terminals.FirstOrDefault(t => t.TermNo == pPayment.PosTerminalID).PosTerminalID;
@@ -1330,7 +1330,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     {
                         BuyerInvoiceType buyerinvoiceType;
 
-                        if (SdlCache.Interfaces.ESDDeviceID == (int)ESDFrameworkType.MalawiRA)
+                        if (SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.MRA_EIS)
                         {
                             //this operation utilizes the original invoice details to resolve the buyer type, not this sale then!
                             buyerinvoiceType = await MalawiESD.ResolveBuyerInvoiceType(tran.AccountID ,tran.ContactID, tran.ReservationID, tran.PosTabID);
@@ -2155,7 +2155,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                 {
                     BuyerInvoiceType buyerinvoiceType;
 
-                    if (SdlCache.Interfaces.ESDDeviceID == (int)ESDFrameworkType.MalawiRA)
+                    if (SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.MRA_EIS)
                     {
                         buyerinvoiceType = await MalawiESD.ResolveBuyerInvoiceType(pTran.AccountID, pTran.ContactID, pTran.ReservationID, pTran.PosTabID);
                     }
@@ -3061,11 +3061,11 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     case (int)DeviceProviders.Miura:
                         transactionRef = SdlCache.ActiveVenue.VenueID + "-T" + pRefund.PosTabID + "-" + Methods.GetCurrentDate().ToString("yyMMddHHmmss");
                         refundAmount = Math.Abs(pRefund.Amount);
-                        deviceTransactionType = (int)DeviceTransactionType.Refund;
+                        deviceTransactionType = (int)PDTxnType.Refund;
                         break;
                     case (int)DeviceProviders.Gateway:
                         refundAmount = Math.Abs(pRefund.Amount) * 100;
-                        deviceTransactionType = (int)DeviceTransactionType.Return;
+                        deviceTransactionType = (int)PDTxnType.Return;
                         break;
                 }
 

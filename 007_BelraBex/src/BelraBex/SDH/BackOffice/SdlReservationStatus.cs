@@ -10,7 +10,7 @@ using Infrastructure.Common.Utilities;
 using Logging;
 namespace BelraBex
 {
-    public class SdlReservationStatus
+    public partial class SdlReservationStatus
     {
         public static async Task<SdlReservationStatusModel> Save(SdlReservationStatusModel pModel)
         {

@@ -7,10 +7,6 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Validation;
-using LorritraUtils.Utils;
-using GarletorExtensions;
-using BelraBex.Model.Setup;
-using BelraBex.Model.Transaction;
 
 
 namespace BelraBex

@@ -169,16 +169,16 @@ namespace BelraBex
                             bool isBulk = SQLdta.GetBoolean(5);
                             decimal  brasaQty = await DB.SQLGetDecimal(SQLdta, 6); // Brasaqty is SalesQuantity - this is the quanity of the unit eg qty of a bottle in litres
 
-                            if (lMeassurementTypeId == (int)RowMeasurementType.Volume || lMeassurementTypeId == (int)RowMeasurementType.Weight)
+                            if (lMeassurementTypeId == (int)MeasurementTypes.Volume || lMeassurementTypeId == (int)MeasurementTypes.Weight)
                             {
-                                if (lMeassurementTypeId == (int)RowMeasurementType.Weight)
+                                if (lMeassurementTypeId == (int)MeasurementTypes.Weight)
                                     lQty = lQty / 1000;
 
                                 if (isBulk)
                                     lUnits = lQty / 1000; //quantity in the smallest unit
                                 else
                                 {
-                                    decimal lBrasaQty = lMeassurementTypeId == (int)RowMeasurementType.Weight ? brasaQty / 1000 : brasaQty;
+                                    decimal lBrasaQty = lMeassurementTypeId == (int)MeasurementTypes.Weight ? brasaQty / 1000 : brasaQty;
                                     lUnits = lQty / (lBrasaQty <= 0 ? 1 : lBrasaQty); //quantity in the smallest unit
                                 }
                                 if (lUnits < 0) lUnits *= -1;
@@ -187,7 +187,7 @@ namespace BelraBex
                             string measumentTypeName = "";
                             var tempRecipteProdQty = lQty;
 
-                            if (lMeassurementTypeId == (int)RowMeasurementType.Volume)
+                            if (lMeassurementTypeId == (int)MeasurementTypes.Volume)
                             {
                                 if (tempRecipteProdQty < 1000)
                                 {
@@ -199,7 +199,7 @@ namespace BelraBex
                                     measumentTypeName = "litre";
                                 }
                             }
-                            else if (lMeassurementTypeId == (int)RowMeasurementType.Weight)
+                            else if (lMeassurementTypeId == (int)MeasurementTypes.Weight)
                             {                                
                                 if (tempRecipteProdQty < 1000)
                                 {
@@ -849,7 +849,7 @@ namespace BelraBex
                     foreach (RecipeProductDetails prod in pRecipe.Products)
                     {
                         decimal lQty = prod.Qty;
-                        if (prod.MeasurementTypeId == (int)RowMeasurementType.Weight)
+                        if (prod.MeasurementTypeId == (int)MeasurementTypes.Weight)
                             lQty = lQty * 1000;
 
                         int lLinkId = await SdlSequence.GetNextValue("SdlRecipeProductsQty");
@@ -1024,10 +1024,10 @@ namespace BelraBex
                     {
                         switch (recipeProduct.MeasurementTypeID)
                         {
-                            case (int)RowMeasurementType.Volume: //volume
+                            case (int)MeasurementTypes.Volume: //volume
                                 recipeProductUnitQty = recipeProductQty / 1000;
                                 break;
-                            case (int)RowMeasurementType.Weight: //weight
+                            case (int)MeasurementTypes.Weight: //weight
                                 recipeProductUnitQty = recipeProductQty / 1000000;
                                 break;
                         }

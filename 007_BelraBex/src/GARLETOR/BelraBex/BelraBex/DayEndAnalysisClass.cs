@@ -7,7 +7,6 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common;
 using Infrastructure.Common.DbStructs;
-using jsreport.Types;
 using BelraBex;
 
 namespace BelraBex

@@ -1,4 +1,5 @@
 using DatabaseHandlers.DatabaseInterface;
+using Infrastructure.Common.Constants;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Logging;
@@ -8,7 +9,7 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using static DatabaseHandlers.DatabaseHandler;
-using static Infrastructure.Common.Enums;
+using Infrastructure.Common.Enums;
 using static Logging.CustomLogger;
 
 namespace BelraBex
@@ -35,7 +36,7 @@ namespace BelraBex
         /// <param name="whereClause">The SQL where clause.</param>
         /// <param name="orderBy">The SQL order by clause.</param>
         /// <param name="pTop">Amount of transactions to return (optional, default 0 = all).</param>
-        public static async Task<List<SdhTransactionModel>> GetTransactions(string whereClause, string orderBy, int pTop = 0, List<DBParam> pParms = null, DBTran pDBTran = null, IDatabase DB = null)
+        public static async Task<List<SdhTransactionModel>> GetTransactions(string whereClause, string orderBy, int pTop = 0, List<DBParam> pParms = null, System.Data.Common.DbTransaction pDBTran = null, IDatabase DB = null)
         {
             var transactions = new List<SdhTransactionModel>();
 

@@ -1,4 +1,3 @@
-using Google.Authenticator;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
@@ -8,20 +7,9 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
 using Newtonsoft.Json;
-using Lordalia.CachedItems;
-using Lordalia.CachedItems.Items;
-using Lordalia.CachedItems.Managers;
-using Lordalia.CachedItems.Utilities;
-using Lordalia.Charge.Offline;
-using Lordalia.Data;
-using Lordalia.Data.LargeText;
-using Lordalia.Utilities;
 using BelraBex.ESD.Malawi;
 #region NIGHTSBRIDGE
-using BelraBex.Nightsbridge;
 #endregion
-using BelraBex.Sms;
-using Lordalia.Vcc;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -7,6 +7,10 @@ namespace Infrastructure.Common.Models
 {
     public class SdhReservationModel
     {
+        public SdhReservationModel() { }
+
+        public SdhReservationModel(int pVenueID) { VenueID = pVenueID; }
+
         public int ReservationID { get; set; } = -1;
         [Required]public int VenueID { get; set; } = -1;
         public int FromVenueID { get; set; } = -1;

@@ -6,18 +6,18 @@ using System.Web;
 using Microsoft.AspNetCore.Mvc;
 using Infrastructure.Common;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.TorteBex;
-using Infrastructure.Common.Structs.ChannelManagement;
-using Infrastructure.Common.Structs.Product;
-using Infrastructure.Common.Models.Webbeds;
-using Infrastructure.Common.Models.SdlReportModels;
-using Infrastructure.Common.Models.SdhProductModel;
-using Infrastructure.Common.Models.WebOrders;
-using Infrastructure.Common.Models.Responses;
+// using Infrastructure.Common.Structs.TorteBex; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Structs.ChannelManagement;
+// using Infrastructure.Common.Structs.Product; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Models.Webbeds; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Models.SdlReportModels;
+using static Infrastructure.Common.Models.SdhProductModel;
+// using Infrastructure.Common.Models.WebOrders; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Models.Responses; (no such namespace: nothing of it is used)
 
 using HotelRoomProductModel = Infrastructure.Common.Models.WebOrders.HotelRoomProductModel;
 
-using SdlWebbeds;
+// using SdlWebbeds; (no such namespace: nothing of it is used)
 
 using BelraBex;
 
@@ -35,34 +35,34 @@ using WEBAPI.Attributes;
 
 using static WEBAPI.Debug;
 
-using WEB2.Models;
+// using WEB2.Models; (no such namespace: nothing of it is used)
 using ChannelManagement;
-using DatabaseHandlers.Channel;
-using DatabaseHandlers.Venue;
+// using DatabaseHandlers.Channel; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.Venue; (no such namespace: nothing of it is used)
 
 using System.Net.Http;
 using System.Net.Http.Headers;
 using static ChannelManagement.Channels.Lordalia;
-using ChannelManagement.OpenDate;
+// using ChannelManagement.OpenDate; (no such namespace: nothing of it is used)
 using CurrencyCodes;
 using DatabaseHandlers;
-using DatabaseHandlers.Channels;
-using DatabaseHandlers.Rates;
-using DatabaseHandlers.Support;
-using DatabaseHandlers.VenueBands;
+// using DatabaseHandlers.Channels; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.Rates; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.Support; (no such namespace: nothing of it is used)
+// using DatabaseHandlers.VenueBands; (no such namespace: nothing of it is used)
 using Infrastructure.Common.PMS2WEB.Models;
-using Infrastructure.Common.PMS2WEB.Models.ChannelModel;
-using Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
-using Infrastructure.Common.PMS2WEB.Models.Rates;
-using Infrastructure.Common.PMS2WEB.Models.RateVerificationModel;
-using Infrastructure.Common.PMS2WEB.Models.ReservationModel;
-using Infrastructure.Common.PMS2WEB.Models.ReservationPaymentModel;
-using Infrastructure.Common.PMS2WEB.Models.ReservationsModel;
-using Infrastructure.Common.PMS2WEB.Models.RoomBandRatesModel;
-using Infrastructure.Common.PMS2WEB.Models.RoomRatesModel;
-using Infrastructure.Common.PMS2WEB.Models.RoomTypeRatesModel;
-using Infrastructure.Common.PMS2WEB.Models.RoomTypesModel;
-using Infrastructure.Common.PMS2WEB.Models.TaxModels;
+// using Infrastructure.Common.PMS2WEB.Models.ChannelModel; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
+// using Infrastructure.Common.PMS2WEB.Models.Rates; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.RateVerificationModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.ReservationModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.ReservationPaymentModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.ReservationsModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.RoomBandRatesModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.RoomRatesModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.RoomTypeRatesModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.RoomTypesModel; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Models.TaxModels; (no such namespace: nothing of it is used)
 
 namespace WEBAPI.Controllers
 {

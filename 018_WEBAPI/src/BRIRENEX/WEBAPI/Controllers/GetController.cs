@@ -4,9 +4,9 @@ using System.Threading.Tasks;
 using ChannelManagement;
 using ChannelManagement.ChannelManagementStructs;
 using Infrastructure.Common;
-using Infrastructure.Common.PMS2WEB.Models.OnlineRoomTypeModel;
-using Infrastructure.Common.Models.SdhProductModel;
-using Storage.Enums;
+using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomTypeModel;
+using static Infrastructure.Common.Models.SdhProductModel;
+// using Storage.Enums; (no such namespace: nothing of it is used)
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using BelraBex;

@@ -1,4 +1,4 @@
-using Infrastructure.Common.String_Extensions;
+// using Infrastructure.Common.String_Extensions; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
 using WEBAPI.Attributes;
@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Mvc;
 using Infrastructure.Common.Structs;
 using BelraBex;
 using BelraBex.POS.EFT;
-using Infrastructure.Common.Structs.POS;
+// using Infrastructure.Common.Structs.POS; (no such namespace: nothing of it is used)
 using BelraBex.ExportsImportsHandlers.SdlExportFile;
 using BelraBex.SdlCurrenceConvertor;
 

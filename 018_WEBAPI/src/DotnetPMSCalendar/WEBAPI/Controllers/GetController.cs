@@ -10,9 +10,9 @@ using System.Threading.Tasks;
 using WEBAPI.Attributes;
 using System.Numerics;
 using System.Linq;
-using Utilities;
-using Infrastructure.Common.Structs.Generics;
-using Infrastructure.Common.Structs.ChannelManagement;
+// using Utilities; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Structs.Generics; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Structs.ChannelManagement;
 using DatabaseHandlers.DatabaseInterface;
 using System.Data.SqlTypes;
 using System.Web;
@@ -26,13 +26,13 @@ using BelraBex;
 using System.Security.Policy;
 using ChannelManagement;
 using ChannelManagement.Channels;
-using ChannelManagement.Rates;
-using ChannelManagement.Agents;
-using Infrastructure.Common.PMS2WEB.Models.OnlineRoomTypeModel;
-using Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
-using ChannelManagement.Channels.Lordalia;
+using static ChannelManagement.Rates;
+// using ChannelManagement.Agents; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomTypeModel;
+using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
+using static ChannelManagement.Channels.Lordalia;
 using ChannelManagement.OnlinePortal;
-using ChannelManagement.RateRules;
+// using ChannelManagement.RateRules; (no such namespace: RateRules is ChannelManagement.Rates.RateRules)
 
 namespace WEBAPI.Controllers
 {
@@ -163,7 +163,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetLordaliaChannelAgents")]
         public async Task<List<OnlineAgentModel>> GetLordaliaChannelAgents(int pVenueID, int pChannelID)
         {
-            return await Lordalia.GetAgents(pVenueID, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.GetAgents(pVenueID, pChannelID);
         }
 
         [HttpGet("LoadLordaliaChannelData")]
@@ -208,7 +208,7 @@ namespace WEBAPI.Controllers
 
             if (models.Contains("ChannelRoomTypes"))
             {
-                tasks.Add(Task.Run(async () => load.ChannelRoomTypes = await Lordalia.GetRoomTypes(pVenueID, pChannelID)));
+                tasks.Add(Task.Run(async () => load.ChannelRoomTypes = await ChannelManagement.Channels.Lordalia.GetRoomTypes(pVenueID, pChannelID)));
             }
 
             if (models.Contains("ChannelRooms"))
@@ -308,31 +308,31 @@ namespace WEBAPI.Controllers
         [HttpGet("GetLordaliaChannelActiveSpecials")]
         public async Task<List<LordaliaActiveSpecial>> GetLordaliaChannelActiveSpecials(int pVenueID, int pChannelID)
         {
-            return await Lordalia.GetActiveSpecials(pVenueID, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.GetActiveSpecials(pVenueID, pChannelID);
         }
 
         [HttpGet("GetAllLordaliaChannelSpecials")]
         public async Task<List<LordaliaSpecial>> GetAllLordaliaChannelSpecials(int pVenueID)
         {
-            return await Lordalia.GetAllSpecials(pVenueID);
+            return await ChannelManagement.Channels.Lordalia.GetAllSpecials(pVenueID);
         }
 
         [HttpGet("GetLordaliaChannelImages")]
         public async Task<LordaliaChannelImages> GetLordaliaChannelImages(int pVenueID, int pChannelID)
         {
-            return await Lordalia.GetImages(pVenueID, pChannelID);
+            return await ChannelManagement.Channels.Lordalia.GetImages(pVenueID, pChannelID);
         }
 
         [HttpGet("GetLordaliaChannelExtraProducts")]
         public async Task<List<ExtraProductDetails>> GetLordaliaChannelExtraProducts(int pVenueID)
         {
-            return await Lordalia.GetExtraProducts(pVenueID);
+            return await ChannelManagement.Channels.Lordalia.GetExtraProducts(pVenueID);
         }
 
         [HttpGet("GetLordaliaChannelRoomTypes")]
         public async Task<List<RoomTypeDetails>> GetLordaliaChannelRoomTypes(int pVenueID, int pChannelID, bool pIncludeImages)
         {
-            return await Lordalia.GetRoomTypes(pVenueID, pChannelID, pIncludeImages);
+            return await ChannelManagement.Channels.Lordalia.GetRoomTypes(pVenueID, pChannelID, pIncludeImages);
         }
 
         [HttpGet("GetChannelContractURL")]

@@ -3,9 +3,11 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.PMS2WEB.Models;
 using Newtonsoft.Json;
 using Microsoft.AspNetCore.Mvc;
+using Models = Infrastructure.Common.Models;
+using Structs = Infrastructure.Common.Structs;
 using Infrastructure.Common;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.PMS2Booking.Models;
+// using Infrastructure.Common.PMS2Booking.Models; (no such namespace: nothing of it is used)
 using BelraBex;
 using System.Security.Principal;
 using System.Dynamic;

@@ -11,7 +11,7 @@ using BelraBex;
 namespace WEBAPI.Attributes
 {
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
-    public class ReloadCacheAttribute : Attribute, IAsyncActionFilter
+    public class ReloadCacheAttribute : System.Attribute, IAsyncActionFilter
     {
         public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next)
         {

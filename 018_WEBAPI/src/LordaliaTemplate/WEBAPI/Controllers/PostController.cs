@@ -1,24 +1,24 @@
 using Microsoft.AspNetCore.Mvc;
-using Storage.Domain.Entities.Reservations;
+// using Storage.Domain.Entities.Reservations; (no such namespace: nothing of it is used)
 using BelraBex;
 using TorteBex;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
-using Swashbuckle.AspNetCore.Annotations;
+// using Swashbuckle.AspNetCore.Annotations; (no such namespace: nothing of it is used)
 using DatabaseHandlers.DatabaseInterface;
 using Logging;
 using ChannelManagement;
 using static TorteBex.SdlReportDefaults;
-using StockInterfaceConnect;
+// using StockInterfaceConnect; (no such namespace: nothing of it is used)
 using Google.Authenticator;
-using StockConnectManagement.StockConnectManagementStructs;
-using StockConnectManagement.Entities;
+// using StockConnectManagement.StockConnectManagementStructs; (no such namespace: nothing of it is used)
+// using StockConnectManagement.Entities; (no such namespace: nothing of it is used)
 using WEBAPI.Attributes;
-using LordaliaAppTemplate.Classes;
+// using LordaliaAppTemplate.Classes; (no such namespace: nothing of it is used)
 using PaymentDevices;
 using WEBAPI;
-using HtmlAgilityPack;
+// using HtmlAgilityPack; (no such namespace: nothing of it is used)
 namespace WEBAPI.Controllers;
 
 

@@ -1,29 +1,29 @@
-using Infrastructure.Common.MDL;
+// using Infrastructure.Common.MDL; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
-using Infrastructure.Common.PMS2WEB.Models.AvailableRoomModel;
+// using Infrastructure.Common.PMS2WEB.Models.AvailableRoomModel; (no such namespace: nothing of it is used)
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using BelraBex;
 using static BelraBex.SdlStockTake.StockTakeListCreation;
 using static BelraBex.UserRoleList;
 using System.Reflection.Metadata;
-using SDLProperties;
+// using SDLProperties; (no such namespace: nothing of it is used)
 
 using BelraBex.Properties;
 using BelraBex;
 using System.Runtime.CompilerServices;
 using System.Data;
 using static BelraBex.SdlMonthEnd;
-using TagEditorControls;
+// using TagEditorControls; (no such namespace: nothing of it is used)
 using System.Security.Cryptography;
 using ChannelManagement;
-using Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
+using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
 using re = BelraBex.SdhReservation;
 using RateModel = Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel.RateModel;
 using EventType = Infrastructure.Common.Enums.EventType;
 using WEBAPI.Attributes;
 using ChannelModel = Infrastructure.Common.PMS2WEB.Models.WebsiteBooking.ChannelModel;
-using Infrastructure.Common.Structs.ChannelManagement;
+using static Infrastructure.Common.Structs.ChannelManagement;
 using Microsoft.AspNetCore.Diagnostics;
 
 namespace WEBAPI.Controllers

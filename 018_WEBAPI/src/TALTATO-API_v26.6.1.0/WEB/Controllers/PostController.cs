@@ -1,10 +1,10 @@
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.PMS2WEB.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Utility;
+// using Infrastructure.Common.Utility; (no such namespace: nothing of it is used)
 using Logging;
 using Microsoft.AspNetCore.Mvc;
 using TorteBex;

@@ -1,17 +1,17 @@
 using Infrastructure.Common;
-using Infrastructure.Common.Collections.Json;
+// using Infrastructure.Common.Collections.Json; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces.Models;
+// using Infrastructure.Common.Interfaces.Models; (no such namespace: nothing of it is used)
 using Infrastructure.Common.IntegrationsAPI.Models;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Generic;
-using Infrastructure.Common.Models.SdlReportModels;
-using Infrastructure.Common.PlanningBoard;
-using Infrastructure.Common.PMS2WEB.Enums;
-using Infrastructure.Common.PMS2WEB.Export;
+// using Infrastructure.Common.Models.Generic; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Models.SdlReportModels;
+// using Infrastructure.Common.PlanningBoard; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Enums; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.PMS2WEB.Export; (no such namespace: nothing of it is used)
 using Infrastructure.Common.PMS2WEB.Structs;
-using Infrastructure.Common.Requests;
-using Infrastructure.Common.Responses;
+// using Infrastructure.Common.Requests; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Responses; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
@@ -32,6 +32,7 @@ using TorteBex.ReservationAnalysis;
 using TorteBex.Reservations;
 using System.Data;
 using System.Data.Common;
+using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct; // ResponseStruct here is the action answer (ID, Result, MessageText), not the PMS2WEB reservation response
 
 namespace WEBAPI.Controllers
 {

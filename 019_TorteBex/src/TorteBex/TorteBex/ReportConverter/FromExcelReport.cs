@@ -9,7 +9,7 @@ using BelraBex;
 using Infrastructure.Common.Utilities;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
-using ReportBuilder = TorteBex.ReportConverter.ReportBuilder;
+using ReportBuilder = TorteBex.ReportBuilder;
 using System.Globalization;
 using System.Text.RegularExpressions;
 

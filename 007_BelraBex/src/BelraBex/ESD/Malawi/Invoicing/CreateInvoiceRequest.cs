@@ -1,4 +1,3 @@
-using BelraBex.ESD.Malawi.Domain.Extensions;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 

@@ -1,5 +1,5 @@
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using BelraBex.Point_Of_Sale.Printing.Formatted;

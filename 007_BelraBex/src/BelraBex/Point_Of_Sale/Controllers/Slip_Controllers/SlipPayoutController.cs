@@ -1,5 +1,5 @@
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Utilities;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -5,7 +5,6 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
 using Newtonsoft.Json;
-using OpenHtmlToPdf;
 using sharpPDF;
 using sharpPDF.Enumerators;
 using sharpPDF.Fonts;

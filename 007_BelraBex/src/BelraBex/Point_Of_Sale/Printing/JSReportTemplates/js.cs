@@ -650,7 +650,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                 {
                     Header = false,
                     Columns = false,
-                    TotalSection = new PrintedLinesStruct.TotalSectionStruct
+                    TotalSection = new TotalSectionStruct
                     {
                         TotCharges = false,
                         TotGratuity = false,
@@ -663,7 +663,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                         TotInvTax = false,
                         Change = false
                     },
-                    FooterSection = new PrintedLinesStruct.FooterSectionStruct
+                    FooterSection = new FooterSectionStruct
                     {
                         Footer = false,
                         Gratuity = false,
@@ -677,14 +677,14 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                         InvoiceMsg = false,
                         ProFormaMsg = false
                     },
-                    ReturnDetailsSection = new PrintedLinesStruct.ReturnDetailsSectionStruct
+                    ReturnDetailsSection = new ReturnDetailsSectionStruct
                     {
                         ReturnDetails = false,
                         OrigInvCode = false,
                         OrigInvNumber = false,
                         Reason = false
                     },
-                    BuyerDetailsSection = new PrintedLinesStruct.BuyerDetailsSectionStruct
+                    BuyerDetailsSection = new BuyerDetailsSectionStruct
                     {
                         BuyerDetails = false,
                         BuyerTPIN = false,

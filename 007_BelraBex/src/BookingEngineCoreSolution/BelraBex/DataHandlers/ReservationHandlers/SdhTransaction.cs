@@ -7,14 +7,14 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common;
 using Infrastructure.Common.CdsModels;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.RevmaxInvoice;
+using static Infrastructure.Common.Models.RevmaxInvoice;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using KinesisErrorLog;
 using Logging;
 
 #endregion

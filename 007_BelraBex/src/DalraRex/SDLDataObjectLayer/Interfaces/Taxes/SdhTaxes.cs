@@ -9,7 +9,6 @@ using Infrastructure.Common.Utilities;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using DatabaseHandlers.Sqlite;
 using Infrastructure.Common.Enums;
 using Logging;
 using Infrastructure.Common.Models;

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using WEBAPI.Attributes;
 using Wrapper;
+using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct; // ResponseStruct here is the action answer (ID, Result, MessageText), not the PMS2WEB reservation response
 
 namespace WEBAPI.Controllers
 {

@@ -1,7 +1,7 @@
-using Infrastructure.Common.Classes;
+// using Infrastructure.Common.Classes; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Exceptions;
-using Infrastructure.Common.Extensions;
+// using Infrastructure.Common.Exceptions; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Extensions; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using BelraBex;
@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Http;
 using TorteBex.POS_And_Stock;
 using Microsoft.Extensions.Configuration;
 using ChannelManagement.Classes;
-using ChannelManagement.GoogleHotels;
+using static ChannelManagement.GoogleHotels;
 using Microsoft.AspNetCore.Authorization;
 
 namespace WEBAPI.Controllers

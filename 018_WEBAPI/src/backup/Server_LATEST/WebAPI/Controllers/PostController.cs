@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using static BelraBex.SdlCache;
 using ZapperInterface;
 using Infrastructure.Common.Utilities;
-using Models;
+// using Models; (no such namespace: nothing of it is used)
 using static Lordalia.Storage.Application.Contracts.IFileStorageService;
 using System.Reflection;
 using Lordalia.Storage.Application.Contracts;

@@ -4,7 +4,7 @@ using Infrastructure.Common.Services;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
-using TorteBex.Reports;
+// using TorteBex.Reports;
 using BelraBex;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Linq;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using jsreport.Client;
 using Logging;
 
 namespace BelraBex

@@ -692,7 +692,7 @@ public int Quantity;
             }
             return pText;
         }
-        public static string CenterText(string pText, bool pNewLine)
+        public static string CenterText(string pText, bool pNewLine = false)
         {
             return ProcessSlip.centerText(pText, pNewLine, 40);
         }
@@ -744,7 +744,7 @@ public int Quantity;
             else
             {
                 Regex regex = new Regex("(.{" + pCharLength.ToString() + "})");
-                result = regex.Replace(pStr, "$1" + Environment.NewLine);
+                result = regex.Replace(pStr, "$1" + System.Environment.NewLine);
             }
             return result;
         }

@@ -1,6 +1,6 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Structs;
 using Logging;
 using PrintingService.SlipPrinters;

@@ -1,14 +1,14 @@
 using DatabaseHandlers;
 using Infrastructure.Common;
-using Infrastructure.Common.Datastructures;
+// using Infrastructure.Common.Datastructures; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Services.CommunicationSessions;
+// using Infrastructure.Common.Services.CommunicationSessions; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Utilities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Net.Http.Headers;
 using BelraBex;
-using Storage.Domain.Models;
+// using Storage.Domain.Models; (no such namespace: nothing of it is used)
 using System.Data.Common;
 using System.Threading.Tasks;
 using WEBAPI.Attributes;

@@ -11,7 +11,7 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using Logging;
-using TorteBex.Shared;
+// using TorteBex.Shared;
 using BelraBex;
 
 namespace TorteBex.Reservations

@@ -1,10 +1,9 @@
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Infrastructure.Common.Structs;
 using Logging;
-using BelraBex.Point_Of_Sale.Printing.Formatted.ExtensionMethods;
 using System;
 using System.Collections.Generic;
 using System.Data;

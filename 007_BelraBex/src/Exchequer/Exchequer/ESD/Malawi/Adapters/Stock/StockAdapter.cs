@@ -6,6 +6,7 @@ using Infrastructure.Common.Enums;
 using Newtonsoft.Json;
 using BelraBex.ESD.Malawi.Domain;
 using static Utils.WebRequests;
+using PriraTo = BelraBex.SdlCache;
 
 namespace BelraBex.ESD.Malawi.Stock
 {

@@ -1,5 +1,5 @@
-using ChannelManagement.FunctionHelpers;
-using Infrastructure.Common.Classes.Applications;
+// using ChannelManagement.FunctionHelpers; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Classes.Applications; (no such namespace: nothing of it is used)
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.StaticFiles;
@@ -15,19 +15,19 @@ using System.Threading.Tasks;
 using WEBAPI.Attributes;
 using Logging;
 using System.Net.Sockets;
-using DatabaseHandlers.PM;
+// using DatabaseHandlers.PM; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Models.Sdh;
+// using Infrastructure.Common.Models.Sdh; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
-using WEBAPI.Functions;
+// using WEBAPI.Functions; (no such namespace: nothing of it is used)
 using ChannelManagement.Classes;
 using ChannelManagement.OnlinePortal;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Classes.Utils;
-using Infrastructure.Common.Managers;
-using Infrastructure.Common.Mapper.Hosting;
-using Infrastructure.Common.Structs.ChannelManagement;
-using Npgsql;
+// using Infrastructure.Common.Classes.Utils; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Managers; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Mapper.Hosting; (no such namespace: nothing of it is used)
+using static Infrastructure.Common.Structs.ChannelManagement;
+// using Npgsql; (no such namespace: nothing of it is used)
 using System.Text.RegularExpressions;
 using Infrastructure.Common.PMS2WEB;
 using AccountViewModel = Infrastructure.Common.Models.Sdh.AccountViewModel;
@@ -35,14 +35,14 @@ using IndividualAccount = Infrastructure.Common.Structs.IndividualAccount;
 using OrganisationAccount = Infrastructure.Common.Structs.OrganisationAccount;
 using SegmentType = Infrastructure.Common.Enums.SegmentType;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Sd;
-using Infrastructure.Common.Sdh;
-using Infrastructure.Common.Structs.ExternalIntegration;
-using Infrastructure.Common.ViewModels.Sdl;
+// using Infrastructure.Common.Models.Sd; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Sdh; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Structs.ExternalIntegration; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.ViewModels.Sdl; (no such namespace: nothing of it is used)
 using Microsoft.Extensions.Configuration;
-using SdlMappers.DomainToApi;
+// using SdlMappers.DomainToApi; (no such namespace: nothing of it is used)
 using TorteBex;
-using SDLViewModels;
+// using SDLViewModels; (no such namespace: nothing of it is used)
 using BelraBex;
 using AccountTransactionView = Infrastructure.Common.Structs.AccountTransactionView;
 using BusinessSessionFormInfoModel = Infrastructure.Common.Models.Sdh.BusinessSessionFormInfoModel;
@@ -115,10 +115,10 @@ using RoomsSetup = Infrastructure.Common.Structs.ChannelManagement.RoomsSetup;
 using BillAccount = Infrastructure.Common.Structs.BillAccount;
 using sTransDispInfo = Infrastructure.Common.Structs.sTransDispInfo;
 using BelraBex;
-using LordaliaFunctions;
-using Infrastructure.Startup;
-using SDLEncryption;
-using Infrastructure.Common.GeneralFunctions;
+// using LordaliaFunctions; (no such namespace: nothing of it is used)
+// using Infrastructure.Startup; (no such namespace: nothing of it is used)
+// using SDLEncryption; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.GeneralFunctions; (no such namespace: nothing of it is used)
 using DatabaseHandlers;
 
 namespace WEBAPI.Controllers

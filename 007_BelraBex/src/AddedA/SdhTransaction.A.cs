@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Threading.Tasks;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using Infrastructure.Common.Constants;
+using Infrastructure.Common.Models;
+using Infrastructure.Common.Structs;
+
+namespace BelraBex
+{
+    public partial class SdhTransaction
+    {
+        /// <summary>
+        /// The transactions of a reservation, or (<paramref name="pIsGroup"/>) of every reservation in the group whose folio is <paramref name="pResID"/>.
+        /// Cancelled transactions are in the list (callers test CancelTransactionID) unless <paramref name="pIgnoreCancelled"/> is set.
+        /// </summary>
+        public static async Task<List<SdhTransactionModel>> GetResGroupTrans(int pResID, bool pIsGroup = false, bool pIgnoreCancelled = false,
+            IDatabase DB = null, DbTransaction pDBTran = null)
+        {
+            if (pResID <= 0)
+                return new List<SdhTransactionModel>();
+
+            string whereClause = pIsGroup
+                ? " WHERE (SdTransactions.ReservationID=@ResID OR SdTransactions.ReservationID IN (SELECT SdReservations.ReservationID FROM SdReservations WITH (NOLOCK) WHERE SdReservations.Group_ReservationID=@ResID))"
+                : " WHERE SdTransactions.ReservationID=@ResID";
+            if (pIgnoreCancelled)
+                whereClause += " AND SdTransactions.Cancel_TransactionID IS NULL";
+
+            return await GetTransactions(whereClause, SdlConstants.TRANSACTIONSSQLORDERCLAUSE, 0, resIDParam(pResID), pDBTran, DB);
+        }
+
+        /// <summary>
+        /// The transactions on this one reservation only (not those of the rest of its group), cancelled ones included.
+        /// </summary>
+        public static async Task<List<SdhTransactionModel>> GetSingleResTrans(int pResID, IDatabase DB = null, DbTransaction pDBTran = null)
+        {
+            return await GetResGroupTrans(pResID, false, false, DB, pDBTran);
+        }
+
+        /// <summary>
+        /// The active transactions of a reservation (or group) not yet sent to the fiscal device; <paramref name="pIsForce"/> returns them all, sent or not.
+        /// </summary>
+        public static async Task<List<SdhTransactionModel>> GetOutStandingESDTrans(int pResID, bool pIsGroup, bool pIsForce = false)
+        {
+            if (pResID <= 0)
+                return new List<SdhTransactionModel>();
+
+            string whereClause = pIsGroup
+                ? " WHERE (SdTransactions.ReservationID=@ResID OR SdTransactions.ReservationID IN (SELECT SdReservations.ReservationID FROM SdReservations WITH (NOLOCK) WHERE SdReservations.Group_ReservationID=@ResID))"
+                : " WHERE SdTransactions.ReservationID=@ResID";
+            whereClause += " AND SdTransactions.Cancel_TransactionID IS NULL";
+            if (!pIsForce)
+                whereClause += " AND (SdTransactions.ESDExported IS NULL OR SdTransactions.ESDExported=" + DatabaseHandler.SQLBoolean(false) + ")";
+
+            return await GetTransactions(whereClause, SdlConstants.TRANSACTIONSSQLORDERCLAUSE, 0, resIDParam(pResID));
+        }
+
+        private static List<DBParam> resIDParam(int pResID)
+        {
+            return new List<DBParam>
+            {
+                new DBParam
+                {
+                    Name = "@ResID",
+                    DBType = DbType.Int32,
+                    Value = pResID
+                }
+            };
+        }
+    }
+}
