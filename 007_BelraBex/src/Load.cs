@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using DatabaseHandlers;
-using DatabaseHandlers.Constants;
+//using DatabaseHandlers.Constants;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
-using DatabaseHandlers.Constants;
+//using DatabaseHandlers.Constants;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using Logging;

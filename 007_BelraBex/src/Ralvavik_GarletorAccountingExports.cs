@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
-using Infrastructure.Common.Response;
 using Utils;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
 

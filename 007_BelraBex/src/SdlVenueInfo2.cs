@@ -15,14 +15,12 @@ using DatabaseHandlers;
 
 using Infrastructure.Common.Utilities;
 using CurrencyCodes;
-using jsreport;
 using Infrastructure.Common.OnlinePortal;
 
 using Wrapper;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
 using Logging;
-using Infrastructure.Common.Exceptions;
 
 namespace BelraBex 
 {

@@ -47,6 +47,7 @@ CREATE SEQUENCE [dbo].[Seq_SdContacts] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SdCustomProductRates] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SdCustomRates] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SdFileAttachments] AS int START WITH 1 INCREMENT BY 1;
+CREATE SEQUENCE [dbo].[Seq_SdHTMLDocs] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SdImages] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SdInvoices] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SdlAgentRates] AS int START WITH 1 INCREMENT BY 1;
@@ -2943,6 +2944,64 @@ CREATE TABLE [dbo].[SdFileAttachments] (
     CONSTRAINT [PK_SdFileAttachments] PRIMARY KEY ([AttachmentID])
 );
 GO
+CREATE TABLE [dbo].[SdHTMLDocs] (
+    [AppliesToAccType] int NULL DEFAULT 0,
+    [AppliesToProductTypeIDs] nvarchar(max) NULL,
+    [AppType] int NULL DEFAULT 0,
+    [AttachPDF] bit NULL DEFAULT 0,
+    [AutomateDepositInvoice] bit NULL DEFAULT 0,
+    [BundleIDs] nvarchar(max) NULL,
+    [CompanyStatement] bit NULL DEFAULT 0,
+    [ConfCompanyStatement] bit NULL DEFAULT 0,
+    [ConfCreditNote] bit NULL DEFAULT 0,
+    [ConfDeposit] bit NULL DEFAULT 0,
+    [ConfFunctionSheet] bit NULL DEFAULT 0,
+    [ConfGuestStatement] bit NULL DEFAULT 0,
+    [ConfInvoice] bit NULL DEFAULT 0,
+    [ConfInvoiceDebtors] bit NULL DEFAULT 0,
+    [ConfPaymentReceipt] bit NULL DEFAULT 0,
+    [ConfProforma] bit NULL DEFAULT 0,
+    [ConfProformaDebtors] bit NULL DEFAULT 0,
+    [ConfQuote] bit NULL DEFAULT 0,
+    [ConfWaitlist] bit NULL DEFAULT 0,
+    [CreditNote] bit NULL DEFAULT 0,
+    [CreditNoteGRV] bit NULL DEFAULT 0,
+    [Deposit] bit NULL DEFAULT 0,
+    [DisplayHTMLInBody] bit NULL DEFAULT 0,
+    [GuestStatement] bit NULL DEFAULT 0,
+    [HTMLDocID] int NOT NULL,
+    [HTMLText] nvarchar(max) NULL,
+    [Invoice] bit NULL DEFAULT 0,
+    [InvoiceCasual] bit NULL DEFAULT 0,
+    [InvoiceDebtors] bit NULL DEFAULT 0,
+    [IsActive] bit NULL DEFAULT 0,
+    [IsBundle] bit NULL DEFAULT 0,
+    [Name] nvarchar(255) NULL,
+    [PaymentReceipt] bit NULL DEFAULT 0,
+    [Proforma] bit NULL DEFAULT 0,
+    [ProformaDebtors] bit NULL DEFAULT 0,
+    [PurchaseOrder] bit NULL DEFAULT 0,
+    [Quote] bit NULL DEFAULT 0,
+    [Subject] nvarchar(255) NULL,
+    [Waitlist] bit NULL DEFAULT 0,
+    [WebOnly] bit NULL DEFAULT 0,
+    [WhatsAppUrl] nvarchar(max) NULL,
+    CONSTRAINT [PK_SdHTMLDocs] PRIMARY KEY ([HTMLDocID])
+);
+GO
+CREATE TABLE [dbo].[SdCustomDocsData] (
+    [AccountID] int NULL,
+    [ContactID] int NULL,
+    [CustomDocGUIDno] uniqueidentifier NOT NULL,
+    [Data] nvarchar(max) NULL,
+    [DateCreated] datetime NULL,
+    [HTMLDocID] int NULL,
+    [InvoiceID] int NULL,
+    [ReservationID] int NULL,
+    [UserID] int NULL,
+    CONSTRAINT [PK_SdCustomDocsData] PRIMARY KEY ([CustomDocGUIDno])
+);
+GO
 CREATE TABLE [dbo].[SdlEmployeeGroups] (
     [EmployeeGroupID] int NOT NULL,
     [GroupName] nvarchar(255) NULL,
@@ -4178,6 +4237,16 @@ CREATE TABLE [dbo].[GuestOnlineComments] (
     [IsActive] bit NULL DEFAULT 0,
     [ReservationID] int NULL,
     CONSTRAINT [PK_GuestOnlineComments] PRIMARY KEY ([CommentID])
+);
+GO
+CREATE TABLE [dbo].[SdGuestOnlineAccounts] (
+    [ContactID] int NOT NULL,
+    [GOSLastOpened] datetime NULL,
+    [GOSSent] datetime NULL,
+    [IsActive] bit NULL DEFAULT 0,
+    [ReservationID] int NOT NULL,
+    [SentUserID] int NULL,
+    CONSTRAINT [PK_SdGuestOnlineAccounts] PRIMARY KEY ([ReservationID], [ContactID])
 );
 GO
 CREATE TABLE [dbo].[SdCompanyResponsible] (

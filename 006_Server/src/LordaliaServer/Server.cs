@@ -812,7 +812,7 @@ namespace Server {
 			}
 		}
 
-		bool _isPrinting = false;
+		// bool _isPrinting = false; (declared with the other fields in Server/Server/Server.cs)
 
 		private async void POSSlipTimer_Tick(object sender, EventArgs e) {
 			if (!mDoPOSTimer) {

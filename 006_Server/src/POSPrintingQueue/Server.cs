@@ -447,6 +447,7 @@ namespace Server
                     CreateNoWindow = true,
                     Verb = "runas"
                 };
+                ServiceStartCommand.Apply(_processStartInfo, pDirectory, pFileName);
 
                 var _process = new Process { StartInfo = _processStartInfo };
 

@@ -57,6 +57,23 @@ namespace BelraBex
             return await GetTransactions(whereClause, SdlConstants.TRANSACTIONSSQLORDERCLAUSE, 0, resIDParam(pResID));
         }
 
+        /// <summary>
+        /// Loads the transactions that <paramref name="whereClause"/> selects, in the order <paramref name="orderBy"/> gives.
+        /// </summary>
+        public static async Task<List<SdhTransactionModel>> LoadTransactions(string whereClause, string orderBy, int pTop = 0,
+            List<DBParam> pParms = null, IDatabase DB = null, DbTransaction pDBTran = null)
+        {
+            return await GetTransactions(whereClause, orderBy ?? "", pTop, pParms, pDBTran, DB);
+        }
+
+        /// <summary>
+        /// One line of the activity log of edited transactions: which field of which product changed, from what to what.
+        /// </summary>
+        private static string SetChangedString(string pField, string pProduct, string pNewValue, string pOldValue)
+        {
+            return pProduct + " - " + pField + " changed from '" + pOldValue + "' to '" + pNewValue + "'";
+        }
+
         private static List<DBParam> resIDParam(int pResID)
         {
             return new List<DBParam>

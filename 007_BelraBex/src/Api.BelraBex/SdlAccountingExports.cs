@@ -13,22 +13,12 @@ using System.Data;
 using System.Net.Http;
 using System.Web;
 using Wrapper;
-using Infrastructure.Common.CustomExceptions;
 using Infrastructure.Common.Structs;
 using Ionic.Zip;
-using NightsbridgePosApi.EFT;
-using NightsbridgePosApi.EFT.Classes;
-using NightsbridgePosApi.EFT.Interfaces;
-using MainApiMessages;
-using Communication;
-using Infrastructure.Common.Communicationstructs;
 using Infrastructure.Common;
 using System.Collections.Concurrent;
-using NightsbridgePosApi;
 using Newtonsoft.Json.Converters;
 using System.IO.Compression;
-using Communication.MainApiMessages;
-using Communication.Messages.PrintingMessages;
 using Ionic.Zlib;
 
 namespace BelraBex

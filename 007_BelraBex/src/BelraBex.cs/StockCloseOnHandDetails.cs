@@ -8,14 +8,14 @@ using DatabaseHandlers.DatabaseInterface;
 using Logging;
 using System.Data;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Enums.PrintingServicePluginProps;
-using Infrastructure.Common.Enums.LordaliaUtilsEnums;
+//using Infrastructure.Common.Enums.PrintingServicePluginProps;
+//using Infrastructure.Common.Enums.LordaliaUtilsEnums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.PluginProps;
+//using Infrastructure.Common.Models.PluginProps;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Common.Utilities.Helpers;
-using Infrastructure.Common.Utilities.Helpers.Json;
+//using Infrastructure.Common.Utilities.Helpers;
+//using Infrastructure.Common.Utilities.Helpers.Json;
 
 namespace BelraBex
 {

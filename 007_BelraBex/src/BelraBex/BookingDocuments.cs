@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Utilities.Async;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using System.Data;

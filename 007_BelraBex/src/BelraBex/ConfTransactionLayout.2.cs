@@ -1,5 +1,4 @@
 using System;
-using Infrastructure.Web.Api.Interfaces.Common;
 using DatabaseHandlers;
 
 namespace BelraBex

@@ -1,16 +1,13 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.APIStructs.Venue;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using DatabaseHandlers;
-using SDLCore;
 using System.Data.Common;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Structs.InventoryStructs;
 using Infrastructure.Common.Models;
 
 namespace BelraBex

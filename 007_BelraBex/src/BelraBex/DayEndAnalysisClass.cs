@@ -6,8 +6,6 @@ using Infrastructure.Common.Structs;
 
 namespace BelraBex
 {
-    using DayEnd.Interfaces;
-    using DayEnd.Structs;
 
     public partial class DayEndAnalysisClass
     {

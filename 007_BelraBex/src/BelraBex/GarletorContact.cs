@@ -6,11 +6,9 @@ using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Enums;
 
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using InfraLogging = Logging.Logging;
 
 using System.Threading.Tasks;
 

@@ -5,7 +5,6 @@ using DatabaseHandlers.DatabaseInterface;
 
 namespace BelraBex
 {
-    using DebugTools;
     using Infrastructure.Common.Enums;
     using Infrastructure.Common.Structs;
     using System.Collections.Generic;

@@ -1,11 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Containers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Logging;
-using Infrastructure.Common.CacheStore;
 using System.Data.Common;
 using DatabaseHandlers;
 using Infrastructure.Common.Interfaces;

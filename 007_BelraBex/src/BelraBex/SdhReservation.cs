@@ -14,7 +14,7 @@ namespace BelraBex
 {
     public partial class SdhReservation
     {
-        private static async Task<SdhReservationModel> doSave(SdhReservationModel pModel, int pActiveUserID, bool pSkipActivityLog,
+        private static async Task<SdhReservationModel> doSave(SdhReservationModel pModel, int pActiveUserID, bool pSkipActivityLog = false,
         bool pDoGroupFolioSave = false, IDatabase DB = null, DbTransaction pDBTran = null)
         {
             var created = Methods.GetCurrentDate();

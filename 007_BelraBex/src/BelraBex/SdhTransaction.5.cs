@@ -354,7 +354,7 @@ namespace BelraBex
                 }
                 foreach (int tranID in intTranIDs)
                 {
-                    await cancelTransaction(await Load(tranID, DB, pDBTran), pReason, false, pActiveUserID, DB: DB, pDBTran: pDBTran, pBatch: pBatch);
+                    await cancelTransaction(await Load(tranID, DB, pDBTran), pReason, false, pActiveUserID, false, DB: DB, pDBTran: pDBTran, pBatch: pBatch);
                 }
             }
             catch (Exception ex)

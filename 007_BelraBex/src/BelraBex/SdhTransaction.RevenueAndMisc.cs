@@ -153,7 +153,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            return await DB.SQLGetId(SQLdta);
+                            return await DB.SQLGetId(SQLdta, 0);
                         }
                     }
                 }

@@ -9,7 +9,6 @@ using Infrastructure.Common.Structs;
 using Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Lordalia.SdlStandardPluginsUtils.Classes;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 

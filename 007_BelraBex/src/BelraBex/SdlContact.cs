@@ -4,12 +4,10 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Data.Common;
 
-using OTFUtils;
 using Logging;
 using Infrastructure.Common.Enums;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using DatabaseHandlers.Sql;
 using Infrastructure.Common.Models;
 
 namespace BelraBex

@@ -147,7 +147,7 @@ namespace BelraBex
         {
             try
             {
-                return await DBUtils.Exists("SdClosingStock", pDate, "WHERE DateClosed >=@SelectedDate");
+                return await DBUtils.Exists("SdClosingStock", pDate, "WHERE DateClosed >=@SelectedDate", "@SelectedDate");
             }
             catch (Exception Ex)
             {

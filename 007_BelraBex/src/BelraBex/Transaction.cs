@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using System.Web.Profile;
 using CurrencyCodes;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;

@@ -15,8 +15,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Utils;
-using Utils.Extensions;
-using Utils.Json;
 
 namespace BelraBex
 {

@@ -7,7 +7,7 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Logging;
-using Interfaces;
+//using Interfaces;
 
 namespace BelraBex.Point_Of_Sale.Controllers
 {

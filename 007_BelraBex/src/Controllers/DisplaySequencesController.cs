@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.ViewModels;
+//using Infrastructure.Common.ViewModels;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.ViewModels.Base;
+//using Infrastructure.Common.ViewModels.Base;
 using Logging;
 using Infrastructure.Common.Enums;
 

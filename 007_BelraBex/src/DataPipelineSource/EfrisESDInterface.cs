@@ -13,17 +13,17 @@ using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Common.Utilities.XML;
+//using Infrastructure.Common.Utilities.XML;
 using Ionic.Zip;
 using Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QRCoder;
-using QueueProcessor_Console_App;
-using SdhCore.Payment;
-using Zapper;
-using Zapper.Common;
-using Zapper.QRCode;
+//using QueueProcessor_Console_App;
+//using SdhCore.Payment;
+//using Zapper;
+//using Zapper.Common;
+//using Zapper.QRCode;
 
 namespace BelraBex
 {
@@ -560,7 +560,7 @@ namespace BelraBex
             if (itemsArray != null && pCreditNoteTransID <= 0)
                 jobj["PayWay"] = itemsArray;
 
-            JObject resp = doRequest(jobj, pActiveVenue, GarletorCache.Interfaces, getUserName(pActiveUserID), pCreditNoteTransID > 0 ? InterfaceCode.CreditNoteApp : InterfaceCode.InvoiceSign, json, out string err);
+            JObject resp = doRequest(jobj, pActiveVenue, GarletorCache.Interfaces, getUserName(pActiveUserID), pCreditNoteTransID > 0 ? InterfaceCode.CreditApplication : InterfaceCode.BillingUpload, json, out string err);
 
             if (resp != null)
             {

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
-using FenteVio.DataObjects;
+//using FenteVio.DataObjects;
 using Ionic.Zip;
 using Infrastructure.Common.Enums;
 using AutoMapper;

@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using Logging;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
-using Infrastructure.Common.Objects;
 using AutoMapper.Execution;
 
 namespace BelraBex

@@ -7,7 +7,6 @@ using DatabaseHandlers;
 using System.Dynamic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using Common.Interfaces;
 using PrintingService;
 using Logging;
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
 using Infrastructure.Common;
-using Infrastructure.Common.DAL;
+//using Infrastructure.Common.DAL;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Utilities;
 using Logging;

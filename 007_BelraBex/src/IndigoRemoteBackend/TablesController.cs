@@ -352,7 +352,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                             if (transferTranIds.Count > 0)
                             {
                                 int newParentTabId = -1;
-                                newParentTabId = await SdhTransaction.TransferPOSTrans(transferTranIds, newPosTabId, pSplitStruct.ActiveUserID, pSplitStruct.SuperVisorUserID);
+                                newParentTabId = await SdhTransaction.TransferPOSTrans(transferTranIds, newPosTabId, pSplitStruct.ActiveUserID, pSplitStruct.SuperVisorUserID, -1);
                                 List<int> childTransactionIds = pSplitStruct.TransList.Where(a => transferTranIds.Contains(a.Modifier_TransactionID)).Select(b => b.TransactionID).ToList();
                                 if (childTransactionIds.Count > 0)
                                 { await SdhTransaction.TransferPOSTrans(childTransactionIds, newPosTabId, pSplitStruct.ActiveUserID, pSplitStruct.SuperVisorUserID, newParentTabId); }

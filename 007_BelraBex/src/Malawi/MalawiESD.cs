@@ -1,10 +1,10 @@
 using Infrastructure.Common;
-using Infrastructure.Common.Document;
+//using Infrastructure.Common.Document;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Logging;
 using BelraBex.ESD.Malawi.Core;
-using BelraBex.ESD.Malawi.Core.Integration;
+//using BelraBex.ESD.Malawi.Core.Integration;
 using BelraBex.ESD.Malawi.Domain;
 using BelraBex.ESD.Malawi.Domain.Services;
 using BelraBex.ESD.Malawi.Invoicing;

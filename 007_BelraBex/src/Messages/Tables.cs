@@ -1,5 +1,5 @@
-using Infrastructure.Common.Abstract;
-using Infrastructure.Common.Classes;
+//using Infrastructure.Common.Abstract;
+//using Infrastructure.Common.Classes;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using System;

@@ -255,15 +255,15 @@ namespace BelraBex
                                             bool lApplyLongStayRule;
                                             string lTaxLabel = mChargeTransactions[i].TaxLabel;
                                             mChargeTransactions[i].Tax1 = SdhTransaction.CalcTax(
-                                                amount: mChargeTransactions[i].Amount,
-                                                taxID: lTaxInfos[j].mTaxID,
-                                                productID: mChargeTransactions[i].ProductID,
-                                                rateNameID: mChargeTransactions[i].RateNameID,
+                                                pAmount: mChargeTransactions[i].Amount,
+                                                pTaxID: lTaxInfos[j].mTaxID,
+                                                pProductID: mChargeTransactions[i].ProductID,
+                                                pRateNameID: mChargeTransactions[i].RateNameID,
                                                 pDateArrival: pChargeInfo.DateArrival,
                                                 pDateDeparture: pChargeInfo.DateDeparture,
-                                                pApplyLongStayRule: out lApplyLongStayRule,
-                                                forceLongStayRule: pChargeInfo.ForceLongStayRule,
-                                                pAlternateTaxLabel: ref lTaxLabel,
+                                                pIsLongStay: out lApplyLongStayRule,
+                                                pForceLongStayRule: pChargeInfo.ForceLongStayRule,
+                                                pTaxLabel: ref lTaxLabel,
                                                 pQuantity: mChargeTransactions[i].Quantity,
                                                 pNoLongStay: pNoLongStay);
 

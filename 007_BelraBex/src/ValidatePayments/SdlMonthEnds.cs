@@ -7,7 +7,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using DayEndAnalysisClass;
+using static BelraBex.DayEndAnalysisClass;
 using static System.FormattableString;
 using static BelraBex.SdlCache;
 using static Logging.CustomLogger;
@@ -51,7 +51,7 @@ namespace BelraBex
 					DB.AddParameter("@Refunds", DbType.Decimal, 0m, ParameterDirection.Output);
 					DB.SetCommandTimeout(0);
 
-					using (DbDataReader SQLdta = await DB.ExecuteReader())
+					using (DbDataReader SQLdta = await DB.ExecuteReader(false))
 					{
 						while (await SQLdta.ReadAsync())
 						{

@@ -1,10 +1,6 @@
 using AutoMapper;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using DatabaseHandlers.SDH;
-using DatabaseHandlers.SDL_DAL.Interfaces;
-using DatabaseHandlers.StoredProcedures;
-using ExtensionMethods;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;

@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Structs
 {
-    public struct TransCashupItem
+    public partial struct TransCashupItem
     {
         public string CaptDate { get; set; }
         public string EffDate { get; set; }

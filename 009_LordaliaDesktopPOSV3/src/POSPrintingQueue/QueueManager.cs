@@ -1,4 +1,4 @@
-using Infrastructure.Common.Models.PrintingModel;
+using static Infrastructure.Common.Models.PrintingModel;
 using Logging;
 using PrintingService.SlipPrinters;
 using BelraBex.Point_Of_Sale.Printing.Formatted;

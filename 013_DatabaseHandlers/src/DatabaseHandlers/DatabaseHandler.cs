@@ -175,13 +175,17 @@ namespace DatabaseHandlers
         {
             return ";Password=" + GetPassword() + ";";
         }
+        public static string SQLDateTime(DateTime pDateTime)
+        {
+            return "'" + pDateTime.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+        }
         public static string SQLBoolean(bool doTRUE)
         {
             if (doTRUE)
                 return "1";
             return "0";
         }
-        public static string DoCollateString(string pField1, string pField2, bool pField1IsString, bool pField2IsString)
+        public static string DoCollateString(string pField1, string pField2, bool pField1IsString = false, bool pField2IsString = false)
         {
             if (!pField1IsString && !pField2IsString)
                 return pField1 + " = " + pField2;

@@ -45,4 +45,12 @@ namespace ChannelManagement.Classes
         public string Reason { get; set; }
         public List<string> SubReasons { get; set; }
     }
+
+    /// <summary>The channel manager's answer to an agent mapping upload.</summary>
+    public class AgentMappingUploadResponseModel
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+        public int MappedAgentID { get; set; }
+    }
 }

@@ -1,16 +1,9 @@
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
+using ChannelManagement.Classes;
 
 namespace ChannelManagement.OnlinePortal
 {
-    /// <summary>The channel manager's answer to an agent mapping upload.</summary>
-    public class AgentMappingUploadResponseModel
-    {
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public int MappedAgentID { get; set; }
-    }
-
     /// <summary>
     /// The online (agent) portal: the travel agents' accounts on the portal, their mapping to the venue's accounts,
     /// the portal's rates and auto-cancel settings, as the channel manager holds them.

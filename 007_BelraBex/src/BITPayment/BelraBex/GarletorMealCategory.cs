@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Threading.Tasks;
 using DatabaseHandlers;
-using Infrastructure.Common.Models.Logging;
+//using Infrastructure.Common.Models.Logging;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
 

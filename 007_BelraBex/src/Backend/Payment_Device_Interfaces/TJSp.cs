@@ -1,4 +1,5 @@
 using System;
+using Environment = System.Environment;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -308,7 +309,7 @@ namespace PaymentDevices.TJ
                         DB.CreateCommand(SQL, null);
                         DB.AddParameter("@CurrentDate", DbType.DateTime, Infrastructure.Common.Utilities.Methods.GetCurrentDate(), ParameterDirection.Input);
                         DB.AddParameter("@PaymentInfoID", DbType.Int32, DBUtils.SQLSetIdParm(mPaymentInfoID), ParameterDirection.Input);
-                        DB.AddParameter("@Provider", DbType.Int32, DBUtils.SQLSetIdParm((int)PaymentProvider.TJ), ParameterDirection.Input);
+                        DB.AddParameter("@Provider", DbType.Int32, DBUtils.SQLSetIdParm((int)PaymentDeviceProvider.TJ), ParameterDirection.Input);
                         DB.AddParameter("@TransactionReference", DbType.String, await Tables.SQLStringParm("SlDevicePaymentInfo", "TransactionReference", pDPData.TransactionReference, false), ParameterDirection.Input);
                         DB.AddParameter("@POSTerminalID", DbType.Int32, DBUtils.SQLSetIdParm(pDPData.PosTerminalID), ParameterDirection.Input);
                         DB.AddParameter("@UserID", DbType.Int32, DBUtils.SQLSetIdParm(pDPData.UserID), ParameterDirection.Input);

@@ -1,11 +1,9 @@
-using AccountingWrapper;
 using AutoMapper;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Logging;
-using GarletorStockWeb.Models;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -219,17 +219,17 @@ namespace BelraBex
 
 		public static async Task<SdhReservationModel> Save(SdhReservationModel pModel, int pActiveUserID, IDatabase DB = null, DbTransaction pDBTran = null)
 		{
-			return await doSave(pModel, pActiveUserID, pDB: DB, pDBTran: pDBTran);
+			return await doSave(pModel, pActiveUserID, DB: DB, pDBTran: pDBTran);
 		}
 
 		public static async Task<SdhReservationModel> SaveMasterRoom(SdhReservationModel pModel, int pActiveUserID, bool pDoGroupFolioSave, IDatabase DB = null, DbTransaction pDBTran = null)
 		{
-			return await doSave(pModel, pActiveUserID, pDoGroupFolioSave: pDoGroupFolioSave, pDB: DB, pDBTran: pDBTran);
+			return await doSave(pModel, pActiveUserID, pDoGroupFolioSave: pDoGroupFolioSave, DB: DB, pDBTran: pDBTran);
 		}
 
 		public static async Task<SdhReservationModel> SaveQuoteRes(SdhReservationModel pModel, int pActiveUserID, bool pSkipActivityLog, IDatabase DB = null, DbTransaction pDBTran = null)
 		{
-			return await doSave(pModel, pActiveUserID, pSkipActivityLog: pSkipActivityLog, pDB: DB, pDBTran: pDBTran);
+			return await doSave(pModel, pActiveUserID, pSkipActivityLog: pSkipActivityLog, DB: DB, pDBTran: pDBTran);
 		}
 	}
 }

@@ -8,8 +8,8 @@ using System.Security.Cryptography;
 using Utils;
 using Infrastructure.Common.Models;
 using System.Linq;
-using Infrastructure.Common.Enums.GARLETOR;
-using Logging.Classes;
+//using Infrastructure.Common.Enums.GARLETOR;
+//using Logging.Classes;
 
 namespace BelraBex
 {

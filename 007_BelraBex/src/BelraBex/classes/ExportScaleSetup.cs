@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using BelraBex.Database;
+//using BelraBex.Database;
 using Infrastructure.Common.Models;
 
 namespace BelraBex

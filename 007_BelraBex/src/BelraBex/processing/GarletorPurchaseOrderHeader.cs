@@ -4,8 +4,8 @@ using Infrastructure.Common.Utilities;
 using Infrastructure.Common.Enums;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using GarletorObjects;
-using CustomExceptions;
+//using GarletorObjects;
+//using CustomExceptions;
 using System;
 using System.Collections.Generic;
 using Logging;
@@ -14,7 +14,7 @@ using System.Data.Common;
 using System.Threading.Tasks;
 using System.Data.SqlClient;
 using Infrastructure.Common.Helpers;
-using Infrastructure.Common.Models.Valencia;
+//using Infrastructure.Common.Models.Valencia;
 
 namespace BelraBex
 {
@@ -155,7 +155,7 @@ namespace BelraBex
                 {
                     DB.CreateCommand(SQL);
                     DB.AddParameter("@SupplierID", DbType.Int32, pSupplierID, ParameterDirection.Input);
-                    using (var SQLdta = await DB.ExecuteReader(ownConnection: true))
+                    using (var SQLdta = await DB.ExecuteReader(true))
                     {
                         while (await SQLdta.ReadAsync())
                         {
@@ -226,7 +226,7 @@ namespace BelraBex
                 using (var DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(SQL);
-                    using (var SQLdta = await DB.ExecuteReader(ownConnection: true))
+                    using (var SQLdta = await DB.ExecuteReader(true))
                     {
                         if (await SQLdta.ReadAsync())
                         {
@@ -291,7 +291,7 @@ namespace BelraBex
                 using (var DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(SQL);
-                    using (var SQLdta = await DB.ExecuteReader(ownConnection: true))
+                    using (var SQLdta = await DB.ExecuteReader(true))
                     {
                         if (await SQLdta.ReadAsync())
                         {
@@ -335,7 +335,7 @@ namespace BelraBex
             {
                 var SQL = "SELECT CaptureDateTime FROM GarletorPurchaseOrderHeader WITH (NOLOCK) WHERE OrderNumber=" + DBUtils.SQLString(pOrderNumber);
                 DB.CreateCommand(SQL);
-                using (var SQLdta = await DB.ExecuteReader(ownConnection: true))
+                using (var SQLdta = await DB.ExecuteReader(true))
                 {
                     if (await SQLdta.ReadAsync())
                     {
@@ -360,7 +360,7 @@ namespace BelraBex
                 using (var DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(SQL);
-                    using (var SQLdta = await DB.ExecuteReader(ownConnection: true))
+                    using (var SQLdta = await DB.ExecuteReader(true))
                     {
                         if (await SQLdta.ReadAsync())
                         {

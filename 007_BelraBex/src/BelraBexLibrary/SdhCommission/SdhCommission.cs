@@ -288,7 +288,7 @@ namespace BelraBex
 				{
 					string taxLabel = "";
 					bool IsLongStay;
-					return SdhTransaction.CalcTax(pAmount, taxes[0].mTaxID, pRes.RateNameID, out IsLongStay, ref taxLabel);
+					return SdhTransaction.CalcTax(pAmount, taxes[0].mTaxID, pRes.RateNameID, out IsLongStay, ref taxLabel, 1);
 				}
 			}
 			return 0;

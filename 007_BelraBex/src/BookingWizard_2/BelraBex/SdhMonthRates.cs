@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using System.Threading.Tasks;
 using System.Web;
-using System.Web.Hosting;
 using System.Xml.XPath;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;

@@ -19,7 +19,6 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 
-using Infrastructure.Interfaces;
 
 namespace BelraBex
 {

@@ -10,9 +10,8 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Logging;
-using Lordalia.Cache;
 using Utils;
-using static SdlData.SdlSequence;
+using static BelraBex.SdlSequence;
 using TableSetupStruct = Infrastructure.Common.Structs.TableSetup;
 // ReSharper disable UnusedMemberInSuper.Global
 // ReSharper disable UnusedVariable

@@ -171,7 +171,7 @@ namespace BelraBex
             bool doInsert = false;
             string sql = "";
             SdlInterfacesModel oldSettings = null;
-            if (!await DBUtils.Exists("SdlInterfaces")) doInsert = true;
+            if (!await DBUtils.Exists("SdlInterfaces", "")) doInsert = true;
             else oldSettings = await Load();
 
             if (doInsert)

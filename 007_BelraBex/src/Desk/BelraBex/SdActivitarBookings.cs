@@ -292,7 +292,7 @@ namespace BelraBex
                 }
 
                 bool hiasProduct = false;
-                var items = await SdhProduct.GetSalesProducts(activitySalesCategory.SalesProductTypeID, -1);
+                var items = await SdhProduct.GetSalesProducts(activitySalesCategory.SalesProductTypeID, -1, true);
                 for (int i = 0; i < items.Count; i++)
                 {
                     var item = items[i];

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Structs.ChannelManagement;
+using static Infrastructure.Common.Structs.ChannelManagement;
 using Infrastructure.Common.Utilities;
 
 namespace BelraBex

@@ -3,7 +3,6 @@ using Logging;
 using Infrastructure.Common.Enums;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.DatabaseInterface;
 using System;
 using System.Collections.Generic;
 using System.Data;

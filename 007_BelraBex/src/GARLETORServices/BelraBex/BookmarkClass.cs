@@ -7,7 +7,6 @@ using Infrastructure.Common.Enums;
 using System.Threading.Tasks;
 using Infrastructure.Common.Constants;
 using System.Web;
-using Infrastructure.Common.Utils;
 
 namespace BelraBex
 {

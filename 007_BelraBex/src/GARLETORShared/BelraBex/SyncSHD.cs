@@ -1,7 +1,7 @@
 using System;
 
 using System.Threading.Tasks;
-using BelraBex.SHD;
+//using BelraBex.SHD;
 using Logging;
 using Infrastructure.Common.Enums;
 

@@ -8,8 +8,6 @@ using Ionic.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Commands;
-using Infrastructure.Common.Errors;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Enums;
 using Logging;
@@ -18,7 +16,6 @@ using Infrastructure.Common.Constants;
 using DatabaseHandlers;
 using Wrapper;
 using CurrencyCodes;
-using NightsbridgePosApi;
 using AutoMapper;
 using Twilio;
 using QRCoder;
@@ -26,11 +23,7 @@ using Twilio.Rest.Api.V2010.Account;
 using Twilio.Types;
 using Google.Authenticator;
 using System.Data.SqlClient;
-using Infrastructure.Common.Structs.Hotel;
 using Ionic.Zlib;
-using jsreport.Client;
-using Infrastructure.Common.Downloads;
-using OpenHtmlToPdf;
 
 namespace BelraBex {
     /// <summary>

@@ -3,12 +3,9 @@ using System.Data;
 using System.Threading.Tasks;
 using System.Data.Common;
 using DatabaseHandlers;
-using DatabaseHandlers.dbImplementations;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Classes;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Fiscalisation;
 using Logging;
 
 namespace BelraBex

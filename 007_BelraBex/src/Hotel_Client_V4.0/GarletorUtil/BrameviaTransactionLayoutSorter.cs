@@ -6,11 +6,11 @@ using Infrastructure.Common.Structs;
 
 namespace BelraBex
 {
-    public class BrameviaTransactionLayoutSorter
+    public class SdhTransactionLayoutSorter
     {
         List<sTransDispInfo> mTransactions;
 
-        public BrameviaTransactionLayoutSorter()
+        public SdhTransactionLayoutSorter()
         {
             mTransactions = new List<sTransDispInfo>();
         }
@@ -164,7 +164,7 @@ namespace BelraBex
                     else if (propertyInfo[propCount].Name == "mLevies")
                         tempTRansact.mLevies = (decimal)dataView[rowCount][propCount];
                     else if (propertyInfo[propCount].Name == "mTransacts")
-                        tempTRansact.mTransacts = (List<BrameviaTransactionModel>)dataView[rowCount][propCount];
+                        tempTRansact.mTransacts = (List<SdhTransactionModel>)dataView[rowCount][propCount];
                     else if (propertyInfo[propCount].Name == "mLevyTaxes")
                         tempTRansact.mLevyTaxes = (decimal)dataView[rowCount][propCount];
                     else if (propertyInfo[propCount].Name == "mOwnerCommissionPerc")

@@ -128,7 +128,7 @@ namespace StockDisplaySequences
             }
         }
 
-        public static async Task<List<BrameviaProductModel>> GetProducts(int pTerminalID,int pCategoryID, int pSubCategoryID, bool pIncludeSubCategories = false)
+        public static async Task<List<SdhProductModel>> GetProducts(int pTerminalID,int pCategoryID, int pSubCategoryID, bool pIncludeSubCategories = false)
         {
             if(pTerminalID <= 0)
             {
@@ -136,18 +136,18 @@ namespace StockDisplaySequences
             }
 
 
-            var products = await BelraBex.BrameviaProduct.GetPOSSalesProducts(pCategoryID, pSubCategoryID, pIncludeSubCategories, pTerminalID);
+            var products = await BelraBex.SdhProduct.GetPOSSalesProducts(pCategoryID, pSubCategoryID, pIncludeSubCategories, pTerminalID);
             
             return products;
         }
 
 
-        public static async Task<List<BrameviaProductModel>> OrderBySequence(int pTerminalID, int pCategoryID, int pSubCategoryID, List<BrameviaProductModel> pProducts)
+        public static async Task<List<SdhProductModel>> OrderBySequence(int pTerminalID, int pCategoryID, int pSubCategoryID, List<SdhProductModel> pProducts)
         {
             var sequence = await GetDisplaySequence(pTerminalID, pCategoryID, pSubCategoryID);
 
-            var positionedProducts = new List<BrameviaProductModel>();
-            var unpositionedProducts = new List<BrameviaProductModel>();
+            var positionedProducts = new List<SdhProductModel>();
+            var unpositionedProducts = new List<SdhProductModel>();
 
             for(int i = 0; i < pProducts.Count; i++)
             {

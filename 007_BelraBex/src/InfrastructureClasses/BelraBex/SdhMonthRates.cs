@@ -119,7 +119,7 @@ namespace BelraBex
                     {
                         if (await SQLdta.ReadAsync())
                         {
-                            int count = await DB.SQLGetId(SQLdta);
+                            int count = await DB.SQLGetId(SQLdta, 0);
                             return count > 0;
                         }
                     }

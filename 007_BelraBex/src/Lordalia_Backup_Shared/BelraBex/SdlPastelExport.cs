@@ -6,13 +6,11 @@ using System.Threading.Tasks;
 
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Interfaces;
-using Infrastructure.Common.Methods;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using DatabaseHandlers.Utilities.Methods;
 
 using Logging;
 

@@ -12,11 +12,11 @@ using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 
 using CST = Infrastructure.Common.Constants.SdlConstants; // to shorten code
-using INV = Infrastructure.Common.Enums.PMSystemCode.InvoiceCode; // to shorten code
+//using INV = Infrastructure.Common.Enums.PMSystemCode.InvoiceCode; // to shorten code
 using LOG = Logging;
-using SQL = SdlSQLCommands; // to shorten code
-using LIB = SdlLibrary; // to shorten code
-using SDA = SdlData; // to shorten code
+//using SQL = SdlSQLCommands; // to shorten code
+//using LIB = SdlLibrary; // to shorten code
+//using SDA = SdlData; // to shorten code
 using SUT = BelraBex; // to shorten code
 
 namespace BelraBex

@@ -322,7 +322,7 @@ namespace BelraBex
         {
             try
             {
-                bool exists = await DBUtils.Exists("OnlineOrderingOperatingHours");
+                bool exists = await DBUtils.Exists("OnlineOrderingOperatingHours", "");
 
                 if (exists)
                 {

@@ -7,7 +7,7 @@ using Infrastructure.Common.Models;
 using Logging;
 using DatabaseHandlers;
 using Infrastructure.Common.Enums;
-using DatabaseHandlers.Constants;
+//using DatabaseHandlers.Constants;
 using DatabaseHandlers.DatabaseInterface;
 using System.Data.Common;
 using Infrastructure.Common.Structs;

@@ -25,7 +25,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-	public class SdhInvoice
+	public partial class SdhInvoice
 	{
 		#region GetInvoice
 
@@ -740,7 +740,7 @@ namespace BelraBex
             {
                 return null;
             }
-            ZXing.BarcodeWriter barcodeWriter = new ZXing.BarcodeWriter();
+            ZXing.BarcodeWriterPixelData barcodeWriter = new ZXing.BarcodeWriterPixelData();
             barcodeWriter.Format = ZXing.BarcodeFormat.QR_CODE;
             barcodeWriter.Options = new ZXing.Common.EncodingOptions()
             {
@@ -748,7 +748,12 @@ namespace BelraBex
                 Width = pHeight
             };
             ZXing.Common.BitMatrix tempMatrix = barcodeWriter.Encode(pCodeString);
-            return barcodeWriter.Write(tempMatrix);
+            ZXing.Rendering.PixelData pixelData = barcodeWriter.Write(tempMatrix);
+            Bitmap qrBitmap = new Bitmap(pixelData.Width, pixelData.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            System.Drawing.Imaging.BitmapData bitmapData = qrBitmap.LockBits(new Rectangle(0, 0, pixelData.Width, pixelData.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            System.Runtime.InteropServices.Marshal.Copy(pixelData.Pixels, 0, bitmapData.Scan0, pixelData.Pixels.Length);
+            qrBitmap.UnlockBits(bitmapData);
+            return qrBitmap;
         }
 
         public static async Task<bool> UpdateESDConfirmation(int pInvoiceID, string pESDVerificationCode, string pESDInvoiceCode, string pESDInvoiceNumber,
@@ -3156,7 +3161,7 @@ namespace BelraBex
                             inv.WriteOff = await DB.SQLGetDecimal(SQLdta, 13);
                             inv.CreditNote = await DB.SQLGetDecimal(SQLdta, 14);
 
-                            SdhDebtor.LoadInvoiceDetailsForGuestOrAcc(pIsAccount ? -1 : (pIsGroup ? resID : pID), -1, pIsAccount, ref listInvoiceDetails);
+                            SdhDebtor.LoadInvoiceDetailsForGuestOrAcc(pIsAccount ? -1 : (pIsGroup ? resID : pID), -1, pIsAccount, ref listInvoiceDetails, false, pIsGroup);
 
                             foreach (InvoiceDetailsStruct item in listInvoiceDetails)
                             {

@@ -26,7 +26,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
         private async Task<List<ProductTypeTaxInfo>> getProductTypeTaxes()
         {
-            return await BrameviaTaxes.GetProductTypeTaxes();
+            return await SdhTaxes.GetProductTypeTaxes();
         }
     }
 }

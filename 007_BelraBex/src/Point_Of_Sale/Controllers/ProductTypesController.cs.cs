@@ -1,5 +1,5 @@
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Security.Classes;
+//using Infrastructure.Common.Security.Classes;
 using Logging;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Models;
 using System.Data.SqlClient;
-using Infrastructure.Common.Dependancies.Constants;
+//using Infrastructure.Common.Dependancies.Constants;
 using System.Security.Cryptography;
 using System.IO.Compression;
 using Newtonsoft.Json;
@@ -21,9 +21,9 @@ namespace BelraBex.Point_Of_Sale.Controllers
 {
     public class ProductTypesController
     {
-        public async Task<List<BrameviaProductTypeModel>> GetDataAsync()
+        public async Task<List<SdhProductTypeModel>> GetDataAsync()
         {
-            List<BrameviaProductTypeModel> productTypes = new List<BrameviaProductTypeModel>();
+            List<SdhProductTypeModel> productTypes = new List<SdhProductTypeModel>();
             try
             {
                 productTypes = await Task.Run(() => GetAllProductTypes());
@@ -36,7 +36,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             return productTypes;
         }
 
-        public static List<BrameviaProductTypeModel> GetAllProductTypes()
+        public static List<SdhProductTypeModel> GetAllProductTypes()
         {
             return GarletorCache.ProductTypes.Where(C => C.IsActive).ToList().OrderBy(A => A.Name).ToList();
         }

@@ -87,21 +87,21 @@ namespace BelraBex.Point_Of_Sale.Controllers
         {
             try
             {
-                List<BrameviaTransactionModel> tmpTrans = await BrameviaTransaction.LoadTransactions(" WHERE PosTabID = " + pPosTabID + " AND Amount = 0.00 AND Cancel_TransactionID IS NULL AND ProductID =" + pVoidRateRule.PosRateRule.ProductID + " AND POSRateRuleID = " + pVoidRateRule.PosRateRule.POSRateRuleID + " ORDER BY DateCreated DESC");
-                BrameviaProductModel product = null;
+                List<SdhTransactionModel> tmpTrans = await SdhTransaction.LoadTransactions(" WHERE PosTabID = " + pPosTabID + " AND Amount = 0.00 AND Cancel_TransactionID IS NULL AND ProductID =" + pVoidRateRule.PosRateRule.ProductID + " AND POSRateRuleID = " + pVoidRateRule.PosRateRule.POSRateRuleID + " ORDER BY DateCreated DESC");
+                SdhProductModel product = null;
                 if (pUpdateStock)
                 {
-                    product = BrameviaProduct.GetProduct(pVoidRateRule.PosRateRule.ProductID);
+                    product = SdhProduct.GetProduct(pVoidRateRule.PosRateRule.ProductID);
                 }
                 if (tmpTrans != null && tmpTrans.Count > 0)
                 {
                     for (int i = 0; i < tmpTrans.Count; i++)
                     {
-                        if (await BrameviaTransaction.CancelTransaction(tmpTrans[i], "Special no longer applies", pSuperVisorUserID > 0 ? pSuperVisorUserID : pActiveUserID))
+                        if (await SdhTransaction.CancelTransaction(tmpTrans[i], "Special no longer applies", pSuperVisorUserID > 0 ? pSuperVisorUserID : pActiveUserID))
                         {
-                            List<BrameviaTransactionModel> tmpMod = new List<BrameviaTransactionModel>();
+                            List<SdhTransactionModel> tmpMod = new List<SdhTransactionModel>();
                             TransactionsController.VoidModifierTransactions(tmpTrans[i].TransactionID, "Special no longer applies", ref tmpMod, pActiveUserID, pSuperVisorUserID);
-                            await BrameviaTransaction.CancelModifierExpenseTransaction(tmpTrans[i].TransactionID, "Special no longer applies", pActiveUserID);
+                            await SdhTransaction.CancelModifierExpenseTransaction(tmpTrans[i].TransactionID, "Special no longer applies", pActiveUserID);
                             if (pUpdateStock)
                             {
                                 if (product != null && product.IsRecipe)
@@ -110,7 +110,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                 }
                                 else
                                 {
-                                    BrameviaProduct.UpdateStockOnHand(tmpTrans[i].ProductID, tmpTrans[i].StorageAreaID, (decimal)tmpTrans[i].Quantity, (decimal)tmpTrans[i].Quantity, false, pActiveUserID, tmpTrans[i].CostPrice);
+                                    SdhProduct.UpdateStockOnHand(tmpTrans[i].ProductID, tmpTrans[i].StorageAreaID, (decimal)tmpTrans[i].Quantity, (decimal)tmpTrans[i].Quantity, false, pActiveUserID, tmpTrans[i].CostPrice);
                                 }
                             }
                             else

@@ -10,7 +10,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 {
     public class RatesController
     {
-        public async Task<List<BrameviaRateNameModel>> GetDataAsync()
+        public async Task<List<SdhRateNameModel>> GetDataAsync()
         {
             try
             {
@@ -23,19 +23,19 @@ namespace BelraBex.Point_Of_Sale.Controllers
             }
         }
 
-        public static async Task<List<BrameviaRateNameModel>> LoadAll()
+        public static async Task<List<SdhRateNameModel>> LoadAll()
         {
-            var rateNames = new List<BrameviaRateNameModel>();
+            var rateNames = new List<SdhRateNameModel>();
             if (GarletorCache.RateNames.Count > 0)
             {
-                List<int> productRates = await BrameviaRateName.GetRateNameIDs(-1, -1, RateConsts.DEFAULT, false, false, ShAppTypes.POS, true);
+                List<int> productRates = await SdhRateName.GetRateNameIDs(-1, -1, RateConsts.DEFAULT, false, false, ShAppTypes.POS, true);
                 if (productRates != null)
                 {
                     rateNames = GarletorCache.RateNames.Where(R => productRates.Contains(R.RateNameID) && R.RateNameID != 1).ToList();
                 }
                 if (rateNames.Count <= 0)
                 {
-                    BrameviaRateNameModel rate = GarletorCache.RateNames.Find(R => GarletorCache.ActiveVenue.DefaultRateNameID == R.RateNameID);
+                    SdhRateNameModel rate = GarletorCache.RateNames.Find(R => GarletorCache.ActiveVenue.DefaultRateNameID == R.RateNameID);
                     rateNames.Add(rate);
                 }
             }
@@ -47,7 +47,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             decimal productPrice = 0;
             try
             {
-                productPrice = await BrameviaMonthRates.GetProductPriceForDate(pRateNameID, pProductID, pEffectiveDate);
+                productPrice = await SdhMonthRates.GetProductPriceForDate(pRateNameID, pProductID, pEffectiveDate);
                 if (pRepeatPrice >= 0)
                 {
                     productPrice = pRepeatPrice;
@@ -63,7 +63,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
 
         public static string GetPOSRateName(int pRateNameID)
         {
-            return BrameviaRateName.GetRateName(pRateNameID);
+            return SdhRateName.GetRateName(pRateNameID);
         }
     }
 }

@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
-using WASSDK;
 using DatabaseHandlers.DatabaseInterface;
-using FiscalDatatypes;
-using static Infrastructure.Common.Enums;
+using Infrastructure.Common.Enums;
 
 namespace BelraBex {
     public partial class SdlAccountingExports {

@@ -9,7 +9,6 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Logging.Services;
 using System.Linq.Expressions;
 
 using static Infrastructure.Common.Utilities.Methods;

@@ -13,9 +13,7 @@ using QRCoder;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Objects;
 using Infrastructure.Common.Interfaces;
-using Lordalia.DALC;
 
 namespace BelraBex
 {

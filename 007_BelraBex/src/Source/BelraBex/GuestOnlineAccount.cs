@@ -62,7 +62,7 @@ namespace BelraBex
 
         account.Transactions = getGOATransactions(contact.ContactID, res).Result;
 
-        account.AccountBalance = SdhTransaction.CalcReservationContactAccountBalance(pResID, pContactID);
+        account.AccountBalance = SdhTransaction.CalcReservationContactAccountBalance(pResID, pContactID, -1, true);
       }
       catch (Exception ex)
       {

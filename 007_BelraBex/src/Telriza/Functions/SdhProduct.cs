@@ -10,7 +10,7 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
-using Infrastructure.Common.Functions;
+//using Infrastructure.Common.Functions;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Properties;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 

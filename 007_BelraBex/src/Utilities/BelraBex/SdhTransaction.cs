@@ -34,7 +34,7 @@ namespace BelraBex
                     SdhTransactionModel dataBaseTrans = null;
                     if (pQuoteID > 0)
                     {
-                        var quoteTrans = await GetQuoteTransaction(pTrans[i].TransactionID);
+                        var quoteTrans = await GetQuoteTransactions(-1, pTrans[i].TransactionID);
                         if (quoteTrans != null && quoteTrans.Count > 0)
                         {
                             dataBaseTrans = quoteTrans[0];

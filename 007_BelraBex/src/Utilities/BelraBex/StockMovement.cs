@@ -130,7 +130,7 @@ namespace BelraBex
 						{
 							var vAmount = await vDB.SQLGetDecimal(vDR, 5);
 							var vTaxID = await SdhTaxes.GetTaxID(await vDB.SQLGetId(vDR, 7));
-							decimal vTaxCalc = SdhTaxes.GetTaxPercentage(vTaxID);
+							decimal vTaxCalc = SdhTaxes.GetTaxPercentage(vTaxID, -1);
 							var vTaxAmountCalc = SdhTaxes.CalcTax(vAmount, vTaxCalc);
 
 							StockMovementModel.SalesStruct vSalesMov = new StockMovementModel.SalesStruct();
@@ -150,7 +150,7 @@ namespace BelraBex
 						{
 							var vAmount = await vDB.SQLGetDecimal(vDR, 5);
 							var vTaxID = await SdhTaxes.GetTaxID(await vDB.SQLGetId(vDR, 7));
-							decimal vTaxCalc = SdhTaxes.GetTaxPercentage(vTaxID);
+							decimal vTaxCalc = SdhTaxes.GetTaxPercentage(vTaxID, -1);
 							var vTaxAmountCalc = SdhTaxes.CalcTax(vAmount, vTaxCalc);
 
 							StockMovementModel.SalesStruct vSalesMov = new StockMovementModel.SalesStruct();

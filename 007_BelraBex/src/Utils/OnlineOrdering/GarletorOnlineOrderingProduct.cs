@@ -1,6 +1,6 @@
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Exceptions;
+//using Infrastructure.Common.Exceptions;
 using Infrastructure.Common.Models;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,6 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using BelraBex.SHD;
 using Twilio;
 using Twilio.Rest.Api.V2010.Account;
 using Twilio.Types;
@@ -2459,7 +2458,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
                 await Task.Delay(500);
 
                 messageResource = MessageResource.Fetch(messageResource.Sid);
-                await SdlSMS.Save(messageResource.Body, SdlCache.ActiveVenue.InterfaceUserID, pContact.Fullname, cellNumber, CommunicationTypes.whatsApp, messageResource.Sid);
+                await SdlSMS.Save(messageResource.Body, SdlCache.ActiveVenue.InterfaceUserID, pContact.Fullname, cellNumber, CommunicationTypes.WhatsApp, messageResource.Sid);
             }
             catch (Exception ex)
             {

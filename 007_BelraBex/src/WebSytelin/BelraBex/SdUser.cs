@@ -1,6 +1,5 @@
 using DatabaseHandlers;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Modules;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Logging;

@@ -11,8 +11,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Logging;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using static Infrastructure.Common.Utilities.CommonIDs;
-using GarletorCache;
+using static BelraBex.SdlCache;
 
 namespace BelraBex
 {
@@ -507,7 +506,7 @@ namespace BelraBex
             return 0;
         }
 
-        public static string SQLString(string source, bool mayNull)
+        public static string SQLString(string source, bool mayNull = true)
         {
             if (source == null)
             {
@@ -698,7 +697,7 @@ namespace BelraBex
         /// <summary>
         /// To set a DB command parameter when setting stringField to null if stringField is null, empty or whitespace
         /// </summary>
-        public static object SQLStringPar(string pString, bool mayNull)
+        public static object SQLStringPar(string pString, bool mayNull = true)
         {
             if (pString != null)
                 pString = pString.Trim();

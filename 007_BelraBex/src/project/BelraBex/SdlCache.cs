@@ -22,7 +22,6 @@ using Twilio.Rest.Api.V2010.Account;
 using ZXing;
 using CurrencyCodes;
 using Ionic.Zip;
-using BelraBex.SHD;
 using System.Globalization;
 using System.Net.NetworkInformation;
 using System.Reflection;

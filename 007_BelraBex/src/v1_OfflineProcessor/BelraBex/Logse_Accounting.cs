@@ -1,6 +1,4 @@
-using CommunicationWrapper.Accounting;
 using DatabaseHandlers;
-using Infrastructure.Common.Classes;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
@@ -16,9 +14,6 @@ using System.Data.Common;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-using DynamicsAcc = BelraBex.SdlDynamicsAccountingExports;
-using FileAccs = BelraBex.SdlFileAccountingExports;
-using PastelAcc = BelraBex.SdlPastelAccountingExports;
 using static Infrastructure.Common.Models.Accounting.AccountingModels;
 
 namespace BelraBex

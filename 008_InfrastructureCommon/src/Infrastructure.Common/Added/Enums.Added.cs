@@ -38,6 +38,8 @@ namespace Infrastructure.Common.Enums
         GuestPayment = Payment,
         // journal transfers to a debtor's account
         Debtor = Transfer,
+        // payouts for private (non-business) purposes; no number for it in the code: the next free one
+        PayoutPrivate = 32,
     }
 
     /// <summary>
@@ -77,5 +79,12 @@ namespace Infrastructure.Common.Enums
         // A no-show kept for its balance (SdhGroupReservation.NoShow); no number for it in the code: the next free one
         NoShow = 6,
         NoShowReservation = NoShow,
+        // the departed statuses, for which the enforced fields are not checked: checked out, and checked out with the room still active
+        DepartedSameDay = ReservationStatusConsts.CheckedOut,
+        DepartedNextDay = ReservationStatusConsts.ActiveOut,
+        // a room may be deactivated while its active reservations are all checked out
+        Free_TEE = ReservationStatusConsts.CheckedOut,
+        // the house's own use of a room (blocked rooms are saved with status 5); the debtors list leaves them out
+        HouseStatus = ReservationStatusConsts.Blocked,
     }
 }

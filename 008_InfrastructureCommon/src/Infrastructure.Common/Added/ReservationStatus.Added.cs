@@ -104,6 +104,12 @@ namespace Infrastructure.Common.Enums
         TerminalFee = 32,
         EarlyChkOutFee = 33,
         EarlyChkOut = EarlyChkOutFee,
+        PostageAndHandling = 34,
+        Voucher = 35,
+        PaymentsOnAccount = 36,
+        PaymentsOnAccountAward = 37,
+        ExternalGiftCard = 38,
+        DiscountSurcharge = 39,
     }
 }
 
@@ -115,5 +121,23 @@ namespace Infrastructure.Common.Enums
     public enum CurrencyCodeHandler
     {
         ZAR = 710,
+    }
+}
+
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// SdReservations.ReservationStatusID by the names the day-end checks use (ReservationStatusConsts' numbers)
+    /// </summary>
+    public enum ReservationStatusEnum
+    {
+        Provisional = ReservationStatusConsts.Provisional,
+        Confirmed = ReservationStatusConsts.Confirmed,
+        InHouse = ReservationStatusConsts.InHouse,
+        CheckedIn = InHouse,
+        CheckedOut = ReservationStatusConsts.CheckedOut,
+        ActiveOut = ReservationStatusConsts.ActiveOut,
+        Blocked = ReservationStatusConsts.Blocked,
+        BLOCKED = Blocked,
     }
 }

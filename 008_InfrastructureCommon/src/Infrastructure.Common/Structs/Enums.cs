@@ -55,6 +55,17 @@ namespace Infrastructure.Common.Enums
         CreditNote = 29,
         ConfCreditNote = 30,
         CreditNoteGRV = 31,
+        // the names the POS printing queue gives them
+        INVOICE = TaxInvoice,
+        INVOICE_CASUAL = CasualTaxInvoice,
+        PROFORMA = ProFormaInvoice,
+        WORD_PROFORMA = ProFormaInvoice,
+        PROFORMA_CASUAL = CasualProFormaInvoice,
+        DEPOSIT = DepositInvoice,
+        QUOTATION = Quotation,
+        WAITLIST = Waitlist,
+        DEBTOR_INVOICE = DebtorInvoice,
+        DEBTOR_PROFORMA = DebtorProforma,
     }
 
     public enum ESDSyncType
@@ -461,7 +472,8 @@ namespace Infrastructure.Common.Enums
         PMS2Web,
         LogsAPI,
         LordaliaAPI,
-        ShortURLAPI
+        ShortURLAPI,
+        Posapp
     }
 
     public enum Environment
@@ -479,7 +491,15 @@ namespace Infrastructure.Common.Enums
         None = -1,
         SevenDays = 1,
         FourteenDays,
-        ThirtyDays
+        ThirtyDays,
+        // the Server's backup settings: every 7, 14 or 30 days, none; daily, after the day end, after the day end overriding the day's backup
+        Daily,
+        Auto_After_EOD,
+        Auto_After_EOD_Override,
+        Off = None,
+        EveryWeek = SevenDays,
+        Every2Weeks = FourteenDays,
+        EveryMonth = ThirtyDays
     }
 
     [Flags]
@@ -714,7 +734,12 @@ namespace Infrastructure.Common.Enums
         AccountingExports = AccountingExport,
         SalesReconReport = SalesRecon,
         REPORT_ACCOUNTING_MONTHENDS = MonthEnd,
-        MonthendReport = MonthEnd
+        MonthendReport = MonthEnd,
+        // the Sage 300 export re-posts a daily export from SdlAccountingExports, a monthly one from SdlMonthEnds,
+        // a weekly one from SdSalesRecon
+        Daily = DayEnd,
+        Monthly = MonthEnd,
+        Weekly = SalesRecon
     }
 
     public enum ReportType
@@ -790,7 +815,8 @@ namespace Infrastructure.Common.Enums
         Invoices = Invoice,
         Reservations = Reservation,
         ReservationChanged = Reservation,
-        ReservationConfirm = Reservation,
+        // the activity log's category names list it in the conference's place
+        ReservationConfirm = Conference,
         Booking = Reservation,
         ReservationActivity = Reservation,
         Activity_Reservation_Modified = Reservation,
@@ -799,6 +825,8 @@ namespace Infrastructure.Common.Enums
         BookingCancelled = Reservation,
         SpecialRequests = Reservation,
         Conferencing = Conference,
+        // the Server's settings (data files, central reservations)
+        DATA_FILES = System,
         ConferenceReservations = Conference,
         ConferenceRoomTypes = Conference,
         AutomatedReport = AutomatedReports,
@@ -832,6 +860,8 @@ namespace Infrastructure.Common.Enums
         SDH = System,
         SdlFunction = System,
         Guestroom = Housekeeping,
+        // statements e-mailed to the debtors: the accounts
+        Debtors = Account,
         // Categories the callers name that the list above does not have; no numbers in the code: the next ones, in the order listed
         Marketing = 19,
         Quote = 20,
@@ -1245,7 +1275,6 @@ namespace Infrastructure.Common.Enums
         Quantity = Unit,
         Count = Unit,
         None = Unit,
-        Litres = Volume,
         ML = Volume,
         Grams = Volume,
         Kg = Volume,
@@ -1254,6 +1283,7 @@ namespace Infrastructure.Common.Enums
         Liquids = Volume,
         Decimals = Volume,
         Millilitres = Weight,
+        Litres = Weight,
         L = Weight,
         ltr = Weight,
         Kilograms = Weight,

@@ -5,7 +5,7 @@ using Infrastructure.Common.Structs;
 using Lordalia.Api.Services.Communication;
 using System.Collections.Generic;
 using Infrastructure.Common.Enums;
-using Message = Infrastructure.Common.Message;
+// using Message = Infrastructure.Common.Message; (no such namespace: nothing of it is used)
 
 namespace Lordalia.Api.Services.Builders
 {

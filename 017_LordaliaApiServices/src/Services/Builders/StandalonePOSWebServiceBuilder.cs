@@ -6,8 +6,8 @@ using Lordalia.Api.Services.Communication;
 using RestSharp;
 using System.Security.Cryptography;
 using System.Web;
-using Infrastructure.Common.Models.POSModels;
-using Infrastructure.Common.Structs.POSStructs;
+// using Infrastructure.Common.Models.POSModels; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Structs.POSStructs; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Enums;
 
 namespace Lordalia.Api.Services.Builders

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 using BelraBex;
 using BelraBex.DatabaseLogic;
 using BelraBex.DatabaseLogic.POS;
-using static BelraBex.SdlCache;
+// using BelraBex.SdlCache; (SdlCache is a class; nothing of it is used unqualified here, and a static import hides the InvoiceLayout class)
 using System;
 using System.Collections.Generic;
 using System.Data;

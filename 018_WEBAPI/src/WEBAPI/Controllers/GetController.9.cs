@@ -27,11 +27,14 @@ using System.Net.Mail;
 using System.Text.Json;
 using WEBAPI.Attributes;
 // using WEBAPI.Mappers; (no such namespace: nothing of it is used)
-using static Infrastructure.Common.Models.Permissions.FnPermissionModel;
-using Chart = Infrastructure.Common.Models.SdlReportModels.Chart;
-using TaskStatus = Infrastructure.Common.Enums.TaskStatus;
+// using static Infrastructure.Common.Models.Permissions.FnPermissionModel; (the type stands nowhere and nothing of it is used here)
+// using Chart = Infrastructure.Common.Models.SdlReportModels.Chart; (the type stands nowhere and this file does not use the alias)
+// using TaskStatus = Infrastructure.Common.Enums.TaskStatus; (the type stands nowhere and this file does not use the alias)
 using Methods = Infrastructure.Common.Utilities.Methods;
 using Task = System.Threading.Tasks.Task;
+using CancelledReservations = TorteBex.Reservations.CancelledReservations; // the report
+using TimeAndAttendance = TorteBex.SystemReports.TimeAndAttendance; // the report
+using CasualSales = TorteBex.Transactions.CasualSales; // the report
 
 namespace WEBAPI.Controllers
 {

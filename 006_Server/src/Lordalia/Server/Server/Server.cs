@@ -22,10 +22,10 @@ using Infrastructure.Common.Utilities;
 using Microsoft.Win32;
 
 using JalvaVel;
-using JalvaVel.Extensions;
-using JalvaVel.Filter;
-using JalvaVel.Sentences;
-using Language.Lang_EN;
+//using JalvaVel.Extensions;
+//using JalvaVel.Filter;
+//using JalvaVel.Sentences;
+//using Language.Lang_EN;
 
 
 using ObvoTec;

@@ -566,7 +566,7 @@ namespace BelraBex
 								Description = (await SdhProduct.Load(res.ProductID)).Name
 							};
 
-							SdhTransaction.SaveResTran(ref tran);
+							SdhTransaction.SaveResTran(ref tran, SdlCache.ActiveVenue.InterfaceUserID);
 						}
 					}
 				}

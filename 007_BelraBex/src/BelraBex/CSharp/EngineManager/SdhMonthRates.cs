@@ -301,7 +301,7 @@ namespace BelraBex
                 {
                     while (await SQLdta.ReadAsync())
                     {
-                        parentRateNameID = await DB.SQLGetId(SQLdta);
+                        parentRateNameID = await DB.SQLGetId(SQLdta, 0);
                     }
                 }
             }

@@ -121,7 +121,7 @@ namespace BelraBex
                     string newContact = await SdlContact.GetNameSurname(pNewContactID);
                     string transactionComment = "Contact changed from " + previousContact + " to " + newContact;
                     trans[i].ContactID = -1;
-                    trans[i] = await SdhTransaction.EditTransaction(trans[i], transactionComment, transactionByUserID: pActiveUserID);
+                    trans[i] = await SdhTransaction.EditTransaction(trans[i], transactionComment, pActiveUserID);
                 }
             }
         }

@@ -8,10 +8,10 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
 using PaymentDevices.Common.Enums;
-using BelraBex.Coordinator;
+//using BelraBex.Coordinator;
 using BelraBex.ESD.Malawi;
-using BelraBex.ESD.Zimbabwe;
-using BelraBex.Hosted;
+//using BelraBex.ESD.Zimbabwe;
+//using BelraBex.Hosted;
 using BelraBex.Point_Of_Sale.Controllers.Remote_Reservation_Controllers;
 using BelraBex.Point_Of_Sale.Controllers.Slip_Controllers;
 using System;
@@ -20,10 +20,10 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
+//using System.Runtime.Remoting.Channels;
 using System.Security.Policy;
 using System.Threading.Tasks;
-using BelraBex.Properties;
+//using BelraBex.Properties;
 
 namespace BelraBex.Point_Of_Sale.Controllers
 {
@@ -260,7 +260,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                     {
                                         LordaliaRemoteReservationsController cntrler =
                                             new LordaliaRemoteReservationsController();
-                                        remoteAccounts = cntrler.GetRemoteAccounts();
+                                        remoteAccounts = cntrler.GetRemoteAccounts(-1, false, null);
                                     }
 
                                     if (remoteAccounts != null && remoteAccounts.Count > 0)
@@ -1222,7 +1222,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                     }
                     else
                     {
-                        await SdhTransaction.TransferToAccount(new List<int>(), pReserTag.AccountID, pActiveUserID, false, ignorePostPrinted: false, conferenceAccountLabel: conferenceAccountLabel, preLoadedTran:trans);
+                        await SdhTransaction.TransferToAccount(new List<int>(), pReserTag.AccountID, pActiveUserID, false, pExcludeLevies: false, pTermno: conferenceAccountLabel, pLoadedTrans: trans);
                     }
                 }
 

@@ -9,12 +9,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ionic.Zip;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.ExtensionMethods;
 using Infrastructure.Common.Structs;
 using Logging;               
 using System.Linq;
-using Infrastructure.Common.SharedMethods;
-using Infrastructure.Common.SharedObjects;
 using System.Collections.Generic;
 using static BelraBex.GarletorCoreExports;
 

@@ -1,4 +1,4 @@
-using Globals;
+//using Globals;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -168,7 +168,7 @@ namespace BelraBex
 					string FilterString = $"WHERE SdAllocations.VenueID = {pVenueID} AND SdAllocations.ToDate >= @DateArrival" +
                                           $" AND SdAllocations.FromDate <= @DateDepart AND SdAllocations.ProductID = {P.ProductID}";                
 
-					var Exists = await DBUtils.Exists("SdAllocations", pFromDate, pToDate,FilterString);
+					var Exists = await DBUtils.Exists("SdAllocations", pFromDate, pToDate,FilterString, "@DateArrival", "@DateDepart");
                     Rooms.Add(new AllocatableRoom() { ProductID = P.ProductID, Name = P.Name, Description = P.Description, 
 										HasReservation = Exists || (await SdlVenueInfo.CountReservationsOnProduct(pFromDate, 
 

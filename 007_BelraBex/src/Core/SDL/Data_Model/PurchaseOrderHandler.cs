@@ -122,7 +122,7 @@ namespace BelraBex
                 {
                     sql = string.Empty;
 
-                    if (!await DBUtils.Exists("SdlPurchaseOrderDetail", "WHERE OrderNumber=" + DBUtils.SQLString(pPurchaseOrderData.Details[0].OrderNumber, false), pDb: mDb, pDbTrn: mDbTransaction))
+                    if (!await DBUtils.Exists("SdlPurchaseOrderDetail", "WHERE OrderNumber=" + DBUtils.SQLString(pPurchaseOrderData.Details[0].OrderNumber, false), DB: mDb, pDBTran: mDbTransaction))
                     {
                         //New order - just simple inserts.
 

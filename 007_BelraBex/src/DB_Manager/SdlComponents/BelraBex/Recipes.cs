@@ -661,7 +661,7 @@ namespace BelraBex
                     sellingPriceIncl = recCosting.SellingPrice != 0 ? recCosting.SellingPrice : 0;
                     tax = await SdhProduct.GetProductTaxPerc(recCosting.ProductTypeID);
 
-                    var calType = SdlCache.CalculateAmountsFromPriceIncl(sellingPriceIncl, recipeCostPrice, Convert.ToDecimal(tax));
+                    var calType = SdlCache.CalculateAmountsFromPriceIncl(sellingPriceIncl, recipeCostPrice, Convert.ToDecimal(tax), true);
 
                     if (sellingPriceIncl > 0 & sIsTaxble)
                         sellingPriceExcl = Convert.ToDecimal(calType.mPriceExcl.ToString("0.00"));

@@ -10,9 +10,7 @@ using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using jsreport.Types;
-using OpenHtmlToPdf;
-using GarletorCache;
+using static BelraBex.SdlCache;
 
 namespace BelraBex
 {

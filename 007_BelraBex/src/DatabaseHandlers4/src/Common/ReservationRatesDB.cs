@@ -141,7 +141,7 @@ namespace BelraBex
             public int Child3 { get; set; }
         }
 
-        public static List<ReservationRatesModel> ForStay(BrameviaReservationModel pRes, List<ReservationRatesModel> pDayRates)
+        public static List<ReservationRatesModel> ForStay(SdhReservationModel pRes, List<ReservationRatesModel> pDayRates)
         {
             return forStay(pDayRates, new DayRateStay
             {
@@ -184,7 +184,7 @@ namespace BelraBex
 
             var arrival = pStay.DateArrival.Date;
             var departure = pStay.DateDeparture.Date;
-            bool isDepartureInStay = (pStay.IsConfRoom || !BrameviaProduct.Is24Hours(pStay.ProductID));
+            bool isDepartureInStay = (pStay.IsConfRoom || !SdhProduct.Is24Hours(pStay.ProductID));
 
             var rtrn = pDayRates.Where(RR =>
             {
@@ -193,7 +193,7 @@ namespace BelraBex
                 return isDepartureInStay ? RR.Date.Date <= departure : RR.Date.Date < departure;
             }).GroupBy(RR => RR.Date.Date).Select(dateGroup => dateGroup.First()).ToList();
 
-            bool isChargeable = BrameviaRateName.IsChargeableRate(pStay.RateNameID, pStay.CustomRateID);
+            bool isChargeable = SdhRateName.IsChargeableRate(pStay.RateNameID, pStay.CustomRateID);
 
             if (rtrn.Count == 0 && isChargeable) { return rtrn; }
 
@@ -222,7 +222,7 @@ namespace BelraBex
                 Date = pDate,
                 ReservationID = pStay.ReservationID,
                 RateNameID = pStay.RateNameID,
-                RateName = BrameviaRateName.GetRateName(pStay.RateNameID),
+                RateName = SdhRateName.GetRateName(pStay.RateNameID),
                 CustomRateID = pStay.CustomRateID,
                 Adults = pStay.Adults,
                 Child1 = pStay.Child1,
@@ -238,7 +238,7 @@ namespace BelraBex
                 Date = pDate,
                 ReservationID = pReservationID,
                 RateNameID = pSource.RateNameID,
-                RateName = BrameviaRateName.GetRateName(pSource.RateNameID),
+                RateName = SdhRateName.GetRateName(pSource.RateNameID),
                 CustomRateID = pSource.CustomRateID,
                 Adults = pSource.Adults,
                 Child1 = pSource.Child1,

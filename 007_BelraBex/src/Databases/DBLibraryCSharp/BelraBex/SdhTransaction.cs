@@ -309,7 +309,7 @@ namespace BelraBex
                 var res = await BelraBex.SdhReservation.Load(pData.ReservationID);
                 var trans = await LoadTransactions("WHERE SdTransactions.TransactionID IN (" + string.Join(", ", pData.TransactionIDs.Select(x => x.ToString()).ToArray()) + ")");
                 if(trans!=null) {
-                    decimal tranTotal = (from T in trans select T.AmountInclLevies != 0.0M ? T.AmountInclLevies : T.Amount).Sum<decimal>();
+                    decimal tranTotal = (from T in trans select T.AmountInclLevies != 0.0M ? T.AmountInclLevies : T.Amount).Sum();
 
                     var isFirstTran = true;
                     foreach (SdhTransactionModel tran in trans)

@@ -10,12 +10,6 @@ namespace BelraBex {
     using Logging;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
-    using GARLETORCommunicate.Constants;
-    using GARLETORCommunicate.Enums;
-    using GARLETORCommunicate.Global;
-    using GARLETORCommunicate.Helpers;
-    using GARLETORCommunicate.Models;
-    using GARLETORCommunicate.Static;
     #endregion
 
     public partial class SdlAccountingExports {

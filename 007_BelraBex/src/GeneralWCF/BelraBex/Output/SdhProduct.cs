@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
-using System.Web.Caching;
+//using System.Web.Caching;
 using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;

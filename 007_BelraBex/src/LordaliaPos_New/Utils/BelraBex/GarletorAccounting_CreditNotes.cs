@@ -1,11 +1,7 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using DatabaseHandlers.Structs;
-using DatabaseHandlers.Core;
-using DatabaseHandlers.AccNew;
 using Logging;
-using Logging.HelperClasses;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

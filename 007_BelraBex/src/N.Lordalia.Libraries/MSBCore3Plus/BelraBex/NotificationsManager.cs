@@ -1,4 +1,4 @@
-using static Infrastructure.Common.Enums;
+using Infrastructure.Common.Enums;
 using System.Threading;
 using SdhEnum = Infrastructure.Common.Enums.SdlEnum;
 using static DatabaseHandlers.DatabaseHandler;

@@ -12,10 +12,7 @@ using DatabaseHandlers.DatabaseInterface;
 
 using Logging;
 
-using Infrastructure.Common.AbstractClasses.Accounting;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Strings;
-using Infrastructure.Common.AbstractClasses.UtilityClasses;
 
 using System.IO;
 

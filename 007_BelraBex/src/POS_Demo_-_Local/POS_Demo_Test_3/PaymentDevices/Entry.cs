@@ -15,7 +15,7 @@ using Logging;
 
 using DatabaseHandlers;
 
-using Google.Authenticator;
+//using Google.Authenticator;
 using QRCoder;
 
 

@@ -468,7 +468,7 @@ namespace PaymentDevices.Windcave
                     {
                         if (await SQLdta.ReadAsync())
                         {
-                            int currencyCode = await SQLdta.IsDBNullAsync(0) ? 710 : await DB.SQLGetId(SQLdta, Ordinal: 0);
+                            int currencyCode = await SQLdta.IsDBNullAsync(0) ? 710 : await DB.SQLGetId(SQLdta, 0);
                             mCurrencyCode = new CurrencyCodes.CurrencyCodes().GetCurrencyCode(currencyCode).Code;
                             mCurrencyCode = "GBP";
 

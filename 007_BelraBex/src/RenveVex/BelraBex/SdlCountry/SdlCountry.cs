@@ -1,4 +1,4 @@
-using CommonUtils;
+//using CommonUtils;
 using Infrastructure.Common.Structs;
 using Logging;
 

@@ -10,17 +10,17 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
-using GoodsReceived;
+using static BelraBex.GoodsReceived;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Serialization;
 using Utils;
-using Infrastructure.HelperMethods;
+//using Infrastructure.HelperMethods;
 using System.Diagnostics;
-using Infrastructure.AdminInterface;
+//using Infrastructure.AdminInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Model;
+//using Infrastructure.Common.Model;
 
 #endregion
 

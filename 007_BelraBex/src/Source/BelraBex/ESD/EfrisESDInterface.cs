@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using Utils;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Constants;
+//using Constants;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Threading.Tasks;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using Infrastructure.Common.Collections;
+//using Infrastructure.Common.Collections;
 using Infrastructure.Common.Enums;
 using Newtonsoft.Json.Linq;
 

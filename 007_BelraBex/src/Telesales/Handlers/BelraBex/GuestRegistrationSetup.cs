@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Wrapper;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Resources.Language;
+//using Infrastructure.Common.Resources.Language;
 
 namespace BelraBex
 {

@@ -356,7 +356,7 @@ namespace BelraBex
                     ContentType = "application/json",
                     Method = "POST",
                     LogType = Infrastructure.Common.Enums.LordaliaLogType.ZapperRequest,
-                    URL = string.Format("https://api.zapper.com/business/api/v1/merchants/{0}/sites/{1}/invoices", merchantId, pSiteID),
+                    URL = string.Format(Zapper.QRCode.Configuration.ZapperConfiguration.ApiUrl + "/business/api/v1/merchants/{0}/sites/{1}/invoices", merchantId, pSiteID),
                     Accept = "image/png",
                     ExtraHeaders = extraHeaders,
                     Data = SdlCache.ConvertJsonToString(invoice)

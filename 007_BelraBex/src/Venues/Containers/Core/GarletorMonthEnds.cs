@@ -10,7 +10,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
 using Logging;
-using static DayEndAnalysisClass;
+using static BelraBex.DayEndAnalysisClass;
 
 namespace BelraBex
 {
@@ -41,7 +41,7 @@ namespace BelraBex
                             break;
                     }
                     DB.CreateCommand(strSQL, null);
-                    DB.SetCommandTimeout();
+                    DB.SetCommandTimeout(0);
                     DbDataReader SQLdta;
                     int iTemp;
                     DateTime dTemp;
@@ -97,7 +97,7 @@ namespace BelraBex
                         DB.AddParameter("@ReportType", DbType.Int32, pAccountingReportType, ParameterDirection.Input);
                         DB.AddParameter("@PrevSalesReconDate", DbType.DateTime, depositLedgerReportData.PrevReconDate, ParameterDirection.Input);
                         DB.AddParameter("@SalesReconDate", DbType.DateTime, depositLedgerReportData.ReconDate, ParameterDirection.Input);
-                        DB.SetCommandTimeout();
+                        DB.SetCommandTimeout(0);
                         using (SQLdta = await DB.ExecuteReader())
                         {
                             try
@@ -312,7 +312,7 @@ namespace BelraBex
             using (IDatabase DB = DatabaseHandler.GetDatabaseHandler(""))
             {
                 DB.CreateCommand(strSQL, null);
-                DB.SetCommandTimeout();
+                DB.SetCommandTimeout(0);
                 using (DbDataReader SQLData = await DB.ExecuteReader())
                 {
                     if (await SQLData.ReadAsync())
@@ -367,7 +367,7 @@ namespace BelraBex
 										";
                     DB.CreateCommand(strSQL, null);
                     DB.AddParameter("@ReconID", System.Data.DbType.Int32, pReconID, System.Data.ParameterDirection.Input);
-                    DB.SetCommandTimeout();
+                    DB.SetCommandTimeout(0);
                     using (DbDataReader SQLdta = await DB.ExecuteReader(false))
                     {
                         if (await SQLdta.ReadAsync())

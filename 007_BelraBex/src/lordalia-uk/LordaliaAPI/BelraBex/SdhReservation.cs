@@ -171,7 +171,7 @@ namespace BelraBex
                                         inv.ContactID = prevConID;
                                         inv.Comments = "Folio " + inv.ReservationID;
                                         string _errMess;
-                                        inv = SdhInvoice.SaveInvoice(inv, pActiveUserID, prevTransDate, out _errMess, wait_for_name_resolution: true);
+                                        inv = SdhInvoice.SaveInvoice(inv, pActiveUserID, prevTransDate, out _errMess);
                                         inv = new SdhInvoiceModel(SdlCache.ActiveVenue.VenueID);
                                     }
                                 }
@@ -192,7 +192,7 @@ namespace BelraBex
                     inv.ContactID = prevConID;
                     inv.Comments = "Folio " + inv.ReservationID;
                     string _errMess;
-                    inv = SdhInvoice.SaveInvoice(inv, pActiveUserID, prevTransDate, out _errMess, wait_for_name_resolution: true);
+                    inv = SdhInvoice.SaveInvoice(inv, pActiveUserID, prevTransDate, out _errMess);
                 }
 
                 SdlActivityLog.AddActivity(String.Format("All reservations older than {0:dd/MM/yyyy} were invoiced using the Invoice History Transactions function.", pInvDate.Date), ActivityCategory.Admin, -1, pActiveUserID).Wait();
@@ -513,7 +513,7 @@ namespace BelraBex
             }
 
             await DoPostCancelEntries(pRes, pActiveUserID);
-            startPostSaveAutomation(DBReservation, pRes, pActiveUserID, wait_for_charge_cancellations:true);
+            startPostSaveAutomation(DBReservation, pRes, pActiveUserID, false);
 
             return new ResponseStruct() { Result = true, ID = pRes.ReservationID };
         }
@@ -559,7 +559,7 @@ namespace BelraBex
                 return new ResponseStruct() { Result = false, MessageText = ex.Message };
             }
 
-            startPostSaveAutomation(DBReservation, pRes, pActiveUserID, wait_for_charge_cancellations: true);
+            startPostSaveAutomation(DBReservation, pRes, pActiveUserID, false);
 
             return new ResponseStruct() { Result = true, ID = pRes.ReservationID };
         }
@@ -640,7 +640,7 @@ namespace BelraBex
                 DB?.Dispose();
             }
 
-            await pushSavedReservationExternally(pRes);
+            await pushSavedReservationExternally(pRes, false);
             return pRes;
         }
 

@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Structs
 {
-    public struct CashupContentRevenueModel
+    public partial struct CashupContentRevenueModel
     {
         public int RevenueCentreID { get; set; }
         public string RevenueCentreName { get; set; }

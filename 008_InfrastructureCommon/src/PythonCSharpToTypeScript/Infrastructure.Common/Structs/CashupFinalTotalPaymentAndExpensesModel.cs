@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Structs
 {
-    public struct CashupFinalTotalPaymentAndExpensesModel
+    public partial struct CashupFinalTotalPaymentAndExpensesModel
     {
         public int PaymentTypeID { get; set; }
         public string PaymentTypeName { get; set; }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Structs
 {
-    public struct CashupReportDataPosting
+    public partial struct CashupReportDataPosting
     {
         public List<int> UserIDs { get; set; }
         public List<int> CashupIDs { get; set; }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Structs
 {
-    public struct DisplayFinalTotal
+    public partial struct DisplayFinalTotal
     {
         public decimal TotalSales { get; set; }
         public decimal TotalExpense { get; set; }

@@ -4,6 +4,9 @@ namespace Infrastructure.Common.Enums
     {
         FullHosted = 1,
         SelfHosted = 2,
-        StandalonePOS = 3
+        StandalonePOS = 3,
+        // the names the Server gives them
+        LordaliaOnsite = SelfHosted,
+        HybridPOS = StandalonePOS
     }
 }

@@ -120,5 +120,8 @@ namespace Infrastructure.Common.Enums
         Owners = 524288,
         [EnumMember]
         GRVImport = 524289,
+        // the Server and its PMSAPI (WCF) service
+        Server = ShServer,
+        API = WCF,
     }
 }

@@ -11,5 +11,6 @@ namespace Infrastructure.Common.Enums
         Payout = 3,
         CashDrawer = 4,
         CashupManagement = 5,
+        CashUp = Cashup,
     }
 }

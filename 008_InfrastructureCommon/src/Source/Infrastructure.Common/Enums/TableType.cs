@@ -17,6 +17,8 @@ namespace Infrastructure.Common.Enums
         StockControl = 9,
         Suppliers = 10,
         PaymentDevices = 11,
-        OwnerAccounts = 12
+        OwnerAccounts = 12,
+        // the POS terminals (SdlTerminals)
+        TERMINAL = 13
     }
 }

@@ -12,6 +12,7 @@ namespace Infrastructure.Common.Enums
         // payments are booked as the other kind (a POS device refund is created as TransactionTypes.Expense)
         Charge = Income,
         Sales = Income,
+        Sale = Income,
         Revenue = Income,
         Payment = Expense,
         Expenses = Expense,

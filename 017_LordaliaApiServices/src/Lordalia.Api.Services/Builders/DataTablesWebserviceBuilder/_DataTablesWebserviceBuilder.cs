@@ -4,9 +4,10 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.PMS2WEB.Models;
 using Infrastructure.Common.Resources;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Utilities.ExceptionGenerator;
-using Infrastructure.Common.Utilities.Iterators;
-using Infrastructure.Common.Utilities.TypeParsers;
+// using Infrastructure.Common.Utilities.ExceptionGenerator; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Utilities.Iterators; (no such namespace: nothing of it is used)
+// using Infrastructure.Common.Utilities.TypeParsers; (no such namespace: nothing of it is used)
+using TableSetup = Infrastructure.Common.Structs.TableSetupStruct; // the rows 018 LoadTableSetupList/DoDataTablesSetup return
 using RestSharp;
 using Lordalia.Api.Services.Communication;
 using System;

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
+using CurrencyCodes;
 using RestSharp;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Interfaces;

@@ -1,5 +1,5 @@
 using AutoMapper;
-using Infrastructure.Common.Interfaces;
+// using Infrastructure.Common.Interfaces; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using RestSharp;
 

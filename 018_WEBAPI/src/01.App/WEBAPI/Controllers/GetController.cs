@@ -15,7 +15,7 @@ using static Infrastructure.Common.Models.SdhProductModel;
 // using Infrastructure.Common.Models.WebOrders; (no such namespace: nothing of it is used)
 // using Infrastructure.Common.Models.Responses; (no such namespace: nothing of it is used)
 
-using HotelRoomProductModel = Infrastructure.Common.Models.WebOrders.HotelRoomProductModel;
+// using HotelRoomProductModel = Infrastructure.Common.Models.WebOrders.HotelRoomProductModel; (the type stands nowhere and this file does not use the alias)
 
 // using SdlWebbeds; (no such namespace: nothing of it is used)
 
@@ -23,17 +23,17 @@ using BelraBex;
 
 using TorteBex;
 
-using static BelraBex.ErrorHandling;
+// using static BelraBex.ErrorHandling; (the type stands nowhere and nothing of it is used here)
 using static BelraBex.SdlCache;
-using static BelraBex.HttpResponseCodes;
+// using static BelraBex.HttpResponseCodes; (the type stands nowhere and nothing of it is used here)
 using static BelraBex.SdhProduct;
 using static BelraBex.SdhReservation;
-using static BelraBex.CreditCardCheck;
-using static BelraBex.LegacyCreditCardCertification;
+// using static BelraBex.CreditCardCheck; (the type stands nowhere and nothing of it is used here)
+// using static BelraBex.LegacyCreditCardCertification; (the type stands nowhere and nothing of it is used here)
 
 using WEBAPI.Attributes;
 
-using static WEBAPI.Debug;
+// using static WEBAPI.Debug; (the type stands nowhere and nothing of it is used here)
 
 // using WEB2.Models; (no such namespace: nothing of it is used)
 using ChannelManagement;
@@ -69,6 +69,7 @@ namespace WEBAPI.Controllers
   public partial class GetController : Controller
   {
     /// <summary>Get revenue budget day ends</summary>
+    [HttpGet("GetRevenueBudgetsDayEnds")]
     public async Task<List<RevenueBudgetsDayEnds>> GetRevenueBudgetDayEnds()
     {
       TorteBex.Revenue.DailyRevenueVSBudget lDailyRevenueVSBudget = new TorteBex.Revenue.DailyRevenueVSBudget();
@@ -77,14 +78,16 @@ namespace WEBAPI.Controllers
     }
 
     /// <summary>Get channel room types</summary>
+    [NonAction]
     public async Task<List<RoomTypeDetails>> GetChannelRoomTypeRooms(int pVenueID,
                                                 int pChannelID,
                                                 bool pIncludeImages)
     {
-      return await GetRoomTypes(pVenueID, pChannelID, pIncludeImages);
+      return await ChannelManagement.Channels.Lordalia.GetRoomTypes(pVenueID, pChannelID, pIncludeImages);
     }
 
     /// <summary>Get unowned rooms</summary>
+    [NonAction]
     public async Task<List<UnownedRoomListResponse>> GetUncontrolledRooms()
     {
       return await GetUnownedRoomList();
@@ -95,6 +98,7 @@ namespace WEBAPI.Controllers
       return await GetExtraProducts(pVenueID);
     }
 
+    [NonAction]
     public async Task<List<Infrastructure.Common.Structs.ChannelManagement.RoomsSetup>> GetChannelRooms(int pVenueID,
                                                 int pChannelID,
                                                 int pChannelPropertyID)
@@ -105,6 +109,7 @@ namespace WEBAPI.Controllers
     }
 
     /// <summary>Get channel room type images</summary>
+    [NonAction]
     public async Task<LordaliaChannelImages> GetRoomTypeImages(int pVenueID,
                                                 int pChannelID)
     {

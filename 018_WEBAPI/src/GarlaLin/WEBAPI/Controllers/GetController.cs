@@ -11,6 +11,7 @@ using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using WEBAPI.Attributes;
 using SdlCache = BelraBex.SdlCache;
+using ReservationInfo = Infrastructure.Common.Models.ReservationInfo; // what SdhReservation.GetReservationInfos answers
 
 namespace WEBAPI.Controllers
 {

@@ -9,8 +9,8 @@ using Newtonsoft.Json;
 using BelraBex;
 using System.Collections.Concurrent;
 using System.Text;
-using static Infrastructure.Common.Constants.Minor;
-using static Infrastructure.Common.Structs.ChannelManagement.MirrorParams;
+// using static Infrastructure.Common.Constants.Minor; (the type stands nowhere and nothing of it is used here)
+// using static Infrastructure.Common.Structs.ChannelManagement.MirrorParams; (the type stands nowhere and nothing of it is used here)
 
 namespace WEBAPI.Controllers
 {

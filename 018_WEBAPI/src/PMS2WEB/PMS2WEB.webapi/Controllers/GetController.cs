@@ -19,10 +19,10 @@ using System.Security.Cryptography;
 using ChannelManagement;
 using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
 using re = BelraBex.SdhReservation;
-using RateModel = Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel.RateModel;
-using EventType = Infrastructure.Common.Enums.EventType;
+// using RateModel = Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel.RateModel; (the type stands nowhere and this file does not use the alias)
+// using EventType = Infrastructure.Common.Enums.EventType; (the type stands nowhere and this file does not use the alias)
 using WEBAPI.Attributes;
-using ChannelModel = Infrastructure.Common.PMS2WEB.Models.WebsiteBooking.ChannelModel;
+// using ChannelModel = Infrastructure.Common.PMS2WEB.Models.WebsiteBooking.ChannelModel; (the type stands nowhere and this file does not use the alias)
 using static Infrastructure.Common.Structs.ChannelManagement;
 using Microsoft.AspNetCore.Diagnostics;
 

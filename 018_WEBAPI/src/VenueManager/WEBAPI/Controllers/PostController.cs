@@ -33,6 +33,8 @@ using TorteBex.Reservations;
 using System.Data;
 using System.Data.Common;
 using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct; // ResponseStruct here is the action answer (ID, Result, MessageText), not the PMS2WEB reservation response
+using Accounts = TorteBex.Contact_And_Accounts.Accounts; // the accounts report
+using Contacts = TorteBex.Contact_And_Accounts.Contacts; // the contacts report
 
 namespace WEBAPI.Controllers
 {

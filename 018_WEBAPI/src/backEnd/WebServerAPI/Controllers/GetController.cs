@@ -670,7 +670,7 @@ namespace WEBAPI.Controllers
         [Route("LoadAutomateEntries")]
         public async Task<List<AutomateEntry>> LoadAutomateEntries()
         {
-            List<AutomateEntry> res = await AutomateCorrespondence.LoadAutomateEntries();
+            List<AutomateEntry> res = await BelraBex.AutomateCorrespondence.LoadAutomateEntries();
 
             return res;
         }

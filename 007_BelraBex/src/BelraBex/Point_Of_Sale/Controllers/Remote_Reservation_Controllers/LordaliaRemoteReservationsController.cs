@@ -4,7 +4,7 @@ using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using BelraBex.Data_Structures;
+//using BelraBex.Data_Structures;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -400,7 +400,7 @@ namespace BelraBex
                 return false;
             }
 
-            public static async Task<GoodsReceivedHeaderModel> GetGRVHeaderDetails(string pOrderNumber, bool pCopyGRV)
+            public static async Task<GoodsReceivedHeaderModel> GetGRVHeaderDetails(string pOrderNumber, bool pCopyGRV = false)
             {
                 GoodsReceivedHeaderModel header = new GoodsReceivedHeaderModel();
                 try

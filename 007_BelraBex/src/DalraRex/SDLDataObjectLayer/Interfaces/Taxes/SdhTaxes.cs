@@ -362,7 +362,7 @@ namespace BelraBex
             return GetTaxInfos(TaxIDs);
         }
 
-        public static async Task<List<TaxInfo>> GetTaxInfos(int pCategoryID, int pReservationID, bool pIsMainCategory, IDatabase DB = null, DbTransaction pDBTran = null, int pConferenceResID = -1)
+        public static async Task<List<TaxInfo>> GetTaxInfos(int pCategoryID, int pReservationID = -1, bool pIsMainCategory = true, IDatabase DB = null, DbTransaction pDBTran = null, int pConferenceResID = -1)
         {
             List<int> TaxIDs = null;
             List<TaxInfo> taxes = new List<TaxInfo>();

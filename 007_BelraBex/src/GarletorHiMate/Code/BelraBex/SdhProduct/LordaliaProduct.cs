@@ -1,5 +1,5 @@
 using Infrastructure.Common.Models;
-using Infrastructure.Common.StaticResources;
+//using Infrastructure.Common.StaticResources;
 using Infrastructure.Common.Enums;
 using Newtonsoft.Json;
 using System.Web;
@@ -646,7 +646,7 @@ namespace BelraBex
                                     ProductDescription = salesProduct.Description,
                                     CategoryID = salesProduct.SalesCategoryID,
                                     SubCategoryID = salesProduct.SalesSubCategoryID,
-                                    Price = await GetProductPrice(salesProduct.ProductID)
+                                    Price = await GetProductPrice(salesProduct.ProductID, SdlCache.ActiveVenue.DefaultRateNameID)
                                 };
 
                                 saved = await GarletorOnlineOrderingProduct.save(item, DB, pDBTran);

@@ -2,18 +2,14 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
-using Infrastructure.Common.Framework;
 using Infrastructure.Common.Utilities;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using DatabaseHandlers.DataMapperBase;
 using System.Data.SqlClient;
 using Infrastructure.Common.Enums;
 using Logging;
 using Infrastructure.Common;
 using System.Security.Authentication;
-using Infrastructure.Common.Exceptions;
-using DatabaseHandlers.Helpers;
 
 using static DatabaseHandlers.DatabaseHandler;
 

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using DatabaseHandlers.DatabaseInterface;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Infrastructure.Common.Ini;
 using Logging;
 using Infrastructure.Common.Enums;
 using CurrencyCodes;

@@ -89,7 +89,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         {
             if (pAccountID > 0)
             {
-                return await Logic.SdhDebtor.GetDailyTransactionsTotal(pAccountID);
+                return await SdhDebtor.GetDailyTransactionsTotal(pAccountID);
             }
             return -1;
         }
@@ -173,7 +173,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                             }
                             if (item.HasCreditLimit)
                             {
-                                item.BalanceAvail = Logic.SdhDebtor.GetDebtorAgeingDebtorBalance(item.AccountID);
+                                item.BalanceAvail = SdhDebtor.GetDebtorAgeingDebtorBalance(item.AccountID);
                                 item.TotalAvail = item.CreditLimit - item.BalanceAvail;
                             }
                             else

@@ -18,7 +18,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         {
             try
             {
-                return await Logic.SdhUserSecurity.GetAllUsersSecurityValues();
+                return await SdhUserSecurity.GetAllUsersSecurityValues();
             }
             catch (Exception ex)
             {

@@ -10,7 +10,7 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
-using Logic;
+//using Logic;
 using Newtonsoft.Json;
 using BelraBex.Point_Of_Sale.Models;
 

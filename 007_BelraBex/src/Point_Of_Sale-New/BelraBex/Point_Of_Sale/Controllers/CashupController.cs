@@ -1,6 +1,6 @@
 using Infrastructure.Common;
 using Infrastructure.Common.Structs;
-using Logic;
+//using Logic;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -55,7 +55,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <returns></returns>
         public static async Task<bool> UpdatePOSFloatAmount(decimal pFloatAmount, int pUserID)
         {
-            return await Logic.SdlUser.UpdateFloatAmount(pFloatAmount, pUserID);
+            return await SdlUser.UpdateFloatAmount(pFloatAmount, pUserID);
         }
         /// <summary>
         /// loads the turnover amounts

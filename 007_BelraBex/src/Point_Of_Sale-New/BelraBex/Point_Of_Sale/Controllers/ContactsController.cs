@@ -12,7 +12,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
         /// <returns></returns>
         public static async Task<string> GetPOSContactNameSurname(int pContactID)
         {
-            return await Logic.SdlContact.GetNameSurname(pContactID, null, null);
+            return await SdlContact.GetNameSurname(pContactID, null, null);
         }
 
         #endregion

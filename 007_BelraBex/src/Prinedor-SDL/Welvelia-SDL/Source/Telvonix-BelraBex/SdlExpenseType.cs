@@ -1,4 +1,5 @@
 using Infrastructure.Common.Structs;
+using DiscountReasons = Infrastructure.Common.Structs.DiscountReasons;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,6 @@ using Infrastructure.Common.Models;
 using AutoMapper;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Enums;
-using static BelraBex.SdlPdfUtils;
 using BelraBex;
 
 namespace BelraBex

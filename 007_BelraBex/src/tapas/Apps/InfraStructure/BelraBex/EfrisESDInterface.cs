@@ -1,7 +1,7 @@
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 
-using WinSysLog;
+//using WinSysLog;
 
 
 
@@ -11,13 +11,13 @@ using Newtonsoft.Json.Linq;
 using TCPClient;
 using Ionic.Zip;
 using PrintingService;
-using Engine;
+//using Engine;
 using System.Web;
 using Infrastructure.Common.Enums;
 using System.Net.NetworkInformation;
-using DatabaseHandlers.Enums;
-using Transitions;
-using DatabaseHandlers.Dtos;
+//using DatabaseHandlers.Enums;
+//using Transitions;
+//using DatabaseHandlers.Dtos;
 
 namespace BelraBex
 {

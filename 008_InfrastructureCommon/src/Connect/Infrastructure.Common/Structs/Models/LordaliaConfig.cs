@@ -1,6 +1,6 @@
 namespace Infrastructure.Common.Structs
 {
-    public struct LordaliaConfig
+    public partial struct LordaliaConfig
     {
         public int VenueID { get; set; }
         public bool DoRegistry { get; set; }

@@ -1,7 +1,7 @@
 using AutoMapper;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Handlers;
+// using Infrastructure.Common.Handlers; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Logging;

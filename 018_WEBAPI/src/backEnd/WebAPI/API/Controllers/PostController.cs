@@ -11,6 +11,7 @@ using TorteBex.POS_And_Stock;
 using Microsoft.Extensions.Configuration;
 using ChannelManagement.Classes;
 using static ChannelManagement.GoogleHotels;
+using CancelChannelRes = Infrastructure.Common.PMS2WEB.Structs.CancelChannelRes; // the channel reservation to cancel
 using Microsoft.AspNetCore.Authorization;
 
 namespace WEBAPI.Controllers

@@ -2,7 +2,7 @@ using Wrapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Interfaces.Data;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Repository;
+//using Infrastructure.Common.Repository;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;

@@ -1452,7 +1452,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Sync_Controllers
                             newTrans.ConfResID = newTrans.ReservationID;
                         }
 
-                        SqlInsertData queryData = SdhTransaction.GetTransactionInsertData(newTrans, newTrans.PaymentTypeID).Result;
+                        SqlInsertData queryData = SdhTransaction.GetTransactionInsertData(newTrans, newTrans.PaymentTypeID, false).Result;
                         pDB.CreateCommand(queryData.InsertStr, pDBTran);
                         foreach (var pParam in queryData.ParamaterList)
                         {

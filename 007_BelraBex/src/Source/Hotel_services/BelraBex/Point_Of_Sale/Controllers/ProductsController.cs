@@ -6,10 +6,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BelraBex.Point_Of_Sale.Extentions;
+//using BelraBex.Point_Of_Sale.Extentions;
 using DatabaseHandlers.DatabaseInterface;
 using System.Data;
-using Rooms.Package;
+//using Rooms.Package;
 
 namespace BelraBex.Point_Of_Sale.Controllers
 {

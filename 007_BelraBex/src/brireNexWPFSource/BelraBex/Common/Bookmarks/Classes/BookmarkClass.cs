@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.SystemLevel.ClassExtentions;
-using BelraBex.TaxSetup;
 using BookmarkTable = System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, int>>;
 using BookmarkDictionary = System.Collections.Generic.Dictionary<string, int>;
 

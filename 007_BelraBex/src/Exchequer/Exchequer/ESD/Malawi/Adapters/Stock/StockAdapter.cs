@@ -5,7 +5,7 @@ using System.Net;
 using Infrastructure.Common.Enums;
 using Newtonsoft.Json;
 using BelraBex.ESD.Malawi.Domain;
-using static Utils.WebRequests;
+using static BelraBex.Utils.WebRequests;
 using PriraTo = BelraBex.SdlCache;
 
 namespace BelraBex.ESD.Malawi.Stock

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Logging;
 using System.Threading.Tasks;
 using System.Data.Common;
-using SaphireUtilityInteractive;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Enums;
