@@ -91,8 +91,8 @@ namespace BelraBex
 			vResult.PermitActiveOutDayEnd = venueInfo.PermitActiveOutDayEnd;
 			vResult.AutomateTrans = venueInfo.AutomateTrans;
 			vResult.AllowSMSWebservice = venueInfo.AllowSMSWebservice;
-			vResult.AllowGOAWebservice = await Devices.MayExecuteApp((int)LordaliaAppEnum.GOA);
-			vResult.AllowEGuest = await Devices.MayExecuteApp((int)LordaliaAppEnum.eGuest);
+			vResult.AllowGOAWebservice = await Devices.MayExecuteApp((int)ShAppTypes.GOA);
+			vResult.AllowEGuest = await Devices.MayExecuteApp((int)ShAppTypes.eGuest);
 			vResult.ShareContactDatabase = ShareContactDatabase(venueInfo.ContactDatabaseName);
 			vResult.InterfaceUserID = venueInfo.InterfaceUserID;
 			vResult.POSRemoteRes = venueInfo.POSRemoteRes;

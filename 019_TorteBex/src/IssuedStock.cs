@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using static BelraBex.DBUtils;
-using static BelraBex.GarletorCache;
+using static BelraBex.SdlCache;
 using static BelraBex.SdlUser;
 using static BelraBex.StorageArea;
 

@@ -13,6 +13,14 @@ namespace Server
         #region Variables - Services
 
         /// <summary>
+        /// The host the services listen on and are reached at: the ServicesHost setting of SemperConfig.json, else pDefault
+        /// </summary>
+        string servicesHost(string pDefault)
+        {
+            return string.IsNullOrWhiteSpace(mLordaliaConfig.ServicesHost) ? pDefault : mLordaliaConfig.ServicesHost.Trim();
+        }
+
+        /// <summary>
         /// The process of each service this Server starts (key: (int)StandaloneApps), -1 while it is not running
         /// </summary>
         Dictionary<int, int> servicesProcesses = Enum.GetValues(typeof(StandaloneApps)).Cast<int>().Distinct().ToDictionary(app => app, app => -1);

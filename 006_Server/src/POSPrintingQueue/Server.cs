@@ -262,7 +262,7 @@ namespace Server
             if (POSAPICheckBox.Checked)
             {
                 startPOSAPI();
-                mLordaliaConfig.LordaliaStandaloneAPI = "http://" + SdlDB.GetCurrentIP() + ":" + mLordaliaConfig.PosAPIPort.ToString();
+                mLordaliaConfig.LordaliaStandaloneAPI = "http://" + servicesHost(SdlDB.GetCurrentIP()) + ":" + mLordaliaConfig.PosAPIPort.ToString();
                 writeConfigToFile();
             }
             else
@@ -546,7 +546,7 @@ namespace Server
 
         private void startWebHost()
         {
-            string _urlConfig = "--urls=http://" + Environment.MachineName + ":" + mLordaliaConfig.WebAPIPort.ToString() + "/";
+            string _urlConfig = "--urls=http://" + servicesHost(Environment.MachineName) + ":" + mLordaliaConfig.WebAPIPort.ToString() + "/";
             if (servicesProcesses[(int)StandaloneApps.WebHost] < 0)
             {
                 servicesProcesses[(int)StandaloneApps.WebHost] = startProcess(mWEBHostDir, mWEBHostFileName, _urlConfig);
@@ -583,7 +583,7 @@ namespace Server
                 return true;
 
             bool _result = false;
-            string _urlConfig = "--urls=http://" + SdlDB.GetCurrentIP() + ":" + mLordaliaConfig.PosAPIPort.ToString();
+            string _urlConfig = "--urls=http://" + servicesHost(SdlDB.GetCurrentIP()) + ":" + mLordaliaConfig.PosAPIPort.ToString();
             try
             {
                 if (servicesProcesses[(int)StandaloneApps.POSAPI] < 0)

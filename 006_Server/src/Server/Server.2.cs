@@ -374,7 +374,7 @@ namespace Server
             }
 
             // Set our Lordalia.API URL
-            if (!mLordaliaConfig.LordaliaAPI.Contains(SdlDB.GetCurrentIP()))
+            if (!mLordaliaConfig.LordaliaAPI.Contains(servicesHost(SdlDB.GetCurrentIP())))
             {
                 var processes = Process.GetProcessesByName(mWEBAPIFileName).ToList();
                 foreach (var process in processes)
@@ -386,7 +386,7 @@ namespace Server
                 }
             }
 
-            mLordaliaConfig.LordaliaAPI = "http://" + SdlDB.GetCurrentIP() + ":" + mLordaliaConfig.LordaliaAPIPort;
+            mLordaliaConfig.LordaliaAPI = "http://" + servicesHost(SdlDB.GetCurrentIP()) + ":" + mLordaliaConfig.LordaliaAPIPort;
             Legacy2API.CommunicationWrapper.resetAPIUrls();
             writeConfigToFile();
             writeServerNameConfig();
@@ -411,7 +411,7 @@ namespace Server
             try
             {
                 string path = $"SOFTWARE\\Lordalia\\LO{mLordaliaConfig.VenueID}\\Server";
-                string url = $"http://{Environment.MachineName}:{mLordaliaConfig.WebAPIPort}";
+                string url = $"http://{servicesHost(Environment.MachineName)}:{mLordaliaConfig.WebAPIPort}";
 
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
                 {

@@ -1,4 +1,4 @@
-using Server.Utilities;
+//using Server.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -6,8 +6,8 @@ using System.IO;
 using System.ServiceModel;
 using System.Timers;
 using System.Windows.Forms;
-using Infrastructure.Common.DataAccess.Connection;
-using Infrastructure.Common.DataAccess.Config;
+//using Infrastructure.Common.DataAccess.Connection;
+//using Infrastructure.Common.DataAccess.Config;
 using System.Windows.Input;
 
 

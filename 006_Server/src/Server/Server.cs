@@ -730,7 +730,7 @@ namespace Server
                 int lPort = Convert.ToInt32(APIPortTextBox.Text);
                 if (lPort <= 0) lPort = 1700;
 
-                string lNameWithPort = System.Environment.MachineName + ":" + lPort.ToString() + "/PMSAPI/WEB";
+                string lNameWithPort = (string.IsNullOrWhiteSpace(mLordaliaConfig.PMSAPIHost) ? System.Environment.MachineName : mLordaliaConfig.PMSAPIHost.Trim()) + ":" + lPort.ToString() + "/PMSAPI/WEB";
 
                 Uri[] baseAddress = { new Uri("http://" + lNameWithPort) };
 

@@ -11,6 +11,35 @@ namespace BelraBex
 {
     public partial class SdlAccountingExports
     {
+        /// <summary>
+        /// The accounting package's web API (Sage/Pastel online): its base URL (ending in '/') and API key come from
+        /// settings, the environment variables LORDALIA_ACCOUNTING_API_URL and LORDALIA_ACCOUNTING_API_KEY; empty when unset.
+        /// </summary>
+        internal static string mBaseUrl
+        {
+            get
+            {
+                string url = System.Environment.GetEnvironmentVariable("LORDALIA_ACCOUNTING_API_URL") ?? string.Empty;
+                return (url.Length == 0 || url.EndsWith("/")) ? url : url + "/";
+            }
+        }
+
+        /// <summary>The default Sage (Pastel online) login when the venue has none of its own: settings LORDALIA_SAGE_USERNAME / LORDALIA_SAGE_PASSWORD.</summary>
+        internal static string mSageLiveUserName
+        {
+            get { return System.Environment.GetEnvironmentVariable("LORDALIA_SAGE_USERNAME") ?? string.Empty; }
+        }
+
+        internal static string mSagePassword
+        {
+            get { return System.Environment.GetEnvironmentVariable("LORDALIA_SAGE_PASSWORD") ?? string.Empty; }
+        }
+
+        internal static string mApikey
+        {
+            get { return System.Environment.GetEnvironmentVariable("LORDALIA_ACCOUNTING_API_KEY") ?? string.Empty; }
+        }
+
         /// <summary>Whether a date is unset (DateTime.MinValue or SQL Server's minimum date).</summary>
         public static bool isDateMinValue(DateTime pDate)
         {

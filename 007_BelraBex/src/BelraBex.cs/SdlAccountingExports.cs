@@ -1,7 +1,6 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;

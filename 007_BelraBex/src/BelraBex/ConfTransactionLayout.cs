@@ -43,7 +43,7 @@ namespace BelraBex
             pTranDispInfo.mExpenseTypeID = pTransaction.ExpenseTypeID;
             pTranDispInfo.mPackageID = pTransaction.PackageID;
             pTranDispInfo.mRateNameID = pTransaction.RateNameID;
-            pTranDispInfo.mIsNonAccom = (Prod != null && Prod.ProductID > 0) ? ((SdhProductType.IsTypeNonAccommodation(Prod.ProductTypeID)) ? true : false) : true;
+            pTranDispInfo.mIsNonAccom = ((Prod != null && Prod.ProductID > 0) ? ((SdhProductType.IsTypeNonAccommodation(Prod.ProductTypeID)) ? true : false) : true) ? 1 : 0;
 
             //Get the efficient dates.
             if (pTransacts != null && pTransacts.Count > 0)

@@ -2,8 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Infrastructure.Common.Extensions;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 

@@ -6,7 +6,6 @@ using Infrastructure.Common.Enums;
 using Logging;
 using System.Data.Common;
 using DatabaseHandlers;
-using Infrastructure.Common.Interfaces;
 
 namespace BelraBex
 {

@@ -263,11 +263,11 @@ namespace BelraBex
                         }
                         else if (recipeProduct.IsBulkProduct)
                         {
-                            if (recipeProduct.MeasurementTypeID == (int)MeasurementTypes.Kilograms)
+                            if (recipeProduct.MeasurementTypeID == (int)Measurement.Kilograms)
                             {
                                 recipeProductUnitQty = recipeProductUnitQty / 1000;
                             }
-                            else if (recipeProduct.MeasurementTypeID == (int)MeasurementTypes.Litres)
+                            else if (recipeProduct.MeasurementTypeID == (int)Measurement.Litres)
                             {
                                 recipeProductUnitQty = recipeProductUnitQty / 1000000;
                             }
@@ -302,14 +302,14 @@ namespace BelraBex
         {
             if (pListProd.IsBulkProduct)
             {
-                if (pListProd.MeasurementTypeID == (int)MeasurementTypes.Kilograms)
+                if (pListProd.MeasurementTypeID == (int)Measurement.Kilograms)
                 {
                     if (!pProd.IsSmallProduct && !pProd.IsRecipe)
                     {
                         pQuantity = pQuantity * 1000;
                     }
                 }
-                else if (pListProd.MeasurementTypeID == (int)MeasurementTypes.Litres)
+                else if (pListProd.MeasurementTypeID == (int)Measurement.Litres)
                 {
                     if (!pProd.IsSmallProduct && !pProd.IsRecipe)
                     {
@@ -330,14 +330,14 @@ namespace BelraBex
                 else
                 {
                     pOutQty = pScalePrice * -1 / pProd.ScaleProductPrice;
-                    if (pListProd.MeasurementTypeID == (int)MeasurementTypes.Kilograms)
+                    if (pListProd.MeasurementTypeID == (int)Measurement.Kilograms)
                     {
                         if (!pProd.IsSmallProduct && !pProd.IsRecipe)
                         {
                             pOutQty = pOutQty * 1000;
                         }
                     }
-                    else if (pListProd.MeasurementTypeID == (int)MeasurementTypes.Litres)
+                    else if (pListProd.MeasurementTypeID == (int)Measurement.Litres)
                     {
                         if (!pProd.IsSmallProduct && !pProd.IsRecipe)
                         {

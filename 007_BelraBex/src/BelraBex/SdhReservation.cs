@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 

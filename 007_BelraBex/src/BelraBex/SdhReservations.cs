@@ -381,7 +381,7 @@ namespace BelraBex
             List<int> passIDs = new List<int>();
             foreach (EmailDocResInfo reser in pReservations)
             {
-                SdlContact actContact = await SdlContact.Load(reser.ContactID);
+                var actContact = await SdlContact.Load(reser.ContactID);
                 if (string.IsNullOrWhiteSpace(actContact.EmailAddress))
                     passIDs.Add(reser.ReservationID);
             }

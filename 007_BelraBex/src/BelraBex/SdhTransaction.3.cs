@@ -143,7 +143,7 @@ namespace BelraBex
                     "WHERE SdTransactions.Cancel_TransactionID IS NULL " +
                         "AND SdTransactions.Refund_TransactionID IS NULL " +
                         "AND SdTransactions.PaymentTypeID IS NOT NULL " +
-                        "AND (((SdTransactions.PaymentTypeID=" + ((int)SDL_PAYMENTS.REFUND).ToString() + ") AND (SdTransactions.Amount < 0) AND (SdTransactions.ReservationID IS NOT NULL)) " +
+                        "AND (((SdTransactions.PaymentTypeID=" + ((int)PaymentTypeConsts.Refund).ToString() + ") AND (SdTransactions.Amount < 0) AND (SdTransactions.ReservationID IS NOT NULL)) " +
                             "OR (P.ShowRefund=" + DatabaseHandler.SQLBoolean(false) + ")) " +
                         "AND (R.IsActive=" + DatabaseHandler.SQLBoolean(false) + ")";
 
@@ -326,9 +326,9 @@ namespace BelraBex
                                         "AND AccountID=" + pAccountID.ToString() + " " +
                                         "AND ReservationID IS NULL " +
                                         "AND SdTransactions.TransactionID NOT IN (SELECT SxInvoiceTransaction.TransactionID FROM SxInvoiceTransaction WITH (NOLOCK) WHERE SxInvoiceTransaction.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + ") " +
-                                        "AND (SdTransactions.PaymentTypeID IS NULL OR SdTransactions.PaymentTypeID<>" + ((int)SDL_PAYMENTS.REFUND).ToString() + ")";
+                                        "AND (SdTransactions.PaymentTypeID IS NULL OR SdTransactions.PaymentTypeID<>" + ((int)PaymentTypeConsts.Refund).ToString() + ")";
 				if (!pShowComm) // Correction for Corporate who have commission.
-                    lStrSQL += " AND (SdTransactions.ExpenseTypeID IS NULL OR SdTransactions.ExpenseTypeID<>" + ((int)SdlExpenses.SDL_EXPENSES.COMMISION).ToString() + ")";
+                    lStrSQL += " AND (SdTransactions.ExpenseTypeID IS NULL OR SdTransactions.ExpenseTypeID<>" + ((int)ExpenseTypeConsts.Commissions).ToString() + ")";
                 lStrSQL += " ORDER BY SdTransactions.DateEffective";
                 using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())
                 {

@@ -2,7 +2,6 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Structs;
 using Logging;
 using Newtonsoft.Json.Linq;

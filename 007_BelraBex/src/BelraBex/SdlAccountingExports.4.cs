@@ -15,7 +15,6 @@ using DatabaseHandlers.DatabaseInterface; // Interface
 using Infrastructure.Common.Structs;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Utilities;
 using Utils;
 

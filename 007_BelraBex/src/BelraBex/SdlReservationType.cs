@@ -1,5 +1,4 @@
 using Infrastructure.Common.InboxItems;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;

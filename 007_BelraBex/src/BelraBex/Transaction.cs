@@ -15,7 +15,6 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.BaseClasses;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Security;
 using Infrastructure.Common.Structs;

@@ -9,7 +9,6 @@ using System.Text;
 using System.Timers;
 using CurrencyCodes;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using DatabaseHandlers.DatabaseInterface;
 
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Enums;
 
 namespace BelraBex

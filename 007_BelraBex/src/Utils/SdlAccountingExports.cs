@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 
 using Newtonsoft.Json;
-using Google.Authenticator;
+//using Google.Authenticator;
 using DatabaseHandlers;
 
 

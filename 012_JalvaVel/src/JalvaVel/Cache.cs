@@ -14,8 +14,21 @@ namespace JalvaVel
     /// What the desktop applications keep of the active venue: its setup lists, loaded once through the Lordalia API
     /// (Legacy2API) and reloaded after a list is set to null.
     /// </summary>
-    public static class Cache
+    public class Cache
     {
+        /// <summary>
+        /// Reloads the cache: forgets every list, and with pLoadNow loads them again at once.
+        /// </summary>
+        public Cache(bool pLoadNow)
+        {
+            Reset();
+
+            if (pLoadNow)
+            {
+                LoadAll();
+            }
+        }
+
         private static readonly object mLock = new object();
 
         private static int mActiveVenueID = -1;
@@ -237,6 +250,29 @@ namespace JalvaVel
                 mLevies = null;
                 mExpenseTypes = null;
                 mTableColumns.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Loads every list now.
+        /// </summary>
+        public static void LoadAll()
+        {
+            lock (mLock)
+            {
+                mActiveVenue = Legacy2API.GetActiveVenue();
+                mTerminals = Legacy2API.LoadAllTerminals();
+                mPayments = Legacy2API.LoadAllPaymentTypes();
+                mProducts = Legacy2API.LoadAllProducts();
+                mProductTypes = Legacy2API.LoadAllProductTypes1();
+                mStorageAreas = Legacy2API.LoadAllStorageAreas();
+                mSalesProductTypes = Legacy2API.LoadAllSalesProductTypes();
+                mPaymentDevices = Legacy2API.LoadAllPaymentDevices();
+                mInterfaces = Legacy2API.LoadInterfaces();
+                mLookupPOSRevenueIDs = Legacy2API.GetLookupPOSRevenueIDs();
+                mTaxes = Legacy2API.LoadAllTaxes();
+                mLevies = Legacy2API.LoadAllLevies();
+                mExpenseTypes = Legacy2API.LoadAllExpenseTypes();
             }
         }
 

@@ -28,8 +28,17 @@ namespace JalvaVel
             private readonly bool mStandalonePOS;
             private readonly string mBaseURL;
 
+            //set when the API addresses in SemperConfig.json change: the next wrapper reads them again
+            private static volatile bool mReloadAPIUrls;
+
             public CommunicationWrapper(bool pStandalonePOS = false)
             {
+                if (mReloadAPIUrls)
+                {
+                    mReloadAPIUrls = false;
+                    SdlDB.ReadLordaliaConfig();
+                }
+
                 mStandalonePOS = pStandalonePOS;
                 mBaseURL = pStandalonePOS ? SdlDB.LordaliaStandaloneAPIConnection : SdlDB.LordaliaAPIConnection;
             }
@@ -42,6 +51,29 @@ namespace JalvaVel
             public string BaseURL
             {
                 get { return mBaseURL; }
+            }
+
+            /// <summary>
+            /// The address this wrapper calls.
+            /// </summary>
+            public string GetApiURI()
+            {
+                if (string.IsNullOrWhiteSpace(mBaseURL))
+                {
+                    throw new InvalidOperationException(mStandalonePOS
+                        ? "The standalone POS API address (LordaliaStandaloneAPI in SemperConfig.json) is not set"
+                        : "The Lordalia API address (LordaliaAPI in SemperConfig.json) is not set");
+                }
+
+                return mBaseURL;
+            }
+
+            /// <summary>
+            /// The API addresses were changed (and are being written to SemperConfig.json): the next wrapper reads them again.
+            /// </summary>
+            public static void resetAPIUrls()
+            {
+                mReloadAPIUrls = true;
             }
 
             public T Get<T>(string pPath)

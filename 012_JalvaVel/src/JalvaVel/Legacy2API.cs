@@ -143,7 +143,7 @@ namespace JalvaVel
             return GetCommunicationWrapper().Get<bool>(Methods.ApiFunctionPaths.Accounts_CheckAccountExistsForAccountID + "?pPosRef=" + pPosRef);
         }
 
-        public static SdhTransactionModel SaveTransactionInterface(SdhTransactionModel pTran, int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale)
+        public static SdhTransactionModel SaveTransactionInterface(SdhTransactionModel pTran, int pAccountID, int pResID, int pProductID, int pPaymentID, bool pIsCashSale = false)
         {
             return GetCommunicationWrapper().Post<SdhTransactionModel>(Methods.ApiFunctionPaths.Transactions_SaveTransactionInterface +
              "?pAccID=" + pAccountID + "&pResID=" + pResID + "&pProdID=" + pProductID + "&pExpID=" + (int)-1 + "&pPayID=" + pPaymentID + "&pLevyID="

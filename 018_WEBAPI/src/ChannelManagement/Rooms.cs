@@ -53,7 +53,7 @@ namespace ChannelManagement
         /// <summary>The venue's reservations in a period that stand in rooms linked to this channel.</summary>
         public async Task<List<SdhReservation.ReservationModel>> ListReservationsInPeriod(DateTime pStartDate, DateTime pEndDate)
         {
-            List<SdhReservation.ReservationModel> lReservations = await SdhReservation.ListReservations(pStartDate, pEndDate, false, true);
+            List<SdhReservation.ReservationModel> lReservations = await SdhReservation.ListReservations(pStartDate, pEndDate, true, true, false, true);
             List<OnlineRoomModel.ChannelRooms> lLinked = await GetChannelRoomsLinkedToChannel();
             var lProductIDs = new HashSet<int>(lLinked.Select(r => r.ProductID));
             return lReservations.Where(r => lProductIDs.Contains(r.ProductID)).ToList();

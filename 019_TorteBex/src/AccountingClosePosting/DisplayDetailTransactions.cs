@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using BelraBex;
 using Newtonsoft.Json;
 using TorteBex.ReportConverter;
-using TorteBex.Models;
 
 namespace TorteBex.Accounting_Close_and_Post
 {

@@ -9,9 +9,7 @@ using BelraBex;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using static BelraBex.SdhAncillary;
 using static BelraBex.SdhProduct;
-using static BelraBex.SdhReservations;
 // ReSharper disable InconsistentNaming
 
 namespace TorteBex.FrontDesk

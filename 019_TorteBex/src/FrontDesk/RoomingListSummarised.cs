@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using System.Drawing;
 using DatabaseHandlers;
 using Wrapper;
-using BelraBex.Logging;
 
 namespace TorteBex.FrontDesk
 {

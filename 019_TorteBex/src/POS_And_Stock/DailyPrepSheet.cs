@@ -5,7 +5,6 @@ using BelraBex;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Structs;
-using Infrastructure.Common.Enumerators;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;

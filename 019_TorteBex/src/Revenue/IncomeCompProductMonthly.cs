@@ -8,13 +8,10 @@ using ClosedXML.Excel;
 
 using TorteBex;
 using BelraBex;
-using BelraBex.Admin;
-using BelraBex.Conference;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using static Infrastructure.Common.Models.SdlReportModels;
-using Infrastructure.Common.Extensions;
 using DatabaseHandlers;
 using System.Threading.Tasks;
 

@@ -14,6 +14,12 @@ namespace TorteBex
             return await GetDataSet1(pSQLstr, pSharedDBName);
         }
 
+        // a query without parameters, on the venue database
+        public static async Task<DataSet> GetDataSet1(string pSQLstr)
+        {
+            return await GetDataSet1(pSQLstr, "");
+        }
+
         // a query with parameters, on the venue database
         public static async Task<DataSet> GetDataSet(string pSQLstr, List<DBParam> pParameters)
         {

@@ -9,7 +9,6 @@ using JalvaVel;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Enums;
 using System.Collections.Generic;
-using Infrastructure.Common.Interfaces;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;

@@ -19,7 +19,6 @@ using POSPrintingQueue;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
 using Infrastructure.Common;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
@@ -391,7 +390,7 @@ namespace Server
             }
             else if (!mDevMode && mLordaliaConfig.ServerEnvironment == (int)ServerEnvironmentEnum.Standalone)
             {
-                mLordaliaConfig.LordaliaStandaloneAPI = "http://" + SdlDB.GetCurrentIP() + ":" + mLordaliaConfig.PosAPIPort;
+                mLordaliaConfig.LordaliaStandaloneAPI = "http://" + servicesHost(SdlDB.GetCurrentIP()) + ":" + mLordaliaConfig.PosAPIPort;
                 Logging.CustomLogger.CreateLog(-1, LordaliaLogType.Trace, string.Format(
                     "[StandalonePOS] Config resolved — VenueID: {0} | PosAPIPort: {1} | LordaliaStandaloneAPI: {2} | IP: {3}",
                     mLordaliaConfig.VenueID, mLordaliaConfig.PosAPIPort, mLordaliaConfig.LordaliaStandaloneAPI, SdlDB.GetCurrentIP()));

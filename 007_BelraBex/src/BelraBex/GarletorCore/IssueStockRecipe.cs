@@ -35,7 +35,7 @@ namespace BelraBex
             try
             {
                 mRecipeIDs = Recipes.LoadAllRecipeIDs(true, Methods.GetCurrentDate()).ToList();
-                List<KeyValue<int, string>> terminals = GarletorCache.Terminals;
+                var terminals = GarletorCache.Terminals;
                 foreach (int vRecipeID in mRecipeIDs)
                 {
                     SdhProductModel recipeProduct = SdhProduct.GetProduct(vRecipeID);

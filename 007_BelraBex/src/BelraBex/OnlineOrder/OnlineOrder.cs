@@ -1,4 +1,3 @@
-using Infrastructure.Common.Extensions;
 using System.Threading.Tasks;
 using Infrastructure.Common.Utilities;
 using Logging;
@@ -8,7 +7,6 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using DatabaseHandlers;
 using System.Collections.Generic;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.PMS2WEB.Models;
 using Wrapper;
 using System.Text;
@@ -391,7 +389,7 @@ namespace BelraBex
             try
             {
                 decimal amount = pModel.TipAmount;
-                SdhTransactionModel tranModel = new SdhTransactionModel(SdlCache.ActiveVenue.VenueID);
+                SdhTransactionModel tranModel = new SdhTransactionModel(SdlCache.ActiveVenue.VenueID, TransactionTypes.Expense);
                 tranModel.TransactionType = TransactionTypes.Expense;
                 tranModel.Comments = SdlExpenseType.GetExpenseTypeDescription((int)EExpenseTypes.Online_Order_Gratuity);
                 tranModel.TransactionID = -1; // Doesn't exists now

@@ -24,8 +24,8 @@ namespace BelraBex
                 if (!(await SdhPosTab.IsClosed(pPosTabId)))
                     return transList; //not closed yet, so return an empty list
 
-                var sdAccountsTabName = GarletorCache.GetSharedTableName(nameof(SdAccounts));
-                var sdContactsTabName = GarletorCache.GetSharedTableName(nameof(SdContacts));
+                var sdAccountsTabName = GarletorCache.GetSharedTableName("SdAccounts");
+                var sdContactsTabName = GarletorCache.GetSharedTableName("SdContacts");
                 
                 var sql = "SELECT AccountID,ReservationID,SUM(UnitPrice),SUM(Amount)," +
                     "(CASE WHEN (AccountID IS NOT NULL AND AccountID > 0) THEN (SELECT " + sdAccountsTabName + ".Name FROM " + sdAccountsTabName + " WITH (NOLOCK) WHERE " + sdAccountsTabName + ".AccountID = SdTransactions.AccountID)" +

@@ -7,7 +7,6 @@ using System.Web;
 using System.Xml.XPath;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Services;
 using Infrastructure.Common.Utilities;
 using Infrastructure.Common.Models;

@@ -1,7 +1,6 @@
 using Infrastructure.Common.Models;
 using System;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Extensions;
 using System.Threading.Tasks;
 using DatabaseHandlers.DatabaseInterface;
 using System.Data.Common;

@@ -6,7 +6,6 @@ using System.Linq;
 using AzurePortal;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

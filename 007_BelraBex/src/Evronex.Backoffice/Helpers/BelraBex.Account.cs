@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using DatabaseHandlers.DatabaseInterface;
-using Google.Authenticator;
+//using Google.Authenticator;
 using Infrastructure.Common.Utilities;
 using Infrastructure.Zapper.Service.Common;
 using Infrastructure.Common.Enums;

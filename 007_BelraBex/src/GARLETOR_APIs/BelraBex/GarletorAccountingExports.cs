@@ -21,7 +21,7 @@ using Twilio;
 using QRCoder;
 using Twilio.Rest.Api.V2010.Account;
 using Twilio.Types;
-using Google.Authenticator;
+//using Google.Authenticator;
 using System.Data.SqlClient;
 using Ionic.Zlib;
 

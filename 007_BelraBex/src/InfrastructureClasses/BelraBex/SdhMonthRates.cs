@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Exceptions;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 

@@ -5,10 +5,8 @@ using System.Net.Http;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 
 using CST = Infrastructure.Common.Constants.SdlConstants; // to shorten code

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Threading.Tasks;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;       
 using Infrastructure.Common.Models;

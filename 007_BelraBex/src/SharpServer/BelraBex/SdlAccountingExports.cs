@@ -8,12 +8,11 @@ using System.Web;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Twilio;
-using Google.Authenticator;
+//using Google.Authenticator;
 using QRCoder;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 
 namespace BelraBex
 {

@@ -165,7 +165,7 @@ namespace BelraBex
             }
             catch (Exception ex)
             {
-                LordaliaLogger.Error("Error, SdhMonthRates:Load", ex);
+                CustomLogger.CreateLog(SdlCache.ActiveVenue.VenueID, LordaliaLogType.Error, "Error, SdhMonthRates:Load", ex);
                 // Throw
                 throw new Exception("Error, SdhMonthRates:Load", ex);
             }
@@ -224,7 +224,7 @@ namespace BelraBex
             }
             catch (Exception ex)
             {
-                LordaliaLogger.Error("Error, SdhMonthRates:Load", ex);
+                CustomLogger.CreateLog(SdlCache.ActiveVenue.VenueID, LordaliaLogType.Error, "Error, SdhMonthRates:Load", ex);
                 // Throw
                 throw new Exception("Error, SdhMonthRates:Load", ex);
             }

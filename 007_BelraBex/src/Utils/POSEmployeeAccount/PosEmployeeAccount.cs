@@ -39,7 +39,7 @@ namespace BelraBex
             {
                 if (acc.mAccountID == pAccID)
                 {
-                    return (acc.mAccountTypeID == (int)GarletorAccount.AccountTypes.Staff);
+                    return (acc.mAccountTypeID == (int)AccountTypeConsts.Staff);
                 }
             }
 
@@ -47,7 +47,7 @@ namespace BelraBex
             {
                 if (acc.mAccountID == pAccID)
                 {
-                    return (acc.mAccountTypeID == (int)GarletorAccount.AccountTypes.Staff);
+                    return (acc.mAccountTypeID == (int)AccountTypeConsts.Staff);
                 }
             }
             
@@ -61,7 +61,7 @@ namespace BelraBex
                 return pAmountPrice;
             }
 
-            if (pAccount.AccountTypeID != (int)GarletorAccount.AccountTypes.Staff)
+            if (pAccount.AccountTypeID != (int)AccountTypeConsts.Staff)
             {
                 return pAmountPrice;
             }

@@ -26,3 +26,24 @@ namespace Infrastructure.Common.Models
         public string TelNumber { get; set; } = string.Empty;
     }
 }
+
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// The IDs of the products every database has (SdProducts); the cancellation fee product carries a cancellation's
+    /// charge (BelraBex books it with ProductID 3 and the cancelled transaction in Cancellation_TransactionID)
+    /// </summary>
+    public enum BaseProductIDValues
+    {
+        CancelReservation = 3,
+    }
+
+    /// <summary>
+    /// The rights a user is given per application (SxUserAppSecurity.AppSecuretyID, checked by utils/UserAppSecurityExist).
+    /// No number is written in the code: the interface window's right is taken as the interfaces application's (ShAppTypes.ShINT).
+    /// </summary>
+    public enum FuncRightsEnum
+    {
+        POSInterface = ShAppTypes.ShINT,
+    }
+}

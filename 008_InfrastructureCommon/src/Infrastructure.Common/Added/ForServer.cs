@@ -26,6 +26,12 @@ namespace Infrastructure.Common.Structs
         /// The address the Server's PMSAPI (WCF) host listens on; empty: this machine's name
         /// </summary>
         public string PMSAPIHost { get; set; }
+
+        /// <summary>
+        /// The host the services that the Server starts listen on and are reached at (Lordalia API, WEBAPI, POS API; e.g. 127.0.0.1);
+        /// empty: this machine (its IP address, its name for the WEBAPI)
+        /// </summary>
+        public string ServicesHost { get; set; }
     }
 }
 

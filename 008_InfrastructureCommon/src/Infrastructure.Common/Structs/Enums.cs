@@ -19,6 +19,8 @@ namespace Infrastructure.Common.Enums
         Conf = 2,
         POSAdmin = 3,
         OnlineOrdering = 4,
+        // the terminal of the postings that an interface makes (ObvoTec's third party POS socket interface)
+        DefaultTerminal = 0,
     }
 
     public enum HTMLDocType
@@ -38,6 +40,7 @@ namespace Infrastructure.Common.Enums
         CompanyStatement = 12,
         PaymentReceipt = 13,
         SelfServiceEGuest = 14, //EGUEST
+        Eguest = SelfServiceEGuest,
         DebtorInvoice = 15,
         DebtorProforma = 16,
         PurchaseOrder = 17,
@@ -257,6 +260,7 @@ namespace Infrastructure.Common.Enums
         Room = IsAccommodation,
         Extra = NonAccommodation,
         Conference = IsConference,
+        AccommodationType = IsAccommodation,
         // Kinds of product type that a transaction carries (SdTransactions.ProductTypeType); not numbered in the code: the next free ones
         AccommodationBreakfast = 4,
         Meals = 5,
@@ -473,7 +477,8 @@ namespace Infrastructure.Common.Enums
         LogsAPI,
         LordaliaAPI,
         ShortURLAPI,
-        Posapp
+        Posapp,
+        SHD
     }
 
     public enum Environment
@@ -1183,7 +1188,9 @@ namespace Infrastructure.Common.Enums
         Backup = 0,
         Download = 1,
         Other = 2,
-        Documentation = 3
+        Documentation = 3,
+        // the remote support programs (TeamViewer, AnyDesk)
+        SymPhonyV2 = 4
     }
 
     public enum GLType // Posting Block types to get GL Codes

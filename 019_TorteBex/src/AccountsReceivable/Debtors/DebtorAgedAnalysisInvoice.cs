@@ -1,6 +1,5 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Intefaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

@@ -13,8 +13,8 @@ using ClosedXML.Excel;
 using BelraBex;
 
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using Infrastructure.Common.Models;
-using BelraBex.DtoData;
 
 
 namespace TorteBex.FrontDesk

@@ -3,7 +3,6 @@ using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdlReportModels;
-using Infrastructure.Common.StaticClasses;
 using BelraBex;
 using static BelraBex.DBUtils;
 using System;

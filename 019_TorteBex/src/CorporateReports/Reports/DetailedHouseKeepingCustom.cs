@@ -6,6 +6,7 @@ using DatabaseHandlers;
 using Infrastructure.Common.Helpers;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using TorteBex.ReportConverter;
 using BelraBex;
 

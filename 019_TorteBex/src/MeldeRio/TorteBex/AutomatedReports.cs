@@ -564,7 +564,7 @@ namespace TorteBex
 
                                 string revenueCentreError = null;
                                 if (hasRevCentre)
-                                    hasRevCentre = SdhTerminal.TerminalsHasRevenueCentre(ReportAccountingType.AccountingClosed, pID, ref revenueCentreError, -1);
+                                    hasRevCentre = SdhTerminal.TerminalsHasRevenueCentre(ReportAccountingType.AccountingClosed, pID, out revenueCentreError, -1);
                             }
 
                             exportDetails = await SdlAccountingExports.GetAccountingExportData(pID, exportBalances, accountsExportedD.DateExported);

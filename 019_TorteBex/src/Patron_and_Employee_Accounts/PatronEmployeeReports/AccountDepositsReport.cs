@@ -3,7 +3,6 @@ using DatabaseHandlers;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Helpers;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Objects;
 using Infrastructure.Common.Structs;
 using Logging;
 using TorteBex.ReportConverter;

@@ -1,9 +1,7 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
-using Logger;
 using BelraBex;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using BelraBex;
 using TorteBex.ReportConverter;
-using TorteBex.Helpers;
 using System.Data;
 using System.Threading.Tasks;
 

@@ -1,11 +1,7 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.StandardObjects;
 using Infrastructure.Common.Structs;
-using ReservationManagement;
-using ReservationManagement.Interfaces;
 using TorteBex.ReportConverter;
 // using TorteBex.Reports;
 using BelraBex;

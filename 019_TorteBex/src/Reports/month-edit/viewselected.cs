@@ -11,7 +11,6 @@ using Infrastructure.Common.Structs;
 using Logging;
 using Newtonsoft.Json;
 using DatabaseHandlers;
-using CommunicationWrapper;
 using BelraBex;
 
 namespace TorteBex.Month_End

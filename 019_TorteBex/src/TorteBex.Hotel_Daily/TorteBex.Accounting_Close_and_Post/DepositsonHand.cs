@@ -3,8 +3,6 @@ using DatabaseHandlers;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using BelraBex;
-using BelraBex.Exceptions;
-using BelraBex.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,4 @@
 using ClosedXML.Excel;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using TorteBex.ReportConverter;

@@ -6,7 +6,6 @@ using BelraBex;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using System.Threading.Tasks;
-using Infrastructure.Common.DbHandling;
 
 namespace TorteBex.Conference
 {

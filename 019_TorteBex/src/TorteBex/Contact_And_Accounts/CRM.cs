@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using ClosedXML.Excel;
 using BelraBex;
 using DatabaseHandlers;
-using Infrastructure.Common.Enumerations;
 using TorteBex.ReportConverter;
 
 namespace TorteBex.Contact_And_Accounts

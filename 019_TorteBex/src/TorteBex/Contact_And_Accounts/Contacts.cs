@@ -7,7 +7,6 @@ using System.Data.SqlTypes;
 using System.Threading.Tasks;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.MVP.Model;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using static DatabaseHandlers.DatabaseHandler;

@@ -102,7 +102,7 @@ namespace TorteBex.Day_End
 
             foreach (var item in list)
             {
-                ReportModel.Row RowTrailBalance = mBuilder.NewRow(-1,(ReportModel.EntityTypeEnum) (-1),item.FontBold, pFontUnderline: false, pStyleID: "", pStyleName: "", pFontSize: 0, pRowHeight: 30);
+                ReportModel.Row RowTrailBalance = mBuilder.NewRow(-1,(ReportModel.EntityTypeEnum) (-1),item.FontBold, pUnderline: false, pFontColor: "", pBackColor: "", pFontSize: 0, pHeight: 30);
 
                 #region Cells Debtor
                 RowTrailBalance.Cells
@@ -345,7 +345,7 @@ namespace TorteBex.Day_End
 // Fill the inner child lists
                     foreach (var inner in groups[item.Debtor + "|" + item.GLCode])
                     {
-                        RowTrailBalance = mBuilder.NewRow(-1, (ReportModel.EntityTypeEnum)(-1), inner.FontBold, pFontUnderline: false, pStyleID: "", pStyleName: "", pFontSize: 0, pRowHeight: 30);
+                        RowTrailBalance = mBuilder.NewRow(-1, (ReportModel.EntityTypeEnum)(-1), inner.FontBold, pUnderline: false, pFontColor: "", pBackColor: "", pFontSize: 0, pHeight: 30);
 
 #region Cells Debtor
                         RowTrailBalance.Cells

@@ -2,7 +2,6 @@ using ClosedXML.Excel;
 using Infrastructure.Common.Models;
 using TorteBex.ReportConverter;
 using BelraBex;
-using BelraBex.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -6,6 +6,7 @@ using ClosedXML.Excel;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using TorteBex.ReportConverter;
 using BelraBex;
 using static DatabaseHandlers.DatabaseHandler;

@@ -1,5 +1,6 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using Infrastructure.Common.Models;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using ExcelAlignment = ClosedXML.Excel.XLDrawingHorizontalAlignment;
 
 using TorteBex.ReportConverter;

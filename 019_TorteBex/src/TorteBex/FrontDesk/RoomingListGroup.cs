@@ -3,6 +3,7 @@ using DatabaseHandlers;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
 using BelraBex;

@@ -8,10 +8,8 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using BelraBex;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Common.Interfaces;
 using System.Data;
 using DatabaseHandlers;
-using Logger;
 
 namespace TorteBex.Key_Statistics
 {

@@ -670,6 +670,12 @@ namespace TorteBex
             setCellValue(pRow, tCol, value);
         }
 
+        // leave a cell empty (the column is skipped)
+        public void setCellValue(int pRow, int pCol)
+        {
+            setCellValue(pRow, pCol, "");
+        }
+
         // insert a value into a cell
         public void setCellValue(int pRow, int pCol, object value)
         {
@@ -915,6 +921,30 @@ namespace TorteBex
             {
                 // cast it
                 IXLFontBase rowFont = mWorkSheet.Column(pCol).Style.Font as IXLFontBase;
+                rowFont.FontSize = pFontSize;
+            }
+        }
+
+        // set font size in a Col
+        public void setColFontSize(int pCol, double pFontSize)
+        {
+            // check params
+            if (pCol > 0)
+            {
+                // cast it
+                IXLFontBase rowFont = mWorkSheet.Column(pCol).Style.Font as IXLFontBase;
+                rowFont.FontSize = pFontSize;
+            }
+        }
+
+        // set font size in a row
+        public void setRowFontSize(int pRow, double pFontSize)
+        {
+            // check params
+            if (pRow > 0)
+            {
+                // cast it
+                IXLFontBase rowFont = mWorkSheet.Row(pRow).Style.Font as IXLFontBase;
                 rowFont.FontSize = pFontSize;
             }
         }

@@ -4,8 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.Threading.Tasks;
 using ClosedXML.Excel;
-using HelperClass = CommLib.SDCommLib;
-using LogHandler = Logging.Handlers.LogHandler;
 using DatabaseHandler = DatabaseHandlers.DatabaseHandler;
 using TorteBex.ReportConverter;
 using Infrastructure.Common.Structs;

@@ -3,7 +3,6 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.ReportConverter;
 using Infrastructure.Common.Utilities;
 using Logging;
 using System;

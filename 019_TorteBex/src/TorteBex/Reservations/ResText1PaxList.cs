@@ -12,7 +12,7 @@ using System.Globalization;
 using System.Threading.Tasks;
 using static DatabaseHandlers.DatabaseHandler;
 using static TorteBex.ReportBuilder;
-using static BelraBex.GarletorCache;
+using static BelraBex.SdlCache;
 using static BelraBex.SdhProduct;
 
 namespace TorteBex.Reservations

@@ -7,13 +7,9 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using BelraBex;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Events;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Services.GarletorCultureInfo;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Common.Cache;
-using static Infrastructure.Common.Utilities.MessageBuilder;
 using ClosedXML.Excel;
 using Logging;
 

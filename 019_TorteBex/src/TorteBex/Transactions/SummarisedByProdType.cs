@@ -1,6 +1,5 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using System;

@@ -31,7 +31,7 @@ using JalvaVel;
 using ObvoTec;
 
 using ShSrv2Web;
-using ShSrv2Web.Interface;
+//using ShSrv2Web.Interface;
 
 namespace Server
 {

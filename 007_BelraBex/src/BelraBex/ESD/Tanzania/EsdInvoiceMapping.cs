@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using BelraBex.ESD.Tanzania.Enums;
 using BelraBex.ESD.Tanzania.Models;

@@ -36,7 +36,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                                 + " AND (DateCreated >= @StartDate AND DateCreated <= @EndDate)")
                     .Replace("{PaymentTypeID}", 20.ToString());
                 
-                using (var DB = DatabaseHandler.GetDatabaseHandler(GarletorConfiguration.ConnectionString))
+                using (var DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(C_POS_PAYOUT_SQL);
                     DB.AddParameter("@StartDate", System.Data.DbType.DateTime, pStartDate.Date, System.Data.ParameterDirection.Input);

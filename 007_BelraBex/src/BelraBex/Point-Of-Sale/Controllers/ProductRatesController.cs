@@ -47,7 +47,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                            + " FROM SdMonthRates WITH (NOLOCK) WHERE ProductID IS NOT NULL AND IsActive ="
                                            + DatabaseHandler.SQLBoolean(true);
                 C_PRODUCTRATES_SQL += " ORDER BY YearVal,MonthVal,ProductTypeID,ProductID";
-                using (var DB = DatabaseHandler.GetDatabaseHandler(GarletorConfiguration.ConnectionString))
+                using (var DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(C_PRODUCTRATES_SQL);
                     DB.SetCommandTimeout(0);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using DatabaseHandlers;
 using Infrastructure.Common.Structs;

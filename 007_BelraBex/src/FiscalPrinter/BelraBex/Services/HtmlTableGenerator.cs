@@ -1,5 +1,4 @@
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using BelraBex.ESD.Malawi.Domain.Services;

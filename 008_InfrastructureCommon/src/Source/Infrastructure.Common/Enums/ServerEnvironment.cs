@@ -7,6 +7,7 @@ namespace Infrastructure.Common.Enums
         StandalonePOS = 3,
         // the names the Server gives them
         LordaliaOnsite = SelfHosted,
-        HybridPOS = StandalonePOS
+        HybridPOS = StandalonePOS,
+        Production = FullHosted
     }
 }

@@ -123,5 +123,11 @@ namespace Infrastructure.Common.Enums
         // the Server and its PMSAPI (WCF) service
         Server = ShServer,
         API = WCF,
+        // the names the desktop applications give them
+        ePMS = WCF,
+        sdlLordaliaServer = ShServer,
+        HybridPOS = POS,
+        GuestPortal = eGuest,
+        MICROS_INT_APP = NB,
     }
 }

@@ -41,6 +41,10 @@ namespace Infrastructure.Common.Enums
         CashUp = 20,
         Box = 21,
         Account = 22,
-        Debits = Debit
+        Debits = Debit,
+        DEBIT = Debit,
+        CREDIT = Credit,
+        POSCharge = POS,
+        Tip = Gratuity
     }
 }

@@ -26,7 +26,10 @@ namespace ShSrv2Web
             Never = 0,
             Daily,
             Weekly,
-            BiMonthly
+            BiMonthly,
+            ewcuAuto,
+            Monthly,
+            Manually
         }
 
         public delegate void delTextMessages(string msg);
@@ -149,7 +152,7 @@ namespace ShSrv2Web
             mActive = true;
             mVersion = pVersion;
 
-            if (mode == eWebCheckUpgrades.Daily)
+            if (mode == eWebCheckUpgrades.Daily || mode == eWebCheckUpgrades.ewcuAuto)
             {
                 mVersionTimer.Interval = 24 * 3600 * 1000;
                 mVersionTimer.Enabled = true;
@@ -164,6 +167,12 @@ namespace ShSrv2Web
             else if (mode == eWebCheckUpgrades.BiMonthly)
             {
                 mVersionTimer.Interval = 12 * 24 * 3600 * 1000;
+                mVersionTimer.Enabled = true;
+                mVersionTimer.Start();
+            }
+            else if (mode == eWebCheckUpgrades.Monthly)
+            {
+                mVersionTimer.Interval = int.MaxValue; // the longest a timer waits (about 24.8 days)
                 mVersionTimer.Enabled = true;
                 mVersionTimer.Start();
             }

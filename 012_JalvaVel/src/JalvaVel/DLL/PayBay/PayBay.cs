@@ -173,7 +173,7 @@ namespace JalvaVel
         {
 	        if (Cache.PaymentDevices != null)
 	        {
-	            foreach (GarletorPaymentDevicesModel lGarletorPaymentDevicesModel in Cache.PaymentDevices)
+	            foreach (SdlPaymentDevicesModel lGarletorPaymentDevicesModel in Cache.PaymentDevices)
 	            {
 	                if (lGarletorPaymentDevicesModel.PaymentDeviceID == pPaymentDeviceID)
 	                {

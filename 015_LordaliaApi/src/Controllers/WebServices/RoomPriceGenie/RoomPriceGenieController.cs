@@ -9,10 +9,10 @@ using Lordalia.Domain.Interfaces;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using Lordalia.Api.Services.Interfaces;
-using Infrastructure.Common.Constants.Login;
+// using Infrastructure.Common.Constants.Login; (no such namespace: nothing of it is used)
 // using Lordalia.Api.Services.Business;
 using Infrastructure.Common.IntegrationsAPI.Models;
-using Infrastructure.Common.Constants.WebSite;
+// using Infrastructure.Common.Constants.WebSite; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 
 namespace Lordalia.Api.Controllers.WebServices.RoomPriceGenie

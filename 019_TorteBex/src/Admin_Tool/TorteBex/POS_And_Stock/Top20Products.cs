@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
-using CommunicationWrapper;
 using DatabaseHandlers;
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;

@@ -1,9 +1,7 @@
 using ClosedXML.Excel;
 using DatabaseHandlers;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Sage;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using ClosedXML.Excel;
 using DatabaseHandlers;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Sage;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Newtonsoft.Json;

@@ -10,7 +10,6 @@ using DatabaseHandlers;
 using BelraBex;
 using System.Drawing;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

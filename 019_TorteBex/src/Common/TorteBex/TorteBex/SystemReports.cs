@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Supporting;
 using Infrastructure.Common.Utilities;
 using Newtonsoft.Json;
 using BelraBex;

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Infrastructure.Common.Collections;
-using Infrastructure.Software.Constants;
 using Infrastructure.Common.Utilities;
 using ExcelNumberFormat;
 using Infrastructure.Common.Structs;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Infrastructure.Common.Models;
 using TorteBex.ReportConverter;
 using BelraBex;
-using LogHandler;
 using DatabaseHandlers;
 using Infrastructure.Common.Structs;
 using static Infrastructure.Common.Utilities.Methods;

@@ -2,7 +2,6 @@ using ClosedXML.Excel;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using TorteBex.ReportConverter.HelperFormat;
 using BelraBex;
 using System;
 using System.Collections.Generic;

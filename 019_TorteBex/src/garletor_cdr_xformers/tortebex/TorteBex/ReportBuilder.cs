@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Infrastructure.Common.Helpers.Extensions;
-using Infrastructure.Common.Models.Response;
 using static Infrastructure.Common.Models.ReportModel;
 
 namespace TorteBex
@@ -102,6 +100,34 @@ namespace TorteBex
                     WrapText = pWrapText
                 }
             };
+        }
+
+        /// <summary>
+        /// A cell of a value, aligned as given; a number format other than "General" formats the value's text as well.
+        /// </summary>
+        public Cell NewCell(object pValue, XLDrawingHorizontalAlignment alignment, string format = "General")
+        {
+            return NewCell(cellText(pValue, format), pAlignment: alignment, pNumberFormat: format);
+        }
+
+        /// <summary>
+        /// A cell given field by field: the column number is the cell's tag and the cell type its entity; a row span, style ID/name
+        /// and check mark have no place in the cell's style and are not kept.
+        /// </summary>
+        public Cell NewCell(object pCellValue, int pCellColumnNo, EntityTypeEnum pCellType, bool pCellFontBold, bool pCellFontUnderline, string pCellStyleID, string pCellStyleName, int pCellFontSize, int pCellRowSpan, XLDrawingHorizontalAlignment pCellHorizontalAlignment, string pCellFormat, bool pIsChecked)
+        {
+            return NewCell(cellText(pCellValue, pCellFormat), pCellColumnNo, pCellType, pCellFontBold, pCellFontUnderline, "", "", pCellFontSize, 0, pCellHorizontalAlignment, string.IsNullOrEmpty(pCellFormat) ? "General" : pCellFormat);
+        }
+
+        private static string cellText(object pValue, string pFormat)
+        {
+            if (pValue == null)
+                return "";
+
+            if (pValue is System.IFormattable formattable && !string.IsNullOrEmpty(pFormat) && pFormat != "General")
+                return formattable.ToString(pFormat, null);
+
+            return pValue.ToString();
         }
 
     }

@@ -8,7 +8,6 @@ using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
 using BelraBex;
-using Infrastructure.Common.Extensions;
 using XLinq = ClosedXML.Excel.XLDrawingHorizontalAlignment;
 
 namespace TorteBex.Debtors

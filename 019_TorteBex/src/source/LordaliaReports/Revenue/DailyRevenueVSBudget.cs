@@ -10,7 +10,6 @@ using Infrastructure.Common.Structs;
 using Logging;
 using BelraBex;
 using static BelraBex.DBUtils;
-using BelraBex.ExcelHelper;
 using static TorteBex.HelperClass;
 
 namespace TorteBex.Revenue

@@ -656,7 +656,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Remote_Reservation_Controllers
         {
             var today = Methods.GetCurrentDate();
 
-            SdhTransactionModel tran = new SdhTransactionModel(GarletorCache.ActiveVenue.VenueID).Clone();
+            SdhTransactionModel tran = new SdhTransactionModel(GarletorCache.ActiveVenue.VenueID, TransactionTypes.Income).Clone();
 
             tran.CRS_DateCreated = today;
             tran.BankDate = today;

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
+using DatabaseHandlers.Extensions;
 using Infrastructure.Common;
 using Infrastructure.Common.CdsModels;
 using Infrastructure.Common.Constants;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using DatabaseHandlers;
-using Infrastructure.Common.Extensions;
 using KeyValuePair = System.Collections.Generic.KeyValuePair<int, double>;
 
 namespace BelraBex

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using DatabaseHandlers;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

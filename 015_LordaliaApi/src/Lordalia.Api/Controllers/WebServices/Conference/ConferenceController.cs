@@ -4,7 +4,7 @@ using Lordalia.Api.Controllers;
 using Lordalia.Api.Services.Builders;
 using Lordalia.Api.Services.Communication;
 using Lordalia.Domain.Interfaces;
-using Infrastructure.Common.Bus.Inputs;
+// using Infrastructure.Common.Bus.Inputs; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;

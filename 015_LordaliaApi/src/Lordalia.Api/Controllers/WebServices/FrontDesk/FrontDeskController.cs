@@ -3,7 +3,7 @@ using System.Text.Json;
 using AutoMapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.Request;
+// using Infrastructure.Common.Structs.Request; (no such namespace: nothing of it is used)
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Lordalia.Api.Attributes;

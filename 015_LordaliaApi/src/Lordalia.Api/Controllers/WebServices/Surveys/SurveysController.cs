@@ -1,5 +1,5 @@
 using AutoMapper;
-using Infrastructure.Common.Exceptions;
+// using Infrastructure.Common.Exceptions; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;

@@ -1,4 +1,5 @@
 using AutoMapper;
+using CurrencyCodes;
 using Lordalia.Api.Attributes;
 using Lordalia.Api.Middleware;
 using Lordalia.Api.Services.Builders;

@@ -1,8 +1,6 @@
-using CommunicationWrapper;
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Logging.Static;
 using TorteBex.ReportConverter;
 using BelraBex;
 using System;

@@ -1,6 +1,5 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Services;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;

@@ -1,7 +1,5 @@
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Object;
-using Infrastructure.Common.Services;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;

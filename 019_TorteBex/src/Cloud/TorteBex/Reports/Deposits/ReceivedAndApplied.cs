@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
-using BelraBex.Constants;
 using HelperClass = TorteBex.HelperClass;
 using Infrastructure.Common.Utilities;
 using Infrastructure.Common.Structs;

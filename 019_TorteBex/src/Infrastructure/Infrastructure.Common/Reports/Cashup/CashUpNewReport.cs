@@ -1,4 +1,3 @@
-using TorteBex.Constants;
 using Infrastructure.Common.Models;
 using BelraBex;
 using Infrastructure.Common.Enums;

@@ -7,10 +7,9 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using static BelraBex.DayEndAnalysisClass;
 using Newtonsoft.Json.Linq;
-using static BelraBex.GarletorCache;
+using static BelraBex.SdlCache;
 using static BelraBex.GarletorMonthEnds;
 using static BelraBex.SdlAccountingExports;
-using Infrastructure.Common.Extensions;
 using Infrastructure.Common.Utilities;
 
 namespace TorteBex.Accounting_Close_and_Post

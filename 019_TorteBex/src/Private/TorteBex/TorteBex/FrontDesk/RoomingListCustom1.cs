@@ -1,9 +1,9 @@
 using ClosedXML.Excel;
-using CommunicationWrapper;
 using DatabaseHandlers;
 using Infrastructure.Common;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using TorteBex.ReportConverter;
 using BelraBex;
 using System;
@@ -274,7 +274,7 @@ namespace TorteBex.FrontDesk
                     this.mExcelView.addSheet("HK Daily");
                     this.mExcelView.FitToPagesWide();
                     this.mExcelView.SetMargins(1.0, 0.0, 0.0, 0.0);
-                    this.mExcelView.setPageOrientation(pLandscape: true);
+                    this.mExcelView.setPageOrientation(pIsLandscape: true);
                     this.mRow = 1;
                     this.mCol = 1;
                     this.mExcelView.setBordersThin(1, 1, 11, 2, Color.Black, ClosedXML.BorderSide.All);

@@ -6,7 +6,6 @@ using Infrastructure.Common.Models;
 
 using System.Threading.Tasks;
 using BelraBex;
-using Infrastructure.Common.Interfaces;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;

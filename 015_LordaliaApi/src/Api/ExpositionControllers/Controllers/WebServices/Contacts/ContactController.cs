@@ -5,7 +5,7 @@ using Lordalia.Api.Services.Interfaces;
 using Lordalia.Api.Services.Models;
 // using Lordalia.Api.Services.Models.Web_Service_Inputs;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Custom_Models;
+// using Infrastructure.Common.Models.Custom_Models; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 using System;

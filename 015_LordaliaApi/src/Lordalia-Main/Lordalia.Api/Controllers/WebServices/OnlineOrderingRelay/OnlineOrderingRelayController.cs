@@ -1,8 +1,8 @@
 using Autofac;
 using AutoMapper;
-using Infrastructure.Common.Domain;
+// using Infrastructure.Common.Domain; (no such namespace: nothing of it is used)
 using Infrastructure.Common.IntegrationsAPI.Models;
-using Infrastructure.Common.Language;
+// using Infrastructure.Common.Language; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Http;

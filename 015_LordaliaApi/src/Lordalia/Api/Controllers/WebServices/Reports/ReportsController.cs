@@ -8,7 +8,7 @@ using Domain.Interfaces;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdlReportModels;
-using Infrastructure.Common.Models.SQLGeneration;
+// using Infrastructure.Common.Models.SQLGeneration; (no such namespace: nothing of it is used)
 using Infrastructure.Common.Structs;
 using Microsoft.AspNetCore.Mvc;
 

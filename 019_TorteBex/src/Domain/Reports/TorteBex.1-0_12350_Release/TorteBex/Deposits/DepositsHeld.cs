@@ -1,5 +1,4 @@
 using ClosedXML.Excel;
-using CommonHelpers.Utilities;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
@@ -7,7 +6,6 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using TorteBex.ReportConverter;
 using BelraBex;
-using GarletorView;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,19 +1,14 @@
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Exceptions;
 using Infrastructure.Common.Models;
-using ReportsHandler;
-using SdlCacheHandlers;
 using TorteBex.ReportConverter;
 using BelraBex;
-using SdlValidation.AccountsReceivable;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using ClosedXML.Excel;
 using DatabaseHandlers;
-using static Infrastructure.Common.Enums.Enums;
 using Logging;
 using Infrastructure.Common.Structs;
 

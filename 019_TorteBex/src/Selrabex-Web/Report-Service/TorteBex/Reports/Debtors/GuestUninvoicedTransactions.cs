@@ -1,4 +1,3 @@
-using Infrastructure.Common.Gateway;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using BelraBex;

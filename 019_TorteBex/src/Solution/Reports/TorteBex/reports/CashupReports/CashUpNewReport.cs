@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using static DatabaseHandlers.DatabaseHandler;
 using static Infrastructure.Common.Helpers.HelperStatics;
 using System.Reflection;
-using CurrencyCode;
 
 
 namespace TorteBex.Cashup
@@ -25,6 +24,9 @@ namespace TorteBex.Cashup
         #region variables
         int mRow = 1;
         int mCol = 1;
+        // the cash-up departments (outlets) whose revenue lines the report lists
+        string mOutlet1U = Infrastructure.Common.Messages.CashUpMessages.Dept1;
+        string mOutlet2U = Infrastructure.Common.Messages.CashUpMessages.Dept2;
         #endregion
 
         #region properties

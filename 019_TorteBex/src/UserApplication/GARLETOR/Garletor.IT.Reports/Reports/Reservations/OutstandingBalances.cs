@@ -1,7 +1,6 @@
 using ClosedXML.Excel;
 using ExcelNumberFormat;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Exceptions;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using Logging;

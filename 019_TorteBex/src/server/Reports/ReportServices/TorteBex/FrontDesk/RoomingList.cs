@@ -1,6 +1,7 @@
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdlReportModels;
 using Infrastructure.Common.Structs;
+using GuestInfo = Infrastructure.Common.Structs.GuestInfo;
 using BelraBex;
 using System;
 using System.Collections.Generic;

@@ -8,6 +8,10 @@ namespace Infrastructure.Common.Models
 {
     public class SdhTransactionModel
     {
+        public SdhTransactionModel() { }
+
+        public SdhTransactionModel(int pVenueID, TransactionTypes pTransactionType) { VenueID = pVenueID; TransactionType = pTransactionType; }
+
         private int mCategoryID = 0;
         private int mSubCategoryID = 0;
         private decimal mUnitPrice = decimal.Zero;

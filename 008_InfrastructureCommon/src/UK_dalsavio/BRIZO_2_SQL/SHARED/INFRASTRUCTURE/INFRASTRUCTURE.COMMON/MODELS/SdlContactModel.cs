@@ -4,6 +4,10 @@ namespace Infrastructure.Common.Models
 {
     public class SdlContactModel
     {
+        public SdlContactModel() { }
+
+        public SdlContactModel(int pVenueID) { VenueID = pVenueID; }
+
         public int ContactID { get; set; }
         public int TitleID { get; set; }
         public int CRSContactID { get; set; }
