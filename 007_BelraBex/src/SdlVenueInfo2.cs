@@ -445,7 +445,8 @@ namespace BelraBex
 					{
 						SdlCache.ActiveVenue.UpdateValues(pData);
 
-						await DB.Commit();
+						// no transaction: ExecuteNonQuery has committed the update (IDatabase has no Commit)
+						// await DB.Commit();
 					}
 
 					return isSuccess;

@@ -163,6 +163,7 @@ CREATE SEQUENCE [dbo].[Seq_SxReservationTax] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SxSalesCategoryProducts] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SxTransactionRecipeProducts] AS int START WITH 1 INCREMENT BY 1;
 CREATE SEQUENCE [dbo].[Seq_SxUserAppSecurity] AS int START WITH 1 INCREMENT BY 1;
+CREATE SEQUENCE [dbo].[Seq_SdlAutoCancelReservations] AS int START WITH 1 INCREMENT BY 1;
 GO
 
 /* ===================== TABLES ===================== */
@@ -4740,6 +4741,22 @@ CREATE TABLE [dbo].[SdlConferenceSetupTypes] (
     [Name] nvarchar(255) NULL,
     [IsActive] bit NULL DEFAULT 0,
     CONSTRAINT [PK_SdlConferenceSetupTypes] PRIMARY KEY ([ConferenceSetupTypeID])
+);
+GO
+CREATE TABLE [dbo].[SdlAutoCancelReservations] (
+    [AutoCancelID] int NOT NULL,
+    [ByCreatedDate] bit NULL DEFAULT 1,
+    [WarningDays] int NULL DEFAULT 0,
+    [WarningSMS] bit NULL DEFAULT 0,
+    [WarningSubject] nvarchar(255) NULL,
+    [WarningMessage] nvarchar(max) NULL,
+    [WarningEmail] bit NULL DEFAULT 1,
+    [CancelDays] int NULL DEFAULT 0,
+    [CancelSMS] bit NULL DEFAULT 0,
+    [CancelSubject] nvarchar(255) NULL,
+    [CancelMessage] nvarchar(max) NULL,
+    [CancelEmail] bit NULL DEFAULT 1,
+    CONSTRAINT [PK_SdlAutoCancelReservations] PRIMARY KEY ([AutoCancelID])
 );
 GO
 

@@ -75,5 +75,54 @@ namespace BelraBex
             }
             return true;
         }
+
+        /// <summary>
+        /// Whether a package's extra may be charged with the product booked: the rate's ChargeExtrasOn setting
+        /// (ChargePackageExtrasOn) says with accommodation, with conference rooms or with both. Rates that are not
+        /// packages charge their extras with every product.
+        /// </summary>
+        public static bool MayChargePackageExtra(int pProductID, int pChargeExtrasOn, bool pIsPackage)
+        {
+            if (!pIsPackage)
+                return true;
+
+            switch ((ChargePackageExtrasOn)pChargeExtrasOn)
+            {
+                case ChargePackageExtrasOn.Accommodation:
+                    return !SdhProduct.IsConferenceRoom(pProductID);
+                case ChargePackageExtrasOn.Conference:
+                    return SdhProduct.IsConferenceRoom(pProductID);
+                default:
+                    return true;
+            }
+        }
+
+        /// <summary>
+        /// A linked rate (SdRateNames.ParentRateNameID) with no month rates for the month takes them from its master
+        /// rate: the master's rates of that month (and those after it) are applied to its linked rates.
+        /// </summary>
+        public static async Task CheckMasterRates(int pRateNameID, int pYear, int pMonth)
+        {
+            int parentRateNameID = -1;
+            using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())
+            {
+                DB.CreateCommand("SELECT ParentRateNameID FROM SdRateNames WITH (NOLOCK) WHERE RateNameID=" + pRateNameID);
+                using (var SQLdta = await DB.ExecuteReader())
+                {
+                    if (await SQLdta.ReadAsync())
+                        parentRateNameID = await DB.SQLGetId(SQLdta, 0);
+                }
+            }
+
+            if (parentRateNameID <= 0 || parentRateNameID == pRateNameID)
+                return;
+
+            SdhMonthRatesModel parentRate = await Load(parentRateNameID, pMonth, pYear);
+            if (parentRate == null || parentRate.mRateVals == null || parentRate.mRateVals.Count <= 0)
+                return;
+
+            bool isAccom = parentRate.mRateVals.Exists(rv => !SdhProduct.IsConferenceRoom(rv.mProductID));
+            await RoomRateWizard.ApplyParentToChildren(parentRate, isAccom, null, new DateTime(pYear, pMonth, 1));
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -85,6 +86,65 @@ namespace BelraBex
                     Value = pResID
                 }
             };
+        }
+
+        /// <summary>
+        /// The transactions that go on a pro forma invoice for the bill account: not cancelled, not on another invoice
+        /// (those on <paramref name="pInvoiceID"/> stay), of the account (AccountID) or else of the guest (ContactID, not
+        /// billed to an account); only those of <paramref name="pReservationID"/> when it is set, and only those effective
+        /// up to <paramref name="pToDate"/> when it is set.
+        /// </summary>
+        public static List<SdhTransactionModel> GetProFormaTransactions(int pInvoiceID, SdhReservationModel pRes, List<SdhTransactionModel> pTrans,
+            BillAccount pAccount, int pReservationID, DateTime pToDate)
+        {
+            if (pTrans == null)
+                return null;
+
+            List<SdhTransactionModel> proForma = new List<SdhTransactionModel>();
+            foreach (SdhTransactionModel tran in pTrans)
+            {
+                if (tran == null || tran.IsCancelled)
+                    continue;
+                if (tran.InvoiceID > 0 && tran.InvoiceID != pInvoiceID)
+                    continue;
+                if (pReservationID > 0 && tran.ReservationID != pReservationID)
+                    continue;
+                if (pToDate > DateTime.MinValue && tran.DateEffective.Date > pToDate.Date)
+                    continue;
+
+                if (pAccount.AccountID > 0)
+                {
+                    if (tran.AccountID != pAccount.AccountID)
+                        continue;
+                }
+                else if (tran.AccountID > 0 || (pAccount.ContactID > 0 && tran.ContactID != pAccount.ContactID))
+                {
+                    continue;
+                }
+
+                proForma.Add(tran);
+            }
+            return proForma;
+        }
+
+        /// <summary>
+        /// The nightly card run (Server's ProcessCards at 02:00): when the venue processes virtual cards, the channel
+        /// virtual cards (VCC) of reservations that have departed are settled (VCCChargedAmount set to VCCMaxAmount).
+        /// Runs on its own thread (ThreadStart): it waits for the database work and logs a failure.
+        /// </summary>
+        private static void doProcessCards()
+        {
+            try
+            {
+                if (SdlCache.ActiveVenue == null || !SdlCache.ActiveVenue.ProcessVirtualCards)
+                    return;
+
+                SdhReservation.UpdatePastVCC().GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                Logging.CustomLogger.CreateLog(SdlCache.ActiveVenue.VenueID, Infrastructure.Common.Enums.LordaliaLogType.Error, "ProcessCards", ex);
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace BelraBex
     /// <summary>
     /// The expense (ap_) and payment (ar_) types that the accounting export posts on their own. Tips and deposits are
     /// ExpenseTypeConsts' gratuity and deposit types; the gift-card ones (no number in the code) the next free expense
-    /// types 53-55; rounding (no number) the next free payment type after PaymentTypeConsts (32).
+    /// types 53-55; rounding (no number) the next free payment type after PaymentTypes (33).
     /// </summary>
     internal enum SdlAccountingExportTypes
     {
@@ -28,7 +28,7 @@ namespace BelraBex
         ap_unusedgiftcardliability = 53,
         ap_giftcardexpense = 54,
         ap_giftcardredeemed = 55,
-        ar_rounding = 32,
+        ar_rounding = 33,
     }
 
     /// <summary>Expense types (SdTransactions.ExpenseTypeID) that the invoice allocation export leaves out; gratuity is ExpenseTypeConsts', the rest the next free ones 56-59.</summary>

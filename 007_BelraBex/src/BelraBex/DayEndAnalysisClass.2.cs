@@ -10,8 +10,8 @@ namespace BelraBex
     {
         static async Task<bool> CompareInhouseReports(List<AccountingTransStruct> pTrans, DateTime pPrePrevReconDate, int pPrePrevReconID, DateTime pPrevReconDate, int pPrevReconID)
         {
-            AccountingReconStruct reportDataPrev = await InHouseClosingBalance.GetReportData(pPrevReconID);
-            AccountingReconStruct reportDataPrePrev = await InHouseClosingBalance.GetReportData(pPrePrevReconID);
+            AccountingReconStruct reportDataPrev = await SdhDebtors.InHouseClosingBalance.GetReportData(pPrevReconID);
+            AccountingReconStruct reportDataPrePrev = await SdhDebtors.InHouseClosingBalance.GetReportData(pPrePrevReconID);
 
             decimal debitBalance = 0.0m;
             decimal creditBalance;
@@ -205,8 +205,8 @@ namespace BelraBex
 
         static async Task<bool> CompareDebtorReports(List<AccountingTransStruct> pTrans, DateTime pPrePrevReconDate, int pPrePrevReconID, DateTime pPrevReconDate, int pPrevReconID)
         {
-            AccountingReconStruct pReportDataPrev = await DebtorsClosingBalance.GetReportData(pPrevReconID, pPrevReconDate);
-            AccountingReconStruct reportDataPrePrev = await DebtorsClosingBalance.GetReportData(pPrePrevReconID, pPrePrevReconDate);
+            AccountingReconStruct pReportDataPrev = await SdhDebtors.DebtorsClosingBalance.GetReportData(pPrevReconID, pPrevReconDate);
+            AccountingReconStruct reportDataPrePrev = await SdhDebtors.DebtorsClosingBalance.GetReportData(pPrePrevReconID, pPrePrevReconDate);
 
             decimal debitBalance = 0.0m;
             decimal creditBalance;

@@ -24,11 +24,17 @@ namespace BelraBex
         private enum paymentTranType
         {
             Cash,
-            CreditCard,
-            Transfer,
-            OtherTotalPayments,
-            PayoutPayments,
-            AllPayments
+            CreditCard = Infrastructure.Common.Enums.PaymentTypeConsts.CreditCard,
+            Transfer = Infrastructure.Common.Enums.PaymentTypeConsts.Transfer,
+            OtherTotalPayments = -1,
+            PayoutPayments = Infrastructure.Common.Enums.PaymentTypeConsts.PayOut,
+            AllPayments = -2,
+            // the payment types (SdlPaymentTypes.PaymentTypeID) the cash-on-hand screen groups under the ones above
+            CashPayments = Infrastructure.Common.Enums.PaymentTypeConsts.Cash,
+            ChequePayments = Infrastructure.Common.Enums.PaymentTypeConsts.Cheque,
+            CPCreditCard = Infrastructure.Common.Enums.PaymentTypeConsts.DebitCard,
+            DirectBilled = Infrastructure.Common.Enums.PaymentTypeConsts.BankTransfer,
+            MastercardTransfers = Infrastructure.Common.Enums.PaymentTypeConsts.InternetTransfer
         }
 
     }

@@ -598,13 +598,13 @@ namespace BelraBex.Point_Of_Sale.Controllers
             IRemoteReservations remReservations = RemoteReservationsWrapper.GetRemoteReservations();
             if (remReservations.IsActive())
             {
-                if (remReservations.SystemType == RemoteResTypeEnum.NIGHTSBRIDGE)
+                if (remReservations.SystemType == RemoteResTypeEnum.NightsBridge)
                 {
                     response.ResponseMessage = "NightsBridge tables may not be re-instated.";
                     response.Result = false;
                     return response;
                 }
-                else if (remReservations.SystemType == RemoteResTypeEnum.LORDALIA)
+                else if (remReservations.SystemType == RemoteResTypeEnum.Lordalia)
                 {
                     LordaliaRemoteReservationsController semReservations = new LordaliaRemoteReservationsController();
                     ResponseStruct semBatchReverseResult = semReservations.ReverseBatch(ref posTab, pActiveUserID);

@@ -472,7 +472,7 @@ namespace PaymentDevices.Dojo
                         DB.CreateCommand(cmdText);
                         DB.AddParameter("@CurrentDate", DbType.DateTime, Methods.GetCurrentDate(), ParameterDirection.Input);
                         DB.AddParameter("@PaymentInfoID", DbType.Int32, BelraBex.DBUtils.SQLSetIdParm(DevicePaymentInfoId), ParameterDirection.Input);
-                        DB.AddParameter("@Provider", DbType.Int32, BelraBex.DBUtils.SQLSetIdParm((int)BelraBex.Counts.PaymentDevices.DevicePaymentProviders.Dojo), ParameterDirection.Input);
+                        DB.AddParameter("@Provider", DbType.Int32, BelraBex.DBUtils.SQLSetIdParm((int)Infrastructure.Common.Enums.PaymentDeviceProvider.Dojo), ParameterDirection.Input);
                         DB.AddParameter("@TransactionReference", DbType.String, await BelraBex.Tables.SQLStringParm("SlDevicePaymentInfo", "TransactionReference", pDPData.TransactionReference, false), ParameterDirection.Input);
                         DB.AddParameter("@POSTerminalID", DbType.Int32, BelraBex.DBUtils.SQLSetIdParm(pDPData.PosTerminalID), ParameterDirection.Input);
                         DB.AddParameter("@UserID", DbType.Int32, BelraBex.DBUtils.SQLSetIdParm(pDPData.UserID), ParameterDirection.Input);

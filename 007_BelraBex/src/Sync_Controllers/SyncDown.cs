@@ -687,9 +687,9 @@ namespace BelraBex.Point_Of_Sale.Controllers.Sync_Controllers
                                     bool deleted = await DB.ExecuteNonQuery() >= 0;
                                     if (deleted)
                                     {
-                                        if (mData.Reasons.Where(R => R.ReasonType == ReasonType.SdlPOSVoidReasons).ToList().Count > 0)
+                                        if (mData.Reasons.Where(R => R.ReasonType == ReasonType.VoidReason).ToList().Count > 0)
                                         {
-                                            foreach (POSReasonModel r in mData.Reasons.Where(R => R.ReasonType == ReasonType.SdlPOSVoidReasons))
+                                            foreach (POSReasonModel r in mData.Reasons.Where(R => R.ReasonType == ReasonType.VoidReason))
                                             {
                                                 string sql = "INSERT INTO SdlPOSVoidReasons(POSVoidReasonID,POSVoidReason) " +
                                                     "VALUES (@POSVoidReasonID, @POSVoidReason);";
@@ -706,9 +706,9 @@ namespace BelraBex.Point_Of_Sale.Controllers.Sync_Controllers
 
                                         if (deleted)
                                         {
-                                            if (mData.Reasons.Where(R => R.ReasonType == ReasonType.SdlDiscountReasons).ToList().Count > 0)
+                                            if (mData.Reasons.Where(R => R.ReasonType == ReasonType.DiscountReason).ToList().Count > 0)
                                             {
-                                                foreach (POSReasonModel r in mData.Reasons.Where(R => R.ReasonType == ReasonType.SdlDiscountReasons))
+                                                foreach (POSReasonModel r in mData.Reasons.Where(R => R.ReasonType == ReasonType.DiscountReason))
                                                 {
                                                     string sql = "INSERT INTO SdlDiscountReasons(DiscountReasonID, DiscountReason) " +
                                                         "VALUES (@DiscountReasonID, @DiscountReason);";

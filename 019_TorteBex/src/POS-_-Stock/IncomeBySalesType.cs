@@ -147,8 +147,8 @@ namespace TorteBex.POS_And_Stock
 					new DBParam { Name = "@End", DBType = DbType.DateTime, Value = mEnd },
 				};
 
-				var t = await BelraBex.HelperClass.GetDataSet2(info.ToString(), parameters);
-				var dt = BelraBex.HelperClass.GetDataSetTable(t);
+				var t = await HelperClass.GetDataSet2(info.ToString(), parameters);
+				var dt = HelperClass.GetDataSetTable(t);
 				decimal costPriceExcl = decimal.Zero;
 				decimal unitPriceTotal = decimal.Zero;
 				decimal grandTotal = decimal.Zero;
@@ -282,8 +282,8 @@ namespace TorteBex.POS_And_Stock
 				new DBParam { Name = "@ProductTypeID", DBType = DbType.Int32, Value = pProductTypeID },
 			};
 
-			var result = await BelraBex.HelperClass.GetDataSetWithParameters(selectsQuery, parameters);
-			var table = BelraBex.HelperClass.GetDataSetTable(result);
+			var result = await HelperClass.GetDataSetWithParameters(selectsQuery, parameters);
+			var table = HelperClass.GetDataSetTable(result);
 			foreach (DataRow row in table.Rows)
 			{
 				taxPercent = row[0].ToString().Length > 0 ? decimal.Parse(row[0].ToString()) : decimal.Zero;

@@ -4,7 +4,7 @@ using TorteBex.ReportConverter;
 using BelraBex;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
-using static Infrastructure.Common.Structs;
+using Infrastructure.Common.Structs;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;

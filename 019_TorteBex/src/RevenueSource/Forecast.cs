@@ -9,6 +9,7 @@ using ClosedXML.Excel;
 using DatabaseHandlers;
 using Infrastructure.Common.Models;
 using DatabaseHandlers.DatabaseInterface;
+using Infrastructure.Common.Enums;
 
 namespace TorteBex.Revenue
 {

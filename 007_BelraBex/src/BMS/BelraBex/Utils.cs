@@ -64,7 +64,7 @@ namespace BelraBex
 
         public static string GetServerComputerName()
         {
-            return Environment.MachineName;
+            return System.Environment.MachineName;
         }
 
         public class WebRequests

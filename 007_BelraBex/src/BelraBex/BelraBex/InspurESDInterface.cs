@@ -194,19 +194,19 @@ namespace BelraBex
                                 {
                                     if (pLevies[l].mName.ToLower().Contains("insurance") ||
                                         pLevies[l].mDescription.ToLower().Contains("insurance") ||
-                                        (pLevies[l].mAmount == 3 && pLevies[l].mAmountType == LevyAmountTypes.PERCENTAGE))
+                                        (pLevies[l].mAmount == 3 && pLevies[l].mAmountType == LevyAmountTypes.Percentage))
                                     {
                                         levyInsurance += pInvoice.Transactions[c].Amount;
                                     }
                                     else if (pLevies[l].mName.ToLower().Contains("tourism") ||
                                         pLevies[l].mDescription.ToLower().Contains("tourism") ||
-                                        (pLevies[l].mAmount == 1.5 && pLevies[l].mAmountType == LevyAmountTypes.PERCENTAGE))
+                                        (pLevies[l].mAmount == 1.5 && pLevies[l].mAmountType == LevyAmountTypes.Percentage))
                                     {
                                         touristLevies += pInvoice.Transactions[c].Amount;
                                     }
                                     else if (pLevies[l].mName.ToLower().Contains("vat") ||
                                         pLevies[l].mDescription.ToLower().Contains("vat") ||
-                                        (pLevies[l].mAmount == 16 && pLevies[l].mAmountType == LevyAmountTypes.PERCENTAGE))
+                                        (pLevies[l].mAmount == 16 && pLevies[l].mAmountType == LevyAmountTypes.Percentage))
                                     {
                                         vat += pInvoice.Transactions[c].Amount;
                                     }

@@ -20,7 +20,7 @@ namespace BelraBex
 {
     public partial class SdhTransaction
     {
-		public static async Task<SdhTransactionModel> EditTransaction(SdhTransactionModel pModel, string pReason, int pActiveUserID, bool pUpdateStock, bool pExcludeLevies, int pSuperVisorUserID = -1, bool pSkipStockLoss = false, IDatabase DB = null, DbTransaction pDBTran = null)
+		public static async Task<SdhTransactionModel> EditTransaction(SdhTransactionModel pModel, string pReason, int pActiveUserID, bool pUpdateStock, bool pExcludeLevies, int pSuperVisorUserID = -1, bool pSkipStockLoss = false, IDatabase DB = null, DbTransaction pDBTran = null, bool onlyOrigRes = false)
 		{
 			pModel.Saved = false;
 			var disposeDB = (DB == null);
@@ -105,7 +105,7 @@ namespace BelraBex
 						}
 
 						pModel.DateCreated = pModel.DateChanged = Methods.GetCurrentDate();
-						pModel = await CreateFromEdit(pModel, pModel.AccountID, pModel.ReservationID, ((pModel.OriginalReservationID > 0) ? pModel.OriginalReservationID : pModel.ReservationID), pModel.ProductID, pModel.PaymentTypeID, pModel.IsCashSale, false, pModel.IsTransferred, false, pActiveUserID, pExcludeLevies, DB, pDBTran);
+						pModel = await CreateFromEdit(pModel, pModel.AccountID, pModel.ReservationID, ((pModel.OriginalReservationID > 0 && !onlyOrigRes) ? pModel.OriginalReservationID : pModel.ReservationID), pModel.ProductID, pModel.PaymentTypeID, pModel.IsCashSale, false, pModel.IsTransferred, false, pActiveUserID, pExcludeLevies, DB, pDBTran);
 
 						if (pModel.Saved)
 						{

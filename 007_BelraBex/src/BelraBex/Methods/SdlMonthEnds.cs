@@ -80,7 +80,7 @@ namespace BelraBex
                     {
                         if (await SQLdta.ReadAsync())
                         {
-                            nextReconID = await DB.SQLGetId(SQLdta);
+                            nextReconID = await DB.SQLGetId(SQLdta, 0);
                         }
                     }
 
@@ -152,7 +152,7 @@ namespace BelraBex
                         {
                             if (await SQLdta.ReadAsync())
                             {
-                                nextReconID = await DB.SQLGetId(SQLdta);
+                                nextReconID = await DB.SQLGetId(SQLdta, 0);
                             }
                         }
                     }

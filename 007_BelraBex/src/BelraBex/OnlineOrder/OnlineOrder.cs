@@ -786,7 +786,7 @@ namespace BelraBex
                     case OnlineOrderPaymentOption.CashOnDelivery:
                         messageText.Append("Cash On Delivery");
                         break;
-                    case OnlineOrderPaymentOption.PayOnCollection:
+                    case OnlineOrderPaymentOption.PaymentOnCollection:
                         messageText.Append("Payment On Collection");
                         break;
                 }
@@ -835,7 +835,7 @@ namespace BelraBex
                 case OnlineOrderPaymentOption.CashOnDelivery:
                     messageText.Append("Cash On Delivery");
                     break;
-                case OnlineOrderPaymentOption.PayOnCollection:
+                case OnlineOrderPaymentOption.PaymentOnCollection:
                     messageText.Append("Payment On Collection");
                     break;
             }

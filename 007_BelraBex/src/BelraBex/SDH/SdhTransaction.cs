@@ -79,7 +79,7 @@ namespace BelraBex
         /// <param name="pAccountID">The <see cref="AccountID"/> to calculate the balance for.</param>
         /// <param name="pReturnContactBalance">Indicated whether the guest balance should be returned. If <c>false</c> the account balance is returned.</param>
         /// <returns>The calculated balance.</returns>
-        public static decimal CalcReservationContactAccountBalance(int pResID, int pContactID, int pAccountID, bool pReturnContactBalance)
+        public static decimal CalcReservationContactAccountBalance(int pResID, int pContactID, int pAccountID = -1, bool pReturnContactBalance = true)
         {
             if (pResID <= 0 || (pContactID <= 0 && pAccountID <= 0))
                 return decimal.Zero;

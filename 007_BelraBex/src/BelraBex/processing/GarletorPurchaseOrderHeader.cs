@@ -182,16 +182,16 @@ namespace BelraBex
                                 switch (await DB.SQLGetId(SQLdta, 6))
                                 {
                                     case 3:
-                                        order.OrderIndicator = PurchaseOrderIndicator.Cancel;
+                                        order.OrderIndicator = PurchaseOrderIndicator.Cancelled;
                                         break;
                                     case 2:
-                                        order.OrderIndicator = PurchaseOrderIndicator.Received;
+                                        order.OrderIndicator = PurchaseOrderIndicator.Completed;
                                         break;
                                     case 1:
-                                        order.OrderIndicator = PurchaseOrderIndicator.ReganerateGRV;
+                                        order.OrderIndicator = PurchaseOrderIndicator.PartialDelivery;
                                         break;
                                     default:
-                                        order.OrderIndicator = PurchaseOrderIndicator.PO;
+                                        order.OrderIndicator = PurchaseOrderIndicator.NotCompleted;
                                         break;
                                 }
                                 if(await SQLdta.IsDBNullAsync(7))

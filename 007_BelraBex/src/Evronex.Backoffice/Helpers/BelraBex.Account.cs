@@ -123,7 +123,7 @@ namespace BelraBex
         {
             if (!SdlCache.ActiveVenue.PastelExludeSuppliersGRVs && string.IsNullOrEmpty(SdlCache.ActiveVenue.PastelPurchasesTaxItemCode))
                 return true;
-            if (!(await DBUtils.Exists("SdlPastelMappings")))
+            if (!(await DBUtils.Exists("SdlPastelMappings", "")))
                 return true;
             if (await DBUtils.Exists("SdlPastelMappings", @" WHERE GLAccount IS NOT NULL AND (((InternalGuID IS NULL) OR(InternalGuID = '" + Guid.Empty.ToString() + @"')) AND (InternalCode IS NULL) AND (Pastel_InternalID IS NULL))"))//this sould be a valid code
                 return true;
@@ -168,11 +168,11 @@ namespace BelraBex
                 excludePaymentsClause += " AND (";
                 excludePaymentsClause += @"SdlGLCodes.PaymentTypeID IS NULL AND (SdlGLCodes.ExpenseTypeID IS NULL";
                 excludePaymentsClause += @" OR (SdlGLCodes.ExpenseTypeID IS NOT NULL AND";
-                excludePaymentsClause += @" SdlGLCodes.ExpenseTypeID <> " + (int)ExpenseTypes.CashUp;
-                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)ExpenseTypes.CashDown;
-                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)ExpenseTypes.Change;
-                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)ExpenseTypes.ReverseChange;
-                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)ExpenseTypes.WorkingFloat;
+                excludePaymentsClause += @" SdlGLCodes.ExpenseTypeID <> " + (int)Infrastructure.Common.Enums.ExpenseTypes.CashUp;
+                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)Infrastructure.Common.Enums.ExpenseTypes.CashDown;
+                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)Infrastructure.Common.Enums.ExpenseTypes.Change;
+                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)Infrastructure.Common.Enums.ExpenseTypes.ReverseChange;
+                excludePaymentsClause += @" AND SdlGLCodes.ExpenseTypeID <> " + (int)Infrastructure.Common.Enums.ExpenseTypes.WorkingFloat;
                 excludePaymentsClause += @")))";
             }
 

@@ -18,7 +18,7 @@ namespace BelraBex
             public Int32 Pastel_ExportID;
         }
 
-        public struct PastelMapping
+        public partial struct PastelMapping
         {
             public long Pastel_InternalID;
             public Guid? InternalGuid;

@@ -497,7 +497,7 @@ namespace BelraBex
                 City = venue.AddressWorkCity,
                 State = venue.AddressWorkProv,
                 Zipcode = venue.AddressWorkCode,
-                Country = await SdlCountry.GetCode(SdlCountry.getName(venue.AddressWorkCntryID), venue.AddressWorkCntryID, AlphaCode.Three),
+                Country = await SdlCountry.GetCode(SdlCountry.getName(venue.AddressWorkCntryID), venue.AddressWorkCntryID, AlphaCode.Alpha3),
                 PropertyType = venue.VenueType,
                 Address = venue.AddressWorkAddress,
                 CurrencyCode = venueCurrency.Code

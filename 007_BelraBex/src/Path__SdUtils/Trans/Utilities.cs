@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DatabaseHandlers;
-//using DatabaseHandlers.Constants;
+using DatabaseHandlers.Constants;
 using DatabaseHandlers.DatabaseInterface;
 
 using System.Data.Common;

@@ -344,7 +344,7 @@ namespace BelraBex
 
             if (!pModel.ESDPrinted)
             {
-                if (SdlCache.Interfaces.ESDDeviceID == TanzaniaESD.ESDDeviceID_Tanzania)
+                if (SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.TRA_VFD)
                 {
                     //Validate for ESD only if not a credit note
                     if ((pModel.InvoiceID > 0) && (BelraBex.ESD.Tanzania.TanzaniaESD.GetInvoiceGrossTotal(pModel) != decimal.Zero) &&
@@ -395,12 +395,12 @@ namespace BelraBex
                 string dbComm = string.Empty;
                 if (pModel.InvoiceID <= 0)//Does not exist
                 {
-                    if (SdlCache.Interfaces.ESDDeviceID == InspurESDInterface.ESDDeviceID_Inspur ||
-                        SdlCache.Interfaces.ESDDeviceID == EfrisESDInterface.ESDDeviceID_Efris ||
-                        SdlCache.Interfaces.ESDDeviceID == RevmaxInterface.RevmaxESDDeviceID ||
-                        SdlCache.Interfaces.ESDDeviceID == ZambiaESD.ESDDeviceID_Zambia ||
-                        SdlCache.Interfaces.ESDDeviceID == MalawiESD.ESDDeviceID_Malawi ||
-                        SdlCache.Interfaces.ESDDeviceID == BelraBex.ESD.Tanzania.TanzaniaESD.ESDDeviceID_Tanzania)
+                    if (SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.InspurIS100 ||
+                        SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.EFRIS ||
+                        SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.REVMAX_ZIMRA ||
+                        SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.ZRA_VSDC ||
+                        SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.MRA_EIS ||
+                        SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.TRA_VFD)
                     {
                         string tempMigID = "";
                         if (pModel.AccountID > 0)
@@ -416,7 +416,7 @@ namespace BelraBex
                                 pModel.BuyerTPIN = tempAccModel.BuyerTPIN;
                                 pModel.BuyerType = tempAccModel.BuyerType;
                                 pModel.BuyerTPINSource = tempAccModel.BuyerTPINSource;
-                                if ((SdlCache.Interfaces.ESDDeviceID != MalawiESD.ESDDeviceID_Malawi) ||
+                                if ((SdlCache.Interfaces.ESDDeviceID != (int)ESDDevice.MRA_EIS) ||
                                     (pModel.BuyerInvoiceType != (int)MalawiInvoiceTypesWhenOnline.CreditAndDebitInvoice))
                                 {
                                     pModel.BuyerInvoiceType = tempAccModel.BuyerInvoiceType;
@@ -438,7 +438,7 @@ namespace BelraBex
                                 pModel.BuyerTPIN = tempContModel.BuyerTPIN;
                                 pModel.BuyerType = tempContModel.BuyerType;
                                 pModel.BuyerTPINSource = tempContModel.BuyerTPINSource;
-                                if ((SdlCache.Interfaces.ESDDeviceID != MalawiESD.ESDDeviceID_Malawi) ||
+                                if ((SdlCache.Interfaces.ESDDeviceID != (int)ESDDevice.MRA_EIS) ||
                                     (pModel.BuyerInvoiceType != (int)MalawiInvoiceTypesWhenOnline.CreditAndDebitInvoice))
                                 {
                                     pModel.BuyerInvoiceType = tempContModel.BuyerInvoiceType;
@@ -447,7 +447,7 @@ namespace BelraBex
                                 }
                             }
                         }
-                        if (SdlCache.Interfaces.ESDDeviceID == ZambiaESD.ESDDeviceID_Zambia)
+                        if (SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.ZRA_VSDC)
                         {
                             bool tempShowingCNButton = pModel.Comments.Contains("Sale : ");
                             if (pModel.BuyerType > -1)
@@ -549,7 +549,7 @@ namespace BelraBex
                     #region Malawi
 
                     // When online, Invoices have to be performed with Line Items or it will cause a problem...
-                    if (SdlCache.Interfaces.ESDDeviceID == MalawiESD.ESDDeviceID_Malawi)
+                    if (SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.MRA_EIS)
                     {
                         pModel.ESDHasNoLineItems = !MalawiESD.InvoiceHasLineItems(pModel);
                         if ((!pModel.ESDHasNoLineItems) && (!MalawiESD.ValidateForESD(pModel, out pMessage)))
@@ -559,7 +559,7 @@ namespace BelraBex
                     }
                     #endregion
                     //Validate for ESD only if not a credit note
-                    if ((SdlCache.Interfaces.ESDDeviceID == TanzaniaESD.ESDDeviceID_Tanzania) && (pModel.InvoiceID <= 0) &&
+                    if ((SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.TRA_VFD) && (pModel.InvoiceID <= 0) &&
                         (TanzaniaESD.GetInvoiceGrossTotal(pModel) != decimal.Zero) &&
                         !TanzaniaESD.IsValidSetupAndInvoice(pModel, out pMessage))
                     {
@@ -792,7 +792,7 @@ namespace BelraBex
                             "ESDInvoiceCode=" + DBUtils.SQLString(pESDInvoiceCode) + "," +
                             "ESDInvoiceNumber=" + DBUtils.SQLString(pESDInvoiceNumber) + "," +
                             // Efris stores the fiscal code as the ESD invoice ID
-                            ((SdlCache.Interfaces.ESDDeviceID == EfrisESDInterface.ESDDeviceID_Efris) ?
+                            ((SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.EFRIS) ?
                                 "ESDInvoiceID=" + DBUtils.SQLString(pFiscalCode) : "FiscalCode=" + DBUtils.SQLString(pFiscalCode)) + "," +
                             "ESDInvoiceDate=" + DBUtils.SQLString(pESDInvoiceDate) +
                             " WHERE InvoiceID=" + pInvoiceID.ToString();
@@ -1009,29 +1009,29 @@ namespace BelraBex
                 {
                     switch (SdlCache.Interfaces.ESDDeviceID)
                     {
-                        case InspurESDInterface.ESDDeviceID_Inspur:
+                        case (int)ESDDevice.InspurIS100:
                             await InspurESDInterface.SignInvoice(pModel, pExpTransID, pTran, activeVenue);
                             return pModel;
 
-                        case DateCSESDInterface.ESDDeviceID_DateCS:
+                        case (int)ESDDevice.DateCSFP700:
                             //Currently datecs does not do credit notes
                             if ((pExpTransID <= 0) && (pTran == null))
                             {
                                 DateCSESDInterface.SignInvoice(pModel);
                             }
                             return pModel;
-                        case EfrisESDInterface.ESDDeviceID_Efris:
+                        case (int)ESDDevice.EFRIS:
                             await EfrisESDInterface.SignInvoice(pModel, pExpTransID, pTran, activeVenue, pActiveUserID, pReason);
                             return pModel;
-                        case ZambiaESD.ESDDeviceID_Zambia:
+                        case (int)ESDDevice.ZRA_VSDC:
                             await ZambiaESD.SignInvoice(pModel, pExpTransID, pTran, activeVenue, pActiveUserID, DB, pDBTran);
                             return pModel;
-                        case TimsESDInterface.ESDDeviceID_Tims:
+                        case (int)ESDDevice.TIMSVSCU:
                             await TimsESDInterface.signInvoiceVSCU(pModel, SdlCache.Interfaces, pExpTransID, pTran, pActiveUserID);
                             break;
-                        case RevmaxInterface.RevmaxESDDeviceID:
+                        case (int)ESDDevice.REVMAX_ZIMRA:
                             //Revmax Sync Type 1 = Room Add/Cancel Only 0 = Entire Invoice
-                            if ((SdlCache.Interfaces.ESDSyncType == RevmaxInterface.RevmaxSyncTypeInvoice) ||
+                            if ((SdlCache.Interfaces.ESDSyncType == 0) ||
                                 //Only post POS Bills to Revmax if Revmax POS Sales is activated
                                 (pModel.Transactions.All(T => T.PosTabID > 0)))
                             {
@@ -1039,10 +1039,10 @@ namespace BelraBex
                                 await tempRevmax.SignInvoice(pModel, pExpTransID, pTran, pReason);
                             }
                             return pModel;
-                        case MalawiESD.ESDDeviceID_Malawi:
+                        case (int)ESDDevice.MRA_EIS:
                             await MalawiESD.SignInvoice(pModel, pExpTransID, DB, pDBTran);
                             return pModel;
-                        case TanzaniaESD.ESDDeviceID_Tanzania:
+                        case (int)ESDDevice.TRA_VFD:
                             await TanzaniaESD.SignInvoice(pModel, pExpTransID);
                             return pModel;
 
@@ -1353,14 +1353,14 @@ namespace BelraBex
             {
                 switch (SdlCache.Interfaces.ESDDeviceID)
                 {
-                    case InspurESDInterface.ESDDeviceID_Inspur://Dont wait
-                    case DateCSESDInterface.ESDDeviceID_DateCS:
+                    case (int)ESDDevice.InspurIS100://Dont wait
+                    case (int)ESDDevice.DateCSFP700:
                         return true;
-                    case EfrisESDInterface.ESDDeviceID_Efris: //Wait  
-                    case RevmaxInterface.RevmaxESDDeviceID:
-                    case ZambiaESD.ESDDeviceID_Zambia:
-                    case MalawiESD.ESDDeviceID_Malawi:
-                    case TanzaniaESD.ESDDeviceID_Tanzania:
+                    case (int)ESDDevice.EFRIS: //Wait  
+                    case (int)ESDDevice.REVMAX_ZIMRA:
+                    case (int)ESDDevice.ZRA_VSDC:
+                    case (int)ESDDevice.MRA_EIS:
+                    case (int)ESDDevice.TRA_VFD:
                         return false;
                 }
             }

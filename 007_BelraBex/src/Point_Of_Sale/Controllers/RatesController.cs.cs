@@ -28,7 +28,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             var rateNames = new List<SdhRateNameModel>();
             if (GarletorCache.RateNames.Count > 0)
             {
-                List<int> productRates = await SdhRateName.GetRateNameIDs(-1, -1, RateConsts.DEFAULT, false, false, ShAppTypes.POS, true);
+                List<int> productRates = await SdhRateName.GetRateNameIDs(-1, -1, RateConsts.Standard, false, false, ShAppTypes.POS, true);
                 if (productRates != null)
                 {
                     rateNames = GarletorCache.RateNames.Where(R => productRates.Contains(R.RateNameID) && R.RateNameID != 1).ToList();

@@ -44,7 +44,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                 reason.ReasonID = id;
                                 string reasonName = await DB.SQLGetString(SQLdta, 1);
                                 reason.ReasonName = reasonName;
-                                reason.ReasonType = ReasonType.Void;
+                                reason.ReasonType = ReasonType.VoidReason;
                                 reasons.Add(reason);
                             }
                         }
@@ -66,7 +66,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
                                 reason.ReasonID = id;
                                 string reasonName = await DB.SQLGetString(SQLdta, 1);
                                 reason.ReasonName = reasonName;
-                                reason.ReasonType = ReasonType.Discount;
+                                reason.ReasonType = ReasonType.DiscountReason;
                                 reasons.Add(reason);
                             }
                         }

@@ -15,7 +15,7 @@ using static BelraBex.SdlCache;
 
 namespace BelraBex
 {
-    public class DBUtils
+    public partial class DBUtils
     {
         public static string GetUsername() => @"sa";
 

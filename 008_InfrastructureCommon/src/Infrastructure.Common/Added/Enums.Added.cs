@@ -40,6 +40,27 @@ namespace Infrastructure.Common.Enums
         Debtor = Transfer,
         // payouts for private (non-business) purposes; no number for it in the code: the next free one
         PayoutPrivate = 32,
+        // the Pastel (Sage) payment export's names: EFT is the bank transfer, refunds paid by card (2) and by bank
+        // transfer (3) the card and bank transfer refunds
+        EFT = BankTransfer,
+        RefundsPaid2 = RefundCard,
+        RefundsPaid3 = RefundBankTransfer,
+        // the Pastel payment export's own kinds (no number in the code: the next free ones after 33, in this order)
+        CommissionsPaid = 34,
+        CreditCardReport = 35,
+        CashReport = 36,
+        ChequeReport = 37,
+        CreditCardReport2 = 38,
+        RoomChargeReport = 39,
+        RoomCharge = 40,
+        ChequebReport = 41,
+        EFTReport = 42,
+        CreditCard1 = 43,
+        CashDrawerFloat = 44,
+        RetainedCredits2 = 45,
+        RetainedCredits3 = 46,
+        GratuitiesPaid2 = 47,
+        GratuitiesPaid3 = 48,
     }
 
     /// <summary>

@@ -110,6 +110,13 @@ namespace Infrastructure.Common.Enums
         PaymentsOnAccountAward = 37,
         ExternalGiftCard = 38,
         DiscountSurcharge = 39,
+        // the cash drawer's own expense types (SdlGLCodes.ExpenseTypeID; no number in the code: the next free ones
+        // after the area-B expense types that end at 64, in this order)
+        CashUp = 65,
+        CashDown = 66,
+        Change = 67,
+        ReverseChange = 68,
+        WorkingFloat = 69,
     }
 }
 

@@ -24,6 +24,14 @@ namespace Infrastructure.Common.Models
             [Display(Name = "Contact")]
             Contact = 2,
             Unspecified = None,
+            // the names the reports (019) give them: no entity; a conference booking is a reservation
+            none = None,
+            Unknown = None,
+            UNKNOWN = None,
+            UNDEFINED = None,
+            Null = None,
+            Generic = None,
+            ConferenceReservation = Reservation,
         }
 
         public string DateGenerated { get; set; }
@@ -155,6 +163,23 @@ namespace Infrastructure.Common.Models
             public List<Cell> Cells { get; set; }
 
             public List<Row> SubRows { get; set; }
+
+            /// <summary>
+            /// The row's bold font and height as the reports (019) set them: held in the row's style
+            /// </summary>
+            [JsonIgnore]
+            public bool FontBold
+            {
+                get { return Style != null && Style.Bold; }
+                set { if (Style == null) Style = new RowStyle(); Style.Bold = value; }
+            }
+
+            [JsonIgnore]
+            public int Height
+            {
+                get { return Style != null ? Style.Height : 0; }
+                set { if (Style == null) Style = new RowStyle(); Style.Height = value; }
+            }
         }
 
         public partial class Cell

@@ -209,6 +209,16 @@ namespace Infrastructure.Common.Models
 		public string CVV { get; set; }
 		public string ExpireMonth { get; set; }
 		public string ExpireYear { get; set; }
+		// the expiry as SdReservations.VCCExpireDate holds it: month/year
+		public string ExpiryDate
+		{
+			get
+			{
+				if (string.IsNullOrWhiteSpace(ExpireMonth) && string.IsNullOrWhiteSpace(ExpireYear))
+					return "";
+				return (ExpireMonth ?? "").Trim() + "/" + (ExpireYear ?? "").Trim();
+			}
+		}
 		public decimal MaxAmount { get; set; }
 		public decimal ChargedAmount { get; set; }
 		public DateTime ChargeStartDate { get; set; }

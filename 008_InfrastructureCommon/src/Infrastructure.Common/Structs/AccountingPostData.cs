@@ -49,5 +49,31 @@ namespace Infrastructure.Common.Structs
         public int PosRevenueID { get; set; }
         public bool IsAccom { get; set; }
         public bool IsCancellationFee { get; set; }
+
+        /// <summary>
+        /// The kind of the line (TransactionTypes) as the accounting exports sort them: supplier payments, retained
+        /// credits, refunds, gratuities and commissions paid (ExpenseTypeConsts), other payments, expenses, else sales.
+        /// </summary>
+        public int TransType
+        {
+            get
+            {
+                if (IsSupplierPayment)
+                    return (int)TransactionTypes.PaymentSupplier;
+                if (PaymentTypeID == (int)PaymentTypeConsts.RetainedCredit)
+                    return (int)TransactionTypes.RetainedCredit;
+                if (IsRefund && PaymentTypeID > 0)
+                    return (int)TransactionTypes.Refund;
+                if (ExpenseTypeID == (int)ExpenseTypeConsts.GratuityPaidCash || ExpenseTypeID == (int)ExpenseTypeConsts.GratuityPaidCreditCard || ExpenseTypeID == (int)ExpenseTypeConsts.GratuityPaidBankTransfer)
+                    return (int)TransactionTypes.Gratuity;
+                if (ExpenseTypeID == (int)ExpenseTypeConsts.CommissionsPaid)
+                    return (int)TransactionTypes.Commission;
+                if (IsPayment || PaymentTypeID > 0)
+                    return (int)TransactionTypes.Payment;
+                if (ExpenseTypeID > 0)
+                    return (int)TransactionTypes.Expense;
+                return (int)TransactionTypes.Sales;
+            }
+        }
     }
 }

@@ -21,6 +21,19 @@ namespace Infrastructure.Common.Enums
         OnlineOrdering = 4,
         // the terminal of the postings that an interface makes (ObvoTec's third party POS socket interface)
         DefaultTerminal = 0,
+        Default = DefaultTerminal,
+        // the revenue centres by the names the transaction modules use ((int)Accomodation is the accommodation
+        // centre's PosRevenueID)
+        Accomodation = Acc,
+        Conference = Conf,
+        POS = POSAdmin,
+        // terminals of their own; no number in the code: the next free ones, in this order
+        Terminal1 = 5,
+        Terminal2 = 6,
+        TillSystem = 7,
+        Web = 8,
+        LocalMenu = 9,
+        KitchenMenu = 10,
     }
 
     public enum HTMLDocType
@@ -69,6 +82,74 @@ namespace Infrastructure.Common.Enums
         WAITLIST = Waitlist,
         DEBTOR_INVOICE = DebtorInvoice,
         DEBTOR_PROFORMA = DebtorProforma,
+        // the names the document, bookmark and correspondence modules give them
+        Invoice = TaxInvoice,
+        Proforma = ProFormaInvoice,
+        Deposit = DepositInvoice,
+        DEPOSIT_REQUEST = DepositInvoice,
+        WaitList = Waitlist,
+        Quote = Quotation,
+        QUOTE = Quotation,
+        CasualInvoice = CasualTaxInvoice,
+        CasualProforma = CasualProFormaInvoice,
+        AUTOMATE_DEPOSIT_EMAIL = AutomateDepositInvoice,
+        CheckInPortal = SelfServiceCheckIn,
+        // a document of no fixed kind (the correspondence rules' own documents)
+        Default = Custom,
+        Statement = GuestStatement,
+        GUEST_STATEMENT = GuestStatement,
+        ReservationAccountStatement = GuestStatement,
+        COMPANY_STATEMENT = CompanyStatement,
+        AccountStatement = CompanyStatement,
+        Payment = PaymentReceipt,
+        PAYMENT_RECEIPT = PaymentReceipt,
+        ReservationPayment = PaymentReceipt,
+        eGuest = SelfServiceEGuest,
+        DebtorProFormat = DebtorProforma,
+        ConfInvoice = ConfTaxInvoice,
+        ConfProforma = ConfProformaInvoice,
+        ConfQuote = ConfQuotation,
+        ConfDeposit = ConfDepositInvoice,
+        CompanyStatementConference = ConfCompanyStatement,
+        GuestStatementConference = ConfGuestStatement,
+        CREDIT_NOTE = CreditNote,
+        CONF_CREDIT_NOTE = ConfCreditNote,
+        // kinds of their own (no number in the code: the next free ones, in this order)
+        Voucher = 32,
+        GuestVoucher = 33,
+        DepositB = 34,
+        CreditNoteRecpt = 35,
+        ConfirmCompanyReservation = 36,
+        Reservation = 37,
+        ReservationReport = 38,
+        ConfReservationReport = 39,
+        ReservationFolio = 40,
+        CompanyStatementAfterDate = 41,
+        ConfCompanyStatementAfterDate = 42,
+        StatementStandard = 43,
+        StatementAccommodationOnly = 44,
+        RefundStatement = 45,
+        RefundInvoice = 46,
+        ReceiptPaymentsOnly = 47,
+        InvPaymentsOnly = 48,
+        EquipmentStatement = 49,
+        EquipmentUnpaidStatement = 50,
+        CasualQuotation = 51,
+        Invoicefolio = 52,
+        InvoiceA4 = 53,
+        InvoicefolioA4 = 54,
+        RWOapartmentsPortal = 55,
+        Guest = 56,
+        PDF = 57,
+        PDFInvoice = 58,
+        PDFGroupInvoice = 59,
+        PDFCustomInvoice = 60,
+        PDFQuote = 61,
+        PDFCustomQuote = 62,
+        // shown on screen (a transaction layout that is not printed)
+        SCREEN = 63,
+        // no document
+        NONE = -1,
     }
 
     public enum ESDSyncType
@@ -105,6 +186,11 @@ namespace Infrastructure.Common.Enums
         New,
         OverdueSingle,
         OverdueGroup,
+        // the dashboard's names: new (open) tasks, a user's own overdue tasks, the group's overdue tasks
+        Open = New,
+        Task = New,
+        OverdueTask = OverdueSingle,
+        OverdueGroupTask = OverdueGroup,
     }
 
     public enum NoteEntity
@@ -124,7 +210,10 @@ namespace Infrastructure.Common.Enums
         Products,
         Contacts,
         Companies,
-        Revenues
+        Revenues,
+        // the master data imports (019)
+        MasterContactData = Contacts,
+        MasterCompanyData = Companies,
     }
 
     public enum InvResp
@@ -167,7 +256,37 @@ namespace Infrastructure.Common.Enums
     {
         perUnit,
         perPerson,
-        Sliding
+        Sliding,
+
+        // the same kinds under the names the rate modules use (kRateVals.mRateType)
+        Unit = perUnit,
+        unit = perUnit,
+        PerUnit = perUnit,
+        RateByUnit = perUnit,
+        PerRoom = perUnit,
+        NIGHTLY = perUnit,
+        PerPerson = perPerson,
+        pp = perPerson,
+        PERPERSON = perPerson,
+        AdultPP = perPerson,
+        PerAdult = perPerson,
+        RateByPerson = perPerson,
+        // the sliding rate by the number of adults (mAdult1...mAdult9p)
+        Range = Sliding,
+        RateByPax = Sliding,
+        // not yet found (TransactionsController.getRateType starts from it)
+        @int = -1,
+        // no number in the code: the next free ones, in this order
+        PerPerson_Forced = 3,
+        Charge = 4,
+        WEEKLY = 5,
+        Obp = 6,
+        Sobp = 7,
+        SobpPerPerson = 8,
+        // how a levy is charged (SdhTransactionGenerate switches on mLevyRateType with these)
+        NightPercentage = 9,
+        CalcOnDecPercentage = 10,
+        DailyAccrued = 11,
     }
 
     public enum GuestTypes
@@ -215,6 +334,8 @@ namespace Infrastructure.Common.Enums
         RefundBankTransfer = 29,
         BPayRefund = 30,
         RetainedCredit = 31,
+        // the names the reports (019) give them
+        CardPayment = CreditCard,
     }
 
     public enum KeyType
@@ -265,6 +386,22 @@ namespace Infrastructure.Common.Enums
         AccommodationBreakfast = 4,
         Meals = 5,
         Venue = 6,
+        // the names the reports (019) give them: rooms/accommodation, conference, extras (non-accommodation), meals
+        RoomType = IsAccommodation,
+        Rooms = IsAccommodation,
+        ROOMS = IsAccommodation,
+        HotelRoom = IsAccommodation,
+        Accom = IsAccommodation,
+        Ordinary = IsAccommodation,
+        Prod24Hours = IsAccommodation,
+        Products = IsAccommodation,
+        AccommodationShared = IsAccommodation,
+        ConferenceType = IsConference,
+        Extras = NonAccommodation,
+        AdditionalCharge = NonAccommodation,
+        MealType = Meals,
+        MealPlan = Meals,
+        Food = Meals,
     }
 
     public enum ProductTypeConsts
@@ -290,6 +427,9 @@ namespace Infrastructure.Common.Enums
         DepositAccount = 12,
         OwnerAccount = 13,
         All = 14,
+        // the names the debtor reports (019) give them
+        PatronAccount = Patron,
+        Travel = TravelAgent,
     }
 
     public enum AccountType
@@ -478,7 +618,8 @@ namespace Infrastructure.Common.Enums
         LordaliaAPI,
         ShortURLAPI,
         Posapp,
-        SHD
+        SHD,
+        SYSTEM_ADMIN
     }
 
     public enum Environment
@@ -545,6 +686,38 @@ namespace Infrastructure.Common.Enums
         EmployeeCommissionPos = 27,
         EmployeeCommissionRes = 28,
         EmployeeCommissionConf = 29,
+        // the employee commissions and gratuities by the names the cash-up reports (019) give them
+        POS_Commission = EmployeeCommissionPos,
+        Reservations_Commission = EmployeeCommissionRes,
+        Conferences_Commission = EmployeeCommissionConf,
+        Gratuity = GratuityDebit,
+        // the cashup's names: the numbers are those its SQL literals hold in the same places
+        // (CashupManagement "NOT IN (6,27,28,29,19,17,18,26)" where GarletorCoreEngine lists Transfer, CommissionEarned_CC,
+        // CommissionRedeemed, CommissionEarned_POS, Gratuity_CC, Gratuity_Card, Gratuity_Cash, StaffMealVoucher)
+        Transfer = 6,
+        CommissionEarned_CC = 27,
+        CommissionRedeemed = 28,
+        CommissionEarned_POS = 29,
+        Gratuity_CC = 19,
+        Gratuity_Card = 17,
+        Gratuity_Cash = 18,
+        StaffMealVoucher = 26,
+        // the employee commissions by the part of the business they are earned on (Cashup.getEmployeeCommissions:
+        // restaurant, reservations, conferences)
+        CashupCommStafF = EmployeeCommissionPos,
+        OtherReventAndAdditionalSales = EmployeeCommissionRes,
+        TimeAndMaterialInvoicing = EmployeeCommissionConf,
+        Tips = GratuityDebit,
+        // no number in the code: free numbers of the column, in this order
+        CashDeposit = 7,
+        PettyCash = 8,
+        PDQUpfront = 9,
+        AutoTendered = 10,
+        Norbeno = 11,
+        RefundedSale = 12,
+        Deposit = 13,
+        GiftVoucher = 15,
+        CustomerLoan = 16,
     }
 
     public enum AutomateTransConsts
@@ -583,7 +756,31 @@ namespace Infrastructure.Common.Enums
         PFAccount,
         PFCustom,
         PFDeposit,
-        PFDepositAcc
+        PFDepositAcc,
+
+        // the same kinds under the names the document modules use
+        OnlyInvoiceToGuest = Guest,
+        RESERVATION = Guest,
+        OnlyInvoiceToCompany = Account,
+        ACCOUNT = Account,
+        ProformaToGuest = PFGuest,
+        RESERVATION_PROFORMA = PFGuest,
+        Proforma = PFGuest,
+        ProformaToCompany = PFAccount,
+        ACCOUNT_PROFORMA = PFAccount,
+        DepositToGuest = PFDeposit,
+        RESERVATION_DEPOSIT = PFDeposit,
+        DepositToCompany = PFDepositAcc,
+        ACCOUNT_DEPOSIT = PFDepositAcc,
+        // kinds of their own (SdhTransactionLayout switches on them beside Guest/Account)
+        ConsByGuest = 8,
+        AccountMulti = 9,
+        AccountGrouped = 10,
+        Conference = 11,
+        CustomerSale = 12,
+        // no document kind (CustomDocument.GetInvoiceType without a document; an empty value read back)
+        None = -1,
+        NONE = None
     }
 
     public enum DiscountReasons
@@ -758,7 +955,14 @@ namespace Infrastructure.Common.Enums
     {
         Applied = 0,
         OnHand = 1,
-        OnHandAll = 2
+        OnHandAll = 2,
+        // the accounting close/month-end summaries (019 posting reports): deposits applied, on hand, refunded on hand; revenue, deposits, city ledger
+        DepsApplied = Applied,
+        DepsOnHand = OnHand,
+        RefundedDepsOnHand = 6,
+        Revenue = 3,
+        Deposits = 4,
+        CityLedger = 5,
     }
 
     public enum AgeingDays
@@ -1025,6 +1229,9 @@ namespace Infrastructure.Common.Enums
         AccClose,
         TimeBased,
         EndOfDay = DayEnd,
+        // the names the automated reports (019) give them
+        AccountClose = AccClose,
+        Timed = TimeBased,
     }
 
     public enum BDCRoomTypeCodes
@@ -1106,6 +1313,11 @@ namespace Infrastructure.Common.Enums
         Expenses = Expense,
         Payments = Payment,
         Reversals = 5,
+        // the cashup slip's line tags (Cashup: sales, expenses, returns, payments against sales)
+        ttSale = Charge,
+        ttExpense = Expense,
+        ttAmendReturn = Returns,
+        ttSalePayment = Payment,
     }
 
     public enum CMSCalendarViews

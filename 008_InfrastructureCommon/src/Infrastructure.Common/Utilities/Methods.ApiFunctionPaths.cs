@@ -72,7 +72,7 @@ namespace Infrastructure.Common.Utilities
             public const string DataTablesController_SaveTerminal = "dataTables/SaveTerminal";
             public const string DataTablesController_SetPosTerminalInActive = "dataTables/SetPosTerminalInActive";
             public const string DataTablesController_UpdateEmailedHTMLDocFields = "dataTables/UpdateEmailedHTMLDocFields";
-            public const string DataTablesController_VerifyCommisions = "dataTables/VerifyCommisions";
+            public const string DataTablesController_VerifyCommisions = "sempersupport/VerifyCommisions";
             public const string DataTablesController_getReservationStatuses = "dataTables/getReservationStatuses";
             public const string DataTablesController_getReservationTypes = "dataTables/getReservationTypes";
             public const string DevicesController_LoadAllDevices = "devices/LoadAllDevices";
@@ -98,7 +98,7 @@ namespace Infrastructure.Common.Utilities
             public const string POSApp_ReverseReceiptTransactions = "POSApp/ReverseReceiptTransactions";
             public const string POSApp_UpdateStandaloneDBScripts = "POSApp/UpdateStandaloneDBScripts";
             public const string POSApp_UpdateStandaloneIsHybrid = "POSApp/UpdateStandaloneIsHybrid";
-            public const string PosTab_GetDebtorAgeingDebtorBalance = "PosTab/GetDebtorAgeingDebtorBalance";
+            public const string PosTab_GetDebtorAgeingDebtorBalance = "transactions/GetDebtorAgeingDebtorBalance";
             public const string PosTab_GetInterfacePostAccountList = "PosTab/GetInterfacePostAccountList";
             public const string PosTab_GetInterfacePostResersList = "PosTab/GetInterfacePostResersList";
             public const string PosTab_GetIsPosSocket = "PosTab/GetIsPosSocket";
@@ -147,7 +147,7 @@ namespace Infrastructure.Common.Utilities
             public const string ReservationsController_getContactText2s = "reservations/getContactText2s";
             public const string ReservationsController_getReferals = "reservations/getReferals";
             public const string Reservations_AutoCancelReservation = "reservations/AutoCancelReservation";
-            public const string Reservations_CalculateReservationContactAccountBalance = "reservations/CalculateReservationContactAccountBalance";
+            public const string Reservations_CalculateReservationContactAccountBalance = "transactions/CalculateReservationContactAccountBalance";
             public const string Reservations_GetActiveInHouseResIDForTelProductID = "reservations/GetActiveInHouseResIDForTelProductID";
             public const string Reservations_GetCheckOutBillingAccounts = "reservations/GetCheckOutBillingAccounts";
             public const string Reservations_GetPMSAPIInhouseGuests = "reservations/GetPMSAPIInhouseGuests";
@@ -156,7 +156,7 @@ namespace Infrastructure.Common.Utilities
             public const string Reservations_GetReservation = "reservations/GetReservation";
             public const string Reservations_GetReservationsGuestString = "reservations/GetReservationsGuestString";
             public const string Reservations_GetSHAPIInHouseGuests = "reservations/GetSHAPIInHouseGuests";
-            public const string Reservations_LoadTransaction1 = "reservations/LoadTransaction1";
+            public const string Reservations_LoadTransaction1 = "transactions/LoadTransaction1";
             public const string RoomsController_LoadRoomStatuses = "rooms/LoadRoomStatuses";
             public const string StockController_GetCurrentBalanceInStorageAreaForSmaillerUnit = "stock/GetCurrentBalanceInStorageAreaForSmaillerUnit";
             public const string StockController_GetProductBalanceInStorageArea = "stock/GetProductBalanceInStorageArea";
@@ -228,7 +228,7 @@ namespace Infrastructure.Common.Utilities
             public const string Utils_SyncSRS = "utils/SyncSRS";
             public const string Utils_SyncVenueSigningKeyToCloud = "utils/SyncVenueSigningKeyToCloud";
             public const string Utils_TableColumns = "utils/TableColumns";
-            public const string Utils_UpdateAllESDStock = "utils/UpdateAllESDStock";
+            public const string Utils_UpdateAllESDStock = "apiInterfaces/UpdateAllESDStock";
             public const string Utils_UpdateDBScripts = "utils/UpdateDBScripts";
             public const string Utils_UserAppSecurityExist = "utils/UserAppSecurityExist";
             public const string VenueController_DataBaseBackUp2 = "venue/DataBaseBackUp2";

@@ -34,6 +34,24 @@ namespace WEBAPI.Controllers
             return Ok(await StockTakeSchedule.LoadReportStockTakes(pStartDate, pEndDate));
         }
 
+        [HttpGet("GetVenueChannelsRates")]
+        public async Task<List<ChannelManagement.ChannelManagementStructs.RateStruct>> GetVenueChannelsRates(int pVenueID)
+        {
+            return await new ChannelManagement.Venue(pVenueID).GetVenueChannelsRates();
+        }
+
+        [HttpGet("GetESDPackaging")]
+        public List<KeyValuePair<string, string>> GetESDPackaging()
+        {
+            return TimsESDInterface.GetESDPackaging();
+        }
+
+        [HttpGet("GetESDOriginCountries")]
+        public List<KeyValuePair<string, string>> GetESDOriginCountries(int pActiveUserID = -1)
+        {
+            return TimsESDInterface.GetESDOriginCountries(pActiveUserID);
+        }
+
         [HttpGet("LoadTableSetupList")]
         public async Task<IActionResult> LoadTableSetupList(TableType pTableType, string pTableName, string pIDFieldName, string pDisplay1FieldName, string pDisplay2FieldName,
                                                             string pFirstNameText, string pLastNameText, string pSelectedTab, string pWhereStr, bool pIsActive, int pColumns)

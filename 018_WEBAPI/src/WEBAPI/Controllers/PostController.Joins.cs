@@ -16,6 +16,13 @@ namespace WEBAPI.Controllers
             return await LoadPrinterData(pInstalledPrinters);
         }
 
+        [HttpPost("UploadGalleryImages")]
+        public Infrastructure.Common.Structs.ResponseStruct UploadGalleryImages([FromBody] List<ChannelManagement.ChannelManagementStructs.ImageStruct> pImages, int pVenueID, int pChannelPropertyID, int pActiveUserID, bool pUploadToChannel)
+        {
+            bool lResult = ChannelManagement.Channels.BookingsCom.UploadGalleryImages(pImages, pVenueID, pChannelPropertyID, pActiveUserID, pUploadToChannel, out string lMessageText);
+            return new Infrastructure.Common.Structs.ResponseStruct { ID = pChannelPropertyID, Result = lResult, MessageText = lMessageText };
+        }
+
         [HttpPost("GetRates")]
         public async Task<List<SdhMonthRatesModel.APIRateValues>> GetRates(int pMonth, int pYear, [FromBody] List<int> pRateNameIDs)
         {

@@ -137,7 +137,7 @@ namespace TorteBex.Revenue
             try
             {
                 List<DBParam> add = new List<DBParam>();
-                DBParam sp;
+                DBParam sp = new DBParam();
 
                 sp.Name = "@Date";
                 sp.DBType = DbType.DateTime;

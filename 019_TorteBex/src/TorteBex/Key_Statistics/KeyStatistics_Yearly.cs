@@ -537,7 +537,7 @@ namespace TorteBex.Key_Statistics
             try
             {
                 var tillsDBParams = new List<DBParam>();
-                DBParam dbP;
+                DBParam dbP = new DBParam();
                 dbP.Name = "@DateArrival";
                 dbP.DBType = DbType.DateTime;
                 dbP.Value = pStartDate.Date;
@@ -640,7 +640,7 @@ namespace TorteBex.Key_Statistics
             try
             {
                 var tillsDBParams = new List<DBParam>();
-                DBParam dbP;
+                DBParam dbP = new DBParam();
                 dbP.Name = "@DateArrival";
                 dbP.DBType = DbType.DateTime;
                 dbP.Value = pStartDate.Date;
@@ -763,7 +763,7 @@ namespace TorteBex.Key_Statistics
             var preturnBNSqlStr = getReturnBNSQLStr(pReturnBNWhere);
             try
             {
-                DBParam dbP;
+                DBParam dbP = new DBParam();
                 List<DBParam> Params = new List<DBParam>();
                 dbP.Name = "@DateArrival";
                 dbP.DBType = DbType.DateTime;
@@ -846,7 +846,7 @@ namespace TorteBex.Key_Statistics
 
             try
             {
-                DBParam dbP;
+                DBParam dbP = new DBParam();
                 List<DBParam> Params = new List<DBParam>();
                 dbP.Name = "@StartDate";
                 dbP.DBType = DbType.DateTime;
@@ -959,7 +959,7 @@ namespace TorteBex.Key_Statistics
             try
             {
                 var tillsDBParams = new List<DBParam>();
-                DBParam dbP;
+                DBParam dbP = new DBParam();
                 dbP.Name = "@DateArrival";
                 dbP.DBType = DbType.DateTime;
                 dbP.Value = pDate1.Date;

@@ -9,6 +9,7 @@ using System.Data;
 using System.Drawing;
 using System.Threading.Tasks;
 using DatabaseHandlers;
+using Infrastructure.Common.Enums;
 
 namespace TorteBex.Key_Statistics
 {

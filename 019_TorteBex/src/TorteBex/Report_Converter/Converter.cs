@@ -31,9 +31,5 @@ namespace TorteBex.ReportConverter
             var tReportViewer = new FromExcelReport(pExcelView, pHeader, pSubHeaders, pDescriptions, pStartDate, pEndDate, pExcludeGeneratedForText);
             return tReportViewer.GetReportViewer();
         }
-        public static ReportModel ConvertFromExcel(ClosedXML excel, string tableName, List<string> jsonCriteria, DateTime fromDate, DateTime toDate)
-        {
-            return ConvertFromExcel(excel, tableName, new List<string>(), jsonCriteria, fromDate, toDate, false);
-        }
     }
 }

@@ -10,6 +10,7 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Threading.Tasks;
+using DatabaseHandlers.DatabaseInterface;
 using static DatabaseHandlers.DatabaseHandler;
 using static TorteBex.ReportBuilder;
 using static BelraBex.SdlCache;

@@ -16,7 +16,7 @@ namespace BelraBex
         {
             switch (pType)
             {
-                case CasualSalesType.InHouseGuest:
+                case CasualSalesType.InHouseGuests:
                     return await getInHouseReservationItems();
                 case CasualSalesType.Account:
                     return await getAccountItems();

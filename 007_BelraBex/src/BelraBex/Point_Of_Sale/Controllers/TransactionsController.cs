@@ -447,7 +447,7 @@ namespace BelraBex.Point_Of_Sale.Controllers
             if (PayBayInterface.GetPaymentDeviceType(tran.PaymentDeviceID) == (int)PayBayTypes.CreditCard)
             {
                 var creditCardRef =
-                    PayBayInterface.StartTransaction(tran.PaymentDeviceID, PayBayTransactionType.Purchase, amount,
+                    PayBayInterface.StartTransaction(tran.PaymentDeviceID, PayBayTransactionType.Sale, amount,
                         pActiveUserID);
 
                 if (!string.IsNullOrEmpty(creditCardRef))

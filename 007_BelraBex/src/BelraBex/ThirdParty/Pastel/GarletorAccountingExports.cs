@@ -13,7 +13,6 @@ using Infrastructure.Common.Structs;
 using Logging;               
 using System.Linq;
 using System.Collections.Generic;
-using static BelraBex.GarletorCoreExports;
 
 namespace BelraBex
 {
@@ -43,16 +42,16 @@ namespace BelraBex
         var listRetCredits = (GarletorCache.ActiveVenue.AccountingSystem == (int)AccountingSystems.Pastel || GarletorCache.ActiveVenue.AccountingSystem == (int)AccountingSystems.Xero) ? new List<AccountingLineItem>() : pData.LineItems.Where(_ => _.TransType == (int)TransactionTypes.RetainedCredit).ToList();
         var listGrats = pData.LineItems.Where(_ => _.TransType == (int)TransactionTypes.Gratuity).ToList();
         var listComms = pData.LineItems.Where(_ => _.TransType == (int)TransactionTypes.Commission).ToList();
-        var listCash = pMappings.Where(_ => _.PaymentTypeID == (int)PaymentTypes.Cash).ToList();
-        var listCreditCard = pMappings.Where(_ => _.PaymentTypeID == (int)PaymentTypes.CreditCard).ToList();
-        var listBankTransfer = pMappings.Where(_ => _.PaymentTypeID == (int)PaymentTypes.EFT).ToList();
-        var listCommissionsPaid = pMappings.Where(_ => _.PaymentTypeID == (int)PaymentTypes.CommissionsPaid).ToList();
+        var listCash = pMappings.Where(_ => _.PaymentTypeID == (int)Infrastructure.Common.Enums.PaymentTypes.Cash).ToList();
+        var listCreditCard = pMappings.Where(_ => _.PaymentTypeID == (int)Infrastructure.Common.Enums.PaymentTypes.CreditCard).ToList();
+        var listBankTransfer = pMappings.Where(_ => _.PaymentTypeID == (int)Infrastructure.Common.Enums.PaymentTypes.EFT).ToList();
+        var listCommissionsPaid = pMappings.Where(_ => _.PaymentTypeID == (int)Infrastructure.Common.Enums.PaymentTypes.CommissionsPaid).ToList();
        
       
         
         for (int i = 0; i < listPayments.Count; i++)
         {
-          var tmp = pMappings.Where(_ => _.GLCtrlLookUp == listPayments[i].GLCode && _.TranType == listPayments[i].TransType).ToList();
+          var tmp = pMappings.Where(_ => _.GLAccount == listPayments[i].GLCode && _.TranType == listPayments[i].TransType).ToList();
 
           if (tmp != null && tmp.Count > 0)
           {
@@ -70,7 +69,7 @@ namespace BelraBex
             }
             else if (tmp[0].RefundBankCtrlID > 0)
             {
-              var refMap = pMappings.Find(_ => _.GLCtrlLookUp == tmp[0].RefundBankCtrlID);
+              var refMap = pMappings.Find(_ => _.PaymentTypeID == tmp[0].RefundBankCtrlID);
               objClass["BankAccountId"] = refMap.Pastel_InternalID;
               objClass["BankAccountGuid"] = refMap.InternalGuid;
             }
@@ -120,59 +119,59 @@ namespace BelraBex
             }
             objClass["XeroReference"] = reftmp + " - " + pData.ExportID;
             var tmpPayMethod = PaymentMethods.Cash;
-            if (paymentID == (int)PaymentTypes.CreditCardReport)
+            if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.CreditCardReport)
             { 
               tmpPayMethod = PaymentMethods.EFT;
             }
-            else if (paymentID == (int)PaymentTypes.CashReport)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.CashReport)
             {
               tmpPayMethod = PaymentMethods.Cash;
             }
-            else if (paymentID == (int)PaymentTypes.ChequeReport)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.ChequeReport)
             {
               tmpPayMethod = PaymentMethods.Cheque;
             }
-            else if (paymentID == (int)PaymentTypes.CreditCard)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.CreditCard)
             {
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.CreditCardReport2)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.CreditCardReport2)
             {
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.RoomChargeReport)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RoomChargeReport)
             {
               tmpPayMethod = PaymentMethods.Cash;
             }
-            else if (paymentID == (int)PaymentTypes.RoomCharge)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RoomCharge)
             {
               tmpPayMethod = PaymentMethods.Cheque;
             }
-            else if (paymentID == (int)PaymentTypes.ChequebReport)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.ChequebReport)
             {
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.EFTReport)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.EFTReport)
             {
               tmpPayMethod = PaymentMethods.EFT;
             }
-            else if (paymentID == (int)PaymentTypes.CreditCard1)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.CreditCard1)
             {
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.EFT)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.EFT)
             {
               tmpPayMethod = PaymentMethods.EFT;
             }
-            else if (paymentID == (int)PaymentTypes.Cheque)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.Cheque)
             {
               tmpPayMethod = PaymentMethods.Cheque;
             }
-            else if (paymentID == (int)PaymentTypes.BankTransfer)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.BankTransfer)
             {
               tmpPayMethod = PaymentMethods.EFT;
             }
-            else if (paymentID == (int)PaymentTypes.CashDrawerFloat)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.CashDrawerFloat)
             {
               tmpPayMethod = PaymentMethods.Cash;
             }
@@ -237,7 +236,7 @@ namespace BelraBex
 
         for (int i = 0; i < listSupPayments.Count; i++)
         {
-          var tmp = pMappings.Where(_ => _.GLCtrlLookUp == listSupPayments[i].GLCode && _.TranType == listSupPayments[i].TransType).ToList();
+          var tmp = pMappings.Where(_ => _.GLAccount == listSupPayments[i].GLCode && _.TranType == listSupPayments[i].TransType).ToList();
 
           if (tmp != null && tmp.Count > 0)
           {
@@ -332,7 +331,7 @@ namespace BelraBex
         for (int i = 0; i < listRetCredits.Count; i++)
         {
 
-          var tmp = pMappings.Where(_ => _.GLCtrlLookUp == listRetCredits[i].GLCode && _.TranType == listRetCredits[i].TransType).ToList();
+          var tmp = pMappings.Where(_ => _.GLAccount == listRetCredits[i].GLCode && _.TranType == listRetCredits[i].TransType).ToList();
 
           if (tmp != null && tmp.Count > 0)
           {
@@ -387,14 +386,14 @@ namespace BelraBex
               ? objClass["GLDesc"].ToString() + " - " + listRetCredits[i].TransIds[0].TransactionID
               : objClass["GLDesc"]?.ToString() + " S-INV-" + pData.ExportID;
             var tmpPayMethod = PaymentMethods.Cash;
-            if (paymentID == (int)PaymentTypes.RetainedCredits2)
+            if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RetainedCredits2)
             {
               objClass["BankAccountId"] = (listCreditCard != null && listCreditCard.Count > 0 ? listCreditCard[0].Pastel_InternalID : -1);
               objClass["BankAccountGuid"] = (listCreditCard != null && listCreditCard.Count > 0 ? listCreditCard[0].InternalGuid : Guid.Empty);
 
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.RetainedCredits3)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RetainedCredits3)
             {
               objClass["BankAccountId"] = (listBankTransfer!=null && listBankTransfer.Count>0 ? listBankTransfer[0].Pastel_InternalID : -1);
               objClass["BankAccountGuid"] = (listBankTransfer != null && listBankTransfer.Count > 0 ? listBankTransfer[0].InternalGuid : Guid.Empty);
@@ -439,7 +438,7 @@ namespace BelraBex
 
         for (int i = 0; i < listGrats.Count; i++)
         {
-          var tmp = pMappings.Where(_ => _.GLCtrlLookUp == listGrats[i].GLCode && _.TranType == listGrats[i].TransType).ToList();
+          var tmp = pMappings.Where(_ => _.GLAccount == listGrats[i].GLCode && _.TranType == listGrats[i].TransType).ToList();
 
           if (tmp != null && tmp.Count > 0)
           {
@@ -493,13 +492,13 @@ namespace BelraBex
               ? objClass["GLDesc"].ToString() + " - " + listGrats[i].TransIds[0].TransactionID
               : objClass["GLDesc"]?.ToString() + " S-INV-" + pData.ExportID;
             var tmpPayMethod = PaymentMethods.Cash;
-            if (paymentID == (int)PaymentTypes.GratuitiesPaid2)
+            if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.GratuitiesPaid2)
             {
               objClass["BankAccountId"] = (listCreditCard != null && listCreditCard.Count > 0 ? listCreditCard[0].Pastel_InternalID : -1);
               objClass["BankAccountGuid"] = (listCreditCard != null && listCreditCard.Count > 0 ? listCreditCard[0].InternalGuid : Guid.Empty);
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.GratuitiesPaid3)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.GratuitiesPaid3)
             {
               objClass["BankAccountId"] = (listBankTransfer != null && listBankTransfer.Count > 0 ? listBankTransfer[0].Pastel_InternalID : -1);
               objClass["BankAccountGuid"] = (listBankTransfer != null && listBankTransfer.Count > 0 ? listBankTransfer[0].InternalGuid : Guid.Empty);
@@ -543,7 +542,7 @@ namespace BelraBex
 
         for (int i = 0; i < listComms.Count; i++)
         {
-          var tmp = pMappings.Where(_ => _.GLCtrlLookUp == listComms[i].GLCode && _.TranType == listComms[i].TransType).ToList();
+          var tmp = pMappings.Where(_ => _.GLAccount == listComms[i].GLCode && _.TranType == listComms[i].TransType).ToList();
 
           if (tmp != null && tmp.Count > 0)
           {
@@ -634,7 +633,7 @@ namespace BelraBex
 
         for (int i = 0; i < listRefunds.Count; i++)
         {
-          var tmp = pMappings.Where(_ => _.GLCtrlLookUp == listRefunds[i].GLCode && _.TranType == listRefunds[i].TransType).ToList();
+          var tmp = pMappings.Where(_ => _.GLAccount == listRefunds[i].GLCode && _.TranType == listRefunds[i].TransType).ToList();
 
           if (tmp != null && tmp.Count > 0)
           {
@@ -649,19 +648,19 @@ namespace BelraBex
 
             if (tmp[0].RefundBankCtrlID > 0)
             {
-              var refMap = pMappings.Find(_ => _.GLCtrlLookUp == tmp[0].RefundBankCtrlID);
+              var refMap = pMappings.Find(_ => _.PaymentTypeID == tmp[0].RefundBankCtrlID);
               objClass["BankAccountId"] = refMap.Pastel_InternalID;
               objClass["BankAccountGuid"] = refMap.InternalGuid;
             }
             else
             {
-              if (paymentID == (int)PaymentTypes.RefundsPaid2)
+              if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RefundsPaid2)
               {
                 objClass["BankAccountId"] = (listCreditCard != null && listCreditCard.Count > 0 ? listCreditCard[0].Pastel_InternalID : -1);
                 objClass["BankAccountGuid"] = (listCreditCard != null && listCreditCard.Count > 0 ? listCreditCard[0].InternalGuid : Guid.Empty);
 
               }
-              else if (paymentID == (int)PaymentTypes.RefundsPaid3)
+              else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RefundsPaid3)
               {
                 objClass["BankAccountId"] = (listBankTransfer != null && listBankTransfer.Count > 0 ? listBankTransfer[0].Pastel_InternalID : -1);
                 objClass["BankAccountGuid"] = (listBankTransfer != null && listBankTransfer.Count > 0 ? listBankTransfer[0].InternalGuid : Guid.Empty);
@@ -723,11 +722,11 @@ namespace BelraBex
               : objClass["GLDesc"]?.ToString() + " S-INV-" + pData.ExportID;
 
             var tmpPayMethod = PaymentMethods.Cash;
-            if (paymentID == (int)PaymentTypes.RefundsPaid2)
+            if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RefundsPaid2)
             {
               tmpPayMethod = PaymentMethods.CreditCard;
             }
-            else if (paymentID == (int)PaymentTypes.RefundsPaid3)
+            else if (paymentID == (int)Infrastructure.Common.Enums.PaymentTypes.RefundsPaid3)
             {
               tmpPayMethod = PaymentMethods.EFT;
             }

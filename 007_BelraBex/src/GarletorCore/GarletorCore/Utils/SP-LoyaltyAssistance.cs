@@ -1,7 +1,7 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.LoyaltyAssistance.Enums;
-using Infrastructure.Common.LoyaltyAssistance.Models;
+//using Infrastructure.Common.LoyaltyAssistance.Enums;
+//using Infrastructure.Common.LoyaltyAssistance.Models;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Structs;
+using Infrastructure.Common.Enums;
 
 namespace BelraBex
 {

@@ -1,6 +1,6 @@
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.Online;
+//using Infrastructure.Common.Models.Online;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using System;

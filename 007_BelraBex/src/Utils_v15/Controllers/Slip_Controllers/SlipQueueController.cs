@@ -113,15 +113,15 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
 
             switch (pFilter)
             {
-                case SlipQueueFilterItem.OrderANDCashup:
+                case SlipQueueFilterItem.Slips:
                     queue = queue.Where(S => S.SlipType != SlipTypes.Docket && !S.IsCashDrawer && (pIsStandalone ? S.IsStandalone : !S.IsStandalone)).ToList(); //standalone - can either show either TPS items OR PMS items
 
                     break;
-                case SlipQueueFilterItem.Docket:
+                case SlipQueueFilterItem.Dockets:
                     queue = queue.Where(S => S.SlipType == SlipTypes.Docket && !S.IsCashDrawer && (pIsStandalone ? S.IsStandalone : !S.IsStandalone)).ToList(); //standalone - can either show either TPS items OR PMS items
 
                     break;
-                case SlipQueueFilterItem.CashDrawerOPEN:
+                case SlipQueueFilterItem.CashDrawers:
                     queue = queue.Where(S => S.SlipType == SlipTypes.CashDrawer && S.IsCashDrawer && (pIsStandalone ? S.IsStandalone : !S.IsStandalone)).ToList(); //standalone - can either show either TPS items OR PMS items
 
                     break;
@@ -149,7 +149,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
 
             try
             {
-                var slipsToPrint = await LoadAll(SlipQueueFilterItem.OrderANDCashup, pIsStandalone);
+                var slipsToPrint = await LoadAll(SlipQueueFilterItem.Slips, pIsStandalone);
                 if (slipsToPrint == null || slipsToPrint.Count <= 0) return printConstructionData;
 
                 foreach (var item in slipsToPrint)
@@ -269,7 +269,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
 
             try
             {
-                var docketsToPrint = await SlipQueueController.LoadAll(SlipQueueFilterItem.Docket, pIsStandalone);
+                var docketsToPrint = await SlipQueueController.LoadAll(SlipQueueFilterItem.Dockets, pIsStandalone);
                 if (docketsToPrint == null || docketsToPrint.Count <= 0) return docketData;
 
                 foreach (var item in docketsToPrint)
@@ -320,7 +320,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Slip_Controllers
             try
             {
 
-                var docketsToPrint = await SlipQueueController.LoadAll(SlipQueueFilterItem.CashDrawerOPEN, pIsStandalone);
+                var docketsToPrint = await SlipQueueController.LoadAll(SlipQueueFilterItem.CashDrawers, pIsStandalone);
                 if (docketsToPrint == null || docketsToPrint.Count <= 0) return retVal;
 
                 foreach (var item in docketsToPrint)

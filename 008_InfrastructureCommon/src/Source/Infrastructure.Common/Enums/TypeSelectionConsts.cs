@@ -6,6 +6,9 @@ namespace Infrastructure.Common.Enums
         ProductType = 1,
         PaymentType = 2,
         ExpenseType = 3,
-        Levy = 4
+        Levy = 4,
+        // the names the reports (019) give them
+        Payment = PaymentType,
+        Expense = ExpenseType,
     }
 }

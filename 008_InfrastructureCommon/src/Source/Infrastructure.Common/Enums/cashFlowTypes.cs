@@ -9,6 +9,10 @@ namespace Infrastructure.Common.Enums
         Refunds = 4,
         UnpaidTips = 5,
         Tips = 6,
-        RetainedTips = 7
+        RetainedTips = 7,
+        // the month-end cash flow's kinds by the names the reports (019) give them
+        Normal = PayRec,
+        Deposit = DepRec,
+        RefundPaid = Refunds,
     }
 }

@@ -10,6 +10,7 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using BelraBex;
+using Infrastructure.Common.Enums;
 
 namespace TorteBex.Deposits
 {

@@ -88,11 +88,11 @@ namespace TorteBex.Month_End {
 
 
             return Converter.ConvertFromExcel(
-                excel: mExcelView,
-                tableName: "All Outstanding Debtor Allocations",
-                jsonCriteria: jsonCriteria,
-                fromDate: Methods.GetCurrentDate(),
-                toDate: Methods.GetCurrentDate()
+                pExcelView: mExcelView,
+                pHeader: "All Outstanding Debtor Allocations",
+                pDescriptions: jsonCriteria,
+                pStartDate: Methods.GetCurrentDate(),
+                pEndDate: Methods.GetCurrentDate()
                 );
         }
 

@@ -17,7 +17,7 @@ namespace BelraBex.Point_Of_Sale.Controllers.Remote_Reservation_Controllers
 {
     public class LordaliaRemoteReservationsController : IRemoteReservations
     {
-        public RemoteResTypeEnum SystemType { get { return RemoteResTypeEnum.LORDALIA; } }
+        public RemoteResTypeEnum SystemType { get { return RemoteResTypeEnum.Lordalia; } }
 
         private readonly string _HOSTEDURL = "";
         private readonly int _HOSTEDVENUEID = -1;

@@ -2251,7 +2251,7 @@ namespace BelraBex.Point_Of_Sale.Printing.Formatted
                         buffStr = "Payment : ";
                         switch (paymentOption)
                         {
-                            case OnlineOrderPaymentOption.OnlinePayment:
+                            case OnlineOrderPaymentOption.Online:
                                 buffStr += "Online Payment";
                                 break;
                             case OnlineOrderPaymentOption.CardOnDelivery:

@@ -335,7 +335,7 @@ namespace BelraBex
 			//update balances afterwards
 			if(yReturn)
 			{
-                var updateToPost = await UpdateBalances(exportID);
+                var updateToPost = await UpdateBalances(exportID, null);
 
                 yReturn = updateToPost.Item1;
 			}

@@ -72,7 +72,7 @@ namespace BelraBex
                 }
 
 
-                if (pType == Infrastructure.Common.Enums.EfrisItemType.Extense)
+                if (pType == Infrastructure.Common.Enums.EfrisItemType.Expense)
                 {
                     if (!pGoodService.ESDIsService)
                     {
@@ -156,7 +156,7 @@ namespace BelraBex
                 {
                     if (pType == Infrastructure.Common.Enums.EfrisItemType.Product)
                         pGoodService.ESDGoodsCode = pGoodService.ProductID.ToString();
-                    else if (pType == Infrastructure.Common.Enums.EfrisItemType.Extense)
+                    else if (pType == Infrastructure.Common.Enums.EfrisItemType.Expense)
                         pGoodService.ESDGoodsCode = pGoodService.ExpenseTypeID.ToString();
                     else if (pType == Infrastructure.Common.Enums.EfrisItemType.Levy)
                         pGoodService.ESDGoodsCode = pGoodService.mLevyID.ToString();
@@ -176,7 +176,7 @@ namespace BelraBex
                 if (!string.IsNullOrEmpty(pGoodService.ESDGoodsCode))
                 {
                     string vName = "";
-                    if (pType == Infrastructure.Common.Enums.EfrisItemType.Extense)
+                    if (pType == Infrastructure.Common.Enums.EfrisItemType.Expense)
                         vName = SdlCache.ExpenseTypes.FirstOrDefault(ex => ex.ESDGoodsCode == pGoodService.ESDGoodsCode && ex.ExpenseTypeID != pGoodService.ExpenseTypeID)?.Name ?? "";
                     else if (pType == Infrastructure.Common.Enums.EfrisItemType.Product)
                         vName = SdlCache.Products.FirstOrDefault(pr => pr.ESDGoodsCode == pGoodService.ESDGoodsCode && pr.ProductID != pGoodService.ProductID)?.Name ?? "";
@@ -201,7 +201,7 @@ namespace BelraBex
                 {
                     if (pType == Infrastructure.Common.Enums.EfrisItemType.Product)
                         SdhProduct.Save((Infrastructure.Common.Models.SdhProductModel)pGoodService, null, null).Wait();
-                    else if (pType == Infrastructure.Common.Enums.EfrisItemType.Extense)
+                    else if (pType == Infrastructure.Common.Enums.EfrisItemType.Expense)
                         SdlExpenseType.Save((Infrastructure.Common.Models.SdlExpenseTypeModel)pGoodService, -1).Wait();
                     else if (pType == Infrastructure.Common.Enums.EfrisItemType.Levy)
                         SdhLevies.Save((Infrastructure.Common.Structs.LevyInfo)pGoodService).Wait();

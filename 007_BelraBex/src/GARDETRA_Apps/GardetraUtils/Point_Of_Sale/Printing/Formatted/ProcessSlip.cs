@@ -1,6 +1,6 @@
 using Wrapper;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces.Data;
+//using Infrastructure.Common.Interfaces.Data;
 using Infrastructure.Common.Models;
 //using Infrastructure.Common.Repository;
 using Infrastructure.Common.Structs;

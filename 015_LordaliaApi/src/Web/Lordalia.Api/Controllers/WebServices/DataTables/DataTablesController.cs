@@ -15,6 +15,7 @@ using Lordalia.Api.Services.Communication;
 using Lordalia.Api.Services.Builders;
 using System.Data;
 using Lordalia.Api.Services.Interfaces;
+using TableSetup = Infrastructure.Common.Structs.TableSetupStruct; // the rows 018 LoadTableSetupList/DoDataTablesSetup return, as the 017 builder names them
 
 namespace Lordalia.Api.Controllers.WebServices.DataTables
 {

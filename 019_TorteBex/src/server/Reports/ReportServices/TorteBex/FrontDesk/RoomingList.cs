@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Data;
 using ClosedXML.Excel;
+using Infrastructure.Common.Enums;
 
 namespace TorteBex.FrontDesk
 {
@@ -34,6 +35,13 @@ namespace TorteBex.FrontDesk
         private DateTime mStartDate;
         private DateTime mEndDate;
         private bool mTotalAdded;
+        // the daily rooming list of all reservations (no group), as the automated reports send it
+        public async Task<ReportModel> RoomingListReport(DateTime pStartDate, bool pArrival, bool pDeparture,
+                    bool pRoomingList, bool pAvailableProducts, bool pCheckResStatus, ArrivalDepartStruct pArrivalDepartStruct)
+        {
+            return await RoomingListReport(pStartDate, pArrival, pDeparture, pRoomingList, pAvailableProducts, pCheckResStatus, pArrivalDepartStruct, 0, true);
+        }
+
         public async Task<ReportModel> RoomingListReport(DateTime pStartDate, bool pArrival, bool pDeparture,
                     bool pRoomingList, bool pAvailableProducts,
                     bool pCheckResStatus,

@@ -12,6 +12,9 @@ namespace Infrastructure.Common.Models
 
         public SdhTransactionModel(int pVenueID, TransactionTypes pTransactionType) { VenueID = pVenueID; TransactionType = pTransactionType; }
 
+        // a venue's transaction of the default kind (a charge: the callers fill in a product sale or a display row)
+        public SdhTransactionModel(int pVenueID) : this(pVenueID, TransactionTypes.Income) { }
+
         private int mCategoryID = 0;
         private int mSubCategoryID = 0;
         private decimal mUnitPrice = decimal.Zero;

@@ -1,0 +1,17 @@
+namespace BelraBex
+{
+    public partial class DBUtils
+    {
+        /// <summary>An int for SQL: its digits.</summary>
+        public static string SQLIntStr(int pValue)
+        {
+            return pValue.ToString();
+        }
+
+        /// <summary>An int for SQL that may be unset: NULL when it has no value.</summary>
+        public static string SQLIntNullStr(int? pValue)
+        {
+            return pValue.HasValue ? pValue.Value.ToString() : SQLNull();
+        }
+    }
+}
