@@ -4950,7 +4950,9 @@ END
 GO
 
 -- Transactions of the day-ends @StartSalesReconID..@SalesReconID (or reversed in them) with their GL mapping, for the
--- accounting summary / export (columns as GarletorMonthEnds reads them, 0..42).
+-- accounting summary / export (columns as GarletorMonthEnds reads them, 0..45; 43..45: the refunded transaction was a
+-- deposit (a reservation payment dated after the day-end it was closed in), the change date, the refunded transaction's
+-- accounting-system GUID from its SdlPastelMappings row).
 CREATE PROCEDURE [dbo].[GetAccountingSummaryTransactions]
     @StartSalesReconID int,
     @SalesReconID int,
@@ -4975,7 +4977,11 @@ BEGIN
            CASE WHEN T.AccountID IS NOT NULL THEN A.Name ELSE LTRIM(ISNULL(C.FirstName, '') + ' ' + ISNULL(C.LastName, '')) END AS Name,
            T.CreditNoteID, T.CreditNotePaid, T.ReturnedDate,
            T.Tax1 AS TaxAmount, T.Tax1Perc AS TaxPercentage, T.Tax1_TaxID AS TaxID, T.BankDate, T.InvoiceID, T.POSRevenueID,
-           T.MonthEndID, O.Reversed_SalesReconID AS OrigTranReverseReconID, OS.SalesReconDate AS OrigTranCloseDate
+           T.MonthEndID, O.Reversed_SalesReconID AS OrigTranReverseReconID, OS.SalesReconDate AS OrigTranCloseDate,
+           CAST(CASE WHEN O.ReservationID IS NOT NULL AND O.PaymentTypeID IS NOT NULL
+                      AND O.DateEffective > ISNULL(OS.SalesReconDate, @PrevSalesReconDate) THEN 1 ELSE 0 END AS bit) AS OrigTranIsDeposit,
+           T.DateChanged,
+           (SELECT TOP 1 PM.InternalGUID FROM SdlPastelMappings PM WHERE PM.TransactionID = O.TransactionID ORDER BY PM.MappingID) AS OrigTranGUID
     FROM SdTransactions T
     LEFT JOIN SdTransactions O ON O.TransactionID = T.Refund_TransactionID
     LEFT JOIN SdSalesRecon OS ON OS.SalesReconID = O.SalesReconID

@@ -12,6 +12,31 @@ namespace BelraBex
     public partial class SdhMonthRates
     {
         /// <summary>
+        /// Saves a month's rates as the rate wizard holds them: the linked rate's extras (<paramref name="pIsLinkedExtras"/>: its product rows),
+        /// or, when <paramref name="pHasRoomTypesAndProducts"/>, both the room types' rows and the products' rows of a rate that is no package
+        /// (each kind replaces its own rows), else the kind <paramref name="pIsAccom"/> names (room types) or the products.
+        /// </summary>
+        public static async Task<SdhMonthRatesModel> Save(SdhMonthRatesModel pModel, bool pIsAccom, bool pHasRoomTypesAndProducts = false, bool pApplyToChilren = false, bool pIsLinkedExtras = false)
+        {
+            if (pIsLinkedExtras)
+            {
+                return await Save(pModel, pIsAccom, -1, true, false, pApplyToChilren);
+            }
+
+            if (!pHasRoomTypesAndProducts || pModel.mRateVals == null || pModel.mRateVals.Count == 0 || pModel.mRateVals[0].mIsPackage)
+            {
+                return await Save(pModel, pIsAccom, -1, false, false, pApplyToChilren);
+            }
+
+            pModel = await Save(pModel, true, -1, false, false, pApplyToChilren);
+            if (!pModel.Saved)
+            {
+                return pModel;
+            }
+            return await Save(pModel, false, -1, false, false, pApplyToChilren);
+        }
+
+        /// <summary>
         /// The rate type (unit, per person …) that the rate <paramref name="pRateNameID"/> sets for the product's type in the month of <paramref name="pEffectiveDate"/>.
         /// </summary>
         public static async Task<RateTypeConsts> GetRateType(int pProductID, int pRateNameID, DateTime pEffectiveDate)

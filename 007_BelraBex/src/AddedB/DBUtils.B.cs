@@ -13,5 +13,11 @@ namespace BelraBex
         {
             return pValue.HasValue ? pValue.Value.ToString() : SQLNull();
         }
+
+        /// <summary>Whether any row of the table matches the where clause, with its date parameter named @Date.</summary>
+        public static async System.Threading.Tasks.Task<bool> Exists(string pTableName, System.DateTime pDate, string pWhereStr)
+        {
+            return await Exists(pTableName, pDate, pWhereStr, "@Date");
+        }
     }
 }

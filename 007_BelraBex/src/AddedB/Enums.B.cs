@@ -67,6 +67,24 @@ namespace BelraBex
         saDefaultArea = 1,
     }
 
+    /// <summary>SdContacts.ContactTypeID (ContactTypeConsts); the contact modules (namespace BelraBex) name it.</summary>
+    public enum ContactTypeENUM
+    {
+        GUEST = ContactTypeConsts.Customer,
+    }
+
+    /// <summary>Fixed SdContacts.ContactID: the out-of-service reservations' contact is the empty contact 0 (contacts come from Seq_SdContacts from 1).</summary>
+    public enum ContactIDENUM
+    {
+        OUTOFSERVICE_LOGGED_IN_USER = 0,
+    }
+
+    /// <summary>The export ID that asks for the open (X) recon, the transactions not closed into a recon yet (-1: no recon).</summary>
+    internal enum SdlReconX
+    {
+        Recon = -1,
+    }
+
     internal static class MiscConstants
     {
         public const int NegativeOneInt = -1;

@@ -239,8 +239,8 @@ namespace BelraBex
         pMessage = valueTuple.Item3;
       }
       if (!success)
-        return (false, (AccountingPostData) null, (JArray) null, pMessage);
-      ValueTuple<bool, string> taxTypeId = await SdlAccountingExports.setTaxTypeID(pData.header, pData, pMessage);
+        return (false, default(AccountingPostData), (JArray) null, pMessage);
+      ValueTuple<bool, string> taxTypeId = await SdlAccountingExports.setTaxTypeID(pData.ExportID, pData, pMessage);
       bool head = taxTypeId.Item1;
       pMessage = taxTypeId.Item2;
       return (head, pData, pObjList, pMessage);

@@ -1318,7 +1318,7 @@ namespace BelraBex
                         var resModel = newReses[resIndex];
                         resModel = await SdhReservation.CalculateAndSaveNewReserDepositValues(resModel);
                         newReses[resIndex] = resModel;
-                        await AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.OnConvert, null, newReses[resIndex]);
+                        await AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.OnConvert, null, newReses[resIndex], null);
                         ++resIndex;
                     }
                 }

@@ -7,6 +7,7 @@ using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.IntegrationsAPI.Models;
 using Infrastructure.Common.Structs;
+using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using Logging;
 

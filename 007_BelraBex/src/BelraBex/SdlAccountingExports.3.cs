@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Data;
 using System.Data.Common;
-using Zapper.Common.Structs;
 using System.Linq;
 using System.Net.Http;
 

@@ -19,7 +19,7 @@ namespace BelraBex
     public partial class SdlAccountingExports
     {
         #region Taxes
-        private static async Task<(bool, JArray, string)> Taxes(JArray pObjList, string pMessage, bool pDoPost = true)
+        private static async Task<(bool success, JArray dict, string message)> Taxes(JArray pObjList, string pMessage, bool pDoPost = true)
         {
             if (SdlCache.ActiveVenue.AccountingSystem != 1 && SdlCache.ActiveVenue.AccountingSystem != 2 && SdlCache.ActiveVenue.AccountingSystem != 3)
             {

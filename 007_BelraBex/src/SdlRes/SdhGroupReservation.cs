@@ -2324,7 +2324,7 @@ namespace BelraBex
 			List<LoadRoomsDataTable> ReservationList = new List<LoadRoomsDataTable>();
 			try
 			{
-				List<int> products = await SdlVenueInfo.CountReservationsOnAllProducts(arrivalDate, departDate, "", "");
+				List<int> products = await SdlVenueInfo.CountReservationsOnAllProducts(arrivalDate, departDate, "", "", -1);
 				if (products != null)
 				{
 					for (int i = 0; i < products.Count; i++)

@@ -188,7 +188,7 @@ namespace BelraBex
 
             if (pText.Contains("[Messages]"))
             {
-                pText = pText.Replace(@"[Messages]", await getMessages(pHTMLDocType, pRes));
+                pText = pText.Replace(@"[Messages]", await getMessages(pHTMLDocType, pRes, -1));
             }
 
             if (pDebtor != null)

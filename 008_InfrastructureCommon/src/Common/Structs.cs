@@ -999,6 +999,17 @@ namespace Infrastructure.Common.Structs
         /// The commission takes or gives
         /// </summary>
         public double Commission { get; set; }
+        /// <summary>
+        /// The columns of an agent rate listing in the order SdlAgentRates reads them
+        /// </summary>
+        public enum AccountRateValsEnum
+        {
+            AccountID = 0,
+            AccountName = 1,
+            IsSelected = 2,
+            CommDeducted = 3,
+            Commission = 4,
+        }
     }
     #endregion
     #endregion

@@ -6,8 +6,8 @@ namespace ChannelManagement
     /// <summary>A venue's property (hotel) on a channel: its details, hotel code, gallery, attractions, restaurants.</summary>
     public static class ChannelProperty
     {
-        public static async Task<Infrastructure.Common.Structs.ResponseStruct> DeleteGalleryImages(int pVenueID, int pChannelPropertyID)
-            => await ChannelManagerServer.UploadResponse("ChannelProperty/DeleteGalleryImages", null, new { pVenueID, pChannelPropertyID });
+        public static async Task<bool> DeleteGalleryImages(int pVenueID, int pChannelPropertyID)
+            => (await ChannelManagerServer.UploadResponse("ChannelProperty/DeleteGalleryImages", null, new { pVenueID, pChannelPropertyID })).Result;
 
         /// <summary>Pulls the hotel from Booking.com by its hotel code; pXML is the channel's answer as it came.</summary>
         public static ChannelsStruct PullBookingComHotel(int pVenueID, int pChannelPropertyID, string pHotelCode, out string pXML)

@@ -293,7 +293,7 @@ namespace WEBAPI.Controllers
         [HttpGet("AllowMontEndNotPreCheck")]
         public async Task<bool> AllowMontEndNotPreCheck(DateTime pCompareMonthDate)
         {
-            var returnVal = await DBUtils.Exists("SdPosTabs", pCompareMonthDate.AddMonths(1).AddDays(-1), "WHERE DateCreated < @Date AND Closed=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false));
+            var returnVal = await DBUtils.Exists("SdPosTabs", pCompareMonthDate.AddMonths(1).AddDays(-1), "WHERE DateCreated < @Date AND Closed=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false), "@Date");
             return returnVal;
         }
 
@@ -364,7 +364,7 @@ namespace WEBAPI.Controllers
                                                                 + ((int)Infrastructure.Common.Enums.ReservationStatusEnum.CheckedIn).ToString() + " AND ReservationStatusID <> "
                                                                 + ((int)Infrastructure.Common.Enums.ReservationStatusEnum.CheckedOut).ToString()
                                                                 + " AND NoShow = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")) "
-                                                                + "AND DateArrival <= @Date");
+                                                                + "AND DateArrival <= @Date", "@Date");
             return returnVal;
         }
 
@@ -407,7 +407,7 @@ namespace WEBAPI.Controllers
         [HttpGet("DayEndClosePosTabs")]
         public async Task<bool> DayEndClosePosTabs(DateTime pDate)
         {
-            var returnVal = await DBUtils.Exists("SdPosTabs", pDate, "WHERE Closed=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND DateCreated <= @Date");
+            var returnVal = await DBUtils.Exists("SdPosTabs", pDate, "WHERE Closed=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND DateCreated <= @Date", "@Date");
             return returnVal;
         }
 

@@ -26,7 +26,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
             description.Add("This report shows all the data that was exported to your accounting system for the selected period that was closed off");
 
-            DateTime prevCloseDate = await SdlAccountingExports.GetPreviousExportCloseDate(pExportId);
+            DateTime prevCloseDate = await SdlAccountingExports.GetClosedAccountingDate(pExportId, (int)Infrastructure.Common.Enums.ReportAccountingType.CloseAndPost, true);
 
             if (pExportId == 1 || prevCloseDate == DateTime.MinValue)
             {

@@ -21,7 +21,7 @@ namespace TorteBex.Revenue
         #region Data Access
 
         // all day ends, newest first
-        private async Task<List<RevenueBudgetsDayEnds>> LoadDayEnds()
+        public async Task<List<RevenueBudgetsDayEnds>> LoadDayEnds()
         {
             return await SdlGetDayEndsForDailyRevBudgets();
         }

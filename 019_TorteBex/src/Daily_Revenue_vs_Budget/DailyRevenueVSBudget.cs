@@ -348,7 +348,7 @@ namespace TorteBex.Revenue
                     //POS Accommodation
                     mExcelView.setCellFontBold(mRow, mCol);
                     mExcelView.mergeAndAlign(mRow, mCol, mRow, 4, XLDrawingHorizontalAlignment.Center);
-                    mExcelView.setCellValue(mRow, mCol, GarletorCache.LuLookupPOSRevenueIDs.List.FirstOrDefault(R => R.ID == (int)LookupValues.POSRevenue.RmCharge).name);
+                    mExcelView.setCellValue(mRow, mCol, GarletorCache.LuLookupPOSRevenueIDs.List.FirstOrDefault(R => R.ID == GarletorCache.Terminals.Find(ter => ter.TermNo == "Acc").RevGroup).name);
                     mExcelView.setCellColor(mRow, mCol, Color.FromArgb(201, 223, 236));
 
                     mRow++;
@@ -398,12 +398,12 @@ namespace TorteBex.Revenue
                                            "INNER JOIN GarletorProducts WITH (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID WHERE T.TerminalID ='Acc' " +
                                            (byRevCentre ? " AND T.RevenueCentreID = " + accTerminalRevenueCentre : "") +
                                            " AND T.ProductID IN (SELECT G.ProductID FROM GarletorGLCodes G WITH (NOLOCK) WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL)" +
-                                           " AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypes.ProductTypeType.Accommodation + ")" +
+                                           " AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation + ")" +
                                            " ,(SELECT (SELECT (SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) * -1) AS Revenue from SdTransactions T WITH (NOLOCK) " +
                                            "INNER JOIN GarletorProducts WITH (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID WHERE T.TerminalID ='Acc' " +
                                            (byRevCentre ? " AND T.RevenueCentreID = " + accTerminalRevenueCentre : "") +
                                            " AND T.ProductID IN (SELECT G.ProductID FROM GarletorGLCodes G WITH (NOLOCK) WHERE G.GLAccount = @GlCode AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL)" +
-                                           " AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypes.ProductTypeType.Accommodation + "))";
+                                           " AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation + "))";
 
                     List<GlCodes> gls = await getAllGLCodes(pDailyRevenueDetails.ReconID);
 
@@ -660,12 +660,12 @@ namespace TorteBex.Revenue
                                                         "INNER JOIN GarletorProducts WITH (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID WHERE T.TerminalID = 'Acc' " +
                                                         (byRevCentre ? " AND T.RevenueCentreID = " + accTerminalRevenueCentre : "") +
                                                         " AND T.ProductID NOT IN (SELECT G.ProductID FROM GarletorGLCodes G WITH (NOLOCK) WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL) " +
-                                                        " AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypes.ProductTypeType.Accommodation + ")" +
+                                                        " AND T.SalesReconID >= @PreviousDayEndID AND T.SalesReconID <= @SelectedDayEndID AND T.SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation + ")" +
                                                         " ,(SELECT (SELECT (SUM(CASE WHEN (@IncludeTax = 0) THEN (T.Amount - T.Tax1) ELSE T.Amount END) * -1) AS Revenue from SdTransactions T WITH (NOLOCK) " +
                                                         "INNER JOIN GarletorProducts WITH (NOLOCK) ON T.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID WHERE T.TerminalID = 'Acc' " +
                                                         (byRevCentre ? " AND T.RevenueCentreID = " + accTerminalRevenueCentre : "") +
                                                         " AND T.ProductID NOT IN (SELECT G.ProductID FROM GarletorGLCodes G WITH (NOLOCK) WHERE G.GLAccount IS NOT NULL AND G.PosRevenueID IS NULL AND G.ProductID IS NOT NULL)" +
-                                                        " AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypes.ProductTypeType.Accommodation + "))";
+                                                        " AND T.Reversed_SalesReconID >= @PreviousDayEndID AND T.Reversed_SalesReconID <= @SelectedDayEndID AND T.Reversed_SalesReconID > 0 AND T.ProductID IS NOT NULL AND GarletorProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation + "))";
 
 
                         List<DBParam> otherAccomGLparms = new List<DBParam>();

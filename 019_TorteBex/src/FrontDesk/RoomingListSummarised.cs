@@ -213,8 +213,8 @@ namespace TorteBex.FrontDesk
             string sqlCommand = @"SELECT P.Name AS RoomCode,R.ReservationID,R.ReservationStatusID AS ReservationStatus,(SELECT SdContacts.Firstname + ' ' + SdContacts.Lastname FROM SdContacts WITH (NOLOCK) WHERE SdContacts.ContactID = R.ContactID) AS GuestName,(CASE WHEN R.DateArrival = @Date THEN 'X' ELSE '' END) AS IsArrival,(CASE WHEN R.DateArrival < @Date AND R.DateDepart > @Date THEN 'X' ELSE '' END) AS IsStayover,(CASE WHEN R.DateDepart = @Date THEN 'X' ELSE '' END) AS IsDeparture,R.DateArrival,R.DateDepart,DATEDIFF(DAY, R.DateArrival, R.DateDepart) As Nights,R.Adults,R.Child1,R.Child2,R.Child3,(SELECT TOP 1 Name FROM GarletorMarketCategories WITH (NOLOCK) WHERE GarletorMarketCategories.MarketCategoryID = R.MarketCategoryID AND R.MarketCategoryID IS NOT NULL ) AS ReservationText3, R.Group_ReservationID " +
                                  " FROM SdReservations R WITH (NOLOCK) " +
                                  " LEFT JOIN GarletorProducts P WITH (NOLOCK) ON R.ProductID = P.ProductID" +
-                                 " AND P.ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes PT WITH (NOLOCK) WHERE PT.ProductTypeType= " + (int)ProductTypeType.Accommodation + 
-                                                  " OR PT.ProductTypeType= " + (int)ProductTypeType.Conference + ") " +
+                                 " AND P.ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes PT WITH (NOLOCK) WHERE PT.ProductTypeType= " + (int)ProductTypeTypes.Accommodation + 
+                                                  " OR PT.ProductTypeType= " + (int)ProductTypeTypes.Conference + ") " +
                                   whereStr +
                                  " AND P.ProductID >= 1000 AND P.ProductTypeID >= 1000 " + productTypeStr;
                                                                    
@@ -315,7 +315,7 @@ namespace TorteBex.FrontDesk
         {
             Dictionary<int, List<int>> dict = new Dictionary<int, List<int>>();
 
-            DataTable dt = HelperClass.GetDataSetTable(await HelperClass.GetDataSet("SELECT MealCategoryID,(SELECT DISTINCT CAST(T.ReservationID AS nvarchar) +',' as [text()] FROM SdTransactions T WITH (NOLOCK) WHERE GarletorMealCategory.MealCategoryID IN ((SELECT GarletorProducts.MealCategoryID FROM GarletorProducts WITH (NOLOCK) WHERE T.ProductID = GarletorProducts.ProductID AND GarletorProducts.ProductID >= 1000 AND GarletorProducts.ProductTypeID >= 1000 AND GarletorProducts.MealCategoryID IS NOT NULL AND GarletorProducts.ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes PT WHERE PT.ProductTypeType= " + ((int)ProductTypeType.Food).ToString() + ")))  AND T.ReservationID IN (SELECT R.ReservationID FROM SdReservations R WITH (NOLOCK) " + pWhereStr + ") FOR XML PATH('')) FROM GarletorMealCategory", pParamList));
+            DataTable dt = HelperClass.GetDataSetTable(await HelperClass.GetDataSet("SELECT MealCategoryID,(SELECT DISTINCT CAST(T.ReservationID AS nvarchar) +',' as [text()] FROM SdTransactions T WITH (NOLOCK) WHERE GarletorMealCategory.MealCategoryID IN ((SELECT GarletorProducts.MealCategoryID FROM GarletorProducts WITH (NOLOCK) WHERE T.ProductID = GarletorProducts.ProductID AND GarletorProducts.ProductID >= 1000 AND GarletorProducts.ProductTypeID >= 1000 AND GarletorProducts.MealCategoryID IS NOT NULL AND GarletorProducts.ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes PT WHERE PT.ProductTypeType= " + ((int)ProductTypeTypes.Food).ToString() + ")))  AND T.ReservationID IN (SELECT R.ReservationID FROM SdReservations R WITH (NOLOCK) " + pWhereStr + ") FOR XML PATH('')) FROM GarletorMealCategory", pParamList));
 
             mCol = 1;
             if (dt != null && dt.Rows != null)

@@ -335,8 +335,8 @@ namespace TorteBex.POS_And_Stock
         private string toStockUnitsSql(string pQuantityExpression, string pProductAlias)
         {
             return "CAST(CASE WHEN " + pProductAlias + ".SalesQuantity > 0 THEN " + pQuantityExpression + " / " + pProductAlias + ".SalesQuantity "
-            + "WHEN " + pProductAlias + ".IsBulkProduct = " + DatabaseHandler.SQLBoolean(true) + " AND " + pProductAlias + ".MeasurementTypeID = " + (int)Infrastructure.Common.Enumerators.MeasurementType.Millilitres + " THEN " + pQuantityExpression + " / 1000 "
-            + "WHEN " + pProductAlias + ".IsBulkProduct = " + DatabaseHandler.SQLBoolean(true) + " AND " + pProductAlias + ".MeasurementTypeID = " + (int)Infrastructure.Common.Enumerators.MeasurementType.KilogramGram + " THEN " + pQuantityExpression + " / 1000000 "
+            + "WHEN " + pProductAlias + ".IsBulkProduct = " + DatabaseHandler.SQLBoolean(true) + " AND " + pProductAlias + ".MeasurementTypeID = " + (int)Infrastructure.Common.Enums.MeasurementTypes.Volume + " THEN " + pQuantityExpression + " / 1000 "
+            + "WHEN " + pProductAlias + ".IsBulkProduct = " + DatabaseHandler.SQLBoolean(true) + " AND " + pProductAlias + ".MeasurementTypeID = " + (int)Infrastructure.Common.Enums.MeasurementTypes.Weight + " THEN " + pQuantityExpression + " / 1000000 "
             + "ELSE " + pQuantityExpression + " END AS DECIMAL(28,10))";
         }
 

@@ -87,8 +87,8 @@ namespace TorteBex.Companies
                         accountTableName
                         }.AccountID = SdTransactions.AccountID LEFT OUTER JOIN SdUsers WITH (NOLOCK) ON SdUsers.UserID = SdTransactions.UserID WHERE SdTransactions.BankDate >= @StartDate AND SdTransactions.BankDate <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID = @VenueID AND SdTransactions.PaymentTypeID IS NOT NULL AND SdTransactions.AccountID IS NOT NULL AND {
                         accountTableName
-                        }.AccountTypeID <> " + ((int)AccountType.AgentArrangement).ToString() + @" AND " +
-                        accountTableName + @".AccountTypeID <> " + ((int)AccountType.DirectBill).ToString() + @" ORDER BY SdTransactions.PaymentTypeID, " +
+                        }.AccountTypeID <> " + ((int)AccountTypeConsts.Patron).ToString() + @" AND " +
+                        accountTableName + @".AccountTypeID <> " + ((int)AccountTypeConsts.Staff).ToString() + @" ORDER BY SdTransactions.PaymentTypeID, " +
                         accountTableName + @".Name, SdTransactions.TransactionID";
                 DataSet ds = await HelperClass.GetDataSet2(nqPaymentDetails,
                     new List<DBParam>

@@ -536,7 +536,7 @@ namespace TorteBex.Reservations
         lDB.AddParameter("@False", DbType.Boolean, false, ParameterDirection.Input);
         lDB.AddParameter("@Blocked", DbType.Int32, (int)LordaliaReservationStatus.RoomBlocked, ParameterDirection.Input);
         lDB.AddParameter("@VenueID", DbType.Int32, SdlCache.ActiveVenue.VenueID, ParameterDirection.Input);
-        lDB.AddParameter("@Accommodation", DbType.Byte, (byte)ProductTypeType.Accommodation,
+        lDB.AddParameter("@Accommodation", DbType.Byte, (byte)ProductTypeTypes.Accommodation,
           ParameterDirection.Input);
         lDB.AddParameter("@PaymentCount", DbType.Int64, (long)PrintedPaymentCount, ParameterDirection.Input);
 

@@ -1369,7 +1369,7 @@ namespace TorteBex.Revenue
 
             if (!includeComplementaryTypes && !pTableAlias.Contains("SdTransactions"))
             {
-                outstring += " AND " + pTableAlias + "ReservationTypeID" + "<>" + Convert.ToInt32(ReservationTypesEnum.COMPLIMENTARY).ToString();
+                outstring += " AND " + pTableAlias + "ReservationTypeID" + "<>" + Convert.ToInt32(ReservationTypes.Complimentary).ToString();
             }
 
             return outstring;

@@ -192,11 +192,11 @@ namespace TorteBex.Revenue
             {
                 var sqlAccomTrans =
                     " (ISNULL((SELECT SUM(SdTransactions.Amount) FROM SdTransactions WITH (NOLOCK) WHERE ((SdTransactions.TransferedFrom_ReservationID IS NULL AND SdTransactions.ReservationID = SdReservations.ReservationID) OR (SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.TransferedFrom_ReservationID = SdReservations.ReservationID))  AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IN (SELECT SdlProducts.ProductID FROM SdlProducts WITH (NOLOCK) WHERE SdlProducts.ProductTypeID IN (SELECT SdlProductTypes.ProductTypeID FROM SdlProductTypes WITH (NOLOCK) WHERE ProductTypeType = " +
-                    (int)ProductType.Conference + " OR ProductTypeType = " + (int)ProductType.Accommodation +
+                    (int)ProductTypeTypes.Conference + " OR ProductTypeType = " + (int)ProductTypeTypes.Accommodation +
                     "))),0))";
                 var sqlNonAccomTrans =
                     " (ISNULL((SELECT SUM(SdTransactions.Amount) FROM SdTransactions WITH (NOLOCK) WHERE ((SdTransactions.TransferedFrom_ReservationID IS NULL AND SdTransactions.ReservationID = SdReservations.ReservationID) OR (SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.TransferedFrom_ReservationID = SdReservations.ReservationID))  AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IN (SELECT SdlProducts.ProductID FROM SdlProducts WITH (NOLOCK) WHERE SdlProducts.ProductTypeID IN (SELECT SdlProductTypes.ProductTypeID FROM SdlProductTypes WITH (NOLOCK) WHERE ProductTypeType = " +
-                    (int)ProductType.Optional + "))),0))";
+                    (int)ProductTypeTypes.NonAccommodation + "))),0))";
                 var sqlLeviesTrans =
                     "(SELECT SUM(SdTransactions.Amount) FROM SdTransactions WITH (NOLOCK) WHERE ((SdTransactions.TransferedFrom_ReservationID IS NULL AND SdTransactions.ReservationID = SdReservations.ReservationID) OR (SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.TransferedFrom_ReservationID = SdReservations.ReservationID))  AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.LevyID IS NOT NULL)";
                 var sqlPayTrans =
@@ -253,7 +253,7 @@ namespace TorteBex.Revenue
                 sql += " AND ((SdReservations.ProductID IN (SELECT DISTINCT SdlProducts.ProductID FROM SdlProducts WITH (NOLOCK) WHERE SdlProducts.IsHidden=" +
                        DatabaseHandler.SQLBoolean(false) +
                        " AND SdlProducts.ProductTypeID IN (SELECT DISTINCT SdlProductTypes.ProductTypeID FROM SdlProductTypes WITH (NOLOCK) WHERE (SdlProductTypes.ProductTypeType=" +
-                       (int)ProductType.Conference + " OR SdlProductTypes.ProductTypeType=" + (int)ProductType.Accommodation +
+                       (int)ProductTypeTypes.Conference + " OR SdlProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation +
                        ")))" + getSelectedParametersString("SdReservations", pProductTypes, pComplimentary);
                 var parameters = new List<DBParam>
                 {
@@ -325,7 +325,7 @@ namespace TorteBex.Revenue
                         DBUtils.SQLObjectGetDecimal(D[14]) + DBUtils.SQLObjectGetDecimal(D[15]) +
                         DBUtils.SQLObjectGetDecimal(D[16]));
                     excelView.setCellValue(row, col++,
-                        rateNameID == (int)RateTableRows.Custom
+                        rateNameID == (int)RegularRateNameTypes.CustomRate
                             ? "Custom Rate"
                             : SdlCache.RateNames.Find(R => R.RateNameID == rateNameID)?.Name ?? "");
                     excelView.setCellValue(row, col++, SdlUser.GetUserFirstLastName(DBUtils.SQLObjectGetId(D[21])));
@@ -396,7 +396,7 @@ namespace TorteBex.Revenue
             else retVal = " AND " + pTableAlias + "ProductID IS NULL";
 
             if (!pComplimentary)
-                retVal += " AND " + pTableAlias + "ReservationTypeID <>" + (int)ReservationType.Complimentary;
+                retVal += " AND " + pTableAlias + "ReservationTypeID <>" + (int)ReservationTypes.Complimentary;
             retVal += ")";
             if (hasConfProds)
                 retVal += " OR (sdreservations.isconference=" + DatabaseHandler.SQLBoolean(true) + ")";

@@ -151,7 +151,7 @@ namespace TorteBex.SystemReports
             foreach (ProductDetails prodDet in mReportRows)
             {
                 mCol = 1;
-                BrameviaProductModel product = BrameviaProduct.GetProduct(prodDet.ProductID);
+                SdhProductModel product = SdhProduct.GetProduct(prodDet.ProductID);
 
                 mExcelView.setCellValue(mRow, mCol++, product.Name);
 

@@ -190,7 +190,7 @@ namespace BelraBex
 				{
                     if (pDoAutomatedEntries == true)
                     {
-                        await AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.CreateReservation, pDBReservation, pRes);
+                        await AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.CreateReservation, pDBReservation, pRes, null);
                     }
 
                     var activityLogs = await GetActivityLogs(pDBReservation, pRes);

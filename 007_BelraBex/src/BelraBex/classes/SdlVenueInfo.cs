@@ -37,7 +37,7 @@ namespace BelraBex
                     {
                         while (await SQLdta.ReadAsync())
                         {
-                            mVenues.Add( await Load(await DB.SQLGetId(SQLdta, ColumnIndex: 0)));
+                            mVenues.Add( await Load(await DB.SQLGetId(SQLdta, 0)));
                         }
                     }
                 }
@@ -211,7 +211,7 @@ namespace BelraBex
                     var update = await UpdateSerial(pExpiryValue);
                     if (update)
                     {
-                        await SdlActivityLog.AddActivity($"Serial Updated via Lordalia WEB Login. From : ({oldSerial}) To: ({pExpiryValue})", ActivityCategory.POSSetup, InterfaceUserID: SdlCache.ActiveVenue.InterfaceUserID);
+                        await SdlActivityLog.AddActivity($"Serial Updated via Lordalia WEB Login. From : ({oldSerial}) To: ({pExpiryValue})", ActivityCategory.POSSetup, -1, SdlCache.ActiveVenue.InterfaceUserID);
                         return "Serial Number Updated Successfully";
                     }
                     else

@@ -54,7 +54,7 @@ namespace BelraBex
                 using (var DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(SQL);
-                    using (var SQLdta = await DB.ExecuteReader(ownConnection: true))
+                    using (var SQLdta = await DB.ExecuteReader(true))
                     {
                         while (await SQLdta.ReadAsync())
                         {

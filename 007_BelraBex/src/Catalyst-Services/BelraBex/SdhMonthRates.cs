@@ -10,8 +10,7 @@ using Infrastructure.Common.Models;
 using Logging;
 using System.Data.Common;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.MISM.Models;
-using Infrastructure.MISM.Enums;
+using Infrastructure.Common.Utilities;
 
 using System.Threading.Tasks;
 namespace BelraBex
@@ -241,27 +240,27 @@ namespace BelraBex
         {
             try
             {
-                int currMonth = BusinessRules.Formatting.GetCurrentDateTime().Month;
-                int currYear = BusinessRules.Formatting.GetCurrentDateTime().Year;
-                string monthRateSQL = @"SELECT M.*, CASE WHEN X.RateNameID = " + pRateName.mRateNameID.ToString() + " THEN X.DateFrom ELSE NULL END"
+                int currMonth = Methods.GetCurrentDate().Month;
+                int currYear = Methods.GetCurrentDate().Year;
+                string monthRateSQL = @"SELECT M.*, CASE WHEN X.RateNameID = " + pRateName.RateNameID.ToString() + " THEN X.DateFrom ELSE NULL END"
                                         + ", CASE WHEN X.ProductID IS NOT NULL OR M.ProductTypeID > 0 THEN PR.RTExtra ELSE 0 END"
-                                        + @" FROM " + TABLE.SdMonthRates.ToString() + @" M"
+                                        + @" FROM " + "SdMonthRates" + @" M"
                                         + @" INNER JOIN (
 	                                                Select ProductID, RateNameID, MIN(CONVERT(VARCHAR, YearVal) + RIGHT('0' + CONVERT(VARCHAR,MonthVal),2) + '01') AS DateFrom
-	                                                FROM " + TABLE.SdMonthRates.ToString() + @"
+	                                                FROM " + "SdMonthRates" + @"
 	                                                WHERE ProductID IS NOT NULL
 	                                               AND (YearVal = " + currYear.ToString() + @" AND MonthVal >= " + currMonth.ToString() + @" OR YearVal > " + currYear.ToString() + @")"
                                                 + @" GROUP BY ProductID, RateNameID
 	                                        ) X ON M.ProductID = X.ProductID"
                                         + @" LEFT JOIN (
 	                                                SELECT ProductID, RateNameID, CASE WHEN RateType = 4 THEN 1 ELSE 0 END AS RTExtra --Since it is EXTRAS here, it can only be 4. But other MonthRatesModel can use this for other RateTypes
-	                                                FROM " + TABLE.SdProductRates.ToString() + @"
+	                                                FROM " + "SdProductRates" + @"
                                                 ) PR ON M.ProductID = PR.ProductID AND X.RateNameID = PR.RateNameID
 	                                        WHERE (M.YearVal > " + currYear.ToString() + @" OR M.MonthVal >= " + currMonth.ToString() + @" AND M.YearVal >= " + currYear.ToString() + @")
 	                                        AND M.ProductID IS NOT NULL"
                                         + @" AND (M.YearVal < X.DateFrom/100 OR M.YearVal = X.DateFrom/100 AND M.MonthVal < Right(X.DateFrom, 2))";
 
-                SdhMonthRatesModel tempMonthNewerRates = await SdhMonthRates.Load(" JOIN (" + monthRateSQL + ") mr1 ON SdMonthRates.RateID = mr1.RateID", " DateFrom DESC", false);
+                SdhMonthRatesModel tempMonthNewerRates = await SdhMonthRates.Load(" JOIN (" + monthRateSQL + ") mr1 ON SdMonthRates.RateID = mr1.RateID");
 
                 return tempMonthNewerRates.mRateVals;
             }
@@ -276,24 +275,24 @@ namespace BelraBex
         {
             try
             {
-                if (pFromDate == null || pFromDate.Value > BusinessRules.Formatting.GetCurrentDateTime())
+                if (pFromDate == null || pFromDate.Value > Methods.GetCurrentDate())
                 {
-                    pFromDate = BusinessRules.Formatting.GetCurrentDateTime();
+                    pFromDate = Methods.GetCurrentDate();
                 }
 
-                string monthRateSQL = @"SELECT M.*, CASE WHEN X.RateNameID = " + pRateName.mRateNameID.ToString() + " THEN X.DateFrom ELSE NULL END"
+                string monthRateSQL = @"SELECT M.*, CASE WHEN X.RateNameID = " + pRateName.RateNameID.ToString() + " THEN X.DateFrom ELSE NULL END"
                                         + ", CASE WHEN X.ProductID IS NOT NULL OR M.ProductTypeID > 0 THEN PR.RTExtra ELSE 0 END"
-                                        + @" FROM " + TABLE.SdMonthRates.ToString() + @" M"
+                                        + @" FROM " + "SdMonthRates" + @" M"
                                         + @" INNER JOIN (
 	                                                Select ProductID, RateNameID, MIN(CONVERT(VARCHAR, YearVal) + RIGHT('0' + CONVERT(VARCHAR,MonthVal),2) + '01') AS DateFrom
-	                                                FROM " + TABLE.SdMonthRates.ToString() + @"
+	                                                FROM " + "SdMonthRates" + @"
 	                                                WHERE ProductID IS NOT NULL
 	                                               AND (YearVal = " + pFromDate.Value.Year + " AND MonthVal >= " + pFromDate.Value.Month.ToString() + @" OR YearVal > " + pFromDate.Value.Year.ToString() + @")
 	                                                GROUP BY ProductID, RateNameID
 	                                        ) X ON M.ProductID = X.ProductID"
                                         + @" LEFT JOIN (
 	                                                SELECT ProductID, RateNameID, CASE WHEN RateType = 4 THEN 1 ELSE 0 END AS RTExtra --Since it is EXTRAS here, it can only be 4. But other MonthRatesModel can use this for other RateTypes
-	                                                FROM " + TABLE.SdProductRates.ToString() + @"
+	                                                FROM " + "SdProductRates" + @"
                                                 ) PR ON M.ProductID = PR.ProductID AND X.RateNameID = PR.RateNameID
 	                                        WHERE (M.YearVal > " + pFromDate.Value.Year.ToString() + @" OR M.MonthVal >= " + (pFromDate.Value.Month).ToString() + @" AND M.YearVal >= " + pFromDate.Value.Year.ToString() + @")
 	                                        AND M.ProductID IS NOT NULL"
@@ -304,7 +303,7 @@ namespace BelraBex
                 SdhMonthRatesModel tempMonthRates = await SdhMonthRates.Load(SQLWhere);
 
                 StringBuilder SQLWhereExtras = new StringBuilder();
-                SQLWhereExtras.Append(" WHERE RateNameID = " + pRateName.mRateNameID.ToString());
+                SQLWhereExtras.Append(" WHERE RateNameID = " + pRateName.RateNameID.ToString());
                 SQLWhereExtras.Append(" AND IsPackage = " + DatabaseHandler.SQLBoolean(true));
                 SQLWhereExtras.Append(" AND (YearVal >" + pFromDate.Value.Year.ToString() + " OR (YearVal =" + pFromDate.Value.Year.ToString() + " AND MonthVal >= " + pFromDate.Value.Month.ToString() + "))"); //Not just use from date since it may not always exist if for example they skip changing the packages for a month
 
@@ -340,7 +339,7 @@ namespace BelraBex
 									SELECT
 										ProductID, 
 										RateType 
-									FROM " + TABLE.SdMonthRates.ToString() + @" WITH (NOLOCK)
+									FROM " + "SdMonthRates" + @" WITH (NOLOCK)
 									WHERE 
 										ProductID IS NOT NULL
 										AND RateNameID = {0} 
@@ -349,7 +348,7 @@ namespace BelraBex
 									SELECT
 										ProductID, 
 										RateType 
-									FROM " + TABLE.SdMonthRates.ToString() + @" WITH (NOLOCK)
+									FROM " + "SdMonthRates" + @" WITH (NOLOCK)
 									WHERE 
 										ProductID IS NOT NULL
 										AND RateNameID = {3} 
@@ -470,7 +469,7 @@ namespace BelraBex
             }
             try
             {
-                string SQLRateTable = "SELECT TOP 1 MonthVal, YearVal FROM " + TABLE.SdMonthRates.ToString() + " WITH (NOLOCK) WHERE RateNameID=" + pRateNameID + " ORDER BY YearVal DESC, MonthVal DESC";
+                string SQLRateTable = "SELECT TOP 1 MonthVal, YearVal FROM " + "SdMonthRates" + " WITH (NOLOCK) WHERE RateNameID=" + pRateNameID + " ORDER BY YearVal DESC, MonthVal DESC";
                 using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())
                 {
                     DB.CreateCommand(SQLRateTable, null);

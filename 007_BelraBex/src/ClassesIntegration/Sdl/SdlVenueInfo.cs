@@ -95,7 +95,7 @@ namespace BelraBex
 			if (CurrentForeignCurrency == null)
 				return await insertNewCurrency(pForeignCurrencyCodeNumber);
 
-			await SdhCurrency.Delete(CurrentForeignCurrency);
+			await SdhCurrency.Delete(CurrentForeignCurrency, -1);
 			return await insertNewCurrency(pForeignCurrencyCodeNumber);
 		}
 
@@ -110,7 +110,7 @@ namespace BelraBex
 				Symbol = code.Symbol,
 				ExchangeRate = (decimal)1.00
 			};
-			foreignCurrency = await SdhCurrency.Save(foreignCurrency);
+			foreignCurrency = await SdhCurrency.Save(foreignCurrency, -1);
 			return foreignCurrency.Saved ? foreignCurrency.CurrencyID : -1;
 		}
 

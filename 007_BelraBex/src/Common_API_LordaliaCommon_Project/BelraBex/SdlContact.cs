@@ -33,19 +33,19 @@ namespace BelraBex
                                                                           "C.TelNumberCell,C.EmailAddress,(SELECT TOP 1 (R.DateArrival) FROM SdReservations R WITH (NOLOCK) " +
                                                                           "WHERE R.ReservationID IN (SELECT X.ReservationID FROM SxReservationContacts X WITH (NOLOCK) WHERE X.ContactID = C.ContactID) " +
                                                                           "AND R.IsActive = 1" +
-                                                                          " AND R.ReservationStatusID = " + ((int)Common.ReservationStatuses.CheckedIn).ToString() + ")," +
+                                                                          " AND R.ReservationStatusID = " + ((int)ReservationStatusConsts.InHouse).ToString() + ")," +
                                                                           "(SELECT TOP 1 (R.DateDepart) FROM SdReservations R WITH (NOLOCK) " +
                                                                           "WHERE R.ReservationID IN (SELECT X.ReservationID FROM SxReservationContacts X WITH (NOLOCK) WHERE X.ContactID = C.ContactID) " +
                                                                           "AND R.IsActive = 1" +
-                                                                          " AND R.ReservationStatusID = " + ((int)Common.ReservationStatuses.CheckedIn).ToString() + ")," +
+                                                                          " AND R.ReservationStatusID = " + ((int)ReservationStatusConsts.InHouse).ToString() + ")," +
                                                                           "(SELECT P.Name FROM SdlProducts P WITH (NOLOCK) WHERE P.ProductID = (SELECT TOP 1 (R.ProductID) FROM SdReservations R WITH (NOLOCK) " +
                                                                           "WHERE R.ReservationID IN (SELECT X.ReservationID FROM SxReservationContacts X WITH (NOLOCK) WHERE X.ContactID = C.ContactID) " +
                                                                           "AND R.IsActive = 1" +
-                                                                          " AND R.ReservationStatusID = " + ((int)Common.ReservationStatuses.CheckedIn).ToString() + "))," +
+                                                                          " AND R.ReservationStatusID = " + ((int)ReservationStatusConsts.InHouse).ToString() + "))," +
                                                                           "(SELECT TOP 1 (R.ReservationID) FROM SdReservations R WITH (NOLOCK) " +
                                                                           "WHERE R.ReservationID IN (SELECT X.ReservationID FROM SxReservationContacts X WITH (NOLOCK) WHERE X.ContactID = C.ContactID) " +
                                                                           "AND R.IsActive = 1" +
-                                                                          " AND R.ReservationStatusID = " + ((int)Common.ReservationStatuses.CheckedIn).ToString() + ")," +
+                                                                          " AND R.ReservationStatusID = " + ((int)ReservationStatusConsts.InHouse).ToString() + ")," +
                                                                           "(SELECT SdlContactText1s.Name FROM SdlContactText1s WITH (NOLOCK) WHERE SdlContactText1s.ContactText1ID = C.ContactText1ID)," +
                                                                           "(SELECT SdlContactText2s.Name FROM SdlContactText2s WITH (NOLOCK) WHERE SdlContactText2s.ContactText2ID = C.ContactText2ID) " +
                                      "FROM " + SdlCache.GetSharedTableName("SdContacts") + " C WITH (NOLOCK) ";
@@ -432,7 +432,7 @@ namespace BelraBex
                          "FROM " + contactTable + " WITH (NOLOCK) " +
                          "INNER JOIN " + titleTable + " WITH (NOLOCK) ON " + titleTable + ".TitleID=" + contactTable + ".TitleID " +
                          innerJoin +
-                         String.Format(" WHERE {0}.ContactID != {1} AND {2}.Lastname != 'Out of Service' AND ", contactTable, (int)Common.System.SystemContact.EmptyContact, contactTable) + contactTable + ".IsActive=" + DatabaseHandler.SQLBoolean(true) +
+                         String.Format(" WHERE {0}.ContactID != {1} AND {2}.Lastname != 'Out of Service' AND ", contactTable, (int)ContactIDENUM.OUTOFSERVICE_LOGGED_IN_USER, contactTable) + contactTable + ".IsActive=" + DatabaseHandler.SQLBoolean(true) +
                          whereClause + " GROUP BY ISNULL(Lastname, ''), ISNULL(EmailAddress, ''), ISNULL(TelNumberCell, '') " +
                          "ORDER BY Firstname, Lastname ";
 
@@ -464,7 +464,7 @@ namespace BelraBex
                             AddressPostalProv = await SQLdta.IsDBNullAsync(8) ? "" : SQLdta.GetString(8),
                             AddressPostalCity = await SQLdta.IsDBNullAsync(9) ? "" : SQLdta.GetString(9),
                             AddressPostalCode = await SQLdta.IsDBNullAsync(10) ? "" : SQLdta.GetString(10),
-                            ContactFlag = await SQLdta.IsDBNullAsync(11) ? 0 : SQLdta.GetByte(11),
+                            ContactFlag = await SQLdta.IsDBNullAsync(11) ? (byte)0 : SQLdta.GetByte(11),
                             IsBlacklisted = pSearchOptions.OnlyBlackListedContacts
                         };
                         contacts.Add(contact);

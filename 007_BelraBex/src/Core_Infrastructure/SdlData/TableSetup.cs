@@ -12,7 +12,7 @@ using Infrastructure.Common.Structs;
 using Logging;
 using Utils;
 using static BelraBex.SdlSequence;
-using TableSetupStruct = Infrastructure.Common.Structs.TableSetup;
+using TableSetupStruct = Infrastructure.Common.Structs.TableSetupStruct;
 // ReSharper disable UnusedMemberInSuper.Global
 // ReSharper disable UnusedVariable
 
@@ -805,13 +805,13 @@ namespace BelraBex
 
                                             if(Convert.ToInt32(field2) <= 0)
                                                 field2 = "< None >";
-                                            else if(Convert.ToInt32(field2) == (int)PaymentDevice.Devices.WindCave)
+                                            else if(Convert.ToInt32(field2) == (int)PaymentDeviceProvider.Windcave)
                                                 field2 = "Windcave";
-                                            else if(Convert.ToInt32(field2) == (int)PaymentDevice.Devices.TransactionJunction)
+                                            else if(Convert.ToInt32(field2) == (int)PaymentDeviceProvider.TJ)
                                                 field2 = "Transaction Junction";
-                                            else if(Convert.ToInt32(field2) == (int)PaymentDevice.Devices.Dojo)
+                                            else if(Convert.ToInt32(field2) == (int)PaymentDeviceProvider.Dojo)
                                                 field2 = "Dojo";
-                                            else if(Convert.ToInt32(field2) == (int)PaymentDevice.Devices.PayFast)
+                                            else if(Convert.ToInt32(field2) == (int)PaymentDeviceProvider.PayFast)
                                                 field2 = "PayFast";
 
                                             field3 = (await DB.SQLGetId(SQLdta, 2)).ToString();

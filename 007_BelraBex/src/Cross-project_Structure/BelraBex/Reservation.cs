@@ -271,13 +271,11 @@ namespace BelraBex
                                 try
                                 {
                                     AutomateWebCorrespondence.DoAutomatedCorrespondence(
-                                        autoCorType: Enums.AutomatedCorrespondenceType.NewReservation
-                                        , emailAdd: null
-                                        , resModel: reservation
-                                        , quoteModel: null
-                                        , overrideAutoSetting: true
-                                        , recipEmail: null
-                                        , recipName: null);
+                                        pAutomatedType: Enums.AutomatedCorrespondenceType.NewReservation
+                                        , pOldRes: null
+                                        , pNewRes: reservation
+                                        , pTrans: null
+                                        , pDoNewCreatedRes: true);
                                 }
                                 catch (Exception ex)
                                 {
@@ -303,13 +301,11 @@ namespace BelraBex
                 try
                 {
                     AutomateWebCorrespondence.DoAutomatedCorrespondence(
-                        autoCorType: Enums.AutomatedCorrespondenceType.NewReservation
-                        , emailAdd: null
-                        , resModel: groupReservation
-                        , quoteModel: null
-                        , overrideAutoSetting: true
-                        , recipEmail: null
-                        , recipName: null);
+                        pAutomatedType: Enums.AutomatedCorrespondenceType.NewReservation
+                        , pOldRes: null
+                        , pNewRes: groupReservation
+                        , pTrans: null
+                        , pDoNewCreatedRes: true);
                 }
                 catch (Exception ex)
                 {
@@ -338,13 +334,11 @@ namespace BelraBex
                 try
                 {
                     AutomateWebCorrespondence.DoAutomatedCorrespondence(
-                        autoCorType: Enums.AutomatedCorrespondenceType.NewReservation
-                        , emailAdd: null
-                        , resModel: reservation
-                        , quoteModel: null
-                        , overrideAutoSetting: false
-                        , recipEmail: null
-                        , recipName: null);
+                        pAutomatedType: Enums.AutomatedCorrespondenceType.NewReservation
+                        , pOldRes: null
+                        , pNewRes: reservation
+                        , pTrans: null
+                        , pDoNewCreatedRes: true);
                 }
                 catch (Exception ex)
                 {

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using DatabaseHandlers.DatabaseInterface;
 //using Google.Authenticator;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Zapper.Service.Common;
 using Infrastructure.Common.Enums;
 using System.Data.SqlTypes;
 using Logging;

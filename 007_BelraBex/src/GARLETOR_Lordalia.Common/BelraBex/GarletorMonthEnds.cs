@@ -31,7 +31,7 @@ namespace BelraBex
         public static string GetCancellationIDString(string pTableAlias = "T")
         {
             return "(CASE WHEN (" + pTableAlias + ".Cancellation_TransactionID IS NOT NULL) THEN (SELECT " + pTableAlias + ".Cancellation_TransactionID) ELSE " +
-                 "CASE WHEN " + string.Format("(({0}.ProductID={1}) AND ({2}.ReservationID IS NOT NULL)) THEN {3} ELSE (SELECT NULL) END END)", pTableAlias, (int)LordaliaProduct.CancellationFee, pTableAlias, GetPaymentIDString(pTableAlias + ".SalesReconID", "T.ReservationID", "T.ContactID", "T.AccountID", pTableAlias));
+                 "CASE WHEN " + string.Format("(({0}.ProductID={1}) AND ({2}.ReservationID IS NOT NULL)) THEN {3} ELSE (SELECT NULL) END END)", pTableAlias, (int)ProductConsts.CancellationFee, pTableAlias, GetPaymentIDString(pTableAlias + ".SalesReconID", "T.ReservationID", "T.ContactID", "T.AccountID", pTableAlias));
         }
 
         public static string GetLevyOnCancellationIDString(string pTableAlias = "T")
@@ -41,12 +41,12 @@ namespace BelraBex
 
         public static string GetISLevyOnCancellationString(string pTableAlias = "T")
         {
-            return "((" + pTableAlias + ".LevySource_TransactionID IS NOT NULL) AND (" + pTableAlias + ".ReservationID IS NOT NULL) AND " + string.Format("((SELECT CF.ProductID FROM SdTransactions CF WITH (NOLOCK) WHERE CF.TransactionID={0}.LevySource_TransactionID)={1})", pTableAlias, (int)LordaliaProduct.CancellationFee) + ")";
+            return "((" + pTableAlias + ".LevySource_TransactionID IS NOT NULL) AND (" + pTableAlias + ".ReservationID IS NOT NULL) AND " + string.Format("((SELECT CF.ProductID FROM SdTransactions CF WITH (NOLOCK) WHERE CF.TransactionID={0}.LevySource_TransactionID)={1})", pTableAlias, (int)ProductConsts.CancellationFee) + ")";
         }
 
         public static string GetISNotLevyOnCancellationString(string pTableAlias = "T")
         {
-            return "((" + pTableAlias + ".LevySource_TransactionID IS NULL) OR (" + pTableAlias + ".ReservationID IS NULL) OR " + string.Format("((SELECT CF.ProductID FROM SdTransactions CF WITH (NOLOCK) WHERE CF.TransactionID={0}.LevySource_TransactionID)<>{1})", pTableAlias, (int)LordaliaProduct.CancellationFee) + ")";
+            return "((" + pTableAlias + ".LevySource_TransactionID IS NULL) OR (" + pTableAlias + ".ReservationID IS NULL) OR " + string.Format("((SELECT CF.ProductID FROM SdTransactions CF WITH (NOLOCK) WHERE CF.TransactionID={0}.LevySource_TransactionID)<>{1})", pTableAlias, (int)ProductConsts.CancellationFee) + ")";
         }
 
         public static string GetPaymentIDString(string pReconID, string pResIDSTR = "T.ReservationID", string pContactID = "T.ContactID", string pAccountID = "T.AccountID", string pTableAlias = "T", ReportAccountingType pReportAccountingType = ReportAccountingType.SalesRecon)
@@ -353,7 +353,7 @@ namespace BelraBex
                             transaction.ResNo = await DB.SQLGetString(SQLdta, 25);
                             transaction.ProductID = await DB.SQLGetId(SQLdta, 26);
                             transaction.Product = await DB.SQLGetString(SQLdta, 27);
-                            transaction.ProductType = (ProductType)(await DB.SQLGetInt32(SQLdta, 28));
+                            transaction.ProductType = (ProductTypeTypes)(await DB.SQLGetInt32(SQLdta, 28));
                             transaction.TableNumber = await DB.SQLGetString(SQLdta, 29);
 
                             transaction.PaymentTypeID = await DB.SQLGetId(SQLdta, 30);

@@ -39,7 +39,7 @@ namespace BelraBex
             {
                 if (pModel.TelNumberWork.Trim().Length <= 0 || pModel.FaxNumberWork.Trim().Length <= 0 || (pModel.EmailAddress != null && pModel.EmailAddress.Trim().Length <= 0))
                 {
-                    SdlAccountModel garletorAccount = await GarletorAccount.Load(pModel.AccountID, pDB: DB, pDBTran: pDBTran);
+                    SdlAccountModel garletorAccount = await GarletorAccount.Load(pModel.AccountID, DB: DB, pDBTran: pDBTran);
                     if (pModel.TelNumberWork.Trim().Length <= 0)
                     {
                         pModel.TelNumberWork = garletorAccount.TelNo;

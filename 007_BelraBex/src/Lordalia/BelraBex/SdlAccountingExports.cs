@@ -13,7 +13,6 @@ using System.Xml.Serialization;
 using DatabaseHandlers.DatabaseInterface;
 using static BelraBex.SdlAccountingExports;
 using System.ComponentModel.Design.Serialization;
-using static BelraBex.SdlCurrencies;
 
 namespace BelraBex
 {

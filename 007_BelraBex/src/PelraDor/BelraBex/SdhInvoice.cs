@@ -560,8 +560,8 @@ namespace BelraBex
                     #endregion
                     //Validate for ESD only if not a credit note
                     if ((SdlCache.Interfaces.ESDDeviceID == (int)ESDDevice.TRA_VFD) && (pModel.InvoiceID <= 0) &&
-                        (TanzaniaESD.GetInvoiceGrossTotal(pModel) != decimal.Zero) &&
-                        !TanzaniaESD.IsValidSetupAndInvoice(pModel, out pMessage))
+                        (BelraBex.ESD.Tanzania.TanzaniaESD.GetInvoiceGrossTotal(pModel) != decimal.Zero) &&
+                        !BelraBex.ESD.Tanzania.TanzaniaESD.IsValidSetupAndInvoice(pModel, out pMessage))
                     {
                         return pModel;
                     }

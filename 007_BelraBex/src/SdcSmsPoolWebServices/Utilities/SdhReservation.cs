@@ -449,7 +449,7 @@ namespace BelraBex
 
             pRes.ReservationStatusID = pChangeToStatus;
             AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.ChangedStatus,
-                originalReservation, pRes).Wait();
+                originalReservation, pRes, null).Wait();
 
             if (pRes.ReservationStatusID > 0 && pRes.IsTentative)
                 pRes.IsTentative = false;

@@ -128,7 +128,7 @@ namespace BelraBex
                 html += getTableData(CreditNoteInfo.TaxAmount.CurrenceyFormat(SdlCache.ActiveVenue.CurrencySymbol).ToString(), true, "right");
                 html += getTableData(CreditNoteInfo.TotalIncl.CurrenceyFormat(SdlCache.ActiveVenue.CurrencySymbol).ToString(), true, "right");
                 html += "</tr>";
-                CreditNoteTotal += CreditNoteInfo.TotalIncl;
+                CreditNoteTotal += (decimal)CreditNoteInfo.TotalIncl;
             }
 
             html += "<tr>";
@@ -169,7 +169,7 @@ namespace BelraBex
                 html += getTableData(CreditNoteInfo.TotalExcl.CurrenceyFormat(SdlCache.ActiveVenue.CurrencySymbol).ToString(), true, "right");
                 html += getTableData(CreditNoteInfo.TotalIncl.CurrenceyFormat(SdlCache.ActiveVenue.CurrencySymbol).ToString(), true, "right");
                 html += "</tr>";
-                CreditNoteTotal += CreditNoteInfo.TotalIncl;
+                CreditNoteTotal += (decimal)CreditNoteInfo.TotalIncl;
             }
 
             html += "<tr>";

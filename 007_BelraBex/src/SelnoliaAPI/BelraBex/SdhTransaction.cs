@@ -14,21 +14,22 @@ namespace BelraBex
             PaymentType = 2
         }
 
-        public struct ESDTranDetailStruct
-        {
-            public string FiscalCode;
+        // ESDTranDetailStruct stands whole (same fields) in ESDTranDetailStruct.cs; this second copy is kept as a comment.
+        // public struct ESDTranDetailStruct
+        // {
+        //     public string FiscalCode;
 
-            public string ESDInvoiceNumber;
+        //     public string ESDInvoiceNumber;
 
-            public string ESDInvoiceCode;
+        //     public string ESDInvoiceCode;
 
-            public string ESDVerificationCode;
+        //     public string ESDVerificationCode;
 
-            public string ESDInvoiceDate;
+        //     public string ESDInvoiceDate;
 
-            public string CreditNote_Reason;
+        //     public string CreditNote_Reason;
 
-            public DateTime DateCreated;
-        }
+        //     public DateTime DateCreated;
+        // }
     }
 }

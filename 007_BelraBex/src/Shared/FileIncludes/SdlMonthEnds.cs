@@ -12,8 +12,6 @@ using DatabaseHandlers.DatabaseInterface;
 using System.Linq.Expressions;
 
 using static Infrastructure.Common.Utilities.Methods;
-using static BelraBex.SdlUtility;
-using static TCPClientInterface.TCPClientMessages;
 
 namespace BelraBex
 {
@@ -147,8 +145,8 @@ namespace BelraBex
 					"AND AccountID IS NOT NULL " +
 					"AND ReservationID IS NULL " +
 					" AND (" +
-						"((PaymentTypeID IS NOT NULL AND BankDate <=@Date AND PaymentTypeID <> " + ((int)SdlPaymentType.Types.Cash).ToString() + " AND PaymentTypeID <> " + ((int)SdlPaymentType.Types.Bank).ToString() + ")" +
-						 	"OR (PaymentTypeID IS NOT NULL AND DateCreated<=@Date AND (PaymentTypeID = " + ((int)SdlPaymentType.Types.Cash).ToString() + "OR PaymentTypeID = " + ((int)SdlPaymentType.Types.Bank).ToString() + "))" + ") " +
+						"((PaymentTypeID IS NOT NULL AND BankDate <=@Date AND PaymentTypeID <> " + ((int)Infrastructure.Common.Enums.PaymentTypeConsts.Cash).ToString() + " AND PaymentTypeID <> " + ((int)Infrastructure.Common.Enums.PaymentTypeConsts.BankTransfer).ToString() + ")" +
+						 	"OR (PaymentTypeID IS NOT NULL AND DateCreated<=@Date AND (PaymentTypeID = " + ((int)Infrastructure.Common.Enums.PaymentTypeConsts.Cash).ToString() + "OR PaymentTypeID = " + ((int)Infrastructure.Common.Enums.PaymentTypeConsts.BankTransfer).ToString() + "))" + ") " +
 					"OR (ExpenseTypeID IS NOT NULL AND DateEffective<=@Date)" +
 					") AND Amount <>" +
 					" ISNULL((SELECT SUM(X.Amount) FROM SxInvoiceTransaction X WITH (NOLOCK) WHERE X.TransactionID=SdTransactions.TransactionID AND X.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + "),0) " +

@@ -39,9 +39,9 @@ namespace BelraBex
 
                     // needs to be posted before creating all other accounting items
                     var result = await setTaxTypeID(pExportID, DB, trans, true, message);
-                    if (!result.Success)
+                    if (!result.Item1)
                     {
-                        message = result.Message;
+                        message = result.Item2;
                         throw new Exception("Could not save taxes"); // because of transactions
                     }
 
@@ -123,7 +123,7 @@ namespace BelraBex
                             {
                                 List<JObject> localObjList = new List<JObject>();
                                 var results = await SupplierInvoices(true, localObjList, pExportID, pExportID);
-                                return new AccountingTaskStruct { Success = results.Success, ObjList = results.ObjList, Message = results.Message };
+                                return new AccountingTaskStruct { Success = results.Item1, ObjList = results.Item2, Message = results.Item3 };
                             });
                         }
 
@@ -143,7 +143,7 @@ namespace BelraBex
                             List<JObject> localPayObjList = new List<JObject>();
                             List<JObject> localObjList = new List<JObject>();
                             var results = await CreditNotes(true, localObjList, localPayObjList, false, pExportID, pExportID);
-                            return new AccountingTaskStruct { Success = results.Success, ObjList = results.ObjList, PayObjList = results.PayObjList, Message = results.Message };
+                            return new AccountingTaskStruct { Success = results.Item1, ObjList = results.Item2, PayObjList = results.Item3, Message = results.Item4 };
                         });
                         if (!SdlCache.ActiveVenue.PastelExcludePayments)
                         {
@@ -166,11 +166,11 @@ namespace BelraBex
                 startedTasks.AddRange(new Task[] { taxInvoicesTask, retainedCreditsTask, paymentsTask, supplierInvoicesTask, supplierCreditNotesTask, creditNotesTask, paymentAllocationsTask, expenseAllocationsTask }.Where(t => t != null));
 
                 var taxInvoiceResults = await taxInvoicesTask;
-                if (!taxInvoiceResults.Success)
+                if (!taxInvoiceResults.Item1)
                 {
-                    return (false, taxInvoiceResults.Message);
+                    return (false, taxInvoiceResults.Item3);
                 }
-                (Success, message) = await PostTaxInvoices(taxInvoiceResults.ObjList, pExportID);
+                (Success, message) = await PostTaxInvoices(taxInvoiceResults.Item2, pExportID);
                 if (!Success)
                 {
                     return (Success: false, Message: message);

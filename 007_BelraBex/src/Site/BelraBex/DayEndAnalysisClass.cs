@@ -442,7 +442,7 @@ namespace BelraBex
 		public static async Task<List<GuestLedgerRow>> GuestLedgerPrintReportSubItems(AccountingReconStruct pReportData, GuestLedgerRow pItem, int pReconID)
 		{
 			if (pReportData.ReconID != pReconID)
-				pReportData = (await GarletorMonthEnds.GetGuestLedgerReportData(pReconID)).pReportData;
+				pReportData = (await GarletorMonthEnds.GetGuestLedgerReportData(pReconID)).Item1;
 			List<GuestLedgerRow> lList = new List<GuestLedgerRow>();
 			GuestLedgerRow lLedgerRow;
 

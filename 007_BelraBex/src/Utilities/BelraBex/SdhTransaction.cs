@@ -51,7 +51,7 @@ namespace BelraBex
                         bool hasChanged = false;
                         if (pTrans[i].ProductID > -1)
                         {
-                            productFriendlyName = "product '" + SdlCache.Products.FirstOrDefault(P => P.ProdID == pTrans[i].ProductID)?.Name + "'";
+                            productFriendlyName = "product '" + SdlCache.Products.FirstOrDefault(P => P.ProductID == pTrans[i].ProductID)?.Name + "'";
                         }
                         else if (pTrans[i].LevyID > -1)
                         {

@@ -6,7 +6,7 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Constraints;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.SdhMonthRatesModel;
+using static Infrastructure.Common.Models.SdhMonthRatesModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;

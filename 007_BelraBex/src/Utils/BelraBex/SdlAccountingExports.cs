@@ -247,7 +247,7 @@ namespace BelraBex
                     if (pIsDetailedReport)
                     { txt = txt + ",DateInvoiced DATETIME,DateCreated DATETIME,DateEffective DATETIME,Tran_Comments NVARCHAR(250)," + "ProductID INT,TransDebtor NVARCHAR(250),Tran_AccountID INT,Tran_ContactID INT,ExpenseTypeID INT,PaymentTypeID INT,TransactionID INT,BankDate DATETIME,LevyID INT,MainCategoryID INT,MainSubCategoryID INT"; }
                     txt = txt + ");";
-                    txt = txt + getTaxInvoicesSelectSTR(pIsDetailedReport, pStartExportID, pExportID, pAccountID, includeRetainedCredits) + @"
+                    txt = txt + getTaxInvoicesSelectSTR(pIsDetailedReport, pStartExportID, pExportID, pAccountID, includeRetainedCredits, string.Empty, string.Empty) + @"
 					;WITH TempInvoices AS (
 						SELECT T.Invoice_AccountID
 							,A.NAME AS Debtor

@@ -241,11 +241,11 @@ namespace BelraBex
                                                                           taxes[i].mTaxID,
                                                                           tran.ProductID, pGenerateInfo.Quote.DateArrival,
                                                                           pGenerateInfo.Quote.DateDeparture,
-                                                                          ref taxÇategory, tran.Quantity, rateNameID: tran.RateNameID);
+                                                                          ref taxÇategory, tran.Quantity, mRateNameID: tran.RateNameID);
                                     else
                                         tran.Tax1 = SdhTaxes.CalculateTax(out isLongStay, tran.Amount, taxes[i].mTaxID,
                                                                           tran.ProductID, tran.DateEffective,
-                                                                          ref taxÇategory, tran.Quantity, rateNameID: tran.RateNameID);
+                                                                          ref taxÇategory, tran.Quantity, mRateNameID: tran.RateNameID);
 
                                     tran.TaxLabel = taxÇategory;
                                     tran.Tax1Perc = taxes[i].mPercentage;

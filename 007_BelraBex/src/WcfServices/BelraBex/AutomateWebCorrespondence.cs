@@ -1348,7 +1348,7 @@ WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCor
         {
             List<AutomateWebCorrespondenceModel.SMSStruct> smsContacts = new List<AutomateWebCorrespondenceModel.SMSStruct>();
             List<AutomateWebCorrespondenceModel.AutomatedWhatsAppStruct> whatsAppContacts = new List<AutomateWebCorrespondenceModel.AutomatedWhatsAppStruct>();
-            AutomateWebCorrespondenceModel.EmailStruct emailsContacts;
+            AutomateWebCorrespondenceModel.EmailStruct emailsContacts = new AutomateWebCorrespondenceModel.EmailStruct();
             emailsContacts.Emails = new List<string>();
             emailsContacts.Contacts = new List<string>();
 

@@ -14,7 +14,6 @@ using System.Data.Common;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-using static Infrastructure.Common.Models.Accounting.AccountingModels;
 
 namespace BelraBex
 {
@@ -234,7 +233,7 @@ namespace BelraBex
             pAccMappingData = new JObject();
             try
             {
-                VenueModel activeVenue = SdlCache.ActiveVenueFromDB;
+                SdlVenueInfoModel activeVenue = SdlCache.ActiveVenueFromDB;
                 if (SdlCache.ActiveVenue.AccountingSystem != (int)TAccountingSystem.FileAccounting &&
                     SdlCache.ActiveVenue.AccountingSystem != (int)TAccountingSystem.PastelAccounting)
                 {

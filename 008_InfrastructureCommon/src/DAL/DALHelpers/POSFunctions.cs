@@ -878,6 +878,40 @@ namespace Infrastructure.Common.Structs
         public string PaymentType { get; set; }
         public string TransactionType { get; set; }
         public string ProductName { get; set; }
+        // the POS day end's transaction list (GarletorMonthEnds.ListDayEndTransactions): the sale as the POS keeps it
+        public int ID { get; set; }
+        public DateTime TransactionDate { get; set; }
+        public DateTime Date { get; set; }
+        public DateTime SalesTime { get; set; }
+        public int TransactionTypeID { get; set; }
+        public int CustomerID { get; set; }
+        public int Quantity { get; set; }
+        public decimal VAT { get; set; }
+        public decimal Nett { get; set; }
+        public string CCType { get; set; }
+        public string Field2 { get; set; }
+        public string Field3 { get; set; }
+        public string Field4 { get; set; }
+        public string LinkReference { get; set; }
+        public Infrastructure.Common.Enums.LordaliaKitchenStatuses Kitchen { get; set; }
+        public bool IsVoid { get; set; }
+        public string User { get; set; }
+        public int ContactID { get; set; }
+        public string Client { get; set; }
+        public string Notify { get; set; }
+        public string Account { get; set; }
+        public int AccountTypeID { get; set; }
+        public string ResNo { get; set; }
+        public int ProductID { get; set; }
+        public string Product { get; set; }
+        public Infrastructure.Common.Enums.ProductTypeTypes ProductType { get; set; }
+        public string TableNumber { get; set; }
+        public int PaymentTypeID { get; set; }
+        public string PPaymentType { get; set; }
+        public string PCCType { get; set; }
+        public string PMemo { get; set; }
+        public string POrderNo { get; set; }
+        public string ProductClient { get; set; }
     }
 
 

@@ -176,18 +176,6 @@ namespace Infrastructure.Common.Enums
         E_mail = 1,
     }
 
-    /// <summary>SdContacts.ContactTypeID (ContactTypeConsts).</summary>
-    public enum ContactTypeENUM
-    {
-        GUEST = ContactTypeConsts.Customer,
-    }
-
-    /// <summary>Fixed SdContacts.ContactID: the out-of-service reservations' contact is the empty contact 0 (contacts come from Seq_SdContacts from 1).</summary>
-    public enum ContactIDENUM
-    {
-        OUTOFSERVICE_LOGGED_IN_USER = 0,
-    }
-
     /// <summary>SdContacts.ContactFlag of a contact found by the search: 1 for fully contacted (0 is none).</summary>
     public enum ContactListType
     {
@@ -214,6 +202,39 @@ namespace Infrastructure.Common.Enums
         ltNormal = 1,
     }
 
+    /// <summary>Venue.AccountingSystem by the Sage 50 (UK) export's name: Sage 50 Accounting is Sage One (as GarletorEnums.SAGE50_ACCOUNTING_V2).</summary>
+    public enum eImportFile
+    {
+        Sage50UK = AccountingSystem.SageOneAccounting,
+    }
+
+    /// <summary>SdAccounts.AccountTypeID of the account the summary totals are posted to: the venue's own account.</summary>
+    public enum eSdAccountType
+    {
+        SummaryTotals = AccountTypeConsts.Venue,
+    }
+
+    /// <summary>
+    /// Expense types (SdTransactions.ExpenseTypeID) that the credit-note lines leave out: the discount is ExpenseTypeConsts',
+    /// no expense type 0; the imprest withdrawals, receivable increases and cash-backs have no number in the code: the
+    /// next free ones after ExpenseTypes (69).
+    /// </summary>
+    public enum enumExpenseTypes
+    {
+        None = 0,
+        Discount = ExpenseTypeConsts.Discount,
+        RevenueImprestWithdraw = 70,
+        AccountReceivableIncrease = 71,
+        CashbackGiven = 72,
+    }
+
+    /// <summary>A POS sale's kitchen state (SdTransactions.IsKitchenMemo: 1 is an order still for the kitchen).</summary>
+    public enum LordaliaKitchenStatuses
+    {
+        Dispatched = 0,
+        KitchenOrder = 1,
+    }
+
     /// <summary>The day-end sales sums: expenses paid out are the purchases expense type (ExpenseTypeConsts.Purchases).</summary>
     public static class eTransactions
     {
@@ -221,5 +242,21 @@ namespace Infrastructure.Common.Enums
         {
             Expenses = ExpenseTypeConsts.Purchases,
         }
+    }
+}
+
+namespace Infrastructure.Common
+{
+    /// <summary>
+    /// A correspondence rule that has gone out for a reservation (GarletorAutomatedCorrespondenceSent), so that the rule
+    /// does not send it again. LinkID -1: not saved yet; Saved: whether the last save wrote the row.
+    /// </summary>
+    public class AutomatedCorrespondenceSentModel
+    {
+        public int LinkID { get; set; } = -1;
+        public int ReservationID { get; set; }
+        public int AutomateID { get; set; }
+        public System.DateTime DateCreated { get; set; }
+        public bool Saved { get; set; }
     }
 }

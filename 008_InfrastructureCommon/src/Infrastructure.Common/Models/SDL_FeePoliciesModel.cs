@@ -31,6 +31,24 @@ namespace Infrastructure.Common.Models
         public string Unit { get; set; }
 
         public bool Saved { get; set; }
+
+        // a venue's fee policy row (GarletorFeePolicies: FeePolicyID, MinimumAmount, PerTicketFees, PerOrderFees,
+        // ActiveFrom, ActiveTo, IsPriorityPoints, IsActive)
+        public int FeePolicyID { get; set; } = -1;
+
+        public decimal MinimumAmount { get; set; }
+
+        public decimal PerTicketAmount { get; set; }
+
+        public decimal PerOrderAmount { get; set; }
+
+        public DateTime ActiveFrom { get; set; }
+
+        public DateTime ActiveTo { get; set; }
+
+        public bool IsPriorityPoints { get; set; }
+
+        public bool IsActive { get; set; }
         public SdlFeePoliciesModel() { }
     }
 }

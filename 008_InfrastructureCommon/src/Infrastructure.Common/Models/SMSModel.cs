@@ -16,6 +16,12 @@ namespace Infrastructure.Common.Models
 			public long seq_NoField { get; set; }
 		}
 
+		// the kinds of message that typeField carries (the senders set 0 for a text message)
+		public static class MessageTypeModel
+		{
+			public const int TEXT = 0;
+		}
+
 		public string appBuildField { get; set; }
 		public string appNameField { get; set; }
 		public string appVersionField { get; set; }

@@ -22,7 +22,7 @@ namespace Infrastructure.Common.Models
             mRateVals = new List<kRateVals>();
         }
 
-        public struct DayRateValues
+        public partial struct DayRateValues
         {
             public int RateNameID { get; set; }
 

@@ -703,6 +703,13 @@ namespace Infrastructure.Common.Structs
         public string Description { get; set; }
         public int PaymentTypeID { get; set; }
         public string SubItem { get; set; }
+
+        // SdTransactions.ProductTypeType of a POS sale, whose CategoryID is a sales product type (Cashup's charge
+        // data): the POS transactions' kind
+        public enum ProductTypeTypes
+        {
+            SalesTypes = Enums.ProductTypeTypes.POS,
+        }
     }
 
     public struct CashupSubRowPostingData

@@ -201,7 +201,13 @@ namespace Infrastructure.Common.Enums
         None,
         Quote,
         User,
-        EmployeeGroups
+        EmployeeGroups,
+        // the notes' names: no entity, the account (company) and the employee groups
+        NoEntity = None,
+        Account = Company,
+        EmployeeGroup = EmployeeGroups,
+        // 018's name for no entity (count all notes)
+        NotSet = None,
     }
 
     public enum ImportedDocTypes
@@ -336,13 +342,17 @@ namespace Infrastructure.Common.Enums
         RetainedCredit = 31,
         // the names the reports (019) give them
         CardPayment = CreditCard,
+        // the cash-up's card payments (its CCPayments column)
+        CompanyCreditCard = CreditCard,
     }
 
     public enum KeyType
     {
         Data = 0,
         Sequence = 1,
-        AutoInc = 2
+        AutoInc = 2,
+        // a table's column that is no key (SDLTables.Table): a data column
+        NON_KEY = Data,
     }
 
     public enum General
@@ -402,6 +412,33 @@ namespace Infrastructure.Common.Enums
         MealType = Meals,
         MealPlan = Meals,
         Food = Meals,
+        // the data tables setup's names
+        ttAccommodation = IsAccommodation,
+        ttConference = IsConference,
+        // the product types' own spellings: the accommodation (rooms); the non-accommodation ones are the
+        // restaurant (POS) products, the normal chargeable ones that the keyboard sells and the consumed stock
+        // products posted on a reservation (the day end books them as "Charge")
+        Accomodation = IsAccommodation,
+        room = IsAccommodation,
+        Resto = NonAccommodation,
+        Restaurant = NonAccommodation,
+        POS = NonAccommodation,
+        Normal = NonAccommodation,
+        KeyboardItem = NonAccommodation,
+        ConsumepProd = NonAccommodation,
+        Other = NonAccommodation,
+        // a product whose type has no ProductTypeType in the database
+        NotSet = IsNone,
+        // kinds of their own (no number in the code: the next free ones, in this order): a transaction with no
+        // product (ProductID < 0), the VAS info products, ticketing, the consolidated and kitchen screen types that
+        // online ordering leaves out, the product detail and add-back types shown in the display sequence
+        Special = 7,
+        Info = 8,
+        Ticketing = 9,
+        Consolidated = 10,
+        KitchenScreen = 11,
+        ProductDetail = 12,
+        ProductAddBack = 13,
     }
 
     public enum ProductTypeConsts
@@ -430,6 +467,8 @@ namespace Infrastructure.Common.Enums
         // the names the debtor reports (019) give them
         PatronAccount = Patron,
         Travel = TravelAgent,
+        // 018's name for the international tour operators
+        TourAndTravelOperatorInternal = IntTourOperator,
     }
 
     public enum AccountType
@@ -447,7 +486,12 @@ namespace Infrastructure.Common.Enums
         Rates,
         Packages,
         Internet,
-        All
+        All,
+        // the names SdhRateName gives them: no rate is the standard (the venue's default rate name), the day rates,
+        // the packages
+        NoRate = Standard,
+        Day = Rates,
+        Package = Packages,
     }
 
     public enum CalendarType
@@ -460,7 +504,16 @@ namespace Infrastructure.Common.Enums
         InHouse,
         CheckedOut,
         ActiveOut, //Checked-In Checked-out
-        OpenBalances
+        OpenBalances,
+        // the names CalendarClass gives them: the internet bookings (a web reservation number), the pending
+        // (provisional) ones, the in-house and departed ones, those with an open balance
+        Web = Internet,
+        Pending = Provisional,
+        Inhouse = InHouse,
+        Departed = CheckedOut,
+        Outstanding = OpenBalances,
+        // the cancelled bookings (no number in the code: the next free one)
+        Cancelled = 9,
     }
 
     public enum RecurrenceType
@@ -494,6 +547,14 @@ namespace Infrastructure.Common.Enums
         PCO = 8,
         IntTourOperator = 10,
         DepositAccount = 11,
+        // the contact search's names: the guests are the customers
+        Guest = Customer,
+        // no number in the code: the free ones of the column, in this order
+        Supplier = 7,
+        Group = 9,
+        ExternalProfile = 12,
+        MarketingSegment = 13,
+        ReservationRequest = 14,
     }
 
     [Flags]
@@ -512,12 +573,17 @@ namespace Infrastructure.Common.Enums
         Email = 1,
         SMS = 2,
         WhatsApp = 3,
+        // no number in the code: the next free one
+        Announcement = 4,
     }
 
     public enum CorrespondenceMethod
     {
         Manual = 1,
         Automatic = 2,
+        // no number in the code: the next free one
+        EMAIL = 3,
+        Email = EMAIL,
     }
 
     public enum EmailPriority
@@ -595,6 +661,8 @@ namespace Infrastructure.Common.Enums
         ICalendar = 580,
         LIRS = 1574,
         VerticalBooking = 581,
+        // the Potomac XML rate import (no number in the code: the next free one after VerticalBooking)
+        Potomac_XML_Import = 582,
     }
 
     public enum RemoteResTypeEnum
@@ -619,7 +687,33 @@ namespace Infrastructure.Common.Enums
         ShortURLAPI,
         Posapp,
         SHD,
-        SYSTEM_ADMIN
+        SYSTEM_ADMIN,
+        // the services the callers name (Wrapper.CommunicationWrapper finds each one's URL by its name, so each has a
+        // number of its own; no numbers in the code: the next free ones, in this order). Only the spellings of one
+        // name share a number: PMS2WEB is PMS2Web, Lordalia is LORDALIA.
+        PMS2WEB = PMS2Web,
+        LORDALIA = 8,
+        Lordalia = LORDALIA,
+        LordaliaAdmin = 9,
+        SEMPERSOCKETPOST = 10,
+        Admin2 = 11,
+        Backoffice = 12,
+        Base = 13,
+        Channel = 14,
+        Cyvilin = 15,
+        Global = 16,
+        MOB_API = 17,
+        OnlineBDC = 18,
+        PMS = 19,
+        Portal = 20,
+        SDLWeb = 21,
+        SdlApi = 22,
+        WEB_GARLETOR = 23,
+        GOA = 24,
+        REG = 25,
+        WEBAPI = 26,
+        WebServerAPI = 27,
+        BookingCom = 28,
     }
 
     public enum Environment
@@ -629,7 +723,10 @@ namespace Infrastructure.Common.Enums
         Debug = 3,
         Live = 4,
         Beta = 5,
-        SelfHosted = 6
+        SelfHosted = 6,
+        // the venue server's names: debug servers are development, the rest production (live)
+        Development = Debug,
+        Production = Live,
     }
 
     public enum BackupSetting
@@ -726,6 +823,20 @@ namespace Infrastructure.Common.Enums
         Always = 1,
         DayEnd = 2,
         xNone = None,
+        // the venue settings' names: never, always (the back-dated automation) and at the day (shift) end
+        NoneAutomateTransactions = None,
+        Off = None,
+        AutomateTransactions = Always,
+        BackDate = Always,
+        AutomateTrasactionsAtShiftEnd = DayEnd,
+        // the names SdlVenueInfo.AutomateTransactions' callers give them: not automated, or automated as they
+        // happen (the class charges of a group and the venue's conference transactions are then recalculated)
+        DISABLE = None,
+        Automate = Always,
+        On = Always,
+        Yes = Always,
+        ClassCharges = Always,
+        AutomateVenueTransactions = Always,
     }
 
     public enum DateSelectionConsts
@@ -745,6 +856,9 @@ namespace Infrastructure.Common.Enums
     {
         Percentage = 1,
         perUnit = 2,
+        // the tax calculation's names: a levy taken as a percentage (of the VAT-inclusive amount), a fixed amount
+        VAT = Percentage,
+        Fixed = perUnit,
     }
 
     public enum InvoiceType //Invoice Printing Types
@@ -798,6 +912,23 @@ namespace Infrastructure.Common.Enums
         PastelEvolution,
         ReSeal,
         Sage100,
+        // the names the accounting exports give them: no system is the other one; Sage's web API is Sage One;
+        // Xero online is Xero; the Pastel Partner export by tax codes is the head office (HO) one
+        None = Other,
+        Sage = SageOneAccounting,
+        XeroOnline = Xero,
+        Pastel_Partner = PastelPartnerHO,
+        // numbered as For007B's eAccountingSystems (QuickBooks 10) and TAccountingSystem (a file export 12)
+        QuickBooksOnline = 10,
+        ExportToCSV = 12,
+        // no number in the code: the next free ones after For007B's (10-12), in this order
+        PastelPartnerAPI = 13,
+        PrieureApi = 14,
+        XPelioUK = 15,
+        Sandbox = 16,
+        Payroll = 17,
+        // the Pastel export by the package's IDs is the Partner API one
+        Pastel_Xero = PastelPartnerAPI,
     }
 
     public enum ChargePackageExtrasOn
@@ -835,14 +966,25 @@ namespace Infrastructure.Common.Enums
         FromResArrival = 0,
         FromResCreated,
         FromFirstAccTransCaptured,
-        FromUserSelected
+        FromUserSelected,
+        // the names SdhReservation_Deposit gives them: from the arrival, from the booking's creation, from the
+        // first accommodation transaction captured (the first day of the stay)
+        ArrivalDate = FromResArrival,
+        DateCreated = FromResCreated,
+        FirstDayofStay = FromFirstAccTransCaptured,
     }
 
     public enum LedgerType
     {
         Deposit,
         InHouse,
-        AR
+        AR,
+        // the guest ledger is the in-house one, the debtors' the AR one
+        Guest = InHouse,
+        Debtor = AR,
+        Debtors = AR,
+        // every ledger at once (DayEndAnalysisClass; no number in the code: the next free one)
+        All = 3,
     }
 
     public enum LedgerSection
@@ -855,7 +997,12 @@ namespace Infrastructure.Common.Enums
         TransARCR,
         TransARDR,
         Payments,
-        Refunds
+        Refunds,
+        // the day end's deposit checks (DayEndAnalysisClass): the deposits received on reservations, and the
+        // deposits moved off the deposit ledger to the guest or company (refunds, cancellation fees) - the
+        // deposits applied (GetLedgerTransactions' sections 2 and 1)
+        Dep_Reservation = DepReceived,
+        Dep_Company = DepApplied,
     }
 
     public enum ReportName
@@ -963,6 +1110,14 @@ namespace Infrastructure.Common.Enums
         Revenue = 3,
         Deposits = 4,
         CityLedger = 5,
+        // the day end's deposit checks (DayEndAnalysisClass; no numbers in the code: the next free ones, in this
+        // order): the deposits at the opening and at the closing of the day end, the receipts banked before the
+        // close but effective after it, and the export IDs already accounted for or new to this reconciliation
+        Opening = 7,
+        Closing = 8,
+        ReceiptLine = 9,
+        HasBeenAccountedForAlready = 10,
+        NewRecord = 11,
     }
 
     public enum AgeingDays
@@ -979,6 +1134,9 @@ namespace Infrastructure.Common.Enums
     {
         Alpha2 = 0,
         Alpha3 = 1,
+        // the country code the VFMS ESD interface asks for (no number in the code: the next free one; SdlCountry.GetCode
+        // reads only the Alpha2/Alpha3 codes)
+        ALPHA4 = 2,
     }
 
     public enum BookingComReportType
@@ -986,7 +1144,16 @@ namespace Infrastructure.Common.Enums
         CCInvalid = 1,
         StayChanged,
         NoShow,
-        CancelDueToInvalidCC
+        CancelDueToInvalidCC,
+        // the names SdhReservation.ReportToBookingCom gives them: the card status report at check-in (sent once,
+        // SetCCReported), the stay change (a new departure date and total; the reservation and group saves report
+        // a changed departure as an update of the stay, its availability) and the cancellation of a reservation
+        // whose card was reported
+        CheckIn = CCInvalid,
+        StayChange = StayChanged,
+        Update = StayChanged,
+        Availability = StayChanged,
+        Cancel = CancelDueToInvalidCC,
     }
 
     public enum BankswitchType
@@ -1149,7 +1316,14 @@ namespace Infrastructure.Common.Enums
         Incomplete,
         CheckInSent,
         HotelServicesSent,
-        CheckedOutSent
+        CheckedOutSent,
+        // the names the ESD (VFMS) interface gives the stages: the check-in posted, the transactions (hotel
+        // services) then queued; the services posted, the check-out then queued; the check-out posted, all posting
+        // and the fiscal invoice complete (the unposted reservations are those below it)
+        QueuedForTransactions = CheckInSent,
+        QueuedForCheckOut = HotelServicesSent,
+        AllPostingComplete = CheckedOutSent,
+        FiscalInvoicePosted = CheckedOutSent,
     }
 
     public enum MaintenanceCleanup
@@ -1213,6 +1387,25 @@ namespace Infrastructure.Common.Enums
         Automated,
         Reservations,
         Transactions,
+        // the correspondence rules' names: reservations and transactions; conferences and all rules have no number in the code: the next free ones
+        ACC_RES = Reservations,
+        TRANS = Transactions,
+        CONF = 4,
+        ALL = 5,
+        // the events that callers pass to DoAutomatedCorrespondence, by the rules each one runs: the server's
+        // scheduled run (ACC_RES: doServerAutomatedCorrespondence; pre-arrival mails, the WEBAPI's
+        // DoAutomatedCorrespondence) ...
+        PreArrival = ACC_RES,
+        ChargeRevenueCentre = ACC_RES,
+        // ... a reservation made, received online, converted from a quote or changed in status ...
+        NewReservation = CONF,
+        CreateReservation = CONF,
+        OnlineReservationReceived = CONF,
+        OnConvert = CONF,
+        ChangedStatus = CONF,
+        // ... and a payment saved or a refund made
+        Emailing = TRANS,
+        GeneralRefund = TRANS,
     }
 
     public enum AutoReportFrequncy
@@ -1232,6 +1425,9 @@ namespace Infrastructure.Common.Enums
         // the names the automated reports (019) give them
         AccountClose = AccClose,
         Timed = TimeBased,
+        // the names 018 gives the accounting close (after an accounting export)
+        Accounting = AccClose,
+        Export = AccClose,
     }
 
     public enum BDCRoomTypeCodes
@@ -1269,7 +1465,10 @@ namespace Infrastructure.Common.Enums
     {
         Normal = 1,
         Relief = 2,
-        Export = 3
+        Export = 3,
+        // the names the POS and MalawiESD give the ordinary buyer (an invoice with no levy suppression; a citizen)
+        Invoice = Normal,
+        Citizen = Normal,
     }
 
     public enum BuyerTPINSource
@@ -1331,6 +1530,8 @@ namespace Infrastructure.Common.Enums
     {
         Classic = 1,
         Modern,
+        // the default (light) theme is the classic one
+        Light = Classic,
     }
 
     public enum DashboardItems
@@ -1428,7 +1629,10 @@ namespace Infrastructure.Common.Enums
     {
         Sent = 0,
         Unsent = 1,
-        Error = 2
+        Error = 2,
+        // the names SelfService gives them: not sent, failed
+        NotSent = Unsent,
+        Failed = Error,
     }
 
     public enum GroupSkinInvoiceType
@@ -1626,7 +1830,13 @@ namespace Infrastructure.Common.Enums
         TakeOut,
         Delivery,
         Returns,
-        All
+        All,
+        // the open tables of all users are all the types (SdhPosTab.LoadPosTabs leaves the type out)
+        OpenTablesList = All,
+        // the HappyCentral ordering (take-out) and delivery tables (no number in the code: the next free ones, in
+        // this order)
+        HappyCentralOrdering = 7,
+        HappyCentralDelivery = 8,
     }
 
     public enum PurchaseOrderIndicator
@@ -1662,7 +1872,18 @@ namespace Infrastructure.Common.Enums
         Blocked,
         Arrivals,
         StayOvers,
-        Departures
+        Departures,
+        // the dashboard's names (it compares them with SdReservations.ReservationStatusID): cancelled bookings are
+        // status 5 (as ReservationStatuses.Cancelled), the partial check-outs the active-outs
+        Confirm = Confirmed,
+        Inhouse = InHouse,
+        Cancelled = Blocked,
+        PartialChkOut = ActiveOut,
+        // no number in the code: the next free ones, in this order
+        RaisedCC = 9,
+        Scheduled = 10,
+        AvailableArrivals = 11,
+        AvailableDepartures = 12,
     }
 
     public enum ReservationStatsReportType

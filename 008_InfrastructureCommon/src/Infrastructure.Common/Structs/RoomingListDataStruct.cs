@@ -2,7 +2,7 @@ using System;
 
 namespace Infrastructure.Common.Structs
 {
-    public struct RoomingListDataStruct
+    public partial struct RoomingListDataStruct
     {
         public int ProductID { get; set; }
         public int ProductTypeID { get; set; }

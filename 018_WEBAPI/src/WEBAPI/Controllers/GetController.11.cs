@@ -140,7 +140,7 @@ namespace WEBAPI.Controllers
         public async Task<List<SdhProductModel.OwnerRoomListResponse>> GetOwnerRoomList(int pOwnerID)
         {
             string? error;
-            var OwnerRoomList = SdhProduct.GetOwnerRoomList(pOwnerID, out error);
+            var OwnerRoomList = await SdhProduct.GetOwnerRoomList(pOwnerID);
 
             return OwnerRoomList;
         }
@@ -149,7 +149,7 @@ namespace WEBAPI.Controllers
         public async Task<List<SdhProductModel.UnownedRoomListResponse>> GetUnownedRoomList()
         {
             string? error;
-            var UnownedRoomList = SdhProduct.GetUnownedRoomList(out error);
+            var UnownedRoomList = await SdhProduct.GetUnownedRoomList();
 
             return UnownedRoomList;
         }

@@ -314,7 +314,7 @@ namespace WEBAPI.Controllers
         [Route("GetRoomTypes")]
         public List<SdhProductTypeModel> GetRoomTypes()
         {
-            return BelraBex.SdhProductType.GetProductTypes(accomTypes: true, ignoreConfTypes: true);
+            return BelraBex.SdhProductType.GetProductTypes(pAccomOnly: true);
         }
 
         [HttpGet()]
@@ -405,7 +405,7 @@ namespace WEBAPI.Controllers
         [Route("HasGuestOnlineComments")]
         public async Task<bool> HasGuestOnlineComments()
         {
-            return await BelraBex.DBUtils.Exists(pTable: "GuestOnlineComments", pWhereClause: "WHERE IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true));
+            return await BelraBex.DBUtils.Exists(pTableName: "GuestOnlineComments", pWhereClause: "WHERE IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true));
         }
 
         [HttpGet()]
@@ -473,7 +473,7 @@ namespace WEBAPI.Controllers
             res.VCCCardNumber = virtualCard.VCCardNumber;
             res.CardType = virtualCard.CardType;
 
-            saved = (await BelraBex.SdhReservation.Save(model: res, pActiveUserID: pActiveUserID)).Saved;
+            saved = (await BelraBex.SdhReservation.Save(pModel: res, pActiveUserID: pActiveUserID)).Saved;
             return saved;
         }
 

@@ -141,7 +141,7 @@ namespace WEBAPI.Controllers
                 MessageText = message,
                 CaptionText = caption
             };
-            result.Result = BelraBex.SdhReservation.MoveReservationTo(ref pMoveRes, pProductID, pDoRate, ref message, ref caption, pApplyTargetRate, pActiveUserID);
+            result.Result = BelraBex.SdhReservation.MoveReservationTo(ref pMoveRes, pProductID, pDoRate, out message, out caption, pApplyTargetRate, pActiveUserID);
             result.CaptionText = caption;
             result.MessageText = message;
 
@@ -211,7 +211,7 @@ namespace WEBAPI.Controllers
         {
             string errMessage = string.Empty;
             bool success = false;
-            success = BelraBex.SdhReservation.ChangeReservationStatus(ref pReservation, pChangeToStatus, pCheckGroup, pActiveUserMayCheckout, ref errMessage, pEntireGroup, pAllowedStatus, pActiveUserID);
+            success = BelraBex.SdhReservation.ChangeReservationStatus(ref pReservation, pChangeToStatus, pCheckGroup, pActiveUserMayCheckout, out errMessage, pEntireGroup, pAllowedStatus, pActiveUserID);
             if (!success && errMessage != "")
             {
                 var msg = errMessage.Split(',');

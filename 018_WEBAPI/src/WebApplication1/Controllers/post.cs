@@ -62,7 +62,7 @@ namespace WEBAPI.Controllers
         public async Task<bool> UserHasOpenTables(int pUserID) => await BelraBex.SdhPosTab.UserHasOpenTables(pUserID);
 
         [HttpGet("ReservationHasExportedTransactions")]
-        public async Task<bool> ReservationHasExportedTransactions(int pReservationID) => await BelraBex.SdhTransaction.ReservationHasExportedTransactions(pReservationID);
+        public async Task<bool> ReservationHasExportedTransactions(int pReservationID) => await BelraBex.SdhTransaction.ReservationHasExportedTransactions(pReservationID, false);
 
         [HttpGet("GetPosTableTransactionsWeb")]
         public async Task<List<SdhTransactionModel>> GetPosTableTransactionsWeb(int pPosTabID) => await BelraBex.SdhTransaction.LoadPosTableTransactions(pPosTabID);
@@ -143,7 +143,7 @@ namespace WEBAPI.Controllers
         [HttpGet("UploadBackup")]
         public bool UploadBackup(int pVenueID)
         {
-            if (BelraBex.DBBackups.DataBaseBackup(pVenueID, BelraBex.SdlCache.ActiveVenue.IsSymDSSlave, out string backupFolder, out string backupFilePath, Methods.GetCurrentDate(), manualBackup: false)) {
+            if (BelraBex.DBBackups.DataBaseBackup(pVenueID, BelraBex.SdlCache.ActiveVenue.IsSymDSSlave, out string backupFolder, out string backupFilePath, Methods.GetCurrentDate())) {
                 if (!Methods.IsDBMigrated(pVenueID)) {
                     BelraBex.DBBackups.UploadBackupFile(backupFolder + backupFilePath, backupFilePath);
                 }

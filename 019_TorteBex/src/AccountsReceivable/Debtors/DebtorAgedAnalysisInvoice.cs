@@ -63,7 +63,7 @@ namespace TorteBex.Debtors
             else
             {
                 //Load all outstanding debtors
-                debtors = await SdhDebtor.GetDebtorAgeingAnalysis(pAccountFilter: !pCompany, pRangeEndDate: Methods.GetCurrentDate());
+                debtors = await SdhDebtor.GetDebtorAgeingAnalysis(pIncludeGuests: !pCompany, pDate: Methods.GetCurrentDate(), pIncludeUnallocatedExpenses: false, pExcludeDeposits: false, pIncludeRetainCredit: false);
             }
 
             //Faster to grab all debtors upfront then to individually fetch each debtors invoices.

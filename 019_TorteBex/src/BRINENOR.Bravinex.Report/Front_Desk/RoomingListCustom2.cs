@@ -106,7 +106,7 @@ namespace TorteBex.FrontDesk
         /// <param name="pCustomheaders">True if user defined custom columns otherwise false</param>        
         private void DailyRoomingList(string pWhereStr, string pOrderByStr, Boolean pCustomheaders, ref int pStayRow)
         {
-            pWhereStr = " AND SdReservations.DateDepart>@Date1 AND SdReservations.DateArrival<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)SdlReservation.Status.Deleted).ToString() + " AND SdReservations.DateArrival<>@Date1";
+            pWhereStr = " AND SdReservations.DateDepart>@Date1 AND SdReservations.DateArrival<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() + " AND SdReservations.DateArrival<>@Date1";
             pOrderByStr = " Order By SdReservations.DateArrival,SdlProducts.DispSequence";
 
             //This logic is venue specific. Please do not remove
@@ -334,7 +334,7 @@ namespace TorteBex.FrontDesk
                          " SdReservations.IsActive= " + DatabaseHandler.SQLBoolean(pIsActive) +
                          " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) +
                          " AND SdReservations.VenueID= " + SdlCache.ActiveVenue.VenueID +
-                         " AND SdReservations.ReservationStatusID<>" + ((int)SdlReservation.Status.Deleted).ToString() +
+                         " AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() +
                          " AND SdReservations.ProductID IS NOT NULL" +
                          pWhereStr + pOrderByStr;
 
@@ -441,7 +441,7 @@ namespace TorteBex.FrontDesk
         private async Task DailyDepartures(String pWhereStr, String pOrderByStr, Boolean pCustomheaders, int pTopRow, int pStayRow)
         {
 
-            pWhereStr = " AND SdReservations.DateDepart>=@Date1 AND SdReservations.DateDepart<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)SdlReservation.Status.Deleted).ToString();
+            pWhereStr = " AND SdReservations.DateDepart>=@Date1 AND SdReservations.DateDepart<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString();
             pOrderByStr = " Order By SdReservations.DateDepart,SdlProducts.DispSequence";
 
             mExcelView.setRowFontBold(mRow);
@@ -470,7 +470,7 @@ namespace TorteBex.FrontDesk
         private void DailyArrivals(String pWhereStr, String pOrderByStr, Boolean pCustomheaders, ref int pTopRow)
         {
             pWhereStr = " AND SdReservations.DateArrival>=@Date1 AND SdReservations.DateArrival<=@Date2" +
-                      " AND SdReservations.ReservationStatusID<>" + ((int)SdlReservation.Status.Deleted).ToString();
+                      " AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString();
             pOrderByStr = " Order By SdReservations.DateArrival,SdlProducts.DispSequence";
 
             if (!pCustomheaders)

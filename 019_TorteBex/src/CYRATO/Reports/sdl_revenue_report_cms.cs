@@ -192,10 +192,10 @@ namespace TorteBex.Conference
             {
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                         " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" + tranSQL + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart" +
-                        " AND SdlProductTypes.ProductTypeType=" + (int)SdlProductType.ProductTypes.Accommodation + ") AS 'Accom',";
+                        " AND SdlProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation + ") AS 'Accom',";
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                         " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" + tranSQL + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart" +
-                        " AND SdlProductTypes.ProductTypeType=" + (int)SdlProductType.ProductTypes.Conference + ") AS 'Conf'";
+                        " AND SdlProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Conference + ") AS 'Conf'";
                 SQLStr += " ,(SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID";
                 if (pDataType == dataType.CasualSale)
                 {
@@ -204,7 +204,7 @@ namespace TorteBex.Conference
 
                 SQLStr += " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.Package_RateNameID IS NULL AND SdTransactions.ProductID IS NOT NULL" + tranSQL + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart" +
-                        " AND (SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Conference + ")) AS 'Other',";
+                        " AND (SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Conference + ")) AS 'Other',";
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK)";
                 if (pDataType == dataType.CasualSale)
                 {
@@ -220,7 +220,7 @@ namespace TorteBex.Conference
 
                 SQLStr += " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart) AS 'Payments' ";
 
-                SQLStr += ", (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID <> " + (int)SdlExpenseType.ExpenseTypes.Commission + tranSQL;
+                SQLStr += ", (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID <> " + (int)ExpenseTypeConsts.Commissions + tranSQL;
                 if (pDataType == dataType.CasualSale)
                 {
                     SQLStr += " AND SdTransactions.UserID = SdTransactions_1.UserID";
@@ -230,7 +230,7 @@ namespace TorteBex.Conference
 
 
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.PaymentTypeID IS NOT NULL" +
-                          " AND (SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.Refund + " OR SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.DepositReversal + " OR SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.FloatReimbursement + " OR SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.BookingAmendment +
+                          " AND (SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.Refund + " OR SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.RefundBankTransfer + " OR SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCash + " OR SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCreditCard +
                           " OR SdTransactions.PaymentTypeID IN (SELECT P.PaymentTypeID FROM SdlPaymentTypes P WITH (NOLOCK) WHERE P.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + "))" + tranSQL;
                 if (pDataType == dataType.CasualSale)
                 {
@@ -245,7 +245,7 @@ namespace TorteBex.Conference
                 }
 
                 SQLStr += " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart) AS 'Levies',";
-                SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID=" + (int)SdlExpenseType.ExpenseTypes.Commission + tranSQL;
+                SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ExpenseTypeID IS NOT NULL AND SdTransactions.ExpenseTypeID=" + (int)ExpenseTypeConsts.Commissions + tranSQL;
                 if (pDataType == dataType.CasualSale)
                 {
                     SQLStr += " AND SdTransactions.UserID = SdTransactions_1.UserID";
@@ -625,8 +625,8 @@ namespace TorteBex.Conference
 
         private string getReservationSumsFromSQL()
         {
-            const int pT_Accom = (int)SdlProductType.ProductTypes.Accommodation;
-            const int pT_Conf = (int)SdlProductType.ProductTypes.Conference;
+            const int pT_Accom = (int)ProductTypeTypes.Accommodation;
+            const int pT_Conf = (int)ProductTypeTypes.Conference;
             string pNT_ProductType = "pt.ProductTypeType<>" + pT_Accom + " AND pt.ProductTypeType<>" + pT_Conf;
             string pNT_Product = "pt.ProductTypeID IS NOT NULL AND t.ProductID IS NOT NULL";
 
@@ -639,9 +639,9 @@ namespace TorteBex.Conference
             "SUM(CASE WHEN " + pNT_Product + " AND pt.ProductTypeType=" + pT_Conf + " THEN t.Amount END) AS conf, " +
             "SUM(CASE WHEN " + pNT_Product + " AND t.Package_RateNameID IS NULL AND " + pNT_ProductType + " THEN t.Amount END) AS other, " +
             "SUM(CASE WHEN t.PaymentTypeID IS NOT NULL AND pty.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " THEN t.Amount END) AS payments, " +
-            "SUM(CASE WHEN t.ExpenseTypeID IS NOT NULL AND t.ExpenseTypeID <> " + (int)SdlExpenseType.ExpenseTypes.Commission + " THEN t.Amount END) AS expenses, " +
-            "SUM(CASE WHEN t.PaymentTypeID IS NOT NULL AND (t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.Refund + " OR t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.DepositReversal + " OR t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.FloatReimbursement + " OR t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.BookingAmendment + " OR pty.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ") THEN t.Amount END) AS refunds, " +
-            "SUM(CASE WHEN t.LevyID IS NOT NULL THEN t.Amount END) AS levies, SUM(CASE WHEN t.ExpenseTypeID IS NOT NULL AND t.ExpenseTypeID = " + (int)SdlExpenseType.ExpenseTypes.Commission + " THEN t.Amount END) AS comms FROM SdTransactions t WITH (NOLOCK) " +
+            "SUM(CASE WHEN t.ExpenseTypeID IS NOT NULL AND t.ExpenseTypeID <> " + (int)ExpenseTypeConsts.Commissions + " THEN t.Amount END) AS expenses, " +
+            "SUM(CASE WHEN t.PaymentTypeID IS NOT NULL AND (t.PaymentTypeID = " + (int)PaymentTypeConsts.Refund + " OR t.PaymentTypeID = " + (int)PaymentTypeConsts.RefundBankTransfer + " OR t.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCash + " OR t.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCreditCard + " OR pty.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ") THEN t.Amount END) AS refunds, " +
+            "SUM(CASE WHEN t.LevyID IS NOT NULL THEN t.Amount END) AS levies, SUM(CASE WHEN t.ExpenseTypeID IS NOT NULL AND t.ExpenseTypeID = " + (int)ExpenseTypeConsts.Commissions + " THEN t.Amount END) AS comms FROM SdTransactions t WITH (NOLOCK) " +
             "INNER JOIN ConfRes ON ConfRes.ReservationID = t.ReservationID LEFT OUTER JOIN SdlProducts p WITH (NOLOCK) ON t.ProductID = p.ProductID " +
             "LEFT OUTER JOIN SdlProductTypes pt WITH (NOLOCK) ON p.ProductTypeID = pt.ProductTypeID " +
             "LEFT OUTER JOIN SdlPaymentTypes pty WITH (NOLOCK) ON pty.PaymentTypeID = t.PaymentTypeID " +
@@ -658,8 +658,8 @@ namespace TorteBex.Conference
 
         private string getAltReservationFromSQL()
         {
-            const int pT_Accom = (int)SdlProductType.ProductTypes.Accommodation;
-            const int pT_Conf = (int)SdlProductType.ProductTypes.Conference;
+            const int pT_Accom = (int)ProductTypeTypes.Accommodation;
+            const int pT_Conf = (int)ProductTypeTypes.Conference;
             string pNT_ProductType = "pt.ProductTypeType<>" + pT_Accom + " AND pt.ProductTypeType<>" + pT_Conf;
             string pNT_Product = "pt.ProductTypeID IS NOT NULL AND t.ProductID IS NOT NULL";
             string strNo = DatabaseHandlers.DatabaseHandler.SQLBoolean(false);
@@ -671,7 +671,7 @@ namespace TorteBex.Conference
             "(SELECT SUM(CASE WHEN " + pNT_Product + " AND t.Package_RateNameID IS NOT NULL THEN t.Amount END) AS pkg, SUM(CASE WHEN " + pNT_Product + " AND pt.ProductTypeType=" + pT_Accom + " THEN t.Amount END) AS accom, " +
             "SUM(CASE WHEN " + pNT_Product + " AND pt.ProductTypeType=" + pT_Conf + " THEN t.Amount END) AS conf, SUM(CASE WHEN " + pNT_Product + " AND t.Tax1=0 AND " + pNT_ProductType + " THEN t.Amount END) AS nontax, " +
             "SUM(CASE WHEN " + pNT_Product + " AND t.Package_RateNameID IS NULL AND t.Tax1<>0 AND " + pNT_ProductType + " THEN t.Amount END) AS other, SUM(CASE WHEN t.ExpenseTypeID IS NOT NULL THEN t.Amount END) AS expenses, " +
-            "SUM(CASE WHEN t.PaymentTypeID IS NOT NULL AND (t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.Refund + " OR t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.DepositReversal + " OR t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.FloatReimbursement + " OR t.PaymentTypeID = " + (int)SlPayment.PaymentTypes.BookingAmendment + " OR pty.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ") THEN t.Amount END) AS refunds, " +
+            "SUM(CASE WHEN t.PaymentTypeID IS NOT NULL AND (t.PaymentTypeID = " + (int)PaymentTypeConsts.Refund + " OR t.PaymentTypeID = " + (int)PaymentTypeConsts.RefundBankTransfer + " OR t.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCash + " OR t.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCreditCard + " OR pty.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ") THEN t.Amount END) AS refunds, " +
             "SUM(CASE WHEN t.Tax1 IS NOT NULL THEN t.Tax1 END) AS tax, SUM(CASE WHEN " + pNT_Product + " AND t.Package_RateNameID IS NOT NULL AND " + pNT_ProductType + " THEN t.Amount END) AS pkgx FROM SdTransactions t WITH (NOLOCK) LEFT OUTER JOIN SdlProducts p WITH (NOLOCK) ON t.ProductID = p.ProductID " +
             "LEFT OUTER JOIN SdlProductTypes pt WITH (NOLOCK) ON p.ProductTypeID = pt.ProductTypeID LEFT OUTER JOIN SdlPaymentTypes pty WITH (NOLOCK) ON pty.PaymentTypeID = t.PaymentTypeID WHERE t.ReservationID = SdTransactions_1.ReservationID " +
             "AND t.Cancel_TransactionID IS NULL AND t.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND t.ReservationID IS NOT NULL AND t.DateEffective >= @DateArrival AND t.DateEffective <= @DateDepart) AS agg";
@@ -760,7 +760,7 @@ namespace TorteBex.Conference
 
             if (pReservationByStruct.Discount)
             {
-                result = result + " , (SELECT SUM (SdTransactions.Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ExpenseTypeID = " + (int)SdlExpenseType.ExpenseTypes.Discount + " AND SdTransactions.ReservationID = SdReservations.ReservationID)";
+                result = result + " , (SELECT SUM (SdTransactions.Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ExpenseTypeID = " + (int)ExpenseTypeConsts.Discount + " AND SdTransactions.ReservationID = SdReservations.ReservationID)";
             }
 
             if (pReservationByStruct.Eta)
@@ -1260,43 +1260,43 @@ namespace TorteBex.Conference
 
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                         " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart" +
-                        " AND SdlProductTypes.ProductTypeType=" + (int)SdlProductType.ProductTypes.Accommodation + "),";
+                        " AND SdlProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Accommodation + "),";
 
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                         " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart" +
-                        " AND SdlProductTypes.ProductTypeType=" + (int)SdlProductType.ProductTypes.Conference + "),";
+                        " AND SdlProductTypes.ProductTypeType=" + (int)ProductTypeTypes.Conference + "),";
 
                 if (pDataType == dataType.CasualSale)
                 {
                     SQLStr += "(CASE WHEN SdTransactions_1.Tax1 > 0 THEN 0 ELSE (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                     " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Transactionid = sdtransactions_1.transactionid AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1=0)" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
-                    " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Conference + ")) END),";
+                    " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Conference + ")) END),";
                 }
                 else
                 {
                     SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                             " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1=0)" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
-                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Conference + ")),";
+                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Conference + ")),";
                 }
 
                 if (pDataType == dataType.CasualSale)
                 {
                     SQLStr += " (CASE WHEN SdTransactions_1.Tax1 = 0 THEN 0 ELSE (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                             " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID and SdTransactions.Transactionid = sdtransactions_1.transactionid AND SdTransactions.Package_RateNameID IS NULL AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1<>0)" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
-                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Conference + ")) END),";
+                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Conference + ")) END),";
                 }
                 else
                 {
                     SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                             " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Package_RateNameID IS NULL AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1<>0)" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
-                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Conference + ")),";
+                            " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Conference + ")),";
                 }
 
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ExpenseTypeID IS NOT NULL" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID + 
                     " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart),";
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) WHERE SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.PaymentTypeID IS NOT NULL" +
-                    " AND (SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.Refund + " OR SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.DepositReversal + " OR SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.FloatReimbursement +
-                    " OR SdTransactions.PaymentTypeID = " + (int)SlPayment.PaymentTypes.BookingAmendment +
+                    " AND (SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.Refund + " OR SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.RefundBankTransfer + " OR SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCash +
+                    " OR SdTransactions.PaymentTypeID = " + (int)PaymentTypeConsts.RefundCreditCard +
                     " OR SdTransactions.PaymentTypeID IN (SELECT P.PaymentTypeID FROM SdlPaymentTypes P WITH (NOLOCK) WHERE P.ShowRefund=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + "))" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                     " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart),";
                 if (pDataType == dataType.CasualSale)
@@ -1312,7 +1312,7 @@ namespace TorteBex.Conference
 
                 SQLStr += " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK)" +
                         " ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Package_RateNameID IS NOT NULL AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" + getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
-                        " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)SdlProductType.ProductTypes.Conference + ")),";
+                        " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Accommodation + " AND SdlProductTypes.ProductTypeType<>" + (int)ProductTypeTypes.Conference + ")),";
             }
 
             if (pDataType==dataType.Reservations)

@@ -395,7 +395,7 @@ namespace TorteBex
                                 PackagesOnly = autoReport.ReportOption5,
                                 SplitGL = autoReport.ReportOption6,
                                 checkBoxBL = false,
-                                DayEndDate = await SdlAccountingExports.GetClosedAccountingDate(pID)
+                                DayEndDate = await SdlAccountingExports.GetClosedAccountingDate(pID, (int)ReportAccountingType.POS)
                             };
 
                             DailyRevenueVSBudget rvb = new DailyRevenueVSBudget();
@@ -407,8 +407,8 @@ namespace TorteBex
                             break;
                         case 3: //TrailBalance
                             var TBreportData = await DayEndAnalysisClass.TrailBalanceReport(pID, ReportAccountingType.DayEnd);
-                            TrailBalanceModel reportDataTableRows = TBreportData.TrailBalanceData;
-                            AccountingExportStruct exportDetails = TBreportData.AccountingExportDetails;
+                            TrailBalanceModel reportDataTableRows = TBreportData.Item1;
+                            AccountingExportStruct exportDetails = TBreportData.Item2;
 
                             var expandedDataForReport = new List<List<TrailBalanceRow>>();
 
@@ -417,8 +417,8 @@ namespace TorteBex
                                 if (trodr.Tag != null)
                                 {
                                     var SubItemData = await DayEndAnalysisClass.TrailBalancePrintReportSubItems(trodr, pID, ReportAccountingType.DayEnd, exportDetails);
-                                    List<TrailBalanceRow> SubDatalist = SubItemData.SubItems;
-                                    exportDetails = SubItemData.AccountingExportDetails;
+                                    List<TrailBalanceRow> SubDatalist = SubItemData.items;
+                                    exportDetails = SubItemData.reportdata;
                                     expandedDataForReport.Add(SubDatalist);
                                 }
                             }
@@ -534,7 +534,7 @@ namespace TorteBex
                     switch (autoReport.ReportID)
                     {
                         case 13: //Transaction Summary
-                            DateTime dateExported = await SdlAccountingExports.GetClosedAccountingDate(pID, ReportAccountingType.AccountingClosed, false);
+                            DateTime dateExported = await SdlAccountingExports.GetClosedAccountingDate(pID, (int)ReportAccountingType.AccountingClosed, false);
                             Infrastructure.Common.Models.ReportModel reportData = await new DebtorsReports().GetReport(DebtorsReports.DebtorType.All, autoReport.ReportOption1, pID, dateExported);
 
                             bytes = Converter.ConvertToExcel(reportData);
@@ -543,7 +543,7 @@ namespace TorteBex
                             var accountsExportedL = await SdlAccountingExports.loadAccountsExported(pID);
                             AccountingExportData accountsExportedD = accountsExportedL.Find(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate = pID > 1 ?
-                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, (int)ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -583,8 +583,7 @@ namespace TorteBex
 
                             var accSummaryDetail = new Infrastructure.Common.Structs.AccountingSummaryExportPrintingData
                             {
-                                itemData = reportDataTableRows,
-                                SubItemData = null
+                                itemData = reportDataTableRows
                             };
                             ExportDetail exportReportToPDF = new ExportDetail(pID, accSummaryDetail, -1);
                             bytes = exportReportToPDF.GetBytes();
@@ -593,7 +592,7 @@ namespace TorteBex
                             var accountsExportedL2 = await SdlAccountingExports.loadAccountsExported(1);
                             AccountingExportData accountsExportedD2 = accountsExportedL2.FirstOrDefault(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate2 = pID > 1 ?
-                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, (int)ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -615,7 +614,7 @@ namespace TorteBex
                             var accountsExportedL3 = await SdlAccountingExports.loadAccountsExported(1);
                             AccountingExportData accountsExportedD3 = accountsExportedL3.FirstOrDefault(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate3 = pID > 1 ?
-                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, (int)ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances
@@ -637,7 +636,7 @@ namespace TorteBex
                             var accountsExportedL4 = await SdlAccountingExports.loadAccountsExported(1);
                             AccountingExportData accountsExportedD4 = accountsExportedL4.FirstOrDefault(ex => ex.AccountingExportID == pID);
                             DateTime prevCloseDate4 = pID > 1 ?
-                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, ReportAccountingType.AccountingClosed, false) :
+                                        await SdlAccountingExports.GetClosedAccountingDate(pID - 1, (int)ReportAccountingType.AccountingClosed, false) :
                                         Methods.GetCurrentDate();
 
                             exportBalances = new AccountingExportBalances

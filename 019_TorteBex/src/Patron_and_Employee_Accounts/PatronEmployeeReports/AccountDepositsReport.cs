@@ -220,8 +220,8 @@ namespace TorteBex.Patron_and_Employee_Accounts
                               AND SdTransactions.ReservationID IS NOT NULL
                               AND SdlPaymentTypes.ShowRefund = " + DatabaseHandler.SQLBoolean(false) + @"
                               AND " + accounts + ".AccountTypeID IN (" +
-                               (int)LORDALIA_ACCOUNT_TYPE.Patron + @", " +
-                               (int)LORDALIA_ACCOUNT_TYPE.Employee + ") " +
+                               (int)AccountTypeConsts.Patron + @", " +
+                               (int)AccountTypeConsts.Staff + ") " +
                                @"AND SdTransactions." + dateField + " >= @StartDate AND SdTransactions." + dateField + " <= @EndDate " +
                               @"ORDER BY SdlPaymentTypes.Name, SdTransactions.DateCreated";
 

@@ -80,8 +80,8 @@ namespace TorteBex.Patron_and_Employee_Accounts
                     "INNER JOIN " + accounts + " WITH (NOLOCK) ON " + accounts + ".AccountID = SdInvoices.AccountID " +
                     "LEFT JOIN SdUsers users WITH (NOLOCK) ON users.UserID = SdInvoices.UserID " +
                     "WHERE SdInvoices.IsCancelled = " + DatabaseHandler.SQLBoolean(false) +
-                    " AND " + whereInvDate + " AND " + accounts + ".AccountTypeID IN (" + (int)LORDALIA_ACCOUNT_TYPE.Patron + ", " +
-                          (int)LORDALIA_ACCOUNT_TYPE.Employee + ") " +
+                    " AND " + whereInvDate + " AND " + accounts + ".AccountTypeID IN (" + (int)Infrastructure.Common.Enums.AccountTypeConsts.Patron + ", " +
+                          (int)Infrastructure.Common.Enums.AccountTypeConsts.Staff + ") " +
                                 @" AND SxInvoiceTransaction.IsCancelled = " + DatabaseHandler.SQLBoolean(false) +
                                 @" ORDER BY SdInvoices.InvoiceID, SdTransactions.ProductID, SdTransactions.LevyID, " +
                                 @"SdTransactions.ExpenseTypeID, SdTransactions.PaymentTypeID";

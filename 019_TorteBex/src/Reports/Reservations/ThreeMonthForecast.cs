@@ -306,10 +306,10 @@ namespace TorteBex.Reservations
 
                     addPeriodParameters(DB);
                     DB.AddParameter("@VenueID", System.Data.DbType.Int32, BelraBex.GarletorCache.ActiveVenue.VenueID, System.Data.ParameterDirection.Input);
-                    DB.AddParameter("@Accommodation", System.Data.DbType.Byte, (byte)BelraBex.Constant.ProductType.Accommodation, System.Data.ParameterDirection.Input);
-                    DB.AddParameter("@Conference", System.Data.DbType.Byte, (byte)BelraBex.Constant.ProductType.Conference, System.Data.ParameterDirection.Input);
-                    DB.AddParameter("@Blocked", System.Data.DbType.Int32, (int)BelraBex.ReservationStatusType.Blocked, System.Data.ParameterDirection.Input);
-                    DB.AddParameter("@Provisional", System.Data.DbType.Int32, (int)BelraBex.ReservationStatusType.Provisional, System.Data.ParameterDirection.Input);
+                    DB.AddParameter("@Accommodation", System.Data.DbType.Byte, (byte)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation, System.Data.ParameterDirection.Input);
+                    DB.AddParameter("@Conference", System.Data.DbType.Byte, (byte)Infrastructure.Common.Enums.ProductTypeTypes.Conference, System.Data.ParameterDirection.Input);
+                    DB.AddParameter("@Blocked", System.Data.DbType.Int32, (int)Infrastructure.Common.Enums.ReservationStatusConsts.Blocked, System.Data.ParameterDirection.Input);
+                    DB.AddParameter("@Provisional", System.Data.DbType.Int32, (int)Infrastructure.Common.Enums.ReservationStatusConsts.Provisional, System.Data.ParameterDirection.Input);
                     DB.AddParameter("@True", System.Data.DbType.Boolean, true, System.Data.ParameterDirection.Input);
                     DB.AddParameter("@False", System.Data.DbType.Boolean, false, System.Data.ParameterDirection.Input);
 

@@ -180,12 +180,12 @@ namespace TorteBex.Revenue
                             mPropBedRate = BelraBex.DBUtils.SQLObjectGetDecimal(dr[20]);
                             mPropBedVat = BelraBex.DBUtils.SQLObjectGetDecimal(dr[21]);
 
-                            foreach (BrameviaProductModel Product in BelraBex.GarletorCache.Products)
-                                if ((Product.IsActive) && (Product.VenueID == BelraBex.GarletorCache.ActiveVenue.VenueID) && ((BelraBex.BrameviaProduct.IsAccommodation(Product.ProductID))))
+                            foreach (SdhProductModel Product in BelraBex.GarletorCache.Products)
+                                if ((Product.IsActive) && (Product.VenueID == BelraBex.GarletorCache.ActiveVenue.VenueID) && ((BelraBex.SdhProduct.IsAccommodation(Product.ProductID))))
                                 {
                                     mMaxPossibleAccom += DateTime.DaysInMonth(mMonth.Year, mMonth.Month);
 
-                                    foreach (BrameviaProductTypeModel Type in BelraBex.GarletorCache.ProductTypes)
+                                    foreach (SdhProductTypeModel Type in BelraBex.GarletorCache.ProductTypes)
                                         if ((Product.ProductTypeID == Type.ProductTypeID))
                                         {
                                             mMaxPossiblePax += (double)Type.MaxPax;
@@ -316,12 +316,12 @@ namespace TorteBex.Revenue
                             mBudgetAccommodation = BelraBex.DBUtils.SQLObjectGetDecimal(dr[23]);
                             mBudgetDB = BelraBex.DBUtils.SQLObjectGetDecimal(dr[24]) * (-1);
 
-                            foreach (BrameviaProductModel Product in BelraBex.GarletorCache.Products)
-                                if ((Product.IsActive) && (Product.VenueID == BelraBex.GarletorCache.ActiveVenue.VenueID) && ((BelraBex.BrameviaProduct.IsAccommodation(Product.ProductID))))
+                            foreach (SdhProductModel Product in BelraBex.GarletorCache.Products)
+                                if ((Product.IsActive) && (Product.VenueID == BelraBex.GarletorCache.ActiveVenue.VenueID) && ((BelraBex.SdhProduct.IsAccommodation(Product.ProductID))))
                                 {
                                     mMaxPossibleAccom += DateTime.DaysInMonth(mMonth.Year, mMonth.Month);
 
-                                    foreach (BrameviaProductTypeModel Type in BelraBex.GarletorCache.ProductTypes)
+                                    foreach (SdhProductTypeModel Type in BelraBex.GarletorCache.ProductTypes)
                                         if ((Product.ProductTypeID == Type.ProductTypeID))
                                         {
                                             mMaxPossiblePax += (double)Type.MaxPax;
@@ -331,7 +331,7 @@ namespace TorteBex.Revenue
                                 }
                             mCol = 1;
                             mExcelView.setRowFontBold(mRow);
-                            mExcelView.setCellValue(mRow, mCol++, BelraBex.BrameviaProductType.GetProductTypeDescription(mProductTypeID));
+                            mExcelView.setCellValue(mRow, mCol++, BelraBex.SdhProductType.GetProductTypeDescription(mProductTypeID));
                             mExcelView.setCellValue(mRow, mCol++, "Actuals for " + mMonth.AddYears(-1).ToString("MM/yyyy"));
                             mExcelView.setCellValue(mRow, mCol++, (int)MActNoBookings);
                             mExcelView.setCellValue(mRow, mCol++, (int)MActAdults);

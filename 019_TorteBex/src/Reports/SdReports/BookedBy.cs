@@ -157,7 +157,7 @@ namespace TorteBex.Marketing
 
       if (!pComplimentary)
       {
-        lParameters = lParameters + " AND " + pTableAlias + "ReservationTypeID <>" + (int)SdhReservation.ReservationTypes.Complimentary;
+        lParameters = lParameters + " AND " + pTableAlias + "ReservationTypeID <>" + (int)Infrastructure.Common.Enums.ReservationTypes.Complimentary;
       }
 
       return lParameters;
@@ -258,7 +258,7 @@ namespace TorteBex.Marketing
                       + "GROUP BY rnR.DateArrival, rnR.DateDepart, rnR.ReservationID"
                       + ") rnR ON rnR.ReservationID=R.ReservationID "
                       + "WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID = "
-                      + (int)SdhReservation.ReservationStatuses.Out_of_service
+                      + (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService
                       + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false)
                       + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false)
                       + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true)
@@ -292,15 +292,15 @@ namespace TorteBex.Marketing
           "FROM SdReservations AS R WITH (NOLOCK) "
           + "INNER JOIN ("
             + "SELECT rnR.ReservationID, "
-              + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType <> " + (int)SdhProduct.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.TransferedFrom_ReservationID=rnR.ReservationID) AS singleAccomAmount, "
-              + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType = " + (int)SdhProduct.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.ReservationID=rnR.ReservationID) AS singleNonAccomAmount, "
+              + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType <> " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.TransferedFrom_ReservationID=rnR.ReservationID) AS singleAccomAmount, "
+              + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.ReservationID=rnR.ReservationID) AS singleNonAccomAmount, "
               + "CASE WHEN ((@StartDate <= rnR.DateArrival) AND (@EndDate >= rnR.DateDepart)) THEN SUM(DATEDIFF(DAY, rnR.DateArrival, rnR.DateDepart)) ELSE CASE WHEN ((@StartDate > rnR.DateArrival) AND (@EndDate < rnR.DateDepart)) THEN SUM(DATEDIFF(DAY, @StartDate, @EndDate) + 1) ELSE CASE WHEN (@StartDate <= rnR.DateArrival) THEN SUM(DATEDIFF(DAY, rnR.DateArrival, @EndDate) + 1) ELSE CASE WHEN (@EndDate >= rnR.DateArrival) THEN SUM(DATEDIFF(DAY, @StartDate, rnR.DateDepart)) ELSE SUM(DATEDIFF(DAY, rnR.DateArrival, rnR.DateDepart)) END END END END AS singleRN, "
               + "CASE WHEN ((@StartDate <= rnR.DateArrival) AND (@EndDate >= rnR.DateDepart)) THEN SUM((rnR.Adults + rnR.Child1 + rnR.Child2 + rnR.Child3) * DATEDIFF(DAY, rnR.DateArrival, rnR.DateDepart)) ELSE CASE WHEN ((@StartDate > rnR.DateArrival) AND (@EndDate < rnR.DateDepart)) THEN SUM((rnR.Adults + rnR.Child1 + rnR.Child2 + rnR.Child3) * (DATEDIFF(DAY, @StartDate, @EndDate) + 1)) ELSE CASE WHEN (@StartDate <= rnR.DateArrival) THEN SUM((rnR.Adults + rnR.Child1 + rnR.Child2 + rnR.Child3) * (DATEDIFF(DAY, rnR.DateArrival, @EndDate) + 1)) ELSE CASE WHEN (@EndDate >= rnR.DateArrival) THEN SUM((rnR.Adults + rnR.Child1 + rnR.Child2 + rnR.Child3) * DATEDIFF(DAY, @StartDate, rnR.DateDepart)) ELSE SUM((rnR.Adults + rnR.Child1 + rnR.Child2 + rnR.Child3) * DATEDIFF(DAY, rnR.DateArrival, rnR.DateDepart)) END END END END AS singleBN, "
               + "SUM(rnR.Adults + rnR.Child1 + rnR.Child2 + rnR.Child3) AS pax "
               + "FROM SdReservations AS rnR WITH (NOLOCK) GROUP BY rnR.DateArrival, rnR.DateDepart, rnR.ReservationID"
           +") rnR ON rnR.ReservationID=R.ReservationID "
           + "WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID <> "
-          + (int)SdhReservation.ReservationStatuses.Out_of_service
+          + (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService
           + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false)
           + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false)
           + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true)
@@ -448,11 +448,11 @@ namespace TorteBex.Marketing
            + "CASE WHEN ((@StartDate <= R.DateArrival) AND (@EndDate >= R.DateDepart)) THEN (DATEDIFF(DAY, R.DateArrival, R.DateDepart)) ELSE CASE WHEN ((@StartDate > R.DateArrival) AND (@EndDate < R.DateDepart)) THEN (DATEDIFF(DAY, @StartDate, @EndDate) + 1) ELSE CASE WHEN (@StartDate <= R.DateArrival) THEN (DATEDIFF(DAY, R.DateArrival, @EndDate) + 1) ELSE CASE WHEN (@EndDate >= R.DateArrival) THEN (DATEDIFF(DAY, @StartDate, R.DateDepart)) ELSE (DATEDIFF(DAY, R.DateArrival, R.DateDepart)) END END END END AS singleRN, "
            + "CASE WHEN ((@StartDate <= R.DateArrival) AND (@EndDate >= R.DateDepart)) THEN ((R.Adults + R.Child1 + R.Child2 + R.Child3) * DATEDIFF(DAY, R.DateArrival, R.DateDepart)) ELSE CASE WHEN ((@StartDate > R.DateArrival) AND (@EndDate < R.DateDepart)) THEN ((R.Adults + R.Child1 + R.Child2 + R.Child3) * (DATEDIFF(DAY, @StartDate, @EndDate) + 1)) ELSE CASE WHEN (@StartDate <= R.DateArrival) THEN ((R.Adults + R.Child1 + R.Child2 + R.Child3) * (DATEDIFF(DAY, R.DateArrival, @EndDate) + 1)) ELSE CASE WHEN (@EndDate >= R.DateArrival) THEN ((R.Adults + R.Child1 + R.Child2 + R.Child3) * DATEDIFF(DAY, @StartDate, R.DateDepart)) ELSE ((R.Adults + R.Child1 + R.Child2 + R.Child3) * DATEDIFF(DAY, R.DateArrival, R.DateDepart))  END END END END AS singleBN, "
            + "(R.Adults + R.Child1 + R.Child2 + R.Child3) AS pax,"
-           + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType <> " + (int)SdhProduct.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.TransferedFrom_ReservationID=R.ReservationID) AS singleAccomAmount,"
-           + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType = " + (int)SdhProduct.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.ReservationID=R.ReservationID) AS singleNonAccomAmount "
+           + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType <> " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.TransferedFrom_ReservationID=R.ReservationID) AS singleAccomAmount,"
+           + "(SELECT SUM(T.Amount) FROM SdTransactions T WITH (NOLOCK) WHERE (T.DateEffective >= @StartDate AND T.DateEffective <= @EndDate) AND T.ProductID IN (SELECT P.ProductID FROM SdlProducts AS P WITH (NOLOCK) WHERE P.ProductTypeID IN (SELECT pT.ProductTypeID FROM SdlProductTypes AS pT WITH (NOLOCK) WHERE pT.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ")) AND T.Cancel_TransactionID IS NULL AND T.ReservationID=R.ReservationID) AS singleNonAccomAmount "
            + "FROM SdReservations AS R WITH (NOLOCK) " +
           " WHERE R.DateArrival <= @EndDate AND R.DateDepart >=@StartDate AND R.ReservationStatusID <> "
-          + (int)SdhReservation.ReservationStatuses.Out_of_service
+          + (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService
           + " AND R.IsConfRoom = " + DatabaseHandler.SQLBoolean(false)
           + " AND R.IsConference = " + DatabaseHandler.SQLBoolean(false)
           + " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true)

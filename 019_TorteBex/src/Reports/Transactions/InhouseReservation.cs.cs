@@ -195,10 +195,10 @@ namespace TorteBex.Transactions
                                 + $@" AND SdTransactions.ReservationID IN "
                                 + $@" (SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE "
                                 + $@" IsActive = {DatabaseHandler.SQLBoolean(true)}"
-                                + $@"     AND ReservationStatusID = {Convert.ToInt32(ReservationManagement.ReservationStatusEnum.InHouse)}"
+                                + $@"     AND ReservationStatusID = {Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatusEnum.InHouse)}"
                                 + $@"     AND ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) "
                                 + $@"                        RIGHT OUTER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID "
-                                + $@"                        WHERE GarletorProductTypes.ProductTypeType = {Convert.ToInt32(ProductTypeEnum.RoomProduct)}"
+                                + $@"                        WHERE GarletorProductTypes.ProductTypeType = {Convert.ToInt32(Infrastructure.Common.Enums.ProductTypeTypes.Accommodation)}"
                                 + $@"                       AND GarletorProducts.ProductID IS NOT NULL))";
 
                 List<DBParam> param = new List<DBParam>();

@@ -629,7 +629,7 @@ namespace TorteBex.Transactions
              " AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID="+GarletorCache.ActiveVenue.VenueID.ToString()+" "+
               "AND SdTransactions.ReservationID IN " +
                  " (SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE  IsActive = " + DatabaseHandler.SQLBoolean(true) +
-                 "     AND ReservationStatusID = " + (int)RESERVATION_TYPE.Inhouse + "     AND ProductID IN (SELECT ProductID FROM GarletorProducts                        WITH (NOLOCK) RIGHT OUTER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID                        WHERE GarletorProductTypes.ProductTypeType = " + (int)PRODUCT_TYPE_TYPE.Accommodation +
+                 "     AND ReservationStatusID = " + (int)ReservationStatusConsts.InHouse + "     AND ProductID IN (SELECT ProductID FROM GarletorProducts                        WITH (NOLOCK) RIGHT OUTER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID                        WHERE GarletorProductTypes.ProductTypeType = " + (int)ProductTypeTypes.Accommodation +
                  "                       AND GarletorProducts.ProductID IS NOT NULL))";
 
                 DBParam aParam;

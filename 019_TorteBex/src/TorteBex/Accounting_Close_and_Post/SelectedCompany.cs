@@ -23,11 +23,11 @@ namespace TorteBex.Accounting_Close_and_Post
             string header = "Accounting Exports Report";
             List<string> description = new List<string>();
             description.Add("This report shows all the data that was exported to your accounting system for the selected period that was closed off");
-            DateTime closedDate = await SdlAccountingExports.GetClosedAccountingDate(pExportId);
+            DateTime closedDate = await SdlAccountingExports.GetClosedAccountingDate(pExportId, (int)Infrastructure.Common.Enums.ReportAccountingType.CloseAndPost);
             DateTime previousCloseDate = closedDate;
             if (pExportId > 1)
             {
-                previousCloseDate = await SdlAccountingExports.GetClosedAccountingDate(pExportId - 1);
+                previousCloseDate = await SdlAccountingExports.GetClosedAccountingDate(pExportId - 1, (int)Infrastructure.Common.Enums.ReportAccountingType.CloseAndPost);
             }
             List<string> subHeader = new List<string>();
             subHeader.Add("Period Closed Off : " + (pExportId != 1 ? (previousCloseDate.AddSeconds(1)).ToString() + " to " + closedDate.ToString() : "Up until " + closedDate.ToString()));
@@ -127,7 +127,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 excelView.setCellValue(mRow, mCol, "Amount (Incl.)");
 
                 List<JObject> mObjList = new List<JObject>();
-                mObjList = (await SdlAccountingExports.TaxInvoices(false, mReportType != reportType.Summary, start, exportID, mSelectedAccountID)).RetObjList;
+                mObjList = (await SdlAccountingExports.TaxInvoices(false, mReportType != reportType.Summary, start, exportID, mSelectedAccountID)).Item2;
 
                 bool oneLine = mReportType != reportType.Detailed && pSummarise;
                 foreach (JObject mObj in mObjList)
@@ -217,7 +217,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 }
 
                 mObjList = new List<JObject>();
-                mObjList = (await SdlAccountingExports.RetainedCredits(false, mObjList, start, exportID, mSelectedAccountID)).RetObjList;
+                mObjList = (await SdlAccountingExports.RetainedCredits(false, mObjList, start, exportID, mSelectedAccountID)).Item2;
 
                 List<string> mNames = new List<string>();
                 foreach (JObject mObj in mObjList)
@@ -323,7 +323,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 mRow++;
 
                 mObjList = new List<JObject>();
-                mObjList = (await SdlAccountingExports.Payments(false, mObjList, start, pExportId, mSelectedAccountID, false)).RetObjList;
+                mObjList = (await SdlAccountingExports.Payments(false, mObjList, start, pExportId, mSelectedAccountID, false)).Item2;
 
                 getPayments(true, ref mRow, ref mCol, excelView, mObjList, ref AccGrandTotal, pCloseDate);
                 mRow++;
@@ -364,7 +364,7 @@ namespace TorteBex.Accounting_Close_and_Post
                         mPayId = Convert.ToInt32(mObj["PaymentTypeID"]);
                         if (SdlPaymentType.IsRefund(mPayId))
                         {
-                            if (mPayId != (int)SdlPaymentType.PaymentTypeId.RestitutionReject || (Decimal.MinusOne * Convert.ToDecimal(mObj["Total"]) > 0))
+                            if (mPayId != (int)Infrastructure.Common.Enums.PaymentTypeConsts.RetainedCredit || (Decimal.MinusOne * Convert.ToDecimal(mObj["Total"]) > 0))
                             {
                                 mRow++;
                                 mCol = 1;
@@ -409,7 +409,7 @@ namespace TorteBex.Accounting_Close_and_Post
                     {
                         mExpId = Convert.ToInt32(mObj["ExpenseTypeID"]);
 
-                        if (Convert.ToInt32(mObj["PaymentTypeID"]) <= 0 && (mExpId == (int)SdlPaymentType.SpecialExpense.gratuityFood || mExpId == (int)SdlPaymentType.SpecialExpense.gratuityGross || mExpId == (int)SdlPaymentType.SpecialExpense.gratuityRelief))
+                        if (Convert.ToInt32(mObj["PaymentTypeID"]) <= 0 && (mExpId == (int)Infrastructure.Common.Enums.ExpenseTypeConsts.GratuityPaidCash || mExpId == (int)Infrastructure.Common.Enums.ExpenseTypeConsts.GratuityPaidCreditCard || mExpId == (int)Infrastructure.Common.Enums.ExpenseTypeConsts.GratuityPaidBankTransfer))
                         {
                             if (!refundIsSet)
                             {
@@ -493,7 +493,7 @@ namespace TorteBex.Accounting_Close_and_Post
                         mExpId = Convert.ToInt32(mObj["ExpenseTypeID"]);
 
 
-                        if (Convert.ToInt32(mObj["PaymentTypeID"]) <= 0 && mExpId == (int)SdlPaymentType.SpecialExpense.commission)
+                        if (Convert.ToInt32(mObj["PaymentTypeID"]) <= 0 && mExpId == (int)Infrastructure.Common.Enums.ExpenseTypeConsts.Commissions)
                         {
                             mRow++;
                             mCol = 1;
@@ -541,7 +541,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 excelView.setCellValue(mRow, mCol, "Amount (Incl.)");
 
                 mObjList = new List<JObject>();
-                mObjList = (await SdlAccountingExports.ExpenseAllocations(false, mObjList, start, pExportId, mSelectedAccountID)).RetObjList;
+                mObjList = (await SdlAccountingExports.ExpenseAllocations(false, mObjList, start, pExportId, mSelectedAccountID)).Item2;
 
                 grandTotal = 0;
                 foreach (JObject mObj in mObjList)
@@ -597,7 +597,7 @@ namespace TorteBex.Accounting_Close_and_Post
 
                 mObjList = new List<JObject>();
                 List<JObject> mObjListStock = new List<JObject>();
-                mObjList = (await SdlAccountingExports.CreditNotes(false, mObjList, mObjListStock, mReportType != reportType.Summary, start, pExportId, mSelectedAccountID, false, true)).RetObjList;
+                mObjList = (await SdlAccountingExports.CreditNotes(false, mObjList, mObjListStock, mReportType != reportType.Summary, start, pExportId, mSelectedAccountID, false, true)).Item2;
                 grandTotal = 0;
                 foreach (JObject mObj in mObjList)
                 {
@@ -655,7 +655,7 @@ namespace TorteBex.Accounting_Close_and_Post
                 excelView.setCellValue(mRow, mCol, "Amount (Incl.)");
 
                 mObjList = new List<JObject>();
-                mObjList = (await SdlAccountingExports.SupplierInvoices(pPosted: false, pObjList: mObjList, pExportID: start, pPeriodNumber: pExportId, pAccountID: mSelectedAccountID, pGenerateAccPayCore: true)).RetObjList;
+                mObjList = (await SdlAccountingExports.SupplierInvoices(false, mObjList, start, pExportId, mSelectedAccountID, true)).pObjList;
                 grandTotal = 0;
                 foreach (JObject mObj in mObjList)
                 {
@@ -807,9 +807,9 @@ namespace TorteBex.Accounting_Close_and_Post
                     mPayId = Convert.ToInt32(mObj["PaymentTypeID"]);
                     if (mPayId > 0)
                     {
-                        if (mPayId == (int)SdlPaymentType.PaymentTypeId.RestitutionReject || !SdlPaymentType.IsRefund(mPayId))
+                        if (mPayId == (int)Infrastructure.Common.Enums.PaymentTypeConsts.RetainedCredit || !SdlPaymentType.IsRefund(mPayId))
                         {
-                            if (mPayId == (int)SdlPaymentType.PaymentTypeId.RestitutionReject && (Decimal.MinusOne * Convert.ToDecimal(mObj["Total"]) > 0))
+                            if (mPayId == (int)Infrastructure.Common.Enums.PaymentTypeConsts.RetainedCredit && (Decimal.MinusOne * Convert.ToDecimal(mObj["Total"]) > 0))
                             {
                                 continue;
                             }

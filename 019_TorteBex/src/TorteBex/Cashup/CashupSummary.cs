@@ -339,7 +339,7 @@ namespace TorteBex.Cashup
                 //POS PAYMENTS
                 decimal payoutsTotal = 0;
                 decimal cashTotal = 0;
-                if (await BelraBex.Devices.MayExecuteApp((int)TouchControl.POS))
+                if (await BelraBex.Devices.MayExecuteApp((int)ShAppTypes.POS))
                 {
                     mExcel.setCellValue(row, 1, "POS");
                     mExcel.setRowFontBold(row);
@@ -406,9 +406,9 @@ namespace TorteBex.Cashup
                 }
 
                 //RESERVATION PAYMENTS
-                bool BackOfficeOrReservations = await BelraBex.Devices.MayExecuteApp((int)TouchControl.BackOffice);
+                bool BackOfficeOrReservations = await BelraBex.Devices.MayExecuteApp((int)ShAppTypes.BackOffice);
                 if (!BackOfficeOrReservations)
-                    BackOfficeOrReservations = await BelraBex.Devices.MayExecuteApp((int)TouchControl.WebReservations);
+                    BackOfficeOrReservations = await BelraBex.Devices.MayExecuteApp((int)ShAppTypes.WEB);
                 if (BackOfficeOrReservations)
                 {
                     dt = await getSummaryReportNewDataTable(summaryReportTransType.Payments, pUserID, pCashUpID, transFilter.Reservations);
@@ -473,7 +473,7 @@ namespace TorteBex.Cashup
                     temptotal += BelraBex.DBUtils.SQLObjectGetDecimal(product[3]);
 
                 // Only show if there were some account payments
-                if ((await BelraBex.SdhUserSecurity.UserMayExecute(pActiveUserID, (int)TouchControl.CashUpAllUsers)) && temptotal != 0)
+                if ((await BelraBex.SdhUserSecurity.UserMayExecute(pActiveUserID, 301 /* cash up for all users, as BelraBexCashups checks it */)) && temptotal != 0)
                 {
                     mExcel.setCellValue(row, 1, "Accounts");
                     mExcel.setRowFontBold(row);
@@ -513,7 +513,7 @@ namespace TorteBex.Cashup
                 }
 
                 //CONFERENCE PAYMENTS
-                if (await BelraBex.Devices.MayExecuteApp((int)TouchControl.WebReservations))
+                if (await BelraBex.Devices.MayExecuteApp((int)ShAppTypes.WEB))
                 {
                     dt = await getSummaryReportNewDataTable(summaryReportTransType.Payments, pUserID, pCashUpID, transFilter.Conference);
 
@@ -573,7 +573,7 @@ namespace TorteBex.Cashup
                 row++;
 
                 //POS GRATUITIES
-                if (await BelraBex.Devices.MayExecuteApp((int)TouchControl.POS))
+                if (await BelraBex.Devices.MayExecuteApp((int)ShAppTypes.POS))
                 {
                     mExcel.setCellValue(row, 1, "POS");
                     mExcel.setRowFontBold(row);
@@ -605,7 +605,7 @@ namespace TorteBex.Cashup
                 row++;
 
                 //RESERVATION GRATUITIES
-                if (await BelraBex.Devices.MayExecuteApp((int)TouchControl.BackOffice))
+                if (await BelraBex.Devices.MayExecuteApp((int)ShAppTypes.BackOffice))
                 {
                     mExcel.setCellValue(row, 1, "Reservations");
                     mExcel.setRowFontBold(row);
@@ -641,7 +641,7 @@ namespace TorteBex.Cashup
                 foreach (DataRow product in dt.Rows)
                     temptotal += BelraBex.DBUtils.SQLObjectGetDecimal(product[3]);
 
-                if ((await BelraBex.SdhUserSecurity.UserMayExecute(pActiveUserID, (int)TouchControl.CashUpAllUsers)) || temptotal != 0)
+                if ((await BelraBex.SdhUserSecurity.UserMayExecute(pActiveUserID, 301 /* cash up for all users, as BelraBexCashups checks it */)) || temptotal != 0)
                 {
                     mExcel.setCellValue(row, 1, "Accounts");
                     mExcel.setRowFontBold(row);
@@ -1101,14 +1101,14 @@ namespace TorteBex.Cashup
                     localSql += " AND PosTabID IS NULL AND ReservationID IS NOT NULL AND Conf_ReservationID IS NULL";
                     if (!pUser.CommInclResExtras)
                     {
-                        localSql += " AND SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeType=" + ((int)ProductXTypes.Room).ToString() + "))";
+                        localSql += " AND SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeType=" + ((int)ProductTypeTypes.Room).ToString() + "))";
                     }
                     break;
                 case ExpenseTypeConsts.Conferences_Commission:
                     localSql += " AND PosTabID IS NULL AND Conf_ReservationID IS NOT NULL";
                     if (!pUser.CommInclConfExtras)
                     {
-                        localSql += " AND SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeType=" + ((int)ProductXTypes.Conference).ToString() + "))";
+                        localSql += " AND SdTransactions.ProductID IN (SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM SdlProductTypes WHERE SdlProductTypes.ProductTypeType=" + ((int)ProductTypeTypes.Conference).ToString() + "))";
                     }
                     break;
             }

@@ -90,7 +90,7 @@ namespace TorteBex.Companies
                             "INNER JOIN SdInvoices WITH (NOLOCK) ON SdInvoices.InvoiceID = SxInvoiceTransaction.InvoiceID " +
                             "LEFT OUTER JOIN " + accounttable + " WITH (NOLOCK) ON " + accounttable + ".AccountID = SdInvoices.AccountID " +
                             "WHERE SdInvoices.IsCancelled = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND " +
-                            datefiltercondition + " AND SdInvoices.AccountID IS NOT NULL AND " + accounttable + ".AccountTypeID <> " + (int)enumAccountType.Guest + " AND " + accounttable + ".AccountTypeID <> " + (int)enumAccountType.Supplier +
+                            datefiltercondition + " AND SdInvoices.AccountID IS NOT NULL AND " + accounttable + ".AccountTypeID <> " + (int)Infrastructure.Common.Enums.AccountTypeConsts.Patron + " AND " + accounttable + ".AccountTypeID <> " + (int)Infrastructure.Common.Enums.AccountTypeConsts.Supplier +
                             " AND SxInvoiceTransaction.IsCancelled = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) +
                             " ORDER BY SdInvoices.InvoiceID, SdTransactions.ProductID, SdTransactions.LevyID, SdTransactions.ExpenseTypeID, SdTransactions.PaymentTypeID";
 

@@ -75,11 +75,11 @@ namespace TorteBex.Companies
                        " AND " +
                        BelraBex.GarletorCache.GetSharedTableName("SdAccounts") +
                        ".AccountTypeID <> " + 
-                       (int)BelraBex.ClassEnumerators.AccountType.Personal + 
+                       (int)Infrastructure.Common.Enums.AccountTypeConsts.Patron + 
                        " AND " +
                        BelraBex.GarletorCache.GetSharedTableName("SdAccounts") +
                        ".AccountTypeID <> " + 
-                       (int)BelraBex.ClassEnumerators.AccountType.Journal;
+                       (int)Infrastructure.Common.Enums.AccountTypeConsts.Staff;
 
             joinStr = " LEFT OUTER JOIN " + BelraBex.GarletorCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) ON " 
                 + BelraBex.GarletorCache.GetSharedTableName("SdAccounts") 
@@ -126,7 +126,7 @@ namespace TorteBex.Companies
             {
                 selectStr = "(SELECT GarletorPaymentTypes.Name FROM GarletorPaymentTypes WITH (NOLOCK) WHERE GarletorPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID) AS Payment, ";
                 filterStr = " AND (SdTransactions.PaymentTypeID IS NOT NULL AND SdTransactions.PaymentTypeID <> " 
-                    + (int)BelraBex.ClassEnumerators.PaymentType.Refund 
+                    + (int)Infrastructure.Common.Enums.PaymentTypeConsts.Refund 
                     + ") ";
                 printUninvoicedHeader("Payments");
                 if (await uninvoicedTransactions(mStartDate, mEndDate, selectStr, whereStr + filterStr, joinStr, orderStr, false))

@@ -85,13 +85,13 @@ namespace TorteBex.Conference
                                 "Nm.GroupName " +
                                 "FROM SdReservations Ra WITH (NOLOCK) " +
                                 "LEFT JOIN (SELECT Conf_ReservationID, Responsible_UserID, ROW_NUMBER() OVER (PARTITION BY Conf_ReservationID ORDER BY ReservationID) AS RowNo " +
-                                "FROM SdReservations WITH (NOLOCK) WHERE IsConference=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND IsConfRoom <>" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND ReservationStatusID=" + (int)enumReservationStatus.OutOfService + ") Rb ON Rb.Conf_ReservationID=Ra.Conf_ReservationID AND Rb.RowNo=1 " +
+                                "FROM SdReservations WITH (NOLOCK) WHERE IsConference=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND IsConfRoom <>" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND ReservationStatusID=" + (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService + ") Rb ON Rb.Conf_ReservationID=Ra.Conf_ReservationID AND Rb.RowNo=1 " +
                                 "LEFT JOIN SdReservations Cf WITH (NOLOCK) ON Cf.ReservationID=Ra.Conf_ReservationID " +
                                 "LEFT JOIN (SELECT Nr.Conf_ReservationID, Nr.GroupName, ROW_NUMBER() OVER (PARTITION BY Nr.Conf_ReservationID ORDER BY Nr.ReservationID) AS RowNo FROM SdReservations Nr WITH (NOLOCK) WHERE " +
                                 "Nr.Conf_ReservationID IN (SELECT Rw.Conf_ReservationID FROM SdReservations Rw WITH (NOLOCK) WHERE Rw.IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND Rw.IsConfRoom=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND Rw.DateDepart>=@DateArrivalStart AND Rw.DateArrival<=@DateArrivalEnd)) Nm " +
                                 "ON Nm.Conf_ReservationID=Ra.Conf_ReservationID AND Nm.RowNo=1 " +
                                  "WHERE Ra.IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND Ra.IsConfRoom=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) +
-                                (!mInclOutOfService ? " AND Ra.ReservationStatusID <> " + (int)enumReservationStatus.OutOfService + "" : "") +
+                                (!mInclOutOfService ? " AND Ra.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService + "" : "") +
                                 " AND Ra.DateDepart>=@DateArrivalStart AND Ra.DateArrival<=@DateArrivalEnd";
 
             List<DBParam> dbParams = new List<DBParam>
@@ -119,13 +119,13 @@ namespace TorteBex.Conference
                 confTypeID = DBUtils.SQLObjectGetId(row[6]);
 
 
-                temp.resID = DBUtils.SQLObjectGetId(row[7]) == (int)enumReservationStatus.OutOfService ? -1 : resID;
-                temp.name = DBUtils.SQLObjectGetId(row[7]) == (int)enumReservationStatus.OutOfService ? "Out of Service" : resID > 0 && row[10] != System.DBNull.Value ? row[10].ToString() : "";
+                temp.resID = DBUtils.SQLObjectGetId(row[7]) == (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService ? -1 : resID;
+                temp.name = DBUtils.SQLObjectGetId(row[7]) == (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService ? "Out of Service" : resID > 0 && row[10] != System.DBNull.Value ? row[10].ToString() : "";
                 temp.pax = "";
                 temp.startTime = DBUtils.SQLObjectGetString(row[8]);
                 temp.endTime = DBUtils.SQLObjectGetString(row[9]);
 
-                if (DBUtils.SQLObjectGetId(row[7]) != (int)enumReservationStatus.OutOfService)
+                if (DBUtils.SQLObjectGetId(row[7]) != (int)Infrastructure.Common.Enums.EReservationStatusType.OutOfService)
                 {
                     pax = Convert.ToInt16(row[2]).ToString();
                     if (DBUtils.SQLObjectGetString(row[2]) != null)

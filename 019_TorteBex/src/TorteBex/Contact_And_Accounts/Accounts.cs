@@ -80,56 +80,56 @@ namespace TorteBex.Contact_And_Accounts
                 }
             }
 
-            whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.eNull.GetHashCode();
+            whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Venue.GetHashCode();
 
             if (!pParams.CustomerCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.Customer.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Patron.GetHashCode();
             }
 
             if (!pParams.EmployeeCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.Employee.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Staff.GetHashCode();
             }
 
             if (!pParams.TravelAgentCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.LocalAgent.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.TravelAgent.GetHashCode();
             }
 
             if (!pParams.TourOperatorCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.TourOperator.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.TourOperator.GetHashCode();
             }
 
             if (!pParams.IntTourOperatorCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.IntTourOperator.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.IntTourOperator.GetHashCode();
             }
 
             if (!pParams.CompanyCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.Company.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Company.GetHashCode();
             }
 
             if (!pParams.OtherCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.Other.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Other.GetHashCode();
             }
 
             if (!pParams.PCOCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.PermanentClient.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.PCO.GetHashCode();
             }
 
             if (!pParams.SupplierCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.Supplier.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Supplier.GetHashCode();
             }
 
             if (!pParams.InternetChannelCheckBox)
             {
-                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + EnumHandler.AccountType.InternetChannel.GetHashCode();
+                whereStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + AccountTypeConsts.Portal_Channel.GetHashCode();
             }
 
             if (isActive)

@@ -957,11 +957,11 @@ namespace TorteBex.Day_End
                     foreach (DataRow row1 in dataSetTable1.Rows)
                     {
                         tPRD = DBUtils.SQLObjectGetDecimal(row1[2]) + DBUtils.SQLObjectGetDecimal(row1[3]); //Amount + Reversals
-                        int paymentTypeID = DBUtils.SQLObjectGetId(row1[4]);
+                        int rowPaymentTypeID = DBUtils.SQLObjectGetId(row1[4]);
 
-                        if (paymentTypeID == (int)PaymentTypes.Supplier_Payment)
+                        if (rowPaymentTypeID == (int)PaymentTypes.Supplier_Payment)
                             payoutsTotal += tPRD;
-                        else if (paymentTypeID == (int)PaymentTypes.Cash)
+                        else if (rowPaymentTypeID == (int)PaymentTypes.Cash)
                             cashTotal += tPRD;
                         else if (!printedCashbalance && payoutsTotal > 0)
                         {

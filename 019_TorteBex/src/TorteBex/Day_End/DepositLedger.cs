@@ -88,12 +88,12 @@ namespace TorteBex.Day_End
                         row1.Cells.Add(mBuilder.NewCell(_article1.DR, -1, ReportModel.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.XLDrawingHorizontalAlignment.right, "General"));
                         row1.Cells.Add(mBuilder.NewCell(_article1.CR, -1, ReportModel.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.XLDrawingHorizontalAlignment.right, "General"));
 
-                        if (_article1.TransTypeID == tranType.Revenue)
+                        if (_article1.TransTypeID == tranType.charges)
                         {
                             row1.Style.FontColor = "green";
                         }
                         else if (_article1.TransTypeID == tranType.Payment) { row1.Style.FontColor = "blue"; }
-                        else if (_article1.TransTypeID == tranType.Refund)
+                        else if (_article1.TransTypeID == tranType.CreditActual)
                         { row1.Style.FontColor = "orange"; }
                         Rows.Add(row1);
                     }

@@ -582,15 +582,15 @@ namespace TorteBex.Day_End
                             pIsChecked: false));
 #endregion
 
-                        if (inner.TransTypeID == tranType.FC)
+                        if (inner.TransTypeID == tranType.charges)
                         {
                             RowTrailBalance.Style.FontColor = "green";
                         }
-                        else if (inner.TransTypeID == tranType.FCT)
+                        else if (inner.TransTypeID == tranType.payments)
                         {
                             RowTrailBalance.Style.FontColor = "blue";
                         }
-                        else if (inner.TransTypeID == tranType.FDC)
+                        else if (inner.TransTypeID == tranType.CreditActual)
                         {
                             RowTrailBalance.Style.FontColor = "orange";
                         }

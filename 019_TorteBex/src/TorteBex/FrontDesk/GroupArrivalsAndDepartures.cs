@@ -45,9 +45,9 @@ namespace TorteBex.FrontDesk
             this.mCol = 1;
             if (pArrival == true)
             {
-                str = " AND SdReservations.Group_ReservationID IS NOT NULL AND SdReservations.DateArrival>=@Date1 AND SdReservations.DateArrival<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)ReservationStatuses.Cancelled).ToString();
+                str = " AND SdReservations.Group_ReservationID IS NOT NULL AND SdReservations.DateArrival>=@Date1 AND SdReservations.DateArrival<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString();
                 if (pCheckResStatus == true)
-                    str = str + " AND SdReservations.ReservationStatusID<" + ((int)ReservationStatuses.InHouse).ToString();
+                    str = str + " AND SdReservations.ReservationStatusID<" + ((int)Infrastructure.Common.Enums.ReservationStatuses.InHouse).ToString();
                 pOrderByStr = " Order By SdReservations.GroupName ASC, SdReservations.DateArrival ASC";
                 this.mExcelView.setRowFontBold(this.mRow);
                 this.mExcelView.setCellValue(this.mRow, this.mCol, (object)"Arrivals");
@@ -59,9 +59,9 @@ namespace TorteBex.FrontDesk
             }
             if (pDeparture == true)
             {
-                str = " AND SdReservations.Group_ReservationID IS NOT NULL AND SdReservations.DateDepart>=@Date1 AND SdReservations.DateDepart<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)ReservationStatuses.Cancelled).ToString();
+                str = " AND SdReservations.Group_ReservationID IS NOT NULL AND SdReservations.DateDepart>=@Date1 AND SdReservations.DateDepart<=@Date2 AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString();
                 if (pCheckResStatus == true)
-                    str = str + " AND SdReservations.ReservationStatusID=" + ((int)ReservationStatuses.InHouse).ToString();
+                    str = str + " AND SdReservations.ReservationStatusID=" + ((int)Infrastructure.Common.Enums.ReservationStatuses.InHouse).ToString();
                 pOrderByStr = " Order By SdReservations.GroupName ASC, SdReservations.DateArrival ASC";
                 this.mExcelView.setRowFontBold(this.mRow);
                 this.mExcelView.setCellValue(this.mRow, this.mCol, (object)"Departures");
@@ -101,7 +101,7 @@ namespace TorteBex.FrontDesk
                 "FROM SdReservations WITH (NOLOCK) " +
                 " LEFT OUTER JOIN GarletorProducts WITH (NOLOCK) ON SdReservations.ProductID = GarletorProducts.ProductID" +
                 " WHERE  SdReservations.IsActive= " +
-                DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID<>" + ((int)ReservationStatuses.Cancelled).ToString() + " AND SdReservations.ProductID IS NOT NULL" + pWhereStr + pOrderByStr;
+                DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() + " AND SdReservations.ProductID IS NOT NULL" + pWhereStr + pOrderByStr;
             List<DBParam> pParams = new List<DBParam>();
             DBParam dbParams1 = new DBParam();
             dbParams1.Name = "@Date1";
@@ -739,7 +739,7 @@ namespace TorteBex.FrontDesk
 
         public static string getAccomAmountSumSQLStr(DateTime pStartDate, DateTime pEndDate, string pWhereStr, bool pEffectiveDate)
         {
-            return "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID  INNER JOIN GarletorProducts WITH (NOLOCK) ON SdTransactions.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID WHERE GarletorProductTypes.ProductTypeType <> " + ((int)EProdType.ProductTypeItem).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() + " " + pWhereStr + " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
+            return "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID  INNER JOIN GarletorProducts WITH (NOLOCK) ON SdTransactions.ProductID=GarletorProducts.ProductID INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID WHERE GarletorProductTypes.ProductTypeType <> " + ((int)Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID <> " + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr + " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
         }
     }
 }

@@ -391,14 +391,14 @@ namespace TorteBex.FrontDesk
             string whenAccomOriginalSQLstr = pIsGeneralReport ? $@"
 					SdReservations.DateDepart > @Date1	
 					AND SdReservations.DateArrival < @Date1
-					AND SdReservations.ReservationStatusID<> {(int)ReservationStatusTypeEnum.CheckedOut}
+					AND SdReservations.ReservationStatusID<> {(int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled}
 					AND SdReservations.DateArrival <> @Date1
 				" : $"SdReservations.Group_ReservationID={(mGroupReserID != 0 ? mGroupReserID : pFolio)}";
 
             string whenAccomOriginalSQLstr2 = pIsGeneralReport ? $@"
 					SdReservations.DateDepart > @Date1	
 					AND SdReservations.DateArrival < @Date1
-					AND SdReservations.ReservationStatusID<> {(int)ReservationStatusTypeEnum.CheckedOut}
+					AND SdReservations.ReservationStatusID<> {(int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled}
 					AND SdReservations.DateArrival <> @Date1
 				" : $"SdReservations.Group_ReservationID={(mGroupReserID != 0 ? mGroupReserID : pFolio)}";
 
@@ -447,7 +447,7 @@ namespace TorteBex.FrontDesk
                     " SdReservations.IsActive= " + DatabaseHandler.SQLBoolean(pActive) +
                     " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) +
                     " AND SdReservations.VenueID= " + SdlCache.ActiveVenue.VenueID.ToString() +
-                    " AND SdReservations.ReservationStatusID<>" + ((int)ReservationStatusTypeEnum.CheckedOut).ToString() +
+                    " AND SdReservations.ReservationStatusID<>" + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() +
                     " AND SdReservations.ProductID IS NOT NULL " +
                     " AND SdReservations.Group_ReservationID IS NULL " +
                     pWhereStr +
@@ -639,7 +639,7 @@ namespace TorteBex.FrontDesk
 							AND	{(whenAccomOriginalSQLstr)}
 							AND SdReservations.NoShow={DatabaseHandler.SQLBoolean(false)} 
 							AND SdReservations.VenueID={SdlCache.ActiveVenue.VenueID}
-							AND SdReservations.ReservationStatusID <> {(int)ReservationStatusTypeEnum.CheckedOut}
+							AND SdReservations.ReservationStatusID <> {(int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled}
 							AND SdReservations.ProductID IS NOT NULL
 							AND SdTransactions.Cancel_TransactionID IS NULL
 							AND SdlProductTypes.ProductTypeType = {0}
@@ -1069,13 +1069,13 @@ namespace TorteBex.FrontDesk
                 " WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " +
                 " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID " +
                 " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID " +
-                "WHERE SdlProductTypes.ProductTypeType <> " + ((int)ProductTypeEnum.Reservations).ToString() +
+                "WHERE SdlProductTypes.ProductTypeType <> " + ((int)Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation).ToString() +
                  " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL " +
                  " AND SdTransactions.ProductID IS NOT NULL " +
                  " AND SdTransactions.ProductID>1 " +
                  " AND SdTransactions.Cancel_TransactionID IS NULL " +  //only show transactions that have not been cancelled
                  " AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                 " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatusTypeEnum.CheckedOut).ToString() + " " +
+                 " AND SdReservations.ReservationStatusID <> " + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() + " " +
                  pWhereStr + tmpWhereStr;
 
             return tmpWhereStr;

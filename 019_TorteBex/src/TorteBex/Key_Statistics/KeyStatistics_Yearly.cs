@@ -531,7 +531,7 @@ namespace TorteBex.Key_Statistics
             var countries = new List<CountryStruct>();
             var sdContactTable = SdlCache.GetSharedTableName("SdContacts");
             var tableSQLStr = " FROM " + sdContactTable + "  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON  " + sdContactTable + ".ContactID = SdReservations.ContactID INNER JOIN SlCountries WITH (NOLOCK) ON " + sdContactTable + ".CountryID = SlCountries.CountryID WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart "
-                + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
+                + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
             tableSQLStr += pWhere;
             var sqlStr = "SELECT DISTINCT " + sdContactTable + ".CountryID,SlCountries.Name " + tableSQLStr;
             try
@@ -607,7 +607,7 @@ namespace TorteBex.Key_Statistics
 
             if (!pComplimentary && !pTableAlias.Contains("SdTransactions"))
             {
-                selectedParameters = selectedParameters + " AND " + pTableAlias + "ReservationTypeID <>" + Convert.ToInt32(SdReservationType.CodeOptions.NotAssigned);
+                selectedParameters = selectedParameters + " AND " + pTableAlias + "ReservationTypeID <>" + Convert.ToInt32(Infrastructure.Common.Enums.ReservationTypes.Complimentary);
             }
 
             return selectedParameters;
@@ -632,7 +632,7 @@ namespace TorteBex.Key_Statistics
                 sdBookingTable = sdBookingTable + " DateDepart > @DateArrival  AND DateArrival<= @DateDepart ";
             }
             sdBookingTable = sdBookingTable + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(pIsActive) + " AND IsConfRoom=" + DatabaseHandler.SQLBoolean(false);
-            sdBookingTable = sdBookingTable + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + " " + pWhereStr;
+            sdBookingTable = sdBookingTable + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + " " + pWhereStr;
             if (pDateEffective)
             {
                 sdBookingTable = sdBookingTable + " GROUP BY SdReservations.ReservationID";
@@ -677,7 +677,7 @@ namespace TorteBex.Key_Statistics
             int mReturnBN = 0;
             getDates(mStartDate, mEndDate);
             var whereStr = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsConfRoom=" + DatabaseHandler.SQLBoolean(false);
-            whereStr = whereStr + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
+            whereStr = whereStr + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID;
             if (pWhere.Length <= 0)
             {
                 whereStr = whereStr + " AND SdReservations." + pFieldDBName + " = " + pFieldID;
@@ -862,7 +862,7 @@ namespace TorteBex.Key_Statistics
                 " SELECT (SELECT SUM( Adults + Child1 + Child2 + Child3 ) FROM SdReservations WITH (NOLOCK) WHERE " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND DateDepart> DateValue AND DateArrival<= DateValue)" +
                 ",(SELECT COUNT(*)  From SdReservations WITH (NOLOCK) WHERE  DateDepart> DateValue AND DateArrival<= DateValue" +
                 " AND  IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND VenueID=" + SdlCache.ActiveVenue.VenueID +
-                " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + ")" +
+                " AND " + pWhereStr + " AND SdReservations.IsConference=" + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + ")" +
                 " FROM mycte; SET @Date = (@ToDate + 1); IF(@EndDate > DATEADD(DAY, 100, @Date)) set @ToDate = DATEADD(DAY, 100, @Date); ELSE set @ToDate = @EndDate; END;";
 
                 var ds = HelperClass.GetDataSet2(sqlStr, Params).Result;
@@ -888,16 +888,16 @@ namespace TorteBex.Key_Statistics
         {
             var sqlStr = "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " +
                 " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID" +
-                " WHERE SdlProductTypes.ProductTypeType <> " + Convert.ToInt32(SdProduct.ProductType.Miscellaneous) + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL" +
+                " WHERE SdlProductTypes.ProductTypeType <> " + Convert.ToInt32(Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation) + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL" +
                 " AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID +
-                " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + " " + pWhereStr;
+                " AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + " " + pWhereStr;
             var dateEffective = " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
             sqlStr = sqlStr + dateEffective;
             return sqlStr;
         }
         private string getReturnBNSQLStr(string pWhere)
         {
-            var RWhere = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
+            var RWhere = " WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND R.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " + pWhere.Replace("SdReservations.", "R.");
             var preturnBNSqlStr = "SELECT COUNT(*) FROM SxReservationContacts RC WITH (NOLOCK) INNER JOIN SdReservations R ON R.ReservationID = RC.ReservationID" + RWhere + " AND ((SELECT COUNT(*) FROM SxReservationContacts WITH (NOLOCK) WHERE SxReservationContacts.ContactID=RC.ContactID) > 1)";
 
             return preturnBNSqlStr;
@@ -954,7 +954,7 @@ namespace TorteBex.Key_Statistics
         private async Task<int[]> getDistinctIDs(DateTime pDate1, DateTime pDate2, string pFieldName, string pWhere)
         {
             var IDArray = new List<int>();
-            var sqlStr = "SELECT  DISTINCT " + pFieldName + " FROM SdReservations  WITH (NOLOCK) WHERE SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.DateDepart > @DateArrival AND SdReservations.DateArrival <= @DateDepart AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(SdReservation.ReservationStatus.ArchivedTemp) + " AND " + pFieldName + " IS NOT NULL ";
+            var sqlStr = "SELECT  DISTINCT " + pFieldName + " FROM SdReservations  WITH (NOLOCK) WHERE SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.DateDepart > @DateArrival AND SdReservations.DateArrival <= @DateDepart AND SdReservations.ReservationStatusID <> " + Convert.ToInt32(Infrastructure.Common.Enums.ReservationStatuses.Cancelled) + " AND " + pFieldName + " IS NOT NULL ";
             sqlStr = sqlStr + pWhere;
             try
             {

@@ -61,7 +61,7 @@ namespace TorteBex.Month_End
                 mRow = 1;
                 mCol = 1;
                 mTotal = 0;
-                mExport = new SdlPastelExport(mMonthEndID, mMonthEndDate);
+                mExport = new SdlPastelExport(mMonthEndID, mMonthEndDate, false);
 
                 mExcelView = new ClosedXML("Month-end " + mMonthEndID.ToString() + " - " + mMonthEndDate.ToString("MMMM yyyy"));
 
@@ -281,7 +281,7 @@ namespace TorteBex.Month_End
             DateTime lMonthEndDate = Methods.GetCurrentDate();
             try
             {
-                DataSet lDataSet = await CommLib.SDCommLib.GetDataSet1("SELECT MonthEndDate FROM GarletorMonthEnds WITH (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString());
+                DataSet lDataSet = await HelperClass.GetDataSet1("SELECT MonthEndDate FROM GarletorMonthEnds WITH (NOLOCK) WHERE MonthEndID=" + pMonthEndID.ToString());
                 DataTable lTable = HelperClass.GetDataSetTable(lDataSet);
                 foreach (DataRow lDataRow in lTable.Rows)
                 {

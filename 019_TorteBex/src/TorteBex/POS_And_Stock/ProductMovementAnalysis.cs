@@ -1429,7 +1429,7 @@ namespace TorteBex.POS_And_Stock
                         mExcelView.setCellValue(mRow, mCol++, "--- " + lSmallProduct.Name);
                         mExcelView.setCellValue(mRow, mCol++, SdhProduct.GetProductMeasurementTypeString(lSmallProduct));
                         lUnits = lProdMovement.OpeningStock;
-                        lUnitsSmall = lSmallProduct.CurrentStockUnits;
+                        lUnitsSmall = 0; // doStockProductFractionUnits sets the smaller units
                         SdhProduct.doStockProductFractionUnits(lProduct, ref lUnits, ref lUnitsSmall, ref lSmallProduct);
                         mExcelView.setCellValue(mRow, mCol++, $"{lUnitsSmall:0.####}{lmSmallM}");
 

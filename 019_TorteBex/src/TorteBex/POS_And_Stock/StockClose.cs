@@ -178,7 +178,7 @@ namespace TorteBex.POS_And_Stock
 
                 string lMeasurementType;
 
-                if ((lProductDetails.MeasurementTypeID == (int)Common.ProductMeasurementType.LIQUID) && (lProductDetails.SmallUnitsProductID < 0))
+                if ((lProductDetails.MeasurementTypeID == (int)Infrastructure.Common.Enums.MeasurementTypes.Volume) && (lProductDetails.SmallUnitsProductID < 0))
                 {
                     if (lProductDetails.IsBulkProduct)
                     {
@@ -196,7 +196,7 @@ namespace TorteBex.POS_And_Stock
                             );
                     }
                 }
-                else if ((lProductDetails.MeasurementTypeID == (int)Common.ProductMeasurementType.SOLID) && (lProductDetails.SmallUnitsProductID < 0))
+                else if ((lProductDetails.MeasurementTypeID == (int)Infrastructure.Common.Enums.MeasurementTypes.Weight) && (lProductDetails.SmallUnitsProductID < 0))
                 {
                     if (lProductDetails.IsBulkProduct)
                     {

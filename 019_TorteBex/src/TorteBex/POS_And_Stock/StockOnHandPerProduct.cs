@@ -404,7 +404,7 @@ namespace TorteBex.POS_And_Stock
 
                 if (sConversionPrice > 0)
                 {
-                    lpGp = SdlCache.CalculateAmountsFromPriceIncl(sConversionPrice, tPack);
+                    lpGp = SdlCache.CalculateAmountsFromPriceIncl(sConversionPrice, tPack, 0, false);
                 }
                 else
                 {
@@ -418,7 +418,7 @@ namespace TorteBex.POS_And_Stock
 
                 if (tConversionPrice > 0)
                 {
-                    tpGp = SdlCache.CalculateAmountsFromPriceIncl(tConversionPrice, lastPrice);
+                    tpGp = SdlCache.CalculateAmountsFromPriceIncl(tConversionPrice, lastPrice, 0, false);
                 }
                 else
                 {

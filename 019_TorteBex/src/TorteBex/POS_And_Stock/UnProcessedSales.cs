@@ -168,7 +168,7 @@ namespace TorteBex.POS_And_Stock
                 + "AND T.Cancel_TransactionID IS NULL "
                 + "AND P.ProductTypeID IN "
                 + "(SELECT GarletorProductTypes.ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE GarletorProductTypes.ProductTypeType="
-                + (int)Common.ProductTypeTypes.GENERAL_CONFERENCE + ") "
+                + (int)Infrastructure.Common.Enums.ProductTypeTypes.Conference + ") "
                 + "AND CAST((CASE WHEN P.IsSmallProduct=" + DatabaseHandler.SQLBoolean(true)
                 + " THEN " + DatabaseHandler.SQLBoolean(true)
                 + " ELSE CASE WHEN P.IsRecipe=" + DatabaseHandler.SQLBoolean(true)

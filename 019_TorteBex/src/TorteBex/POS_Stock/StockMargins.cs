@@ -140,7 +140,7 @@ namespace TorteBex.POS_And_Stock
             col++;
 
             List<DBParam> VS_Parameters = new List<DBParam>();
-            string cSQL = $"SELECT DISTINCT SdlProducts.ProductID ,StorageAreaID ,SdlProducts.Name ,SdlStorageAreas.AreaID FROM SdlGoodsOnHand WITH (NOLOCK) FULL JOIN SdlProducts WITH (NOLOCK) ON SdlGoodsOnHand.ProductID = SdlProducts.ProductID FULL JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID FULL JOIN SdlStorageAreas WITH (NOLOCK) ON SdlProductTypes.StorageAreas = SdlStorageAreas.AreaID WHERE  SdlProducts.IsActive={DatabaseHandler.SQLBoolean(true)} AND SdlProductTypes.ProductTypeType={(int)SdlProductType.Type.Stock}";
+            string cSQL = $"SELECT DISTINCT SdlProducts.ProductID ,StorageAreaID ,SdlProducts.Name ,SdlStorageAreas.AreaID FROM SdlGoodsOnHand WITH (NOLOCK) FULL JOIN SdlProducts WITH (NOLOCK) ON SdlGoodsOnHand.ProductID = SdlProducts.ProductID FULL JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID FULL JOIN SdlStorageAreas WITH (NOLOCK) ON SdlProductTypes.StorageAreas = SdlStorageAreas.AreaID WHERE  SdlProducts.IsActive={DatabaseHandler.SQLBoolean(true)} AND SdlProductTypes.ProductTypeType={(int)Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation}";
 
             if (!pIsAllProducts)
             {
@@ -260,11 +260,11 @@ namespace TorteBex.POS_And_Stock
 
                 if(wrkProduct.IsBulkProduct)
                 {
-                    if(wrkProduct.MeasurementTypeID == (int)Product.MeasurementType.Volume)
+                    if(wrkProduct.MeasurementTypeID == (int)Infrastructure.Common.Enums.MeasurementTypes.Volume)
                     {
                         currentBalance = currentBalance / 1000M;
                     }
-                    else if (wrkProduct.MeasurementTypeID == (int)Product.MeasurementType.Mass)
+                    else if (wrkProduct.MeasurementTypeID == (int)Infrastructure.Common.Enums.MeasurementTypes.Weight)
                     {
                         currentBalance = currentBalance / 1000000M;
                     }
@@ -358,7 +358,7 @@ namespace TorteBex.POS_And_Stock
                     string measurementTypeString = smallUnitProduct != null ? " x " + smallUnitProduct.Name + SdhProduct.GetProductMeasurementTypeString(wrkProduct.ProductID) : " ";
 
 
-                    if (wrkProduct.MeasurementTypeID == (int)Product.MeasurementType.Volume && wrkProduct.SmallUnitsProductID < 0)
+                    if (wrkProduct.MeasurementTypeID == (int)Infrastructure.Common.Enums.MeasurementTypes.Volume && wrkProduct.SmallUnitsProductID < 0)
                     {
                         if(wrkProduct.IsBulkProduct)
                         {
@@ -372,7 +372,7 @@ namespace TorteBex.POS_And_Stock
                         }
 
                     }
-                    else if(wrkProduct.MeasurementTypeID == (int)Product.MeasurementType.Mass && wrkProduct.SmallUnitsProductID < 0)
+                    else if(wrkProduct.MeasurementTypeID == (int)Infrastructure.Common.Enums.MeasurementTypes.Weight && wrkProduct.SmallUnitsProductID < 0)
                     {
                         if (wrkProduct.IsBulkProduct)
                         {
@@ -432,10 +432,10 @@ namespace TorteBex.POS_And_Stock
                     {
                         switch (masterProd.MeasurementTypeID)
                         {
-                            case (int)Product.MeasurementType.Volume:
+                            case (int)Infrastructure.Common.Enums.MeasurementTypes.Volume:
                                 cLastCostPrice = cLastCostPrice / (1000M / wrkProduct.SalesQuantity);
                                 break;
-                            case (int)Product.MeasurementType.Mass:
+                            case (int)Infrastructure.Common.Enums.MeasurementTypes.Weight:
                                 cLastCostPrice = cLastCostPrice / (1000000M / wrkProduct.SalesQuantity);
                                 break;
                         }

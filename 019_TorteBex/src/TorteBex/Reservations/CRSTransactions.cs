@@ -150,7 +150,7 @@ namespace TorteBex.Reservations
                     DB.SetCommandTimeout(0);
                     DB.AddParameter("@StartDate", DbType.DateTime, pStartDate, ParameterDirection.Input);
                     DB.AddParameter("@EndDate", DbType.DateTime, pEndDate, ParameterDirection.Input);
-                    DB.AddParameter("@Accommodation", DbType.Byte, (byte)HotelProductTypeEnum.hptAccommodation,
+                    DB.AddParameter("@Accommodation", DbType.Byte, (byte)ProductTypeTypes.Accommodation,
                         ParameterDirection.Input);
 
                     using (var reader = await DB.ExecuteReader(true))

@@ -311,8 +311,8 @@ namespace TorteBex.Reservations
 
         private string getReservationsSql()
         {
-            var contactsTable = GarletorCache.GetSharedTableName(SharedTablesEnum.SdContacts.ToString());
-            var accountsTable = GarletorCache.GetSharedTableName(SharedTablesEnum.SdAccounts.ToString());
+            var contactsTable = GarletorCache.GetSharedTableName("SdContacts");
+            var accountsTable = GarletorCache.GetSharedTableName("SdAccounts");
 
             return
                 "SELECT R.ReservationID, R.DateArrival, R.DateDepart, " +

@@ -138,7 +138,7 @@ namespace TorteBex.Reservations {
         using (var vDB = DatabaseHandlers.DatabaseHandler.GetDatabaseHandler()) {
           vDB.CreateCommand(this.getReportSql());
           vDB.SetCommandTimeout(0);
-          vDB.AddParameter("@InHouse", DbType.Int32, (int) EnumSdlReservationStatus.IN_HOUSE);
+          vDB.AddParameter("@InHouse", DbType.Int32, (int) ReservationStatusConsts.InHouse);
           vDB.AddParameter("@NoBalance", DbType.Currency, 0M);
 
           var vReservations = new List<ReservationRow>();

@@ -156,7 +156,7 @@ namespace TorteBex.Reservations {
           vDB.AddParameter("@StartDate", DbType.DateTime, pStartDate);
           vDB.AddParameter("@EndDate", DbType.DateTime, pEndDate.Date.AddDays(1));
           vDB.AddParameter("@IsActive", DbType.Boolean, true);
-          vDB.AddParameter("@Blocked", DbType.Int32, (int) Infrastructure.Common.Enums.EnumSdlReservationStatus.BLOCKED);
+          vDB.AddParameter("@Blocked", DbType.Int32, (int) Infrastructure.Common.Enums.ReservationStatusConsts.Blocked);
           using (DbDataReader vReader = await vDB.ExecuteReader()) {
             return await this.readReservations(vDB, vReader);
           }

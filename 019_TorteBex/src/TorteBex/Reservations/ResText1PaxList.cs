@@ -181,7 +181,7 @@ namespace TorteBex.Reservations
       {
         var row = mBuilder.NewRow();
         for (var columnIndex = firstColumn; columnIndex <= lastColumn; columnIndex++)
-          row.Cells.Add(mBuilder.NewCell(pSheet[rowIndex][columnIndex] ?? "", -1, ENT_BLANK,
+          row.Cells.Add(mBuilder.NewCell(pSheet[rowIndex][columnIndex] ?? "", -1, ReportModel.EntityTypeEnum.None,
                                          isBoldRow(rowIndex, pHasDays), false, FontColor, BackColor, 0, 1,
                                          columnAlignment(columnIndex)));
         section.Rows.Add(row);
@@ -227,7 +227,7 @@ namespace TorteBex.Reservations
           DB.AddParameter("@True", DbType.Boolean, true, ParameterDirection.Input);
           DB.AddParameter("@False", DbType.Boolean, false, ParameterDirection.Input);
           DB.AddParameter("@VenueID", DbType.Int32, ActiveVenue.VenueID, ParameterDirection.Input);
-          DB.AddParameter("@Blocked", DbType.Int32, (int) ResStatusEnum.Blocked, ParameterDirection.Input);
+          DB.AddParameter("@Blocked", DbType.Int32, (int) ReservationStatusConsts.Blocked, ParameterDirection.Input);
           
           using (var reader = await DB.ExecuteReader(true))
           {

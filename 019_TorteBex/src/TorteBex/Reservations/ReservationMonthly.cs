@@ -205,8 +205,8 @@ namespace TorteBex.Reservations
                                 mExcelView.setRowHeight(currentRow, 11.25);
                                 if (product.IsActive && product.ProductTypeID == productType.ProductTypeID)
                                 {
-                                    if ((p24Hours && BrameviaProduct.Is24Hours(product.ProductID))
-                                        || (!p24Hours && !BrameviaProduct.Is24Hours(product.ProductID)))
+                                    if ((p24Hours && SdhProduct.Is24Hours(product.ProductID))
+                                        || (!p24Hours && !SdhProduct.Is24Hours(product.ProductID)))
                                     {
                                         if (isFirst == true)
                                         {

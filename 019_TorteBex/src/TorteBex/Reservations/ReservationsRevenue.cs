@@ -549,7 +549,7 @@ namespace TorteBex.Reservations
                     expenses.Add(new Expense() { ExpenseTypeID = line.ExpenseTypeID, Amount = line.ExpenseAmount });
 
                     // only comms go in comms column, not penalties
-                    if (line.ExpenseTypeID != GarletorCache.GarletorExpenseTypes.Commissions)
+                    if (line.ExpenseTypeID != (int)ExpenseTypeConsts.Commissions)
                     {
                         commsAndPenalties += line.ExpenseAmount;
                     }
@@ -648,10 +648,10 @@ namespace TorteBex.Reservations
                     DB.AddParameter("@EndDate", DbType.DateTime, pEndDate, ParameterDirection.Input);
                     DB.AddParameter("@True", DbType.Boolean, true, ParameterDirection.Input);
                     DB.AddParameter("@False", DbType.Boolean, false, ParameterDirection.Input);
-                    DB.AddParameter("@Blocked", DbType.Int32, (int)ReservationStatusType.Blocked, ParameterDirection.Input);
-                    DB.AddParameter("@Accommodation", DbType.Byte, (byte)ProductTypeType.Accommodation, ParameterDirection.Input);
-                    DB.AddParameter("@NonAccommodation", DbType.Byte, (byte)ProductTypeType.NonAccommodation, ParameterDirection.Input);
-                    DB.AddParameter("@Commissions", DbType.Int32, GarletorCache.GarletorExpenseTypes.Commissions, ParameterDirection.Input);
+                    DB.AddParameter("@Blocked", DbType.Int32, (int)ReservationStatusConsts.Blocked, ParameterDirection.Input);
+                    DB.AddParameter("@Accommodation", DbType.Byte, (byte)ProductTypeTypes.Accommodation, ParameterDirection.Input);
+                    DB.AddParameter("@NonAccommodation", DbType.Byte, (byte)ProductTypeTypes.NonAccommodation, ParameterDirection.Input);
+                    DB.AddParameter("@Commissions", DbType.Int32, (int)ExpenseTypeConsts.Commissions, ParameterDirection.Input);
                     DB.AddParameter("@SustainabilityLevyType", DbType.Int32, SustainabilityLevyProductTypeID, ParameterDirection.Input);
                     DB.AddParameter("@ExternalTransferSubCategory", DbType.Int32, ExternalTransferSubCategoryID, ParameterDirection.Input);
 

@@ -465,7 +465,7 @@ namespace TorteBex.Revenue
 									    )
 									  ) 
 									  AND T.ProductID IS NOT NULL 
-									  AND GarletorProductTypes.ProductTypeType = {(int)ProductTypeEnum.Current}  
+									  AND GarletorProductTypes.ProductTypeType = {(int)ProductTypeTypes.Accommodation}  
 									GROUP BY 
 									  T.RevenueCentreID, 
 									  RC.[Name]; 

@@ -314,7 +314,7 @@ namespace TorteBex.Transactions {
 
 					mCol = 1;
 					foreach ( SdhProductTypeModel dr in GarletorCache.ProductTypes ) {
-						if ( dr.ProductTypeType == ProductTypeTypes.Card )
+						if ( dr.ProductTypeType == ProductTypeTypes.NonAccommodation )
 							continue;
 
 						var taxAmount = getTaxAmountForKey(productTypeAmounts, dr.ProductTypeID);
@@ -809,7 +809,7 @@ namespace TorteBex.Transactions {
 				                 +
 				                 "                       WITH (NOLOCK) RIGHT OUTER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID = GarletorProductTypes.ProductTypeID "
 				                 + "                       WHERE GarletorProductTypes.ProductTypeType = "
-				                 + ( ( int ) ProductTypeTypes.Normal ).ToString()
+				                 + ( ( int ) ProductTypeTypes.Accommodation ).ToString()
 				                 + "                       AND GarletorProducts.ProductID IS NOT NULL)) ";
 				string sqlStr = whereStr;
 				List<Infrastructure.Common.Structs.DBParam> parms = new List<DBParam>()

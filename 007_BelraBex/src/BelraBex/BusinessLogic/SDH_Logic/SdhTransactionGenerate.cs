@@ -563,7 +563,7 @@ namespace BelraBex
 								RateNameID = rate.mRateNameID,
 								PackageID = res.RateNameID,
 								Quantity = 1,
-								Description = (await SdhProduct.Load(res.ProductID)).Name
+								Comments = SdhProduct.GetProduct(res.ProductID).Name
 							};
 
 							SdhTransaction.SaveResTran(ref tran, SdlCache.ActiveVenue.InterfaceUserID);

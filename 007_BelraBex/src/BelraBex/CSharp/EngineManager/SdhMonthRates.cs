@@ -328,7 +328,7 @@ namespace BelraBex
         {
             decimal price = 0;
             SdhMonthRatesModel.DayRateValues ratesDetails = await GetDayRateDetails(pRateNameID, pProductID, pDate);
-            if (ratesDetails != null && ratesDetails.MonthRateID > 0 && ratesDetails.ProductID == pProductID)
+            if (ratesDetails.MonthRateID > 0 && ratesDetails.ProductID == pProductID)
             {
                 switch (ratesDetails.RateType)
                 {
@@ -411,7 +411,7 @@ namespace BelraBex
 
         public static async System.Threading.Tasks.Task<SdhMonthRatesModel.DayRateValues> GetDayRateDetails(int pRateNameID, int pProductID, DateTime pDate)
         {
-            SdhMonthRatesModel.DayRateValues rateDD = null;
+            SdhMonthRatesModel.DayRateValues rateDD = default;
 
             string sqlSTR = @"SELECT 
                                 TOP 1

@@ -117,9 +117,9 @@ namespace BelraBex
         if (pInvoiceID > 0)
         {
             var invoice = await SdhInvoice.Load(pInvoiceID);
-            if (Interfaces.ESDActive)
+            if (SdlCache.Interfaces.ESDActive)
             {
-                switch (Interfaces.ESDDeviceID)
+                switch (SdlCache.Interfaces.ESDDeviceID)
                 {
                     case 2:
                         if (invoice != null)
@@ -132,8 +132,8 @@ namespace BelraBex
                             messageAdded = true;
 
                             var messageESD = "<b>ESD Information</b>";
-                            if (!string.IsNullOrEmpty(Interfaces.ESDTerminalID))
-                                messageESD += "<br/>Terminal ID :\t" + Interfaces.ESDTerminalID;
+                            if (!string.IsNullOrEmpty(SdlCache.Interfaces.ESDTerminalID))
+                                messageESD += "<br/>Terminal ID :\t" + SdlCache.Interfaces.ESDTerminalID;
                             if (!string.IsNullOrEmpty(invoice.ESDInvoiceCode))
                                 messageESD += "<br/>Invoice Code :\t" + invoice.ESDInvoiceCode;
                             if (!string.IsNullOrEmpty(invoice.ESDInvoiceNumber))

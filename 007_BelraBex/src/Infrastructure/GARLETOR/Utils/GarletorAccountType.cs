@@ -36,7 +36,7 @@ namespace BelraBex
                 using (IDatabase DB = DatabaseHandler.GetDatabaseHandler(""))
                 {
                     DB.CreateCommand(sql);
-                    using (var SQLdta = await DB.ExecuteReader(asynchronous: true))
+                    using (var SQLdta = await DB.ExecuteReader(true))
                     {
                         while (await SQLdta.ReadAsync())
                         {

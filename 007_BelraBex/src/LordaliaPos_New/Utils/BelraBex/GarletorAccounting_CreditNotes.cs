@@ -25,7 +25,7 @@ namespace BelraBex
 
             try
             {
-                List<AccountingLineItem> creditsOnly = pData.LineItems.Where(n => n.IsCredit == true).ToList();
+                List<AccountingLineItem> creditsOnly = pData.LineItems.Where(n => n.IsCreditNote == true).ToList();
 
                 List<AccountingLineItem> creditNotes = new List<AccountingLineItem>();
 

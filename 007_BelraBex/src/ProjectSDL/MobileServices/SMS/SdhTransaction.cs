@@ -2,7 +2,7 @@ using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Models.TCPModels;
-using Infrastructure.Common.SHD.Models;
+using static Infrastructure.Common.SHD.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using Logging;
@@ -92,7 +92,7 @@ namespace BelraBex
                                 note.Description += ", Folio: " + res.ReservationID + ", Arrive: " + res.DateArrival.ToString("dd/MM/yyyy") + ", Depart: " + res.DateDeparture.ToString("dd/MM/yyyy");
                                 var errStr = "";
                                 var isGroup = res.ReservationID == res.GroupReservationFolio ? true : false;
-                                if (res.ReservationStatusID == (int)ReservationStatusTypes.DepForOpt && SdhReservation.ChangeReservationStatus(ref res, (int)ReservationStatusTypes.Optional, isGroup, true, out errStr, isGroup, StatusChangeAllowed.Both, pUserID: (int)SdlCache.ActiveVenue.InterfaceUserID))
+                                if (res.ReservationStatusID == (int)ReservationStatusTypes.DepForOpt && SdhReservation.ChangeReservationStatus(ref res, (int)ReservationStatusTypes.Optional, isGroup, true, out errStr, isGroup, StatusChangeAllowed.Both, pActiveUserID: (int)SdlCache.ActiveVenue.InterfaceUserID))
                                 {
                                     if (SdlCache.ActiveVenue.DoAutoSendDocs)
                                     {

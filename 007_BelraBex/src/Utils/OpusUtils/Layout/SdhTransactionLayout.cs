@@ -1,5 +1,6 @@
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
+using Infrastructure.Common.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

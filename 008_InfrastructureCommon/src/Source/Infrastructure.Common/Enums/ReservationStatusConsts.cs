@@ -7,6 +7,22 @@ namespace Infrastructure.Common.Enums
         InHouse = 2,
         CheckedOut = 3,
         ActiveOut = 4,
-        Blocked = 5
+        Blocked = 5,
+        // the dashboard's summary groups: the unconfirmed ones are the provisional bookings
+        NotConfirmed = Provisional,
+        // the dashboard's balance groups (no number in the code: the next free ones after ReservationStatuses.NoShow, in this order)
+        MinusAll = 7,
+        ZeroValue = 8,
+        BalanceOwning = 9,
+        BalanceInCredit = 10,
+        MinimumPayment = 11,
+        // the names SdhReservation gives them: the tentative (auto-cancelled) and new bookings are the provisional
+        // ones, the confirmed ones are due to arrive, the cancelled ones are status 5 (ReservationStatuses.Cancelled)
+        TENTATIVE = Provisional,
+        New = Provisional,
+        Due = Confirmed,
+        CANCELLED = Blocked,
+        // the status text's check point (GetResStatusText; no number in the code: the next free one)
+        CheckPoint = 12,
     }
 }

@@ -6,6 +6,7 @@ namespace Infrastructure.Common.Enums
         Complimentary = 1,
         Special = 2,
         Staff = 3,
-        Educational = 4
+        Educational = 4,
+        Comp = Complimentary,
     }
 }

@@ -16,6 +16,10 @@ namespace Infrastructure.Common.Enums
         /// <summary>
         /// Round to nearest 10th
         /// </summary>
-        Tenth = 10
+        Tenth = 10,
+        // the rounding names of the cache's RoundToNearest: none, to the whole and to the tenth
+        NoRounding = None,
+        RoundTo1 = Whole,
+        RoundTo10 = Tenth,
     }
 }

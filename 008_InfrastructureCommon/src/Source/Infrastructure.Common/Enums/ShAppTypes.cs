@@ -129,5 +129,52 @@ namespace Infrastructure.Common.Enums
         HybridPOS = POS,
         GuestPortal = eGuest,
         MICROS_INT_APP = NB,
+        // the application names SdlCache.GetAppName gives them (by their short names: BNK, BOS, CMS, CSC, CSS, DBM,
+        // INT, NBInt, RES, SRV, TST)
+        SwitchInterface = ShBANK,
+        BackOffice = ShBOS,
+        ConferenceManagement = CMS,
+        CasualSaleComponent = ShCSales,
+        CasualSaleSystem = CSS,
+        DBManagement = DBMaint,
+        InterfaceManager = ShINT,
+        NightsBridgeInterface = NB,
+        Reservations = RES,
+        RESERVATION = RES,
+        ServerApplication = ShServer,
+        Test = ShTests,
+        // the point of sale (the activity log shows it no reservation categories)
+        Hospitality = POS,
+        // the venue's default point of sale apps (no number in the code: the next free flags, in this order)
+        [EnumMember]
+        Cashier = 1048576,
+        [EnumMember]
+        InventoryReporting = 2097152,
+        [EnumMember]
+        QuickService = 4194304,
+        [EnumMember]
+        MobileCaptain = 8388608,
+        // the names the reservation, conference, rate and quote code gives them: the front office (reception) is the
+        // reservation system, the conferences the conference management system, the POS (v6) the point of sale,
+        // the rate manager RM; the products a check-in adds come from the check-in app (whose product code
+        // "CHECK-IN" the licence check reads as HseManager); online ordering is OOS; the web terminal is WEB
+        FrontOffice = RES,
+        Reception = RES,
+        Conferences = CMS,
+        Conference = CMS,
+        POSv6 = POS,
+        RateManager = RM,
+        AddProductCheckin = CHECKIN,
+        HseManager = CHECKIN,
+        OnlineOrdering = OOS,
+        Web = WEB,
+        // the kitchen and local menu terminals (SdhTerminal.GetTerminalInfo) and the Lordalia admin site that loads
+        // quotes (no number in the code: the next free flags, in this order)
+        [EnumMember]
+        Kitchen = 16777216,
+        [EnumMember]
+        Menu = 33554432,
+        [EnumMember]
+        LordaliaAdmin = 67108864,
     }
 }

@@ -6,5 +6,7 @@ namespace Infrastructure.Common.Enums
         CheckOut = 1,
         ActiveOut = 2,
         Allowed = 3,
+        // both the check-out and the active-out allowed (CheckOut | ActiveOut)
+        Both = Allowed,
     }
 }

@@ -19,6 +19,17 @@ namespace Infrastructure.Common.Enums
         PaymentDevices = 11,
         OwnerAccounts = 12,
         // the POS terminals (SdlTerminals)
-        TERMINAL = 13
+        TERMINAL = 13,
+        // the names the data tables setup (TableSetup.DoDataTablesSetup) gives them
+        ttRooms = Rooms,
+        ttContacts = Contacts,
+        ttAccounts = Accounts,
+        ttSuppliers = Suppliers,
+        ttDeviceSetup = PaymentDevices,
+        // the setup lists of their own (no number in the code: the next free ones, in this order)
+        ttGeneralSetup = 14,
+        ttContactsSetup = 15,
+        ttPOSSetup = 16,
+        ttConferenceSetup = 17,
     }
 }

@@ -8,6 +8,14 @@ namespace Infrastructure.Common.Enums
         Expense = 3,
         Invoice = 4,
         Reservation = 5,
-        Refund = 6
+        Refund = 6,
+        // the names SdhDebtor gives a debtor's transactions: the product and levy charges (normal), the payments
+        // (receipts, deposits) and the expenses
+        Normal = Charge,
+        ttPayment = Pay,
+        Payment = Pay,
+        Receipt = Pay,
+        Deposit = Pay,
+        ttExpense = Expense,
     }
 }

@@ -12,5 +12,7 @@ namespace Infrastructure.Common.Enums
         Expenses = expenses,
         Reversals = reversals,
         Payments = payments,
+        // the charges are the sales
+        Charges = sales,
     }
 }

@@ -4,6 +4,10 @@ namespace Infrastructure.Common.Enums
     {
         Reservations = 0,
         Accounts = 1,
-        CasualSales = 3
+        CasualSales = 3,
+        // the Pastel export's names: reservations, accounts and the cash (casual) sales
+        Res = Reservations,
+        Account = Accounts,
+        Cash = CasualSales,
     }
 }

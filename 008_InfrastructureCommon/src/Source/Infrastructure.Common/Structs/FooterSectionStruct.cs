@@ -10,6 +10,8 @@ namespace Infrastructure.Common.Structs
         public bool NameAndSurname;
         public bool GuestName;
         public bool RoomNumber;
+        // the user's name on the slip's footer (the JS report templates set it)
+        public bool Username;
         public bool Signature;
         public bool InvoiceMsg;
         public bool ProFormaMsg;

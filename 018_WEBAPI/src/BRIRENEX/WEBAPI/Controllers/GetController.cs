@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ChannelManagement;
 using ChannelManagement.ChannelManagementStructs;
 using Infrastructure.Common;
+using Infrastructure.Common.Enums;
 using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomTypeModel;
 using static Infrastructure.Common.Models.SdhProductModel;
 // using Storage.Enums; (no such namespace: nothing of it is used)

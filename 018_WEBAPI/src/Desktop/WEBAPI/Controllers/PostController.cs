@@ -66,7 +66,7 @@ namespace WEBAPI.Controllers
         [HttpPost("DoAutomatedCorrespondence")]
         public async Task DoAutomatedCorrespondence()
         {
-            await AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.ChargeRevenueCentre);
+            await AutomateWebCorrespondence.DoAutomatedCorrespondence(AutomatedCorrespondenceType.ChargeRevenueCentre, null, null, null);
         }
         [HttpPost("DoWebsiteAutomatedCorrespondence")]
         public async Task<bool> DoWebsiteAutomatedCorrespondence(BackEndAutoamtedCorrespondenceStruct pData)
@@ -114,8 +114,8 @@ namespace WEBAPI.Controllers
             {
                 foreach (int transID in pTransIDs)
                 {
-                    await BelraBex.SdhCommissionTransactions.AutoPayComms(transID, pReferenceText, pIsWriteOff, pActiveUserID);
-                    await BelraBex.SdlActivityLog.AddActivity(pIsWriteOff ? "User wrote off commission" : "User paid commission", ActivityCategory.Financial, pActiveUserID: pActiveUserID);
+                    await BelraBex.SdhCommissionTransactions.AutoPayComms(transID, pReferenceText, pIsWriteOff, pActiveUserID, 0);
+                    await BelraBex.SdlActivityLog.AddActivity(pIsWriteOff ? "User wrote off commission" : "User paid commission", ActivityCategory.Financial, 0, pActiveUserID);
                 }
                 return true;
             }

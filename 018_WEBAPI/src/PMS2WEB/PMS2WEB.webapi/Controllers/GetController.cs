@@ -85,7 +85,7 @@ namespace WEBAPI.Controllers
 
             foreach (SdhReservationModel sdhReservationModel in collection)
             {
-                SdhTransaction.ReverseAccom(sdhReservationModel, ref warnings, pReason, pActiveUserID);
+                SdhTransaction.ReverseAccom(sdhReservationModel, out warnings, pReason, pActiveUserID, false);
 
             }
 

@@ -24,7 +24,7 @@ namespace WEBAPI.Controllers
             try
             {
                 SdhTransactionGenerate tranGenerate = new SdhTransactionGenerate(pTerminalID);
-                await tranGenerate.GetPerUnitPrice(pRateNameID, pProductID, pEffectiveDate, pSummarise, pResID, pCustomRateID, pQty, pRepeatPrice);
+                await tranGenerate.GetPerUnitPrice(pRateNameID, pProductID, pEffectiveDate, pSummarise, pResID, pCustomRateID, pQty, pRepeatPrice, 0, false);
                 return tranGenerate.mChargeTransactions;
             }
             catch (Exception ex)
@@ -200,7 +200,7 @@ namespace WEBAPI.Controllers
         [Route("GetAutomatedCorrespondenceList")]
         public async Task<List<Infrastructure.Common.Models.AutomateWebCorrespondenceModel>> GetAutomatedCorrespondenceList()
         {
-            return await AutomateWebCorrespondence.LoadAll();
+            return await AutomateWebCorrespondence.LoadAll(Infrastructure.Common.Enums.AutomatedCorrespondenceType.None);
         }
 
 

@@ -35,10 +35,10 @@ public partial class PostController : Controller
     switch (SdlCache.Interfaces.ESDDeviceID)
     {
       case 2:
-        flag = InspurESDInterface.CheckESDStatus(SdlCache.Interfaces, ref pMessage);
+        flag = InspurESDInterface.CheckESDStatus(SdlCache.Interfaces, out pMessage);
         break;
       case 4:
-        flag = EfrisESDInterface.DoMapping(SdlCache.Interfaces, ref pMessage);
+        flag = EfrisESDInterface.DoMapping(SdlCache.Interfaces, out pMessage);
         break;
       case 6:
         ZanGatewayInterface.PushHotelInfoResponse hotelInfoResponse = await ZanGatewayInterface.PushHotelInfo();
@@ -97,7 +97,7 @@ public partial class PostController : Controller
         try
         {
           ProductMovementAnalysis report = new ProductMovementAnalysis();
-          await report.GenerateExcel(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID);
+          await report.GenerateExcel(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID, true);
           await HelperClass.SaveToFile(ReportConverter.Converter.ConvertToExcel(await report.ToReport()), "Product Movement Analysis", pActiveUserID);
         }
         catch (Exception ex)
@@ -108,7 +108,7 @@ public partial class PostController : Controller
       return (ReportModel) null;
     }
     ProductMovementAnalysis movementAnalysis = new ProductMovementAnalysis();
-    await movementAnalysis.GenerateExcel(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID);
+    await movementAnalysis.GenerateExcel(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID, true);
     ReportModel report1 = await movementAnalysis.ToReport();
     return report1;
   }

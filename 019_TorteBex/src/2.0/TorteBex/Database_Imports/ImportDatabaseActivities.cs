@@ -1403,7 +1403,7 @@ namespace TorteBex.Database_Imports
                 var dt = import(mWorkSheet.Range(1, 1, rowUsed, 14));
                 if (dt != null)
                 {
-                    SdlGLCodesWebModel.GLCodesTableRow codeInfo = null;
+                    SdlGLCodesWebModel.GLCodesTableRow codeInfo = default;
                     var products = await SdhProduct.LoadAll(true);
                     var levies = await SdhLevies.LoadAll(true);
                     var expenses = await SdlExpenseType.LoadAll(true);

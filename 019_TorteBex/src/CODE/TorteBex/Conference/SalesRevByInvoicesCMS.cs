@@ -154,7 +154,7 @@ namespace TorteBex.Conference
                        " WHERE (SdReservations.DateArrival >= @StartDate AND SdReservations.DateArrival <= @EndDate ) " +
                        " AND SdReservations.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID = " + SdlCache.ActiveVenue.VenueID +
                        " AND SdReservations.IsConference = " + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.Conf_ReservationID IS NOT NULL " +
-                       " AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled +
+                       " AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled +
                        " AND EXISTS (SELECT 1 FROM SdInvoices WITH (NOLOCK) WHERE SdInvoices.ReservationID = SdReservations.Conf_ReservationID AND SdInvoices.IsCancelled=" + DatabaseHandler.SQLBoolean(false) +
                        ") ORDER BY SdReservations.DateArrival";
             }
@@ -179,7 +179,7 @@ namespace TorteBex.Conference
                        " WHERE (SdReservations.DateArrival >= @StartDate AND SdReservations.DateArrival <= @EndDate ) " +
                        " AND SdReservations.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID = " + SdlCache.ActiveVenue.VenueID +
                        " AND SdReservations.IsConference = " + DatabaseHandler.SQLBoolean(false) + " AND SdReservations.Conf_ReservationID IS NULL " +
-                       " AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled +
+                       " AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled +
                        " AND EXISTS (SELECT 1 FROM SdInvoices WITH (NOLOCK) WHERE SdInvoices.ReservationID = SdReservations.ReservationID AND SdInvoices.IsCancelled=" + DatabaseHandler.SQLBoolean(false) +
                        ") ORDER BY SdReservations.DateArrival";
             }
@@ -377,7 +377,7 @@ namespace TorteBex.Conference
                 mExcelView.setCellValue(mRow, mFirstProduct - 1, "Totals");
                 for (int count = mFirstProduct; count <= mLastProduct + 2; count++)
                 {
-                    mExcelView.setCellSumFormula(mRow, count, mFirstDataRow, count, mRow - 1, count, (int)ConstSum.onRoot);
+                    mExcelView.setCellSumFormula(mRow, count, mFirstDataRow, count, mRow - 1, count);
                 }
 
                 mRow++;
@@ -424,14 +424,14 @@ namespace TorteBex.Conference
                         @"(SdReservations.DateArrival >= @StartDate AND SdReservations.DateArrival <= @EndDate ) " +
                         @" AND SdReservations.IsActive = " + DatabaseHandler.SQLBoolean(true) +
                         @" AND SdReservations.Conf_ReservationID IS NOT NULL " +
-                        @" AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled + @" " +
+                        @" AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled + @" " +
                         @") " +
                         @"AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID +
                         @" AND SdTransactions.Amount > 0 AND SdTransactions.ProductID NOT IN " +
                         @"(SELECT ProductID FROM SdlProducts WITH (NOLOCK) INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
                         @"WHERE " +
-                        @" (SdlProductTypes.ProductTypeType = " + (int)SdlProductTypeType.Accommodation + ") OR " +
-                        @"(SdlProductTypes.ProductTypeType = " + (int)SdlProductTypeType.CongressAccommodation + "))";
+                        @" (SdlProductTypes.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ") OR " +
+                        @"(SdlProductTypes.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Conference + "))";
             }
             else
             {
@@ -447,14 +447,14 @@ namespace TorteBex.Conference
                         @"(SdReservations.DateArrival >= @StartDate AND SdReservations.DateArrival <= @EndDate ) " +
                         @" AND SdReservations.IsActive = " + DatabaseHandler.SQLBoolean(true) +
                         @" AND SdReservations.Conf_ReservationID IS NULL " +
-                        @" AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled + @" " +
+                        @" AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled + @" " +
                         @") " +
                         @"AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID +
                         @" AND SdTransactions.Amount > 0 AND SdTransactions.ProductID NOT IN " +
                         @"(SELECT ProductID FROM SdlProducts WITH (NOLOCK) INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID = SdlProductTypes.ProductTypeID " +
                         @"WHERE " +
-                        @" (SdlProductTypes.ProductTypeType = " + (int)SdlProductTypeType.Accommodation + ") OR " +
-                        @"(SdlProductTypes.ProductTypeType = " + (int)SdlProductTypeType.CongressAccommodation + "))";
+                        @" (SdlProductTypes.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ") OR " +
+                        @"(SdlProductTypes.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Conference + "))";
             }
 
 
@@ -497,7 +497,7 @@ namespace TorteBex.Conference
                        @" AND SdReservations.IsConference = " + DatabaseHandler.SQLBoolean(false) +
                        @" AND SdReservations.Conf_ReservationID IS NOT NULL " +
                        @" AND SdReservations.ProductID IS NOT NULL " +
-                       @" AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled +
+                       @" AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled +
                        @" ORDER BY SdReservations.DateArrival";
             }
             else
@@ -511,7 +511,7 @@ namespace TorteBex.Conference
                        @" AND SdReservations.IsConference = " + DatabaseHandler.SQLBoolean(false) +
                        @" AND SdReservations.Conf_ReservationID IS NULL " +
                        @" AND SdReservations.ProductID IS NOT NULL " +
-                       @" AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled +
+                       @" AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled +
                        @" ORDER BY SdReservations.DateArrival";
             }
 
@@ -752,7 +752,7 @@ namespace TorteBex.Conference
                               " WHERE " +
                               " SdReservations.Conf_ReservationID IN (" + pResIDString + ")" +
                               " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
-                              " AND SdlProductTypes.ProductTypeType = " + (int)SdlProductTypeType.Accommodation +
+                              " AND SdlProductTypes.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation +
                               " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID +
                               " GROUP BY SdReservations.Conf_ReservationID";
                 DataSet mDataSet = await HelperClass.GetDataSet1(mSQL, "");
@@ -779,10 +779,10 @@ namespace TorteBex.Conference
                 var ids = string.Join(",", chunk);
                 var sql = "SELECT " + key + ", SUM(Amount) FROM SdTransactions WITH (NOLOCK) " +
                           " INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.ReservationID = SdReservations.ReservationID " +
-                          " AND SdReservations.ReservationStatusID <> " + (int)SdlReservationStatus.Cancelled +
+                          " AND SdReservations.ReservationStatusID <> " + (int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled +
                           " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID" +
                           " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID" +
-                          " AND SdlProductTypes.ProductTypeType = " + (pConfVenue ? (int)SdlProductTypeType.CongressAccommodation : (int)SdlProductTypeType.Accommodation) +
+                          " AND SdlProductTypes.ProductTypeType = " + (pConfVenue ? (int)Infrastructure.Common.Enums.ProductTypeTypes.Conference : (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation) +
                           " AND SdTransactions.ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL" +
                           " AND SdTransactions.IsTransferred=" + DatabaseHandler.SQLBoolean(false) + " AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID +
                           " AND " + key + " IN (" + ids + ") GROUP BY " + key;

@@ -268,7 +268,7 @@ namespace TorteBex.Key_Statistics {
                             " INNER JOIN SdReservations WITH (NOLOCK) ON  " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID" +
                             " WHERE  DateDepart > @DateArrival AND DateArrival<= @DateDepart " +
                             " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
-                            " AND SdReservations.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString() +
+                            " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() +
                             " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
             sqlStr = "SELECT DISTINCT " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID " + strCmd;
             try {
@@ -324,7 +324,7 @@ namespace TorteBex.Key_Statistics {
 
             if (mCheckBoxInclCompTypesChecked == false) {
                 if (!(pTableAlias.Contains("SdTransactions"))) {
-                    productIDsStr = productIDsStr + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)eReservationType.ComplimentaryGuest).ToString();
+                    productIDsStr = productIDsStr + " AND " + pTableAlias + "ReservationTypeID <>" + ((int)ReservationTypes.Complimentary).ToString();
                 }
             }
 
@@ -343,7 +343,7 @@ namespace TorteBex.Key_Statistics {
                         " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
                         " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) +
                         " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                        " AND SdReservations.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString() + " " + pWhereStr;
+                        " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
 
             try {
                 List<DBParam> parameters = new List<DBParam>();
@@ -373,7 +373,7 @@ namespace TorteBex.Key_Statistics {
             getDates(mStartDate, mEndDate);
             string whereStr = " SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) +
                                 " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) +
-                                " AND SdReservations.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString() +
+                                " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() +
                                 " AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString();
             if (pWhere.Length > 0) {
                 whereStr = whereStr + " " + pWhere + getSelectedParametersString("SdReservations", pProductTypes);
@@ -384,7 +384,7 @@ namespace TorteBex.Key_Statistics {
             for (int i = 0; i < mDateArray.Length; i++) {
                 DateTime CurrentDate = mDateArray[i];
                 bedNights = bedNights + await getPax("Adults + Child1 + Child2 + Child3", CurrentDate, CurrentDate, " WHERE " + whereStr + " AND SdReservations.IsConference=0 AND DateDepart> @DateArrival AND DateArrival<= @DateDepart");
-                roomNights = roomNights + await getRoomNight("SdReservations", CurrentDate, CurrentDate, true, " AND " + whereStr + " AND SdReservations.IsConference=0 AND SdReservations.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString());
+                roomNights = roomNights + await getRoomNight("SdReservations", CurrentDate, CurrentDate, true, " AND " + whereStr + " AND SdReservations.IsConference=0 AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString());
             }
 
             if (roomNights > 0) {
@@ -487,7 +487,7 @@ namespace TorteBex.Key_Statistics {
             int returnBN = 0;
             string strCmd = "";
             string aliasedWhere = "WHERE R.IsActive=" + DatabaseHandler.SQLBoolean(true) +
-                                    " AND R.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString() +
+                                    " AND R.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() +
                                     " AND R.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
                                     " AND R.DateDepart > @DateArrival AND R.DateArrival <= @DateDepart " +
                                     pWhere.Replace("SdReservations.", "R.");
@@ -523,7 +523,7 @@ namespace TorteBex.Key_Statistics {
                               " AND SdTransactions.ProductID>1" +
                               " AND SdTransactions.Cancel_TransactionID IS NULL" +
                               " AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                              " AND SdReservations.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString() + " " + pWhereStr;
+                              " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
 
             sqlStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
             try {
@@ -552,7 +552,7 @@ namespace TorteBex.Key_Statistics {
                                 " AND SdTransactions.ProductID>1" +
                                 " AND SdTransactions.Cancel_TransactionID IS NULL" +
                                 " AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                                " AND SdReservations.ReservationStatusID <> " + ((int)eReservationStatus.CheckedOut).ToString() + " " + pWhereStr;
+                                " AND SdReservations.ReservationStatusID <> " + ((int)ReservationStatuses.Cancelled).ToString() + " " + pWhereStr;
 
             SQLStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate";
 

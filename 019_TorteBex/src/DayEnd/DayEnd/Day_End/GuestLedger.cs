@@ -84,15 +84,15 @@ namespace TorteBex.Day_End
                         new_row.Cells.Add(mBuilder.NewCell(glsub_row.DR, alignment: ReportBuilder.XLDrawingHorizontalAlignment.left));
                         new_row.Cells.Add(mBuilder.NewCell(glsub_row.CR, alignment: ReportBuilder.XLDrawingHorizontalAlignment.left));
 
-                        if (glsub_row.TransTypeID == tranType.DebitTran)
+                        if (glsub_row.TransTypeID == tranType.charges)
                         {
                             new_row.Style.FontColor = "green";
                         }
-                        else if (glsub_row.TransTypeID == tranType.PaymentTran)
+                        else if (glsub_row.TransTypeID == tranType.payments)
                         {
                             new_row.Style.FontColor = "blue";
                         }
-                        else if (glsub_row.TransTypeID == tranType.CreditTran)
+                        else if (glsub_row.TransTypeID == tranType.CreditActual)
                         {
                             new_row.Style.FontColor = "orange";
                         }

@@ -873,7 +873,7 @@ namespace TorteBex.Month_End
 							decimal n_TotAmt = unitPrice * (qty - mReportData.GRVInvoices[i].Details[p].UnitsReturned);
 							n_unitAmount = n_TotAmt + mReportData.GRVInvoices[i].Details[p].Discount;
 							n_unitPriceTax = n_unitAmount * Convert.ToDecimal((100 + mReportData.GRVInvoices[i].Details[p].TaxPercentage) / 100);
-							bool isGeneralExpense = BelraBex.BrameviaProduct.IsGeneralExpense(mReportData.GRVInvoices[i].Details[p].ProductID);
+							bool isGeneralExpense = BelraBex.SdhProduct.IsGeneralExpense(mReportData.GRVInvoices[i].Details[p].ProductID);
 							if (pGeneralExpense & isGeneralExpense)
 							{
 								pBalance += n_unitPriceTax;

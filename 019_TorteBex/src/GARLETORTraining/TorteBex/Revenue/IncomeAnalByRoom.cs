@@ -76,10 +76,10 @@ namespace TorteBex.Revenue
             {
                 if (pGhostHouse)
                 {
-                    query += " and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE (GarletorProductTypes.Is24Hours = " + DatabaseHandler.SQLBoolean(true) + " OR (GarletorProductTypes.IsGhostRoom = " + DatabaseHandler.SQLBoolean(true) + " AND GarletorProductTypes.Is24Hours = " + DatabaseHandler.SQLBoolean(false) + ")) AND ProductTypeType = " + (int)HotelProductTypeType.ptAccommodation + ")))";
+                    query += " and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE (GarletorProductTypes.Is24Hours = " + DatabaseHandler.SQLBoolean(true) + " OR (GarletorProductTypes.IsGhostRoom = " + DatabaseHandler.SQLBoolean(true) + " AND GarletorProductTypes.Is24Hours = " + DatabaseHandler.SQLBoolean(false) + ")) AND ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ")))";
                 }
                 else
-                    query += " and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE GarletorProductTypes.Is24Hours = " + DatabaseHandler.SQLBoolean(true) + " AND ProductTypeType = " + (int)HotelProductTypeType.ptAccommodation + ")))";
+                    query += " and (SdTransactions.ProductID IN (SELECT ProductID FROM GarletorProducts WITH (NOLOCK) WHERE ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes WITH (NOLOCK) WHERE GarletorProductTypes.Is24Hours = " + DatabaseHandler.SQLBoolean(true) + " AND ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + ")))";
             }
 
             query += "	select Room_ProductID," +

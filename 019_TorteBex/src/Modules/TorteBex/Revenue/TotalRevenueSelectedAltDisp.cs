@@ -142,27 +142,27 @@ namespace TorteBex.Revenue
                       " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" +
                       getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                       " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND SdlProductTypes.ProductTypeType=" +
-                      ((int) ProductType.ProductTypeCategories.Accomodation).ToString() + ")," +
+                      ((int) ProductTypeTypes.Accommodation).ToString() + ")," +
                       " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" +
                       getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                       " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND SdlProductTypes.ProductTypeType=" +
-                      ((int) ProductType.ProductTypeCategories.Conference).ToString() + "),";
+                      ((int) ProductTypeTypes.Conference).ToString() + "),";
 
                 if (pDataType == dataType.CasualSale)
                     Sql = Sql +
                           "(CASE WHEN SdTransactions_1.Tax1 > 0 THEN 0 ELSE (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Transactionid = sdtransactions_1.transactionid AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1=0)" +
                           getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                           " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" +
-                          ((int) ProductType.ProductTypeCategories.Accomodation).ToString() +
-                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductType.ProductTypeCategories.Conference)
+                          ((int) ProductTypeTypes.Accommodation).ToString() +
+                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductTypeTypes.Conference)
                               .ToString() + ")) END),";
                 else
                     Sql = Sql +
                           " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1=0)" +
                           getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                           " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" +
-                          ((int) ProductType.ProductTypeCategories.Accomodation).ToString() +
-                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductType.ProductTypeCategories.Conference)
+                          ((int) ProductTypeTypes.Accommodation).ToString() +
+                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductTypeTypes.Conference)
                               .ToString() + ")),";
 
                 if (pDataType == dataType.CasualSale)
@@ -170,16 +170,16 @@ namespace TorteBex.Revenue
                           " (CASE WHEN SdTransactions_1.Tax1 = 0 THEN 0 ELSE (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID and SdTransactions.Transactionid = sdtransactions_1.transactionid AND SdTransactions.Package_RateNameID IS NULL AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1<>0)" +
                           getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                           " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" +
-                          ((int) ProductType.ProductTypeCategories.Accomodation).ToString() +
-                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductType.ProductTypeCategories.Conference)
+                          ((int) ProductTypeTypes.Accommodation).ToString() +
+                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductTypeTypes.Conference)
                               .ToString() + ")) END),";
                 else
                     Sql = Sql +
                           " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Package_RateNameID IS NULL AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL AND (SdTransactions.Tax1<>0)" +
                           getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                           " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" +
-                          ((int) ProductType.ProductTypeCategories.Accomodation).ToString() +
-                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductType.ProductTypeCategories.Conference)
+                          ((int) ProductTypeTypes.Accommodation).ToString() +
+                          " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductTypeTypes.Conference)
                               .ToString() + ")),";
 
                 Sql = Sql +
@@ -216,8 +216,8 @@ namespace TorteBex.Revenue
                       " (SELECT SUM(SdTransactions.Amount)  FROM SdTransactions AS SdTransactions WITH (NOLOCK) INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID AND SdTransactions.Package_RateNameID IS NOT NULL AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.ProductID IS NOT NULL" +
                       getTranSQL(pDataType) + " AND SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID +
                       " AND SdTransactions.DateEffective >= @DateArrival AND SdTransactions.DateEffective <= @DateDepart AND (SdlProductTypes.ProductTypeType<>" +
-                      ((int) ProductType.ProductTypeCategories.Accomodation).ToString() +
-                      " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductType.ProductTypeCategories.Conference)
+                      ((int) ProductTypeTypes.Accommodation).ToString() +
+                      " AND SdlProductTypes.ProductTypeType<>" + ((int) ProductTypeTypes.Conference)
                           .ToString() + ")),";
 
                 if (pDataType == dataType.Reservations)
@@ -728,7 +728,7 @@ namespace TorteBex.Revenue
 
             if (pReservationByStruct.Discount)
                 tempstr = tempstr + " , (SELECT SUM (SdTransactions.Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.ExpenseTypeID = " +
-                ((int)ExpenseType.ExpenseTypes.GeneralDiscount).ToString() +
+                ((int)ExpenseTypeConsts.Discount).ToString() +
                 " AND SdTransactions.ReservationID = SdReservations.ReservationID)";
 
             if (pReservationByStruct.Eta)

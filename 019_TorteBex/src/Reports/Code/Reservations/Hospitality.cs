@@ -189,7 +189,7 @@ namespace TorteBex.Reservations
         {
             foreach (ReportColumn column in pColumns)
             {
-                Column newColumn = mBuilder.NewColumn(column.Header, true, false, FontColor, BackColor, 0, 0, column.Width, 1, column.Alignment, new List<int>());
+                ReportModel.Column newColumn = mBuilder.NewColumn(column.Header, true, false, FontColor, BackColor, 0, 0, column.Width, 1, column.Alignment, new List<int>());
                 newColumn.Style.Sticky = true;
                 pSection.Columns.Add(newColumn);
             }

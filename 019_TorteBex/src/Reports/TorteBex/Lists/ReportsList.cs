@@ -1696,7 +1696,7 @@ namespace TorteBex
 
         public static List<ReportInfo> FilterOutReports(ShAppTypes pAppType, List<ReportInfo> pReports)
         {
-            if (pAppType == ShAppTypes.CATERING_APP)
+            if (pAppType == ShAppTypes.POSAdmin)
             {
                 List<int> ignoreReports = new List<int>() { 14, 57, 67, 68, 69, 70, 78, 81, 118, 119, 52, 202, 141, 40, 41, 164, 18, 19, 21, 129, 131, 115, 83, 144, 148 };
                 pReports = (from R in pReports where (R.mHeader == "Debtors" || R.mHeader == "Invoices" || R.mHeader == "Revenue" || R.mHeader == "POS & Stock Control" || R.mHeader == "System" || R.mHeader == "Transactions" || R.mHeader == "Month-end") select R).Where(rs => !ignoreReports.Contains(rs.mReportID)).ToList();

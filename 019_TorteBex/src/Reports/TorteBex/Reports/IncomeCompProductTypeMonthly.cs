@@ -195,7 +195,7 @@ namespace TorteBex.Revenue
             decimal totConf = 0;
             decimal totExtra = 0;
             decimal amount = 0;
-            bool hasConferenceRooms = await Devices.MayExecuteApp(Devices.iApps.rooms) && mProductTypes.Any(PT => PT.ProductTypeType == Infrastructure.Common.Enums.ProductTypeTypes.Conference || PT.IsConference || PT.IsConferenceRoom);
+            bool hasConferenceRooms = await Devices.MayExecuteApp((int)ShAppTypes.CMS) && mProductTypes.Any(PT => PT.ProductTypeType == Infrastructure.Common.Enums.ProductTypeTypes.Conference || PT.IsConference || PT.IsConferenceRoom);
 
             mRow = rowIndexAfterStatistics;
 

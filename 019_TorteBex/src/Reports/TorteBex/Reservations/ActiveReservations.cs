@@ -132,10 +132,10 @@ namespace TorteBex.Reservations {
         }
 
         private ReportModel.Row newRow(List<ReportColumn> pColumns, string[] pTexts, bool pBold) {
-            var lRow = mBuilder.NewRow(-1, EntityNone, false, false, String.Empty, string.Empty, 0, 30);
+            var lRow = mBuilder.NewRow(-1, ReportModel.EntityTypeEnum.None, false, false, String.Empty, string.Empty, 0, 30);
             for (var i = 0; i < pColumns.Count; i++) {
                 var lReportColumn = pColumns[i];
-                lRow.Cells.Add(mBuilder.NewCell(pTexts[i], -1, EntityNone, pBold, false, FontColor, BackColor, 0, 1, lReportColumn.Alignment, lReportColumn.NumberFormat));
+                lRow.Cells.Add(mBuilder.NewCell(pTexts[i], -1, ReportModel.EntityTypeEnum.None, pBold, false, FontColor, BackColor, 0, 1, lReportColumn.Alignment, lReportColumn.NumberFormat));
             }
 
             return lRow;

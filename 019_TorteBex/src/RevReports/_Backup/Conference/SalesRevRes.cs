@@ -429,7 +429,7 @@ namespace TorteBex.Conference
                         "LEFT OUTER JOIN SdlProducts p WITH (NOLOCK) ON p.ProductID = rr.ProductID " +
                         "LEFT OUTER JOIN SdlProductTypes pt WITH (NOLOCK) ON p.ProductTypeID = pt.ProductTypeID " +
                         "WHERE rr.Group_ReservationID IN (" + folios + ") " +
-                        "AND rr.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND pt.Is24Hours = " + DatabaseHandler.SQLBoolean(true) + " AND pt.ProductTypeType = " + (int)SdProductTypes.Accommodation + " " +
+                        "AND rr.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND pt.Is24Hours = " + DatabaseHandler.SQLBoolean(true) + " AND pt.ProductTypeType = " + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + " " +
                         "AND rr.VenueID=" + SdlCache.ActiveVenue.VenueID +
                         " GROUP BY rr.Group_ReservationID" +
                         ") AS rm ON rm.FolioID = SdReservations.ReservationID " +
@@ -439,7 +439,7 @@ namespace TorteBex.Conference
                         "LEFT OUTER JOIN SdReservations r2 WITH (NOLOCK) ON r2.ReservationID = t.ReservationID " +
                         "LEFT OUTER JOIN SdlProducts p WITH (NOLOCK) ON t.ProductID = p.ProductID " +
                         "LEFT OUTER JOIN SdlProductTypes pt WITH (NOLOCK) ON p.ProductTypeID = pt.ProductTypeID " +
-                        "WHERE pt.ProductTypeType=" + (int)SdProductTypes.Accommodation + " AND t.Cancel_TransactionID IS NULL AND t.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND t.ProductID IS NOT NULL AND (r2.Group_ReservationID IN (" + folios + ") " +
+                        "WHERE pt.ProductTypeType=" + (int)Infrastructure.Common.Enums.ProductTypeTypes.Accommodation + " AND t.Cancel_TransactionID IS NULL AND t.VenueID = " + SdlCache.ActiveVenue.VenueID + " AND t.ProductID IS NOT NULL AND (r2.Group_ReservationID IN (" + folios + ") " +
                         "OR (t.ReservationID IN (" + folios + ") AND r2.Group_ReservationID IS NULL)) " +
                         "GROUP BY ISNULL(r2.Group_ReservationID, t.ReservationID)" +
                         ") AS acc ON acc.FolioID = SdReservations.ReservationID " +

@@ -965,10 +965,10 @@ namespace TorteBex.Cashup
             var userPayments = BelraBex.CashupPayments.LoadUserCashPayments(pCashUpIDs).Result;
             if (userPayments != null)
             {
-                userCashAmount = userPayments.Sum(p => (p.PaymentTypeID > 0 && p.PaymentTypeID == (int)BelraBex.PaymentType.PayTypeEnum.Cash) ? p.Amount : 0);
-                userPayoutAmount = userPayments.Sum(p => (p.PaymentTypeID > 0 && p.PaymentTypeID == (int)BelraBex.PaymentType.PayTypeEnum.Payout) ? p.Amount : 0);
-                computerCashAmount = getPaymentAmount((int)BelraBex.PaymentType.PayTypeEnum.Cash, pCashUpIDs).Result;
-                computerPayoutAmount = getPaymentAmount((int)BelraBex.PaymentType.PayTypeEnum.Payout, pCashUpIDs).Result;
+                userCashAmount = userPayments.Sum(p => (p.PaymentTypeID > 0 && p.PaymentTypeID == (int)Infrastructure.Common.Enums.PaymentTypeConsts.Cash) ? p.Amount : 0);
+                userPayoutAmount = userPayments.Sum(p => (p.PaymentTypeID > 0 && p.PaymentTypeID == (int)Infrastructure.Common.Enums.PaymentTypeConsts.PayOut) ? p.Amount : 0);
+                computerCashAmount = getPaymentAmount((int)Infrastructure.Common.Enums.PaymentTypeConsts.Cash, pCashUpIDs).Result;
+                computerPayoutAmount = getPaymentAmount((int)Infrastructure.Common.Enums.PaymentTypeConsts.PayOut, pCashUpIDs).Result;
             }
         }
 
@@ -1009,7 +1009,7 @@ namespace TorteBex.Cashup
             {
                 cashupAmount = BelraBex.DBUtils.SQLObjectGetDecimal(row[0]);
             }
-            if (cashupAmount > 0 && pPayTypeID != (int)BelraBex.PaymentType.PayTypeEnum.Payout)
+            if (cashupAmount > 0 && pPayTypeID != (int)Infrastructure.Common.Enums.PaymentTypeConsts.PayOut)
             {
                 cashupAmount = cashupAmount * -1;
             }
@@ -1032,8 +1032,8 @@ namespace TorteBex.Cashup
             return string.Join(", ", resultList);
         }
         
-        string mExcludeEmployeeCommissionStr = " AND SdTransactions.ExpenseTypeID NOT IN (" + ((int)(BelraBex.ExpenseType.ExpenseTypeEnum.DefaultExpenseEmployeeCommissions)) 
-                                                        + "," + ((int)(BelraBex.ExpenseType.ExpenseTypeEnum.DepartureCommission)) 
-                                                        + "," + ((int)(BelraBex.ExpenseType.ExpenseTypeEnum.ArrivalCommission)) + ")";
+        string mExcludeEmployeeCommissionStr = " AND SdTransactions.ExpenseTypeID NOT IN (" + ((int)(Infrastructure.Common.Enums.ExpenseTypeConsts.POS_Commission)) 
+                                                        + "," + ((int)(Infrastructure.Common.Enums.ExpenseTypeConsts.Reservations_Commission)) 
+                                                        + "," + ((int)(Infrastructure.Common.Enums.ExpenseTypeConsts.Conferences_Commission)) + ")";
     }
 }

@@ -294,7 +294,7 @@ namespace TorteBex.POS_And_Stock
             foreach (DataRow dr in dtStockTakeSchedule.Rows)
             {
                 int subCategoryID = 0;
-                var prod = BrameviaProduct.GetProduct(Convert.ToInt32(dr[0]));
+                var prod = SdhProduct.GetProduct(Convert.ToInt32(dr[0]));
 
                 decimal Balance = dr[2] == DBNull.Value ? 0 : Convert.ToDecimal(dr[2]) / (prod.SalesQuantity > 0 ? prod.SalesQuantity : 1);
                 decimal UnitsRecorded = dr[3] == DBNull.Value ? 0 : Convert.ToDecimal(dr[3]) / (prod.SalesQuantity > 0 ? prod.SalesQuantity : 1);
@@ -320,14 +320,14 @@ namespace TorteBex.POS_And_Stock
                 decimal Var = (UnitsRecorded - Balance);
                 decimal SmallBalance = 0, SmallRecorded = 0, SmallVar = 0;
 
-                BrameviaProductModel prodBalanceSmallUnit = null;
+                SdhProductModel prodBalanceSmallUnit = null;
 
-                BrameviaProduct.doStockProductFractionUnits(prod, ref Balance, ref SmallBalance, ref prodBalanceSmallUnit);
+                SdhProduct.doStockProductFractionUnits(prod, ref Balance, ref SmallBalance, ref prodBalanceSmallUnit);
 
                 string balancecost = dr[9] != null && dr[9] != DBNull.Value ? dr[9].ToString() : string.Empty;
 
-                BrameviaProduct.doStockProductFractionUnits(prod, ref UnitsRecorded, ref SmallRecorded, ref prodBalanceSmallUnit);
-                BrameviaProduct.doStockProductFractionUnits(prod, ref Var, ref SmallVar, ref prodBalanceSmallUnit);
+                SdhProduct.doStockProductFractionUnits(prod, ref UnitsRecorded, ref SmallRecorded, ref prodBalanceSmallUnit);
+                SdhProduct.doStockProductFractionUnits(prod, ref Var, ref SmallVar, ref prodBalanceSmallUnit);
 
                 if (!mInclZeroVariances && (Var == 0) && (SmallVar == 0))
                     continue;
@@ -337,7 +337,7 @@ namespace TorteBex.POS_And_Stock
 
                 string Price = string.Empty;
 
-                LastCost = await BrameviaProduct.GetProductLastPrice(prod.ProductID);
+                LastCost = await SdhProduct.GetProductLastPrice(prod.ProductID);
 
                 var isVarianceCreated = BelraBex.DBUtils.SQLGetObjectBoolean(dr[7]);
 
@@ -355,7 +355,7 @@ namespace TorteBex.POS_And_Stock
 
                     if(CostPrice <= 0)
                     {
-                        CostPrice = await BrameviaProduct.GetProductCurrentCostPrice(prod);
+                        CostPrice = await SdhProduct.GetProductCurrentCostPrice(prod, 1);
                     }
                 }
 
@@ -384,12 +384,12 @@ namespace TorteBex.POS_And_Stock
                 {
                     if (dr[6] == DBNull.Value)
                     {
-                        TotalVarianceCost = BelraBex.StockTakeVariance.GetTotalVarianceCost(Var, SmallVar, prod, DBUtils.SQLObjectGetId(dr[8]), ref PriceIncl);
+                        TotalVarianceCost = BelraBex.StockTakeVariance.GetTotalVarianceCost(Var, SmallVar, prod, DBUtils.SQLObjectGetId(dr[8]), out PriceIncl);
                         Price = PriceIncl.ToString("0.00");
                     }
                     else
                     {
-                        TotalVarianceCost = BelraBex.StockTakeVariance.GetTotalVarianceCost(Var, SmallVar, prod, -1, ref PriceIncl, DBUtils.SQLObjectGetDecimal(dr[6]));
+                        TotalVarianceCost = BelraBex.StockTakeVariance.GetTotalVarianceCost(Var, SmallVar, prod, -1, out PriceIncl, DBUtils.SQLObjectGetDecimal(dr[6]));
                         Price = PriceIncl.ToString("0.00");
                     }
                 }
@@ -397,10 +397,10 @@ namespace TorteBex.POS_And_Stock
                 string OnHandInclPrice = string.IsNullOrEmpty(balancecost) ? string.Empty : (Convert.ToDecimal(balancecost) + TotalVarianceCost).ToString("0.##");
 
 
-                BrameviaProductTypeModel prodType = BrameviaProductType.GetProductType(productTypeID);
+                SdhProductTypeModel prodType = SdhProductType.GetProductType(productTypeID);
 
                 string categoryName = prod.ProductTypeName ?? prodType.Name;
-                string subCategoryName = prod.SubCategoryName ?? BrameviaProductType.GetSubCategories(productTypeID, true).Where(SC => SC.ID == subCategoryID).FirstOrDefault().Text ?? string.Empty;
+                string subCategoryName = prod.SubCategoryName ?? SdhProductType.GetSubCategories(productTypeID, true).Where(SC => SC.ID == subCategoryID).FirstOrDefault().Text ?? string.Empty;
                 var cat = clean(categoryName);
                 var sub = clean(subCategoryName);
 
@@ -423,21 +423,21 @@ namespace TorteBex.POS_And_Stock
                     Description = prod.Description,
                     DateRecorded = dr[1],
                     Balance = Balance,
-                    BalanceMeasurement = BrameviaProduct.GetProductMeasurementString(prod),
+                    BalanceMeasurement = SdhProduct.GetProductMeasurementString(prod),
                     BalanceSmall = SmallBalance != 0 ? SmallBalance.ToString("0.####")
-                                    + (prodBalanceSmallUnit != null ? " x " + BrameviaProduct.GetProductMeasurementString(prodBalanceSmallUnit) : "") : string.Empty,
+                                    + (prodBalanceSmallUnit != null ? " x " + SdhProduct.GetProductMeasurementString(prodBalanceSmallUnit) : "") : string.Empty,
                     OnHandCost = balancecost,
                     UnitsRecorded = UnitsRecorded.ToString("0.####"),
-                    UnitsMeasurement = BrameviaProduct.GetProductMeasurementString(prod),
+                    UnitsMeasurement = SdhProduct.GetProductMeasurementString(prod),
                     UnitsSmall = SmallRecorded != 0 ? SmallRecorded.ToString("0.####")
-                                    + (prodBalanceSmallUnit != null ? " x " + BrameviaProduct.GetProductMeasurementString(prodBalanceSmallUnit) : "") : string.Empty,
+                                    + (prodBalanceSmallUnit != null ? " x " + SdhProduct.GetProductMeasurementString(prodBalanceSmallUnit) : "") : string.Empty,
                     RecordedCost = OnHandInclPrice,
                     Variance = Var.ToString("0.####"),
-                    VarianceMeasurement = BrameviaProduct.GetProductMeasurementString(prod),
+                    VarianceMeasurement = SdhProduct.GetProductMeasurementString(prod),
                     VarianceSmall = SmallVar != 0 ? SmallVar.ToString("0.####")
-                                    + (prodBalanceSmallUnit != null ? " x " + BrameviaProduct.GetProductMeasurementString(prodBalanceSmallUnit) : "") : string.Empty,
+                                    + (prodBalanceSmallUnit != null ? " x " + SdhProduct.GetProductMeasurementString(prodBalanceSmallUnit) : "") : string.Empty,
                     Reason = dr[4].ToString(),
-                    SellingPrice = await BrameviaMonthRates.GetProductPriceForDate(
+                    SellingPrice = await SdhMonthRates.GetProductPriceForDate(
                         GarletorCache.ActiveVenue.DefaultRateNameID,
                         prod.ProductID,
                         Methods.GetCurrentDate()),

@@ -12,6 +12,7 @@ using DatabaseHandlers.Extensions;
 using Infrastructure.Common;
 using Infrastructure.Common.CdsModels;
 using Infrastructure.Common.Constants;
+using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.RevmaxInvoice;
 using Infrastructure.Common.Structs;
@@ -379,11 +380,11 @@ namespace BelraBex
                 {
 
                     var tranQuery = $@"UPDATE SdTransactions SET
-                                        {nameof(SdhTransactionModel.ESDInvoiceDate)} = {pData.FiscalDay.SQLString(true)},
+                                        {nameof(ESDTranDetailStruct.ESDInvoiceDate)} = {pData.FiscalDay.SQLString(true)},
                                         {nameof(SdhTransactionModel.ESDVerificationCode)} = {pData.QRCode.SQLString(true)},
-                                        {nameof(SdhTransactionModel.ESDInvoiceNumber)} = {pData.ReceiptGlobalNo.ToString().SQLString(true)},
-                                        {nameof(SdhTransactionModel.ESDInvoiceCode)} = {pData.VerificationCode.SQLString(true)},
-                                        {nameof(SdhTransactionModel.FiscalCode)} = {pData.VerificationLink.SQLString(true)}
+                                        {nameof(ESDTranDetailStruct.ESDInvoiceNumber)} = {pData.ReceiptGlobalNo.ToString().SQLString(true)},
+                                        {nameof(ESDTranDetailStruct.ESDInvoiceCode)} = {pData.VerificationCode.SQLString(true)},
+                                        {nameof(ESDTranDetailStruct.FiscalCode)} = {pData.VerificationLink.SQLString(true)}
                                         WHERE {nameof(SdhTransactionModel.TransactionID)} IN ({string.Join(",", pTransactionIDs)})";
                     DB.CreateCommand(tranQuery, null);
                     return await DB.ExecuteNonQuery() > 0;

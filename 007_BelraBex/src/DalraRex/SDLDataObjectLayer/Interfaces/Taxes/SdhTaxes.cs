@@ -15,7 +15,7 @@ using Infrastructure.Common.Models;
 
 namespace BelraBex
 {
-    public class SdhTaxes
+    public partial class SdhTaxes
     {
         /// <summary>
         /// Load all Taxes

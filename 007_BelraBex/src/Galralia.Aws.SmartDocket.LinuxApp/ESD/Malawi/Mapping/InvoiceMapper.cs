@@ -1,6 +1,7 @@
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
+using Infrastructure.Common.Structs;
 using BelraBex.ESD.Malawi.Core.Services;
 using BelraBex.ESD.Malawi.Core.ValueObjects;
 using BelraBex.ESD.Malawi.Domain;
@@ -515,7 +516,7 @@ namespace BelraBex.ESD.Malawi.Mapping
 
             var invoice = new IntegrationInvoice(terminalId,
                                                  invoiceNumber,
-                                                 originalInvoiceNumber: null,
+                                                 pOriginalInvoiceNumber: null,
                                                  issuerName,
                                                  isCashCustomer,
                                                  pModel.BuyerRegName, 

@@ -473,7 +473,7 @@ namespace WEBAPI.Controllers
 
             if (ESDDevice == (int)eESDDevice.ZambiaFiscalAPI)
             {
-                okay = BelraBex.ZambiaESD.UpdateImportItems(pItems, pActiveUserID, ref lMessage, true);
+                okay = BelraBex.ZambiaESD.UpdateImportItems(pItems, pActiveUserID, out lMessage, true);
             }
 
             return new ESDMessageResponseStruct { Message = lMessage, Result = okay };
@@ -488,7 +488,7 @@ namespace WEBAPI.Controllers
             switch (SdlCache.Interfaces.ESDDeviceID)
             {
                 case (int)eESDDevice.EfrisFiscalAPI:
-                    okay = BelraBex.EfrisESDInterface.SaveItem(pProduct, EfrisItemType.Product, ref lMessage);
+                    okay = BelraBex.EfrisESDInterface.SaveItem(pProduct, EfrisItemType.Product, out lMessage);
                     break;
                 case (int)eESDDevice.ZambiaFiscalAPI:
                     okay = true;
@@ -509,7 +509,7 @@ namespace WEBAPI.Controllers
             switch (SdlCache.Interfaces.ESDDeviceID)
             {
                 case (int)eESDDevice.EfrisFiscalAPI:
-                    okay = BelraBex.EfrisESDInterface.SaveItem(pLevy, EfrisItemType.Levy, ref lMessage);
+                    okay = BelraBex.EfrisESDInterface.SaveItem(pLevy, EfrisItemType.Levy, out lMessage);
                     break;
                 default:
                     break;
@@ -527,7 +527,7 @@ namespace WEBAPI.Controllers
             switch (SdlCache.Interfaces.ESDDeviceID)
             {
                 case (int)eESDDevice.EfrisFiscalAPI:
-                    okay = BelraBex.EfrisESDInterface.SaveItem(pExpenseType, EfrisItemType.Expense, ref lMessage);
+                    okay = BelraBex.EfrisESDInterface.SaveItem(pExpenseType, EfrisItemType.Expense, out lMessage);
                     break;
                 case (int)eESDDevice.ZambiaFiscalAPI:
                     okay = true;
@@ -554,7 +554,7 @@ namespace WEBAPI.Controllers
 
                     if (ESDDevice == (int)eESDDevice.ZambiaFiscalAPI)
                     {
-                        okay = BelraBex.ZambiaESD.UpdateStock(venueID, ref lMessage);
+                        okay = BelraBex.ZambiaESD.UpdateStock(venueID, out lMessage);
                     }
                 }
             }

@@ -33,8 +33,8 @@ namespace TorteBex.Companies
            };
 
             mCol = 1;
-            string whereStr = " AND (SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseType.CommissionPaid).ToString()             
-                +  " OR SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseType.WrittenOff).ToString() + ")"
+            string whereStr = " AND (SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypeConsts.CommissionsPaid).ToString()             
+                +  " OR SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypeConsts.WriteOff).ToString() + ")"
                 + " AND SdTransactions.CommissionPaid = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true);
 
             var paramList = new List<DBParam>();           

@@ -53,7 +53,7 @@ namespace TorteBex.Companies
         {
             string whereStr = "";           
                          
-            whereStr += " AND SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseType.Commission).ToString();
+            whereStr += " AND SdTransactions.ExpenseTypeID = " + ((int)Enums.ExpenseTypeConsts.Commissions).ToString();
             if ( !mByEffective ) { whereStr += " AND SdTransactions.DateCreated >= @StartDate AND SdTransactions.DateCreated <= @EndDate"; }
             else if (mByEffective) { whereStr += " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate"; }            
 
@@ -187,7 +187,7 @@ namespace TorteBex.Companies
                 
                 switch (DBUtils.SQLObjectGetId(commrs[12]))
                 {
-                    case (int)Enums.ExpenseType.WrittenOff:
+                    case (int)Enums.ExpenseTypeConsts.WriteOff:
                         lAmount = DBUtils.SQLObjectGetDecimal( commrs[10] );
                         mTotalWrittenOff += lAmount;
                         mExcelView.setCellValue( mRow, mCol++, lAmount );
@@ -199,7 +199,7 @@ namespace TorteBex.Companies
                 
                 switch (DBUtils.SQLObjectGetId(commrs[12]))
                 {
-                    case (int)Enums.ExpenseType.CommissionPaid:
+                    case (int)Enums.ExpenseTypeConsts.CommissionsPaid:
                         lAmount = DBUtils.SQLObjectGetDecimal( commrs[10] );
                         mTotalPaid += lAmount;
                         mExcelView.setCellValue( mRow, mCol++, lAmount );

@@ -955,7 +955,7 @@ namespace TorteBex.Reservations
                     venueIDs[i] = DBUtils.SQLObjectGetId(tb.Rows[i][0]);
                 }
 
-                var stringRows = await new Wrapper.CommunicationWrapper(APIs.REG).PostAsync<string[]>("/SdlVenue/GetVenueNamesFromSHD", venueIDs);
+                var stringRows = await new Wrapper.CommunicationWrapper(APIs.SHD).PostAsync<string[]>("/SdlVenue/GetVenueNamesFromSHD", venueIDs);
                 if (stringRows != null && stringRows.Length > 0)
                 {
                     for (int idx = 0; idx < stringRows.Length; idx++)

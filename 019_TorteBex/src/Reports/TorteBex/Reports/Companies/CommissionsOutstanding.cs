@@ -67,7 +67,7 @@ namespace TorteBex.Companies
             List<DBParam> mParameters;
 
             mCol = 1;
-            mWhereStr = " AND SdTransactions.IsIncome = " + DatabaseHandler.SQLBoolean(false) + " AND SdTransactions.ExpenseTypeID = " + ((int)SdEnums.SdExpenseType.Commission).ToString() + " AND SdTransactions.CommissionPaid = " + DatabaseHandler.SQLBoolean(false) + " AND ISNULL(SdReservations.Other_AccountID, -1) <> ISNULL(SdReservations.Agent_AccountID, -1) AND NOT EXISTS (SELECT 1 FROM SxInvoiceTransaction WITH (NOLOCK) WHERE SxInvoiceTransaction.TransactionID = SdTransactions.TransactionID AND SxInvoiceTransaction.IsCancelled = " + DatabaseHandler.SQLBoolean(false) + ")";
+            mWhereStr = " AND SdTransactions.IsIncome = " + DatabaseHandler.SQLBoolean(false) + " AND SdTransactions.ExpenseTypeID = " + ((int)ExpenseTypeConsts.Commissions).ToString() + " AND SdTransactions.CommissionPaid = " + DatabaseHandler.SQLBoolean(false) + " AND ISNULL(SdReservations.Other_AccountID, -1) <> ISNULL(SdReservations.Agent_AccountID, -1) AND NOT EXISTS (SELECT 1 FROM SxInvoiceTransaction WITH (NOLOCK) WHERE SxInvoiceTransaction.TransactionID = SdTransactions.TransactionID AND SxInvoiceTransaction.IsCancelled = " + DatabaseHandler.SQLBoolean(false) + ")";
             mParameters = new List<DBParam>();
 
             printCommHeader();

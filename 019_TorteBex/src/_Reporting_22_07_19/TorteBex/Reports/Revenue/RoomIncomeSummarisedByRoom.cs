@@ -138,7 +138,7 @@ namespace TorteBex.Revenue
 
             String strSql = "SELECT SdReservations.ReservationID,SdReservations.ProductID,( SdReservations.Adults + SdReservations.Child1 + SdReservations.Child2 +SdReservations.Child3) " +
                             "FROM SdReservations  WITH (NOLOCK) " +
-                            "WHERE  SdReservations.IsActive= " + DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.ReservationStatusID <> " + ((int)EReservationStatus.Cancelled).ToString() + " AND SdReservations.VenueID= " + SdlCache.ActiveVenue.VenueID.ToString() +
+                            "WHERE  SdReservations.IsActive= " + DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.ReservationStatusID <> " + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() + " AND SdReservations.VenueID= " + SdlCache.ActiveVenue.VenueID.ToString() +
                             " AND SdReservations.ProductID IN (" + pProductIDList + ") AND ((DateDepart > @DateArrival AND DateArrival <= @DateDepart ) OR (DateDepart  = @DateArrival AND DateArrival = @DateArrival )) " +
                             "ORDER BY SdReservations.DateArrival, SdReservations.DateDepart ";
 
@@ -198,10 +198,10 @@ namespace TorteBex.Revenue
                 "INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID " + 
                 " INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID" +
                 " INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID" +
-                " WHERE SdlProductTypes.ProductTypeType <> " + ((int)EProductType.PackagedItem).ToString() + 
+                " WHERE SdlProductTypes.ProductTypeType <> " + ((int)Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation).ToString() + 
                 " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 " +
                 "AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() +
-                " AND SdReservations.ReservationStatusID <> " + ((int)EReservationStatus.Cancelled).ToString() +
+                " AND SdReservations.ReservationStatusID <> " + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() +
                 " AND SdTransactions.ProductID IN (" + pProductIDList + ") AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate " +
                 "GROUP BY SdTransactions.ProductID, SdTransactions.TransferedFrom_ReservationID"; 
 
@@ -389,7 +389,7 @@ namespace TorteBex.Revenue
 
         public static string getAccomAmountSumSQLStr(DateTime pStartDate, DateTime pEndDate, string pWhereStr, bool pEffectiveDate)
         {
-            return "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID  INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID WHERE SdlProductTypes.ProductTypeType <> " + ((int)EProductType.PackagedItem).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID <> " + ((int)EReservationStatus.Cancelled).ToString() + " " + pWhereStr + " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate" ;
+            return "SELECT SUM(Amount) FROM SdTransactions  WITH (NOLOCK) INNER JOIN SdReservations WITH (NOLOCK) ON SdTransactions.TransferedFrom_ReservationID =SdReservations.ReservationID  INNER JOIN SdlProducts WITH (NOLOCK) ON SdTransactions.ProductID=SdlProducts.ProductID INNER JOIN SdlProductTypes WITH (NOLOCK) ON SdlProducts.ProductTypeID=SdlProductTypes.ProductTypeID WHERE SdlProductTypes.ProductTypeType <> " + ((int)Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation).ToString() + " AND SdTransactions.TransferedFrom_ReservationID IS NOT NULL AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.ProductID>1 AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID <> " + ((int)Infrastructure.Common.Enums.ReservationStatuses.Cancelled).ToString() + " " + pWhereStr + " AND SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate" ;
         }
 
         private void printAccomIncomeSumHeader()

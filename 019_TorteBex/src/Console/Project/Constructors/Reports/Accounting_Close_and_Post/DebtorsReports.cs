@@ -119,7 +119,7 @@ namespace TorteBex.Accounting_Close_and_Post
         public async Task<DebtorsReportResult> GetReport(DebtorsReports.DebtorType pDebtorType, bool pExcludeDeposits, int pExportId, DateTime pCloseDate, DebtorsReports.ReportType pReportType)
         {
             pCloseDate = pCloseDate.ToEndOfDay();
-            var startDate = await SdlAccountingExports.GetPreviousExportCloseDate(pExportId);
+            var startDate = await SdlAccountingExports.GetClosedAccountingDate(pExportId, (int)Infrastructure.Common.Enums.ReportAccountingType.CloseAndPost, true);
 
             decimal total = 0;
 

@@ -86,7 +86,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
                     " AND SdTransactions.Cancel_TransactionID IS NULL" +
                     " AND SdTransactions.VenueID = @VenueID" +
                     " AND SdTransactions.PaymentTypeID IS NOT NULL" +
-                    " AND " + sdAccountsTable + ".AccountTypeID IN (" + ((int)AccountType.Patron).ToString() + ", " + ((int)AccountType.Employee).ToString() + ")" +
+                    " AND " + sdAccountsTable + ".AccountTypeID IN (" + ((int)AccountTypeConsts.Patron).ToString() + ", " + ((int)AccountTypeConsts.Staff).ToString() + ")" +
                     " ORDER BY " + sdAccountsTable + ".Name";
 
                 List<DBParam> pParams = new List<DBParam>()

@@ -56,8 +56,8 @@ namespace TorteBex.Patron_and_Employee_Accounts
 
            
             whereStr = " AND SdInvoices.AccountID IS NOT NULL " +
-                " AND ( " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountTypeID = " + ((int)Enums.AccountType.Employee).ToString() + " OR " + 
-                SdlCache.GetSharedTableName("SdAccounts") + ".AccountTypeID    = " + ((int)Enums.AccountType.Patron).ToString() + " ) ";
+                " AND ( " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountTypeID = " + ((int)Enums.AccountTypeConsts.Staff).ToString() + " OR " + 
+                SdlCache.GetSharedTableName("SdAccounts") + ".AccountTypeID    = " + ((int)Enums.AccountTypeConsts.Patron).ToString() + " ) ";
 
 
            

@@ -47,12 +47,11 @@ namespace TorteBex.Debtors
 
             initColumnFormats();
 
-            ReportModel report = new ReportModel(pReportName: header,
-                                                 pReportCriteria: new List<string>(),
-                                                 pReportCriteriaDescription: description,
+            ReportModel report = new ReportModel(pHeader: header,
+                                                 pSubHeaders: new List<string>(),
+                                                 pDescription: description,
                                                  pStartDate: pStartDate,
-                                                 pEndDate: pEndDate,
-                                                 pIsLandscape: false);
+                                                 pEndDate: pEndDate);
 
             Section section = mBuilder.NewSection();
 

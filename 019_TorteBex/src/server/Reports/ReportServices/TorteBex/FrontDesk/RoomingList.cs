@@ -563,7 +563,7 @@ namespace TorteBex.FrontDesk
 			return $@"(SELECT ISNULL(SUM(T.Amount), 0) FROM SdTransactions T WITH (NOLOCK)
 				WHERE {getRoomChargesWhere()}
 					AND T.DateEffective = @AccomDate
-					AND T.ProductTypeType = {(int)SdhProductType.ProductTypeEnum.IsAccommodation}
+					AND T.ProductTypeType = {(int)ProductTypeTypes.IsAccommodation}
 					AND T.Cancel_TransactionID IS NULL)";
 		}
 
@@ -575,7 +575,7 @@ namespace TorteBex.FrontDesk
 		{
 			return $@"(SELECT ISNULL(SUM(T.Amount), 0) FROM SdTransactions T WITH (NOLOCK)
 				WHERE {getRoomChargesWhere()}
-					AND T.ProductTypeType IN ({(int)SdhProductType.ProductTypeEnum.IsAccommodation}, {(int)SdhProductType.ProductTypeEnum.IsNotAccommodation})
+					AND T.ProductTypeType IN ({(int)ProductTypeTypes.IsAccommodation}, {(int)ProductTypeTypes.NonAccommodation})
 					AND T.ProductID > 1
 					AND T.Cancel_TransactionID IS NULL
 					AND T.VenueID = {SdlCache.ActiveVenue.VenueID}

@@ -22,39 +22,39 @@ namespace BelraBex.ESD.Malawi
         public decimal TotalAmount { get; }
 
         public IntegrationInvoiceItem(
-            int pItemSequenceNumber,
-            string pDescription,
-            Quantity pQuantity,
-            decimal pUnitPrice,
-            decimal pTotalAmount,
-            bool pIsTaxInclusive,
-            string pItemCode,
-            bool pIsService,
-            decimal pDiscount,
-            Domain.ValueObjects.ProductCode pProductCode,
-            IReadOnlyList<Tax> pTaxes,
-            Measurement pMeasurement)
+            int itemSequenceNumber,
+            string description,
+            Quantity quantity,
+            decimal unitPrice,
+            decimal totalAmount,
+            bool isTaxInclusive,
+            string itemCode,
+            bool isService,
+            decimal discount,
+            Domain.ValueObjects.ProductCode productCode,
+            IReadOnlyList<Tax> Tax,
+            Measurement measurement)
         {
-            if (pQuantity == null) throw new System.ArgumentNullException(nameof(pQuantity));
-            if (pProductCode == null) throw new System.ArgumentNullException(nameof(pProductCode));
-            if (pItemSequenceNumber <= 0) throw new DomainValidationException("Sequence Number must be positive");
-            if (string.IsNullOrWhiteSpace(pDescription)) throw new DomainValidationException("Description is required");
-            if (pDescription.Length > 250) throw new DomainValidationException("Description may not exceed 250 characters");
-            if (string.IsNullOrWhiteSpace(pItemCode)) throw new DomainValidationException("Item Code is required");
+            if (quantity == null) throw new System.ArgumentNullException(nameof(quantity));
+            if (productCode == null) throw new System.ArgumentNullException(nameof(productCode));
+            if (itemSequenceNumber <= 0) throw new DomainValidationException("Sequence Number must be positive");
+            if (string.IsNullOrWhiteSpace(description)) throw new DomainValidationException("Description is required");
+            if (description.Length > 250) throw new DomainValidationException("Description may not exceed 250 characters");
+            if (string.IsNullOrWhiteSpace(itemCode)) throw new DomainValidationException("Item Code is required");
             
             
-            ItemSequenceNumber = pItemSequenceNumber;
-            Description = pDescription;
-            Quantity = pQuantity;
-            UnitPrice = pUnitPrice;
-            TotalAmount = pTotalAmount;
-            IsTaxInclusive = pIsTaxInclusive;
-            ItemCode = pItemCode;
-            IsService = pIsService;
-            Discount = pDiscount;
-            ProductCode = pProductCode;
-            Tax = pTaxes;
-            Measurement = pMeasurement;
+            ItemSequenceNumber = itemSequenceNumber;
+            Description = description;
+            Quantity = quantity;
+            UnitPrice = unitPrice;
+            TotalAmount = totalAmount;
+            IsTaxInclusive = isTaxInclusive;
+            ItemCode = itemCode;
+            IsService = isService;
+            Discount = discount;
+            ProductCode = productCode;
+            this.Tax = Tax;
+            Measurement = measurement;
         }
     }
 }

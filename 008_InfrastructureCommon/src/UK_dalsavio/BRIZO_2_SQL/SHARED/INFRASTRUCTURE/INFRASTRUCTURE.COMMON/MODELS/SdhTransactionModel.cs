@@ -65,6 +65,11 @@ namespace Infrastructure.Common.Models
         public string ActivitarBookingToken { get; set; }
         public string TaxLabel { get; set; }
         public string ESDVerificationCode { get; set; }
+        // the fiscal device's invoice fields (SdTransactions.ESDInvoiceDate/Number/Code, FiscalCode)
+        public string ESDInvoiceDate { get; set; }
+        public string ESDInvoiceNumber { get; set; }
+        public string ESDInvoiceCode { get; set; }
+        public string FiscalCode { get; set; }
         public int TransactionID { get; set; }
         public TransactionTypes TransactionType { get; set; }
         public int ReservationID { get; set; }
@@ -292,5 +297,10 @@ namespace Infrastructure.Common.Models
 
         public int RevenueCentreID { get; set; }
         public int MainTerminalRevenueCentreID { get; set; }
+        // the channel a transaction is reported to (SdhTransaction.SaveChannelComms): the channel, and which rows it
+        // sets - "Update_Batches" for the point of sale batch's rows, else the transaction's own
+        public int ChannelID { get; set; }
+        public string Selection { get; set; }
+        public int PointOfSaleBatchID { get; set; }
     }
 }

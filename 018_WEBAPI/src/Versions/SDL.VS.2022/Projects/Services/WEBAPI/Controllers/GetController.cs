@@ -290,7 +290,7 @@ namespace WEBAPI.Controllers
             var lReversed = false;
             List<SdhTransactionModel> lRefundTransactions = null;
 
-            if (lTransaction.PaymentTypeID <= 0 || SdhTransaction.CheckRefundedPaymentForCancel(lTransaction, ref lRefundTransactions, pReverseRefundInvoices, pReason, pActiveUserID))
+            if (lTransaction.PaymentTypeID <= 0 || SdhTransaction.CheckRefundedPaymentForCancel(lTransaction, out lRefundTransactions, pReverseRefundInvoices, pReason, pActiveUserID))
             {
                 lReversed = await SdhTransaction.CancelTransaction(lTransaction, pReason, pActiveUserID, lRefundTransactions, -1, null, null);
             }

@@ -266,7 +266,7 @@ namespace TorteBex.Reservations
                         DB.AddParameter("@ReservationStatusID", DbType.Int32, pReservationStatus, ParameterDirection.Input);
                     }
 
-                    using (DbDataReader reader = await DB.ExecuteReader(calculateRows: true))
+                    using (DbDataReader reader = await DB.ExecuteReader(pCloseSQLcmd: true))
                     {
                         return await readReservations(DB, reader);
                     }

@@ -133,7 +133,7 @@ namespace TorteBex.Reservations
                     DB.AddParameter("@True", DbType.Boolean, true, ParameterDirection.Input);
                     DB.AddParameter("@False", DbType.Boolean, false, ParameterDirection.Input);
 
-                    using (DbDataReader reader = await DB.ExecuteReader(calculateRows: true))
+                    using (DbDataReader reader = await DB.ExecuteReader(pCloseSQLcmd: true))
                     {
                         var counts = new ReservationCounts();
                         if (await reader.ReadAsync())

@@ -1,0 +1,66 @@
+// Members and names that only 007's area-A files use.
+namespace Infrastructure.Common.Structs
+{
+    public partial struct TransCashupItem
+    {
+        private decimal? mQuantity;
+
+        /// <summary>
+        /// How many of the line's amount it holds: the cash-up totals are Quantity * Amount. A cash-up line is one
+        /// transaction's summed amount, so a line nobody set a quantity on counts once.
+        /// </summary>
+        public decimal Quantity { get { return mQuantity ?? 1; } set { mQuantity = value; } }
+
+        /// <summary>
+        /// The transactions and amount a line stands for, and the POS terminal it was taken on (SdTransactions.POSTerminalIDs):
+        /// a modifier line takes its category from the line with the same ones
+        /// </summary>
+        public string TranIDsAndAmount { get; set; }
+        public string TerminalNo { get; set; }
+    }
+
+    public partial struct RoomingListDataStruct
+    {
+        /// <summary>
+        /// The per-day rates the rooming list sets on the room's reservation (SdhGroupReservation saves them as its ReservationRates)
+        /// </summary>
+        public System.Collections.Generic.List<Models.ReservationRatesModel> DayRates { get; set; }
+    }
+}
+
+namespace Infrastructure.Common.Models
+{
+    public partial class SdhMonthRatesModel
+    {
+        public partial struct DayRateValues
+        {
+            /// <summary>
+            /// SdMonthRates' sliding rates for one and two adults, the children's rates and the quantity
+            /// </summary>
+            public decimal Adult1 { get; set; }
+
+            public decimal Adult2 { get; set; }
+
+            public decimal Child1 { get; set; }
+
+            public decimal Child2 { get; set; }
+
+            public decimal Child3 { get; set; }
+
+            public int Quantity { get; set; }
+        }
+    }
+}
+
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// The people count an invoice line describes (SdhTransactionLayout): a quote's lines carry -2 adults (the full house
+    /// it is quoted for), a count above Closed (0) is the guests themselves. Values chosen from that code.
+    /// </summary>
+    public enum UsageList
+    {
+        QuoteFullHouse = -2,
+        Closed = 0,
+    }
+}

@@ -1,0 +1,38 @@
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// Interfaces.ESDDeviceID by the names 018 gives the fiscal devices it talks to: EFRIS (Uganda) is ESDDevice.EFRIS,
+    /// Zambia is ESDDevice.ZRA_VSDC, the Zanzibar gateway is 6 (BelraBex pushes bookings to ZanGatewayInterface when ESDDeviceID is 6).
+    /// </summary>
+    public enum eESDDevice
+    {
+        EfrisFiscalAPI = ESDDevice.EFRIS,
+        ZanGateway = ESDDevice.VFMS,
+        ZambiaFiscalAPI = ESDDevice.ZRA_VSDC,
+    }
+
+    /// <summary>Interfaces.ESDDeviceID as constants for switch labels (the same numbers as ESDDevice).</summary>
+    public static class ESDInterfaceConsts
+    {
+        public const int FISCALISATIONASSUGANDA = (int)ESDDevice.EFRIS;
+        public const int ZAMBIA = (int)ESDDevice.ZRA_VSDC;
+    }
+
+    /// <summary>
+    /// What a general search looks for. GetGeneralSearch: 1 invoice, 2 person, 3 company, 4 reservation, 5 master reservation
+    /// (its pType comment). GeneralSearch names the same searches by the lists it returns: bookings (reservations), guests
+    /// (persons), meetings and events (the accounts: companies); meal deals (restaurant menus) have no number in the code: the next free one.
+    /// </summary>
+    public enum GeneralSearchType
+    {
+        Invoice = 1,
+        Person = 2,
+        Company = 3,
+        Reservation = 4,
+        MasterReservation = 5,
+        BOOKINGS = Reservation,
+        GUESTS = Person,
+        MEETINGEVENTS = Company,
+        MEALDEALS = 6,
+    }
+}
