@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
 using System.Data;
-using DatabaseHandlers.Constants;
 using DatabaseHandlers.DatabaseInterface;
 
 using Logging;

@@ -12,6 +12,22 @@ namespace BelraBex
     public partial class SdhMonthRates
     {
         /// <summary>
+        /// Fetches the month rates a request names (rate, month, year) from the venue's month rates.
+        /// </summary>
+        private static class iGetMonthRates
+        {
+            public static List<SdhMonthRatesModel.kRateVals> getMonthRates(SdhMonthRatesModel.kMonthRates pMonthRates)
+            {
+                if (pMonthRates == null || pMonthRates.RateNameID <= 0)
+                {
+                    return new List<SdhMonthRatesModel.kRateVals>();
+                }
+                SdhMonthRatesModel rates = Load(pMonthRates.RateNameID, pMonthRates.Month, pMonthRates.Year).Result;
+                return rates?.mRateVals ?? new List<SdhMonthRatesModel.kRateVals>();
+            }
+        }
+
+        /// <summary>
         /// Saves a month's rates as the rate wizard holds them: the linked rate's extras (<paramref name="pIsLinkedExtras"/>: its product rows),
         /// or, when <paramref name="pHasRoomTypesAndProducts"/>, both the room types' rows and the products' rows of a rate that is no package
         /// (each kind replaces its own rows), else the kind <paramref name="pIsAccom"/> names (room types) or the products.

@@ -460,9 +460,9 @@ namespace BelraBex
                                     Total = await DB.SQLGetDecimal(SQLdta, 1),
                                 };
 
-                                data.Name = (await DB.SQLGetString(SQLdta, 2) + ": " + data.Total.ToString("N2")).Trim();
+                                data.PaymentName = (await DB.SQLGetString(SQLdta, 2) + ": " + data.Total.ToString("N2")).Trim();
 
-                                data.HtmlColor = getPaymentTypeColor(data.PaymentTypeID);
+                                data.Color = getPaymentTypeColor(data.PaymentTypeID);
 
                                 cashFlow.Add(data);
                             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Utilities.Async;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using System.Data;

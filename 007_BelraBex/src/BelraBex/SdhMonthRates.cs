@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Data.Common;
 using System.Text;
 using System.Threading.Tasks;
-using Infrastructure.Common.Database;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using Logging;

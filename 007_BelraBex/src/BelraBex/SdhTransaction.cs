@@ -1,6 +1,5 @@
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Interfaces.DatabaseMappingInterface;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using Logging;

@@ -1,4 +1,3 @@
-using Infrastructure.Common.InboxItems;
 using Infrastructure.Common.Models;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;

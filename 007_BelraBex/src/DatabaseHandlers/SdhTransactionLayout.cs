@@ -8,7 +8,6 @@ using Infrastructure.Common.Helpers;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Lookups;
 
 namespace BelraBex
 {

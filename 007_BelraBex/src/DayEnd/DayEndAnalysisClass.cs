@@ -11,7 +11,6 @@ using Infrastructure.Common.Enums;
 using Logging;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Language;
 
 namespace BelraBex
 {

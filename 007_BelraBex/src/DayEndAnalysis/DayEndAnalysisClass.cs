@@ -5,7 +5,6 @@ using Infrastructure.Common.Structs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infrastructure.Common.Banking;
 using System.Threading.Tasks;
 
 namespace BelraBex

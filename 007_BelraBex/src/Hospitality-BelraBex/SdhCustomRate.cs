@@ -1,4 +1,3 @@
-using Infrastructure.Common.Converters;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -69,7 +69,7 @@ namespace BelraBex
             + " AND SdReservations.TempStorage=" + DatabaseHandler.SQLBoolean(false) + " "
             + " AND SdReservations.DateArrival<=@DateArrival "
             + " AND SdReservations.DateDepart>=@DateDepart "
-            + " and ReservationStatusID<>" + (int) Infrastructure.Common.Enumerations._ReservationStatus.Blocked
+            + " and ReservationStatusID<>" + (int) Infrastructure.Common.Enums.ReservationStatusConsts.Blocked
             + " AND SdReservations.Is24Hours=" + DatabaseHandler.SQLBoolean(true) + " "
             + BelraBex.Dashboard.getSelectedParametersString("SdReservations", pIncludeCompTypes);
         using (DatabaseInterface.IDatabase DB = DatabaseHandler.GetDatabaseHandler(""))

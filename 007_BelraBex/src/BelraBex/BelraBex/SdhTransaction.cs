@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using System.Threading.Tasks;
 using BelraBex;
 using Infrastructure.Common;
-using Infrastructure.Common.Controls;
 using Wrapper;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;

@@ -7,7 +7,6 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using Infrastructure.Common.Modules.TCPClientHelperLibrary;
 
 namespace BelraBex
 {

@@ -14,7 +14,6 @@ using Infrastructure.Common.Utilities;
 using Wrapper;
 using DatabaseHandlers;
 using Logging;
-using Infrastructure.Common.Models.ZipPayment;
 
 namespace BelraBex
 {

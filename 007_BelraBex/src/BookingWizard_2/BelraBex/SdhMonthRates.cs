@@ -7,12 +7,10 @@ using System.Web;
 using System.Xml.XPath;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Services;
 using Infrastructure.Common.Utilities;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Wrappers;
 using Ionic.Zip;
 using Logging;
 

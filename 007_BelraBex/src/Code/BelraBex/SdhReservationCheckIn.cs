@@ -4,8 +4,6 @@ using Infrastructure.Common.Models;
 using Infrastructure.Common.PMS2WEB.Structs;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
-using Infrastructure.Languages;
-using BelraBex.HTMLDocParams;
 
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;

@@ -4,15 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using ActivityLog = Logging.ActivityLog;
-using Crypter = Infrastructure.Common.Utilities.Crypter;
 using CustomLogger = Logging.CustomLogger;
 using DatabaseHandler = DatabaseHandlers.DatabaseHandler;
 using IDatabase = DatabaseHandlers.DatabaseInterface.IDatabase;
 using Methods = Infrastructure.Common.Utilities.Methods;
 using Structs = Infrastructure.Common.Structs;
 using Models = Infrastructure.Common.Models;
-using Serializer = Infrastructure.Common.Utilities.Serializer;
 
 namespace BelraBex
 {

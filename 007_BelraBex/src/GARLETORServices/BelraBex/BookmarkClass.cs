@@ -140,7 +140,7 @@ namespace BelraBex
                                     //    ProductID = 0 and
                                     //    ProductTypeID = [Transaction.ProductID - ProductType]
 
-                                    var desc = mPackageDescs.FirstOrDefault(p => p.MonthRateID == T.mRateNameID && (p.ProductID == T.mProductID || p.ProductID == 0 && p.ProductTypeID == transProductTypeID));
+                                    var desc = mPackageDescs.FirstOrDefault(p => p.RateNameID == T.mRateNameID && (p.ProductID == T.mProductID || p.ProductID == 0 && p.ProductTypeID == transProductTypeID));
                                     if (desc != null)
                                         brokenDownText = desc.InvoiceDescription;
                                     else
@@ -321,7 +321,7 @@ namespace BelraBex
                                         //    ProductID = 0 and
                                         //    ProductTypeID = [Transaction.ProductID - ProductType]
 
-                                        var desc = mPackageDescs.FirstOrDefault(p => p.MonthRateID == T.mRateNameID && (p.ProductID == T.mProductID || p.ProductID == 0 && p.ProductTypeID == transProductTypeID));
+                                        var desc = mPackageDescs.FirstOrDefault(p => p.RateNameID == T.mRateNameID && (p.ProductID == T.mProductID || p.ProductID == 0 && p.ProductTypeID == transProductTypeID));
                                         if (desc != null)
                                             brokenDownText = desc.InvoiceDescription;
                                         else
@@ -461,7 +461,7 @@ namespace BelraBex
                                     //    ProductID = 0 and
                                     //    ProductTypeID = [Transaction.ProductID - ProductType]
 
-                                    var desc = mPackageDescs.FirstOrDefault(p => p.MonthRateID == T.mRateNameID && (p.ProductID == T.mProductID || p.ProductID == 0 && p.ProductTypeID == transProductTypeID));
+                                    var desc = mPackageDescs.FirstOrDefault(p => p.RateNameID == T.mRateNameID && (p.ProductID == T.mProductID || p.ProductID == 0 && p.ProductTypeID == transProductTypeID));
                                     if (desc != null)
                                         brokenDownText = desc.InvoiceDescription;
                                     else

@@ -308,17 +308,17 @@ namespace BelraBex
                                 {
                                     if (pRates[i].RateNameID == pRates[r].RateNameID && pRates[i].Month == pRates[r].Month && pRates[i].Year == pRates[r].Year)
                                     {
-                                        int type = (int)RateTypes.Sliding;
+                                        int type = (int)RateTypeConsts.Sliding;
                                         switch (pRates[i].RateType.ToLower())
                                         {
                                             case "perunit":
-                                                type = (int)RateTypes.PerUnit;
+                                                type = (int)RateTypeConsts.PerUnit;
                                                 break;
                                             case "perperson":
-                                                type = (int)RateTypes.PerPerson;
+                                                type = (int)RateTypeConsts.PerPerson;
                                                 break;
                                             case "sliding":
-                                                type = (int)RateTypes.Sliding;
+                                                type = (int)RateTypeConsts.Sliding;
                                                 break;
                                         }
                                         prodTypeIDs.Add(pRates[i].RoomTypeID);

@@ -1,6 +1,5 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.INC;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

@@ -7,7 +7,7 @@ namespace BelraBex
     {
         public async Task CalculateSpecialDays(Infrastructure.Common.Models.SdhReservationModel res, dynamic extra = null)
         {
-            Infrastructure.Common.Enums.RateTypeConsts RateType = await SdhMonthRates.GetRateType(extra.mProductID, extra.mRateNameID, Utilities.Methods.GetCurrentDate());
+            Infrastructure.Common.Enums.RateTypeConsts RateType = await SdhMonthRates.GetRateType(extra.mProductID, extra.mRateNameID, Infrastructure.Common.Utilities.Methods.GetCurrentDate());
             switch (RateType)
             {
                 case Enums.RateTypeConsts.Obp:

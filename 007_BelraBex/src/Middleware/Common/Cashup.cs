@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.Extentions;
 
 namespace BelraBex
 {

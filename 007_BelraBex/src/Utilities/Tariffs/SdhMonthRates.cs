@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.Constraints;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using static Infrastructure.Common.Models.SdhMonthRatesModel;

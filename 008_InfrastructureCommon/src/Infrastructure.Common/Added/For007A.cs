@@ -49,6 +49,18 @@ namespace Infrastructure.Common.Models
 
             public int Quantity { get; set; }
         }
+
+        /// <summary>
+        /// Which month rates to fetch: the rate, the month and the year (SdhMonthRates.getApiResults)
+        /// </summary>
+        public class kMonthRates
+        {
+            public int RateNameID { get; set; }
+
+            public int Month { get; set; }
+
+            public int Year { get; set; }
+        }
     }
 }
 

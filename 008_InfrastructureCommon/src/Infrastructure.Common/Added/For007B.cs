@@ -228,6 +228,25 @@ namespace Infrastructure.Common.Enums
         CashbackGiven = 72,
     }
 
+    /// <summary>The venue's push notifications (SdlNotifications): what the receiving clients are told to reload.</summary>
+    public static class SdlEnum
+    {
+        public enum SdhNotificationType
+        {
+            RefreshProductPrices = 1,
+            RefreshUserObjectRight = 2,
+            RefreshUserObjectGroupRight = 3,
+            RefreshWriteOff = 4,
+            RefreshAddresses = 5,
+            RefreshRoomTax = 6,
+            RefreshZapper = 7,
+            RefreshLinkedProducts = 8,
+            RefreshManualSignIn = 9,
+            RefreshPOSStockGrid = 10,
+            RefreshAutomaticSignOut = 11,
+        }
+    }
+
     /// <summary>A POS sale's kitchen state (SdTransactions.IsKitchenMemo: 1 is an order still for the kitchen).</summary>
     public enum LordaliaKitchenStatuses
     {
@@ -258,5 +277,20 @@ namespace Infrastructure.Common
         public int AutomateID { get; set; }
         public System.DateTime DateCreated { get; set; }
         public bool Saved { get; set; }
+    }
+}
+
+namespace Infrastructure.Common.Utilities
+{
+    public partial class Scripts
+    {
+        /// <summary>
+        /// The database update scripts this build ships (DBScripts writes them into SsScripts to be run once). The schema
+        /// ships whole with 013 (Lordalia.sql), so this build carries no update scripts of its own.
+        /// </summary>
+        public static System.Collections.Generic.List<Infrastructure.Common.Structs.DBScriptInfo> GetScripts()
+        {
+            return new System.Collections.Generic.List<Infrastructure.Common.Structs.DBScriptInfo>();
+        }
     }
 }

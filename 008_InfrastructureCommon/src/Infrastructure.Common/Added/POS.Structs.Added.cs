@@ -24,6 +24,18 @@ namespace Infrastructure.Common.Structs
         public string CellNumber { get; set; }
         public string TelNumber { get; set; }
         public string EmailAddress { get; set; }
-        public string Address { get; set; }
+        // the home address fields searched on (PosDelivery: SdContacts.AddressHomeAddress/City/Prov/Code)
+        public ContactSearchAddress Address { get; set; } = new ContactSearchAddress();
+    }
+
+    /// <summary>
+    /// The address parts of a POS delivery contact search
+    /// </summary>
+    public class ContactSearchAddress
+    {
+        public string StreetAddress { get; set; }
+        public string City { get; set; }
+        public string Province { get; set; }
+        public string Code { get; set; }
     }
 }

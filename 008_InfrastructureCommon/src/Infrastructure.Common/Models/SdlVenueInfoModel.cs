@@ -11,6 +11,12 @@ namespace Infrastructure.Common.Models
 
         public float ConfPaymentPercentage { get; set; }
 
+        // the venue's push notifications: to the touch (mobile) clients by topic, through the Pusher relay, and the
+        // GreenPay venues' tag on the sign-in notices (no SdVenues columns: set where a venue uses them)
+        public bool UsesTouchNotifications { get; set; }
+        public bool IsUsingPusher { get; set; }
+        public bool IsGreenPayVenue { get; set; }
+
         public int AllocDays { get; set; }
 
         public bool UseOLDDocs { get; set; }

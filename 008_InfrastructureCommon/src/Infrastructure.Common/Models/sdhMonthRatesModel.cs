@@ -102,6 +102,12 @@ namespace Infrastructure.Common.Models
 
         public class kRateVals
         {
+            // mRateType as the POS employee account reads it: the per person (adult) rates (RateTypeConsts)
+            public enum RateType
+            {
+                Adult = RateTypeConsts.perPerson,
+            }
+
             public int mMonthRateID { get; set; }
 
             public int mProductID { get; set; }

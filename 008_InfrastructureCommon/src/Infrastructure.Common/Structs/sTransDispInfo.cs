@@ -58,5 +58,11 @@ namespace Infrastructure.Common.Structs
         public bool mMustRefund { get; set; }
         public decimal mRefundedAmount { get; set; }
         public float mOwnerCommissionPerc { get; set; }
+        // the rows the statements leave out of the charges: ledger adjustments, currency exchanges and journal entries
+        public int mAdjustmentID { get; set; }
+        public int mCurrencyExchangeID { get; set; }
+        public int mLedgerJournalID { get; set; }
+        // the foreign currency (SdTransactions.ForexCurrencyID) a payment was taken in; null: the venue's own
+        public int? CurrencyTypeID { get; set; }
     }
 }

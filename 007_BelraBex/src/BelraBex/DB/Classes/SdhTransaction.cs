@@ -1,11 +1,8 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using Infrastructure.Common.BusinessObjects.Classes.Processing.Reporting;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Masters;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Structs.Reporting;
 using Infrastructure.Common.Utilities;
 using Logging;
 using System;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using DatabaseHandlers.DatabaseInterface;
 
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Debtors;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
 

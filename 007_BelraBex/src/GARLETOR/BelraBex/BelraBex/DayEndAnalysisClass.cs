@@ -6,7 +6,6 @@ using DatabaseHandlers;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common;
-using Infrastructure.Common.DbStructs;
 using BelraBex;
 
 namespace BelraBex

@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using Infrastructure.Common.Enums;
 
 namespace BelraBex.Point_Of_Sale.Controllers.Remote_Reservation_Controllers

@@ -2,7 +2,6 @@ namespace BelraBex
 {
     using Infrastructure.Common.Enums;
     using Infrastructure.Common.Models;
-    using Infrastructure.Common.Reservations;
     using Infrastructure.Common.Structs;
     using Infrastructure.Common.Utilities;
     using Logging;
@@ -13,7 +12,6 @@ namespace BelraBex
     using System.Threading.Tasks;
     using DatabaseHandlers;
     using DatabaseHandlers.DatabaseInterface;
-    using DatabaseHandlers.Enums;
     using System.Linq;
     using System.Data.SqlClient;
 
