@@ -13,24 +13,24 @@ using TorteBex;
 using TorteBex.Cashup;
 using TorteBex.Day_End;
 using TorteBex.FrontDesk;
-using TorteBex.HotelReports;
-using TorteBex.KitchenPrintouts;
-using TorteBex.LoginDetails;
+// using TorteBex.HotelReports; (the namespace stands nowhere and nothing of it is used here)
+// using TorteBex.KitchenPrintouts; (the namespace stands nowhere and nothing of it is used here)
+// using TorteBex.LoginDetails; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.Other;
-using TorteBex.POSReports;
-using TorteBex.SuppliersReport;
+// using TorteBex.POSReports; (the namespace stands nowhere and nothing of it is used here)
+// using TorteBex.SuppliersReport; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.SystemReports;
 using TorteBex.Transactions;
 using BelraBex;
-using BelraBex.Point_Of_Sale.Common;
+// using BelraBex.Point_Of_Sale.Common; (the namespace stands nowhere and nothing of it is used here)
 using BelraBex.Point_Of_Sale.Controllers;
 using static BelraBex.Point_Of_Sale.Controllers.Sync_Controllers.SyncUp;
-using BelraBex.Point_Of_Sale.Processes;
-using BelraBex.Point_Of_Sale.Receipts;
-using BelraBex.Point_Of_Sale.Transfers;
-using BelraBex.SDH.Models;
-using BelraBex.SolReports;
-using BelraBex.VenueTransfers;
+// using BelraBex.Point_Of_Sale.Processes; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.Point_Of_Sale.Receipts; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.Point_Of_Sale.Transfers; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.SDH.Models; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.SolReports; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.VenueTransfers; (the namespace stands nowhere and nothing of it is used here)
 using System;
 using System.Collections.Generic;
 using System.Data;

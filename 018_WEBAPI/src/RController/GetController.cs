@@ -511,7 +511,7 @@ namespace WEBAPI.Controllers
 		}
 		
 		[HttpGet("GetPOSDeliveryContact")]
-		public async Task<Infrastructure.Common.Structs.DeliveryContact> GetPOSDeliveryContact(int pContactID)
+		public async Task<Infrastructure.Common.Models.DeliveryContact> GetPOSDeliveryContact(int pContactID)
 		{
 			return await DeliveryController.GetDeliveryContact(pContactID);
 		}

@@ -307,7 +307,7 @@ namespace BelraBex
                 categories.Add(new Categories { CategoryID = (int)ActivityCategory.Housekeeping, CategoryName = activityCatToName((int)ActivityCategory.Housekeeping) });
                 categories.Add(new Categories { CategoryID = (int)ActivityCategory.AutomatedCorrespondence, CategoryName = activityCatToName((int)ActivityCategory.AutomatedCorrespondence) });
                 categories.Add(new Categories { CategoryID = (int)ActivityCategory.SdhCustomDocs, CategoryName = activityCatToName((int)ActivityCategory.SdhCustomDocs) });
-                categories.Add(new Categories { CategoryID = (int)ActivityCategory.Stock, CategoryName = activityCatToName((int)ActivityCategory.Stock) });
+                categories.Add(new Categories { CategoryID = (int)ActivityCategory.Products, CategoryName = activityCatToName((int)ActivityCategory.Products) });
                 categories.Add(new Categories { CategoryID = (int)ActivityCategory.AutomatedReports, CategoryName = activityCatToName((int)ActivityCategory.AutomatedReports) });
                 categories.Add(new Categories { CategoryID = (int)ActivityCategory.SMS, CategoryName = activityCatToName((int)ActivityCategory.SMS) });
                 categories.Add(new Categories { CategoryID = (int)ActivityCategory.AutoPayments, CategoryName = activityCatToName((int)ActivityCategory.AutoPayments) });            
@@ -365,7 +365,7 @@ namespace BelraBex
                 case (Int32)ActivityCategory.Housekeeping: return "Housekeeping";
                 case (Int32)ActivityCategory.AutomatedCorrespondence: return "Automated Correspondence";
                 case (Int32)ActivityCategory.SdhCustomDocs: return "Custom Documents";
-                case (Int32)ActivityCategory.Stock: return "Products";
+                case (Int32)ActivityCategory.Products: return "Products";
                 case (Int32)ActivityCategory.AutomatedReports: return "Automated Reports";
                 case (Int32)ActivityCategory.SMS: return "SMS";
                 case (Int32)ActivityCategory.AutoPayments: return "Auto Payments";

@@ -349,7 +349,7 @@ namespace BelraBex
                             transaction.Client = await DB.SQLGetString(SQLdta, 20);
                             transaction.Notify = await DB.SQLGetString(SQLdta, 21);
                             transaction.Account = await DB.SQLGetString(SQLdta, 23);
-                            transaction.AccountTypeID = await DB.SQLGetId(SQLdta, 24, 1);
+                            transaction.AccountTypeID = Math.Max(await DB.SQLGetId(SQLdta, 24), 1);
                             transaction.ResNo = await DB.SQLGetString(SQLdta, 25);
                             transaction.ProductID = await DB.SQLGetId(SQLdta, 26);
                             transaction.Product = await DB.SQLGetString(SQLdta, 27);

@@ -5,12 +5,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Infrastructure.Common.Models;
 using Logging;
-using Logging.Interfaces;
+// using Logging.Interfaces; (the namespace stands nowhere and nothing of it is used here)
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using BelraBex;
-using BelraBex.DatabaseSchema;
+// using BelraBex.DatabaseSchema; (the namespace stands nowhere and nothing of it is used here)
 using WEBAPI.Controllers;
 using Infrastructure.Common.Structs;
 using DatabaseHandlers;
@@ -20,7 +20,7 @@ using Infrastructure.Common.Utilities;
 using BelraBex.Point_Of_Sale.Controllers.Remote_Reservation_Controllers;
 // using Global.BLL; (no such namespace: nothing of it is used)
 using static BelraBex.SdhReservation;
-using BelraBex.Droid;
+// using BelraBex.Droid; (the namespace stands nowhere and nothing of it is used here)
 using BelraBex.Point_Of_Sale.Controllers.Slip_Controllers;
 using BelraBex.Point_Of_Sale.Models;
 using Infrastructure.Common.IntegrationsAPI.Models;

@@ -5,14 +5,14 @@ using Infrastructure.Common.Models;
 using static Infrastructure.Common.PMS2WEB.Models.OnlineRoomModel;
 using Infrastructure.Common.Structs;
 using Logging;
-using TorteBex.ApiReports;
+// using TorteBex.ApiReports; (the namespace stands nowhere and nothing of it is used here)
 using BelraBex;
 using BelraBex.ESD;
-using BelraBex.Gladerie;
+// using BelraBex.Gladerie; (the namespace stands nowhere and nothing of it is used here)
 using BelraBex.Point_Of_Sale.Controllers;
 // using BelraBex.Lordalia; (no such namespace: nothing of it is used)
-using BelraBex.SvcApi;
-using BelraBex.SvcApi.Structs;
+// using BelraBex.SvcApi; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.SvcApi.Structs; (the namespace stands nowhere and nothing of it is used here)
 using WEBAPI.Attributes;
 using Microsoft.AspNetCore.Mvc;
 

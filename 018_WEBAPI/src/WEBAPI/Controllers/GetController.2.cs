@@ -13,8 +13,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using BelraBex;
-using BelraBex.DatabaseLogic;
-using BelraBex.DatabaseLogic.POS;
+// using BelraBex.DatabaseLogic; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.DatabaseLogic.POS; (the namespace stands nowhere and nothing of it is used here)
 // using BelraBex.SdlCache; (SdlCache is a class; nothing of it is used unqualified here, and a static import hides the InvoiceLayout class)
 using System;
 using System.Collections.Generic;

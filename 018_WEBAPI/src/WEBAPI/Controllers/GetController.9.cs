@@ -11,15 +11,15 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using TorteBex;
 using TorteBex.ReportConverter;
-using TorteBex.AllocationsForecast.Planning;
+// using TorteBex.AllocationsForecast.Planning; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.Cashup;
-using TorteBex.System;
+// using TorteBex.System; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.Day_End;
 using TorteBex.Revenue;
 using TorteBex.Reservations;
 using TorteBex.SystemReports;
 using TorteBex.Transactions;
-using BelraBex.GarletorCRSConnections;
+// using BelraBex.GarletorCRSConnections; (the namespace stands nowhere and nothing of it is used here)
 using System.Data;
 using System.Data.Common;
 using System.Linq.Expressions;

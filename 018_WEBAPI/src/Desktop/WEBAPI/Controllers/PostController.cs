@@ -8,10 +8,10 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Infrastructure.Common.Structs;
 using BelraBex;
-using BelraBex.POS.EFT;
+// using BelraBex.POS.EFT; (the namespace stands nowhere and nothing of it is used here)
 // using Infrastructure.Common.Structs.POS; (no such namespace: nothing of it is used)
-using BelraBex.ExportsImportsHandlers.SdlExportFile;
-using BelraBex.SdlCurrenceConvertor;
+// using BelraBex.ExportsImportsHandlers.SdlExportFile; (the namespace stands nowhere and nothing of it is used here)
+// using BelraBex.SdlCurrenceConvertor; (the namespace stands nowhere and nothing of it is used here)
 
 namespace WEBAPI.Controllers
 {

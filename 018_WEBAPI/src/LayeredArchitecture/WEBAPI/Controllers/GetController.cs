@@ -11,7 +11,7 @@ using System.Drawing;
 using DatabaseHandlers.DatabaseInterface;
 using System.Linq;
 using Infrastructure.Common.Enums;
-using TorteBex.Common.ReportDataStructs;
+// using TorteBex.Common.ReportDataStructs; (the namespace stands nowhere and nothing of it is used here)
 
 namespace WEBAPI.Controllers
 {

@@ -4,16 +4,16 @@ using Infrastructure.Common.Models;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using BelraBex;
-using static BelraBex.SdlStockTake.StockTakeListCreation;
-using static BelraBex.UserRoleList;
+// using static BelraBex.SdlStockTake.StockTakeListCreation; (the type stands nowhere and nothing of it is used here)
+// using static BelraBex.UserRoleList; (the type stands nowhere and nothing of it is used here)
 using System.Reflection.Metadata;
 // using SDLProperties; (no such namespace: nothing of it is used)
 
-using BelraBex.Properties;
+// using BelraBex.Properties; (the namespace stands nowhere and nothing of it is used here)
 using BelraBex;
 using System.Runtime.CompilerServices;
 using System.Data;
-using static BelraBex.SdlMonthEnd;
+// using static BelraBex.SdlMonthEnd; (the type stands nowhere and nothing of it is used here)
 // using TagEditorControls; (no such namespace: nothing of it is used)
 using System.Security.Cryptography;
 using ChannelManagement;

@@ -17,18 +17,18 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using BelraBex;
 using TorteBex.Accounting_Close_and_Post;
-using TorteBex.Accounts;
+// using TorteBex.Accounts; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.Companies;
 using TorteBex.Contact_And_Accounts;
 using TorteBex.Conference;
 using TorteBex.FrontDesk;
-using TorteBex.Group;
+// using TorteBex.Group; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.Invoices;
 using TorteBex.Key_Statistics;
 using TorteBex.Marketing;
 using TorteBex.Month_End;
-using TorteBex.ReconPrinting;
-using TorteBex.ReservationAnalysis;
+// using TorteBex.ReconPrinting; (the namespace stands nowhere and nothing of it is used here)
+// using TorteBex.ReservationAnalysis; (the namespace stands nowhere and nothing of it is used here)
 using TorteBex.Reservations;
 using System.Data;
 using System.Data.Common;

@@ -631,9 +631,9 @@ namespace WEBAPI.Controllers
 
         [HttpGet]
         [Route("DoDataTablesSetup")]
-        public async Task<List<Infrastructure.Common.Structs.TableSetup>> DoDataTablesSetup(TableType pTableType, int pSelectedOptionID, bool pIsActive, int pColumns, string pFirstNameText, string pLastNameText, int pSecondaryOptionID)
+        public async Task<List<Infrastructure.Common.Structs.TableSetupStruct>> DoDataTablesSetup(TableType pTableType, int pSelectedOptionID, bool pIsActive, int pColumns, string pFirstNameText, string pLastNameText, int pSecondaryOptionID)
         {
-            List<Infrastructure.Common.Structs.TableSetup> _pCollection = await BelraBex.TableSetup.DoDataTablesSetup(pTableType, pSelectedOptionID, pIsActive, pColumns, pFirstNameText, pLastNameText, pSecondaryOptionID);
+            List<Infrastructure.Common.Structs.TableSetupStruct> _pCollection = await BelraBex.TableSetup.DoDataTablesSetup(pTableType, pSelectedOptionID, pIsActive, pColumns, pFirstNameText, pLastNameText, pSecondaryOptionID);
 
             return _pCollection;
         }
