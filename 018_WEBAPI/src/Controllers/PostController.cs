@@ -60,7 +60,7 @@ namespace WEBAPI.Controllers
                 {
                     UserSelected userQuery = new UserSelected();
                     var report = await userQuery.GetUsersSelectedReport(pStartDate, pEndDate, pUserInfo);
-                    await HelperClass.SaveToFile(ReportConverter.Converter.ConvertToExcel(report), "User Selected", pActiveUserID);
+                    await HelperClass.SaveToFile(TorteBex.ReportConverter.Converter.ConvertToExcel(report), "User Selected", pActiveUserID);
                 });
                 return null;
             }
@@ -86,7 +86,7 @@ namespace WEBAPI.Controllers
                 {
                     var mbdQuery = await ManagementByDepartmentNew.CreateAsync(pFromReconID, pToReconID, pIsDayEnd, false);
                     var report = mbdQuery.GetViewer();
-                    await HelperClass.SaveToFile(ReportConverter.Converter.ConvertToExcel(report), "Manage By Department", pActiveUserID);
+                    await HelperClass.SaveToFile(TorteBex.ReportConverter.Converter.ConvertToExcel(report), "Manage By Department", pActiveUserID);
                 });
                 return null;
             }

@@ -69,7 +69,7 @@ namespace BelraBex
 							{
 								if (pkgTrans.PackageItems == null || pkgTrans.RateNameID != T.mPackageID)
 								{
-									pkgTrans = await SdhRateName.Load(T.mPackageID, null, null);
+									pkgTrans = SdhRateName.LoadRateName(T.mPackageID) ?? pkgTrans;
 								}
 								//ifpackage has details, must be standard invoice
 								string pkgDesc = "";
@@ -764,7 +764,7 @@ namespace BelraBex
 			{
 				if (pHTMLDocType != HTMLDocType.Invoice && pTrans != null)
 				{
-					var invoiceTransIDs = await BelraBex.TransactionUtils.LoadInvoiceCreditNoteTransIDs(pRes.ResGroupID);
+					var invoiceTransIDs = await BelraBex.TransactionUtils.LoadInvoiceCreditNoteTransIDs(pRes.GroupReservationFolio);
 					for (int i = pTrans.Count - 1; i >= 0 ; i--)
 					{
 						for (int j = pTrans[i].mTransacts.Count - 1; j >= 0; j--)
@@ -924,7 +924,7 @@ namespace BelraBex
 			{
 				if (pHTMLDocType != HTMLDocType.Invoice && pTrans != null)
 				{
-					var invoiceTransIDs = await BelraBex.TransactionUtils.LoadInvoiceCreditNoteTransIDs(pRes.ResGroupID);
+					var invoiceTransIDs = await BelraBex.TransactionUtils.LoadInvoiceCreditNoteTransIDs(pRes.GroupReservationFolio);
 					for (int i = pTrans.Count - 1; i >= 0; i--)
 					{
 						for (int j = pTrans[i].mTransacts.Count - 1; j >= 0; j--)

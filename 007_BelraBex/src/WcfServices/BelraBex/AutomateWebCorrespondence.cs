@@ -928,7 +928,7 @@ VALUES(" + DBUtils.SQLSetIdStr(pEntry.OptionID) + "," + DBUtils.SQLSetIdStr(pEnt
             {
                 string sql = @"SELECT DISTINCT R.ReservationID 
 FROM SdReservations R WITH (NOLOCK) 
-WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM SdlAutomatedCorrespondenceSent S WITH (NOLOCK) WHERE S.ReservationID = R.ReservationID)";
+WHERE " + pEntry.AutomateID + " NOT IN (SELECT S.AutomateID FROM GarletorAutomatedCorrespondenceSent S WITH (NOLOCK) WHERE S.ReservationID = R.ReservationID)";
 
                 if (pEntry.Choice2 == (int)AutomateWebCorrespondenceModel.Choice2Enum.ArrivalDate)
                 {

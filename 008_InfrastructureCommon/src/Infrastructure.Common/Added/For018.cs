@@ -35,4 +35,24 @@ namespace Infrastructure.Common.Enums
         MEETINGEVENTS = Company,
         MEALDEALS = 6,
     }
+
+    /// <summary>
+    /// The banking product SHD holds for a client (SHD.Models.BankingDetails NormalProductID/MotoProductID): the online
+    /// banking types by their SHD numbers (SHDBankingTypes).
+    /// </summary>
+    public enum HospitalityProductTypes
+    {
+        None = SHDBankingTypes.None,
+        ePay = SHDBankingTypes.ePay,
+        BPay = SHDBankingTypes.BPay,
+        VCS = SHDBankingTypes.VCS,
+        PayGate = SHDBankingTypes.PayGate,
+        Windcave = SHDBankingTypes.Windcave,
+        FlutterWave = SHDBankingTypes.FlutterWave,
+        PayGenius = SHDBankingTypes.PayGenius,
+        PeachPayments = SHDBankingTypes.PeachPayments,
+        TJ = SHDBankingTypes.TJ,
+        Dojo = SHDBankingTypes.Dojo,
+        Flywire = SHDBankingTypes.Flywire,
+    }
 }

@@ -492,6 +492,8 @@ namespace Infrastructure.Common.Enums
         NoRate = Standard,
         Day = Rates,
         Package = Packages,
+        // the active rate names, whatever their kind (SdhRateName.GetRateNames filters none of them out)
+        Active = All,
     }
 
     public enum CalendarType

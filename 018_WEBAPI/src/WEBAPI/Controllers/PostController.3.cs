@@ -75,7 +75,9 @@ namespace WEBAPI.Controllers
         public async Task<ReportModel> GetProductMovementAnalysisReport(int pStockCloseID, int pStockScheduleID, int pStockOtherID, int pProductID, int pStorageAreaID, int pActiveUserID,
                                                                         bool pStoreOnline = false)
         {
-            return await TorteBex.POS_And_Stock.ProductMovementAnalysis.GetProductMovementAnalysisReport(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID, pActiveUserID, pStoreOnline);
+            TorteBex.POS_And_Stock.ProductMovementAnalysis report = new TorteBex.POS_And_Stock.ProductMovementAnalysis(); // the report as 019 builds it (GenerateExcel, then ToReport)
+            await report.GenerateExcel(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID, true);
+            return await report.ToReport();
         }
         
         [HttpPost("GetProductMovementAnalysisReportExcel")]

@@ -21,6 +21,7 @@ namespace Infrastructure.Common.Models
         public Guid WebGUID { get; set; }
         public DateTime LastDate { get; set; }
         public string PackageDetails { get; set; }
+        public List<Structs.ProductInfo> PackageItems { get; set; }
 
         public bool IsPackageInclusive { get; set; }
 

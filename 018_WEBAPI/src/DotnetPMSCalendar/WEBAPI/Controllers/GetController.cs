@@ -247,11 +247,11 @@ namespace WEBAPI.Controllers
 
                 List<int> sdlIDs = [.. chRooms.Select(R => R.ProductID)];
 
-                return await SdhReservation.GetReservationInfos((int)ReservationProgressStatus.InHouse, SqlDateTime.MinValue.Value, sdlIDs);
+                return await SdhReservation.GetReservationInfos((int)ReservationStatusConsts.InHouse, SqlDateTime.MinValue.Value, sdlIDs);
             }
             else
             {
-                return await SdhReservation.GetReservationInfos((int)ReservationProgressStatus.InHouse);
+                return await SdhReservation.GetReservationInfos((int)ReservationStatusConsts.InHouse);
             }
         }
 

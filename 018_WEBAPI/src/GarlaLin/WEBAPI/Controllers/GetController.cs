@@ -247,14 +247,14 @@ namespace WEBAPI.Controllers
         public async Task<ReportModel> GenerateAllDebtorsReport(bool pExcludeDeposits, int pExportID, DateTime pCloseDate)
         {
             var vResult = new TorteBex.Accounting_Close_and_Post.DebtorsReports();
-            return await vResult.GetReport(TorteBex.Accounting_Close_and_Post.DebtorsReports.DebtorType.AllDebtors, pExcludeDeposits, pExportID, pCloseDate);
+            return await vResult.GetReport(TorteBex.Accounting_Close_and_Post.DebtorsReports.DebtorType.All, pExcludeDeposits, pExportID, pCloseDate);
         }
 
         [HttpGet("GenerateGuestDebtorsReport")]
         public async Task<ReportModel> GenerateGuestDebtorsReport(bool pExcludeDeposits, int pExportID, DateTime pCloseDate)
         {
             var vResult = new TorteBex.Accounting_Close_and_Post.DebtorsReports();
-            return await vResult.GetReport(TorteBex.Accounting_Close_and_Post.DebtorsReports.DebtorType.GuestOnly, pExcludeDeposits, pExportID, pCloseDate);
+            return await vResult.GetReport(TorteBex.Accounting_Close_and_Post.DebtorsReports.DebtorType.Guests, pExcludeDeposits, pExportID, pCloseDate);
         }
 
         [HttpGet("GenerateDisplayDetailTransactionsReport")]

@@ -51,7 +51,7 @@ namespace WEBAPI.Controllers
 
                 var uploadedProductIDs = channelRooms.Select(R => R.ProductID).ToList();
 
-                return Result.Where(R => R.Status is (int)RoomStatus.Booked or (int)RoomStatus.Confirmed).ToList();
+                return Result.Where(R => R.Status is (int)Infrastructure.Common.Enums.ReservationStatusConsts.Provisional or (int)Infrastructure.Common.Enums.ReservationStatusConsts.Confirmed).ToList();
             }
 
             return Result;

@@ -98,7 +98,7 @@ public partial class PostController : Controller
         {
           ProductMovementAnalysis report = new ProductMovementAnalysis();
           await report.GenerateExcel(pStockCloseID, pStockScheduleID, pStockOtherID, pProductID, pStorageAreaID, true);
-          await HelperClass.SaveToFile(ReportConverter.Converter.ConvertToExcel(await report.ToReport()), "Product Movement Analysis", pActiveUserID);
+          await HelperClass.SaveToFile(TorteBex.ReportConverter.Converter.ConvertToExcel(await report.ToReport()), "Product Movement Analysis", pActiveUserID);
         }
         catch (Exception ex)
         {
