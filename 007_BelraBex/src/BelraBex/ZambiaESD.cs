@@ -683,7 +683,7 @@ namespace BelraBex
             if (pProduct == null || pProduct.ProductID <= 0)
                 return 0;
             decimal quantity = await SdhProduct.GetCurrentBalanceInAllStorageAreas(pProduct.ProductID, null, null);
-            switch (pProduct.MeasurementTypeID)
+            switch ((long)pProduct.MeasurementTypeID)
             {
                 case (long)C.MeasurementTypeCount:
                     if (pProduct.IsBulkProduct)

@@ -175,6 +175,12 @@ namespace DatabaseHandlers
         {
             return ";Password=" + GetPassword() + ";";
         }
+        // the reservation statuses the POS lists guests by (SdReservations.ReservationStatusID)
+        public enum ReservationStatus
+        {
+            Inhouse = Infrastructure.Common.Enums.ReservationStatusConsts.InHouse,
+            DayVisitor = Infrastructure.Common.Enums.ReservationStatusConsts.ActiveOut
+        }
         public static string SQLDateTime(DateTime pDateTime)
         {
             return "'" + pDateTime.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";

@@ -105,6 +105,9 @@ namespace ChannelManagement.Channels
         public static async Task<Infrastructure.Common.Structs.ResponseStruct> UploadGeneralSettings<T>(T pVenue, int pChannelID)
             => await ChannelManagerServer.UploadResponse("Lordalia/UploadGeneralSettings", pVenue, new { pVenueID = BelraBex.SdlCache.ActiveVenue.VenueID, pChannelID });
 
+        public static async Task<Infrastructure.Common.Structs.VenueTheme> LoadTheme(int pChannelID)
+            => await ChannelManagerServer.Get<Infrastructure.Common.Structs.VenueTheme>("Lordalia/LoadTheme", new { pVenueID = BelraBex.SdlCache.ActiveVenue.VenueID, pChannelID });
+
         public static async Task<Infrastructure.Common.Structs.ResponseStruct> UploadTheme<T>(T pTheme, int pChannelID)
             => await ChannelManagerServer.UploadResponse("Lordalia/UploadTheme", pTheme, new { pVenueID = BelraBex.SdlCache.ActiveVenue.VenueID, pChannelID });
 

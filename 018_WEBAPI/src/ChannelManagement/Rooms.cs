@@ -50,6 +50,11 @@ namespace ChannelManagement
             => await ChannelManagerServer.Get<List<SdhReservation.PMSAvailability>>("Rooms/GetPMSAvailability",
                    new { pVenueID = VenueID, pChannelID = ChannelID, pStartDate, pEndDate, pProductTypeID }) ?? new List<SdhReservation.PMSAvailability>();
 
+        /// <summary>Availability and rate of the channel's room types per day for an agent and rate (the open API's room rate availability).</summary>
+        public async Task<List<Infrastructure.Common.IntegrationsAPI.Models.OpenAPIRoomRateAvailability>> RoomRateAvailability(int pVenueID, DateTime pStartDate, DateTime pEndDate, int pRoomTypeID, int pAgentID, int pRateNameID)
+            => await ChannelManagerServer.Get<List<Infrastructure.Common.IntegrationsAPI.Models.OpenAPIRoomRateAvailability>>("Rooms/RoomRateAvailability",
+                   new { pVenueID, pChannelID = ChannelID, pStartDate, pEndDate, pRoomTypeID, pAgentID, pRateNameID }) ?? new List<Infrastructure.Common.IntegrationsAPI.Models.OpenAPIRoomRateAvailability>();
+
         /// <summary>The venue's reservations in a period that stand in rooms linked to this channel.</summary>
         public async Task<List<SdhReservation.ReservationModel>> ListReservationsInPeriod(DateTime pStartDate, DateTime pEndDate)
         {

@@ -376,11 +376,11 @@ namespace WEBAPI.Controllers
                    + " AND T.IsPOSPrinted=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND T.DateCreated > @LastStockCloseDate AND (SELECT SdlProducts.StockItem FROM "
                    + "SdlProducts WITH (NOLOCK) WHERE SdlProducts.ProductID = T.ProductID)=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND "
                    + "(SELECT SdlProductTypes.IsMiniBar FROM SdlProductTypes WITH (NOLOCK) WHERE SdlProductTypes.ProductTypeType="
-                   + ((int)Infrastructure.Common.Enums.SPTypeEnum.SalesPack).ToString() + " AND SdlProductTypes.ProductTypeID=T.CategoryID)="
+                   + ((int)Infrastructure.Common.Enums.ProductTypeTypeConsts.Restaurant).ToString() + " AND SdlProductTypes.ProductTypeID=T.CategoryID)="
                    + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " "
                    + "AND T.ProductID IN (SELECT SdlProducts.ProductID FROM SdlProducts WITH (NOLOCK) WHERE SdlProducts.ProductTypeID IN "
                    + "(SELECT SdlProductTypes.ProductTypeID FROM SdlProductTypes WITH (NOLOCK) WHERE SdlProductTypes.ProductTypeType="
-                   + ((int)Infrastructure.Common.Enums.SPTypeEnum.SalesPack).ToString() + "))";
+                   + ((int)Infrastructure.Common.Enums.ProductTypeTypeConsts.Restaurant).ToString() + "))";
             var sqlcmd = "SELECT COUNT(*) FROM SdTransactions T WITH (NOLOCK) " + sql;
 
             using var DB = DatabaseHandlers.DatabaseHandler.GetDatabaseHandler("");

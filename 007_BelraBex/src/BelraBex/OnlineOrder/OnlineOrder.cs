@@ -684,7 +684,7 @@ namespace BelraBex
             message.dataHeaderField = "";
             message.dataEncodingField = "A";
             message.dataClassField = "1";
-            message.tTLField = (uint)6;
+            message.tTLField = 6;
             message.toSendDateField.Add(new TimeSpan(0));
 
             if (!string.IsNullOrEmpty(pModel.CellNumber))

@@ -526,7 +526,7 @@ namespace BelraBex
                     return resp;
                 }
 
-                if (!Methods.IsLordaliaDevelopmentPC() && !await Devices.MayExecuteApp(ShAppTypes.OnlineOrdering))
+                if (!Methods.IsLordaliaDevelopmentPC() && !await Devices.MayExecuteApp((int)ShAppTypes.OnlineOrdering))
                 {
                     resp.Result = false;
                     resp.MessageText = @"Not Authorised for Online Ordering";

@@ -56,3 +56,40 @@ namespace Infrastructure.Common.Enums
         Flywire = SHDBankingTypes.Flywire,
     }
 }
+
+namespace Infrastructure.Common.Structs
+{
+    /// <summary>
+    /// What the Lordalia channel's setup loads in one call (018 LoadLordaliaChannelData, its ChannelSetupLoader): the local
+    /// agent accounts of the online portal, the agents mapped to venues, the venue's interface settings, the venue's channel,
+    /// and the channel's room types and rooms.
+    /// </summary>
+    public struct LordaliaChannelLoadStruct
+    {
+        public System.Collections.Generic.List<OnlinePortalLocalAccount> AllOnlinePortalLocalAgentAccounts { get; set; }
+        public System.Collections.Generic.List<Infrastructure.Common.Models.AgentVenueMapping> VenuesMappedAgentAccounts { get; set; }
+        public Infrastructure.Common.Models.SdlInterfacesModel ApiInterfaceDetails { get; set; }
+        public VenueChannelInfo VenueChannel { get; set; }
+        public System.Collections.Generic.List<ChannelManagement.RoomTypeDetails> ChannelRoomTypes { get; set; }
+        public System.Collections.Generic.List<ChannelManagement.RoomsSetup> ChannelRooms { get; set; }
+    }
+}
+
+namespace Infrastructure.Common.Structs
+{
+    /// <summary>
+    /// What the reservation's transactions form shows besides the transactions (018 LoadReservationTransFormData), as the
+    /// summary form (ReservationSummaryFormData) gives them: the contacts with their account balances, who booked and who
+    /// pays, the room's status, the number of the reservation's transactions already in the general ledger, and the
+    /// combined balance of the agent and other accounts.
+    /// </summary>
+    public partial struct ReservationTransFormData
+    {
+        public System.Collections.Generic.List<ReservationContactSummary> Contacts { get; set; }
+        public string BookedByName { get; set; }
+        public string PaymentResponsibilityName { get; set; }
+        public Infrastructure.Common.Models.RoomStatusModel RoomStatus { get; set; }
+        public int TransInGeneralLedger { get; set; }
+        public decimal CombinedResidueBalance { get; set; }
+    }
+}

@@ -431,7 +431,7 @@ namespace WEBAPI.Controllers
         [HttpPost("IsSuperUserPassword")]
         public async Task<bool> IsSuperUserPassword([FromBody] string pPassword)
         {
-            var lordaliaPassword = await Utils.GetLordaliaPassword(SdlCache.ActiveVenue.VenueID);
+            var lordaliaPassword = await BelraBex.Utils.GetLordaliaPassword(SdlCache.ActiveVenue.VenueID);
             return !string.IsNullOrEmpty(lordaliaPassword) && lordaliaPassword.Equals(pPassword);
         }   
 

@@ -195,7 +195,7 @@ namespace WEBAPI.Controllers
         [HttpGet, Route("LoadTheme")]
         public async Task<VenueTheme> LoadTheme(int pChannelID)
         {
-            VenueTheme Theme = await Lordalia.LoadTheme(pChannelID);
+            VenueTheme Theme = await ChannelManagement.Channels.Lordalia.LoadTheme(pChannelID);
 
             return Theme;
         }

@@ -270,7 +270,7 @@ namespace WEBAPI.Controllers
         [HttpPost("SaveChargeProductTransactions")]
         public async Task<ResponseStruct> SaveChargeProductTransactions([FromBody] List<ChargeProductTransStruct> pChargeItems, [FromQuery]int pAccountID, [FromQuery] int pContactID, [FromQuery] string pTerminalNo, [FromQuery] bool pRepeatCharges, [FromQuery]int pActiveUserID)
         {
-            return await BelraBex.SdhTransaction.SaveChargeProductTransactions(pChargeItems, pAccountID, pContactID, pTerminalNo, pRepeatCharges, pActiveUserID);
+            return await BelraBex.SdhTransaction.ChargeProducts(pChargeItems, pAccountID, pContactID, pTerminalNo, pActiveUserID, pRepeatCharges);
         }
 
         [HttpPost("ChargeReservation")]

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Structs;
+using Infrastructure.Common.Enums;
 
 namespace BelraBex
 {
@@ -18,7 +19,7 @@ namespace BelraBex
                 return pTableAlias + ".IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND " + 
                     pTableAlias + ".NoShow = " + DatabaseHandler.SQLBoolean(false) + " AND " + 
                     pTableAlias + ".TempStorage = " + DatabaseHandler.SQLBoolean(false) + " AND " + 
-                    pTableAlias + ".ReservationStatusID<>" + ((int)ReservationStatusType.Status.CheckedOut).ToString() +
+                    pTableAlias + ".ReservationStatusID<>" + ((int)ReservationStatusType.CheckedOut).ToString() +
                     " AND R.DateArrival <= @DateDepart AND R.DateDepart > @DateArrival";
             }
 
@@ -35,7 +36,7 @@ namespace BelraBex
                         "(SELECT PT.ProductTypeType FROM GarletorProductTypes PT WITH (NOLOCK) WHERE PT.ProductTypeID=(SELECT P.ProductTypeID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductID=R.ProductID))=" +
                         ((int)ProductType.ProductTypes.Accommodation).ToString() +
                         " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND R.NoShow = " + DatabaseHandler.SQLBoolean(false) + " AND R.TempStorage = " + DatabaseHandler.SQLBoolean(false) + " AND R.ReservationStatusID<>" +
-                        ((int)ReservationStatusType.Status.CheckedOut).ToString() +
+                        ((int)ReservationStatusType.CheckedOut).ToString() +
                         " AND R.DateArrival <= @DateArrival AND R.DateDepart > @DateArrival";
                     
                     sqlStr += " SET @DateArrival = DATEADD(DAY, 1, @DateArrival) END";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Structs
 {
-    public struct ReservationTransFormData
+    public partial struct ReservationTransFormData
     {
         public SdhReservationModel BackEndReservation { get; set; }
         public StructuredReservationModel Reservation { get; set; }

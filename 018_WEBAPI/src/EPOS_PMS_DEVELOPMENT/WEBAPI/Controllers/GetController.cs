@@ -405,7 +405,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetVenueTypes")]
         public string[] GetVenueTypes()
         {
-            return Utils.GetVenueTypes();
+            return BelraBex.Utils.GetVenueTypes();
         }
 
         [HttpGet("GetProductFromBarCode")]

@@ -437,7 +437,7 @@ namespace WEBAPI.Controllers
         [Route("GetServerComputerName")]
         public string GetServerComputerName()
         {
-            return Utils.GetServerComputerName();
+            return BelraBex.Utils.GetServerComputerName();
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace WEBAPI.Controllers
 
                 var uploadedProductIDs = channelRooms.Select(R => R.ProductID).ToList();
 
-                return Result.Where(R => R.Status is (int)Infrastructure.Common.Enums.ReservationStatusConsts.Provisional or (int)Infrastructure.Common.Enums.ReservationStatusConsts.Confirmed).ToList();
+                return Result.Where(R => R.Status == Infrastructure.Common.Enums.ReservationStatusConsts.New.ToString() || R.Status == Infrastructure.Common.Enums.ReservationStatusConsts.Due.ToString()).ToList(); // Status is the status text (SdhReservation.GetResStatusText): booked = new, confirmed = due
             }
 
             return Result;

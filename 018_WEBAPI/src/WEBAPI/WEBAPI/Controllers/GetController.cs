@@ -354,7 +354,7 @@ public partial class GetController : Controller
     [HttpGet("GetSerialPortNames")]
     public string[] GetSerialPortNames()
     {
-        return Utils.GetSerialPortNames();
+        return BelraBex.Utils.GetSerialPortNames();
     }
 
     [HttpGet("RemoveRoomsFromChannel")]

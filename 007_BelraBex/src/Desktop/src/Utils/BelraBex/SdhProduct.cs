@@ -23,7 +23,7 @@ namespace BelraBex
             try
             {
                 //Added filter for stock items - on updating active=0 for stock item zero will still be sold
-                const string sqlCmd = @"SELECT P.ProductID,P.ProductTypeID,P.VenueID,P.IsActive,P.IsTaxable,P.IntBlocked,P.IsHidden,P.IsDummy,P.Name," +
+                string sqlCmd = @"SELECT P.ProductID,P.ProductTypeID,P.VenueID,P.IsActive,P.IsTaxable,P.IntBlocked,P.IsHidden,P.IsDummy,P.Name," +
                                       "P.Description,P.DateCreated,P.DispSequence,P.ColForeR,P.ColForeG,P.ColForeB,P.ColBackR,P.ColBackG,P.ColBackB," +
                                       "P.ImageIndex,P.Postings,P.ProductStatusID,P.CostPerc,P.IsCustomRatePackage,P.Image1ID,P.Image2ID,P.Image3ID," +
                                       "P.Image4ID,P.ExcludeFromSurveys,P.SubCategoryID,P.StockItem,P.PackageName,P.NumUnitsInPackage,P.TransferPackageOnly," +

@@ -77,7 +77,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetLordaliaPassword")]
         public async Task<string> GetLordaliaPassword()
         {
-            var ret = await Utils.GetLordaliaPassword(SdlCache.ActiveVenue.VenueID);
+            var ret = await BelraBex.Utils.GetLordaliaPassword(SdlCache.ActiveVenue.VenueID);
             return ret;
         }
         [HttpGet("SaveVenueCode")]
