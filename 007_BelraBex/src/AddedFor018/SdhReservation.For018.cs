@@ -88,5 +88,21 @@ namespace BelraBex
                 return value == null || value == DBNull.Value ? 0 : Convert.ToInt32(value);
             }
         }
+
+        /// <summary>
+        /// Checks the reservation's commission against the transactions the caller holds (SdhCommission.CheckCommissionForReservation:
+        /// adds, changes or removes the commission transaction); false when the reservation does not stand.
+        /// </summary>
+        public static async Task<bool> CheckCommissionForReservation(List<Infrastructure.Common.Models.SdhTransactionModel> pTranArray, int pResID, int pActiveUserID)
+        {
+            Infrastructure.Common.Models.SdhReservationModel res = await Load(pResID, null, null);
+            if (res == null || res.ReservationID <= 0)
+            {
+                return false;
+            }
+            List<Infrastructure.Common.Models.SdhTransactionModel> tranArray = pTranArray ?? new List<Infrastructure.Common.Models.SdhTransactionModel>();
+            SdhCommission.CheckCommissionForReservation(ref tranArray, res, pActiveUserID);
+            return true;
+        }
     }
 }

@@ -81,6 +81,14 @@ namespace Infrastructure.Common.Enums
         Internal = 15,
     }
 
+    /// <summary>SdlProducts.MeasurementTypeID of a bulk product as the stock issue code divides it: a weight counts in thousandths,
+    /// a volume in millionths, so each name takes the ID of that divisor (ID 1 by 1000, ID 2 by 1000000, as StockCloseOnHandDetails).</summary>
+    public enum MeasurementType
+    {
+        Weight = 1,
+        Volume = 2,
+    }
+
     /// <summary>SdPosTabs.TableTypeID of a delivery (PosTableType.Delivery).</summary>
     public enum EPOSTabTypes
     {
@@ -180,5 +188,20 @@ namespace Infrastructure.Common.Enums
         {
             TipOnAcc = ExpenseTypeConsts.GratuityDebit,
         }
+    }
+}
+
+namespace Infrastructure.Common.Constants
+{
+    /// <summary>SdTransactions.PaymentTypeID of the refund payment type (PaymentTypeConsts.Refund), as the GL code list filters it.</summary>
+    public enum HardCodedPaymentTypes
+    {
+        Refund = Infrastructure.Common.Enums.PaymentTypeConsts.Refund,
+    }
+
+    /// <summary>SdTransactions.ExpenseTypeID of the commissions paid (ExpenseTypeConsts.CommissionsPaid), whose GL code the list adds.</summary>
+    public enum HardCodedExpenseTypes
+    {
+        ManualCommissionPaid = Infrastructure.Common.Enums.ExpenseTypeConsts.CommissionsPaid,
     }
 }

@@ -65,7 +65,7 @@ namespace WEBAPI.Controllers
     public async Task<byte[]> PostToPastelSummary(int pAccountingExportID, int pAccountingType)
     {
        int accountingSystem = SdlCache.ActiveVenue.AccountingSystem;
-       if(accountingSystem == (int)EnumAccountingSystem.Sage300)
+       if(accountingSystem == (int)AccountingSystem.Sage300)
        {
          SdlSage300Export posting = new SdlSage300Export(pAccountingExportID, pAccountingType);
          await posting.DoExportSummary();
@@ -480,7 +480,7 @@ namespace WEBAPI.Controllers
       if(saved)
       {
         string rateName = BelraBex.SdhRateName.LoadRateName(pRateNameID).Name;
-        await SdlActivityLog.AddActivity("User updated levy settings " + (rateName != "" ? " on " + rateName + "." : "."), (ActivityCategory)EnumActivityCategory.RateManagement, -1, pActiveUserID);
+        await SdlActivityLog.AddActivity("User updated levy settings " + (rateName != "" ? " on " + rateName + "." : "."), (ActivityCategory)ActivityCategory.Rates, -1, pActiveUserID);
       }
       return saved;
     }

@@ -157,7 +157,7 @@ namespace WEBAPI.Controllers
         {
             SdlUserModel user = BelraBex.SdlCache.Users.FirstOrDefault(U => U.UserID == pUserID);
 
-            return user != null && user.AuthApps != AuthApps.None;
+            return user != null && user.AuthApps != (Infrastructure.Common.Enums.ShAppTypes)0;
         }
 
         [HttpGet("LoadCalculateProdRatesData")]
