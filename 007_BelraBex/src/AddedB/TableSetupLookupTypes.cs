@@ -51,5 +51,8 @@ namespace BelraBex
         SleepingRoom = (int)Infrastructure.Common.Enums.ProductTypeTypes.IsAccommodation,
         Extra = (int)Infrastructure.Common.Enums.ProductTypeTypes.NonAccommodation,
         Meeting = (int)Infrastructure.Common.Enums.ProductTypeTypes.IsConference,
+        Stay = SleepingRoom,
+        AccomodationCharge = SleepingRoom,
+        Conference = Meeting,
     }
 }

@@ -1494,7 +1494,7 @@ namespace BelraBex
                                     resModel = await SdhReservation.GetEarlyReservation("", now.Date, DB);
                                     if (resModel != null)
                                     {
-                                        resID = resModel.ResID;
+                                        resID = resModel.ReservationID;
                                     }
                                 }
                                 else
@@ -1503,7 +1503,7 @@ namespace BelraBex
                                     resModel = await SdhReservation.Load(resID, DB);
                                 }
 
-                                now = resModel?.EarlyCheckInDate ?? now;
+                                now = resModel?.DateArrival ?? now;
 
                                 var model = new SdhTransactionModel(SdlCache.ActiveVenue.VenueID, TransactionTypes.POS)
                                 {
@@ -1519,7 +1519,7 @@ namespace BelraBex
 
                                 if (resModel != null)
                                 {
-                                    if (model.IsConference)
+                                    if (resModel.IsConference)
                                     {
                                         model.ConfResID = resModel.ConfResID;
                                         model.CostPrice = -1; // mark for stock hold processing

@@ -179,7 +179,7 @@ namespace WEBAPI.Controllers
                     resFormData.Transactions = lTransactions;
                 }
 
-                resFormData.TransDisplayInfo = new SdhTransactionLayout(TransactionViewConsts.Reservation, resFormData.BackEndReservation, lTransactions, HTMLDocType.Html, true, false, false).Transactions ?? new List<sTransDispInfo>();
+                resFormData.TransDisplayInfo = new SdhTransactionLayout(TransactionViewConsts.Reservation, resFormData.BackEndReservation, lTransactions, HTMLDocType.Reservation, true, false, false).Transactions ?? new List<sTransDispInfo>();
                 resFormData.ResBalances = SdhTransaction.CalcReservationBalances(pReservationID, false);
             }
 
