@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CurrencyCodes;
 using System.Threading.Tasks;
-using static Infrastructure.Common.GarletorConstants;
 using Logging;
 
 namespace BelraBex

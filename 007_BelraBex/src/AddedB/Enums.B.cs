@@ -59,6 +59,11 @@ namespace BelraBex
     {
         ProductVolume = MeasurementTypes.Volume,
         ProductWeight = MeasurementTypes.Weight,
+        // the stock code's names, numbered as Infrastructure.Common.Enums.MeasurementType
+        Weight = Infrastructure.Common.Enums.MeasurementType.Weight,
+        Volume = Infrastructure.Common.Enums.MeasurementType.Volume,
+        KG = Infrastructure.Common.Enums.MeasurementType.KG,
+        Tonne = Infrastructure.Common.Enums.MeasurementType.Tonne,
     }
 
     /// <summary>SdlStorageAreas.AreaID of the default storage area: the first area (AreaIDs come from Seq_SdlStorageAreas from 1).</summary>

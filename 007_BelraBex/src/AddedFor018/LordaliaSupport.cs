@@ -186,7 +186,7 @@ namespace BelraBex
         /// </summary>
         public static void BackupDatabase(bool pSendToLordalia, int pActiveVenueID)
         {
-            string folder = Environment.GetEnvironmentVariable("LORDALIA_BACKUP_FOLDER");
+            string folder = System.Environment.GetEnvironmentVariable("LORDALIA_BACKUP_FOLDER");
             if (string.IsNullOrEmpty(folder))
             {
                 folder = Path.GetTempPath();

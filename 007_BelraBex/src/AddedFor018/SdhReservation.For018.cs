@@ -104,5 +104,16 @@ namespace BelraBex
             SdhCommission.CheckCommissionForReservation(ref tranArray, res, pActiveUserID);
             return true;
         }
+
+        /// <summary>Who may be billed on the reservation (agent, other account, main guest, the added bill accounts), as SdhConferenceReservation.LoadBillingAccounts lists them.</summary>
+        public static async Task<List<BillAccount>> GetBillingAccounts(int pReservationID)
+        {
+            Infrastructure.Common.Models.SdhReservationModel res = await Load(pReservationID, null, null);
+            if (res == null || res.ReservationID <= 0)
+            {
+                return new List<BillAccount>();
+            }
+            return await SdhConferenceReservation.LoadBillingAccounts(res);
+        }
     }
 }

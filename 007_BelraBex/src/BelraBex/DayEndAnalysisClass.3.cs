@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Ionic.Zip;
 using Infrastructure.Common.Enums;
 using System.Xml.Serialization;
-using Infrastructure.Common.Classes;
 
 namespace BelraBex
 {

@@ -9,7 +9,6 @@ using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
-using static Infrastructure.Common.Constants.ErrorMessages;
 
 namespace BelraBex
 {

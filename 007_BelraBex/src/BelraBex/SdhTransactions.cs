@@ -11,7 +11,6 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Enums.SharedStructsEnums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

@@ -13,7 +13,6 @@ using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Utilities;
 using System.Drawing;
-using Infrastructure.Common.ComponentModel;
 
 namespace BelraBex
 {

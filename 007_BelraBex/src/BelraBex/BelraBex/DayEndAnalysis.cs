@@ -7,7 +7,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static Infrastructure.Common.Enums.LoggingEnums;
 
 namespace BelraBex
 {

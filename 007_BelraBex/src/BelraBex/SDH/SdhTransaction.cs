@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Data;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Utility;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers;
 using System.Data.Common;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DatabaseHandlers;
-using DatabaseHandlers.Constants;
+//using DatabaseHandlers.Constants;
 using DatabaseHandlers.DatabaseInterface;
 
 using System.Data.Common;
@@ -76,7 +76,7 @@ namespace BelraBex
 
             if (SdlCache.Interfaces.ESDDeviceID == 2 && mMarked > 0 && pAmount > 0 && pAmount != mMarked)
             {
-                pTaxLabel = TaxLabels.VAT.ToString();
+                pTaxLabel = Infrastructure.Common.Enums.TaxLabels.B.ToString();
             }
 
             if (pAmount != 0)
@@ -181,7 +181,7 @@ namespace BelraBex
                 pReservationID.ToString() +
                 " AND TransferedFrom_ReservationID IS NULL) OR TransferedFrom_ReservationID=" +
                 pReservationID.ToString() + ") AND ProductID=" +
-                ((int) SdlConsts.Packages.Accommodation).ToString();
+                ((int) Infrastructure.Common.Enums.ProductConsts.Unallocated).ToString();
 
             try
             {

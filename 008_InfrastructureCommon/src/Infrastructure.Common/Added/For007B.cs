@@ -245,6 +245,13 @@ namespace Infrastructure.Common.Enums
             RefreshPOSStockGrid = 10,
             RefreshAutomaticSignOut = 11,
         }
+
+        // SdTransactions.PaymentTypeID of a complimentary payment that carries a value (the refund list skips it
+        // when positive); no number in the code: the next free payment type after For019's PaymentTypesEnum (55)
+        public enum SdhPaymentType
+        {
+            ComplimentaryWithValue = 56,
+        }
     }
 
     /// <summary>A POS sale's kitchen state (SdTransactions.IsKitchenMemo: 1 is an order still for the kitchen).</summary>

@@ -87,6 +87,13 @@ namespace Infrastructure.Common.Enums
     {
         Weight = 1,
         Volume = 2,
+        // the stock code's names, each with the ID whose factor it applies (MeasurementTypes' IDs): millilitres and
+        // kilograms by 1000 (1), milligrams and tonnes by 1000000 (2), units uncounted (0)
+        ml = MeasurementTypes.ML,
+        mg = MeasurementTypes.Weight,
+        KG = MeasurementTypes.Kg,
+        Tonne = MeasurementTypes.Ton,
+        Units = MeasurementTypes.Unit,
     }
 
     /// <summary>SdPosTabs.TableTypeID of a delivery (PosTableType.Delivery).</summary>

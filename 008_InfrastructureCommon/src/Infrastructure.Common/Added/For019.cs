@@ -22,6 +22,9 @@ namespace Infrastructure.Common.Enums
         REFUND_CARD = PaymentTypeConsts.RefundCreditCard,
         REFUND_EFT = PaymentTypeConsts.RefundBankTransfer,
         REFUND_CHEQUE = PaymentTypeConsts.Refund,
+        // a payment of an outstanding invoice, as the day-end analysis counts it with the deposits applied; no number
+        // in the code: the next free payment type
+        InvoiceOutstanding = 55,
     }
 }
 

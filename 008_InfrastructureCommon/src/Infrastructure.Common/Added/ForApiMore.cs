@@ -53,6 +53,8 @@ namespace Infrastructure.Common.Structs
     {
         public long ItemSeq { get; set; }
         public string ItemCode { get; set; } = "";
+        public string ItemClassCode { get; set; } = "";
+        public string ImportItemStatusCode { get; set; } = "";
         public string ItemName { get; set; } = "";
         public string HSCode { get; set; } = "";
         public string BarCode { get; set; } = "";

@@ -284,4 +284,148 @@ namespace Infrastructure.Common.Enums
         Debit = 5,
         Credit = 6,
     }
+
+    /// <summary>SdlProductTypes.ProductTypeType by the names the booking analysis and the transaction code give it
+    /// (ProductTypeTypes' numbers).</summary>
+    public static class ProductType
+    {
+        public const int Accommodation = (int)ProductTypeTypes.Accommodation;
+
+        public enum ProductTypes
+        {
+            Accommodation = ProductTypeTypes.Accommodation,
+            Extras = ProductTypeTypes.Extras,
+        }
+    }
+
+    /// <summary>SdlProductTypes.ProductTypeType by ProductTypeTypes' numbers: the rooms and the normal (sellable) products.</summary>
+    public enum ProductTypeType
+    {
+        Room = ProductTypeTypes.Room,
+        Normal = ProductTypeTypes.Normal,
+    }
+
+    /// <summary>SdlProductTypes.ProductTypeType of the rooms (ProductTypeTypes.Rooms).</summary>
+    public enum ProductTypeTypeEnum
+    {
+        Rooms = ProductTypeTypes.Rooms,
+    }
+
+    /// <summary>SdlProductTypes.ProductTypeType of the room-only products (ProductTypeTypes.Room), as the debtor
+    /// queries name them.</summary>
+    public enum ProductTypes
+    {
+        RoomOnly = ProductTypeTypes.Room,
+    }
+
+    /// <summary>SdTransactions.ProductTypeType of a daily usage line; no number in the code: the next free one after
+    /// ProductTypeTypes (13).</summary>
+    public enum ProductTypeRecord
+    {
+        DailyUsage = 14,
+    }
+
+    /// <summary>SdTransactions.ProductID of the room tax product that the reservation chart leaves out; no number in the
+    /// code: the next free system product after ProductsConst (6).</summary>
+    public enum ChartProductType
+    {
+        RoomTax = 7,
+    }
+
+    /// <summary>SdTransactions.ExpenseTypeID of the room charge that the reservation chart leaves out; no number in the
+    /// code: the next free expense type 83.</summary>
+    public enum DefaultType
+    {
+        RoomCharge = 83,
+    }
+
+    /// <summary>kRateVals.mChargeExtrasOn of the extras charged outside a package; no number in the code: the next free
+    /// one after ChargePackageExtrasOn (2).</summary>
+    public enum ExtraTypes
+    {
+        NonPackage = 3,
+    }
+
+    /// <summary>DayRateValues.RateType of a fixed (unit) day rate (RateTypeConsts.perUnit).</summary>
+    public enum SdhRateType
+    {
+        Fixed = RateTypeConsts.perUnit,
+    }
+
+    /// <summary>SdReservations.ReservationStatusID of a conference quote; no number in the code: the next free one after
+    /// ReservationStatusConsts (12).</summary>
+    public enum GarletorStatus
+    {
+        IsQuote = 13,
+    }
+
+    /// <summary>SdPosTabs.TableTypeID of a table posted to an account; no number in the code: the next free one after
+    /// PosTableType (8).</summary>
+    public enum TableTypes
+    {
+        ACCOUNT = 9,
+    }
+
+    /// <summary>SdAccounts.AccountTypeID as the agent rates list filters it: from the travel agents up
+    /// (AccountTypeConsts.TravelAgent) without the managers; a manager has no number in the code: the next free one
+    /// after For007C's AccountTypes.Internal (15).</summary>
+    public enum AccountTypeEnum
+    {
+        Agent = AccountTypeConsts.TravelAgent,
+        Manager = 16,
+    }
+
+    /// <summary>The item type of an LIRS invoice line: the line's ExpenseTypeID (column 25 of SdhInvoice's LIRS query);
+    /// a discount is ExpenseTypeConsts.Discount.</summary>
+    public enum InvoiceItemTypeEnum
+    {
+        ItemTypeDiscount = ExpenseTypeConsts.Discount,
+    }
+
+    /// <summary>The columns of SdhInvoice's LIRS invoice query: the invoice ID is column 0 (SDI.InvoiceID, which
+    /// LIRSInvoiceBuilder reads as the invoice number).</summary>
+    public enum LIRSSQLBindings
+    {
+        InvoiceID = 0,
+    }
+
+    /// <summary>BuyerInvoiceType of an invoice as the Malawi (MRA EIS) mapping reads it: a relief supply is
+    /// BuyerInvoiceType.Relief; the VAT 5 (project) invoice has no number in the code: the next free one after
+    /// LegalEntityTypes.Company (4).</summary>
+    public enum InvoiceTypes
+    {
+        ReliefSupply = BuyerInvoiceType.Relief,
+        VAT5 = 5,
+    }
+
+    /// <summary>BuyerInvoiceType of a credit and debit invoice that the MRA EIS keeps while online; no number in the
+    /// code: the next free one after InvoiceTypes.VAT5.</summary>
+    public enum MalawiInvoiceTypesWhenOnline
+    {
+        CreditAndDebitInvoice = 6,
+    }
+
+    /// <summary>BuyerType of a cash (walk-in) customer as the Malawi mapping reads it: the business-to-consumer buyer
+    /// (BuyerType.B2C).</summary>
+    public enum BuyerTypes
+    {
+        Cash = BuyerType.B2C,
+    }
+
+    /// <summary>SdlProducts.MeasurementTypeID of the products the Malawi stock mapping measures in litres (the volume
+    /// type) and kilograms (the weight type), by MeasurementTypes' numbers.</summary>
+    public enum Inp02MeasurementTypes
+    {
+        Litres = MeasurementTypes.Volume,
+        Kilograms = MeasurementTypes.Weight,
+    }
+}
+
+namespace Infrastructure.Common.Enums.POS
+{
+    /// <summary>SdlProductTypes.ProductTypeType as the POS names it (ProductTypeTypes' numbers).</summary>
+    public enum ProductType
+    {
+        Room = Infrastructure.Common.Enums.ProductTypeTypes.Room,
+    }
 }

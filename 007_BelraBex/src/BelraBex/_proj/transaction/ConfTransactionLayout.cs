@@ -2,11 +2,9 @@ using System;
 using System.Data.SqlTypes;
 using System.Linq;
 using System.Threading.Tasks;
-using Infrastructure.Common.Cache;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
-using Infrastructure.Common.Validation;
 
 
 namespace BelraBex

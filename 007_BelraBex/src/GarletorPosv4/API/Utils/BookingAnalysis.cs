@@ -34,7 +34,7 @@ namespace BelraBex
                     sqlStr += "WHILE(@DateArrival <= @DateDepart) BEGIN";
                     sqlStr += " SELECT @DateArrival, COUNT(R.ReservationID) FROM SdReservations AS R WITH (NOLOCK) WHERE " +
                         "(SELECT PT.ProductTypeType FROM GarletorProductTypes PT WITH (NOLOCK) WHERE PT.ProductTypeID=(SELECT P.ProductTypeID FROM GarletorProducts P WITH (NOLOCK) WHERE P.ProductID=R.ProductID))=" +
-                        ((int)ProductType.ProductTypes.Accommodation).ToString() +
+                        ((int)ProductTypeTypes.Accommodation).ToString() +
                         " AND R.IsActive = " + DatabaseHandler.SQLBoolean(true) + " AND R.NoShow = " + DatabaseHandler.SQLBoolean(false) + " AND R.TempStorage = " + DatabaseHandler.SQLBoolean(false) + " AND R.ReservationStatusID<>" +
                         ((int)ReservationStatusType.CheckedOut).ToString() +
                         " AND R.DateArrival <= @DateArrival AND R.DateDepart > @DateArrival";
@@ -142,11 +142,11 @@ namespace BelraBex
                 {
                     sqlStr += "SELECT R.ReservationID,R.ProductID,R.DateArrival,R.DateDepart,(ISNULL(C.Firstname, '') + ' ' + ISNULL(C.Lastname, '')),(SELECT Name FROM SdAccounts WITH (NOLOCK) WHERE AccountID = R.Other_AccountID)";
                     sqlStr += " ,(SELECT ISNULL(SUM(T.Amount), 0)  FROM SdTransactions AS T WITH (NOLOCK) INNER JOIN GarletorProducts WITH (NOLOCK) ON T.ProductID=GarletorProducts.ProductID " +
-                        "INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID AND GarletorProductTypes.ProductTypeType <> " + ((int)ProductType.ProductTypes.Extras).ToString() +
+                        "INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID AND GarletorProductTypes.ProductTypeType <> " + ((int)ProductTypeTypes.Extras).ToString() +
                         " AND T.Cancel_TransactionID IS NULL AND T.ProductID IS NOT NULL AND T.DateEffective >= @DateArrival AND T.DateEffective <= @DateDepart AND T.ReservationID=R.ReservationID)";
 
                     sqlStr += " ,(SELECT ISNULL(SUM(T.Amount), 0)  FROM SdTransactions AS T WITH (NOLOCK) INNER JOIN GarletorProducts WITH (NOLOCK) ON T.ProductID=GarletorProducts.ProductID " +
-                        "INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID AND GarletorProductTypes.ProductTypeType = " + ((int)ProductType.ProductTypes.Extras).ToString() +
+                        "INNER JOIN GarletorProductTypes WITH (NOLOCK) ON GarletorProducts.ProductTypeID=GarletorProductTypes.ProductTypeID AND GarletorProductTypes.ProductTypeType = " + ((int)ProductTypeTypes.Extras).ToString() +
                         " AND T.Cancel_TransactionID IS NULL AND T.ProductID IS NOT NULL AND T.DateEffective >= @DateArrival AND T.DateEffective <= @DateDepart AND T.ReservationID=R.ReservationID)";
 
                     sqlStr += " FROM SdReservations R WITH (NOLOCK) INNER JOIN SdContacts C WITH (NOLOCK) ON C.ContactID = R.ContactID " +

@@ -1,7 +1,6 @@
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
-using Infrastructure.Common.Models.TCPModels;
 using static Infrastructure.Common.SHD.Models;
 using Infrastructure.Common.Structs;
 using Infrastructure.Common.Utilities;

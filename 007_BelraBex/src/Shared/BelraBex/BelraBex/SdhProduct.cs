@@ -29,7 +29,7 @@ FROM
 		ON T.TaxID = PTT.TaxID
 WHERE  
 	P.IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + @" 
-	AND PT.ProductTypeType = " + ((int)ProductTypeTypeEnum.Rooms).ToString() + @" 
+	AND PT.ProductTypeType = " + ((int)Infrastructure.Common.Enums.ProductTypeTypes.Rooms).ToString() + @" 
 	AND P.OwnerAccountID = " + pOwnerID.ToString() + @"
 GROUP BY  
 	P.ProductID  
@@ -101,7 +101,7 @@ LEFT JOIN SdlProductTypes PT WITH (NOLOCK)
 ON PT.ProductTypeID = P.ProductTypeID
 WHERE 
   P.IsActive = " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + @"
-AND PT.ProductTypeType = " + ((int)ProductTypeTypeEnum.Rooms).ToString() + @"
+AND PT.ProductTypeType = " + ((int)Infrastructure.Common.Enums.ProductTypeTypes.Rooms).ToString() + @"
 AND P.OwnerAccountID IS NULL
 GROUP BY 
    P.ProductID 

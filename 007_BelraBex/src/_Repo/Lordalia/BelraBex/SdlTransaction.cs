@@ -4,7 +4,6 @@ using System;
 using System.Threading.Tasks;
 using static DatabaseHandlers.DatabaseHandler;
 using static BelraBex.DBUtils;
-using static Infrastructure.Common.Helpers.TransformHelpers;
 using static BelraBex.SdlCache;
 using static BelraBex.Tables;
 using static Logging.CustomLogger;

@@ -551,7 +551,7 @@ namespace WEBAPI.Controllers
         [HttpGet("GetAllRecipeProducts")]
         public async Task<List<RecipeProductDetails>> GetAllRecipeProducts(int pRecipeID)
         {
-            return await BelraBex.SdhProduct.GetAllRecipeProducts(pRecipeID);
+            return await BelraBex.Recipes.GetRecipeProducts(pRecipeID, Infrastructure.Common.Utilities.Methods.GetCurrentDate()); // all the products of the recipe (as they stand today)
         }
 
         [HttpGet("RemoveRecipeHeader")]

@@ -10,7 +10,6 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using DatabaseHandlers.Extensions;
 using Infrastructure.Common;
-using Infrastructure.Common.CdsModels;
 using Infrastructure.Common.Constants;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;

@@ -471,7 +471,7 @@ namespace BelraBex
                                                                 WHERE SCP.SalesProductTypeID = " + pSalesCategoryID.ToString() +
                                                                   (pSubCategoryID > 0 ? " AND SalesSubCategoryID = " + pSubCategoryID.ToString() : " AND (SalesSubCategoryID IS NULL OR SalesSubCategoryID <= 0)") +
                                                                 @") AND P.IsActive = " + DatabaseHandler.SQLBoolean(true) + @" 
-                                                                AND P.ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes PT WITH (NOLOCK) WHERE PT.ProductTypeType = " + (int)ProductTypeType.Normal + ") AND NeverSold = " + DatabaseHandler.SQLBoolean(false);
+                                                                AND P.ProductTypeID IN (SELECT ProductTypeID FROM GarletorProductTypes PT WITH (NOLOCK) WHERE PT.ProductTypeType = " + (int)ProductTypeTypes.Normal + ") AND NeverSold = " + DatabaseHandler.SQLBoolean(false);
 
 
             try
