@@ -64,6 +64,9 @@ namespace BelraBex
         Volume = Infrastructure.Common.Enums.MeasurementType.Volume,
         KG = Infrastructure.Common.Enums.MeasurementType.KG,
         Tonne = Infrastructure.Common.Enums.MeasurementType.Tonne,
+        ml = Infrastructure.Common.Enums.MeasurementType.ml,
+        mg = Infrastructure.Common.Enums.MeasurementType.mg,
+        Units = Infrastructure.Common.Enums.MeasurementType.Units,
     }
 
     /// <summary>SdlStorageAreas.AreaID of the default storage area: the first area (AreaIDs come from Seq_SdlStorageAreas from 1).</summary>

@@ -54,5 +54,7 @@ namespace BelraBex
         Stay = SleepingRoom,
         AccomodationCharge = SleepingRoom,
         Conference = Meeting,
+        Accommodation = SleepingRoom,
+        PackageAccom = SleepingRoom,
     }
 }

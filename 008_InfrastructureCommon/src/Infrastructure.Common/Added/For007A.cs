@@ -76,3 +76,27 @@ namespace Infrastructure.Common.Enums
         Closed = 0,
     }
 }
+
+namespace Infrastructure.Common.Enums
+{
+    /// <summary>
+    /// SdlProductTypes.ProductTypeType by the names the accommodation check (SdhTransaction, Pelrezo) gives them: the
+    /// accommodation charge is the accommodation kind (ProductTypeTypes.IsAccommodation); the package has no number in
+    /// the code: the next free one of ProductTypeTypes' column (14, chosen).
+    /// </summary>
+    public enum SdlProductTypes
+    {
+        AccommodationCharge = ProductTypeTypes.IsAccommodation,
+        Package = 14,
+    }
+
+    /// <summary>
+    /// SdTransactions.ExpenseTypeID of the guest's personal expenses, which move to the reservation's other account
+    /// (compared with ExpenseTypeID as an int). No number in the code: the next free one after the expense types
+    /// the other areas took (70-79): 80, chosen.
+    /// </summary>
+    public static class SdlExpenseTypes
+    {
+        public const int Personal = 80;
+    }
+}

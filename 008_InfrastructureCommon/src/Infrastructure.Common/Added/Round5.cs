@@ -277,14 +277,6 @@ namespace Infrastructure.Common.Enums
         ShortStay = ResType.ShortStay,
     }
 
-    /// <summary>AccountingTransStruct.Section of a day-end ledger line on the debit or the credit side: the two sections
-    /// the day-end analysis tests together (5, 6), in this order.</summary>
-    public enum Section
-    {
-        Debit = 5,
-        Credit = 6,
-    }
-
     /// <summary>SdlProductTypes.ProductTypeType by the names the booking analysis and the transaction code give it
     /// (ProductTypeTypes' numbers).</summary>
     public static class ProductType

@@ -241,7 +241,7 @@ namespace BelraBex
             {
                 return false;
             }
-            if (pTran.LedgerTypeID != (int)AccountingLedgers.Deposit || pTran.Section != (int)Section.Debit)
+            if (pTran.LedgerTypeID != (int)AccountingLedgers.Deposit || pTran.Section != (int)LedgerSection.DepReceived)
             {
                 return false;
             }
@@ -332,7 +332,7 @@ namespace BelraBex
                 return false;
             }
             //-------------Debit of Refund
-            if (pTran.LedgerTypeID == (int)AccountingLedgers.Deposit && pTran.Section == (int)Section.Credit)
+            if (pTran.LedgerTypeID == (int)AccountingLedgers.Deposit && pTran.Section == (int)LedgerSection.DepApplied)
             {
                 return true;
             }

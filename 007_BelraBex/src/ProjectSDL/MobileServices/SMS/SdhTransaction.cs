@@ -55,7 +55,7 @@ namespace BelraBex
                     tran.DateEffective = res.DateArrival;
                     tran.Comments = "Deposit " + pBankingTran.Comments;
                     tran.PaymentTypeID = (int)SpecialPaymentTypes.Server_Res_Chk;
-                    tran = await SdhTransaction.SaveNew(tran, tran.AccountID, tran.ReservationID, -1, (int)SpecialPaymentTypes.Server_Res_Chk, doReseacalc: false, pUserID: (int)SdlCache.ActiveVenue.InterfaceUserID);
+                    tran = await SdhTransaction.SaveNew(tran, tran.AccountID, tran.ReservationID, -1, (int)SpecialPaymentTypes.Server_Res_Chk, isCashSale: false, pActiveUserID: (int)SdlCache.ActiveVenue.InterfaceUserID);
                     if (tran.Saved)
                     {
                         if (!string.IsNullOrEmpty(res.VCCSeriesCode) && !string.IsNullOrEmpty(res.VCCCardNumber))

@@ -93,7 +93,7 @@ namespace BelraBex
                     decimal totalapplied = 0;
                     decimal totalReversals = 0;
 
-                    (AccountingReconStruct reconData, LedgerMovements ledgerMovements) = await GarletorMonthEnds.GetDepositLedgerReportData(pReconID, ReportData.Balances.CloseDate, -1, ReportData.Balances.PrevCloseDate, (int)pAccountingType, (int)ReportAccountingSummaryType.DataLevel_Line);
+                    (AccountingReconStruct reconData, LedgerMovements ledgerMovements) = await GarletorMonthEnds.GetDepositLedgerReportData(pReconID, ReportData.Balances.CloseDate, -1, ReportData.Balances.PrevCloseDate, (int)pAccountingType);
 
                     for (int i = 0; i < reconData.Transactions.Count; i++)
                     {
