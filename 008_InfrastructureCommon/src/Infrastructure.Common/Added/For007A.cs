@@ -1,4 +1,5 @@
 // Members and names that only 007's area-A files use.
+using System.Collections.Generic;
 namespace Infrastructure.Common.Structs
 {
     public partial struct TransCashupItem
@@ -98,5 +99,39 @@ namespace Infrastructure.Common.Enums
     public static class SdlExpenseTypes
     {
         public const int Personal = 80;
+    }
+}
+
+namespace Infrastructure.Common.Models
+{
+    public partial class SdhReservationModel
+    {
+        /// <summary>The package rates allocated to the reservation: SdhTransactionGenerate charges a package stay longer than a month from them.</summary>
+        public List<AllocatedPackageRate> AllocatedPackageRates { get; set; } = new List<AllocatedPackageRate>();
+    }
+
+    public class AllocatedPackageRate
+    {
+        public List<AllocatedPackageRateValue> RateValues { get; set; } = new List<AllocatedPackageRateValue>();
+    }
+
+    /// <summary>A package's rate per day for one product in one month, for the days of the month DayAttribute stands for.</summary>
+    public class AllocatedPackageRateValue
+    {
+        public int mRateNameID { get; set; }
+        public int mProductID { get; set; }
+        public int mMonth { get; set; }
+        public int mYear { get; set; }
+        public int DayAttribute { get; set; }
+        public decimal mRate { get; set; }
+    }
+
+    public static class AllocatedPackageRateExtensions
+    {
+        /// <summary>True when the value lies from pFrom to pTo, both included.</summary>
+        public static bool IsBetween(this int pValue, int pFrom, int pTo)
+        {
+            return pValue >= pFrom && pValue <= pTo;
+        }
     }
 }

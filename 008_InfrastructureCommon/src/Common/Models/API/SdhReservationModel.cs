@@ -5,7 +5,7 @@ using Infrastructure.Common.Utilities;
 
 namespace Infrastructure.Common.Models
 {
-    public class SdhReservationModel
+    public partial class SdhReservationModel
     {
         public SdhReservationModel() { }
 
