@@ -182,7 +182,7 @@ namespace ZapperInterface
                                                 _tran.AccountID = reservation.AgentID;
                                                 if (reservation.AgentID > 0)
                                                 {
-                                                    SdlContactModel agentMainContact = await SdlAccount.GetMainContact(reservation.AgentID);
+                                                    SdlContactModel agentMainContact = await GarletorAccount.GetMainContact(reservation.AgentID);
                                                     _tran.ContactID = agentMainContact.ContactID;
                                                 }
                                                 else

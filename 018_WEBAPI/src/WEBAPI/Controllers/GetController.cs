@@ -32,9 +32,9 @@ using ResponseStruct = Infrastructure.Common.Structs.ResponseStruct; // Response
 
 namespace WEBAPI.Controllers 
 {
-    [Route("LordaliaServer/WEB")] 
-    [ApiController]
-    [ReloadCache] 
+    // [Route("LordaliaServer/WEB")] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ApiController]
+    // [ReloadCache]
     public partial class GetController : Controller
     {
         private readonly string _mURL;

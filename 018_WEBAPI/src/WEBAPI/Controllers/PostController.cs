@@ -44,6 +44,9 @@ using DatabaseHandlers.DatabaseInterface;
 
 namespace WEBAPI.Controllers
 {
+    [Route("LordaliaServer/WEB")]
+    [ApiController]
+    [Attributes.ReloadCache]
     public partial class PostController : Controller
     {
         [HttpPost("SaveNewTransaction")]

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ClosedXML.Excel;
 using DatabaseHandlers;
+using DatabaseInterface = DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;

@@ -35,6 +35,7 @@ namespace Infrastructure.Common.Enums
         POSPayment = 14,
         Normal = 15,
         InvoicePayment = 16,
+        INVOICE = Income,
         Gratuity = 17,
         Commission = 18,
         ChargeNonTaxable = 19,

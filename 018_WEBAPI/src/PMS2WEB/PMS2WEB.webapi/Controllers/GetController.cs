@@ -28,10 +28,10 @@ using Microsoft.AspNetCore.Diagnostics;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
+    [Route("LordaliaServer/WEB")]
+    [ApiController]
 
-    // [ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    [ReloadCache]
 
     public partial class GetController : Controller
     {

@@ -16,9 +16,9 @@ using Microsoft.AspNetCore.Authorization;
 
 namespace WEBAPI.Controllers
 {
-    [Route("LordaliaServer/WEB")]
-    [ApiController]
-    [Attributes.ReloadCache]
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/PostController.cs)
+    // [ApiController]
+    // [Attributes.ReloadCache]
     public partial class PostController : Controller
     {
         // Bookings.com

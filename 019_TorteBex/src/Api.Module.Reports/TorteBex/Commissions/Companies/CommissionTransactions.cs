@@ -1,3 +1,4 @@
+using Enums = Infrastructure.Common.Enums;
 using ClosedXML.Excel;
 using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;

@@ -1,4 +1,5 @@
 using Infrastructure.Common;
+using Enums = Infrastructure.Common.Enums;
 using Infrastructure.Common.Enums;
 using Infrastructure.Common.Models;
 using TorteBex.ReportConverter;
