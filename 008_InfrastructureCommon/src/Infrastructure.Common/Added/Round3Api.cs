@@ -18,36 +18,8 @@ namespace Infrastructure.Common.IntegrationsAPI.Models
     /// <summary>
     /// A transaction of a day end (018 ListDayEndTransactions); the fields of OpenAPIDayEndTransactionModelV2
     /// </summary>
-    public class OpenAPIDayEndTransactionModel
+    public class OpenAPIDayEndTransactionModel : OpenAPIDayEndTransactionModelV2
     {
-        [JsonProperty("TransactionID")]
-        public int TransactionID { get; set; }
-        [JsonProperty("Created")]
-        public DateTime Created { get; set; }
-        [JsonProperty("Code")]
-        public string Code { get; set; }
-        [JsonProperty("Effective")]
-        public DateTime Effective { get; set; }
-        [JsonProperty("VenueID")]
-        public int VenueID { get; set; }
-        [JsonProperty("ReservationID")]
-        public int ReservationID { get; set; }
-        [JsonProperty("ContactID")]
-        public int ContactID { get; set; }
-        [JsonProperty("Currency")]
-        public string Currency { get; set; }
-        [JsonProperty("AmountExcl")]
-        public decimal AmountExcl { get; set; }
-        [JsonProperty("Tax")]
-        public decimal Tax { get; set; }
-        [JsonProperty("Amount")]
-        public decimal Amount { get; set; }
-        [JsonProperty("PaymentType")]
-        public string PaymentType { get; set; }
-        [JsonProperty("TransactionType")]
-        public string TransactionType { get; set; }
-        [JsonProperty("ProductName")]
-        public string ProductName { get; set; }
     }
 
     /// <summary>
