@@ -6,22 +6,22 @@ using Xunit;
 namespace Lordalia.Tests;
 
 // 018 WEBAPI as a venue runs it: the built program, self-hosted on the venue's catalog of the SQL Server stand-in,
-// answering a LordaliaServer/WEB route from rows in that catalog (018 -> 007 BelraBex -> 013 -> SQL Server).
+// answering LordaliaServer/WEB routes from rows in that catalog (018 -> 007 BelraBex / 019 TorteBex -> 013 -> SQL Server).
 [Collection("standin")]
 public class WebApiTests
 {
     readonly StandInFixture mStandIn;
     public WebApiTests(StandInFixture pStandIn) { mStandIn = pStandIn; }
 
-    [Fact]
-    public async Task LoadRecipes_AnswersFromTheVenueDatabase()
+    static async Task insert(string pSql)
     {
-        using (var db = DatabaseHandler.GetDatabaseHandler())
-        {
-            db.CreateCommand("INSERT INTO SdlProducts (ProductID, VenueID, Name, IsActive, IsRecipe, ProductTypeID, DateCreated) VALUES (NEXT VALUE FOR Seq_SdlProducts, 1, 'House Salad', 1, 1, 1, GETDATE())");
-            await db.ExecuteNonQuery();
-        }
+        using var db = DatabaseHandler.GetDatabaseHandler();
+        db.CreateCommand(pSql);
+        await db.ExecuteNonQuery();
+    }
 
+    async Task<string> get(string pRoute)
+    {
         var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start(); int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
         string bin = Path.Combine(StandInFixture.Root, "018_WEBAPI", "bin", "Debug", "net10.0");
@@ -35,17 +35,37 @@ public class WebApiTests
         try
         {
             using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(60) };
-            string body = null;
-            for (int i = 0; body == null; i++)
+            for (int i = 0; ; i++)
             {
-                try { body = await http.GetStringAsync("LordaliaServer/Web/LoadRecipes?pOnlyActive=true&pForDate=2026-01-01"); }
-                catch (HttpRequestException) when (i < 150 && !webapi.HasExited) { await Task.Delay(200); }
+                try { return await http.GetStringAsync(pRoute); }
+                catch (HttpRequestException ex) when (ex.StatusCode == null && i < 150 && !webapi.HasExited) { await Task.Delay(200); }
             }
-            Assert.Contains("House Salad", body);
         }
         finally
         {
             webapi.Kill(true);
         }
+    }
+
+    [Fact]
+    public async Task LoadRecipes_AnswersFromTheVenueDatabase()
+    {
+        await insert("INSERT INTO SdlProducts (ProductID, VenueID, Name, IsActive, IsRecipe, ProductTypeID, DateCreated) VALUES (NEXT VALUE FOR Seq_SdlProducts, 1, 'House Salad', 1, 1, 1, GETDATE())");
+
+        Assert.Contains("House Salad", await get("LordaliaServer/Web/LoadRecipes?pOnlyActive=true&pForDate=2026-01-01"));
+    }
+
+    [Fact]
+    public async Task BirthdayReport_ListsTheGuestWhoseBirthdayFallsInThePeriod()
+    {
+        var birthday = DateTime.Today.AddDays(3);
+        await insert("INSERT INTO SdContacts (ContactID, FirstName, LastName, Birthdate, EmailAddress, IsActive) VALUES (100, 'Ada', 'Lovelace', '"
+                     + birthday.AddYears(-40).ToString("yyyy-MM-dd") + "', 'ada@example.com', 1)");
+
+        string report = await get("LordaliaServer/Web/GenerateBirthdayAnniversaryReport?pStartDate=" + DateTime.Today.ToString("yyyy-MM-dd")
+                                  + "&pEndDate=" + birthday.AddDays(1).ToString("yyyy-MM-dd") + "&pBirthday=true&pAnniversary=false&pSelectedViewOption=1");
+
+        Assert.Contains("Ada Lovelace", report);
+        Assert.Contains("ada@example.com", report);
     }
 }
