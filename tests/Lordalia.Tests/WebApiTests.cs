@@ -20,7 +20,10 @@ public class WebApiTests
         await db.ExecuteNonQuery();
     }
 
-    async Task<string> get(string pRoute)
+    Task<string> get(string pRoute) => With018(mStandIn.Server, http => http.GetStringAsync(pRoute));
+
+    // Starts the built 018 on a free port of 127.0.0.1, on the venue's catalog, runs pCall against it (retrying until it answers) and stops it.
+    internal static async Task<T> With018<T>(string pServer, Func<HttpClient, Task<T>> pCall)
     {
         var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start(); int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
@@ -29,7 +32,7 @@ public class WebApiTests
         psi.ArgumentList.Add(Path.Combine(bin, "WEBAPI.dll"));
         psi.ArgumentList.Add("--urls");
         psi.ArgumentList.Add($"http://127.0.0.1:{port}");
-        psi.Environment["SQL_SERVER_SERVER"] = mStandIn.Server + ";Initial Catalog=" + StandInFixture.VenueID;
+        psi.Environment["SQL_SERVER_SERVER"] = pServer + ";Initial Catalog=" + StandInFixture.VenueID;
         using var webapi = Process.Start(psi)!;
         webapi.BeginOutputReadLine(); webapi.BeginErrorReadLine();
         try
@@ -37,7 +40,7 @@ public class WebApiTests
             using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(60) };
             for (int i = 0; ; i++)
             {
-                try { return await http.GetStringAsync(pRoute); }
+                try { return await pCall(http); }
                 catch (HttpRequestException ex) when (ex.StatusCode == null && i < 150 && !webapi.HasExited) { await Task.Delay(200); }
             }
         }

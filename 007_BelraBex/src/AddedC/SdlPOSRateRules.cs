@@ -208,6 +208,88 @@ namespace BelraBex
         }
 
         /// <summary>
+        /// Charges the specials of the tab's valid rules (the rules of the struct, or the terminal's rules when it holds none): the tab's products a rule
+        /// covers (its product, else its sub category, else its category) that no rule has used yet are taken in groups of ReplaceValue1 (buy quantity);
+        /// for each group a free product (BuyGetFree, BuyGetFreeProduct: ReplaceValue2 of the rule's product at 0.00) or a discount (ReplaceValue3: a
+        /// percentage, an amount, or the group's price; BuyGetCheapestFree: the group's cheapest) is charged to the tab as the rule's transaction,
+        /// and the products used are marked applied to it (POSRateRuleTransactionID), as VoidPOSUnprocessed and ResetChargedRateRuleProducts expect.
+        /// </summary>
+        /// <returns>Whether a special was charged</returns>
+        public static async Task<bool> ChargePosRateRule(PosRateRulesStruct pPosRateRulesStruct)
+        {
+            bool charged = false;
+            List<SdlPOSRateRulesModel> rules = pPosRateRulesStruct.PosRateRules ?? await LoadAll(-1, false, false, pPosRateRulesStruct.POSTerminalID);
+            foreach (SdlPOSRateRulesModel rule in rules.Where(R => R.POSRateRuleID != (int)POSRateRuleType.ApplyRate))
+            {
+                if (!await PosRateRuleValid(rule, pPosRateRulesStruct))
+                    continue;
+                POSRateRuleType type = (POSRateRuleType)rule.POSRateRuleID;
+                string scope = rule.ProductID > 0 && type != POSRateRuleType.BuyGetFreeProduct ? " AND ProductID=" + rule.ProductID
+                    : rule.SubCategoryID > 0 ? " AND SubCategoryID=" + rule.SubCategoryID
+                    : rule.ProductTypeID > 0 ? " AND ProductID IN (SELECT ProductID FROM SdlProducts WHERE ProductTypeID=" + rule.ProductTypeID + ")" : null;
+                if (scope == null)
+                    continue;
+
+                List<SdhTransactionModel> bought = await SdhTransaction.LoadTransactions(" WHERE PosTabID=" + pPosRateRulesStruct.PosTabID + " AND Cancel_TransactionID IS NULL AND Amount > 0" +
+                    " AND POSRateRuleID IS NULL AND POSRateRuleTransactionID IS NULL AND IgnoreRateRule=" + DatabaseHandler.SQLBoolean(false) + scope);
+                // a unit a line, dearest first, so that each group ends with its cheapest
+                var units = bought.SelectMany(T => Enumerable.Repeat(new { T.TransactionID, Price = T.Amount / Math.Max((short)1, T.Quantity) }, Math.Max(1, (int)T.Quantity)))
+                                  .OrderByDescending(U => U.Price).ToList();
+                int buyQty = int.TryParse(rule.ReplaceValue1, out int b) && b > 0 ? b : 1;
+                int groups = units.Count / buyQty;
+                if (groups == 0)
+                    continue;
+                var used = units.Take(groups * buyQty).ToList();
+
+                SdhTransactionModel tran;
+                if (type == POSRateRuleType.BuyGetFree || type == POSRateRuleType.BuyGetFreeProduct)
+                {
+                    if (rule.ProductID <= 0)
+                        continue;
+                    tran = new SdhTransactionModel(SdlCache.ActiveVenue.VenueID, TransactionTypes.Income);
+                    tran.ProductID = rule.ProductID;
+                    tran.Quantity = (short)(groups * (int.TryParse(rule.ReplaceValue2, out int g) && g > 0 ? g : 1));
+                    tran.Amount = 0;
+                }
+                else
+                {
+                    decimal discount = type == POSRateRuleType.BuyCatGetDisc ? groups * rule.ReplaceValue3
+                        : type == POSRateRuleType.BuyGetCheapestFree ? Enumerable.Range(1, groups).Sum(G => used[G * buyQty - 1].Price)
+                        : type == POSRateRuleType.BuyProdsFromCatForPrice ? used.Sum(U => U.Price) - groups * rule.ReplaceValue3
+                        : used.Sum(U => U.Price) * rule.ReplaceValue3 / 100;
+                    discount = Math.Round(discount, 2, MidpointRounding.AwayFromZero);
+                    if (discount <= 0)
+                        continue;
+                    tran = new SdhTransactionModel(SdlCache.ActiveVenue.VenueID, TransactionTypes.Expense);
+                    tran.ExpenseTypeID = (int)ExpenseTypeEnum.Discount;
+                    tran.Quantity = 1;
+                    tran.Amount = -discount;
+                }
+                tran.Comments = "*" + (string.IsNullOrEmpty(rule.Description) ? type.ToString() : rule.Description);
+                tran.POSRateRuleID = rule.POSRateRuleID;
+                tran.POSRateRuleLinkID = rule.ActiveRuleID;
+                tran.PosTabID = pPosRateRulesStruct.PosTabID;
+                tran.POSTerminalID = pPosRateRulesStruct.POSTerminalID;
+                tran.DateEffective = Methods.GetCurrentDate();
+                tran.IsPOSPrinted = true;
+                int chargedBy = Point_Of_Sale.Controllers.TransactionsController.SetChargedByUserID(ref tran, pPosRateRulesStruct.PosTabID, pPosRateRulesStruct.ActiveUserID);
+                if (!Point_Of_Sale.Controllers.TransactionsController.SaveNewTransaction(ref tran, -1, -1, tran.ProductID, -1, true, chargedBy))
+                    continue;
+
+                using (DatabaseHandlers.DatabaseInterface.IDatabase DB = DatabaseHandler.GetDatabaseHandler())
+                {
+                    DB.CreateCommand("UPDATE SdTransactions SET POSRateRuleTransactionID=@TransactionID WHERE TransactionID=@TransactionID;" +
+                                     "UPDATE SdTransactions SET POSRateRuleTransactionID=@TransactionID,PosRateRuleApplied=" + DatabaseHandler.SQLBoolean(true) +
+                                     " WHERE TransactionID IN (" + string.Join(",", used.Select(U => U.TransactionID).Distinct()) + ")");
+                    DB.AddParameter("@TransactionID", DbType.Int32, tran.TransactionID, ParameterDirection.Input);
+                    await DB.ExecuteNonQuery();
+                }
+                charged = true;
+            }
+            return charged;
+        }
+
+        /// <summary>
         /// Frees the products charged under a rule's transaction (before that transaction is cancelled), so the rule can apply to them again.
         /// </summary>
         public static async Task<bool> ResetChargedRateRuleProducts(int pPOSRateRuleTransactionID)
