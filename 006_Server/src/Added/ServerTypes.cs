@@ -161,9 +161,9 @@ namespace Server
 
     /// <summary>
     /// How a service program is started on this host. On Windows the service is its program (folder + name + ".exe");
-    /// where SemperConfig.json sets ServiceStartCommand (e.g. "dotnet" on Linux) the service's assembly
-    /// (folder + name + ".dll") is started with that command; where only the program without ".exe" exists (a .NET
-    /// app host on Linux), that is started.
+    /// where SemperConfig.json sets ServiceStartCommand (e.g. "dotnet" on Linux) and the service's assembly
+    /// (folder + name + ".dll") exists, that assembly is started with that command; where only the program without
+    /// ".exe" exists (a .NET app host on Linux, or a native program such as httpd), that is started.
     /// </summary>
     public static class ServiceStartCommand
     {
@@ -172,7 +172,7 @@ namespace Server
             string command = SdlDB.ReadLordaliaConfig().ServiceStartCommand;
             string exe = pDirectory + pFileName + ".exe";
 
-            if (!string.IsNullOrWhiteSpace(command))
+            if (!string.IsNullOrWhiteSpace(command) && File.Exists(pDirectory + pFileName + ".dll"))
             {
                 pStartInfo.FileName = command.Trim();
                 pStartInfo.Arguments = "\"" + pDirectory + pFileName + ".dll\" " + pStartInfo.Arguments;

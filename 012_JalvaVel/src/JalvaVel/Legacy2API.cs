@@ -152,7 +152,8 @@ namespace JalvaVel
 
         public static Version GetServerVersion()
         {
-            return GetCommunicationWrapper().Get<Version>(Methods.ApiFunctionPaths.Utils_GetServerVersion);
+            VersionStruct lVersion = GetCommunicationWrapper().Get<VersionStruct>(Methods.ApiFunctionPaths.Utils_GetServerVersion);
+            return new Version(lVersion._Major, lVersion._Minor, lVersion._Build, lVersion._Revision);
         }
 
         public static DeviceExecuteInfo SaveDeviceInfo(DeviceInfo pDeviceInfo)
