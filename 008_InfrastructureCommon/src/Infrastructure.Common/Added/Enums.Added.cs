@@ -97,8 +97,9 @@ namespace Infrastructure.Common.Enums
         // Checked out with the room still active: the POS lists these with the in-house guests when ActiveOutsInPOS is set
         DayVisit = ReservationStatusConsts.ActiveOut,
         LocalCheckedOut = ReservationStatusConsts.ActiveOut,
-        // A no-show kept for its balance (SdhGroupReservation.NoShow); no number for it in the code: the next free one
-        NoShow = 6,
+        // A no-show kept for its balance (SdhGroupReservation.NoShow): -2, as the debtor list's copy that writes the number
+        // selects the no-shows ("pReservationStatusID == -2", where the other copy tests NoShowReservation)
+        NoShow = -2,
         NoShowReservation = NoShow,
         // the departed statuses, for which the enforced fields are not checked: checked out, and checked out with the room still active
         DepartedSameDay = ReservationStatusConsts.CheckedOut,

@@ -137,10 +137,11 @@ namespace Infrastructure.Common.Enums
         CorrectionEntry = PaymentTypeConsts.Refund,
     }
 
-    /// <summary>Expense types (SdTransactions.ExpenseTypeID) that the accounting export leaves out; no number in the code: next free after SDP_PRODUCTS.</summary>
+    /// <summary>Expense types (SdTransactions.ExpenseTypeID) that the accounting export leaves out: petty cash is ExpenseTypeConsts.PettyCash;
+    /// the others have no number in the code: next free after SDP_PRODUCTS.</summary>
     public enum eExpenseTypes
     {
-        ePettyCash = 46,
+        ePettyCash = ExpenseTypeConsts.PettyCash,
         eManualPayment = 47,
         ePOSPayment = 48,
         eGuestPayment = 49,
@@ -154,19 +155,20 @@ namespace Infrastructure.Common.Enums
         TradeDiscount = 51,
     }
 
-    /// <summary>SdlProductTypes.ProductTypeType (ProductTypeTypes); the two with no number take the next free ones after ProductTypeTypes.</summary>
+    /// <summary>SdlProductTypes.ProductTypeType (ProductTypeTypes); the two with no number take the next free ones after ProductTypeTypes (13),
+    /// SdlProductTypes.Package (14) and ProductTypeRecord.DailyUsage (15).</summary>
     public enum TTransactionType
     {
         Accommodation = ProductTypeTypes.Accommodation,
-        PaymentLedgerAdjustment = 7,
-        Session = 8,
+        PaymentLedgerAdjustment = 16,
+        Session = 17,
     }
 
     /// <summary>SdlProductTypes.ProductTypeType (ProductTypeTypes) by the dashboard's names; TempStorage: next free after TTransactionType.</summary>
     public enum EProductTypeType
     {
         Room = ProductTypeTypes.Accommodation,
-        TempStorage = 9,
+        TempStorage = 18,
     }
 
     /// <summary>A supplier's communication method as sent to the accounting package (in the order the code lists them).</summary>

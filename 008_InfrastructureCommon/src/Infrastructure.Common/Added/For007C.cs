@@ -1,8 +1,7 @@
 // Names that only 007's area-C files use (under their own names, beside the names 008 already has).
 // Each member takes the number of the 008 name for the same thing; where the code gives no number,
 // the next free one of that column is taken, in the order listed (said at each): expense types go on
-// from 73 (For007B's enumExpenseTypes ends at 72), Venue.AccountingSystem from 13 (For007B's
-// TAccountingSystem ends at 12).
+// from 73 (For007B's enumExpenseTypes ends at 72), Venue.AccountingSystem from 18 (AccountingSystem ends at 17).
 namespace Infrastructure.Common.Enums
 {
     /// <summary>SdTransactions.PaymentTypeID of an online order paid online: the internet credit card payment.</summary>
@@ -50,26 +49,27 @@ namespace Infrastructure.Common.Enums
         NotSpecified = -1,
     }
 
-    /// <summary>Venue.AccountingSystem: "non Pastel" is AccountingSystem.Other; the automatic non-Pastel and the GL-code-only interfaces have no number: the next free ones 13-14.</summary>
+    /// <summary>Venue.AccountingSystem: "non Pastel" is AccountingSystem.Other; the automatic non-Pastel and the GL-code-only interfaces have no number: the next free ones 18-19 (AccountingSystem ends at 17).</summary>
     public enum Accounting_Interface
     {
         NonPastel = AccountingSystem.Other,
-        NonPastelAuto = 13,
-        GlCodeOnly = 14,
+        NonPastelAuto = 18,
+        GlCodeOnly = 19,
     }
 
-    /// <summary>Venue.AccountingSystem of the hotel systems that take the data transfer (Opera, Opera 5, Newmans); no number in the code: the next free ones 15-17.</summary>
+    /// <summary>Venue.AccountingSystem of the hotel systems that take the data transfer (Opera, Opera 5, Newmans); no number in the code: the next free ones 20-22.</summary>
     public enum DataTransferTypeHotel
     {
-        Opera = 15,
-        Opera5 = 16,
-        Newmans = 17,
+        Opera = 20,
+        Opera5 = 21,
+        Newmans = 22,
     }
 
-    /// <summary>Venue.AccountingSystem: the QuickBooks ones as For007B numbers them; none is AccountingSystem.Other.</summary>
+    /// <summary>Venue.AccountingSystem: QuickBooks Online as For007B numbers it (AccountingSystem.QuickBooksOnline); the desktop QuickBooks,
+    /// which the code tests beside it, has no number: the next free one 23; none is AccountingSystem.Other.</summary>
     public enum AccountingSystemTypesIDs
     {
-        QuickBooksID = eAccountingSystems.eQuickBooks,
+        QuickBooksID = 23,
         QuickOnlineID = AccountingSystemEnum.Quickbooks_Online,
         NONE = AccountingSystem.Other,
     }
@@ -81,12 +81,12 @@ namespace Infrastructure.Common.Enums
         Internal = 15,
     }
 
-    /// <summary>SdlProducts.MeasurementTypeID of a bulk product as the stock issue code divides it: a weight counts in thousandths,
-    /// a volume in millionths, so each name takes the ID of that divisor (ID 1 by 1000, ID 2 by 1000000, as StockCloseOnHandDetails).</summary>
+    /// <summary>SdlProducts.MeasurementTypeID: weight and volume are MeasurementTypes' (volume 1, weight 2; SdhProduct's receipt
+    /// reads 1 as "Litre" and 2 as "KG").</summary>
     public enum MeasurementType
     {
-        Weight = 1,
-        Volume = 2,
+        Weight = MeasurementTypes.Weight,
+        Volume = MeasurementTypes.Volume,
         // the stock code's names, each with the ID whose factor it applies (MeasurementTypes' IDs): millilitres and
         // kilograms by 1000 (1), milligrams and tonnes by 1000000 (2), units uncounted (0)
         ml = MeasurementTypes.ML,
@@ -132,10 +132,11 @@ namespace Infrastructure.Common.Enums
         Contacts_DefaultContactID = 1,
     }
 
-    /// <summary>SdReservations.ReservationStatusID of an archived reservation; no number in the code: the next free one after ReservationStatuses.NoShow (6).</summary>
+    /// <summary>SdReservations.ReservationStatusID of an archived reservation; no number in the code: a negative one (after
+    /// ReservationStatuses.NoShow -2 and ReservationStatusTypes.DepForOpt -3), as the venue's own statuses take the numbers after 5.</summary>
     public enum EReservationStatus
     {
-        Archived = 7,
+        Archived = -4,
     }
 
     /// <summary>The applications a user may use (SdUsers.AuthApps, ShAppTypes flags).</summary>

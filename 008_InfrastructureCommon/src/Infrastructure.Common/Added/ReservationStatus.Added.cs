@@ -75,8 +75,9 @@ namespace Infrastructure.Common.Enums
         Optional = Conditional,
         InHouse = ReservationStatusConsts.InHouse,
         CheckedIn = InHouse,
-        // an option awaiting its deposit; no number for it in the code: the next free one
-        DepForOpt = 6,
+        // an option awaiting its deposit; no number for it in the code: a negative one, as the venue's own statuses
+        // (SdlReservationStatuses, numbered from Seq_SdlReservationStatuses) take the numbers after 5
+        DepForOpt = -3,
     }
 
     /// <summary>

@@ -121,13 +121,13 @@ namespace Infrastructure.Common.Enums
     /// SdTransactions.ExpenseTypeID by the names the POS and the debtors' commission lists give them; the numbers are
     /// ExpenseTypeConsts': the broker's (agent's) commission is the commission, the taxable gratuity the gratuity
     /// debit. The commission on the VAT and the VAT-inclusive commission (counted once the commission is paid) have no
-    /// number in the code: the next free ones after ExpenseTypes' (30-39), in this order
+    /// number in the code: the next free ones after Round5's DefaultType (83), in this order
     /// </summary>
     public enum ExpenseTypeEnum
     {
         BrokerCommission = ExpenseTypeConsts.Commissions,
-        BrokerCommissionOnVAT = 40,
-        BrokerCommissionIncVAT = 41,
+        BrokerCommissionOnVAT = 84,
+        BrokerCommissionIncVAT = 85,
         Discount = ExpenseTypeConsts.Discount,
         GratuityTaxable = ExpenseTypeConsts.GratuityDebit,
     }
@@ -135,7 +135,7 @@ namespace Infrastructure.Common.Enums
     /// <summary>
     /// SdTransactions.ExpenseTypeID by the names the reservation and debtor code gives them: the commission (its
     /// VAT and its levy as ExpenseTypeEnum's broker commission on and including VAT), the credit note's invoice
-    /// payment (the credit note sales); the booker's commission has no number in the code: the next free one
+    /// payment (the credit note sales); the booker's commission has no number in the code: the next free one (86)
     /// </summary>
     public enum ExpenseType
     {
@@ -144,7 +144,7 @@ namespace Infrastructure.Common.Enums
         CommVAT = ExpenseTypeEnum.BrokerCommissionOnVAT,
         Levy = ExpenseTypeEnum.BrokerCommissionIncVAT,
         InvoicePayment = ExpenseTypeConsts.CreditNoteSales,
-        BookerCommission = 42,
+        BookerCommission = 86,
     }
 }
 

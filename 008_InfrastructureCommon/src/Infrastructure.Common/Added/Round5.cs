@@ -72,10 +72,11 @@ namespace Infrastructure.Common.Enums
     }
 
     /// <summary>SdTransactions.ExpenseTypeID of the accommodation and miscellaneous revenue charged to an account
-    /// (reversed with a group's guest payments); no number in the code: the next free expense types 79-80.</summary>
+    /// (reversed with a group's guest payments): the accommodation is ExpenseTypes.Accommodation; miscellaneous revenue has
+    /// no number in the code: the next free expense type 80.</summary>
     public enum ExpenseTypeIDs
     {
-        Accommodation = 79,
+        Accommodation = ExpenseTypes.Accommodation,
         MiscRevenue = 80,
     }
 
@@ -95,10 +96,11 @@ namespace Infrastructure.Common.Enums
     }
 
     /// <summary>SdTransactions.ProductID of the system deposit and refund products; no number in the code: the next
-    /// free ones after ProductConsts (DeliveryFee 4), in this order.</summary>
+    /// free ones after ProductConsts (DeliveryFee 4). 5 is taken (the purchase order and goods received lists offer
+    /// product 5 for purchase: "SDP.ProductID = 5"), so the deposit takes the next free one after ChartProductType (7).</summary>
     public enum ProductsConst
     {
-        DepositProductID = 5,
+        DepositProductID = 8,
         RefundProductID = 6,
     }
 
@@ -311,10 +313,10 @@ namespace Infrastructure.Common.Enums
     }
 
     /// <summary>SdTransactions.ProductTypeType of a daily usage line; no number in the code: the next free one after
-    /// ProductTypeTypes (13).</summary>
+    /// ProductTypeTypes (13) and For007A's SdlProductTypes.Package (14).</summary>
     public enum ProductTypeRecord
     {
-        DailyUsage = 14,
+        DailyUsage = 15,
     }
 
     /// <summary>SdTransactions.ProductID of the room tax product that the reservation chart leaves out; no number in the

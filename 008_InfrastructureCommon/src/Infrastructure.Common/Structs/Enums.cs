@@ -815,7 +815,10 @@ namespace Infrastructure.Common.Enums
         Norbeno = 11,
         RefundedSale = 12,
         Deposit = 13,
-        GiftVoucher = 15,
+        // the voucher sold, which the cash-up keeps out of the expenses as the accounting export posts ExpenseTypes.Voucher
+        // as a payment (not 15: the CRS sync copies the online expense types below 1000 unchanged, and the online 15 is the
+        // debit write-off, OnlineTransactionModel.ExpenseTypes.WriteOffDebit)
+        GiftVoucher = ExpenseTypes.Voucher,
         CustomerLoan = 16,
     }
 
