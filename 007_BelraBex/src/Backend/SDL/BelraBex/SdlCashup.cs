@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace BelraBex
 {
-    public class CashupPayments
+    public partial class CashupPayments
     {
 
         public static async Task<List<UserCashupPayments>> LoadCashupManagementPayments(List<int> pCashupIDs)

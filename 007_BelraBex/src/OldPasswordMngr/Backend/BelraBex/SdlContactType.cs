@@ -65,7 +65,7 @@ namespace BelraBex
         }
     }
 
-    public class SdhCurrency
+    public partial class SdhCurrency
     {
         public static async Task<SdhCurrencyModel> Save(SdhCurrencyModel pModel, int pActiveUserID)
         {

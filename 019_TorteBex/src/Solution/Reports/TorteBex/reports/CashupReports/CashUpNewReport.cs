@@ -90,8 +90,8 @@ namespace TorteBex.Cashup
             decimal cashUpAmount = 0, refundCashAmount = 0, payoutCashAmount = 0, transCashAmount = 0, transPayoutCashAmount = 0, transRefCashAmount = 0,
                 revenuePaymentsAmount = 0, expenseAmount = 0, cashDenominationAmount = 0, floatAmount = 0, closedToAccountAmount = 0, closedReservationAmount = 0, GrandTotal = 0, foreignCurrTotalAmount = 0,
                 cashDiffAmount = 0, grandTransTotalCashupAmount = 0, gransTotalCashUpAmount = 0;
-            string defCurrency = BelraBex.Currency.getDefCurrDpFromSS();
-            string currInfo = BelraBex.Currency.CurrSymbolLookupCode(defCurrency).Rows[0][2].ToString();
+            string defCurrency = BelraBex.SdhCurrency.getDefCurrDpFromSS();
+            string currInfo = BelraBex.SdhCurrency.CurrSymbolLookupCode(defCurrency).Rows[0][2].ToString();
             DisplayFinalTotal pFinalTotal = new DisplayFinalTotal();
             bool dept1Cols = false;
             bool dept2Cols = false;
@@ -131,7 +131,7 @@ namespace TorteBex.Cashup
             dept1Cols = ulCommRevenue != null;
             dept2Cols = ulRevenue2 != null;
 
-            CashupReport report = new CashupReport();
+            CashupSummary report = new CashupSummary();
 
             #region insert expenses list
 
@@ -160,7 +160,7 @@ namespace TorteBex.Cashup
             
             foreach(var pp in pPayments)
             {
-                pFinalTotal.GrandTotal = pFinalTotal.GrandTotal + string.Format("{0,8}", pp.TotalAmount);
+                pFinalTotal.GrandTotal = pFinalTotal.GrandTotal + pp.TotalAmount;
             }
             
             if (defCurrency == HelperClass.GetCurrencyInfoFromCurrCode(CurrencyCodeHandler.ZAR).Rows[0][1].ToString())
