@@ -130,9 +130,18 @@ namespace SqlServerStandIn
         {
             List<SequenceInfo> dirty;
             lock (Sequences) dirty = Sequences.Values.Where(q => q.Dirty).ToList();
-            foreach (var q in dirty)
-                s.Exec($"INSERT OR REPLACE INTO [{s.DbAlias(this)}].__standin_meta(kind,name,body) VALUES('sequence',@n,@b)", ("@n", q.Name), ("@b", $"{q.Type}|{q.Current}|{q.Increment}"));
-            lock (Sequences) foreach (var q in dirty) q.Dirty = false;
+            if (dirty.Count == 0) return;
+            // SQL Server's sequences stand outside transactions: while another connection's transaction holds the write lock,
+            // the values stay in memory (the catalog's current ones) and are written by a later flush, rather than waiting for that lock
+            s.Exec("PRAGMA busy_timeout=0");
+            try
+            {
+                foreach (var q in dirty)
+                    s.Exec($"INSERT OR REPLACE INTO [{s.DbAlias(this)}].__standin_meta(kind,name,body) VALUES('sequence',@n,@b)", ("@n", q.Name), ("@b", $"{q.Type}|{q.Current}|{q.Increment}"));
+                lock (Sequences) foreach (var q in dirty) q.Dirty = false;
+            }
+            catch (Exception e) when (e.Message.Contains("locked") || e.Message.Contains("busy")) { }
+            finally { s.Exec("PRAGMA busy_timeout=30000"); }
         }
     }
 

@@ -90,8 +90,39 @@ namespace SqlServerStandIn
             if (bn.StartsWith("#")) return ("temp.[" + bn + "]", Temps.TryGetValue(bn, out var ti) ? ti : null);
             if (db != null && db.Equals("tempdb", StringComparison.OrdinalIgnoreCase)) db = null;
             var c = Attach(db);
+            if (n.SchemaIdentifier != null && n.SchemaIdentifier.Value.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)
+                && (bn.Equals("TABLES", StringComparison.OrdinalIgnoreCase) || bn.Equals("COLUMNS", StringComparison.OrdinalIgnoreCase)))
+                return InformationSchema(c, bn.Equals("COLUMNS", StringComparison.OrdinalIgnoreCase));
             TableInfo info; lock (c.Tables) c.Tables.TryGetValue(bn, out info);
             return (c == Cat ? "[" + bn + "]" : "[" + db + "].[" + bn + "]", info);
+        }
+
+        readonly HashSet<string> infoSchemas = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>INFORMATION_SCHEMA.TABLES or .COLUMNS of a catalog: a temporary table of this connection, built once from the catalog's table metadata.</summary>
+        (string sql, TableInfo info) InformationSchema(Catalog c, bool columns)
+        {
+            static string q(string v) => v == null ? "NULL" : "'" + v.Replace("'", "''") + "'";
+            var names = new[] { "TABLE_CATALOG", "TABLE_SCHEMA", "TABLE_NAME" }.Concat(columns ? new[] { "COLUMN_NAME", "ORDINAL_POSITION", "DATA_TYPE", "CHARACTER_MAXIMUM_LENGTH" } : new[] { "TABLE_TYPE" }).ToArray();
+            var rows = new List<string>();
+            lock (c.Tables)
+                foreach (var t in c.Tables.Values)
+                {
+                    string head = q(c.Name) + ",'dbo'," + q(t.Name);
+                    if (!columns) rows.Add("(" + head + ",'BASE TABLE')");
+                    else for (int i = 0; i < t.Columns.Count; i++)
+                        {
+                            var ty = t.Columns[i].Type; string tn = ty.ToString(); int p = tn.IndexOf('(');
+                            rows.Add("(" + head + "," + q(t.Columns[i].Name) + "," + (i + 1) + "," + q(p < 0 ? tn : tn.Substring(0, p)) + "," + (ty.IsString ? ty.Length.ToString() : "NULL") + ")");
+                        }
+                }
+            var info = new TableInfo { Name = columns ? "COLUMNS" : "TABLES" };
+            foreach (var nm in names) info.Columns.Add(new ColumnInfo { Name = nm, Type = nm == "ORDINAL_POSITION" || nm == "CHARACTER_MAXIMUM_LENGTH" ? SqlType.Int : SqlType.NVarChar4000 });
+            string cols = string.Join(", ", names.Select((nm, i) => "column" + (i + 1) + (info.Columns[i].Type.IsString ? " COLLATE NOCASE" : "") + " AS [" + nm + "]"));
+            string temp = "temp.[__information_schema_" + info.Name + "_" + c.Name + "]";
+            if (infoSchemas.Add(temp))
+                Exec("CREATE TEMP TABLE IF NOT EXISTS " + temp.Substring(5) + " AS SELECT " + cols + " FROM (VALUES " + (rows.Count > 0 ? string.Join(",", rows) : "(" + string.Join(",", names.Select(_ => "NULL")) + ")") + ")" + (rows.Count > 0 ? "" : " WHERE 0"));
+            return (temp, info);
         }
 
         public SqlType ColumnType(string table, string col)

@@ -417,8 +417,7 @@ namespace SqlServerStandIn
                 {
                     r.ReadInt32(); if (t != 0x22) r.ReadBytes(5);
                     type = t == 0x22 ? VarBinaryMax : NVarCharMax;
-                    byte tp = r.ReadByte(); if (tp == 0) return null; r.ReadBytes(tp + 8);
-                    int l = r.ReadInt32(); var data = r.ReadBytes(l);
+                    int l = r.ReadInt32(); if (l == -1) return null; var data = r.ReadBytes(l); // an RPC parameter's text/ntext/image value: LONGLEN and the data (no text pointer)
                     return t == 0x22 ? data : t == 0x63 ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
                 }
                 case 0xF1:

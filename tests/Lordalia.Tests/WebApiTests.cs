@@ -71,4 +71,28 @@ public class WebApiTests
         Assert.Contains("Ada Lovelace", report);
         Assert.Contains("ada@example.com", report);
     }
+
+    [Fact]
+    public async Task SaveReservation_ReadsBackThroughGetReservation()
+    {
+        // the save takes the deposit date type from the venue's row (with the texts and ids the venue's load reads without a null check)
+        await insert("INSERT INTO SdVenues (VenueID, DepositDateType, Child1Text, Child2Text, Child3Text, InvoiceDescAcc, InvoiceDescNonAcc, DefaultCountryID, DefaultTitleID)"
+                     + " VALUES (1, 0, 'Child', 'Child', 'Child', '', '', 0, 0)");
+        const string res = "{\"VenueID\":1,\"ContactID\":101,\"UserID\":1,\"ReservationStatusID\":1,\"WebGUID\":\"6f1c2b1e-0d7a-4c39-9a61-2f4d6f0e8b11\",\"WebGroupGUID\":\"6f1c2b1e-0d7a-4c39-9a61-2f4d6f0e8b11\","
+                           + "\"DateArrival\":\"2026-03-01T00:00:00\",\"DateDeparture\":\"2026-03-03T00:00:00\",\"Adults\":2,\"GroupName\":\"Engine party\"}";
+
+        string loaded = await With018(mStandIn.Server, async http =>
+        {
+            var saved = await http.PostAsync("LordaliaServer/Web/SaveReservation?pActiveUserID=1&pDoChecks=false&pDoAutomatedEntries=false",
+                                             new StringContent(res, System.Text.Encoding.UTF8, "application/json"));
+            string body = await saved.Content.ReadAsStringAsync();
+            Assert.True(saved.IsSuccessStatusCode, body);
+            var answer = System.Text.Json.JsonDocument.Parse(body).RootElement;
+            Assert.True(answer.GetProperty("result").GetBoolean(), body);
+            return await http.GetStringAsync("LordaliaServer/Web/GetReservation?pReservationID=" + answer.GetProperty("id").GetInt32());
+        });
+
+        Assert.Contains("\"groupName\":\"Engine party\"", loaded);
+        Assert.Contains("\"contactID\":101", loaded);
+    }
 }

@@ -231,7 +231,7 @@ namespace BelraBex
                     continue;
 
                 List<SdhTransactionModel> bought = await SdhTransaction.LoadTransactions(" WHERE PosTabID=" + pPosRateRulesStruct.PosTabID + " AND Cancel_TransactionID IS NULL AND Amount > 0" +
-                    " AND POSRateRuleID IS NULL AND POSRateRuleTransactionID IS NULL AND IgnoreRateRule=" + DatabaseHandler.SQLBoolean(false) + scope);
+                    " AND ISNULL(POSRateRuleID,0)<=0 AND ISNULL(POSRateRuleTransactionID,0)<=0 AND IgnoreRateRule=" + DatabaseHandler.SQLBoolean(false) + scope) ?? new List<SdhTransactionModel>();
                 // a unit a line, dearest first, so that each group ends with its cheapest
                 var units = bought.SelectMany(T => Enumerable.Repeat(new { T.TransactionID, Price = T.Amount / Math.Max((short)1, T.Quantity) }, Math.Max(1, (int)T.Quantity)))
                                   .OrderByDescending(U => U.Price).ToList();
@@ -273,7 +273,7 @@ namespace BelraBex
                 tran.DateEffective = Methods.GetCurrentDate();
                 tran.IsPOSPrinted = true;
                 int chargedBy = Point_Of_Sale.Controllers.TransactionsController.SetChargedByUserID(ref tran, pPosRateRulesStruct.PosTabID, pPosRateRulesStruct.ActiveUserID);
-                if (!Point_Of_Sale.Controllers.TransactionsController.SaveNewTransaction(ref tran, -1, -1, tran.ProductID, -1, true, chargedBy))
+                if (!Point_Of_Sale.Controllers.TransactionsController.SaveNewTransaction(ref tran, -1, -1, tran.ProductID > 0 ? tran.ProductID : -1, -1, true, chargedBy))
                     continue;
 
                 using (DatabaseHandlers.DatabaseInterface.IDatabase DB = DatabaseHandler.GetDatabaseHandler())

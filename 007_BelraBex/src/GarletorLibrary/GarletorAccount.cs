@@ -14,7 +14,7 @@ using Logging;
 
 namespace BelraBex
 {
-    public class GarletorAccount
+    public partial class GarletorAccount
     {
         public static async Task Reload(IDatabase DB = null, DbTransaction pDBTran = null)
         {

@@ -16,7 +16,7 @@ using System.Drawing;
 
 namespace BelraBex
 {
-	public class SdhGroupReservation
+	public partial class SdhGroupReservation
 	{
 		public static async Task<List<SdhReservationModel>> GetGroupResers(int pGroupReservationFolio, IDatabase DB = null, DbTransaction pDBTran = null)
 		{

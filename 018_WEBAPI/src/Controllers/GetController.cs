@@ -11,9 +11,9 @@ using static BelraBex.DayEndAnalysisClass;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ApiController] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [Attributes.ReloadCache] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
     public partial class GetController : Controller
     {
         [HttpGet("LoadInvoiceSetupDataOnRes")]

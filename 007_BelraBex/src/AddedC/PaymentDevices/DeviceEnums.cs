@@ -19,6 +19,6 @@ namespace PaymentDevices.Common.Enums
     /// </summary>
     public enum PayBayTypes
     {
-        CreditCard = 1
+        CreditCard = 2
     }
 }

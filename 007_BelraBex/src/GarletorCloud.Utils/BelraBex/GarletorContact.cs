@@ -632,7 +632,7 @@ namespace BelraBex
 
                 DB.AddParameter("@BuyerCertificateNumber", System.Data.DbType.String, sterm, ParameterDirection.Input);
 
-                DB.AddParameter("@ESDExported", System.Data.DbType.Boolean, DatabaseHandler.SQLBoolean(false), ParameterDirection.Input);
+                DB.AddParameter("@ESDExported", System.Data.DbType.Boolean, false, ParameterDirection.Input);
 
                 if (insert)
                 {

@@ -27,7 +27,7 @@ namespace BelraBex
             SdlVenueInfoModel vVenueInfo = new SdlVenueInfoModel();
 
             // Sanity checks
-            if ( vVenueInfo.VenueID < 1 ) return vVenueInfo;
+            if ( pVenueID < 1 ) return vVenueInfo;
 
             // Set venue ID
             vVenueInfo.VenueID = pVenueID;

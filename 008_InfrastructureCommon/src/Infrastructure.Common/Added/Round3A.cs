@@ -99,8 +99,10 @@ namespace Infrastructure.Common.Structs
     /// A guest of a reservation with the check-in details of SxReservationContacts (SdhReservation.loadReservationCheckInContacts)
     /// and the contact details a check-in captures (SdhReservation.ContactCopyIn).
     /// </summary>
-    public class CheckedInReservationContacts
+    public struct CheckedInReservationContacts
     {
+        public CheckedInReservationContacts() { }
+
         public int ReservationID { get; set; } = -1;
         public int ContactID { get; set; } = -1;
         public DateTime PreCheckInSent { get; set; }

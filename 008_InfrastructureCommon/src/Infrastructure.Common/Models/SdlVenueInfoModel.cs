@@ -483,7 +483,7 @@ namespace Infrastructure.Common.Models
 
         public int MaxGuests { get; set; }
 
-        public List<string> Location { get; set; }
+        public List<string> Location { get; set; } = new List<string>();
 
         public string VenueType { get; set; }
 
@@ -505,7 +505,7 @@ namespace Infrastructure.Common.Models
 
         public string EventsActivities { get; set; }
 
-        public List<string> FacilitiesProvided { get; set; }
+        public List<string> FacilitiesProvided { get; set; } = new List<string>();
 
         public string LanguagesSpoken { get; set; }
 
@@ -565,7 +565,7 @@ namespace Infrastructure.Common.Models
 
         public string AirportName { get; set; }
 
-        public List<string> ExtWebsites { get; set; }
+        public List<string> ExtWebsites { get; set; } = new List<string>();
 
         public bool IsLite { get; set; }
 

@@ -18,8 +18,8 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ApiController, ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ApiController, ReloadCache] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
     public partial class GetController : Controller
     {
         #region [Functions]

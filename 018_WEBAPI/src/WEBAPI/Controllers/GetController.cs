@@ -580,7 +580,7 @@ namespace WEBAPI.Controllers
                     //
                     // Sorted by 'Check-In', 'Guest' and 'Company'.
                     //
-                    return (await SdlReservation.LoadReservationsByReferenceOrOthers(reference: pKey, pContactID: pContactID, pAccountID: pAccountID)).OrderBy(res => res.ArrivalDate).ThenBy(res => res.Contact.Name).ThenBy(res => res.Account != null ? res.Account.Name : "")?.ToList();
+                    return (await SdhReservation.LoadReservationsByReferenceOrOthers(reference: pKey, pContactID: pContactID, pAccountID: pAccountID)).OrderBy(res => res.ArrivalDate).ThenBy(res => res.Contact.Name).ThenBy(res => res.Account != null ? res.Account.Name : "")?.ToList();
 
                 case (int)GeneralSearchType.GUESTS:
                     //

@@ -17,8 +17,8 @@ using DayEndAnalysisClass = BelraBex.DayEndAnalysisClass;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-    // [ApiController, ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/PostController.cs)
+    // [ApiController, ReloadCache] (declared once, in WEBAPI/Controllers/PostController.cs)
     public partial class PostController : Controller
     {
         [HttpPost("SaveMonthRate")]

@@ -113,7 +113,7 @@ namespace POSStandaloneAPI.Controllers
         [HttpGet]
         public async Task<bool> UpdateStandaloneDBScripts(int pVenueID)
         {
-            BelraBex.DBScripts.DatabaseScriptStatus objStatus = await BelraBex.DBScripts.UpdateDBScripts(pVenueID);
+            BelraBex.DBScripts.Response objStatus = await BelraBex.DBScripts.UpdateDBScripts(pVenueID);
 
             return objStatus.Success;
         }
@@ -129,7 +129,7 @@ namespace POSStandaloneAPI.Controllers
         [HttpGet]
         public async Task<string> GetAccountName(int pAccountID)
         {
-            return await BelraBex.SdlAccount.GetName(pAccountID);
+            return await BelraBex.GarletorAccount.GetName(pAccountID);
         }
 
         [Route("~/POSApp/GetUsers")]
@@ -477,7 +477,7 @@ namespace POSStandaloneAPI.Controllers
 
         [Route("~/POSApp/GetDeliveryContact")]
         [HttpGet]
-        public async Task<Infrastructure.Common.Structs.DeliveryContact> GetDeliveryContact(int pContactID)
+        public async Task<Infrastructure.Common.Models.DeliveryContact> GetDeliveryContact(int pContactID)
         {
             return await BelraBex.Point_Of_Sale.Controllers.DeliveryController.GetDeliveryContact(pContactID);
         }
@@ -486,7 +486,7 @@ namespace POSStandaloneAPI.Controllers
         [HttpGet]
         public async Task<System.Collections.Generic.List<Infrastructure.Common.Models.PosDeliveryModel>> GetDeliveriesForContact(int pContactID)
         {
-            return await BelraBex.Point_Of_Sale.Controllers.DeliveryController.GetDeliveriesForContact(pContactID);
+            return await BelraBex.Point_Of_Sale.Controllers.DeliveryController.GetDeliveriesForContact(pContactID, 4);
         }
 
         [Route("~/POSApp/GetPreviousDeliveryTexts")]
@@ -914,7 +914,7 @@ namespace POSStandaloneAPI.Controllers
 
         [Route("~/POSApp/DeliveryPersonSearch")]
         [HttpPost]
-        public async Task<System.Collections.Generic.List<Infrastructure.Common.Structs.DeliveryContact>> DeliveryPersonSearch([FromBody] Infrastructure.Common.Structs.ContactSearchCriteria pCriteria)
+        public async Task<System.Collections.Generic.List<Infrastructure.Common.Models.DeliveryContact>> DeliveryPersonSearch([FromBody] Infrastructure.Common.Structs.ContactSearchCriteria pCriteria)
         {
             return await BelraBex.Point_Of_Sale.Controllers.DeliveryController.DeliveryPersonSearch(pCriteria);
         }

@@ -15,9 +15,9 @@ using BelraBex;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-    // [ApiController] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-    // [ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/PostController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/PostController.cs)
+    // [ReloadCache] (declared once, in WEBAPI/Controllers/PostController.cs)
     public partial class PostController : Controller
     {
         [HttpPost("AddSurvey")]

@@ -36,9 +36,9 @@ using ChannelManagement.OnlinePortal;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ApiController] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ReloadCache] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
     public partial class GetController : Controller
     {
         [HttpGet("LoadConfSearchFormData")]

@@ -15,9 +15,9 @@ using Infrastructure.Common.Enums;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [WEBAPI.Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ApiController] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [WEBAPI.Attributes.ReloadCache] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
     public partial class GetController : Controller
     {
         // string _mURL; (declared once, the fuller, in WEBAPI/Controllers/GetController.cs)

@@ -14,9 +14,9 @@ using System.Text;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [ApiController] (declared once, in WEBAPI/Controllers/GetController.cs)
-    // [Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/GetController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [ApiController] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
+    // [Attributes.ReloadCache] (declared once, in PMS2WEB/PMS2WEB.webapi/Controllers/GetController.cs)
     public partial class GetController : Controller
     {
         #region MFA functions 

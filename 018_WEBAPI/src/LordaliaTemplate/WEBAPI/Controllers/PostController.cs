@@ -22,9 +22,9 @@ using WEBAPI;
 namespace WEBAPI.Controllers;
 
 
-// [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-// [ApiController] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-// [ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+// [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/PostController.cs)
+// [ApiController] (declared once, in WEBAPI/Controllers/PostController.cs)
+// [ReloadCache] (declared once, in WEBAPI/Controllers/PostController.cs)
 public partial class PostController : Controller
 {
     // readonly string _mURL = "POST"; (declared once, the fuller, in backup/Server_LATEST/WebAPI/Controllers/PostController.cs)

@@ -22,9 +22,9 @@ using Lordalia.Storage.Infrastructure;
 
 namespace WEBAPI.Controllers
 {
-    // [Route("LordaliaServer/WEB")] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-    // [ApiController] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
-    // [Attributes.ReloadCache] (declared once, in backEnd/WebAPI/API/Controllers/PostController.cs)
+    // [Route("LordaliaServer/WEB")] (declared once, in WEBAPI/Controllers/PostController.cs)
+    // [ApiController] (declared once, in WEBAPI/Controllers/PostController.cs)
+    // [Attributes.ReloadCache] (declared once, in WEBAPI/Controllers/PostController.cs)
     public partial class PostController : Controller
     {
         private readonly string _mURL;

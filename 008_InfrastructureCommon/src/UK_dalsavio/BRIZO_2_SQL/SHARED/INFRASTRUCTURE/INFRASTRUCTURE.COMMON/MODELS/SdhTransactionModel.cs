@@ -10,7 +10,7 @@ namespace Infrastructure.Common.Models
     {
         public SdhTransactionModel() { }
 
-        public SdhTransactionModel(int pVenueID, TransactionTypes pTransactionType) { VenueID = pVenueID; TransactionType = pTransactionType; }
+        public SdhTransactionModel(int pVenueID, TransactionTypes pTransactionType) { VenueID = pVenueID; TransactionType = pTransactionType; RecipeExclusions = new List<int>(); LevyTrans = new List<SdhTransactionModel>(); CancelTransactionID = Tip_TransactionID = TipPaid_TransactionID = CreditNote_InvoiceID = WriteOff_InvoiceID = CreditNoteID = LevySource_TransactionID = ChangeTransactionID = TomsaTransID = CommTransID = BPayRefundID = RecipeCredit_TransactionID = RetainedCreditSource_TransactionID = CRS_TransactionID = -1; }
 
         // a venue's transaction of the default kind (a charge: the callers fill in a product sale or a display row)
         public SdhTransactionModel(int pVenueID) : this(pVenueID, TransactionTypes.Income) { }
