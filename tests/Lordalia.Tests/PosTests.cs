@@ -124,15 +124,22 @@ public class PosTests
         seed();
         exec("IF NOT EXISTS (SELECT 1 FROM SxPOSRateRules WHERE LinkID = 1) INSERT INTO SxPOSRateRules (LinkID, POSRateRuleID, ProductID, ReplaceValue1, ReplaceValue2, IsActive, WeekDays, ValueFrom, ValueTo, TerminalNo) "
              + "VALUES (1, 2, 5, '2', '1', 1, '', '', '', '')");
+        // and "buy 2, get 10% off" on pizzas: a discount of 9.10 off two at 45.50
+        exec("IF NOT EXISTS (SELECT 1 FROM SdlProducts WHERE ProductID = 6) INSERT INTO SdlProducts (ProductID, VenueID, Name, Description, IsActive, IsRecipe, ProductTypeID, DateCreated) VALUES (6, 1, 'Pizza', 'Pizza', 1, 0, 1, GETDATE())");
+        exec("IF NOT EXISTS (SELECT 1 FROM SxPOSRateRules WHERE LinkID = 2) INSERT INTO SxPOSRateRules (LinkID, POSRateRuleID, ProductID, ReplaceValue1, ReplaceValue3, IsActive, WeekDays, ValueFrom, ValueTo, TerminalNo) "
+             + "VALUES (2, 3, 6, '2', 10, 1, '', '', '', '')");
 
         await With020(mStandIn.Server, async http =>
         {
             int posTabID = await openAndCharge(http, "Table 8", 2, 91.00m);
+            JToken pizza = await post(http, "ChargePOSTransactionProduct", new JObject { ["PosTabID"] = posTabID, ["ProductID"] = 6, ["Qty"] = 2, ["Price"] = 91.00m, ["ActiveUserID"] = 1,
+                ["TranComment"] = "", ["Product"] = JToken.Parse(await http.GetStringAsync("GetPOSProduct?pProductID=6")), ["Terminal"] = new JObject { ["TerminalNo"] = "1", ["PosterminalID"] = 1 } });
+            Assert.True((bool)pizza["saved"]);
             var rules = new JObject { ["PosTabID"] = posTabID, ["POSTerminalID"] = "1", ["ActiveUserID"] = 1 };
 
             Assert.True((bool)await post(http, "ChargePosRateRules", rules));
             Assert.False((bool)await post(http, "ChargePosRateRules", rules));
-            Assert.Equal(91.00m, await balance(http, posTabID));
+            Assert.Equal(172.90m, await balance(http, posTabID));
             return true;
         });
     }

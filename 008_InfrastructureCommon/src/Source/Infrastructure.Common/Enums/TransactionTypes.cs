@@ -14,7 +14,7 @@ namespace Infrastructure.Common.Enums
         Sales = Income,
         Sale = Income,
         Revenue = Income,
-        Payment = Expense,
+        Payment = 23,
         Expenses = Expense,
         // not yet set: -1, as the code marks unset IDs
         NotSet = -1,
