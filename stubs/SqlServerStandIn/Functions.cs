@@ -109,7 +109,25 @@ namespace SqlServerStandIn
             });
             c.CreateFunction("ts_like", (object x, object p) => N(x) == null || N(p) == null ? DBNull.Value : (object)(Regex.IsMatch(S(x), "^" + LikeRegex(S(p), true) + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline) ? 1L : 0L));
             c.CreateFunction("ts_nextval", (object cat, object seq) => Catalog.Get(S(cat)).NextValue(S(seq)));
+            c.CreateFunction("ts_encryptbypassphrase", (object p, object x) => N(p) == null || N(x) == null ? DBNull.Value : (object)PassPhrase(S(p), x is byte[] xb ? xb : Encoding.Unicode.GetBytes(S(x)), true));
+            c.CreateFunction("ts_decryptbypassphrase", (object p, object x) => N(p) == null || !(x is byte[] xb) ? DBNull.Value : R(PassPhrase(S(p), xb, false)));
             c.CreateFunction("ts_udf", (object[] a) => R(s.CallFunction(S(a[0]), a.Skip(1).Select(N).ToArray())));
+        }
+
+        // ENCRYPTBYPASSPHRASE/DECRYPTBYPASSPHRASE: AES with a key hashed from the passphrase; a wrong passphrase decrypts to NULL
+        static byte[] PassPhrase(string pass, byte[] data, bool encrypt)
+        {
+            using var aes = System.Security.Cryptography.Aes.Create();
+            aes.Key = System.Security.Cryptography.SHA256.HashData(Encoding.Unicode.GetBytes(pass));
+            byte[] magic = { 0xBA, 0xAD, 0xF0, 0x0D };
+            if (encrypt) { var iv = aes.IV; return iv.Concat(aes.EncryptCbc(magic.Concat(data).ToArray(), iv)).ToArray(); }
+            try
+            {
+                if (data.Length < 32) return null;
+                var clear = aes.DecryptCbc(data.Skip(16).ToArray(), data.Take(16).ToArray());
+                return clear.Take(4).SequenceEqual(magic) ? clear.Skip(4).ToArray() : null;
+            }
+            catch (System.Security.Cryptography.CryptographicException) { return null; }
         }
 
         public static object Arith(AssignmentKind k, object a, object b, bool str)
@@ -222,7 +240,7 @@ namespace SqlServerStandIn
             {
                 if (tt.IsString)
                 {
-                    string s = ToText(v, ft, (int)style);
+                    string s = v is byte[] vb && tt.Kind is TK.NVarChar or TK.NChar or TK.NText ? Encoding.Unicode.GetString(vb) : ToText(v, ft, (int)style);
                     return tt.Length > 0 && s.Length > tt.Length ? s.Substring(0, tt.Length) : s;
                 }
                 if (tt.IsDate)

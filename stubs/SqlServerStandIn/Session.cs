@@ -118,10 +118,14 @@ namespace SqlServerStandIn
                 }
             var info = new TableInfo { Name = columns ? "COLUMNS" : "TABLES" };
             foreach (var nm in names) info.Columns.Add(new ColumnInfo { Name = nm, Type = nm == "ORDINAL_POSITION" || nm == "CHARACTER_MAXIMUM_LENGTH" ? SqlType.Int : SqlType.NVarChar4000 });
-            string cols = string.Join(", ", names.Select((nm, i) => "column" + (i + 1) + (info.Columns[i].Type.IsString ? " COLLATE NOCASE" : "") + " AS [" + nm + "]"));
+            string cols = string.Join(", ", names.Select((nm, i) => "[" + nm + "]" + (info.Columns[i].Type.IsString ? " TEXT COLLATE NOCASE" : " INTEGER")));
             string temp = "temp.[__information_schema_" + info.Name + "_" + c.Name + "]";
             if (infoSchemas.Add(temp))
-                Exec("CREATE TEMP TABLE IF NOT EXISTS " + temp.Substring(5) + " AS SELECT " + cols + " FROM (VALUES " + (rows.Count > 0 ? string.Join(",", rows) : "(" + string.Join(",", names.Select(_ => "NULL")) + ")") + ")" + (rows.Count > 0 ? "" : " WHERE 0"));
+            {
+                // names compare as SQL Server's default collation does: without case
+                Exec("CREATE TEMP TABLE IF NOT EXISTS " + temp.Substring(5) + " (" + cols + ")");
+                if (rows.Count > 0) Exec("INSERT INTO " + temp + " VALUES " + string.Join(",", rows));
+            }
             return (temp, info);
         }
 

@@ -10,7 +10,7 @@ using Microsoft.SqlServer.TransactSql.ScriptDom;
 namespace SqlServerStandIn
 {
     public sealed class Col { public string Name; public SqlType Type; public Col(string n, SqlType t) { Name = n; Type = t; } }
-    public sealed class Source { public string Alias, Table; public List<Col> Cols; public QueryExpression Apply; public Scope ApplyScope; }
+    public sealed class Source { public string Alias, Table; public List<Col> Cols; public QueryExpression Apply; public Scope ApplyScope; public List<List<string>> Values; }
     public sealed class Scope
     {
         public Scope Parent; public List<Source> Sources = new List<Source>();
@@ -195,6 +195,14 @@ namespace SqlServerStandIn
                     string alias = ad.Alias.Value;
                     sc.Sources.Add(new Source { Alias = alias, Cols = cols, Apply = ad.QueryExpression, ApplyScope = sc });
                     return l + (u.UnqualifiedJoinType == UnqualifiedJoinType.CrossApply ? $" INNER JOIN (SELECT 1 AS __x) AS [{alias}] ON EXISTS ({q})" : $" LEFT JOIN (SELECT 1 AS __x) AS [{alias}] ON 1");
+                }
+                case UnqualifiedJoin u when u.SecondTableReference is InlineDerivedTable av:
+                {
+                    // APPLY (VALUES ...) a(c): one numbered row per VALUES row, each column a CASE over that number
+                    string l = From(u.FirstTableReference, sc);
+                    var rows = av.RowValues.Select(rv => rv.ColumnValues.Select(e => Expr(e, sc, out _)).ToList()).ToList();
+                    sc.Sources.Add(new Source { Alias = av.Alias.Value, Cols = av.Columns.Select(c => new Col(c.Value, SqlType.Unknown)).ToList(), Values = rows });
+                    return l + " CROSS JOIN (" + string.Join(" UNION ALL ", rows.Select((r, i) => "SELECT " + (i + 1) + " AS __n")) + ") AS " + Id(av.Alias.Value);
                 }
                 case JoinParenthesisTableReference p: return "(" + From(p.Join, sc) + ")";
                 case QueryDerivedTable d:
@@ -435,6 +443,7 @@ namespace SqlServerStandIn
                     {
                         t = found.Type;
                         if (src.Apply != null) return "(" + Query(src.Apply, src.ApplyScope, out _, false, null, src.Cols.IndexOf(found)) + ")";
+                        if (src.Values != null) return "(CASE " + Id(src.Alias) + ".__n " + string.Concat(src.Values.Select((r, i) => $"WHEN {i + 1} THEN {r[src.Cols.IndexOf(found)]} ")) + "END)";
                         goto done;
                     }
                 }
@@ -578,6 +587,7 @@ namespace SqlServerStandIn
                 case "SIGN": t = T0(); return $"sign({A(0)})";
                 case "PI": t = SqlType.Float; return "3.141592653589793";
                 case "RAND": t = SqlType.Float; return "(abs(random()) / 9223372036854775807.0)";
+                case "ENCRYPTBYPASSPHRASE": case "DECRYPTBYPASSPHRASE": t = SqlType.VarBinaryMax; return $"ts_{name.ToLowerInvariant()}({A(0)}, {A(1)})";
                 case "NEWID": t = SqlType.Guid; return "ts_newid()";
                 case "ISNUMERIC": t = SqlType.Int; return $"ts_isnumeric({A(0)})";
                 case "ISDATE": t = SqlType.Int; return $"ts_isdate({A(0)})";

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 namespace BelraBex
 {
     /// <summary>The reservation forms' account sums (018 LoadReservationTransFormData).</summary>
-    public static class SdhAccount
+    public static partial class SdhAccount
     {
         /// <summary>The debtor balance of the agent and the other account together (each account once).</summary>
         public static async Task<decimal> CalcCombinedBalance(int pAgentID, int pOtherAccID)

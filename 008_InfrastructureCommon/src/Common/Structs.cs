@@ -1245,7 +1245,7 @@ namespace Infrastructure.Common.Structs
     /// <summary>
     /// Holds the data required for the venues section in the conference tab.
     /// </summary>
-    public struct ConferenceVenuesFormData
+    public partial struct ConferenceVenuesFormData
     {
         /// <summary>
         /// The collection of all the accommodation products

@@ -8,7 +8,7 @@ namespace ChannelManagement.OnlinePortal
     /// The online (agent) portal: the travel agents' accounts on the portal, their mapping to the venue's accounts,
     /// the portal's rates and auto-cancel settings, as the channel manager holds them.
     /// </summary>
-    public static class OnlinePortal
+    public static partial class OnlinePortal
     {
         public static async Task<List<AgentAccount>> GetAllOnlineAgentAccounts()
             => await ChannelManagerServer.Get<List<AgentAccount>>("OnlinePortal/GetAllOnlineAgentAccounts") ?? new List<AgentAccount>();

@@ -29,9 +29,8 @@ namespace ChannelManagement
         public async Task<List<OnlineRoomModel.ChannelRooms>> GetChannelRoomsLinkedToChannel()
             => await ChannelManagerServer.Get<List<OnlineRoomModel.ChannelRooms>>("Rooms/GetChannelRoomsLinkedToChannel", Key) ?? new List<OnlineRoomModel.ChannelRooms>();
 
-        /// <summary>The venue rooms of this channel property (what the Lordalia channel load shows).</summary>
-        public async Task<List<OnlineRoomModel.ChannelRooms>> GetChannelRooms()
-            => await ChannelManagerServer.Get<List<OnlineRoomModel.ChannelRooms>>("Rooms/GetChannelRooms", Key) ?? new List<OnlineRoomModel.ChannelRooms>();
+        /// <summary>The rooms of this channel property (what the Lordalia channel load shows): the rooms set up for the channel.</summary>
+        public async Task<List<Infrastructure.Common.Structs.ChannelManagement.RoomsSetup>> GetChannelRooms() => await GetVenueChannelRooms();
 
         /// <summary>The rate policies of this channel property's rooms.</summary>
         public async Task<List<OnlineRoomTypeModel.PolicySetup>> GetChannelRoomRates()

@@ -8,7 +8,7 @@ using Infrastructure.Common.Models;
 
 namespace BelraBex
 {
-    public class ExportScaleSetup
+    public partial class ExportScaleSetup
     {
         #region Constructors
 

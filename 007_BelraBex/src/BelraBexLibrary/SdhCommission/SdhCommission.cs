@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace BelraBex
 {
-	public class SdhCommission
+	public partial class SdhCommission
 	{
 		private static void removeCommIfExist(ref List<SdhTransactionModel> resTranArray, SdhReservationModel res, int pActiveUserID, 
 			IDatabase DB = null, System.Data.Common.DbTransaction pDBTran = null)

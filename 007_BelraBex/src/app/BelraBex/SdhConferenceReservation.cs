@@ -14,7 +14,7 @@ using static BelraBex.DBUtils;
 
 namespace BelraBex
 {
-    public class SdhConferenceReservation
+    public partial class SdhConferenceReservation
     {
         private static List<SdhTransactionModel> mTranArr;
 

@@ -64,7 +64,7 @@ namespace Infrastructure.Common.Structs
     /// agent accounts of the online portal, the agents mapped to venues, the venue's interface settings, the venue's channel,
     /// and the channel's room types and rooms.
     /// </summary>
-    public struct LordaliaChannelLoadStruct
+    public partial struct LordaliaChannelLoadStruct
     {
         public System.Collections.Generic.List<OnlinePortalLocalAccount> AllOnlinePortalLocalAgentAccounts { get; set; }
         public System.Collections.Generic.List<Infrastructure.Common.Models.AgentVenueMapping> VenuesMappedAgentAccounts { get; set; }

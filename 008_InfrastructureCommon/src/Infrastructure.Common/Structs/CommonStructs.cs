@@ -134,7 +134,7 @@ namespace Infrastructure.Common.Structs
         public string HotelCode { get; set; }
     }
 
-    public struct VenueChannelInfo
+    public partial struct VenueChannelInfo
     {
         public OnlineChannelModel Channel { get; set; }
         public OnlineVenueChannelModel VenueChannel { get; set; }

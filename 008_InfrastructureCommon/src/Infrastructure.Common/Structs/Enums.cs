@@ -1123,6 +1123,8 @@ namespace Infrastructure.Common.Enums
         ReceiptLine = 9,
         HasBeenAccountedForAlready = 10,
         NewRecord = 11,
+        // the net charges of a manual (XML) accounting export (018's AccountingSummaryDeposits takes its balances as given, as for Deposits): the next free number
+        NetCharges = 12,
     }
 
     public enum AgeingDays
@@ -1306,6 +1308,7 @@ namespace Infrastructure.Common.Enums
         MarketCategory,
         CustomDocument,
         ReservationText3,
+        Venue,
     }
 
     public enum HousekeepingStep

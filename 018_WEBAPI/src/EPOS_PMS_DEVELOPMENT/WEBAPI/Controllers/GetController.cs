@@ -18,8 +18,8 @@ namespace WEBAPI.Controllers
     using ChannelManagement.Channels;
     using ChannelManagementStructs = ChannelManagement.ChannelManagementStructs;
     using StockDisplaySequences;
-    using static Infrastructure.Common.Structs.MiewStructs;
-    using static Infrastructure.Common.PMS2WEB.Models.OnlineSdhReservationModel;
+    // using static Infrastructure.Common.Structs.MiewStructs; (no such type: nothing of it is used)
+    // using static Infrastructure.Common.PMS2WEB.Models.OnlineSdhReservationModel; (no such type: nothing of it is used)
     using static Infrastructure.Common.PMS2WEB.Models.OnlineChannelPropertyModel;
 
     public partial class GetController : Controller

@@ -9,7 +9,7 @@ using Infrastructure.Common.Enums;
 using DatabaseHandlers.DatabaseInterface;
 using Logging;
 using ChannelManagement;
-using static TorteBex.SdlReportDefaults;
+// using static TorteBex.SdlReportDefaults; (no such class: nothing of it is used)
 // using StockInterfaceConnect; (no such namespace: nothing of it is used)
 using Google.Authenticator;
 // using StockConnectManagement.StockConnectManagementStructs; (no such namespace: nothing of it is used)

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Infrastructure.Common.Models
 {
-    public class SdhTransactionModel
+    public partial class SdhTransactionModel
     {
         public SdhTransactionModel() { }
 
