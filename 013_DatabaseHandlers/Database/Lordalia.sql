@@ -5377,14 +5377,19 @@ CREATE PROCEDURE [dbo].[CMSReports]
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT R.DateArrival, R.ReservationID, R.Adults, R.ContactID, ISNULL(R.Agent_AccountID, R.Other_AccountID) AS AccountID,
-           R.Responsible_UserID, R.ReservationStatusID, R.DateDepart, R.GroupName, CT.Name AS ConferenceType, R.Remarks
+    -- the conferences of the period; @WhereStr adds the caller's filter ("AND ReservationStatusID=2", "AND Responsible_UserID=7");
+    -- the last column names the conference's venues (its conference-room bookings), joined by '-'
+    DECLARE @Sql nvarchar(max) = N'SELECT R.DateArrival, R.ReservationID, R.Adults, R.ContactID, ISNULL(R.Agent_AccountID, R.Other_AccountID) AS AccountID,
+           R.Responsible_UserID, R.ReservationStatusID, R.DateDepart, R.GroupName,
+           (SELECT CT.Name FROM SdlConferenceTypes CT WHERE CT.ConferenceTypeID = R.ConferenceTypeID) AS ConferenceType, R.Remarks,
+           (SELECT STRING_AGG(P.Name, ''-'') FROM SdReservations V INNER JOIN SdlProducts P ON P.ProductID = V.ProductID
+            WHERE V.Conf_ReservationID = R.ReservationID AND ISNULL(V.IsConfRoom, 0) = 1) AS Venues
     FROM SdReservations R
-    LEFT JOIN SdlConferenceTypes CT ON CT.ConferenceTypeID = R.ConferenceTypeID
     WHERE ISNULL(R.IsConference, 0) = 1
       AND R.DateArrival >= @DateArrivalStart AND R.DateArrival < DATEADD(day, 1, @DateArrivalEnd)
-      AND ((ISNULL(@IsCancelled, 0) = 1 AND R.CancelDate IS NOT NULL) OR (ISNULL(@IsCancelled, 0) = 0 AND R.CancelDate IS NULL))
-    ORDER BY R.DateArrival, R.ReservationID;
+      AND ((ISNULL(@IsCancelled, 0) = 1 AND R.CancelDate IS NOT NULL) OR (ISNULL(@IsCancelled, 0) = 0 AND R.CancelDate IS NULL)) '
+        + ISNULL(@WhereStr, N'') + N' ORDER BY R.DateArrival, R.ReservationID';
+    EXEC sp_executesql @Sql, N'@DateArrivalStart datetime, @DateArrivalEnd datetime, @IsCancelled bit', @DateArrivalStart, @DateArrivalEnd, @IsCancelled;
 END
 GO
 
