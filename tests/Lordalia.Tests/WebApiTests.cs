@@ -31,7 +31,9 @@ public class WebApiTests
     {
         var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start(); int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port; probe.Stop();
-        string bin = Path.Combine(StandInFixture.Root, "018_WEBAPI", "bin", "Debug", "net10.0");
+        // the solution build puts it in 018_WEBAPI/bin; a build with -p:ObjRoot=DIR in DIR/WEBAPI/bin beside this test's DIR/Lordalia.Tests/bin
+        string bin = new[] { Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "WEBAPI", "bin", "Debug", "net10.0"),
+                             Path.Combine(StandInFixture.Root, "018_WEBAPI", "bin", "Debug", "net10.0") }.First(d => File.Exists(Path.Combine(d, "WEBAPI.dll")));
         var psi = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = bin };
         psi.ArgumentList.Add(Path.Combine(bin, "WEBAPI.dll"));
         psi.ArgumentList.Add("--urls");
