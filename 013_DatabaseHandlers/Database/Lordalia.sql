@@ -182,7 +182,7 @@ CREATE TABLE [dbo].[SdTransactions] (
     [Cancellation_TransactionID] int NULL,
     [CancellationAmount] decimal(18,4) NULL DEFAULT 0,
     [CashChangeAmount] decimal(18,4) NULL DEFAULT 0,
-    [CashUpNumber] int NULL DEFAULT 0,
+    [CashUpNumber] int NULL,
     [Category] int NULL DEFAULT 0,
     [CategoryID] int NULL,
     [Change_TransactionID] int NULL,
@@ -304,7 +304,7 @@ CREATE TABLE [dbo].[SdTransactions] (
     [ReturnedReason] nvarchar(max) NULL,
     [ReturnedType] tinyint NULL DEFAULT 0,
     [RevenueCentreID] int NULL,
-    [Reversed_CashUpNumber] int NULL DEFAULT 0,
+    [Reversed_CashUpNumber] int NULL,
     [Reversed_MonthEndID] int NULL,
     [Reversed_SalesReconID] int NULL,
     [Room_ProductID] int NULL,
@@ -1247,11 +1247,11 @@ CREATE TABLE [dbo].[SdMonthRates] (
     [Adult9p] nvarchar(255) NULL,
     [Adultpp] nvarchar(255) NULL,
     [ChargeExtrasOn] int NULL DEFAULT 0,
-    [Child1] smallint NULL DEFAULT 0,
+    [Child1] nvarchar(255) NULL,
     [Child1pp] nvarchar(255) NULL,
-    [Child2] smallint NULL DEFAULT 0,
+    [Child2] nvarchar(255) NULL,
     [Child2pp] nvarchar(255) NULL,
-    [Child3] smallint NULL DEFAULT 0,
+    [Child3] nvarchar(255) NULL,
     [Child3pp] nvarchar(255) NULL,
     [InvoiceDescription] nvarchar(max) NULL,
     [IsActive] bit NULL DEFAULT 0,
@@ -2286,12 +2286,12 @@ CREATE TABLE [dbo].[SdlTaxes] (
     [ESDTaxCategoryCode] nvarchar(255) NULL,
     [IsActive] bit NULL DEFAULT 0,
     [Name] nvarchar(255) NULL,
-    [Percentage] decimal(18,4) NULL DEFAULT 0,
+    [Percentage] float NULL DEFAULT 0,
     [RefNumber] nvarchar(255) NULL,
     [RuleActive] bit NULL DEFAULT 0,
     [RuleDays] int NULL DEFAULT 0,
     [RuleInclPackages] bit NULL DEFAULT 0,
-    [RulePercentage] decimal(18,4) NULL DEFAULT 0,
+    [RulePercentage] float NULL DEFAULT 0,
     [RuleRefNumber] int NULL DEFAULT 0,
     [TaxID] int NOT NULL,
     [VenueID] int NULL,
@@ -2873,6 +2873,127 @@ CREATE TABLE [dbo].[SdQuoteTransactions] (
     [RateNameID] int NULL,
     [Reversed_SalesReconID] int NULL,
     [UserID] int NULL,
+    [Activitar_BasketToken] nvarchar(max) NULL,
+    [Activitar_BookingToken] nvarchar(max) NULL,
+    [Activitar_IntegratorReference] nvarchar(255) NULL,
+    [Adults] smallint NULL DEFAULT 0,
+    [AmountInclLevies] decimal(18,4) NULL DEFAULT 0,
+    [BPayRefund_TransactionID] int NULL,
+    [BankDate] datetime NULL,
+    [Barcode] nvarchar(255) NULL,
+    [CRSChargeNo] int NULL DEFAULT 0,
+    [CRSPaymentNo] int NULL DEFAULT 0,
+    [CRS_DateCreated] datetime NULL,
+    [CRS_TransactionID] int NULL,
+    [Cancel_TransactionID] int NULL,
+    [Cancellation_TransactionID] int NULL,
+    [CashChangeAmount] decimal(18,4) NULL DEFAULT 0,
+    [CategoryID] int NULL,
+    [ChangeReason] nvarchar(max) NULL,
+    [Change_TransactionID] int NULL,
+    [Change_UserID] int NULL,
+    [ChargedByUserID] int NULL,
+    [Child1] smallint NULL DEFAULT 0,
+    [Child2] smallint NULL DEFAULT 0,
+    [Child3] smallint NULL DEFAULT 0,
+    [Comm_TransactionID] int NULL,
+    [CommissionPaid] bit NULL DEFAULT 0,
+    [Conf_ReservationID] int NULL,
+    [ConsumedIndicator] bit NULL DEFAULT 0,
+    [ContactID] int NULL,
+    [CostPrice] decimal(18,4) NULL DEFAULT 0,
+    [CreditCardReference] nvarchar(255) NULL,
+    [CreditNoteID] int NULL,
+    [CreditNote_InvoiceID] int NULL,
+    [CreditNote_Reason] nvarchar(max) NULL,
+    [DateCashedUp] datetime NULL,
+    [DateChanged] datetime NULL,
+    [Debtors_DayEnd] int NULL DEFAULT 0,
+    [ESDVerificationCode] nvarchar(255) NULL,
+    [ExpenseTypeID] int NULL,
+    [ExportDate] datetime NULL,
+    [ForexAmount] decimal(18,4) NULL DEFAULT 0,
+    [ForexCurrencyID] int NULL,
+    [ForexExchangeRate] decimal(18,4) NULL DEFAULT 0,
+    [ForexSymbol] nvarchar(255) NULL,
+    [HasBeenPlated] bit NULL DEFAULT 0,
+    [IgnoreRateRule] bit NULL DEFAULT 0,
+    [InHouse_DayEnd] int NULL DEFAULT 0,
+    [InvRecp] nvarchar(255) NULL,
+    [IsCashSale] bit NULL DEFAULT 0,
+    [IsIncome] bit NULL DEFAULT 0,
+    [IsLongStay] bit NULL DEFAULT 0,
+    [IsOpenBalance] bit NULL DEFAULT 0,
+    [IsPOSDouble] bit NULL DEFAULT 0,
+    [IsPOSPrinted] bit NULL DEFAULT 0,
+    [IsPrePaid] bit NULL DEFAULT 0,
+    [IsStockProcessed] bit NULL DEFAULT 0,
+    [IsTransferred] bit NULL DEFAULT 0,
+    [LightSpeedPaymentID] nvarchar(255) NULL,
+    [LightSpeedSaleLineID] nvarchar(255) NULL,
+    [MainCategoryID] int NULL,
+    [MainSubCategoryID] int NULL,
+    [MainTerminalRevenueCentreID] int NULL,
+    [MealCategoryTimeID] int NULL,
+    [ModifierExpenseTranID] int NULL,
+    [ModifierRuleID] int NULL,
+    [Modifier_TransactionID] int NULL,
+    [Original_AccountID] int NULL,
+    [Originator_UserID] int NULL,
+    [POSComment] nvarchar(max) NULL,
+    [POSRateRuleLinkID] int NULL,
+    [POSRateRuleTransactionID] int NULL,
+    [POSReceipt] nvarchar(255) NULL,
+    [POSRevenueID] int NULL,
+    [POSTerminalIDs] nvarchar(max) NULL,
+    [PackageGroupID] int NULL,
+    [Package_RateNameID] int NULL,
+    [Pastel_ExportID] int NULL,
+    [PaymentTypeID] int NULL,
+    [PayoutReason] nvarchar(max) NULL,
+    [PosRateRuleApplied] bit NULL DEFAULT 0,
+    [PosRuleCategoryID] int NULL,
+    [PosSyncedDate] datetime NULL,
+    [PosTabID] int NULL,
+    [ProcessMessage] nvarchar(max) NULL,
+    [ProductTypeType] tinyint NULL DEFAULT 0,
+    [PromotionalValue] decimal(18,4) NULL DEFAULT 0,
+    [Quantity] smallint NULL DEFAULT 0,
+    [RateType] tinyint NULL DEFAULT 0,
+    [RecipeCredit_TransactionID] int NULL,
+    [RecipeExclusions] nvarchar(255) NULL,
+    [Refund_Comment] nvarchar(max) NULL,
+    [Refund_Date] datetime NULL,
+    [Refund_TransactionID] int NULL,
+    [Refund_UserID] int NULL,
+    [RetainedCreditSource_TransactionID] int NULL,
+    [ReturnedDate] datetime NULL,
+    [ReturnedReason] nvarchar(max) NULL,
+    [ReturnedType] tinyint NULL DEFAULT 0,
+    [RevenueCentreID] int NULL,
+    [Room_ProductID] int NULL,
+    [SalesDepartmentID] int NULL,
+    [StandalonePosTabID] int NULL,
+    [StockExcluded] bit NULL DEFAULT 0,
+    [StockUpdated] bit NULL DEFAULT 0,
+    [StorageAreaID] int NULL,
+    [SubCategoryID] int NULL,
+    [Tax1] decimal(18,4) NULL DEFAULT 0,
+    [Tax1Perc] float NULL DEFAULT 0,
+    [Tax1_TaxID] int NULL,
+    [TaxLabel] nvarchar(255) NULL,
+    [TerminalID] nvarchar(255) NULL,
+    [TipPaid] bit NULL DEFAULT 0,
+    [TipPaid_TransactionID] int NULL,
+    [Tip_AccountID] int NULL,
+    [Tip_TransactionID] int NULL,
+    [Tip_UserID] int NULL,
+    [Tomsa_TransactionID] int NULL,
+    [TransferedFrom_ReservationID] int NULL,
+    [UnitPrice] decimal(18,4) NULL DEFAULT 0,
+    [VenueID] int NULL,
+    [WriteOff_InvoiceID] int NULL,
+    [ZapperID] nvarchar(255) NULL,
     CONSTRAINT [PK_SdQuoteTransactions] PRIMARY KEY ([QuoteTransactionID])
 );
 GO
@@ -3678,7 +3799,7 @@ GO
 CREATE TABLE [dbo].[SdlBudgets] (
     [Amount] decimal(18,4) NULL DEFAULT 0,
     [BudgetID] int NOT NULL,
-    [MonthVal] tinyint NULL DEFAULT 0,
+    [MonthVal] int NULL DEFAULT 0,
     [TypeID] int NULL,
     [YearVal] smallint NULL DEFAULT 0,
     CONSTRAINT [PK_SdlBudgets] PRIMARY KEY ([BudgetID])
@@ -3876,7 +3997,15 @@ CREATE TABLE [dbo].[GarletorAutomatedReports] (
     [Email] nvarchar(max) NULL,
     [ProductID] int NULL,
     [ProductTypeID] int NULL,
-    [ReportOption1] nvarchar(255) NULL,
+    [ReportOption1] bit NULL DEFAULT 0,
+    [ReportOption2] bit NULL DEFAULT 0,
+    [ReportOption3] bit NULL DEFAULT 0,
+    [ReportOption4] bit NULL DEFAULT 0,
+    [ReportOption5] bit NULL DEFAULT 0,
+    [ReportOption6] bit NULL DEFAULT 0,
+    [ReportOptionsJson] nvarchar(max) NULL,
+    [Interval] int NULL DEFAULT 0,
+    [DateCreated] datetime NULL DEFAULT GETDATE(),
     CONSTRAINT [PK_GarletorAutomatedReports] PRIMARY KEY ([AutomatedReportID])
 );
 GO
@@ -4046,13 +4175,13 @@ GO
 CREATE TABLE [dbo].[SdlAutomatedCorrespondence] (
     [AutomatedType] int NULL DEFAULT 0,
     [AutomateID] int IDENTITY(1,1) NOT NULL,
-    [AutoSendFor] bit NULL DEFAULT 0,
-    [Choice1] nvarchar(255) NULL,
-    [Choice2] nvarchar(255) NULL,
-    [Choice3] nvarchar(255) NULL,
-    [Choice4] nvarchar(255) NULL,
-    [Choice5] nvarchar(255) NULL,
-    [Choice6] nvarchar(255) NULL,
+    [AutoSendFor] int NULL DEFAULT 0,
+    [Choice1] int NULL DEFAULT 0,
+    [Choice2] int NULL DEFAULT 0,
+    [Choice3] int NULL DEFAULT 0,
+    [Choice4] int NULL DEFAULT 0,
+    [Choice5] int NULL DEFAULT 0,
+    [Choice6] int NULL DEFAULT 0,
     [Days] int NULL DEFAULT 0,
     [EntryDisplayText] nvarchar(max) NULL,
     [ExludeCompaniesIDs] nvarchar(max) NULL,
@@ -4068,7 +4197,7 @@ CREATE TABLE [dbo].[SdlAutomatedCorrespondence] (
     [ReservationStatus2IDs] nvarchar(max) NULL,
     [SendEmail] bit NULL DEFAULT 0,
     [SendSMS] bit NULL DEFAULT 0,
-    [SendTo] bit NULL DEFAULT 0,
+    [SendTo] int NULL DEFAULT 0,
     [SendWhatsApp] bit NULL DEFAULT 0,
     [SMSMessage] nvarchar(max) NULL,
     [Type] int NULL DEFAULT 0,
@@ -5589,775 +5718,775 @@ GO
 CREATE PROCEDURE [dbo].[MetaUpdateSequences]
 AS
 BEGIN
-    DECLARE @Max int, @Next int;
+    DECLARE @Max int, @Next int, @Restart nvarchar(300);
     SET @Max = ISNULL((SELECT MAX([PrimaryID]) FROM [dbo].[Devices]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_Devices];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_Devices];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_Devices] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'Devices';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('Devices', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[GarletorAutomatedCorrespondenceSent]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorAutomatedCorrespondenceSent];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorAutomatedCorrespondenceSent];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorAutomatedCorrespondenceSent] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorAutomatedCorrespondenceSent';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorAutomatedCorrespondenceSent', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AutomatedReportID]) FROM [dbo].[GarletorAutomatedReports]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorAutomatedReports];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorAutomatedReports];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorAutomatedReports] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorAutomatedReports';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorAutomatedReports', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AutomateEntryID]) FROM [dbo].[GarletorAutomateEntries]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorAutomateEntries];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorAutomateEntries];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorAutomateEntries] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorAutomateEntries';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorAutomateEntries', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CashDenominationID]) FROM [dbo].[GarletorCashDenominations]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorCashDenominations];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorCashDenominations];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorCashDenominations] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorCashDenominations';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorCashDenominations', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceMenuItemID]) FROM [dbo].[GarletorConferenceMenuItems]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorConferenceMenuItems];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorConferenceMenuItems];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorConferenceMenuItems] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorConferenceMenuItems';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorConferenceMenuItems', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceSetupID]) FROM [dbo].[GarletorConferenceSetups]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorConferenceSetups];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorConferenceSetups];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorConferenceSetups] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorConferenceSetups';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorConferenceSetups', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([DisplaySequenceCategoryID]) FROM [dbo].[GarletorDisplaySequenceCategory]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorDisplaySequenceCategory];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorDisplaySequenceCategory];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorDisplaySequenceCategory] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorDisplaySequenceCategory';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorDisplaySequenceCategory', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([DisplaySequenceProductID]) FROM [dbo].[GarletorDisplaySequenceProduct]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorDisplaySequenceProduct];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorDisplaySequenceProduct];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorDisplaySequenceProduct] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorDisplaySequenceProduct';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorDisplaySequenceProduct', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([DisplaySequenceSubCategoryID]) FROM [dbo].[GarletorDisplaySequenceSubCategory]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorDisplaySequenceSubCategory];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorDisplaySequenceSubCategory];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorDisplaySequenceSubCategory] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorDisplaySequenceSubCategory';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorDisplaySequenceSubCategory', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([MealCategoryID]) FROM [dbo].[GarletorMealCategory]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorMealCategory];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorMealCategory];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorMealCategory] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorMealCategory';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorMealCategory', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([MappingID]) FROM [dbo].[GarletorPastelMappings]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPastelMappings];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPastelMappings];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorPastelMappings] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorPastelMappings';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorPastelMappings', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([POSCommentID]) FROM [dbo].[GarletorPOSComments]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPOSComments];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPOSComments];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorPOSComments] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorPOSComments';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorPOSComments', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([POSRestaurantID]) FROM [dbo].[GarletorPOSRestaurant]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPOSRestaurant];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPOSRestaurant];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorPOSRestaurant] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorPOSRestaurant';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorPOSRestaurant', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ProductStatusID]) FROM [dbo].[GarletorProductStatuses]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorProductStatuses];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorProductStatuses];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorProductStatuses] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorProductStatuses';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorProductStatuses', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PurchaseOrderID]) FROM [dbo].[GarletorPurchaseOrderHeader]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPurchaseOrderHeader];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorPurchaseOrderHeader];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorPurchaseOrderHeader] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorPurchaseOrderHeader';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorPurchaseOrderHeader', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReferalID]) FROM [dbo].[GarletorReferals]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorReferals];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorReferals];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorReferals] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorReferals';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorReferals', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([StockLossID]) FROM [dbo].[GarletorStockLoss]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorStockLoss];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorStockLoss];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorStockLoss] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorStockLoss';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorStockLoss', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AreaID]) FROM [dbo].[GarletorStorageAreas]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorStorageAreas];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorStorageAreas];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorStorageAreas] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorStorageAreas';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorStorageAreas', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([SubCategoryID]) FROM [dbo].[GarletorSubCategories]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorSubCategories];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GarletorSubCategories];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GarletorSubCategories] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GarletorSubCategories';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GarletorSubCategories', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([GRVImportMappingID]) FROM [dbo].[GRVImportMappings]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GRVImportMappings];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GRVImportMappings];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GRVImportMappings] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GRVImportMappings';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GRVImportMappings', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CommentID]) FROM [dbo].[GuestOnlineComments]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_GuestOnlineComments];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_GuestOnlineComments];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_GuestOnlineComments] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'GuestOnlineComments';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('GuestOnlineComments', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([RuleID]) FROM [dbo].[LinkedRateRule]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_LinkedRateRule];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_LinkedRateRule];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_LinkedRateRule] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'LinkedRateRule';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('LinkedRateRule', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([OnlineOrderProductID]) FROM [dbo].[OnlineOrderProducts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_OnlineOrderProducts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_OnlineOrderProducts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_OnlineOrderProducts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'OnlineOrderProducts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('OnlineOrderProducts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([OrderID]) FROM [dbo].[OnlineOrders]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_OnlineOrders];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_OnlineOrders];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_OnlineOrders] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'OnlineOrders';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('OnlineOrders', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PaymentDeviceID]) FROM [dbo].[PaymentDevices]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_PaymentDevices];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_PaymentDevices];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_PaymentDevices] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'PaymentDevices';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('PaymentDevices', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TableID]) FROM [dbo].[Pre-Defined Tables]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_Pre-Defined Tables];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_Pre-Defined Tables];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_Pre-Defined Tables] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'Pre-Defined Tables';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('Pre-Defined Tables', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AccountID]) FROM [dbo].[SdAccounts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAccounts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAccounts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdAccounts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdAccounts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdAccounts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ActivityID]) FROM [dbo].[SdActivities]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdActivities];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdActivities];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdActivities] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdActivities';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdActivities', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AvailabilityID]) FROM [dbo].[SdAllocationAvail]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAllocationAvail];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAllocationAvail];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdAllocationAvail] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdAllocationAvail';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdAllocationAvail', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AllocationID]) FROM [dbo].[SdAllocations]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAllocations];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAllocations];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdAllocations] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdAllocations';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdAllocations', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AvailabilityID]) FROM [dbo].[SdAvailability]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAvailability];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdAvailability];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdAvailability] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdAvailability';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdAvailability', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CashupID]) FROM [dbo].[SdCashups]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdCashups];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdCashups];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdCashups] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdCashups';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdCashups', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ClosingStockListID]) FROM [dbo].[SdClosingStockList]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdClosingStockList];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdClosingStockList];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdClosingStockList] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdClosingStockList';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdClosingStockList', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ClosingStockDataID]) FROM [dbo].[SdClosingStockOnHandData]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdClosingStockOnHandData];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdClosingStockOnHandData];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdClosingStockOnHandData] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdClosingStockOnHandData';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdClosingStockOnHandData', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([SetupID]) FROM [dbo].[SdConfInvoiceSetup]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdConfInvoiceSetup];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdConfInvoiceSetup];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdConfInvoiceSetup] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdConfInvoiceSetup';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdConfInvoiceSetup', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ContactID]) FROM [dbo].[SdContacts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdContacts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdContacts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdContacts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdContacts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdContacts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CustomProductRateID]) FROM [dbo].[SdCustomProductRates]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdCustomProductRates];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdCustomProductRates];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdCustomProductRates] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdCustomProductRates';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdCustomProductRates', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CustomRateID]) FROM [dbo].[SdCustomRates]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdCustomRates];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdCustomRates];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdCustomRates] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdCustomRates';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdCustomRates', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AttachmentID]) FROM [dbo].[SdFileAttachments]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdFileAttachments];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdFileAttachments];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdFileAttachments] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdFileAttachments';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdFileAttachments', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ImageID]) FROM [dbo].[SdImages]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdImages];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdImages];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdImages] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdImages';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdImages', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([InvoiceID]) FROM [dbo].[SdInvoices]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdInvoices];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdInvoices];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdInvoices] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdInvoices';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdInvoices', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AgentRateID]) FROM [dbo].[SdlAgentRates]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlAgentRates];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlAgentRates];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlAgentRates] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlAgentRates';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlAgentRates', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AttractionID]) FROM [dbo].[SdlAttractions]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlAttractions];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlAttractions];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlAttractions] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlAttractions';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlAttractions', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([BankAccountTypeID]) FROM [dbo].[SdlBankAccountTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlBankAccountTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlBankAccountTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlBankAccountTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlBankAccountTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlBankAccountTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([BudgetID]) FROM [dbo].[SdlBudgets]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlBudgets];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlBudgets];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlBudgets] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlBudgets';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlBudgets', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CashDenominationID]) FROM [dbo].[SdlCashDenominations]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCashDenominations];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCashDenominations];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlCashDenominations] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlCashDenominations';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlCashDenominations', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CCardTypeID]) FROM [dbo].[SdlCCardTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCCardTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCCardTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlCCardTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlCCardTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlCCardTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CompanySourceID]) FROM [dbo].[SdlCompanySources]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCompanySources];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCompanySources];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlCompanySources] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlCompanySources';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlCompanySources', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceMenuItemID]) FROM [dbo].[SdlConferenceMenuItems]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceMenuItems];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceMenuItems];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlConferenceMenuItems] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlConferenceMenuItems';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlConferenceMenuItems', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceSetupID]) FROM [dbo].[SdlConferenceSetups]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceSetups];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceSetups];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlConferenceSetups] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlConferenceSetups';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlConferenceSetups', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceSetupTypeID]) FROM [dbo].[SdlConferenceSetupTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceSetupTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceSetupTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlConferenceSetupTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlConferenceSetupTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlConferenceSetupTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceTypeID]) FROM [dbo].[SdlConferenceTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlConferenceTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlConferenceTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlConferenceTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlConferenceTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ContactText1ID]) FROM [dbo].[SdlContactText1s]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlContactText1s];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlContactText1s];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlContactText1s] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlContactText1s';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlContactText1s', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ContactText2ID]) FROM [dbo].[SdlContactText2s]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlContactText2s];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlContactText2s];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlContactText2s] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlContactText2s';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlContactText2s', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([CurrencyID]) FROM [dbo].[SdlCurrencies]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCurrencies];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlCurrencies];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlCurrencies] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlCurrencies';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlCurrencies', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([DiscountReasonID]) FROM [dbo].[SdlDiscountReasons]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlDiscountReasons];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlDiscountReasons];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlDiscountReasons] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlDiscountReasons';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlDiscountReasons', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([EmployeeGroupID]) FROM [dbo].[SdlEmployeeGroups]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlEmployeeGroups];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlEmployeeGroups];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlEmployeeGroups] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlEmployeeGroups';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlEmployeeGroups', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([EthnicityID]) FROM [dbo].[SdlEthnicities]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlEthnicities];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlEthnicities];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlEthnicities] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlEthnicities';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlEthnicities', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ExpenseTypeID]) FROM [dbo].[SdlExpenseTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlExpenseTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlExpenseTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlExpenseTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlExpenseTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlExpenseTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([GLCodeID]) FROM [dbo].[SdlGLCodes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGLCodes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGLCodes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlGLCodes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlGLCodes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlGLCodes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([GoodsID]) FROM [dbo].[SdlGoodsOnHand]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsOnHand];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsOnHand];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlGoodsOnHand] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlGoodsOnHand';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlGoodsOnHand', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([GoodsID]) FROM [dbo].[SdlGoodsReceivedDetail]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsReceivedDetail];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsReceivedDetail];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlGoodsReceivedDetail] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlGoodsReceivedDetail';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlGoodsReceivedDetail', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([GoodsReceivedHeaderID]) FROM [dbo].[SdlGoodsReceivedHeader]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsReceivedHeader];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsReceivedHeader];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlGoodsReceivedHeader] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlGoodsReceivedHeader';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlGoodsReceivedHeader', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReturnID]) FROM [dbo].[SdlGoodsReturnedDetail]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsReturnedDetail];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlGoodsReturnedDetail];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlGoodsReturnedDetail] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlGoodsReturnedDetail';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlGoodsReturnedDetail', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LocationID]) FROM [dbo].[SdlHousekeepingLocations]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlHousekeepingLocations];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlHousekeepingLocations];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlHousekeepingLocations] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlHousekeepingLocations';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlHousekeepingLocations', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([IssueID]) FROM [dbo].[SdlIssuedStock]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlIssuedStock];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlIssuedStock];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlIssuedStock] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlIssuedStock';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlIssuedStock', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReasonID]) FROM [dbo].[SdlIssueReasons]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlIssueReasons];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlIssueReasons];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlIssueReasons] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlIssueReasons';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlIssueReasons', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LanguageID]) FROM [dbo].[SdlLanguages]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlLanguages];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlLanguages];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlLanguages] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlLanguages';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlLanguages', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LevyID]) FROM [dbo].[SdlLevies]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlLevies];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlLevies];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlLevies] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlLevies';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlLevies', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([MarketCategoryID]) FROM [dbo].[SdlMarketCategories]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlMarketCategories];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlMarketCategories];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlMarketCategories] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlMarketCategories';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlMarketCategories', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([MealCategoryID]) FROM [dbo].[SdlMealCategory]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlMealCategory];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlMealCategory];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlMealCategory] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlMealCategory';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlMealCategory', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([MonthEndID]) FROM [dbo].[SdlMonthEnds]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlMonthEnds];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlMonthEnds];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlMonthEnds] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlMonthEnds';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlMonthEnds', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PaymentTypeID]) FROM [dbo].[SdlPaymentTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPaymentTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPaymentTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPaymentTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPaymentTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPaymentTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PayoutID]) FROM [dbo].[SdlPayoutReasons]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPayoutReasons];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPayoutReasons];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPayoutReasons] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPayoutReasons';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPayoutReasons', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([POSCommentID]) FROM [dbo].[SdlPOSComments]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPOSComments];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPOSComments];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPOSComments] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPOSComments';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPOSComments', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([POSRevenueID]) FROM [dbo].[SdlPOSRevenueCentres]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPOSRevenueCentres];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPOSRevenueCentres];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPOSRevenueCentres] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPOSRevenueCentres';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPOSRevenueCentres', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([POSVoidReasonID]) FROM [dbo].[SdlPOSVoidReasons]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPOSVoidReasons];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPOSVoidReasons];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPOSVoidReasons] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPOSVoidReasons';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPOSVoidReasons', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ProductID]) FROM [dbo].[SdlProducts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProducts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProducts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProducts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProducts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProducts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ProductStatusID]) FROM [dbo].[SdlProductStatuses]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductStatuses];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductStatuses];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProductStatuses] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProductStatuses';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProductStatuses', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ProductTypeID]) FROM [dbo].[SdlProductTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProductTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProductTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProductTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([VolumeID]) FROM [dbo].[SdlProductVolumes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductVolumes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductVolumes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProductVolumes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProductVolumes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProductVolumes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([WeightID]) FROM [dbo].[SdlProductWeights]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductWeights];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProductWeights];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProductWeights] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProductWeights';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProductWeights', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ProfileClassID]) FROM [dbo].[SdlProfileClasses]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProfileClasses];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProfileClasses];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProfileClasses] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProfileClasses';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProfileClasses', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ProfileInstanceID]) FROM [dbo].[SdlProfileInstances]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProfileInstances];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlProfileInstances];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlProfileInstances] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlProfileInstances';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlProfileInstances', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([GoodsID]) FROM [dbo].[SdlPurchaseOrderDetail]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPurchaseOrderDetail];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPurchaseOrderDetail];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPurchaseOrderDetail] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPurchaseOrderDetail';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPurchaseOrderDetail', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PurchaseOrderID]) FROM [dbo].[SdlPurchaseOrderHeader]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPurchaseOrderHeader];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlPurchaseOrderHeader];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlPurchaseOrderHeader] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlPurchaseOrderHeader';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlPurchaseOrderHeader', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([RateNameID]) FROM [dbo].[SdlRateNames]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRateNames];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRateNames];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlRateNames] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlRateNames';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlRateNames', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SdlRecipeProductsQty]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRecipeProductsQty];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRecipeProductsQty];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlRecipeProductsQty] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlRecipeProductsQty';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlRecipeProductsQty', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReferalID]) FROM [dbo].[SdlReferals]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReferals];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReferals];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReferals] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReferals';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReferals', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([RelationshipTypeID]) FROM [dbo].[SdlRelationshipTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRelationshipTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRelationshipTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlRelationshipTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlRelationshipTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlRelationshipTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReligionID]) FROM [dbo].[SdlReligions]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReligions];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReligions];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReligions] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReligions';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReligions', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReportFavoriteID]) FROM [dbo].[SdlReportFavorites]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReportFavorites];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReportFavorites];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReportFavorites] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReportFavorites';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReportFavorites', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([RequestID]) FROM [dbo].[SdlRequests]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRequests];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRequests];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlRequests] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlRequests';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlRequests', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReservationReasonID]) FROM [dbo].[SdlReservationReasons]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationReasons];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationReasons];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReservationReasons] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReservationReasons';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReservationReasons', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReservationStatusID]) FROM [dbo].[SdlReservationStatuses]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationStatuses];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationStatuses];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReservationStatuses] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReservationStatuses';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReservationStatuses', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReservationText3ID]) FROM [dbo].[SdlReservationText3s]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationText3s];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationText3s];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReservationText3s] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReservationText3s';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReservationText3s', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReservationTypeID]) FROM [dbo].[SdlReservationTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlReservationTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlReservationTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlReservationTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlReservationTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([RestaurantID]) FROM [dbo].[SdlRestaurants]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRestaurants];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlRestaurants];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlRestaurants] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlRestaurants';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlRestaurants', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([SalesProductTypeID]) FROM [dbo].[SdlSalesProductTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlSalesProductTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlSalesProductTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlSalesProductTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlSalesProductTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlSalesProductTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([SalesSubCategoryID]) FROM [dbo].[SdlSalesSubCategories]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlSalesSubCategories];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlSalesSubCategories];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlSalesSubCategories] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlSalesSubCategories';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlSalesSubCategories', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([SpecialityID]) FROM [dbo].[SdlSpecialities]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlSpecialities];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlSpecialities];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlSpecialities] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlSpecialities';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlSpecialities', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ScheduleID]) FROM [dbo].[SdlStockSchedule]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockSchedule];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockSchedule];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlStockSchedule] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlStockSchedule';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlStockSchedule', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([StockTakeID]) FROM [dbo].[SdlStockTake]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockTake];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockTake];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlStockTake] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlStockTake';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlStockTake', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([StockTransferID]) FROM [dbo].[SdlStockTransfer]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockTransfer];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockTransfer];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlStockTransfer] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlStockTransfer';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlStockTransfer', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([StockWarningID]) FROM [dbo].[SdlStockWarnings]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockWarnings];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStockWarnings];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlStockWarnings] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlStockWarnings';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlStockWarnings', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([AreaID]) FROM [dbo].[SdlStorageAreas]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStorageAreas];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlStorageAreas];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlStorageAreas] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlStorageAreas';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlStorageAreas', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TaxID]) FROM [dbo].[SdlTaxes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlTaxes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlTaxes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlTaxes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlTaxes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlTaxes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TitleID]) FROM [dbo].[SdlTitles]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlTitles];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlTitles];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlTitles] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlTitles';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlTitles', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([VisitReasonID]) FROM [dbo].[SdlVisitReasons]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlVisitReasons];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdlVisitReasons];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdlVisitReasons] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdlVisitReasons';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdlVisitReasons', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([MonthRateID]) FROM [dbo].[SdMonthRates]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdMonthRates];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdMonthRates];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdMonthRates] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdMonthRates';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdMonthRates', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([NoteID]) FROM [dbo].[SdNotes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdNotes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdNotes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdNotes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdNotes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdNotes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([DeliveryID]) FROM [dbo].[SdPosDeliveries]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosDeliveries];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosDeliveries];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdPosDeliveries] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdPosDeliveries';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdPosDeliveries', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PosSetupID]) FROM [dbo].[SdPosSetup]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosSetup];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosSetup];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdPosSetup] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdPosSetup';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdPosSetup', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([POSTabID]) FROM [dbo].[SdPosTabs]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosTabs];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosTabs];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdPosTabs] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdPosTabs';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdPosTabs', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PosTerminalID]) FROM [dbo].[SdPOSTerminals]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosTerminals];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdPosTerminals];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdPosTerminals] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdPosTerminals';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdPosTerminals', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([QuoteProductID]) FROM [dbo].[SdQuoteProducts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdQuoteProducts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdQuoteProducts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdQuoteProducts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdQuoteProducts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdQuoteProducts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([QuoteID]) FROM [dbo].[SdQuotes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdQuotes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdQuotes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdQuotes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdQuotes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdQuotes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([QuoteTransactionID]) FROM [dbo].[SdQuoteTransactions]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdQuoteTransactions];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdQuoteTransactions];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdQuoteTransactions] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdQuoteTransactions';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdQuoteTransactions', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReceiptID]) FROM [dbo].[SdReceipts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdReceipts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdReceipts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdReceipts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdReceipts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdReceipts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LogEntryID]) FROM [dbo].[SdReservationCorrespondenceLog]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdReservationCorrespondenceLog];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdReservationCorrespondenceLog];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdReservationCorrespondenceLog] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdReservationCorrespondenceLog';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdReservationCorrespondenceLog', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ReservationID]) FROM [dbo].[SdReservations]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdReservations];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdReservations];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdReservations] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdReservations';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdReservations', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([SurveyID]) FROM [dbo].[SdSurveys]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdSurveys];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdSurveys];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdSurveys] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdSurveys';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdSurveys', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TelSetupID]) FROM [dbo].[SdTelSetup]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTelSetup];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTelSetup];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdTelSetup] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdTelSetup';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdTelSetup', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TimeAndAttendanceID]) FROM [dbo].[SdTimeAndAttendance]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTimeAndAttendance];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTimeAndAttendance];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdTimeAndAttendance] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdTimeAndAttendance';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdTimeAndAttendance', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TransactionID]) FROM [dbo].[SdTransactions]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTransactions];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTransactions];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdTransactions] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdTransactions';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdTransactions', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TreeNodeID]) FROM [dbo].[SdTreeNodes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTreeNodes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdTreeNodes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdTreeNodes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdTreeNodes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdTreeNodes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([UserID]) FROM [dbo].[SdUsers]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SdUsers];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SdUsers];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SdUsers] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SdUsers';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SdUsers', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([PaymentInfoID]) FROM [dbo].[SlDevicePaymentInfo]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SlDevicePaymentInfo];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SlDevicePaymentInfo];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SlDevicePaymentInfo] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SlDevicePaymentInfo';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SlDevicePaymentInfo', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([QueueID]) FROM [dbo].[SlipQueue]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SlipQueue];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SlipQueue];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SlipQueue] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SlipQueue';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SlipQueue', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([StatusID]) FROM [dbo].[SlStatus]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SlStatus];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SlStatus];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SlStatus] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SlStatus';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SlStatus', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([TaskTypeID]) FROM [dbo].[SlTaskTypes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SlTaskTypes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SlTaskTypes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SlTaskTypes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SlTaskTypes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SlTaskTypes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LoggedInUserID]) FROM [dbo].[SsLoggedInUsers]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SsLoggedInUsers];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SsLoggedInUsers];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SsLoggedInUsers] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SsLoggedInUsers';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SsLoggedInUsers', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([OpenRateID]) FROM [dbo].[SsOpenRates]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SsOpenRates];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SsOpenRates];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SsOpenRates] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SsOpenRates';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SsOpenRates', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([OpenRecipeID]) FROM [dbo].[SsOpenRecipes]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SsOpenRecipes];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SsOpenRecipes];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SsOpenRecipes] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SsOpenRecipes';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SsOpenRecipes', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([OpenReservationID]) FROM [dbo].[SsOpenReservations]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SsOpenReservations];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SsOpenReservations];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SsOpenReservations] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SsOpenReservations';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SsOpenReservations', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SXCashUps]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SXCashUps];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SXCashUps];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SXCashUps] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SXCashUps';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SXCashUps', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxCategoryStorageArea]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxCategoryStorageArea];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxCategoryStorageArea];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxCategoryStorageArea] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxCategoryStorageArea';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxCategoryStorageArea', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ConferenceSetupID]) FROM [dbo].[SxConferenceSetup]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxConferenceSetup];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxConferenceSetup];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxConferenceSetup] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxConferenceSetup';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxConferenceSetup', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxContactProfileInstance]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxContactProfileInstance];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxContactProfileInstance];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxContactProfileInstance] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxContactProfileInstance';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxContactProfileInstance', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([DashboardItemID]) FROM [dbo].[SxDashboardItems]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxDashboardItems];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxDashboardItems];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxDashboardItems] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxDashboardItems';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxDashboardItems', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([EmployeeGroupID]) FROM [dbo].[SxEmployeeGroups]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxEmployeeGroups];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxEmployeeGroups];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxEmployeeGroups] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxEmployeeGroups';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxEmployeeGroups', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxInvoiceTransaction]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxInvoiceTransaction];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxInvoiceTransaction];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxInvoiceTransaction] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxInvoiceTransaction';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxInvoiceTransaction', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxLevyTax]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxLevyTax];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxLevyTax];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxLevyTax] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxLevyTax';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxLevyTax', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([ModifierRuleID]) FROM [dbo].[SxModifierRules]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxModifierRules];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxModifierRules];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxModifierRules] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxModifierRules';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxModifierRules', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxProductTypeTax]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxProductTypeTax];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxProductTypeTax];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxProductTypeTax] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxProductTypeTax';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxProductTypeTax', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxRateNameLevy]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxRateNameLevy];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxRateNameLevy];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxRateNameLevy] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxRateNameLevy';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxRateNameLevy', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxReservationBillAccounts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationBillAccounts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationBillAccounts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxReservationBillAccounts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxReservationBillAccounts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxReservationBillAccounts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxReservationContacts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationContacts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationContacts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxReservationContacts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxReservationContacts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxReservationContacts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxReservationRates]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationRates];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationRates];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxReservationRates] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxReservationRates';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxReservationRates', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxReservationTax]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationTax];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxReservationTax];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxReservationTax] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxReservationTax';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxReservationTax', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxSalesCategoryProducts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxSalesCategoryProducts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxSalesCategoryProducts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxSalesCategoryProducts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxSalesCategoryProducts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxSalesCategoryProducts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxTransactionRecipeProducts]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxTransactionRecipeProducts];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxTransactionRecipeProducts];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxTransactionRecipeProducts] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxTransactionRecipeProducts';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxTransactionRecipeProducts', @Next + 1);
     SET @Max = ISNULL((SELECT MAX([LinkID]) FROM [dbo].[SxUserAppSecurity]), 0);
     SET @Next = NEXT VALUE FOR [dbo].[Seq_SxUserAppSecurity];
-    WHILE @Next < @Max SET @Next = NEXT VALUE FOR [dbo].[Seq_SxUserAppSecurity];
+    IF @Next < @Max BEGIN SET @Next = @Max; SET @Restart = N'ALTER SEQUENCE [dbo].[Seq_SxUserAppSecurity] RESTART WITH ' + CAST(@Max + 1 AS nvarchar(20)); EXEC (@Restart); END
     UPDATE [dbo].[SsSequences] SET NextValue = @Next + 1 WHERE TableName = 'SxUserAppSecurity';
     IF @@ROWCOUNT = 0 INSERT INTO [dbo].[SsSequences] (TableName, NextValue) VALUES ('SxUserAppSecurity', @Next + 1);
 END

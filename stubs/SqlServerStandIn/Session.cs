@@ -485,6 +485,17 @@ namespace SqlServerStandIn
                     CatalogOf(cs.Name).SaveSequence(this, q);
                     return Flow.Next;
                 }
+                case AlterSequenceStatement als:
+                {
+                    var c = CatalogOf(als.Name);
+                    SequenceInfo q;
+                    lock (c.Sequences) if (!c.Sequences.TryGetValue(als.Name.BaseIdentifier.Value, out q)) throw new SqlError(208, $"Invalid object name '{als.Name.BaseIdentifier.Value}'.");
+                    foreach (var o in als.SequenceOptions.OfType<ScalarExpressionSequenceOption>().Where(o => o.OptionValue != null))
+                        if (o.OptionKind == SequenceOptionKind.Restart) q.Current = Convert.ToInt64(Eval(o.OptionValue, out _)) - q.Increment;
+                        else if (o.OptionKind == SequenceOptionKind.Increment) q.Increment = Convert.ToInt64(Eval(o.OptionValue, out _));
+                    c.SaveSequence(this, q);
+                    return Flow.Next;
+                }
                 case DropSequenceStatement ds:
                     foreach (var o in ds.Objects) { var c = CatalogOf(o); lock (c.Sequences) c.Sequences.Remove(o.BaseIdentifier.Value); Exec("DELETE FROM main.__standin_meta WHERE kind='sequence' AND name=@n", ("@n", o.BaseIdentifier.Value)); }
                     return Flow.Next;

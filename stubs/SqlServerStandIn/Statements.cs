@@ -263,6 +263,7 @@ namespace SqlServerStandIn
             string from = "";
             bool trick = spec.FromClause != null && alias != null;
             if (!trick) sc.Sources.Add(new Source { Alias = tname, Table = tname, Cols = info?.Columns.Select(c => new Col(c.Name, c.Type)).ToList() });
+            tr.QualifyColumns = trick;
             if (spec.FromClause != null) from = " FROM " + string.Join(", ", spec.FromClause.TableReferences.Select(r => tr.From(r, sc)));
             var sets = new List<string>();
             foreach (var sc0 in spec.SetClauses)

@@ -23,6 +23,7 @@ namespace SqlServerStandIn
         public readonly Dictionary<string, object> Params = new Dictionary<string, object>();
         public Dictionary<string, List<Col>> Ctes = new Dictionary<string, List<Col>>(StringComparer.OrdinalIgnoreCase);
         public string OutputPrefixTable;    // while translating OUTPUT/RETURNING: INSERTED./DELETED. columns are plain
+        public bool QualifyColumns;         // UPDATE ... FROM naming the target again: SQLite sees the target twice, so a bare column names its FROM entry
         public Translator(Session s) { S = s; }
 
         static string Id(string n) => "[" + n + "]";
@@ -46,6 +47,13 @@ namespace SqlServerStandIn
                 string name = c.ExpressionName.Value;
                 var names = c.Columns.Select(x => x.Value).ToList();
                 Ctes[name] = names.Select(n => new Col(n, SqlType.Unknown)).ToList();
+                if (names.Count == 0 && c.QueryExpression is BinaryQueryExpression rec)
+                {   // a recursive CTE without a column list: its recursive part sees the anchor's columns and types
+                    var before = Params.Keys.ToList();
+                    Query(rec.FirstQueryExpression, outer, out var anchor);
+                    foreach (var k in Params.Keys.Except(before).ToList()) Params.Remove(k);
+                    Ctes[name] = anchor;
+                }
                 string q = Query(c.QueryExpression, outer, out var cols);
                 if (names.Count > 0) for (int i = 0; i < names.Count && i < cols.Count; i++) cols[i] = new Col(names[i], cols[i].Type);
                 Ctes[name] = cols;
@@ -444,6 +452,7 @@ namespace SqlServerStandIn
                         t = found.Type;
                         if (src.Apply != null) return "(" + Query(src.Apply, src.ApplyScope, out _, false, null, src.Cols.IndexOf(found)) + ")";
                         if (src.Values != null) return "(CASE " + Id(src.Alias) + ".__n " + string.Concat(src.Values.Select((r, i) => $"WHEN {i + 1} THEN {r[src.Cols.IndexOf(found)]} ")) + "END)";
+                        if (qual == null && QualifyColumns && src.Alias != null) return Id(src.Alias) + "." + Id(col);
                         goto done;
                     }
                 }

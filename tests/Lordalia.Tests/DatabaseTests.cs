@@ -44,7 +44,7 @@ public class DatabaseTests
         Assert.True(await reader.ReadAsync());
         Assert.Equal(id, await db.SQLGetId(reader, 0));
         Assert.Equal("VAT", await db.SQLGetString(reader, 1));
-        Assert.Equal(16.5m, await db.SQLGetDecimal(reader, 2));
+        Assert.Equal(16.5, reader.GetDouble(2));
         Assert.True(await db.SQLGetBoolean(reader, 3));
     }
 

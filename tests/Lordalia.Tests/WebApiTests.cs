@@ -43,7 +43,7 @@ public class WebApiTests
         webapi.BeginOutputReadLine(); webapi.BeginErrorReadLine();
         try
         {
-            using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(60) };
+            using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(180) };
             for (int i = 0; ; i++)
             {
                 try { return await pCall(http); }

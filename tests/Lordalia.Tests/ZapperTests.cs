@@ -61,6 +61,7 @@ public class ZapperTests
             }
         });
 
+        await exec("DELETE FROM SdVenues WHERE VenueID=1");
         await exec("INSERT INTO SdVenues (VenueID, Name, Child1Text, Child2Text, Child3Text, InvoiceDescAcc, InvoiceDescNonAcc, DefaultCountryID, DefaultTitleID, "
                    + "BreakfastEndTime, LunchEndTime, DinnerStartTime, DinnerEndTime, ZapperMerchantID, ZapperSiteID, ZapperToken, ZapperKey) VALUES (1, 'Zapper Grill', "
                    + "'Child 1', 'Child 2', 'Child 3', 'Accommodation', 'Sundries', 1, 1, '11:00', '17:59', '18:00', '23:59', " + MerchantID + ", " + SiteID
@@ -89,7 +90,7 @@ public class ZapperTests
         }
         finally
         {
-            // the other tests on this catalog run without a venue row, as before
+            // the other tests on this catalog put in their own venue row where they need one
             await exec("DELETE FROM SdVenues WHERE VenueID=1");
             SdlCache.ActiveVenue = null;
             zapper.Stop();

@@ -207,7 +207,7 @@ namespace TorteBex
             {
                 using (XLWorkbook _tt = new XLWorkbook(_us))
                 {
-                    _tt.SaveAs(_path + "\\" + _res);
+                    _tt.SaveAs(_path + "/" + _res);
                 }
             }
 

@@ -30,7 +30,7 @@ namespace TorteBex
             {
                 string[] _files =
                     Directory.GetFiles(
-                        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), OnlineReportFolder + "\\")));
+                        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), OnlineReportFolder + "/")));
                 if (_files.Length == 0)
                 {
                     return _result;
@@ -101,7 +101,7 @@ namespace TorteBex
 
         private static string getOnlineReportPath(string pFilename)
         {
-            string _folder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), OnlineReportFolder + "\\"));
+            string _folder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), OnlineReportFolder + "/"));
             string _path = Path.GetFullPath(Path.Combine(_folder, pFilename));
             if (!_path.StartsWith(_folder, StringComparison.OrdinalIgnoreCase) || _path.Length <= _folder.Length)
             {

@@ -28,8 +28,8 @@ namespace BelraBex
 				Invoice.BilledTo = new LIRSContact()
 				{
 					Name = DBUtils.SQLObjectGetString(pDR[4]),
-					Phone = DBUtils.SQLObjectGetString(pDR[5]),
-					Email = DBUtils.SQLObjectGetString(pDR[6]),
+					Phone = DBUtils.SQLObjectGetString(pDR[6]),
+					Email = DBUtils.SQLObjectGetString(pDR[5]),
 					Address = DBUtils.SQLObjectGetString(pDR[7]),
 				};
 			}
@@ -38,8 +38,8 @@ namespace BelraBex
 				Invoice.BilledTo = new LIRSContact()
 				{
 					Name = DBUtils.SQLObjectGetString(pDR[9]),
-					Phone = DBUtils.SQLObjectGetString(pDR[10]),
-					Email = DBUtils.SQLObjectGetString(pDR[11]),
+					Phone = DBUtils.SQLObjectGetString(pDR[11]),
+					Email = DBUtils.SQLObjectGetString(pDR[10]),
 					Address = DBUtils.SQLObjectGetString(pDR[12]),
 				};
 			}

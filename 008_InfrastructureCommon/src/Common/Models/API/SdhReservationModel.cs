@@ -9,7 +9,7 @@ namespace Infrastructure.Common.Models
     {
         public SdhReservationModel() { }
 
-        public SdhReservationModel(int pVenueID) { VenueID = pVenueID; }
+        public SdhReservationModel(int pVenueID) { VenueID = pVenueID; Contacts = new List<SdlContactModel>(); WebGUID = Guid.NewGuid(); WebGroupGUID = WebGUID; }
 
         public int ReservationID { get; set; } = -1;
         [Required]public int VenueID { get; set; } = -1;
