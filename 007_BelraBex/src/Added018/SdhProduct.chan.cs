@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Threading.Tasks;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using Infrastructure.Common.Enums;
-using Infrastructure.Common.Models;
 using Infrastructure.Common.Structs;
 
 namespace BelraBex
@@ -22,26 +20,11 @@ namespace BelraBex
                          " AND T.ProductTypeType=" + (int)ProductTypeTypes.Conference +
                          " ORDER BY P.Name";
 
-            List<ProductInfo> products = new List<ProductInfo>();
             using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())
             {
                 DB.CreateCommand(sql);
-                using (DbDataReader reader = await DB.ExecuteReader())
-                {
-                    while (await reader.ReadAsync())
-                    {
-                        products.Add(new ProductInfo
-                        {
-                            ProductID = await DB.SQLGetId(reader, 0),
-                            Name = await DB.SQLGetString(reader, 1),
-                            Description = await DB.SQLGetString(reader, 2),
-                            SalesCategoryID = await DB.SQLGetId(reader, 3),
-                            SalesSubCategoryID = await DB.SQLGetId(reader, 4),
-                        });
-                    }
-                }
+                return await readProductInfos(DB);
             }
-            return products;
         }
 
         /// <summary>
@@ -50,24 +33,7 @@ namespace BelraBex
         /// </summary>
         public static List<ProductInfo> GetNonAccommodationProducts(bool pOnlyCanBeSold)
         {
-            List<ProductInfo> products = new List<ProductInfo>();
-            foreach (SdhProductModel prod in SdlCache.Products)
-            {
-                if (!prod.IsActive || !SdhProductType.IsTypeNonAccommodation(prod.ProductTypeID))
-                    continue;
-                if (pOnlyCanBeSold && prod.NeverSold)
-                    continue;
-
-                products.Add(new ProductInfo
-                {
-                    ProductID = prod.ProductID,
-                    Name = prod.Name,
-                    Description = prod.Description,
-                    SalesCategoryID = prod.ProductTypeID,
-                    SalesSubCategoryID = prod.SubCategoryID
-                });
-            }
-            return products;
+            return cachedProductInfos(P => P.IsActive && SdhProductType.IsTypeNonAccommodation(P.ProductTypeID) && !(pOnlyCanBeSold && P.NeverSold));
         }
 
         /// <summary>
@@ -76,22 +42,7 @@ namespace BelraBex
         /// </summary>
         public static List<ProductInfo> GetOwnWebsiteSpecialProducts()
         {
-            List<ProductInfo> products = new List<ProductInfo>();
-            foreach (SdhProductModel prod in SdlCache.Products)
-            {
-                if (!prod.IsActive || !prod.OwnWebsiteProduct)
-                    continue;
-
-                products.Add(new ProductInfo
-                {
-                    ProductID = prod.ProductID,
-                    Name = prod.Name,
-                    Description = prod.Description,
-                    SalesCategoryID = prod.ProductTypeID,
-                    SalesSubCategoryID = prod.SubCategoryID
-                });
-            }
-            return products;
+            return cachedProductInfos(P => P.IsActive && P.OwnWebsiteProduct);
         }
     }
 }

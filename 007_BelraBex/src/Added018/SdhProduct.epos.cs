@@ -25,28 +25,9 @@ namespace BelraBex
         /// </summary>
         public static List<ProductInfo> GetProductsSelection(int pProductTypeID, bool pOnlyActive, bool pIsConf)
         {
-            List<ProductInfo> products = new List<ProductInfo>();
-            foreach (SdhProductModel prod in SdlCache.Products)
-            {
-                if (pOnlyActive && !prod.IsActive)
-                    continue;
-
-                bool ofType = pProductTypeID > 0
-                    ? prod.ProductTypeID == pProductTypeID
-                    : (pIsConf ? SdhProductType.IsTypeConference(prod.ProductTypeID) : SdhProductType.IsTypeAccommodation(prod.ProductTypeID));
-                if (!ofType)
-                    continue;
-
-                products.Add(new ProductInfo
-                {
-                    ProductID = prod.ProductID,
-                    Name = prod.Name,
-                    Description = prod.Description,
-                    SalesCategoryID = prod.ProductTypeID,
-                    SalesSubCategoryID = prod.SubCategoryID
-                });
-            }
-            return products;
+            return cachedProductInfos(P => (!pOnlyActive || P.IsActive)
+                && (pProductTypeID > 0 ? P.ProductTypeID == pProductTypeID
+                    : pIsConf ? SdhProductType.IsTypeConference(P.ProductTypeID) : SdhProductType.IsTypeAccommodation(P.ProductTypeID)));
         }
 
         /// <summary>

@@ -34,29 +34,48 @@ namespace BelraBex
             if (exclude.Count > 0) sql += " AND P.ProductID NOT IN (" + string.Join(",", exclude) + ")";
             sql += " ORDER BY P.Name";
 
-            List<ProductInfo> products = new List<ProductInfo>();
             using (IDatabase DB = DatabaseHandler.GetDatabaseHandler())
             {
                 DB.CreateCommand(sql);
                 if (pData.CategoryID > 0) DB.AddParameter("@CategoryID", DbType.Int32, pData.CategoryID, ParameterDirection.Input);
                 if (pData.SubCategoryID > 0) DB.AddParameter("@SubCategoryID", DbType.Int32, pData.SubCategoryID, ParameterDirection.Input);
                 if (pData.StorageAreaID > 0) DB.AddParameter("@StorageAreaID", DbType.Int32, pData.StorageAreaID, ParameterDirection.Input);
-                using (DbDataReader reader = await DB.ExecuteReader())
+                return await readProductInfos(DB);
+            }
+        }
+
+        /// <summary>The products of the command DB holds (ProductID, Name, Description, ProductTypeID, SubCategoryID), as the pickers show them.</summary>
+        private static async Task<List<ProductInfo>> readProductInfos(IDatabase DB)
+        {
+            List<ProductInfo> products = new List<ProductInfo>();
+            using (DbDataReader reader = await DB.ExecuteReader())
+            {
+                while (await reader.ReadAsync())
                 {
-                    while (await reader.ReadAsync())
+                    products.Add(new ProductInfo
                     {
-                        products.Add(new ProductInfo
-                        {
-                            ProductID = await DB.SQLGetId(reader, 0),
-                            Name = await DB.SQLGetString(reader, 1),
-                            Description = await DB.SQLGetString(reader, 2),
-                            SalesCategoryID = await DB.SQLGetId(reader, 3),
-                            SalesSubCategoryID = await DB.SQLGetId(reader, 4),
-                        });
-                    }
+                        ProductID = await DB.SQLGetId(reader, 0),
+                        Name = await DB.SQLGetString(reader, 1),
+                        Description = await DB.SQLGetString(reader, 2),
+                        SalesCategoryID = await DB.SQLGetId(reader, 3),
+                        SalesSubCategoryID = await DB.SQLGetId(reader, 4),
+                    });
                 }
             }
             return products;
+        }
+
+        /// <summary>The cached products that <paramref name="pWhere"/> keeps, as the pickers show them.</summary>
+        private static List<ProductInfo> cachedProductInfos(System.Func<Infrastructure.Common.Models.SdhProductModel, bool> pWhere)
+        {
+            return SdlCache.Products.Where(pWhere).Select(P => new ProductInfo
+            {
+                ProductID = P.ProductID,
+                Name = P.Name,
+                Description = P.Description,
+                SalesCategoryID = P.ProductTypeID,
+                SalesSubCategoryID = P.SubCategoryID
+            }).ToList();
         }
     }
 }
